@@ -1,0 +1,13 @@
+/*
+ * The answers a user can give when an existing file would be overwritten.
+ */
+namespace Brimeto.Rw.Wpf.Core.Windows.ConfirmFileReplace
+{
+  /// <summary>
+  /// Mode for replacing an existing file.
+  /// </summary>
+  public enum ReplaceFileMode : int
+  {
+    Cancel, Yes, YesToAll, No
+  }
+}

@@ -1,0 +1,44 @@
+/*
+ * Command for the collision results, gated on the same license check as the other tool commands.
+ * It is enabled only when the tool holds at least one collision. Listening on `TrainCollisions`
+ * makes it re-check that condition whenever the property changes.
+ */
+namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool.Commands;
+
+using System.Threading.Tasks;
+using Ui.Core;
+using Ui.Core.DataTree;
+using Ui.Core.License;
+using Wpf.Core.Commands;
+using Wpf.SdeViewer;
+
+/// <summary>
+/// Command for saving the train collision results
+/// </summary>
+internal class SaveTrainCollisionCommand : AsyncCommandBase
+{
+    private readonly TrainCollisionTestTool _tool;
+    private readonly PointCloud3DViewModel _pointCloud3DViewModel;
+
+    public SaveTrainCollisionCommand(TrainCollisionTestTool tool, PointCloud3DViewModel pointCloud3DViewModel)
+    {
+        _tool = tool;
+        _pointCloud3DViewModel = pointCloud3DViewModel;
+        ListenOn(tool, vm => vm.TrainCollisions);
+    }
+
+    private IAnalysis3D? ActiveAnalysisNode => _tool.ActiveAnalysis;
+
+    public override bool CanExecute(object parameter)
+    {
+        if (!AppArmor.Check(202u))
+            return false;
+
+        return _tool.TrainCollisions.Count > 0;
+    }
+
+    protected override async Task ExecuteAsync(object parameter, CancellationToken ct)
+    {
+        await Task.CompletedTask;
+    }
+}

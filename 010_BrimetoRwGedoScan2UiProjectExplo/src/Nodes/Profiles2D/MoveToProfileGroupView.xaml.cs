@@ -1,0 +1,19 @@
+/*
+ * Code-behind for the move dialog: it binds a new view model with default arguments, which loads
+ * the existing profile groups and preselects the first.
+ */
+using System.Windows;
+using Brimeto.Rw.GedoScan2.Ui.Core.DatabaseAdapter2D;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Properties;
+
+namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
+{
+    public partial class MoveToProfileGroupView
+    {
+        public MoveToProfileGroupView()
+        {
+            InitializeComponent();
+            DataContext = new MoveToProfileGroupViewModel();
+        }
+    }
+}

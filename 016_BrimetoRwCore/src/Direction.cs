@@ -1,0 +1,25 @@
+namespace Brimeto.Rw.Core
+{
+    /// <summary>
+    ///     Specifies if the track chainage is increasing or decreasing in the direction of movement.
+    ///     The ascending direction is where ever the chainage is "up".
+    /// </summary>
+    public enum Direction
+    {
+        /// <summary>
+        /// Unknown digitization direction.
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// In the direction of the digitation.
+        /// </summary>
+        Ascending,
+
+        /// <summary>
+        /// Against the direction of the digitization.
+        /// </summary>
+        Descending
+    }
+
+}

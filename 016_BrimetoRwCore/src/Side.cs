@@ -1,0 +1,24 @@
+namespace Brimeto.Rw.Core
+{
+    /// <summary>
+    /// Side in driving direction.
+    /// </summary>
+    public enum Side
+    {
+        /// <summary>
+        /// Unknown driving direction.
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// Left side during driving.
+        /// </summary>
+        Left,
+
+        /// <summary>
+        /// Right side driving.
+        /// </summary>
+        Right
+    }
+
+}

@@ -1,0 +1,20 @@
+/*
+ * Names which of two analysis tools Mediator.ShowTool asks the registered handler to show.
+ */
+namespace Brimeto.Rw.GedoScan2.Ui.Core.Messaging.Requests;
+
+public sealed class ShowAnalysis3DToolRequest
+{
+    public ShowAnalysis3DToolRequest(Tool requestedTool)
+    {
+        RequestedTool = requestedTool;
+    }
+
+    public Tool RequestedTool { get; }
+
+    public enum Tool
+    {
+        RegisteredPointsTool,
+        ObjectRegistrationTool,
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using System.Windows;
+
+namespace Brimeto.Rw.GedoScan2.Ui.Core.Windows.ColorPicker;
+
+public class CloudColorPickerDialog : Window
+{
+	public static readonly DependencyProperty CanUseDynamicCollisionColorProperty = DependencyProperty.Register("CanUseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata((object)false));
+
+	public static readonly DependencyProperty UseDynamicCollisionColorProperty = DependencyProperty.Register("UseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata(UseDynamicCollisionColorChanged));
+
+	public static readonly DependencyProperty ColorPickerVisibilityProperty = DependencyProperty.Register("ColorPickerVisibility", typeof(Visibility), typeof(CloudColorPickerDialog), new PropertyMetadata());
+
+	internal CloudColorPickerDialog WindowCodeBehind;
+
+	internal Brimeto.Rw.Wpf.Core.Windows.ColorPicker.ColorPickerView Picker;
+
+	private bool _contentLoaded;
+
+	[Obsolete("Designer only")]
+	public CloudColorPickerDialog()
+	{
+		InitializeComponent();
+	}
+
+	public CloudColorPickerDialog(Window owner, System.Windows.Media.Color color, bool useDynamicCollisionColor, bool canUseDynamicColorPalette)
+	{
+		InitializeComponent();
+		base.Owner = owner;
+		Picker.Color = color;
+		CanUseDynamicCollisionColor = canUseDynamicColorPalette;
+		UseDynamicCollisionColor = canUseDynamicColorPalette && useDynamicCollisionColor;
+	}
+
+	public System.Windows.Media.Color? SelectedColor => Picker.Color;
+
+	public bool CanUseDynamicCollisionColor
+	{
+		get
+		{
+			return (bool)GetValue(CanUseDynamicCollisionColorProperty);
+		}
+		set
+		{
+			SetValue(CanUseDynamicCollisionColorProperty, value);
+		}
+	}
+
+	public bool UseDynamicCollisionColor
+	{
+		get
+		{
+			return (bool)GetValue(UseDynamicCollisionColorProperty);
+		}
+		set
+		{
+			SetValue(UseDynamicCollisionColorProperty, value);
+		}
+	}
+
+	public Visibility ColorPickerVisibility
+	{
+		get
+		{
+			return (Visibility)GetValue(ColorPickerVisibilityProperty);
+		}
+		set
+		{
+			SetValue(ColorPickerVisibilityProperty, value);
+		}
+	}
+
+	private void OkButtonClick(object sender, RoutedEventArgs e)
+	{
+		base.DialogResult = true;
+	}
+
+	private static void UseDynamicCollisionColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+	{
+		CloudColorPickerDialog cloudColorPickerDialog = (CloudColorPickerDialog)d;
+		bool flag = (bool)e.NewValue;
+		cloudColorPickerDialog.ColorPickerVisibility = (flag ? Visibility.Collapsed : Visibility.Visible);
+	}
+
+	/// <summary>
+	///     InitializeComponent
+	/// </summary>
+	[DebuggerNonUserCode]
+	[GeneratedCode("PresentationBuildTasks", "10.0.2.0")]
+	public void InitializeComponent()
+	{
+		if (!_contentLoaded)
+		{
+			_contentLoaded = true;
+			Uri resourceLocator = new Uri("/Brimeto.Rw.GedoScan2.Ui.Core;component/windows/colorpicker/cloudcolorpickerdialog.xaml", UriKind.Relative);
+			Application.LoadComponent(this, resourceLocator);
+		}
+	}
+}

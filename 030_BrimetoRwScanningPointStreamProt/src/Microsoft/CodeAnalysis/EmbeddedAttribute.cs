@@ -1,0 +1,8 @@
+#if NETFRAMEWORK || NETSTANDARD
+namespace Microsoft.CodeAnalysis
+{
+	sealed class EmbeddedAttribute : System.Attribute
+	{
+	}
+}
+#endif

@@ -1,0 +1,8 @@
+#if NETFRAMEWORK || NETSTANDARD
+namespace System.Runtime.CompilerServices
+{
+	sealed class IsReadOnlyAttribute : Attribute
+	{
+	}
+}
+#endif

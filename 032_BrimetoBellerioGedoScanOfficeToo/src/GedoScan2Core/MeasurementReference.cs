@@ -1,0 +1,12 @@
+/*
+ * Chooses the bounding-box edge point from which measurement points get their numbers.
+ */
+namespace Brimeto.Bellerio.GedoScanOfficeTool.GedoScan2Core
+{
+    public enum MeasurementReference
+    {
+        LeftRail,
+        RightRail,
+        CenterOfTrack
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Outcomes of platform detection; None is zero, the default value, and means no issue.
+ */
+namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
+{
+    public enum PlatFormDetectorIssue
+    {
+        None,
+        NoRailGeometry,
+        NoPlatformGeometry,
+        InsufficientScanPoints,
+        ConfidenceTooLow,
+        NotConverged,
+        Uncompatible,
+        UnknownError
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * How far platform sampling is automated; Manual is zero, the default value.
+ */
+namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
+{
+    public enum PlatformSamplingMode
+    {
+        Manual,
+        SemiAutomatic,
+        Automatic
+    }
+}

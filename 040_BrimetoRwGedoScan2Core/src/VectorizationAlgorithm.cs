@@ -1,0 +1,11 @@
+/*
+ * Chooses radial or Delaunay vectorization; numbering starts at one, so zero matches neither.
+ */
+namespace Brimeto.Rw.GedoScan2.Core
+{
+    public enum VectorizationAlgorithm
+    {
+        Radial = 1,
+        Delaunay = 2
+    }
+}
