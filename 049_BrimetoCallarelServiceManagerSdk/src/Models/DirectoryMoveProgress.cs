@@ -28,6 +28,10 @@ public class DirectoryMoveProgress
   {
   }
 
+  public DirectoryMoveProgress(IDirectoryMoveStage stage, string message) : this(stage, message, 0, 0)
+  {
+  }
+
   public DirectoryMoveProgress(IDirectoryMoveStage stage, long unitsProcessed, long unitsTotal) : this(stage, string.Empty, unitsProcessed, unitsTotal)
   {
   }

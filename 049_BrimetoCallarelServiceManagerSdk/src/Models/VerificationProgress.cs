@@ -70,7 +70,7 @@ internal class VerificationProgress
 
         lock (_lock)
         {
-            _fileStatus[filePath] = succeeded ? VerificationStatus.Completed : VerificationStatus.Failed;
+            _fileStatus[filePath] = succeeded ? VerificationStatus.Succeeded : VerificationStatus.Failed;
             // The atomic increment lets ProcessedCount read the counter without taking the lock.
             Interlocked.Increment(ref _processedCount);
 

@@ -112,7 +112,7 @@ internal class ExecutionService : IExecutionService
                     // within the limit. The helper keeps running until it is killed below.
                     await tcs.Task.WaitAsync(TimeSpan.FromMilliseconds(_processTimeoutMs));
                 }
-                catch (TimeoutException)
+                catch (System.TimeoutException)
                 {
                     _logger?.LogWarning("Timeout waiting for ServiceManager process to complete after {TimeoutMs}ms",
                         _processTimeoutMs);
