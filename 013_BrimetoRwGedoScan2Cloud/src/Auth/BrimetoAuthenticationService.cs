@@ -86,7 +86,7 @@ public sealed class BrimetoAuthenticationService : IBrimetoAuthenticationService
     {
         // The browser round trip may take up to 180000 ms, which is three minutes.
         var result = await Authenticator.Login(
-            forceLogin: false, ct: ct, millisecondsTimeout: 180000)
+            silent: false, timeoutInMs: 180000, cancellationToken: ct)
             .ConfigureAwait(false);
 
         // Raised whether or not login succeeded. It is not raised if Login throws, for example on
