@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using Polly;
+using Polly.Extensions.Http;
 using Brimeto.ID;
 
 namespace FenraLor.ScandataServices.Sdk

@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Text.Json;
 using Azure.Core.Serialization;
 using Microsoft.Extensions.Logging;
-using Brimeto.Identity;
 using FenraLor.ScandataServices.Sdk.Inner;
 using FenraLor.ScandataServices.Sdk.Model;
 

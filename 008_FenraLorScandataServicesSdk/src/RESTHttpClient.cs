@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using Polly;
+using Polly.Extensions.Http;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
