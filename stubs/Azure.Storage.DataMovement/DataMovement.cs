@@ -14,9 +14,6 @@ namespace Azure.Storage.DataMovement
     /// <summary>One end of a transfer.</summary>
     public abstract class StorageResource
     {
-        /// <summary>Where the resource lives.</summary>
-        public abstract Uri Uri { get; }
-
         internal abstract Task CopyFromAsync(string sourcePath, IProgress<long> progress, CancellationToken cancellationToken);
     }
 
@@ -37,8 +34,6 @@ namespace Azure.Storage.DataMovement
         {
             this.path = Path.GetFullPath(path);
         }
-
-        public override Uri Uri => new Uri(path);
 
         public string FilePath => path;
 
@@ -75,10 +70,6 @@ namespace Azure.Storage.DataMovement
     public class TransferProgress
     {
         public long? BytesTransferred { get; internal set; }
-
-        public long CompletedCount { get; internal set; }
-
-        public long FailedCount { get; internal set; }
     }
 
     /// <summary>Options of one transfer.</summary>
@@ -98,21 +89,11 @@ namespace Azure.Storage.DataMovement
     /// <summary>Tells which item failed and why.</summary>
     public class TransferItemFailedEventArgs : SyncAsyncEventArgs
     {
-        public TransferItemFailedEventArgs(string transferId, StorageResource sourceResource, StorageResource destinationResource,
-            Exception exception, bool isRunningSynchronously, CancellationToken cancellationToken)
+        public TransferItemFailedEventArgs(Exception exception, bool isRunningSynchronously, CancellationToken cancellationToken)
             : base(isRunningSynchronously, cancellationToken)
         {
-            TransferId = transferId;
-            SourceResource = sourceResource;
-            DestinationResource = destinationResource;
             Exception = exception;
         }
-
-        public string TransferId { get; }
-
-        public StorageResource SourceResource { get; }
-
-        public StorageResource DestinationResource { get; }
 
         public Exception Exception { get; }
     }
@@ -120,10 +101,6 @@ namespace Azure.Storage.DataMovement
     /// <summary>The state of a transfer.</summary>
     public class TransferStatus
     {
-        public bool HasCompletedSuccessfully => IsCompleted && !HasFailedItems;
-
-        public bool IsCompleted { get; internal set; }
-
         public bool HasFailedItems { get; internal set; }
     }
 
@@ -132,14 +109,11 @@ namespace Azure.Storage.DataMovement
     {
         private readonly Task task;
 
-        internal TransferOperation(string id, Task task, TransferStatus status)
+        internal TransferOperation(Task task, TransferStatus status)
         {
-            TransferId = id;
             this.task = task;
             Status = status;
         }
-
-        public string TransferId { get; }
 
         public TransferStatus Status { get; }
 
@@ -151,7 +125,7 @@ namespace Azure.Storage.DataMovement
     }
 
     /// <summary>Starts transfers; each copies its source file to its destination.</summary>
-    public class TransferManager : IAsyncDisposable
+    public class TransferManager
     {
         public Task<TransferOperation> StartTransferAsync(StorageResource sourceResource, StorageResource destinationResource,
             TransferOptions transferOptions = default, CancellationToken cancellationToken = default)
@@ -160,7 +134,6 @@ namespace Azure.Storage.DataMovement
             {
                 throw new NotSupportedException("Only local files can be the source of a transfer.");
             }
-            var id = Guid.NewGuid().ToString();
             var status = new TransferStatus();
             var handler = transferOptions?.ProgressHandlerOptions?.ProgressHandler;
             var task = Task.Run(async () =>
@@ -168,28 +141,18 @@ namespace Azure.Storage.DataMovement
                 try
                 {
                     await destinationResource.CopyFromAsync(source.FilePath, handler == null ? null : new SyncProgress(handler), cancellationToken);
-                    handler?.Report(new TransferProgress { BytesTransferred = new FileInfo(source.FilePath).Length, CompletedCount = 1 });
+                    handler?.Report(new TransferProgress { BytesTransferred = new FileInfo(source.FilePath).Length });
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)
                 {
                     status.HasFailedItems = true;
-                    handler?.Report(new TransferProgress { FailedCount = 1 });
                     if (transferOptions != null)
                     {
-                        await transferOptions.RaiseItemTransferFailedAsync(new TransferItemFailedEventArgs(id, sourceResource, destinationResource, ex, false, cancellationToken));
+                        await transferOptions.RaiseItemTransferFailedAsync(new TransferItemFailedEventArgs(ex, false, cancellationToken));
                     }
                 }
-                finally
-                {
-                    status.IsCompleted = true;
-                }
             }, cancellationToken);
-            return Task.FromResult(new TransferOperation(id, task, status));
-        }
-
-        public ValueTask DisposeAsync()
-        {
-            return ValueTask.CompletedTask;
+            return Task.FromResult(new TransferOperation(task, status));
         }
 
         private sealed class SyncProgress : IProgress<long>
@@ -228,8 +191,6 @@ namespace Azure.Storage.DataMovement.Blobs
         {
             this.blob = blob;
         }
-
-        public override Uri Uri => blob.Uri;
 
         internal override async Task CopyFromAsync(string sourcePath, IProgress<long> progress, CancellationToken cancellationToken)
         {
