@@ -1,6 +1,7 @@
 /*
- * Defines sync markers with None as zero. The other members take consecutive values 1 to 5, so
- * each is a distinct value rather than a separate bit.
+ * Defines sync markers with None as zero. The other members take consecutive values 1 to 6, so
+ * each is a distinct value rather than a separate bit. NoFlag and TriggerSignal are other names
+ * for None and TriggerStart.
  */
 namespace RenlaRex.TrolleyList
 {
@@ -26,6 +27,9 @@ namespace RenlaRex.TrolleyList
         /// </summary>
         TriggerPause,
         StationsWert,
-        DesignDataDummy
+        DesignDataDummy,
+        CrossingSignal,
+        NoFlag = None,
+        TriggerSignal = TriggerStart
     }
 }

@@ -1,10 +1,12 @@
 /*
- * Lists the angle unit choices: degrees, degrees-minutes-seconds and gon.
+ * Lists the angle unit choices: degrees, degrees-minutes-seconds and gon; DEGREE is
+ * another name for DEG.
  */
 namespace Veldemex.Units
 {
 	public enum AngleEnum
 	{
-		DEG,DMS,GON
+		DEG,DMS,GON,
+		DEGREE = DEG
 	}
 }
