@@ -7,7 +7,6 @@
  * stored values and clones the reference point.
  */
 using System;
-using Brimeto.Rw.Core.Track.Model;
 
 namespace ASTCalc
 {

@@ -32,6 +32,9 @@ using Brimeto.Rw.JalneLin.Interfaces;
 using Brimeto.Rw.JalneLin.IO.Import;
 using Brimeto.Rw.JalneLin.Mainpoints;
 using Brimeto.Rw.JalneLin.Provider;
+using Brimeto.Rw.JalneLin;
+using VerticalCurveType = Brimeto.Rw.JalneLin.VerticalCurveType;
+using Direction = ASTCalc.Direction;
 
 
 namespace JalneLin

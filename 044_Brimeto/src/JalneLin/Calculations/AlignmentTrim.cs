@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using ASTCalc;
 using JalneLin.Misc;
+using SurvComCE.CAlignmStruct;
 
 namespace JalneLin.Calculations {
   public class AlignmentTrim {

@@ -16,6 +16,9 @@ using Brimeto.Rw.Core.Track.Metadata.IntervalData;
 using Brimeto.Rw.JalneLin.Alignments;
 using Brimeto.Rw.JalneLin.Common;
 using Brimeto.Rw.JalneLin.Interfaces;
+using Brimeto.Rw.JalneLin;
+using Brimeto.Rw.JalneLin.Mainpoints;
+using VerticalCurveType = Brimeto.Rw.JalneLin.VerticalCurveType;
 
 
 namespace JalneLin.Mainpoints

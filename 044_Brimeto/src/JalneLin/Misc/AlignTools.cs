@@ -3,6 +3,7 @@
  * counts as curved, and the curve test reuses the transition test.
  */
 using ASTCalc;
+using SurvComCE.CAlignmStruct;
 
 namespace JalneLin.Misc
 {

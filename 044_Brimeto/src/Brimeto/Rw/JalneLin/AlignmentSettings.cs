@@ -11,7 +11,7 @@ using Brimeto.Rw.Core;
 
 namespace Brimeto.Rw.JalneLin
 {
-    public class AlignmentSettings
+    public partial class AlignmentSettings
     {
         /// <summary>
         /// FinnlandRailHeightOffset starts as NaN, so the Finland calculator is only chosen after a

@@ -15,10 +15,11 @@ using JalneLin.Calculations;
 
 using ASTCalc;
 
-using SurvComCE.Berechnung.CTrasse;
+using static SurvComCE.Berechnung.CTrasse;
 using Brimeto.Rw.JalneLin;
 using Brimeto.Rw.JalneLin.IO.Export;
 using Brimeto.Rw.JalneLin.Interfaces;
+using SurvComCE.CAlignmStruct;
 
 namespace JalneLin.IO.Export
 {

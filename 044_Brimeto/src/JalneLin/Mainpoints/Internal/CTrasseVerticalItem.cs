@@ -6,6 +6,8 @@
  */
 using System;
 using Brimeto.Rw.Core.Track.Metadata.IntervalData;
+using Brimeto.Rw.JalneLin;
+using VerticalCurveType = Brimeto.Rw.JalneLin.VerticalCurveType;
 
 namespace JalneLin.Mainpoints.Internal;
 

@@ -17,9 +17,10 @@ using Brimeto.Rw.Parameters;
 using Point3D = Brimeto.Rw.Core.VectorMath.Point3D;
 using Vector3D = Brimeto.Rw.Core.VectorMath.Vector3D;
 using SurvComCE.CCommon;
-using SurvComCE.Berechnung.CTrasse;
+using static SurvComCE.Berechnung.CTrasse;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Factory;
+using Direction = ASTCalc.Direction;
 
 namespace Brimeto.Rw.JalneLin.Alignments
 {

@@ -2,7 +2,7 @@
  * Converts the alignment type to MainpointClass by integer value, so the two enums must keep
  * matching numeric values.
  */
-using SurvComCE.Berechnung.CTrasse;
+using static SurvComCE.Berechnung.CTrasse;
 using System;
 
 namespace Brimeto.Rw.JalneLin.Mainpoints

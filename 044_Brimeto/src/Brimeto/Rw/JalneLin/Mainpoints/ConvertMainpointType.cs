@@ -2,7 +2,7 @@
  * Casts a HAUPTPKTBEZ to MainpointType through its integer value, so both enums must share the
  * same numbers.
  */
-using SurvComCE.Berechnung.CTrasse;
+using static SurvComCE.Berechnung.CTrasse;
 using System;
 
 namespace Brimeto.Rw.JalneLin.Mainpoints

@@ -5,7 +5,6 @@
  */
 using System;
 using Brimeto.Rw.Core;
-using Brimeto.Rw.Core.Main;
 using Brimeto.Rw.JalneLin.Interfaces;
 
 namespace Brimeto.Rw.JalneLin.Mainpoints
