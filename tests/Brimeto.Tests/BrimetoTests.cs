@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using ASTCalc;
+using Brimeto.Rw.JalneLin;
+using Brimeto.Rw.JalneLin.Alignments;
+using Brimeto.Rw.JalneLin.Interfaces;
+using Brimeto.Rw.JalneLin.IO.Export;
+using Brimeto.Rw.JalneLin.IO.Import;
+using Brimeto.Rw.JalneLin.Precamber;
+using Xunit;
+
+namespace Brimeto.Tests
+{
+    /// <summary>
+    /// A straight of 100 m heading east from (1000, 2000), then a clothoid of 50 m to radius 200 to
+    /// the right; grade 1 %; the right rail is raised to 0.1 m along the clothoid.
+    /// </summary>
+    public class DesignAlignmentTests
+    {
+        private const double Rho = 200 / Math.PI;
+
+        private static string File(string ext, params string[] lines)
+        {
+            string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
+            System.IO.File.WriteAllLines(f, lines);
+            return f;
+        }
+
+        private static AstCalcAlignment Load(string tdt)
+        {
+            string hdt = File(".hdt", "1", "0 100 0", "150 101.5 0");
+            string udt = File(".udt", "0 -0.75 0 0.75 0 0", "100 -0.75 0 0.75 0 0", "150 -0.75 0 0.75 0.1 0");
+            return new AstCalcAlignment(false, false, false, false, false, false, tdt, "", hdt, udt, "", VerticalCurveType.PARABOLA, 100);
+        }
+
+        private static string Tdt()
+        {
+            return File(".tdt",
+                "0 0 0 0 0 0 0 0",
+                "0 1000 2000 100 0 100 0 0",
+                "100 1100 2000 100 2 50 0 200");
+        }
+
+        [Fact]
+        public void PointsCurvatureAndCantAlongTheAlignment()
+        {
+            var a = Load(Tdt());
+
+            var onStraight = a.Align2Cart(50, 0, 0, 1.435, 1.5);
+            var endOfSpiral = a.Align2Cart(150, 0, 0, 1.435, 1.5);
+
+            Assert.Equal(1050, onStraight.RefLinePoint.East, 6);
+            Assert.Equal(2000, onStraight.RefLinePoint.North, 6);
+            Assert.Equal(100.5, onStraight.RefLinePoint.Elevation, 6);
+            Assert.Equal(1100 + 49.921875, endOfSpiral.RefLinePoint.East, 3);
+            Assert.Equal(2000 - 2.0810, endOfSpiral.RefLinePoint.North, 3);
+            Assert.Equal(100 + 0.125 * Rho, a.Bearing(150), 6);
+            Assert.Equal(200 * 50 / 40.0, a.Radius(140), 1);
+            Assert.Equal(0.05, a.GetCant(125, Direction.RIGHT), 9);
+            Assert.Equal(Direction.LEFT, a.HeightReferenceRail(125));
+        }
+
+        [Fact]
+        public void ProjectRangeIsWhereAllDataExist()
+        {
+            var a = Load(Tdt());
+            double start = double.NaN, end = double.NaN;
+
+            Assert.True(a.GenerateProjectStartAndEnd(ref start, ref end));
+            Assert.Equal(0, start, 2);
+            Assert.Equal(150, end, 2);
+            Assert.Throws<ArgumentOutOfRangeException>(() => a.Align2Cart(50, 1, 0, 1.435, 1.5));
+        }
+
+        [Fact]
+        public void StationEquationOnTheAxisIsRefused()
+        {
+            string tdt = File(".tdt", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 11 90 0 0");
+
+            var e = Assert.Throws<GedoException>(() => Load(tdt));
+            Assert.Equal("-1", e.Code);
+        }
+    }
+
+    public class PrecamberTests
+    {
+        [Fact]
+        public void CsvRoundTripAndHeightDifference()
+        {
+            string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            var records = new List<IPrecamberRecord> { new PrecamberRecord(200, 0.012, 40), new PrecamberRecord(100, 0.02, 30) };
+
+            Assert.True(new PrecamberWriter().Write(records, f));
+            var reader = new PrecamberReader();
+            var read = reader.Read(f);
+
+            Assert.Empty(reader.Errors);
+            Assert.Equal(2, read.Count);
+            Assert.Equal(100, read[0].Chainage, 6);
+            Assert.Equal(0.02, read[0].Midspan, 6);
+            Assert.Equal(30, read[0].Length, 6);
+            Assert.Equal(0.02, new PrecamberCalculator(read).GetHeightDiff(100), 6);
+        }
+
+        [Fact]
+        public void BadLinesAreReportedAndSkipped()
+        {
+            string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            System.IO.File.WriteAllLines(f, new[] { "# header", "10,x,5", "10,5", "20,1.5,4" });
+            var reader = new PrecamberReader();
+
+            var read = reader.Read(f);
+
+            Assert.Single(read);
+            Assert.Equal(2, reader.Errors.Count);
+        }
+    }
+}
