@@ -13,7 +13,6 @@ using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Track.Metadata.ChainageData;
 using Brimeto.Rw.Core.Track.Metadata.IntervalData;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.Parameters;
 using Point3D = Brimeto.Rw.Core.VectorMath.Point3D;
 using Vector3D = Brimeto.Rw.Core.VectorMath.Vector3D;
 using SurvComCE.CCommon;
@@ -142,7 +141,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
         /// Not an extension method and never throws: every TrackType value not listed, as well as
         /// Unknown itself, maps to DesignTrackType.Unknown.
         /// </summary>
-        public static Brimeto.Rw.Core.Track.Factory.DesignTrackType Convert(Parameters.TrackType alignmentTrackType)
+        public static Brimeto.Rw.Core.Track.Factory.DesignTrackType Convert(TrackType alignmentTrackType)
         {
             switch (alignmentTrackType)
             {
