@@ -207,6 +207,11 @@ namespace SurvComCE.Berechnung
         public double Bordervalue = 100;
 
         /// <summary>
+        /// Cant base (distance of the rail contact points) in metres.
+        /// </summary>
+        public double BasisUE = 1.5;
+
+        /// <summary>
         /// Reads the horizontal elements of a .tdt file.
         /// </summary>
         public CTrasse(string tdtFile)
@@ -537,6 +542,19 @@ namespace SurvComCE.Berechnung
             if (left <= 0 && right <= 0)
                 return Math.Max(left, right);
             return 0;
+        }
+
+        /// <summary>
+        /// Cant angle in radians at a station: the raise of the right rail over the left one
+        /// across the cant base.
+        /// </summary>
+        public RETURNCODE NeigungInStation(double station, ref double cant)
+        {
+            double left, right;
+            if (!Raises(station, out left, out right))
+                return RETURNCODE.ERROR;
+            cant = Math.Asin(Math.Max(-1, Math.Min(1, (right - left) / BasisUE)));
+            return RETURNCODE.OK;
         }
 
         /// <summary>
