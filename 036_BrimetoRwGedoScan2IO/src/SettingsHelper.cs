@@ -33,7 +33,7 @@ namespace Brimeto.Rw.GedoScan2.IO
             {
                 ExportType.Dxf => ScanOfficeDatabase.GetSettingByID<DxfSetting>(settingID),
                 ExportType.WinLue => ScanOfficeDatabase.GetSettingByID<WinLueSetting>(settingID),
-                ExportType.BaneDanmark => ScanOfficeDatabase.GetSettingByID<BaneDanmarkSetting>(settingID),
+                ExportType.BaneDanmark => ScanOfficeDatabase.GetSettingByID<ElroNorSetting>(settingID),
                 ExportType.ClearRoute => ScanOfficeDatabase.GetSettingByID<ClearRouteSetting>(settingID),
                 _ => null
             };
@@ -49,7 +49,7 @@ namespace Brimeto.Rw.GedoScan2.IO
             {
                 ExportType.Dxf => ScanOfficeDatabase.GetFallBackSettingFromGroup<DxfSetting>(exportEntryID),
                 ExportType.WinLue => ScanOfficeDatabase.GetFallBackSettingFromGroup<WinLueSetting>(exportEntryID),
-                ExportType.BaneDanmark => ScanOfficeDatabase.GetFallBackSettingFromGroup<BaneDanmarkSetting>(exportEntryID),
+                ExportType.BaneDanmark => ScanOfficeDatabase.GetFallBackSettingFromGroup<ElroNorSetting>(exportEntryID),
                 ExportType.ClearRoute => ScanOfficeDatabase.GetFallBackSettingFromGroup<ClearRouteSetting>(exportEntryID),
                 _ => null
             };
@@ -65,7 +65,7 @@ namespace Brimeto.Rw.GedoScan2.IO
             {
                 ExportType.Dxf => ScanOfficeDatabase.GetSettingFromGroup<DxfSetting>(exportGroupID),
                 ExportType.WinLue => ScanOfficeDatabase.GetSettingFromGroup<WinLueSetting>(exportGroupID),
-                ExportType.BaneDanmark => ScanOfficeDatabase.GetSettingFromGroup<BaneDanmarkSetting>(exportGroupID),
+                ExportType.BaneDanmark => ScanOfficeDatabase.GetSettingFromGroup<ElroNorSetting>(exportGroupID),
                 ExportType.ClearRoute => ScanOfficeDatabase.GetSettingFromGroup<ClearRouteSetting>(exportGroupID),
                 _ => null
             };
@@ -90,7 +90,7 @@ namespace Brimeto.Rw.GedoScan2.IO
                     ScanOfficeDatabase.RemoveSettingFromExportEntry<WinLueSetting>(exportEntry);
                     break;
                 case ExportType.BaneDanmark:
-                    ScanOfficeDatabase.RemoveSettingFromExportEntry<BaneDanmarkSetting>(exportEntry);
+                    ScanOfficeDatabase.RemoveSettingFromExportEntry<ElroNorSetting>(exportEntry);
                     break;
                 case ExportType.ClearRoute:
                     ScanOfficeDatabase.RemoveSettingFromExportEntry<ClearRouteSetting>(exportEntry);
@@ -120,7 +120,7 @@ namespace Brimeto.Rw.GedoScan2.IO
                     ScanOfficeDatabase.DeleteSettingsForExportGroup<WinLueSetting>(exportGroupID, settingsID);
                     break;
                 case ExportType.BaneDanmark:
-                    ScanOfficeDatabase.DeleteSettingsForExportGroup<BaneDanmarkSetting>(exportGroupID, settingsID);
+                    ScanOfficeDatabase.DeleteSettingsForExportGroup<ElroNorSetting>(exportGroupID, settingsID);
                     break;
                 case ExportType.ClearRoute:
                     ScanOfficeDatabase.DeleteSettingsForExportGroup<ClearRouteSetting>(exportGroupID, settingsID);

@@ -236,7 +236,7 @@ public class TemplateHelper
                 SaveWinLueSettingToTemplateFile((WinLueSetting)setting, filePath);
                 break;
             case ExportType.BaneDanmark:
-                SaveBaneDanmarkSettingToTemplateFile((BaneDanmarkSetting)setting, filePath);
+                SaveBaneDanmarkSettingToTemplateFile((ElroNorSetting)setting, filePath);
                 break;
             case ExportType.ClearRoute:
                 SaveClearRouteSettingToTemplateFile((ClearRouteSetting)setting, filePath);
@@ -706,7 +706,7 @@ public class TemplateHelper
     /// missing or unparsable Date gives the current time. No TemplateID -1 handling applies to this
     /// type.
     /// </summary>
-    private BaneDanmarkSetting GetBaneDanmarkSetting()
+    private ElroNorSetting GetBaneDanmarkSetting()
     {
         if (_xDocument == null)
         {
@@ -723,7 +723,7 @@ public class TemplateHelper
 
         if (!int.TryParse(GetTemplateValue(_xDocument, "TrackNumber"), out var trackNumber)) trackNumber = 0;
 
-        var setting = new BaneDanmarkSetting
+        var setting = new ElroNorSetting
         {
             Description = GetTemplateValue(_xDocument, "Description"),
             RouteID = routeId,
@@ -742,7 +742,7 @@ public class TemplateHelper
     /// Follows the same numbering and saving steps as the DXF writer, limited to the eight
     /// BaneDanmark values.
     /// </summary>
-    private void SaveBaneDanmarkSettingToTemplateFile(BaneDanmarkSetting baneDanmarkSetting, string filePath)
+    private void SaveBaneDanmarkSettingToTemplateFile(ElroNorSetting baneDanmarkSetting, string filePath)
     {
         if (baneDanmarkSetting == null)
         {
@@ -791,9 +791,9 @@ public class TemplateHelper
     /// Fallback with a fixed description and the current time; all other properties keep their
     /// class defaults.
     /// </summary>
-    private static BaneDanmarkSetting FallbackBaneDanmarkSettings()
+    private static ElroNorSetting FallbackBaneDanmarkSettings()
     {
-        var setting = new BaneDanmarkSetting
+        var setting = new ElroNorSetting
         {
             SettingID = -1,
             Description = "Default_BaneDanmark",
