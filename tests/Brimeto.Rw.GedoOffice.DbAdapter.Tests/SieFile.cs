@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 
 namespace Brimeto.Rw.GedoOffice.DbAdapter.Tests
 {
@@ -26,27 +27,40 @@ CREATE TABLE giml (i INTEGER PRIMARY KEY, j INTEGER, d INTEGER, c REAL, tro INTE
 CREATE TABLE trori (id INTEGER PRIMARY KEY, c INTEGER, hrs INTEGER, ors INTEGER);
 CREATE TABLE trcalib (id INTEGER PRIMARY KEY, g REAL, f REAL, e REAL, s REAL);
 CREATE TABLE gimp (i INTEGER PRIMARY KEY, l INTEGER, ip INTEGER, n TEXT, o INTEGER, d INTEGER, al REAL, c TEXT, tro INTEGER, ts INTEGER, mt INTEGER, m INTEGER, tr INTEGER, im INTEGER);
-CREATE TABLE raw (i INTEGER PRIMARY KEY, d BLOB);
-INSERT INTO pro_ver VALUES ('GEDO IMU', '2.4.1 build 7'), ('GEDO Office', '3.0');
-INSERT INTO settings VALUES ('gauge', '1.435'), ('cant', '1.5');
-INSERT INTO gij VALUES (1, 'Job A', '6f9619ff-8b86-d011-b42d-00cf4fc964ff', 0, 0), (2, 'Hidden', 'x', 1, 0);
-INSERT INTO trori VALUES (1, 2, 1, 0);
-INSERT INTO trcalib VALUES (1, 1000.0, 1.0, 0.0, 1.0);
-INSERT INTO giml VALUES (10, 1, 638000000000000000, 12.5, 1, 1, 100, 1), (20, 2, 638000000000000000, 0, 1, 1, 100, 1);
-INSERT INTO gimp VALUES (3, 10, 1, 'P3', 900, 300, 0, 'E', 1, 5000, 0, 0, 1, 1);
-INSERT INTO gimp VALUES (1, 10, 1, 'P1', 0, 100, 1, 'S', 1, 4000, 0, 0, 1, 1);
-INSERT INTO gimp VALUES (2, 10, 0, 'P2', 450, 200, 0, '', 1, 4500, 0, 0, 1, 1);
-INSERT INTO gimp VALUES (4, 20, 1, 'H1', 0, 100, 0, '', 1, 4000, 0, 0, 1, 1);");
-            using var insert = new SQLiteCommand("INSERT INTO raw VALUES (100, @data)", connection);
+CREATE TABLE raw (i INTEGER PRIMARY KEY, d BLOB);");
+            Insert(connection, "pro_ver", "GEDO IMU", "2.4.1 build 7");
+            Insert(connection, "pro_ver", "GEDO Office", "3.0");
+            Insert(connection, "settings", "gauge", "1.435");
+            Insert(connection, "settings", "cant", "1.5");
+            Insert(connection, "gij", 1, "Job A", "6f9619ff-8b86-d011-b42d-00cf4fc964ff", 0, 0);
+            Insert(connection, "gij", 2, "Hidden", "x", 1, 0);
+            Insert(connection, "trori", 1, 2, 1, 0);
+            Insert(connection, "trcalib", 1, 1000.0, 1.0, 0.0, 1.0);
+            Insert(connection, "giml", 10, 1, 638000000000000000L, 12.5, 1, 1, 100, 1);
+            Insert(connection, "giml", 20, 2, 638000000000000000L, 0.0, 1, 1, 100, 1);
+            // Points in the order (i, l, ip, n, o, d, al, c, tro, ts, mt, m, tr, im); stored out of
+            // time order so that the reader has to sort them by d.
+            Insert(connection, "gimp", 3, 10, 1, "P3", 900, 300, 0.0, "E", 1, 5000, 0, 0, 1, 1);
+            Insert(connection, "gimp", 1, 10, 1, "P1", 0, 100, 1.0, "S", 1, 4000, 0, 0, 1, 1);
+            Insert(connection, "gimp", 2, 10, 0, "P2", 450, 200, 0.0, "", 1, 4500, 0, 0, 1, 1);
+            Insert(connection, "gimp", 4, 20, 1, "H1", 0, 100, 0.0, "", 1, 4000, 0, 0, 1, 1);
             var data = new byte[rawBlobLength];
             for (var i = 0; i < data.Length; i++) data[i] = (byte)i;
-            insert.Parameters.AddWithValue("@data", data);
-            insert.ExecuteNonQuery();
+            Insert(connection, "raw", 100, data);
         }
 
         private static void Execute(SQLiteConnection connection, string sql)
         {
             using var command = new SQLiteCommand(sql, connection);
+            command.ExecuteNonQuery();
+        }
+
+        private static void Insert(SQLiteConnection connection, string table, params object[] values)
+        {
+            using var command = new SQLiteCommand(connection);
+            command.CommandText = "INSERT INTO " + table + " VALUES (" + string.Join(", ", values.Select((_, i) => "@p" + i)) + ")";
+            for (var i = 0; i < values.Length; i++)
+                command.Parameters.AddWithValue("@p" + i, values[i]);
             command.ExecuteNonQuery();
         }
 
