@@ -99,6 +99,28 @@ namespace Brimeto.Rw.GedoScan2.DB.Tests
         }
 
         [Fact]
+        public void DeletingAGroupsSettingsAlsoDeletesItsEntriesOwnSettings()
+        {
+            var groupSetting = new ElroNorSetting { Name = "g", Date = DateTime.Today };
+            var own = new ElroNorSetting { Name = "o", Date = DateTime.Today };
+            var other = new ElroNorSetting { Name = "x", Date = DateTime.Today };
+            ScanOfficeDatabase.SaveSetting(groupSetting);
+            ScanOfficeDatabase.SaveSetting(own);
+            ScanOfficeDatabase.SaveSetting(other);
+            var group = new ExportGroup { Name = "B", Type = 3, SettingsID = groupSetting.SettingID };
+            ScanOfficeDatabase.SaveExportGroup(group);
+            var profileEntryID = AddProfile("s5.sec").ProfileEntryID;
+            ScanOfficeDatabase.SaveExportEntry(new ExportEntry { ExportGroupID = group.ExportGroupID, ProfileEntryID = profileEntryID, SettingsID = own.SettingID });
+            ScanOfficeDatabase.SaveExportEntry(new ExportEntry { ExportGroupID = group.ExportGroupID, ProfileEntryID = profileEntryID });
+
+            ScanOfficeDatabase.DeleteSettingsForExportGroup<ElroNorSetting>(group.ExportGroupID, groupSetting.SettingID);
+
+            Assert.Null(ScanOfficeDatabase.GetSettingByID<ElroNorSetting>(groupSetting.SettingID));
+            Assert.Null(ScanOfficeDatabase.GetSettingByID<ElroNorSetting>(own.SettingID));
+            Assert.Equal("x", ScanOfficeDatabase.GetSettingByID<ElroNorSetting>(other.SettingID).Name);
+        }
+
+        [Fact]
         public void ClearRouteSettingKeepsItsTracksAndTakesOverTheGroupFields()
         {
             var groupSetting = new ClearRouteSetting { Name = "g", CustomerID = "N1" };
