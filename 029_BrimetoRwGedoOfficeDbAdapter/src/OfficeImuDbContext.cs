@@ -940,7 +940,7 @@ WHERE g.mt = @measurementType AND g.i = @pointId  -- join only where measurement
                     prism.PickUpPoint = prismAdapter.PupExtension;
 
                     // Create the measurement with all information
-                    var measurement = new Measurement(sd, hc, v);
+                    var measurement = new Core.Devices.Totalstations.Measurement(sd, hc, v);
                     var origin = station.CalculateToOrigin(measurement, prism);
 
                     // The X, Y and Z of the computed origin are copied into the offset's three
