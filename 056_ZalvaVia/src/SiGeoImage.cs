@@ -39,7 +39,8 @@ namespace ZalvaVia
         {
             Centered, LeftBottom, LeftTop, RightBottom, RightTop, Stretched,
             WidthCentered, WidthBottom, WidthTop, HeightCentered, HeightLeft, HeightRight,
-            MatchedLeftBottom
+            MatchedLeftBottom,
+            LowerLeft = LeftBottom, Bottom_Left = LeftBottom
         }
 
         /// <summary>

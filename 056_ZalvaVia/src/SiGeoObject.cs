@@ -19,7 +19,18 @@ namespace ZalvaVia {
         /// </summary>
         public enum ObjType {
             POINT = 1, LINE = 2, ARC = 3, CIRCLE = 4, POLYLINE = 5, TEXT = 6,
-            INSERT = 7, DIMENSION = 8, LINE3D = 9, VERTEXLIST = 10, IMAGE = 11
+            INSERT = 7, DIMENSION = 8, LINE3D = 9, VERTEXLIST = 10, IMAGE = 11,
+            // the names the drawing control and the programs use for the same kinds
+            Point = POINT, Line = LINE, Arc = ARC, Circle = CIRCLE, Polyline = POLYLINE, Text = TEXT,
+            Insert = INSERT, Dimension = DIMENSION, Line3d = LINE3D, Vertex = VERTEXLIST, Image = IMAGE,
+            point = POINT, line = LINE, arc = ARC, circle = CIRCLE, polyline = POLYLINE, text = TEXT,
+            dimension = DIMENSION, image = IMAGE,
+            GeoPoint = POINT, GeoLine = LINE, GeoArc = ARC, GeoCircle = CIRCLE, GeoPolyline = POLYLINE,
+            GeoDimension = DIMENSION, GeoImage = IMAGE,
+            ObjLine = LINE, LineSegment = LINE, ObjPolyline = POLYLINE, Bow = ARC,
+            // kinds this model does not create
+            GeoEllipse = 12, Polygon = 13, ArcPolyline = 14, ArcPolygon = 15, Rectangle = 16,
+            Box = 17, BSpline = 18, BezierLine = 19
         }
         /// <summary>
         /// SiGeoLine.IntersectLine uses this to decide which segments count as infinite. ExtendThis
@@ -27,7 +38,8 @@ namespace ZalvaVia {
         /// ExtendBoth on both.
         /// </summary>
         public enum ConstIntersect {
-            ExtendNone = 0, ExtendThis = 1, ExtendArg = 2, ExtendBoth = 3
+            ExtendNone = 0, ExtendThis = 1, ExtendArg = 2, ExtendBoth = 3,
+            No = ExtendNone, ExtendNeitherLine = ExtendNone, cnsObject = ExtendBoth, intersect_all = ExtendBoth
         }
         /// <summary>
         /// Standard AutoCAD colors as names

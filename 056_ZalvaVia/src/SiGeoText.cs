@@ -141,7 +141,9 @@ namespace ZalvaVia
             TextHorCenter = 1,
             TextHorRight = 2,
             TextHorAligned = 3,
-            TextHorFitted = 5
+            TextHorFitted = 5,
+            Left = TextHorLeft, Centered = TextHorCenter, Centr = TextHorCenter, Right = TextHorRight,
+            MidCentered = TextHorAligned, Stretched = TextHorFitted
         }
 
         public enum VerJustify
@@ -149,7 +151,9 @@ namespace ZalvaVia
             TextVerBaseLine = 0,
             TextVerBottom = 1,
             TextVerCenter = 2,
-            TextVerTop = 3
+            TextVerTop = 3,
+            TextVerBase = TextVerBaseLine, BaseLine = TextVerBaseLine, Datum = TextVerBaseLine,
+            Bottom = TextVerBottom, Centre = TextVerCenter, Half = TextVerCenter, Top = TextVerTop, Height = TextVerTop
         }
 
         public override SiGeoObject Move(double dx, double dy)
