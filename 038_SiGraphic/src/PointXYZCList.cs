@@ -396,7 +396,7 @@ namespace SiGraphic
 			C = p.C;
 		}
 
-		public PointXYZC(float x, float y, float z, Color c)
+		public PointXYZC(float x, float y, float z, Color c = default)
 		{
 			X = x;
 			Y = y;

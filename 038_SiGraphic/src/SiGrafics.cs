@@ -444,7 +444,8 @@ namespace SiGraphic
         /// </summary>
         public enum MouseMoveAction
         {
-            None = 0, Pan = 1, Rotate = 2
+            None = 0, Pan = 1, Rotate = 2,
+            PanDone = Pan, RotationDone = Rotate
         }
         private Boolean mouseIsDown;
         /// <summary>

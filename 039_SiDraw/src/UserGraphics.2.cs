@@ -14,7 +14,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ZalvaVia;
-using ZalvaVia.Bma;
 using SiGraphic;
 using SiReferences;
 using System.Security.Permissions;
@@ -122,8 +121,8 @@ namespace SiDraw
                         // The display multiplies drawing units by the per-axis conversion factors,
                         // and typed input is divided by the same factors. Example: with a factor
                         // of 1000, a point at X 1.5 shows as 1500 and typing 1500 gives 1.5 back.
-                        SetText(textBoxCoordinates, (AxSettings.conversionFactorX * ptReal.X).DoubleToString(3) +
-                                   "," + (AxSettings.conversionFactorY * ptReal.Y).DoubleToString(3));
+                        SetText(textBoxCoordinates, SiBase.DoubleToString(AxSettings.conversionFactorX * ptReal.X, 3) +
+                                   "," + SiBase.DoubleToString(AxSettings.conversionFactorY * ptReal.Y, 3));
                         GraphicsMouseCoordinateEvent(ptReal);
                     }
                 }

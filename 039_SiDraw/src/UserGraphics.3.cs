@@ -625,7 +625,7 @@ namespace SiDraw
             {
               SiPoint corner2 = new SiPoint();
               SiPoint corner1 = new SiPoint();
-              polyline.MinMaxPoint(ref corner1, ref corner2);
+              polyline.MinMaxPoint(out corner1, out corner2);
               image.InsertionPoint = corner1.Clone();
               image.Width = corner2.X - image.InsertionPoint.X;
               image.Height = corner2.Y - image.InsertionPoint.Y;

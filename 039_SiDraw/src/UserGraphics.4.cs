@@ -420,7 +420,7 @@ namespace SiDraw
                     // MinMaxPoint fills p1 and p2 from the window corners. The image is anchored
                     // lower-left at p1, and its size is the difference between the two points. For
                     // example, p1 (2,3) and p2 (10,7) give width 8 and height 4.
-                    poly.MinMaxPoint(ref p1, ref p2);
+                    poly.MinMaxPoint(out p1, out p2);
                     if (poly.NumVerts == 4)
                     {
                         SiGeoImage image = new SiGeoImage(filename);
@@ -444,7 +444,7 @@ namespace SiDraw
                 SiPoint p2 = null;
                 // The print area is the extent of the window, taken the same way as for images and
                 // passed to PrintDrawing.
-                poly.MinMaxPoint(ref p1, ref p2);
+                poly.MinMaxPoint(out p1, out p2);
                 PrintDrawing(p1, p2);
                 OperationMode1 = OperationModeCmd;
                 OperationState1 = OperationState.Finished;

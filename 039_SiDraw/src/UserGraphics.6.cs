@@ -765,7 +765,7 @@ namespace SiDraw
                 SiPoint3d foundPoint = new SiPoint3d();
                 SiPoint3d distToSelfPoint = new SiPoint3d();
                 // The object lookup uses the same half pick box radius as snapping.
-                foundPoint = PickedOnGeometricObject(e.Location, PickBoxSize / 2, out geoFound);
+                foundPoint = PickedOnGeometricObject(e.Location, PickBoxSize / 2, ref geoFound);
 
                 string s = "";
                 if (geoFound != null)

@@ -57,7 +57,7 @@ namespace SiDraw
 				SiPoint isectP = new SiPoint();
 				double pickDist = 0;
 				// distance of the pick point obja
-				obPolyL.NearestPoint(pickPoint, out isectP);
+				obPolyL.NearestPoint(pickPoint, ref isectP);
 				pickDist = obPolyL.DistanceAtPoint(isectP);
 
 				SiPointList ipList = new SiPointList();
@@ -69,7 +69,7 @@ namespace SiDraw
 					if (trimList[i] is SiGeoPolyline || trimList[i] is SiGeoLine || trimList[i] is SiGeoArc || trimList[i] is SiGeoCircle)
 					{
 						SiPointList pList = new SiPointList();
-						obPolyL.IntersectWithPolyline(new SiGeoPolyline(trimList[i]), out pList);
+						obPolyL.IntersectWithPolyline(new SiGeoPolyline(trimList[i]), ref pList);
 						ipList.AddRange(pList);
 					}
 				}
@@ -216,7 +216,7 @@ namespace SiDraw
 				SiPoint isectP = new SiPoint();
 				double pickDist = 0;
 				// distance of the pick point obja
-				obLine.NearestPoint(pickPoint, out isectP);
+				obLine.NearestPoint(pickPoint, ref isectP);
 				pickDist = obPolyL.DistanceAtPoint(isectP);
 
 				SiPointList ipList = new SiPointList();
@@ -226,7 +226,7 @@ namespace SiDraw
 					if (trimList[i] is SiGeoPolyline || trimList[i] is SiGeoLine || trimList[i] is SiGeoArc || trimList[i] is SiGeoCircle)
 					{
 						SiPointList pList = new SiPointList();
-						obPolyL.IntersectWithPolyline(new SiGeoPolyline(trimList[i]), out pList);
+						obPolyL.IntersectWithPolyline(new SiGeoPolyline(trimList[i]), ref pList);
 						ipList.AddRange(pList);
 					}
 				}
@@ -323,7 +323,7 @@ namespace SiDraw
 					{
 						SiGeoLine ggg = (SiGeoLine)tmp;
 						SiPoint chP = new SiPoint();
-						if (lineobj.IntersectLine(ggg, SiGeoObject.ConstIntersect.intersect_all, out chP) > 0)
+						if (lineobj.IntersectLine(ggg, SiGeoObject.ConstIntersect.intersect_all, ref chP) > 0)
 						{
 							// CheckDehnNear rejects points lying on the line itself, so only
 							// points beyond its ends can become candidates.
@@ -334,7 +334,7 @@ namespace SiDraw
 					{
 						SiGeoPolyline poly = new SiGeoPolyline(tmp);
 						SiPointList ipList = new SiPointList();
-						if (poly.IntersectWithSegment(lineobj.Segment(), true, out ipList) > 0)
+						if (poly.IntersectWithSegment(lineobj.Segment(), true, ref ipList) > 0)
 						{
 							for (int n = 0; n < ipList.Count; n++)
 							{
@@ -363,9 +363,9 @@ namespace SiDraw
 						// angle from the start point to the candidate must match the reversed
 						// start direction within 0.1.
 						SiSegment seg = polyobj.Segment(0);
-						if (seg.NearestPoint(pickPoint, out npoint) < SelectBox)
+						if (seg.NearestPoint(pickPoint, ref npoint) < SelectBox)
 						{
-							int r = seg.IntersectWithSegment(lineobj.Segment(), SiGeoObject.ConstIntersect.intersect_all, out isect1, out isect2);
+							int r = seg.IntersectWithSegment(lineobj.Segment(), SiGeoObject.ConstIntersect.intersect_all, ref isect1, ref isect2);
 							if ((r > 0) && SiAngle.AngleEqual(seg.StartDirection + SiAngle.Rad180, seg.StartPoint.AngleTo(isect1), 0.1))
 							{
 								if (CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect1, ref tmpminDist))
@@ -382,9 +382,9 @@ namespace SiDraw
 						// For an open polyline, index NumVerts - 2 is its last segment. Here a
 						// candidate must lie ahead of the end point, along the end direction.
 						seg = polyobj.Segment(polyobj.NumVerts - 2);
-						if (seg.NearestPoint(pickPoint, out npoint) < SelectBox)
+						if (seg.NearestPoint(pickPoint, ref npoint) < SelectBox)
 						{
-							int r = seg.IntersectWithSegment(lineobj.Segment(), SiGeoObject.ConstIntersect.intersect_all, out isect1, out isect2);
+							int r = seg.IntersectWithSegment(lineobj.Segment(), SiGeoObject.ConstIntersect.intersect_all, ref isect1, ref isect2);
 							if ((r > 0) && SiAngle.AngleEqual(seg.EndDirection, seg.EndPoint.AngleTo(isect1), 0.1))
 							{
 								CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect1, ref tmpminDist);
@@ -403,9 +403,9 @@ namespace SiDraw
 						SiPointList ipList = new SiPointList();
 
 						SiSegment seg = polyobj.Segment(0);
-						if (seg.NearestPoint(pickPoint, out npoint) < SelectBox)
+						if (seg.NearestPoint(pickPoint, ref npoint) < SelectBox)
 						{
-							poly.IntersectWithSegment(seg, true, out ipList);
+							poly.IntersectWithSegment(seg, true, ref ipList);
 							for (int n = 0; n < ipList.Count; n++)
 							{
 								if (SiAngle.AngleEqual(seg.StartDirection + SiAngle.Rad180, seg.StartPoint.AngleTo(ipList[n]), 0.1) && CheckDehnNear(polyobj, poly, pickPoint, ref tmpNearest, ipList[n], ref tmpminDist))
@@ -416,9 +416,9 @@ namespace SiDraw
 						}
 
 						seg = polyobj.Segment(polyobj.NumVerts - 2);
-						if (seg.NearestPoint(pickPoint, out npoint) < SelectBox)
+						if (seg.NearestPoint(pickPoint, ref npoint) < SelectBox)
 						{
-							poly.IntersectWithSegment(seg, true, out ipList);
+							poly.IntersectWithSegment(seg, true, ref ipList);
 							for (int n = 0; n < ipList.Count; n++)
 							{
 								if (SiAngle.AngleEqual(seg.EndDirection, seg.EndPoint.AngleTo(ipList[n]), 0.1) && CheckDehnNear(polyobj, poly, pickPoint, ref tmpNearest, ipList[n], ref tmpminDist))
@@ -477,14 +477,14 @@ namespace SiDraw
 			SiPoint dummyPoint = new SiPoint();
 			if (obj is SiGeoLine)
 			{
-				if (((SiGeoLine)(obj)).NearestPoint(pres, out dummyPoint) < SiBase.MPrec)
+				if (((SiGeoLine)(obj)).NearestPoint(pres, ref dummyPoint) < SiBase.MPrec)
 				{
 					return false;
 				}
 			}
 			else if (obj is SiGeoPolyline)
 			{
-				if (((SiGeoPolyline)(obj)).NearestPoint(pres, out dummyPoint) < SiBase.MPrec)
+				if (((SiGeoPolyline)(obj)).NearestPoint(pres, ref dummyPoint) < SiBase.MPrec)
 				{
 					return false;
 				}
@@ -519,7 +519,7 @@ namespace SiDraw
 				SiPoint nearestP = new SiPoint();
 				if (segIndex == 0)
 				{
-					double dp1np = seg.NearestPoint(p, out nearestP);
+					double dp1np = seg.NearestPoint(p, ref nearestP);
 					// If the distance to P1 equals the distance to the segment, the nearest point
 					// is P1, so p lies beyond the start and becomes the new first vertex. Example:
 					// segment (0,0)-(10,0) and p = (-2,0) give 2 and 2, so p is inserted at index
@@ -532,7 +532,7 @@ namespace SiDraw
 				else if (segIndex == (poly.NumVerts - 2))
 				{
 					double dp2np = p.DistanceTo(seg.P2);
-					double dnp = seg.NearestPoint(p, out nearestP);
+					double dnp = seg.NearestPoint(p, ref nearestP);
 					// The same test at P2 appends p beyond the last vertex.
 					if (SiBase.IsEqual(dp2np, dnp, SiBase.MPrec))
 						poly.Add(p);

@@ -41,7 +41,7 @@ namespace SiDraw
             PointF mouse = graf.OrgPointF(e);
             SiPoint mousePt = new SiPoint(mouse.X, mouse.Y);
             SiSegment seg = null;
-            polyur.GetSegmentAtPoint(mousePt, ref seg);
+            polyur.GetSegmentAtPoint(mousePt, out seg);
             if (seg != null)
             {
                 if (seg.Bulge == 0)
@@ -186,7 +186,7 @@ namespace SiDraw
             pl.Add(new PointXYZC(line.P1.Xf, line.P1.Yf, line.P1.Zf));
             pl.Add(new PointXYZC(line.P2.Xf, line.P2.Yf, line.P2.Zf));
 
-            Point[] pa = graf.TransformPointXYZCListPArr(pl);
+            Point[] pa = graf.TransformPointXYZCListPArr(pl, true);
 
             SiGeoLine lineP = new SiGeoLine(pa[0].X, pa[0].Y, pa[1].X, pa[1].Y); // projected line in pixels
 
@@ -524,7 +524,7 @@ namespace SiDraw
             PointF mouse = graf.OrgPointF(e);
             SiPoint mousePt = new SiPoint(mouse.X, mouse.Y);
             SiSegment seg = null;
-            polyur.GetSegmentAtPoint(mousePt, ref seg);
+            polyur.GetSegmentAtPoint(mousePt, out seg);
             if (seg != null)
             {
                 if (seg.Bulge == 0) // straight line
@@ -796,7 +796,7 @@ namespace SiDraw
             pl.Add(new PointXYZC(line.P1.Xf, line.P1.Yf, line.P1.Zf));
             pl.Add(new PointXYZC(line.P2.Xf, line.P2.Yf, line.P2.Zf));
 
-            Point[] pa = graf.TransformPointXYZCListPArr(pl);
+            Point[] pa = graf.TransformPointXYZCListPArr(pl, true);
 
             SiGeoLine lineP = new SiGeoLine(pa[0].X, pa[0].Y, pa[1].X, pa[1].Y); // projected line in pixels
 

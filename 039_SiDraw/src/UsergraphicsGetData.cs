@@ -317,6 +317,9 @@ namespace SiDraw
 
                 // Tangentenpunkt
                 Tangent = 512,
+
+                // Punktobjekt
+                Sending = Point,
             }
 
             /// <summary>

@@ -202,7 +202,7 @@ namespace SiReferences
 		}
 
 		// add win + delt. result ranged between 0 ... 2PI
-		public static double AddAngle(double win,double delt) {
+		public static double AddAngle(double win,double delt = 0) {
 			// The loops wrap by whole turns, so 7π/2 and −π/2 both end at 3π/2, and exactly 2π
 			// becomes 0; a NaN sum fails both tests and comes back unchanged.
 			win += delt;

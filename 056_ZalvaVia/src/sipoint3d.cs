@@ -51,7 +51,7 @@ namespace ZalvaVia
 	/// <param name="xin"></param>
 	/// <param name="yin"></param>
 	/// <param name="zin"></param>
-	public SiPoint3d(double xin, double yin, double zin)
+	public SiPoint3d(double xin, double yin, double zin = 0)
 	{
 		X = xin;
 		Y = yin;
