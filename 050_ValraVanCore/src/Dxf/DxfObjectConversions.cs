@@ -7,6 +7,7 @@
  */
 namespace ValraVan.Core.Dxf
 {
+    using SiReferences;
     using ZalvaVia;
     using IxMilia.Dxf;
     using IxMilia.Dxf.Entities;
@@ -40,12 +41,12 @@ namespace ValraVan.Core.Dxf
         }
 
         /// <summary>
-        /// Centre, radius and angles stay in section coordinates; only the normal tilts the arc out
-        /// of the XY plane.
+        /// Centre and radius stay in section coordinates, the angles turn from radians into DXF's
+        /// degrees; only the normal tilts the arc out of the XY plane.
         /// </summary>
         public static DxfArc ToDxf3D(this SiGeoArc siArc, Matrix3D rotation)
         {
-            var dxfArc = new DxfArc(ToDxf(siArc.Center), siArc.Radius, siArc.StartAngle, siArc.EndAngle)
+            var dxfArc = new DxfArc(ToDxf(siArc.Center), siArc.Radius, SiAngle.DegFromRad(siArc.StartAngle), SiAngle.DegFromRad(siArc.EndAngle))
             {
                 Layer = siArc.Layer,
                 Color = DxfColor.ByLayer,
@@ -85,8 +86,8 @@ namespace ValraVan.Core.Dxf
         }
 
         /// <summary>
-        /// The insertion point stays 2D; Rotation here is the source text angle, separate from the
-        /// plane given by the normal.
+        /// The insertion point stays 2D; Rotation here is the source text angle in degrees, separate
+        /// from the plane given by the normal.
         /// </summary>
         public static DxfText ToDxf3D(this SiGeoText siText, Matrix3D rotation)
         {
@@ -96,7 +97,7 @@ namespace ValraVan.Core.Dxf
                 Color = DxfColor.ByLayer,
                 HorizontalTextJustification = ToDxf(siText.HorJustified),
                 VerticalTextJustification = ToDxf(siText.VerJustified),
-                Rotation = siText.Rotation,
+                Rotation = SiAngle.DegFromRad(siText.Rotation),
                 Normal = Normal(rotation),
             };
             return dxfText;
