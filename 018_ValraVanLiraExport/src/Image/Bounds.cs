@@ -97,7 +97,7 @@ namespace ValraVan.LiraExport.Image
             SiPoint v1 = new SiPoint(), v2 = new SiPoint();
             foreach (var obj in objects)
             {
-                obj.MinMaxPoint(ref v1, ref v2);
+                obj.MinMaxPoint(out v1, out v2);
 
                 if (v1.X < minX)
                     minX = v1.X;
