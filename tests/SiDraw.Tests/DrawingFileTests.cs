@@ -1,0 +1,49 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Threading.Tasks;
+using SiGraphic;
+using Xunit;
+using ZalvaVia;
+
+namespace SiDraw.Tests
+{
+    public class DrawingFileTests
+    {
+        private static UserGraphics CreateControl()
+        {
+            var control = new UserGraphics { Size = new Size(400, 300) };
+            control.Init(new PointXYZCList());
+            return control;
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task SaveDrawing_ThenOpenDrawing_RestoresObjectsLayersAndView()
+        {
+            Display.Ensure();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wdf");
+            await Task.Run(() =>
+            {
+                var source = CreateControl();
+                source.LayerList.Add(new SiLayer("Profile", Color.Red));
+                var line = new SiGeoLine(0, 0, 3, 4) { Layer = "Profile" };
+                source.GeoDatabase.Add(line);
+                var circle = new SiGeoCircle(new SiPoint(1, 2), 0.5) { Layer = "Profile" };
+                source.GeoDatabase.Add(circle);
+                source.Graf.PixelSizeX = 0.02;
+                source.SaveDrawing(file);
+
+                var target = CreateControl();
+                target.OpenDrawing(file);
+
+                Assert.Equal(2, target.GeoDatabase.Count);
+                var readLine = Assert.IsType<SiGeoLine>(target.GeoDatabase[0]);
+                Assert.Equal(5.0, readLine.Length, 9);
+                Assert.Equal("Profile", readLine.Layer);
+                Assert.Equal(0.5, Assert.IsType<SiGeoCircle>(target.GeoDatabase[1]).Radius, 9);
+                Assert.NotNull(target.LayerList.GetByName("Profile"));
+                Assert.Equal(0.02, target.Graf.PixelSizeX, 9);
+            });
+        }
+    }
+}
