@@ -1,5 +1,5 @@
 /*
- * Three actions an event can carry: save, close or cancel.
+ * Actions an event can carry: save, close, cancel, or take over edited parameters.
  */
 namespace ValraVan.Core.UI
 {
@@ -13,5 +13,11 @@ namespace ValraVan.Core.UI
 
         /// <summary>The cancel.</summary>
         Cancel,
+
+        /// <summary>Edited parameters to be taken over (the WinLUE editor and export dialog).</summary>
+        ApplyNewParameters,
+
+        /// <summary>Same as ApplyNewParameters.</summary>
+        Apply = ApplyNewParameters,
     }
 }
