@@ -15,8 +15,8 @@ namespace IxMilia.Dxf
 {
     public class DxfFile
     {
-        public const string ModelSpaceName = "*Model_Space";
-        public const string PaperSpaceName = "*Paper_Space";
+        private const string ModelSpaceName = "*Model_Space";
+        private const string PaperSpaceName = "*Paper_Space";
 
         public DxfFile()
         {

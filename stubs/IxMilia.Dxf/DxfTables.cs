@@ -79,7 +79,7 @@ namespace IxMilia.Dxf
         }
 
         public string Name { get; set; }
-        public DxfColor Color { get; set; }
+        internal DxfColor Color { get; set; }
         public bool IsLayerOn { get; set; }
         public DxfLineWeight LineWeight { get; set; }
 
@@ -165,6 +165,6 @@ namespace IxMilia.Dxf
             Name = name;
         }
 
-        public string Name { get; set; }
+        internal string Name { get; private set; }
     }
 }

@@ -47,7 +47,7 @@ namespace IxMilia.Dxf
         public double Y { get; set; }
         public double Z { get; set; }
 
-        public static DxfVector ZAxis { get { return new DxfVector(0, 0, 1); } }
+        internal static DxfVector ZAxis { get { return new DxfVector(0, 0, 1); } }
     }
 
     /// <summary>
@@ -60,11 +60,11 @@ namespace IxMilia.Dxf
             RawValue = rawValue;
         }
 
-        public short RawValue { get; private set; }
+        internal short RawValue { get; private set; }
 
         public static DxfColor ByLayer { get { return new DxfColor(256); } }
 
-        public static DxfColor FromIndex(byte index)
+        internal static DxfColor FromIndex(byte index)
         {
             if (index == 0) throw new ArgumentOutOfRangeException("index");
             return new DxfColor(index);
@@ -76,7 +76,7 @@ namespace IxMilia.Dxf
     /// </summary>
     public sealed class DxfLineWeight
     {
-        public DxfLineWeight(short value)
+        private DxfLineWeight(short value)
         {
             Value = value;
         }

@@ -18,7 +18,7 @@ namespace IxMilia.Dxf.Blocks
         public string Name { get; set; }
         public string Layer { get; set; }
         public string Description { get; set; }
-        public DxfPoint BasePoint { get; set; }
+        internal DxfPoint BasePoint { get; set; }
         public List<DxfEntity> Entities { get; private set; }
     }
 }

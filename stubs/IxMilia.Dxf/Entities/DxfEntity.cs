@@ -59,8 +59,8 @@ namespace IxMilia.Dxf.Entities
             P2 = p2;
         }
 
-        public DxfPoint P1 { get; set; }
-        public DxfPoint P2 { get; set; }
+        internal DxfPoint P1 { get; set; }
+        internal DxfPoint P2 { get; set; }
 
         protected override string EntityType { get { return "LINE"; } }
 
@@ -79,7 +79,7 @@ namespace IxMilia.Dxf.Entities
             Location = location;
         }
 
-        public DxfPoint Location { get; set; }
+        internal DxfPoint Location { get; set; }
 
         protected override string EntityType { get { return "POINT"; } }
 
@@ -102,8 +102,8 @@ namespace IxMilia.Dxf.Entities
             Normal = DxfVector.ZAxis;
         }
 
-        public DxfPoint Center { get; set; }
-        public double Radius { get; set; }
+        internal DxfPoint Center { get; set; }
+        internal double Radius { get; set; }
         public DxfVector Normal { get; set; }
 
         protected override string EntityType { get { return "CIRCLE"; } }
@@ -129,8 +129,8 @@ namespace IxMilia.Dxf.Entities
             EndAngle = endAngle;
         }
 
-        public double StartAngle { get; set; }
-        public double EndAngle { get; set; }
+        internal double StartAngle { get; set; }
+        internal double EndAngle { get; set; }
 
         protected override string EntityType { get { return "ARC"; } }
 
@@ -157,9 +157,9 @@ namespace IxMilia.Dxf.Entities
             Normal = DxfVector.ZAxis;
         }
 
-        public DxfPoint Location { get; set; }
-        public double TextHeight { get; set; }
-        public string Value { get; set; }
+        internal DxfPoint Location { get; set; }
+        internal double TextHeight { get; set; }
+        internal string Value { get; set; }
         public double Rotation { get; set; }
         public DxfHorizontalTextJustification HorizontalTextJustification { get; set; }
         public DxfVerticalTextJustification VerticalTextJustification { get; set; }
@@ -190,7 +190,7 @@ namespace IxMilia.Dxf.Entities
             Location = location;
         }
 
-        public DxfPoint Location { get; set; }
+        internal DxfPoint Location { get; set; }
         public double Bulge { get; set; }
         public bool Is3DPolylineVertex { get; set; }
 
@@ -233,8 +233,8 @@ namespace IxMilia.Dxf.Entities
             Normal = DxfVector.ZAxis;
         }
 
-        public List<DxfVertex> Vertices { get; private set; }
-        public DxfSeqend Seqend { get; private set; }
+        internal List<DxfVertex> Vertices { get; private set; }
+        internal DxfSeqend Seqend { get; private set; }
         public bool IsClosed { get; set; }
         public bool Is3DPolyline { get; set; }
         public DxfVector Normal { get; set; }
