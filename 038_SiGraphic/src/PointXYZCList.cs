@@ -33,7 +33,7 @@ namespace SiGraphic
 		/// loop needs i &lt; 8, so it copies indices 0, 3 and 6. Index 0 is always kept, which is
 		/// why it seeds the bounds. Pgravity is not set on the copy.
 		/// </summary>
-		public PointXYZCList Clone(int nthPixel)
+		public PointXYZCList Clone(int nthPixel = 1)
 		{
 			PointXYZCList plist = new PointXYZCList();
 			if (Count == 0) return plist;
