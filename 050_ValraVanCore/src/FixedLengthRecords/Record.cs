@@ -14,8 +14,6 @@ namespace ValraVan.Core.FixedLengthRecords
 
         protected Record(string name, int from, int to, bool allowEmpty, bool padLeft, char paddingChar)
         {
-            if (from < 1 || to < from)
-                throw new ArgumentOutOfRangeException("to", String.Format("{0}: columns {1} to {2}", name, from, to));
             Name = name;
             From = from;
             To = to;
