@@ -207,9 +207,10 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
                     
                     if (retryCount > 1)
                     {
-                        // On the last attempt a still-valid cached value is returned; otherwise
-                        // the original exception is rethrown.
-                        if (_cachedAuthInfo.TryGetValue(userId, out var retryCachedAuthInfo) && IsTokenValid(retryCachedAuthInfo, userId))
+                        // On the last attempt a cached token that has not yet expired is
+                        // returned (its refresh interval has passed, or it would have been served
+                        // above); otherwise the original exception is rethrown.
+                        if (_cachedAuthInfo.TryGetValue(userId, out var retryCachedAuthInfo) && !string.IsNullOrEmpty(retryCachedAuthInfo?.AccessToken?.Token) && retryCachedAuthInfo.AccessToken.ExpiresOn > DateTime.UtcNow.AddMinutes(5))
                         {
                             return retryCachedAuthInfo;
                         }
