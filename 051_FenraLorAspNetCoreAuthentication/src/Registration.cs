@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Brimeto.ID;
+using FenraLor.AspNetCore.Authentication.TokenValidators;
 
 
 namespace FenraLor.AspNetCore.Authentication
