@@ -72,3 +72,18 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.Enums
     Gauge,
   }
 }
+
+namespace Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.Enums
+{
+  public static class ImportColumnUsageExtensions
+  {
+    /// <summary>
+    /// True for either cant sign convention, so callers can find a cant column whichever sign
+    /// it uses.
+    /// </summary>
+    public static bool IsCant(this ImportColumnUsage usage)
+    {
+      return usage == ImportColumnUsage.CantPositiveOnTheRight || usage == ImportColumnUsage.CantPositiveOnTheLeft;
+    }
+  }
+}
