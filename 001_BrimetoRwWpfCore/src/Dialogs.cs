@@ -68,6 +68,21 @@ public static class Dialogs
         return true;
     }
 
+    /// <summary>
+    /// Opens in the folder of <paramref name="path"/> and, after OK, writes the chosen file into it;
+    /// cancelling leaves it as it was.
+    /// </summary>
+    public static bool OpenFile(string filter, ref string? path, Window? owner = null, string? title = null)
+    {
+        string? initialDirectory = string.IsNullOrEmpty(path) ? null
+            : Directory.Exists(path) ? path : Path.GetDirectoryName(path);
+        if (!OpenFile(filter, out string? filename, initialDirectory, owner, title))
+            return false;
+
+        path = filename;
+        return true;
+    }
+
     public static bool OpenFiles(string filter, out string[]? fileNames, string? initialDirectory = null,
         Window? owner = null, string? title = null)
     {

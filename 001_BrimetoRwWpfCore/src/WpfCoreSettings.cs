@@ -154,24 +154,24 @@ public class WpfCoreSettings : Settings
         set => _cultureIetfLanguageTag.Set(value);
     }
     
-    public TrackCoordinateExportOptions.TrackCoordinateExportAxisReference
+    public Windows.TrackCoordinateExportOptions.TrackCoordinateExportAxisReference
         TrackCoordinateExportAxisReference
     {
         // The three export references share one pattern: an integer that defaults to 0, cast to a
-        // nested enum of TrackCoordinateExportOptions.
-        get => (TrackCoordinateExportOptions.TrackCoordinateExportAxisReference) _trackCoordinateExportAxisReference.AsInt();
+        // enum of the TrackCoordinateExportOptions namespace.
+        get => (Windows.TrackCoordinateExportOptions.TrackCoordinateExportAxisReference) _trackCoordinateExportAxisReference.AsInt();
         set => _trackCoordinateExportAxisReference.Set((int)value);
     }
 
-    public TrackCoordinateExportOptions.TrackCoordinateRailReference TrackCoordinateExportPositionReference
+    public Windows.TrackCoordinateExportOptions.TrackCoordinateRailReference TrackCoordinateExportPositionReference
     {
-        get => (TrackCoordinateExportOptions.TrackCoordinateRailReference) _trackCoordinateExportPositionReference.AsInt();
+        get => (Windows.TrackCoordinateExportOptions.TrackCoordinateRailReference) _trackCoordinateExportPositionReference.AsInt();
         set => _trackCoordinateExportPositionReference.Set((int)value);
     }
 
-    public TrackCoordinateExportOptions.TrackCoordinateRailReference TrackCoordinateExportHeightReference
+    public Windows.TrackCoordinateExportOptions.TrackCoordinateRailReference TrackCoordinateExportHeightReference
     {
-        get => (TrackCoordinateExportOptions.TrackCoordinateRailReference) _trackCoordinateExportHeightReference.AsInt();
+        get => (Windows.TrackCoordinateExportOptions.TrackCoordinateRailReference) _trackCoordinateExportHeightReference.AsInt();
         set => _trackCoordinateExportHeightReference.Set((int)value);
     }
 

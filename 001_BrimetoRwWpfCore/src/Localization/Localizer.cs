@@ -1,4 +1,3 @@
-using Brimeto.Rw.Core.Units;
 using System;
 using log4net;
 using WPFLocalizeExtension.Engine;

@@ -9,7 +9,6 @@
 using System.IO;
 using System.IO.Compression;
 using System.Windows;
-using Brimeto.Rw.Core.Readers.Survey;
 using Brimeto.Rw.Wpf.Core.Windows.TextInputDialog;
 
 namespace Brimeto.Rw.Wpf.Core.Windows.Exceptions
