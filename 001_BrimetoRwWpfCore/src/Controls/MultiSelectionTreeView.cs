@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Media3D;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 
 namespace Brimeto.Rw.Wpf.Core.Controls;

@@ -164,8 +164,9 @@ namespace Brimeto.Rw.Wpf.Core.UserSettings
       w.Write(entry.Key);
       w.Write(Separator);
 
+      // Line breaks are stored as '¶' (as SettingsEntry.Set does), so a value stays on one line.
       if (entry.IsStringType)
-        w.WriteLine(entry.AsString());
+        w.WriteLine(entry.AsString()?.Replace(Environment.NewLine, @"¶"));
       else if (entry.IsBoolType)
         w.WriteLine(entry.AsBool());
       else if (entry.IsIntType)
