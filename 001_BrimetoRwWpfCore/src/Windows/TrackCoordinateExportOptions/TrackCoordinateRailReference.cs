@@ -13,6 +13,11 @@ namespace Brimeto.Rw.Wpf.Core.Windows.TrackCoordinateExportOptions
     /// <summary>
     /// Middle of rail head (in Germany referred to Schienenkopfmitte)
     /// </summary>
-    MidOfRailHead
+    MidOfRailHead,
+
+    /// <summary>
+    /// The running edge, which is the inner edge.
+    /// </summary>
+    RunningEdge = InnerEdge
   }
 }
