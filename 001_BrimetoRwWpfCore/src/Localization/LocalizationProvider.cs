@@ -91,6 +91,8 @@ namespace Brimeto.Rw.Wpf.Core.Localization
             LocalizeDictionary.Instance.SetCurrentThreadCulture = true;
             LocalizeDictionary.Instance.IncludeInvariantCulture = false;
             LocalizeDictionary.Instance.MergedAvailableCultures.Clear();
+            // Localizer and every other LocalizeDictionary lookup are answered by this provider.
+            LocalizeDictionary.Instance.DefaultProvider = this;
 
             if (_isDesignerMode)
             {
