@@ -2,7 +2,7 @@
  * Base of the asynchronous commands. Executing starts ExecuteAsync with a fresh cancellation token;
  * IsBusy is set while it runs (and re-queries CanExecute), Cancel signals the token and
  * CancelAndWaitAsync also waits for the run to end. A cancelled run is logged, not reported; any
- * other failure is logged and passed on.
+ * other failure is logged and passed on to the dispatcher.
  */
 using System;
 using System.ComponentModel;
@@ -38,6 +38,7 @@ public abstract class AsyncCommandBase : CommandBase, ICancellableCommand
             _isBusy = value;
             OnPropertyChanged();
             RaiseCanExecuteChanged();
+            (_cancelCommand as CommandBase)?.RaiseCanExecuteChanged();
         }
     }
 
@@ -47,9 +48,14 @@ public abstract class AsyncCommandBase : CommandBase, ICancellableCommand
 
     protected abstract Task ExecuteAsync(object parameter, CancellationToken ct);
 
-    protected sealed override void DoExecute(object parameter)
+    /// <summary>
+    /// Awaits the run, so a failure reaches the dispatcher's unhandled-exception handling.
+    /// </summary>
+    protected sealed override async void DoExecute(object parameter)
     {
-        _runningTask = RunAsync(parameter);
+        var task = RunAsync(parameter);
+        _runningTask = task;
+        await task;
     }
 
     private async Task RunAsync(object parameter)
@@ -89,6 +95,7 @@ public abstract class AsyncCommandBase : CommandBase, ICancellableCommand
         }
 
         RaiseCanExecuteChanged();
+        (_cancelCommand as CommandBase)?.RaiseCanExecuteChanged();
     }
 
     public async Task CancelAndWaitAsync(int millisecondsTimeout = 2000)
