@@ -58,9 +58,9 @@ public partial class ProgressDialog : Window, IDisposable
     /// </summary>
     /// <param name="title">Title of the dialog.</param>
     /// <param name="task">The asynchronous Task to execute.</param>
-    /// <param name="isCancellable">If <c>true</c>, a cancel button will be presented to stop the task early.</param>
+    /// <param name="isCancellable">If <c>true</c>, a cancel button will be presented to stop the task early; by default it is not.</param>
     /// <param name="owner">The windows that will own this control.</param>
-    public ProgressDialog(string title, IProgressAsyncTask task, bool isCancellable, Window owner = null)
+    public ProgressDialog(string title, IProgressAsyncTask task, bool isCancellable = false, Window owner = null)
         : this(title, isCancellable, owner)
     {
         _asynchronousTask = task ?? throw new ArgumentNullException(nameof(task));
@@ -71,9 +71,9 @@ public partial class ProgressDialog : Window, IDisposable
     /// </summary>
     /// <param name="title">Title of the dialog.</param>
     /// <param name="task">The synchronous task to execute.</param>
-    /// <param name="isCancellable">If <c>true</c>, a cancel button will be presented to stop the task early.</param>
+    /// <param name="isCancellable">If <c>true</c>, a cancel button will be presented to stop the task early; by default it is not.</param>
     /// <param name="owner">The windows that will own this control.</param>
-    public ProgressDialog(string title, IProgressTask task, bool isCancellable, Window owner = null)
+    public ProgressDialog(string title, IProgressTask task, bool isCancellable = false, Window owner = null)
         : this(title, isCancellable, owner)
     {
         _synchronousTask = task ?? throw new ArgumentNullException(nameof(task));
