@@ -218,7 +218,7 @@ internal class ImagesApi : ApiBase, IImagesApi
         string path = $"tenants/{tenantTrn}/datasets/{datasetId}/images/{imageId}";
 
         // Only add query string if there are query options to include
-        if (options != null && options.RotationMode != DefaultRotationMode.None)
+        if (options != null && options.RotationMode != RotationMode.None)
         {
             // The options string starts with '&', so that ampersand is trimmed to make it the
             // first query parameter; for example "&rotationMode={mode}" becomes
@@ -1023,7 +1023,7 @@ internal class ImagesApi : ApiBase, IImagesApi
 
         // Axis, handedness and rotation-order settings are sent only together with a rotation
         // mode; when the mode is None they are left out.
-        if (options.RotationMode != DefaultRotationMode.None)
+        if (options.RotationMode != RotationMode.None)
         {
             // The query value is the enum member's name in lower case.
             queryParts.Add($"rotationMode={options.RotationMode.ToString().ToLowerInvariant()}");

@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Brimeto.Ralvoria.Imaging.Sdk.Internal;
 using Brimeto.Ralvoria.Imaging.Sdk.Model;
+using Brimeto.Ralvoria.Imaging.Sdk.Model.Constants;
 using Brimeto.Ralvoria.Imaging.Sdk.Model.Jobs;
 
 namespace Brimeto.Ralvoria.Imaging.Sdk

@@ -1,0 +1,12 @@
+namespace Brimeto.Ralvoria.Imaging.Sdk.Model.Constants
+{
+    public enum Axis
+    {
+        X,
+        Y,
+        Z,
+        NegX,
+        NegY,
+        NegZ
+    }
+}

@@ -1,0 +1,8 @@
+namespace Brimeto.Ralvoria.Imaging.Sdk.Model.Constants
+{
+    public enum AxisOrientation
+    {
+        LeftHanded,
+        RightHanded
+    }
+}
