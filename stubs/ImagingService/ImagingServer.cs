@@ -245,7 +245,6 @@ public sealed class ImagingServer : IAsyncDisposable
                 image.Data.Remove("uploadUrl");
                 image.Data["size"] = content.LongLength;
                 image.Data["downloadUrl"] = StorageUrl(image.BlobKey).ToString();
-                image.Data["imageInfo"] ??= new JsonObject { ["rawFileSize"] = content.LongLength };
                 if ((bool?)image.Data["autoIngest"] == true)
                 {
                     image.Data["status"] = "PendingIngestion";
