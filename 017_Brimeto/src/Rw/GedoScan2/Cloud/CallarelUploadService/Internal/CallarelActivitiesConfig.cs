@@ -7,8 +7,8 @@ static class CallarelActivitiesConfig
     public const string EnvSuffix = "";
 
 
-    private static string ConfigFilePath => Environment.ExpandEnvironmentVariables(
-        @"%ProgramData%\Brimeto\Brimeto.Callarel.Activities.API\config.json");
+    private static string ConfigFilePath => Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramData%"),
+        "Brimeto", "Brimeto.Callarel.Activities.API", "config.json");
 
 
     internal static Uri ReadServiceUrl()

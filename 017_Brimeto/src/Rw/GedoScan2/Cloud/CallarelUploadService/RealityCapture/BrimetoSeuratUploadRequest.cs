@@ -10,23 +10,23 @@ public sealed class BrimetoSeuratUploadRequest
     public BrimetoSeuratUploadRequest(
         string brimetoConnectProjectId,
         string pointCloudName,
-        string uploadDataRootDirectory,
+        string localStorage,
         string coordinateSystemCsibBase64,
         string clientApplicationName,
         string clientApplicationVersion,
-        bool deleteFilesAfterUpload,
+        bool isDeletePointCloudData,
         bool isContinuousUpload)
     {
         BrimetoConnectProjectId = brimetoConnectProjectId;
         PointCloudName = pointCloudName;
-        UploadDataRootDirectory = uploadDataRootDirectory;
+        UploadDataRootDirectory = localStorage;
         CoordinateSystemCsibBase64 = coordinateSystemCsibBase64;
         ClientApplicationVersion = clientApplicationVersion;
         ClientApplicationName = clientApplicationName;
-        DeleteFilesAfterUpload = deleteFilesAfterUpload;
+        DeleteFilesAfterUpload = isDeletePointCloudData;
         IsContinuousUpload = isContinuousUpload;
-        UploadDataPointCloudsDirectory = Path.Combine(uploadDataRootDirectory, "PointClouds");
-        UploadDataTracksDirectory = Path.Combine(uploadDataRootDirectory, "Alignments");
+        UploadDataPointCloudsDirectory = Path.Combine(localStorage, "PointClouds");
+        UploadDataTracksDirectory = Path.Combine(localStorage, "Alignments");
     }
 
 

@@ -6,6 +6,9 @@ namespace Brimeto.Rw.GedoScan2.Cloud.CallarelUploadService.ScanDataSdk;
 public sealed class ScanDataSdkClient : IScanDataSdkClient
 {
 
+    /// <summary>The environment variable that sets the Scan Data Services address (with a trailing "/").</summary>
+    public const string ServiceUrlVariable = "BRIMETO_SCAN_DATA_SERVICES_URL";
+
     private readonly FenraLor.ScandataServices.Sdk.Client _client;
 
     public ScanDataSdkClient(IApplicationInfo appInfo, Brimeto.ID.ITokenProvider authProvider)
@@ -16,7 +19,7 @@ public sealed class ScanDataSdkClient : IScanDataSdkClient
 #pragma warning disable CS0618 // Type or member is obsolete
         var c = new ClientOptions
         {
-            BaseUri = new Uri(
+            BaseUri = new Uri(Environment.GetEnvironmentVariable(ServiceUrlVariable) ??
                     "https://cloud.api.brimeto.com/scan-data-services/1.0/"),
             ClientName = appInfo.ApplicationFriendlyName,
             ClientVersion = appInfo.Version.ToString()
