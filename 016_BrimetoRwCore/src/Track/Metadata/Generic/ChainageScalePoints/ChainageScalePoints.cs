@@ -11,6 +11,7 @@
 using System;
 using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.Serialization;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.Serialization;

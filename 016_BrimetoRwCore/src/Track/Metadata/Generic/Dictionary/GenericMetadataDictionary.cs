@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Brimeto.Rw.Core.Serialization;
+using JetBrains.Annotations;
 
 namespace Brimeto.Rw.Core.Track.Metadata.Generic.Dictionary
 {
