@@ -1,0 +1,15 @@
+/*
+ * Inclination of a rail.
+ */
+namespace Brimeto.Rw.Core.PatternMatching.Objects
+{
+    /// <summary>
+    /// Inclination of a rail
+    /// </summary>
+    public enum RailInclinationRatio
+    {
+        None = 0,
+        OneToTwenty,
+        OneToFourty,
+    }
+}

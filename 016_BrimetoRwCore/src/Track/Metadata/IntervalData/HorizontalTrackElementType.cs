@@ -1,0 +1,34 @@
+/*
+ * Kind of a horizontal track element.
+ */
+namespace Brimeto.Rw.Core.Track.Metadata.IntervalData
+{
+    /// <summary>
+    /// Kind of a horizontal track element
+    /// </summary>
+    public enum HorizontalTrackElementType
+    {
+        None = 0,
+        Straight,
+        Line,
+        CircularArc,
+        Clothoid,
+        Parabola_CubicSpiral,
+        Sinusoid,
+        Hyperbolic,
+        XRamp,
+        ViennaArc,
+        ClothoidOfLine,
+        CircularArcOfLine,
+        AltesClothoidenSegment,
+        Reverse,
+        DirectionChange,
+        StationSprung,
+        StationEquation,
+        StationEquationDirectionChange,
+        LangsneigungsWechsel,
+        Left,
+        Right,
+        Undefined,
+    }
+}
