@@ -68,7 +68,7 @@ namespace Brimeto.Rw.Core.Projections
             {
                 // In every other flag combination the axes are rebuilt from the forward direction
                 // and inclination of the track info.
-                TrackInfo.LocalTrackInfoBase.ComputeCoordinateSystem(ti.DirectionForward, perpendicularToGradient, perpendicularToCant, ti.Inclination, out right, out forward, out up);
+                Track.TrackInfo.LocalTrackInfoBase.ComputeCoordinateSystem(ti.DirectionForward, perpendicularToGradient, perpendicularToCant, ti.Inclination, out right, out forward, out up);
             }
 
             // Dot products give the frame coordinates only if right, forward and up are

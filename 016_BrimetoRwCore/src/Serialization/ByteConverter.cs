@@ -54,7 +54,7 @@ namespace Brimeto.Rw.Core.Serialization
         /// <exception cref="ArgumentException">
         /// type missmatch, expected byte[] buffer to start with '{' tag '}' but found '" + {found tag} ..
         /// </exception>
-        public static int ReadSerializerTag(byte[] buffer, int offset, byte[] expectedTag, out byte version)
+        public static int ReadSerializerTag(this byte[] buffer, int offset, byte[] expectedTag, out byte version)
         {
             // An empty tag is rejected with the same exception as a null one.
             if (expectedTag == null || expectedTag.Length == 0) {
@@ -136,7 +136,7 @@ namespace Brimeto.Rw.Core.Serialization
         /// or
         /// buffer
         /// </exception>
-        public static int WriteSerializerTag(byte[] buffer, int offset, byte[] tag, byte version)
+        public static int WriteSerializerTag(this byte[] buffer, int offset, byte[] tag, byte version)
         {
             if (tag == null || tag.Length == 0) {
                 throw new ArgumentNullException(nameof(tag));
@@ -154,78 +154,88 @@ namespace Brimeto.Rw.Core.Serialization
             return offset + length + 1;
         }
 
-        public static int Read(byte[] buffer, int offset, out bool value)
+        public static int Read(this byte[] buffer, int offset, out bool value)
         {
             // Booleans take one byte, matching BoolSize.
             value = BitConverter.ToBoolean(buffer, offset);
             return offset + 1;
         }
 
-        public static int Write(byte[] buffer, int offset, bool value)
+        public static int Write(this byte[] buffer, int offset, bool value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 1);
             return offset + 1;
         }
 
-        public static int Read(byte[] buffer, int offset, out short value)
+        public static int Read(this byte[] buffer, int offset, out short value)
         {
             value = BitConverter.ToInt16(buffer, offset);
             return offset + 2;
         }
 
-        public static int Write(byte[] buffer, int offset, short value)
+        public static int Write(this byte[] buffer, int offset, short value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 2);
             return offset + 2;
         }
 
-        public static int Read(byte[] buffer, int offset, out ushort value)
+        public static int Read(this byte[] buffer, int offset, out ushort value)
         {
             value = BitConverter.ToUInt16(buffer, offset);
             return offset + 2;
         }
 
-        public static int Write(byte[] buffer, int offset, ushort value)
+        public static int Write(this byte[] buffer, int offset, ushort value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 2);
             return offset + 2;
         }
 
-        public static int Read(byte[] buffer, int offset, out int value)
+        public static int Read(this byte[] buffer, int offset, out int value)
         {
             value = BitConverter.ToInt32(buffer, offset);
             return offset + 4;
         }
 
-        public static int Write(byte[] buffer, int offset, int value)
+        public static int Write(this byte[] buffer, int offset, int value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
             return offset + 4;
         }
 
-        public static int Read(byte[] buffer, int offset, out uint value)
+        public static int Read(this byte[] buffer, int offset, out uint value)
         {
             value = BitConverter.ToUInt32(buffer, offset);
             return offset + 4;
         }
 
-        public static int Write(byte[] buffer, int offset, uint value)
+        public static int Write(this byte[] buffer, int offset, uint value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
             return offset + 4;
         }
 
-        public static int Read(byte[] buffer, int offset, out float value)
+        public static int Read(this byte[] buffer, int offset, out float value)
         {
             value = BitConverter.ToSingle(buffer, offset);
             return offset + 4;
         }
 
-        public static int Write(byte[] buffer, int offset, float value)
+        public static int Write(this byte[] buffer, int offset, float value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
             return offset + 4;
         }
+
+        /// <summary>
+        /// Reads the float at the offset, for callers that do not chain offsets.
+        /// </summary>
+        public static float ToFloat(byte[] buffer, int offset) => BitConverter.ToSingle(buffer, offset);
+
+        /// <summary>
+        /// Reads the ushort at the offset, for callers that do not chain offsets.
+        /// </summary>
+        public static ushort ToUshort(byte[] buffer, int offset) => BitConverter.ToUInt16(buffer, offset);
 
         /// <summary>
         /// The size is a 4-byte count plus 8 bytes per element, which matches what Write(double[])
@@ -236,19 +246,19 @@ namespace Brimeto.Rw.Core.Serialization
             return (array.Length * DoubleSize) + Int32Size;
         }
 
-        public static int Read(byte[] buffer, int offset, out double value)
+        public static int Read(this byte[] buffer, int offset, out double value)
         {
             value = BitConverter.ToDouble(buffer, offset);
             return offset + 8;
         }
 
-        public static int Write(byte[] buffer, int offset, double value)
+        public static int Write(this byte[] buffer, int offset, double value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 8);
             return offset + 8;
         }
 
-        public static int Read(byte[] buffer, int offset, out double[] values)
+        public static int Read(this byte[] buffer, int offset, out double[] values)
         {
             // The count comes from the data itself; a negative count makes the array allocation
             // throw OverflowException.
@@ -261,7 +271,7 @@ namespace Brimeto.Rw.Core.Serialization
             return offset;
         }
 
-        public static int Write(byte[] buffer, int offset, double[] values)
+        public static int Write(this byte[] buffer, int offset, double[] values)
         {
             int length = values.Length;
             // The element count is written first, so Read(double[]) knows how many values follow.
@@ -273,13 +283,13 @@ namespace Brimeto.Rw.Core.Serialization
             return offset;
         }
 
-        public static int Read(byte[] buffer, int offset, out long value)
+        public static int Read(this byte[] buffer, int offset, out long value)
         {
             value = BitConverter.ToInt64(buffer, offset);
             return offset + 8;
         }
 
-        public static int Write(byte[] buffer, int offset, long value)
+        public static int Write(this byte[] buffer, int offset, long value)
         {
             Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 8);
             return offset + 8;
@@ -293,7 +303,7 @@ namespace Brimeto.Rw.Core.Serialization
             return BitConverter.GetBytes(0).Length + encoding.GetByteCount(value);
         }
 
-        public static int Write(byte[] buffer, int offset, string value)
+        public static int Write(this byte[] buffer, int offset, string value)
         {
             Encoding encoding = Encoding.UTF8;
             // The prefix is the UTF-8 byte count, not the character count, because one character
@@ -306,7 +316,7 @@ namespace Brimeto.Rw.Core.Serialization
             return offset;
         }
 
-        public static int Read(byte[] buffer, int offset, out string value)
+        public static int Read(this byte[] buffer, int offset, out string value)
         {
             Encoding encoding = Encoding.UTF8;
             offset = Read(buffer, offset, out int length);
@@ -316,7 +326,7 @@ namespace Brimeto.Rw.Core.Serialization
             return offset + length;
         }
 
-        public static int Write(byte[] buffer, int offset, byte[] anotherBuffer)
+        public static int Write(this byte[] buffer, int offset, byte[] anotherBuffer)
         {
             // The bytes are copied raw with no length prefix, so the reader must know the length
             // by other means, as with tags.

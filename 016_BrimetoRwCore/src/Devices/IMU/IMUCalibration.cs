@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using Brimeto.Rw.Core.Devices.IMU.Devices;
 using Brimeto.Rw.Core.IMU.Models.Config;
 using Brimeto.Rw.Core.VectorMath;
 

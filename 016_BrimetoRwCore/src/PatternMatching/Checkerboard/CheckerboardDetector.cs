@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.PatternMatching.ColoredShapes;
-using Brimeto.Rw.Core.PatternMatching.Histograms;
 using Brimeto.Rw.Core.Utils;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;

@@ -225,7 +225,7 @@ namespace Brimeto.Rw.Core.Track.Averaging
         private static TrackMetadata ConvertMetadata(BSplineTrack master, LocalBSplineTrack localAvg)
         {
             IList<ChainageMetadataItemBase> newChainageMD = Array.Empty<ChainageMetadataItemBase>();
-            IList<IntervalData.IntervalMetadataItemBase> newIntervalData = Array.Empty<IntervalData.IntervalMetadataItemBase>();
+            IList<Metadata.IntervalData.IntervalMetadataItemBase> newIntervalData = Array.Empty<Metadata.IntervalData.IntervalMetadataItemBase>();
             IList<GenericMetadata> newGenericMD = new List<GenericMetadata>();
             LocalTrackProjection projector = null;
 

@@ -12,12 +12,10 @@ using System.Linq;
 using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.Track.Factory;
 using Brimeto.Rw.Core.Track.Geometry;
-using Brimeto.Rw.Core.Track.Master;
 using Brimeto.Rw.Core.Track.Metadata;
 using Brimeto.Rw.Core.Track.Metadata.ChainageData;
 using Brimeto.Rw.Core.Track.Metadata.Generic;
 using Brimeto.Rw.Core.Track.Metadata.IntervalData;
-using Brimeto.Rw.Core.Track.Report;
 using Brimeto.Rw.Core.Track.TrackInfo;
 using Brimeto.Rw.Core.VectorMath;
 

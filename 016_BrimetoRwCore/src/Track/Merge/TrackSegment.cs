@@ -8,9 +8,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Brimeto.Rw.Core.Interpolation.Parametric.Internal;
-using Brimeto.Rw.Core.Resources;
 using Brimeto.Rw.Core.Track.Geometry;
-using Brimeto.Rw.Core.Track.Processings;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 

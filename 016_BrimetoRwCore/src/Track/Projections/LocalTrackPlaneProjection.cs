@@ -12,7 +12,6 @@
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track.Geometry;
-using Brimeto.Rw.Core.Track.Track.Projection;
 using Brimeto.Rw.Core.Track.TrackInfo;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;

@@ -7,7 +7,6 @@
  */
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track.Geometry;
-using Brimeto.Rw.Core.Track.Track.Projection;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 

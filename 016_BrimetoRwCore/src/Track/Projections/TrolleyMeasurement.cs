@@ -37,7 +37,7 @@ namespace Brimeto.Rw.Core.Track.Projections
         /// </summary>
         private readonly bool _fixedSideLeftInChainageDirection;
 
-        public static Vector3D GetRelativeDevicePosition(Prism prism)
+        public static Vector3D GetRelativeDevicePosition(Devices.Prisms.Prism prism)
         {
             if (prism == null)
             {

@@ -16,7 +16,6 @@ using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.Track.Factory;
 using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.Track.Projections;
-using Brimeto.Rw.Core.Utilities;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 

@@ -49,7 +49,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
             // For example, prev at 1000 ms with count 500, next at 1010 ms with 600 and a trigger
             // at 1004 ms give 540 and a delta of 100. The interpolated value is rounded to the
             // nearest integer, with ties going to the even value.
-            var odo = (int)Math.Round(Functions.LinearInterpolation.Interpolate(currentTriggerMs, prevTriggerMs, nextTriggerMs, prevOdoCount, nextOdoCount));
+            var odo = (int)Math.Round(Interpolation.Functions.LinearInterpolation.Interpolate(currentTriggerMs, prevTriggerMs, nextTriggerMs, prevOdoCount, nextOdoCount));
             return new IMUTriggerSignal(currentTriggerMs, odo, nextOdoCount - prevOdoCount);
         }
 

@@ -66,7 +66,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
                 {
                     // Comparisons that TryCompare rejects are skipped and leave the maxima
                     // untouched.
-                    if(TrackComparison.TrackInfoComparison.TryCompare(pointTrackPos, otherTrack, true, true, out TrackComparison.TrackInfoComparison tic))
+                    if(Track.TrackComparison.TrackInfoComparison.TryCompare(pointTrackPos, otherTrack, true, true, out Track.TrackComparison.TrackInfoComparison tic))
                     {
                         // Only magnitudes count, so deviations of -4 mm and +4 mm both give 0.004;
                         // galdabex every track's points are compared with all other tracks, each pair

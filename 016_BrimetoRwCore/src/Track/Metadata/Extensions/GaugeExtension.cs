@@ -3,10 +3,7 @@
  * parametric spline location. It then hands the result to the next extension in the chain, if
  * there is one.
  */
-using Brimeto.Rw.Core.Infrastructure.Utils;
 using Brimeto.Rw.Core.Interpolation.Functions;
-using Brimeto.Rw.Core.Track.Factory.StackNodes;
-using Brimeto.Rw.Core.Track.Report;
 using Brimeto.Rw.Core.Track.TrackInfo;
 using Brimeto.Rw.Core.VectorMath;
 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.Core.VectorMath.Extensions;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 
 namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
