@@ -18,7 +18,15 @@ namespace Brimeto.Rw.Core
         /// <summary>
         /// Right side driving.
         /// </summary>
-        Right
+        Right,
+
+        /// <summary>
+        /// Other spellings used by callers: no side known.
+        /// </summary>
+        None = Unknown,
+        Undefined = Unknown,
+        LEFT = Left,
+        RIGHT = Right,
     }
 
 }

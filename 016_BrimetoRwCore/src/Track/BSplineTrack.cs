@@ -696,9 +696,9 @@ namespace Brimeto.Rw.Core.Track
       var endPoint = track.EvaluateAtLocalStation(track.LocalEndStation).TrackCenter;
       var endRes = track2ChainageProjector.Project(endPoint);
 
-      if (beginRes.Distance < endRes.Distance) throw new Exceptions.ChainageLineOutOfRangeException(isBefore: true, distance: beginRes.Distance, trackTangentAngle: beginRes.ProjectionTangentAngle);
+      if (beginRes.Distance < endRes.Distance) throw new Exceptions.ChainageLineOutOfRangeException(isStart: true, distance: beginRes.Distance, projectionAngleRad: beginRes.ProjectionTangentAngle);
 
-      throw new Exceptions.ChainageLineOutOfRangeException(isBefore: false, distance: endRes.Distance, trackTangentAngle: endRes.ProjectionTangentAngle);
+      throw new Exceptions.ChainageLineOutOfRangeException(isStart: false, distance: endRes.Distance, projectionAngleRad: endRes.ProjectionTangentAngle);
     }
 
     /// <summary>

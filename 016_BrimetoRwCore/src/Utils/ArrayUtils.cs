@@ -67,16 +67,34 @@ namespace Brimeto.Rw.Core.Utils
         }
 
         /// <summary>
-        /// True if both arrays are null, or have the same length and bitwise equal elements
-        /// (NaN equals NaN).
+        /// True if both arrays are null, or have the same length and equal elements by
+        /// IEquatable (for doubles NaN equals NaN).
         /// </summary>
-        public static bool EqualsExcatly(this double[] a, double[] b)
+        public static bool EqualsExcatly<T>(this T[] a, T[] b) where T : IEquatable<T>
         {
             if (ReferenceEquals(a, b)) return true;
             if (a == null || b == null || a.Length != b.Length) return false;
             for (int i = 0; i < a.Length; i++)
             {
                 if (!a[i].Equals(b[i])) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// True if both arrays are null, or have the same dimensions and equal elements (NaN
+        /// equals NaN).
+        /// </summary>
+        public static bool EqualsExcatly(this double[,] a, double[,] b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null || a.GetLength(0) != b.GetLength(0) || a.GetLength(1) != b.GetLength(1)) return false;
+            for (int i = 0; i < a.GetLength(0); i++)
+            {
+                for (int j = 0; j < a.GetLength(1); j++)
+                {
+                    if (!a[i, j].Equals(b[i, j])) return false;
+                }
             }
             return true;
         }

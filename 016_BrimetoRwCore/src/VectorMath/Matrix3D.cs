@@ -208,6 +208,14 @@ namespace Brimeto.Rw.Core.VectorMath
         /// </summary>
         public double[] EulerAnglesFromRotationMatrix()
         {
+            return EulerAnglesFromRotationZyx();
+        }
+
+        /// <summary>
+        /// Angles [rx, ry, rz] of a rotation R = Rz(rz) * Ry(ry) * Rx(rx)
+        /// </summary>
+        public double[] EulerAnglesFromRotationZyx()
+        {
             var ry = Math.Asin(Math.Max(-1.0, Math.Min(1.0, -M31)));
             return new[] { Math.Atan2(M32, M33), ry, Math.Atan2(M21, M11) };
         }

@@ -1,6 +1,6 @@
 /*
  * Immutable 2D point of two doubles. Undefined is the all-NaN point; a point minus a point gives
- * the Vector2D between them.
+ * the Vector2D between them; points and vectors convert implicitly into each other.
  */
 using System;
 using System.Globalization;
@@ -65,8 +65,8 @@ namespace Brimeto.Rw.Core.VectorMath
         public static Point2D operator -(Point2D p) { return new Point2D(-p.X, -p.Y); }
         public static bool operator ==(Point2D a, Point2D b) { return a.Equals(b); }
         public static bool operator !=(Point2D a, Point2D b) { return !a.Equals(b); }
-        public static explicit operator Vector2D(Point2D p) { return new Vector2D(p.X, p.Y); }
-        public static explicit operator Point2D(Vector2D v) { return new Point2D(v.X, v.Y); }
+        public static implicit operator Vector2D(Point2D p) { return new Vector2D(p.X, p.Y); }
+        public static implicit operator Point2D(Vector2D v) { return new Point2D(v.X, v.Y); }
         #endregion
     }
 }

@@ -1,7 +1,7 @@
 /*
  * Immutable 3D point of three doubles (24 bytes, serialized as X, Y, Z little-endian doubles).
  * Undefined is the all-NaN point. A point minus a point gives the Vector3D between them, and the
- * explicit conversions to and from Vector3D keep the coordinates.
+ * implicit conversions to and from Vector3D keep the coordinates.
  */
 using System;
 using System.Globalization;
@@ -158,8 +158,8 @@ namespace Brimeto.Rw.Core.VectorMath
         public static Point3D operator -(Point3D p) { return new Point3D(-p.X, -p.Y, -p.Z); }
         public static bool operator ==(Point3D a, Point3D b) { return a.Equals(b); }
         public static bool operator !=(Point3D a, Point3D b) { return !a.Equals(b); }
-        public static explicit operator Vector3D(Point3D p) { return new Vector3D(p.X, p.Y, p.Z); }
-        public static explicit operator Point3D(Vector3D v) { return new Point3D(v.X, v.Y, v.Z); }
+        public static implicit operator Vector3D(Point3D p) { return new Vector3D(p.X, p.Y, p.Z); }
+        public static implicit operator Point3D(Vector3D v) { return new Point3D(v.X, v.Y, v.Z); }
         #endregion
     }
 }

@@ -56,6 +56,13 @@ namespace Brimeto.Rw.Core.VectorMath
         /// </summary>
         public double InnerAngle(Vector2D other) { return Math.Abs(SignedAngle(this, other)); }
 
+        public double DotProduct(Vector2D other) { return DotProduct(this, other); }
+
+        /// <summary>
+        /// Distance between the tips of the two vectors
+        /// </summary>
+        public double Distance(Vector2D other) { return (this - other).Length(); }
+
         public static double DotProduct(Vector2D a, Vector2D b) { return a.X * b.X + a.Y * b.Y; }
 
         /// <summary>

@@ -1,5 +1,5 @@
 /*
- * The known scanner kinds; TX5 and GedoScanner carry Obsolete attributes with the message invalid.
+ * The known scanner kinds (the names at the end are other spellings of earlier ones); TX5 and GedoScanner carry Obsolete attributes with the message invalid.
  */
 using System;
 
@@ -15,6 +15,32 @@ namespace Brimeto.Rw.Core.Devices.Scanners
         VelnonorS,
         EmulatedScanner,
         BrimetoGX50,
-        [Obsolete("invalid")] GedoScanner
+        [Obsolete("invalid")] GedoScanner,
+        // scan readers and controls of the plug-ins
+        GScanner,
+        BrimetoTzf,
+        VELNONOR_Freestyle_Xchange,
+        VELNONOR_Photon_XReg,
+        VELNONOR_Freestyle_Pout_ScanReader,
+        // further scanner models the tower and geometry editors name
+        TS15,
+        FX,
+        X_Pro,
+        Gsi,
+        IncidentLaserFix,
+        LeicaSlsCyclone3D,
+        RTCTrolley,
+        ScannerGenericHorizontal,
+        ScannerVQX,
+        TimeOfFlight,
+        Wpp,
+        XfsLx50,
+        XfsLx80,
+        // other spellings of the models above
+        GX = BrimetoGX50,
+        GX50 = BrimetoGX50,
+        Brimeto_GX50 = BrimetoGX50,
+        X = VelnonorX,
+        SX = VelnonorS,
     }
 }

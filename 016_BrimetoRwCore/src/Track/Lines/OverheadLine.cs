@@ -114,7 +114,7 @@ namespace Brimeto.Rw.Core.Track.Lines
                 return false;
             }
 
-            Projections.CoordinateOffset3D offset_3 = result.CalculateCoordinateOffset(trackInfo.Inclination);
+            Rw.Core.Projections.CoordinateOffset3D offset_3 = result.CalculateCoordinateOffset(trackInfo.Inclination);
             offset = new CoordinateOffset(offset_3.Lateral, offset_3.Height);
             return true;
         }

@@ -52,7 +52,7 @@ namespace Brimeto.Rw.Core.Track.Merge
             // frame.
             var rightTrackCenterToLeftCenter = leftProj.Project(rightInfo.TrackCenter, true);
 
-            Offset = rightTrackCenterToLeftCenter.MeasureOffsetToCenter(measureLateral:true, measureHeight:true);
+            Offset = rightTrackCenterToLeftCenter.MeasureOffsetToCenter(true, true);
             // Each of the three components is weighted equally. Example: ds = 0.3, dq = 0.003, dh
             // = 0 gives (0.09 + 0.000009) / 3 ≈ 0.030003.
             MeanSquaredLocationError = (SignedDistance*SignedDistance + Offset.Lateral*Offset.Lateral + Offset.Height*Offset.Height)/3.0;

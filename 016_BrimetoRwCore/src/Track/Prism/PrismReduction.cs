@@ -94,7 +94,7 @@ namespace Brimeto.Rw.Core.Track.Prism
                 .Select(s => s.GetPoint());
 
             var prismSpline = new BSpline(splinePoints);
-            var projector = BSplineProjection.CreateProjection(prismSpline);
+            var projector = BSplineProjection.CreateProjection(prismSpline, true);
 
             var splineIndex = 0;
 

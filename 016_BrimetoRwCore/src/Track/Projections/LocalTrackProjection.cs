@@ -64,7 +64,7 @@ namespace Brimeto.Rw.Core.Track.Projections
                         if (_horizontalTrackProjection == null)
                         {
                             _horizontalTrackProjection = BSplineProjection.CreateProjection(_track.ReferenceSpline,
-                                enable3DProjection: false, lookupPrecision: _lookupPrecision, maxTreeDepth: _maxTreeDepth);
+                                perpendicularToGradient: false, lookupPrecision: _lookupPrecision, maxTreeDepth: _maxTreeDepth);
                             // Created with the precision current at first use; a later precision
                             // change nulls the field so the next access rebuilds it.
                             _horizontalTrackProjection.ProjectionPrecision = _projectionPrecision;
@@ -93,7 +93,7 @@ namespace Brimeto.Rw.Core.Track.Projections
                         if (_trackProjection3D == null)
                         {
                             _trackProjection3D = BSplineProjection.CreateProjection(_track.ReferenceSpline,
-                                enable3DProjection: true, lookupPrecision: _lookupPrecision, maxTreeDepth: _maxTreeDepth);
+                                perpendicularToGradient: true, lookupPrecision: _lookupPrecision, maxTreeDepth: _maxTreeDepth);
                             _trackProjection3D.ProjectionPrecision = _projectionPrecision;
                         }
                     }

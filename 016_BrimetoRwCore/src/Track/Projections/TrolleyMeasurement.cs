@@ -142,7 +142,7 @@ namespace Brimeto.Rw.Core.Track.Projections
                         gauge, track.ReferenceGauge));
             }
 
-            if (!TryProjectAndExtrapolate(track, out var trackProjection))
+            if (!TryProjectAndExtrapolate(track, out ITrackProjectionResult trackProjection))
             {
                 result = null;
                 return false;

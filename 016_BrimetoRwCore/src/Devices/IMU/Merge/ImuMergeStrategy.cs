@@ -248,7 +248,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge
 
                 // Extrapolation lets changes that lie past either end of the merged spline still
                 // receive a location.
-                var result = projector.Project(trackCenter, extrapolate: true);
+                var result = projector.ProjectAndExtrapolate(trackCenter, true);
                 
                 var parametric = result.ParametricSplineLocation;
                 

@@ -80,7 +80,7 @@ namespace Brimeto.Rw.Core.Track.Chainage.Internal
                 var prev = globalStations[i-1];
                 var curr = globalStations[i];
                 if (double.IsNaN(curr) || double.IsInfinity(curr) || (curr <= prev))
-                    throw new AmbiguousStationEquationException(startStation: curr + stationDeltas[i], endStation: curr);
+                    throw new AmbiguousStationEquationException(stationFrom: curr + stationDeltas[i], stationTo: curr);
             }
             if (globalStations[n-1] <= globalStations[n-2])
                 throw new ArgumentException(string.Format(NumberFormatInfo.InvariantInfo, "End station {0} <= previous {1}", globalStations[n-1], globalStations[n-2]));
@@ -501,7 +501,7 @@ namespace Brimeto.Rw.Core.Track.Chainage.Internal
             var buffer = new byte[SerializerTag.Length + 1 + ByteConverter.SizeOf(globalStations) + ByteConverter.SizeOf(deltas)];
 
             var offset = 0;
-            offset = ByteConverter.WriteSerializerTag(buffer, offset, SerializerTag, ver: 1);
+            offset = ByteConverter.WriteSerializerTag(buffer, offset, SerializerTag, version: 1);
             offset = ByteConverter.Write(buffer, offset, globalStations);
             offset = ByteConverter.Write(buffer, offset, deltas);
 

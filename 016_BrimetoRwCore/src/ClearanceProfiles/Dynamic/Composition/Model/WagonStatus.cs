@@ -1,5 +1,5 @@
 /*
- * Placement states of a wagon: not placed, on the track, or extrapolated.
+ * Placement states of a wagon: not placed, on the track, extrapolated, or left out of the simulation.
  */
 namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Composition.Model
 {
@@ -7,6 +7,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Composition.Model
     {
         NotPlaced,
         OnTrack,
-        Extrapolated
+        Extrapolated,
+        Exclude
     }
 }

@@ -14,5 +14,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge.Connection
         VerticalError,
         ConnectionAlreadyUsed,
         ConnectedToLeftOverSegment,
+        ConnectedSegmentAlsoLeftOver,
+        MultiConnectionForOneSegment,
     }
 }

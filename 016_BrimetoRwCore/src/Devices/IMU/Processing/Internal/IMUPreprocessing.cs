@@ -350,7 +350,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
             // All lines are calibrated with the first line's calibration, which must exist and be
             // completed.
             var calibrationData = lines[0].CalibrationData;
-            if (calibrationData == null || calibrationData.Status != CalibrationData.CalibrateStatus.Done)
+            if (calibrationData == null || calibrationData.Status != CalibrationStatus.Valid)
                 throw new ArgumentException("invalid calibration data");
 
             // Lines count as sharing a calibration when their side 1 roll agrees within 1e-5.
