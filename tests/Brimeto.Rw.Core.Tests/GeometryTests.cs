@@ -1,0 +1,101 @@
+using System;
+using Brimeto.Rw.Core.ClearanceProfiles;
+using Brimeto.Rw.Core.Devices.Totalstations;
+using Brimeto.Rw.Core.Interpolation.Parametric;
+using Brimeto.Rw.Core.Projections;
+using Brimeto.Rw.Core.Units;
+using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.Core.VectorMath.Geometry;
+using Xunit;
+
+namespace Brimeto.Rw.Core.Tests
+{
+    public class GeometryTests
+    {
+        [Fact]
+        public void Rotation_matrix_quaternion_and_bearing_agree()
+        {
+            var axis = new Vector3D(1, 2, 3);
+            var v = new Vector3D(0.5, -1, 2);
+
+            var byMatrix = Matrix3D.Rotate(axis, 0.7) * v;
+            var byQuaternion = new Quaternion(axis, 0.7).Rotate(v);
+
+            Assert.Equal(byQuaternion.X, byMatrix.X, 12);
+            Assert.Equal(byQuaternion.Y, byMatrix.Y, 12);
+            Assert.Equal(byQuaternion.Z, byMatrix.Z, 12);
+            // a quarter turn counter-clockwise about Z takes north (Y) to west (-X): bearing -90°
+            var west = Matrix3D.Rotate(Vector3D.ZAxis, Math.PI / 2) * Vector3D.YAxis;
+            Assert.Equal(-Math.PI / 2, west.HorizontalAngle(), 12);
+            // the XZY angles of ScanGeometry come back from the matrix they build
+            var m = Matrix3D.Rotate(Vector3D.XAxis, 0.1) * Matrix3D.Rotate(Vector3D.ZAxis, -0.2) * Matrix3D.Rotate(Vector3D.YAxis, 0.3);
+            Assert.Equal(new[] { 0.1, 0.3, -0.2 }, m.EulerAnglesFromRotationMatrixXzy(), new ToleranceComparer(1e-12));
+        }
+
+        [Fact]
+        public void BSpline_survives_a_binary_round_trip_and_projects_points()
+        {
+            var points = new Point3D[21];
+            for (var i = 0; i < points.Length; i++)
+                points[i] = new Point3D(10 * Math.Cos(i * 0.05), 10 * Math.Sin(i * 0.05), 0.1 * i);
+            var spline = new BSpline(points, 0.01);
+
+            var bytes = BSpline.ToBytes(spline);
+            BSpline.FromBytes(bytes, 0, out var copy);
+            Assert.Equal(spline.ControlPoints, copy.ControlPoints);
+            Assert.Equal(spline.EvaluateAtParametric(0.37), copy.EvaluateAtParametric(0.37));
+
+            // a point 0.25 outside the helix, along its radius, which is normal to the curve
+            var onCurve = spline.EvaluateAtParametric(0.5);
+            var outward = new Vector3D(onCurve.X, onCurve.Y, 0).ScaleToLength(0.25);
+            var projection = BSplineProjection.CreateProjection(spline, true).Project(onCurve + outward);
+            Assert.Equal(0.25, projection.Distance, 4);
+        }
+
+        [Fact]
+        public void Clearance_profile_tells_inside_from_outside()
+        {
+            var profile = PolyLineClearanceProfile.Create("box", new[]
+            {
+                new[] { -2.0, 0.0 }, new[] { 2.0, 0.0 }, new[] { 2.0, 4.0 }, new[] { -2.0, 4.0 },
+            });
+
+            Assert.True(profile.IsPointInside(0, 2, 0));
+            Assert.False(profile.IsPointInside(2.5, 2, 0));
+            Assert.Equal(0.5, Math.Abs(profile.ComputeDistanceToProfile(2.5, 2, 0)), 9);
+            Assert.Throws<ArgumentNullException>(() => PolyLineClearanceProfile.Create("none", null));
+        }
+
+        [Fact]
+        public void Total_station_measurement_turns_into_coordinates_and_back()
+        {
+            var station = new CalculationTotalstation(new Point3D(100, 200, 10));
+
+            var point = station.CalculateToPickUpPoint(new Measurement(10, Angle.FromDeg(90), Angle.FromDeg(90)));
+
+            Assert.Equal(100, point.X, 9);
+            Assert.Equal(210, point.Y, 9);
+            Assert.Equal(10, point.Z, 9);
+            SphericalPoint back = station.CalculateFromPickUpPoint(point);
+            Assert.Equal(10, back.Distance, 9);
+            Assert.Equal(90, back.Hz.Deg, 9);
+        }
+
+        [Fact]
+        public void Crossing_segments_intersect_once_and_parallel_ones_not()
+        {
+            var a = new LineSegment2D(new Point2D(0, 0), new Point2D(2, 2));
+
+            Assert.True(a.DoLineSegmentsIntersect(new Point2D(0, 2), new Point2D(2, 0)));
+            Assert.False(a.DoLineSegmentsIntersect(new Point2D(0, 1), new Point2D(2, 3)));
+        }
+
+        private sealed class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>
+        {
+            private readonly double _tolerance;
+            public ToleranceComparer(double tolerance) { _tolerance = tolerance; }
+            public bool Equals(double x, double y) => Math.Abs(x - y) <= _tolerance;
+            public int GetHashCode(double obj) => 0;
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Brimeto.Rw.Core.Track;
+using Brimeto.Rw.Core.Track.Chainage;
+using Brimeto.Rw.Core.Track.Factory;
+using Brimeto.Rw.Core.Track.Geometry;
+using Brimeto.Rw.Core.Track.Metadata;
+using Brimeto.Rw.Core.Track.Metadata.ChainageData;
+using Brimeto.Rw.Core.Track.Metadata.Generic;
+using Brimeto.Rw.Core.Track.Metadata.Generic.TrackSpeed;
+using Brimeto.Rw.Core.Track.Metadata.IntervalData;
+using Brimeto.Rw.Core.Units;
+using Brimeto.Rw.Core.VectorMath;
+using Xunit;
+
+namespace Brimeto.Rw.Core.Tests
+{
+    public class TrackTests
+    {
+        /// <summary>
+        /// A straight, level track running north along the Y axis from (0, 0, 0) to (0, 200, 0),
+        /// chainage 1000 to 1200.
+        /// </summary>
+        internal static BSplineTrack StraightTrack(TrackMetadata metadata = null)
+        {
+            var data = Enumerable.Range(0, 41)
+                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
+            return metadata == null ? new BSplineTrack(local, chainage) : new BSplineTrack(local, chainage, metadata);
+        }
+
+        [Fact]
+        public void Track_is_evaluated_at_a_global_station_and_a_point_projects_to_station_and_offset()
+        {
+            var track = StraightTrack();
+
+            var info = track.EvaluateAtGlobalStation(new Station(1050));
+            Assert.Equal(50, info.TrackCenter.Y, 3);
+            Assert.Equal(0, info.TrackCenter.X, 3);
+            Assert.Equal(0, info.BearingAngle, 6);
+
+            var projection = track.Project(false, new Point3D(1.0, 120.0, 0.3), true);
+            Assert.Equal(1120, projection.GlobalStation.Value, 3);
+            var offset = projection.MeasureOffsetToCenter(true, true);
+            Assert.Equal(1.0, System.Math.Abs(offset.Lateral), 3);
+        }
+
+        [Fact]
+        public void A_point_beyond_the_track_end_is_not_projected()
+        {
+            var track = StraightTrack();
+
+            Assert.False(track.TryProject(false, new Point3D(0, 205, 0), true, out _));
+            Assert.True(track.TryProjectAndExtrapolate(false, new Point3D(0, 205, 0), true, 10, out var extrapolated));
+            Assert.Equal(1205, extrapolated.GlobalStation.Value, 2);
+            Assert.False(track.TryProjectAndExtrapolate(false, new Point3D(0, 230, 0), true, 10, out _));
+        }
+
+        [Fact]
+        public void Track_with_metadata_survives_a_binary_round_trip()
+        {
+            var metadata = new TrackMetadata(
+                new ChainageMetadataItemBase[0],
+                new IntervalMetadataItemBase[]
+                {
+                    new HorizontalTrackElement(0, 80, HorizontalTrackElementType.Straight, 0, 0),
+                    new HorizontalTrackElement(80, 200, HorizontalTrackElementType.Right, 0, 500),
+                    new VerticalTrackElement(0, 10, 0, 200, 12, 0, VerticalCurveType.Parabola),
+                },
+                new GenericMetadata[] { new TrackSpeedMetadata(new[] { new TrackSpeedMetadataItem(0, 80), new TrackSpeedMetadataItem(100, 120) }, false) });
+            var track = StraightTrack(metadata);
+
+            var stream = new MemoryStream();
+            BSplineTrack.ToStream(track, stream);
+            stream.Position = 0;
+            var copy = BSplineTrack.FromStream(stream);
+
+            Assert.Equal(track.Metadata.HorizontalElements, copy.Metadata.HorizontalElements);
+            Assert.Equal(track.Metadata.VerticalElements, copy.Metadata.VerticalElements);
+            Assert.True(copy.Metadata.TryGetGenericMetadata(out TrackSpeedMetadata speed));
+            Assert.True(speed.Equals(metadata.GenericItems.Single()));
+            // a clothoid from straight to R = 500: half way the curvature is 1/1000
+            Assert.True(copy.Metadata.TryInterpolateHorizontalRadius(140, out var radius));
+            Assert.Equal(1000, radius, 6);
+            Assert.Equal(copy.EvaluateAtGlobalStation(new Station(1100)).TrackCenter, track.EvaluateAtGlobalStation(new Station(1100)).TrackCenter);
+        }
+
+        [Fact]
+        public void Unknown_generic_metadata_type_is_rejected_when_read()
+        {
+            var metadata = new TrackMetadata(new ChainageMetadataItemBase[0], new IntervalMetadataItemBase[0],
+                new GenericMetadata[] { new TrackSpeedMetadata(new[] { new TrackSpeedMetadataItem(0, 80) }, false) });
+            var bytes = BSplineTrack.ToBytes(StraightTrack(metadata));
+            // the type field follows the size field of the only generic block at the end
+            var block = metadata.GenericItems.Single().ToBytes();
+            var typeOffset = bytes.Length - block.Length + 4;
+            bytes[typeOffset] = 99;
+
+            Assert.ThrowsAny<System.Exception>(() => BSplineTrack.FromBytes(bytes, 0, out _));
+        }
+
+        [Theory]
+        [InlineData(GlobalStationFormat.Default, "12345.600")]
+        [InlineData(GlobalStationFormat.Germany, "12.3 + 45.600")]
+        public void Station_is_formatted_and_parsed_back(GlobalStationFormat format, string text)
+        {
+            var style = new UnitDisplayStyle(Unit.Meter, 3);
+
+            var formatted = new Station(12345.6).Format(format, style, CultureInfo.InvariantCulture);
+
+            Assert.Equal(text, formatted);
+            Assert.True(Station.TryParse(formatted, format, Unit.Meter, out var parsed));
+            Assert.Equal(12345.6, parsed.Value, 6);
+            Assert.False(Station.TryParse("abc", format, Unit.Meter, out _));
+        }
+    }
+}

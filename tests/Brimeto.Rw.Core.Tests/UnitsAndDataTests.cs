@@ -1,0 +1,74 @@
+using System;
+using System.Globalization;
+using Brimeto.Rw.Core.Interpolation.Functions;
+using Brimeto.Rw.Core.IMU.Models;
+using Brimeto.Rw.Core.Units;
+using Brimeto.Rw.Core.Utils;
+using Xunit;
+
+namespace Brimeto.Rw.Core.Tests
+{
+    public class UnitsAndDataTests
+    {
+        [Theory]
+        [InlineData("100 gon", 90)]
+        [InlineData("45°", 45)]
+        [InlineData("3.14159265358979 rad", 180)]
+        public void Angle_is_parsed_with_its_unit(string text, double degrees)
+        {
+            Assert.True(Angle.TryParse(text, out var angle));
+            Assert.Equal(degrees, angle.Deg, 9);
+        }
+
+        [Fact]
+        public void Angle_without_unit_needs_a_default_unit()
+        {
+            Assert.False(Angle.TryParse("12", out _));
+            Assert.True(Angle.TryParse("12", Unit.Gon, out var gon));
+            Assert.Equal(12, gon.Gon, 9);
+            Assert.False(Angle.TryParse("12 m", Unit.Gon, out _));
+        }
+
+        [Fact]
+        public void Distance_is_displayed_and_parsed_in_feet()
+        {
+            var style = new UnitDisplayStyle(Unit.Foot, 2);
+
+            Assert.Equal("3.28 ift", style.FormatWithUnit(1.0, CultureInfo.InvariantCulture));
+            Assert.True(style.TryParse("3.2808399 ift", out var meters));
+            Assert.Equal(1.0, meters, 6);
+        }
+
+        [Fact]
+        public void Linear_interpolation_extends_the_outer_segments()
+        {
+            var xs = new[] { 0.0, 1.0, 3.0 };
+            var ys = new[] { 0.0, 10.0, 30.0 };
+
+            Assert.Equal(20.0, LinearInterpolation.Interpolate(2.0, xs, ys), 12);
+            Assert.Equal(-10.0, LinearInterpolation.Interpolate(-1.0, xs, ys), 12);
+            Assert.Equal(40.0, LinearInterpolation.Interpolate(4.0, xs, ys), 12);
+            Assert.Throws<ArgumentException>(() => LinearInterpolation.Interpolate(1.0, xs, new[] { 1.0 }));
+        }
+
+        [Fact]
+        public void Imu_raw_message_is_read_big_endian()
+        {
+            var raw = new byte[ImuRawDataMessage.Size];
+            raw[2] = 0x01; // time stamp 0x00000100 = 256 ms
+            raw[4] = 0xFF; raw[5] = 0xFF; raw[6] = 0xFF; raw[7] = 0xFE; // odometer -2
+
+            var message = new ImuRawDataMessage(raw);
+
+            Assert.Equal(256, message.TimestampMs);
+            Assert.Equal(-2, message.OdometerRaw);
+        }
+
+        [Fact]
+        public void Uniform_range_includes_both_ends()
+        {
+            Assert.Equal(new[] { 0.0, 2.5, 5.0, 7.5, 10.0 }, DoubleRange.Uniform(0, 10, 3));
+            Assert.Throws<ArgumentOutOfRangeException>(() => DoubleRange.Uniform(0, 10, 0));
+        }
+    }
+}
