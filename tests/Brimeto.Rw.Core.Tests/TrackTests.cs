@@ -23,10 +23,10 @@ namespace Brimeto.Rw.Core.Tests
         /// A straight, level track running north along the Y axis from (0, 0, 0) to (0, 200, 0),
         /// chainage 1000 to 1200.
         /// </summary>
-        internal static BSplineTrack StraightTrack(TrackMetadata metadata = null)
+        internal static BSplineTrack StraightTrack(TrackMetadata metadata = null, double easting = 0)
         {
             var data = Enumerable.Range(0, 41)
-                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
+                .Select(i => new TrackDataPoint(easting, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
                 .ToList();
             var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
             var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
@@ -101,6 +101,38 @@ namespace Brimeto.Rw.Core.Tests
             bytes[typeOffset] = 99;
 
             Assert.ThrowsAny<System.Exception>(() => BSplineTrack.FromBytes(bytes, 0, out _));
+        }
+
+        [Fact]
+        public void Two_parallel_tracks_average_to_the_middle()
+        {
+            var tracks = new List<BSplineTrack> { StraightTrack(null, -0.1), StraightTrack(null, 0.1) };
+            var settings = new Brimeto.Rw.Core.Track.Averaging.BSplineTrackAveragingSettings();
+
+            var outcome = Brimeto.Rw.Core.Track.Averaging.BSplineTrackAveraging.TryCreate(tracks, settings, out var averaging,
+                new System.Progress<int>(), System.Threading.CancellationToken.None);
+
+            Assert.Equal(Brimeto.Rw.Core.Track.Averaging.BSplineTrackAveragingResult.Success, outcome);
+            Assert.Equal(0, averaging.AverageTrack.EvaluateAtGlobalStation(new Station(1100)).TrackCenter.X, 3);
+            Assert.Equal(Brimeto.Rw.Core.Track.Averaging.BSplineTrackAveragingResult.InvalidTracks,
+                Brimeto.Rw.Core.Track.Averaging.BSplineTrackAveraging.TryCreate(tracks.Take(1).ToList(), settings, out _, null, default));
+        }
+
+        [Fact]
+        public void Chord_versine_on_a_circle_matches_the_radius()
+        {
+            // radius 500 m, left turn; a 20 m chord has a versine of 20^2 / (8 * 500) = 0.1 m
+            var data = Enumerable.Range(0, 61)
+                .Select(i => i * 2.0 / 500)
+                .Select(a => new TrackDataPoint(500 * System.Math.Cos(a) - 500, 500 * System.Math.Sin(a), 0, 0, 1.435, Side.Left, Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var track = new BSplineTrack(local, new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, 0)), 0, 120));
+            var calculator = new TrackChordCalculator(track, 20, false);
+
+            Assert.True(calculator.TryGetVersines(track.EvaluateAtGlobalStation(new Station(60)).TrackCenter, TrackChordPosition.TrackCenter, out var versines));
+            Assert.Equal(0.1, System.Math.Abs(versines.Horizontal), 3);
+            Assert.Equal(0, versines.Vertical, 6);
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Brimeto.Rw.Core.Interpolation.Functions;
 using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.Units;
@@ -62,6 +63,35 @@ namespace Brimeto.Rw.Core.Tests
 
             Assert.Equal(256, message.TimestampMs);
             Assert.Equal(-2, message.OdometerRaw);
+        }
+
+        [Fact]
+        public void Scan_section_point_is_a_14_byte_record()
+        {
+            var point = new Brimeto.Rw.Core.Projections.ScanSectionPoint(1.5f, -0.25f, 0.01f, 0xABCD);
+            var stream = new System.IO.MemoryStream();
+
+            point.Write(new System.IO.BinaryWriter(stream));
+            stream.Position = 0;
+
+            Assert.Equal(14, stream.Length);
+            Assert.Equal(point, Brimeto.Rw.Core.Projections.ScanSectionPoint.Read(stream));
+            Assert.Equal(0xAB, point.Reflection);
+        }
+
+        [Fact]
+        public void Kd_tree_finds_the_nearest_neighbor()
+        {
+            var random = new Random(3);
+            var data = new Brimeto.Rw.Core.Trees.NodeData<int>[500];
+            for (var i = 0; i < data.Length; i++)
+                data[i] = new Brimeto.Rw.Core.Trees.NodeData<int>(new[] { random.NextDouble() * 100, random.NextDouble() * 100 }, i);
+            var tree = new Brimeto.Rw.Core.Trees.BalancedKdTree<int>(data, 2, 4);
+            var query = new[] { 42.0, 17.0 };
+
+            var expected = data.OrderBy(d => Math.Pow(d.Point[0] - 42, 2) + Math.Pow(d.Point[1] - 17, 2)).First().Value;
+
+            Assert.Equal(expected, tree.NearestNeighbor(query));
         }
 
         [Fact]
