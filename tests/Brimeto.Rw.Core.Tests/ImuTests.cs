@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Brimeto.Rw.Core.Devices.IMU;
+using Brimeto.Rw.Core.Devices.IMU.Processing;
+using Brimeto.Rw.Core.IMU.Models.Config;
+using Brimeto.Rw.Core.IMU.Models.Measurements;
+using Xunit;
+
+namespace Brimeto.Rw.Core.Tests
+{
+    public class ImuTests
+    {
+        private static CalibrationData Calibration(double yaw2)
+        {
+            var time = DateTimeOffset.UtcNow.AddHours(-1);
+            return new CalibrationData(new CalibrationDataOneSide(0, time, 0.01, 0.02, 0.0),
+                new CalibrationDataOneSide(1000, time.AddSeconds(1), -0.01, -0.02, yaw2));
+        }
+
+        [Fact]
+        public void Preview_trajectory_of_a_straight_run_heads_north()
+        {
+            // 20 s at 1 m/s, 100 samples per second, level and heading north (yaw 0)
+            var raw = Enumerable.Range(0, 2001)
+                .Select(i => new TrolleyIMUDataPoint(i / 100.0, i / 100.0, i / 100.0, 1.435, 0, 0, 0))
+                .ToList();
+            var points = new List<IMUPointInfo>
+            {
+                new IMUPointInfo("1", MeasurementPointType.StartPoint, 1000, null, 0, 0),
+                new IMUPointInfo("2", MeasurementPointType.StopPoint, 19000, null, 0, 0),
+            };
+            var line = new IMUMeasurementLineInfo(points, (LevelingData)null, Calibration(Math.PI));
+
+            var processor = IMUDataProcessor.PreviewTrajectory(raw, line, 1.435, 1.5);
+
+            Assert.Equal(2, processor.MeasuredPoints.Length);
+            var start = processor.MeasuredPoints[0].IMUData.Position;
+            var stop = processor.MeasuredPoints[1].IMUData.Position;
+            Assert.Equal(18, stop.Y - start.Y, 1);
+            Assert.Equal(0, stop.X - start.X, 1);
+        }
+
+        [Fact]
+        public void Calibration_sides_must_face_opposite_directions()
+        {
+            Assert.Equal(CalibrationStatus.Valid, Calibration(Math.PI).Status);
+            Assert.Equal(CalibrationStatus.DeltaYawNot180, Calibration(0.5).Status);
+        }
+    }
+}
