@@ -1,0 +1,50 @@
+using System.Linq;
+using Brimeto.Rw.Core.Devices.Scanners;
+using Brimeto.Rw.Core.Devices.Scanners.Calibration;
+using Brimeto.Rw.Core.VectorMath;
+using Xunit;
+
+namespace Brimeto.Rw.Core.Tests
+{
+    public class ScannerTests
+    {
+        [Fact]
+        public void Calibration_finds_the_rotation_between_scanned_and_surveyed_targets()
+        {
+            var track = TrackTests.StraightTrack();
+            var geometry = ScanGeometry.FromTemplate(ScannerType.Velnonor);
+            var deviceId = geometry.Devices.First().DeviceId;
+            var calibration = new ScannerCalibration(geometry, deviceId);
+            // the scanner sees every target turned by 10 mrad about the track axis
+            var center = new Point3D(0, 100, 0);
+            var targets = new[] { new Point3D(-3, 100, 2), new Point3D(3, 100, 2.5), new Point3D(0.5, 100, 5) };
+            // each target is scanned in two measurements
+            foreach (var measurement in new[] { "m1", "m2" })
+            {
+                for (var i = 0; i < targets.Length; i++)
+                {
+                    var scanned = targets[i].RotateAboutPoint(center, Vector3D.YAxis, 0.01);
+                    calibration.AddMeasurementPoint(measurement, "P" + i, targets[i], track, geometry, scanned);
+                }
+            }
+
+            Assert.True(calibration.TryCalibrate());
+            Assert.Equal(0.01, System.Math.Abs(calibration.RotationY), 3);
+            Assert.Equal(0, calibration.RotationX, 3);
+            Assert.True(calibration.ErrorAfter.Length() < calibration.ErrorBefore.Length());
+        }
+
+        [Fact]
+        public void Calibration_needs_three_targets()
+        {
+            var track = TrackTests.StraightTrack();
+            var geometry = ScanGeometry.FromTemplate(ScannerType.Velnonor);
+            var calibration = new ScannerCalibration(geometry, geometry.Devices.First().DeviceId);
+            calibration.AddMeasurementPoint("m1", "P0", new Point3D(-3, 100, 2), track, geometry, new Point3D(-3, 100, 2));
+            calibration.AddMeasurementPoint("m1", "P1", new Point3D(3, 100, 2), track, geometry, new Point3D(3, 100, 2));
+
+            Assert.False(calibration.TryCalibrate());
+            Assert.Equal(ScannerCalibrationResult.NotEnoughReferencePoints, calibration.Status);
+        }
+    }
+}
