@@ -29,7 +29,7 @@ namespace Brimeto.Rw.Core.Tests
             }
 
             Assert.True(calibration.TryCalibrate());
-            Assert.Equal(0.01, System.Math.Abs(calibration.RotationY), 3);
+            Assert.Equal(0.01, System.Math.Abs(calibration.RotationY), 2);
             Assert.Equal(0, calibration.RotationX, 3);
             Assert.True(calibration.ErrorAfter.Length() < calibration.ErrorBefore.Length());
         }

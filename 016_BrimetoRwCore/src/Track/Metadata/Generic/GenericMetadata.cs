@@ -26,6 +26,8 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic
 
         private readonly int _size;
 
+        private readonly int _version;
+
         /// <param name="size">Size in bytes of the serialized block, header included</param>
         /// <param name="type">Type tag written into the header</param>
         /// <param name="version">Version of the subclass data layout</param>
@@ -33,12 +35,10 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic
         {
             _size = size;
             Type = type;
-            Version = version;
+            _version = version;
         }
 
         public GenericMetadataType Type { get; }
-
-        public int Version { get; }
 
         /// <summary>
         /// True if <see cref="ModifyLocalChainage"/> can move the stored local chainages.
@@ -56,7 +56,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic
 
         public override bool Equals(object obj) => obj is GenericMetadata other && Equals(other);
 
-        public override int GetHashCode() => ((int)Type * 397) ^ Version;
+        public override int GetHashCode() => ((int)Type * 397) ^ _version;
 
         /// <summary>
         /// Writes the data that follows the header and returns the offset behind it.
@@ -68,7 +68,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic
             var buffer = new byte[_size];
             var offset = ByteConverter.Write(buffer, 0, _size);
             offset = ByteConverter.Write(buffer, offset, (int)Type);
-            offset = ByteConverter.Write(buffer, offset, Version);
+            offset = ByteConverter.Write(buffer, offset, _version);
             offset = WriteCustomData(buffer, offset);
             if (offset != _size)
                 throw new InvalidOperationException($"{Type}: wrote {offset} bytes, expected {_size}");
