@@ -90,6 +90,36 @@ namespace Brimeto.Rw.Core.Tests
             Assert.False(a.DoLineSegmentsIntersect(new Point2D(0, 1), new Point2D(2, 3)));
         }
 
+        [Fact]
+        public void Iterative_closest_point_recovers_a_shift()
+        {
+            var reference = new Point2D[40];
+            for (var i = 0; i < reference.Length; i++)
+                reference[i] = new Point2D(i * 0.1, (i % 10) * 0.05 + (i / 10) * 0.3);
+            var shift = new Vector2D(0.02, -0.03);
+            var source = Array.ConvertAll(reference, p => p + shift);
+            var icp = new Brimeto.Rw.Core.PatternMatching.IterativeClosestPoint2D(source, reference, Matrix2D.Identity, Vector2D.Zero);
+
+            Assert.True(icp.IterateUntilConverged(50, 1e-9));
+            Assert.Equal(-0.02, icp.Translation.X, 4);
+            Assert.Equal(0.03, icp.Translation.Y, 4);
+        }
+
+        [Fact]
+        public void Overhead_line_point_survives_its_byte_format()
+        {
+            var point = new Brimeto.Rw.Core.Track.Lines.OverheadLinePoint("M12", Brimeto.Rw.Core.Track.Lines.OverheadLinePointType.Pole, new Point3D(1, 2, 6.2));
+
+            var bytes = Brimeto.Rw.Core.Track.Lines.OverheadLinePoint.ToBytes(point);
+            var offset = 0;
+            var copy = Brimeto.Rw.Core.Track.Lines.OverheadLinePoint.FromBytes(bytes, ref offset);
+
+            Assert.Equal(bytes.Length, offset);
+            Assert.Equal(point.PointNumber, copy.PointNumber);
+            Assert.Equal(point.Type, copy.Type);
+            Assert.Equal(point.Coordinate, copy.Coordinate);
+        }
+
         private sealed class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>
         {
             private readonly double _tolerance;
