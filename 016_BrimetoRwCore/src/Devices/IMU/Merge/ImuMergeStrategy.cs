@@ -16,7 +16,6 @@ using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.Track.Factory;
 using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.Track.Projections;
-using Brimeto.Rw.Core.Utilities;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 
@@ -249,7 +248,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge
 
                 // Extrapolation lets changes that lie past either end of the merged spline still
                 // receive a location.
-                var result = projector.Project(trackCenter, extrapolate: true);
+                var result = projector.ProjectAndExtrapolate(trackCenter, true);
                 
                 var parametric = result.ParametricSplineLocation;
                 
