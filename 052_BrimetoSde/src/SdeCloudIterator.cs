@@ -72,11 +72,12 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
         if (_completed) return false;
 
         // Resetting before setting _dataConsumed keeps an earlier signal from ending the wait too
-        // soon. The callback then stores the next chunk and sets _dataAvailable.
+        // soon. The callback then stores the next chunk and sets _dataAvailable. A last chunk
+        // stored just before the pass completes is still served.
         _dataAvailable.Reset();
         _dataConsumed.Set();
         _dataAvailable.Wait();
-        return !_completed;
+        return _currentIndex < _currentCount;
     }
 
     private SdeCallbackResult NativeCallback(CustomFilterPoint[] chunk, long chunkFillCount)
