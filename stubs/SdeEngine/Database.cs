@@ -171,6 +171,22 @@ namespace Brimeto.Sde
                               ProgressionDelegate callback, IntPtr userData) =>
             throw NotAvailable("E57 export");
 
+        public ScanCloudListResult ImportLas(string fileName, ProgressionDelegate callback) =>
+            throw NotAvailable("LAS import");
+
+        public IEnumerable<ScanId> ImportE57(string fileName, ProgressionDelegate callback) =>
+            throw NotAvailable("E57 import");
+
+        public ScanId ImportRwcx(string fileName) =>
+            throw NotAvailable("RWCX import");
+
+        /// <summary>What an import created: the scan and the clouds with their layers.</summary>
+        public sealed class ScanCloudListResult
+        {
+            public ScanId scanId;
+            public Dictionary<CloudId, byte> cloudLayer;
+        }
+
         public void Dispose()
         {
             OpenDatabases.TryRemove(_id, out _);

@@ -67,7 +67,8 @@ namespace Brimeto.Sde.Ext
         public byte R { get; set; }
         public byte G { get; set; }
         public byte B { get; set; }
+        public byte A { get; set; }
 
-        public static Color FromRgb(byte r, byte g, byte b) => new Color { R = r, G = g, B = b };
+        public static Color FromRgb(byte r, byte g, byte b) => new Color { R = r, G = g, B = b, A = 255 };
     }
 }

@@ -1,17 +1,19 @@
 /*
  * Stand-in for the SDE engine binding's Model: a database object or cloud as it is drawn, with
- * its colour and point size. The engine's renderer is not rebuilt; the settings are kept.
+ * its colour, colour mode, blending and point size. The engine's renderer is not rebuilt; the
+ * settings are kept.
  */
 using System;
 using Brimeto.Sde.Ext;
 
 namespace Brimeto.Sde
 {
-    public class Model : IDisposable
+    public class Model : SdeObject
     {
         public Model(SdeObject sdeObject)
+            : base(new SdeEntry(sdeObject?.Type ?? throw new ArgumentNullException(nameof(sdeObject)), sdeObject.Entry.WorldPoints()))
         {
-            InternalObject = sdeObject ?? throw new ArgumentNullException(nameof(sdeObject));
+            InternalObject = sdeObject;
         }
 
         /// <summary>The engine object that is drawn.</summary>
@@ -22,15 +24,24 @@ namespace Brimeto.Sde
 
         public Color Color { get; private set; }
 
+        public SdeColorMode ColorMode { get; private set; }
+
         public SdePointSize PointSize { get; private set; } = SdePointSize.Size1;
+
+        public (double Brightness, double Contrast, double BlendingFactor) Blending { get; private set; }
 
         public void SetColor(Color color) => Color = color;
 
+        public void SetColorMode(SdeColorMode colorMode) => ColorMode = colorMode;
+
         public void SetPointSize(SdePointSize size) => PointSize = size;
 
-        public void Dispose()
+        public void SetBlending(double brightness, double contrast, double blendingFactor) =>
+            Blending = (brightness, contrast, blendingFactor);
+
+        protected override void Dispose(bool disposing)
         {
-            GC.SuppressFinalize(this);
+            Entry.Unregister();
         }
     }
 
@@ -41,5 +52,36 @@ namespace Brimeto.Sde
         Size3 = 3,
         Size4 = 4,
         Size5 = 5,
+    }
+
+    /// <summary>How a model's points are coloured (the callers' names of the engine's modes).</summary>
+    public enum SdeColorMode
+    {
+        None = 0,
+        SdeColorModeNone = None,
+        Off = None,
+        Standard = 1,
+        Attributes = 2,
+        Attribute = Attributes,
+        RebalancedColor = 3,
+        Reflectance = 4,
+        Reflectivity = Reflectance,
+        GreyScale = 5,
+        IntensityColor = 6,
+        ColorModeLidar = 7,
+        Range = 8,
+        Height = 9,
+    }
+
+    /// <summary>How the renderer shades points (the callers' names of the engine's modes).</summary>
+    public enum SdeShadingMode
+    {
+        None = 0,
+        Uniform = 1,
+        Mono = 2,
+        Hard = 3,
+        Ambient = 4,
+        AmbientOcclusion = 5,
+        DynamicAmbient = 6,
     }
 }

@@ -298,6 +298,9 @@ namespace Brimeto.Sde
         {
         }
 
+        /// <summary>Layer number of the cloud's points.</summary>
+        public byte Layer { get; set; }
+
         protected override void Dispose(bool disposing)
         {
             Entry.Unregister();
