@@ -299,7 +299,7 @@ namespace Brimeto.Sde
         }
 
         /// <summary>Layer number of the cloud's points.</summary>
-        public byte Layer { get; set; }
+        public int Layer { get; set; }
 
         protected override void Dispose(bool disposing)
         {
