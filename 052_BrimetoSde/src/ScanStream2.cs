@@ -102,13 +102,13 @@ public sealed class ScanStream2 : IDisposable
     /// <param name="x"></param>
     /// <param name="y"></param>
     /// <param name="z"></param>
-    /// <param name="intensity"></param>
+    /// <param name="reflection"></param>
     /// <exception cref="InvalidOperationException">Thrown when called after <see cref="Close"/> has been called.</exception>
     /// <exception cref="SdeException">
     /// Thrown when the SDE API fails to add points to the underlying scanstream.
     /// </exception>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void AddPoint(double x, double y, double z, float intensity)
+    public void AddPoint(double x, double y, double z, float reflection)
     {
         // AdvanceBuffer may flush a full pool first, so the handle it returns is always free to
         // overwrite.
@@ -117,7 +117,7 @@ public sealed class ScanStream2 : IDisposable
         // Coordinates and luminance are written only into the pooled handle. They reach the stream
         // at the next flush or at Close.
         Sde_scanpoint_SetXYZ(scanpointPtr, new SdeXyz(x, y, z));
-        Sde_scanpoint_SetLuminance(scanpointPtr, intensity);
+        Sde_scanpoint_SetLuminance(scanpointPtr, reflection);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

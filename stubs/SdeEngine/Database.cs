@@ -164,11 +164,11 @@ namespace Brimeto.Sde
         }
 
         public void ExportLas(IEnumerable<DbObject> dbObjects, string fileName, LasExportParameters parameters,
-                              ProgressionDelegate callback, IntPtr userData) =>
+                              ProgressionDelegate callback, IntPtr userData = default) =>
             throw NotAvailable("LAS export");
 
         public void ExportE57(DbObject dbObject, string fileName, e57ExportParameters parameters,
-                              ProgressionDelegate callback, IntPtr userData) =>
+                              ProgressionDelegate callback, IntPtr userData = default) =>
             throw NotAvailable("E57 export");
 
         public ScanCloudListResult ImportLas(string fileName, ProgressionDelegate callback) =>
@@ -322,9 +322,12 @@ namespace Brimeto.Sde
 
         public SdeUnit Unit { get; }
         public SdeLasVersion LasVersion { get; set; }
+        public bool ExportColor { get; set; }
     }
 
     public sealed class e57ExportParameters
     {
+        public bool ExportColor { get; set; }
+        public bool ExportIntensity { get; set; }
     }
 }
