@@ -69,12 +69,14 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
 
     private bool WaitForNativeCallback()
     {
-        if (_completed) return false;
+        // A chunk stored after MoveNext looked, or just before the pass completed, is served
+        // first.
+        if (_completed) return _currentIndex < _currentCount;
 
         // Resetting before setting _dataConsumed keeps an earlier signal from ending the wait too
-        // soon. The callback then stores the next chunk and sets _dataAvailable. A last chunk
-        // stored just before the pass completes is still served.
+        // soon. The callback then stores the next chunk and sets _dataAvailable.
         _dataAvailable.Reset();
+        if (_currentIndex < _currentCount) return true;
         _dataConsumed.Set();
         _dataAvailable.Wait();
         return _currentIndex < _currentCount;
