@@ -38,7 +38,7 @@ namespace Brimeto.Sde
 
         public SdeOpaquePtr Handle => SdeOpaquePtr.From(_id);
 
-        public string FileName { get; }
+        internal string FileName { get; }
 
         /// <summary>When on, every change is written to the file at once.</summary>
         public static void AutomaticSaving(bool enabled) => _automaticSaving = enabled;
@@ -320,7 +320,7 @@ namespace Brimeto.Sde
             Unit = unit;
         }
 
-        public SdeUnit Unit { get; }
+        internal SdeUnit Unit { get; }
         public SdeLasVersion LasVersion { get; set; }
         public bool ExportColor { get; set; }
     }

@@ -46,7 +46,7 @@ namespace Brimeto.Sde
             Result = result;
         }
 
-        public SdeResult Result { get; }
+        internal SdeResult Result { get; }
 
         /// <summary>Callback answer that lets the engine go on.</summary>
         public static SdeCallbackResult Continue() => SdeCallbackResult.Continue;
@@ -68,7 +68,7 @@ namespace Brimeto.Sde
             Messages += Forward;
         }
 
-        public SdeErrorLevel Level { get; }
+        internal SdeErrorLevel Level { get; }
 
         public event SdeLogEventHandler LogEvent;
 
@@ -85,27 +85,21 @@ namespace Brimeto.Sde
 
     public static class Library
     {
-        private static bool _initialized;
-
         public static long CloudCacheSize { get; set; } = 250_000_000;
         public static long RenderCacheSize { get; set; } = 100_000_000;
         public static long BestVideoMemorySize { get; set; } = 512_000_000;
 
         /// <summary>True while loading is paused by Execute("PauseOn").</summary>
-        public static bool LoadingPaused { get; private set; }
+        internal static bool LoadingPaused { get; private set; }
 
         public static void Init(string licence)
         {
-            _initialized = true;
             Log.Write(SdeErrorLevel.Info, "engine stand-in started");
         }
 
         public static void Uninit()
         {
-            _initialized = false;
         }
-
-        public static bool IsInitialized => _initialized;
 
         /// <summary>Runs a named engine command: PauseOn and PauseOff pause and resume loading.</summary>
         public static void Execute(string command, string argument)

@@ -29,10 +29,10 @@ namespace Brimeto.Sde
             ColorAbove = colorAbove;
         }
 
-        public double[] Range { get; }
-        public Color[] Colors { get; }
-        public Color ColorBelow { get; }
-        public Color ColorAbove { get; }
+        internal double[] Range { get; }
+        internal Color[] Colors { get; }
+        internal Color ColorBelow { get; }
+        internal Color ColorAbove { get; }
     }
 
     public sealed class Inspection : SdeObject
@@ -43,7 +43,7 @@ namespace Brimeto.Sde
             ColorMap = colorMap;
         }
 
-        public ColorMap ColorMap { get; }
+        internal ColorMap ColorMap { get; }
 
         protected override void Dispose(bool disposing)
         {

@@ -22,13 +22,13 @@ namespace Brimeto.Sde
         /// <summary>The object the model was made from.</summary>
         public object SourceObject => InternalObject;
 
-        public Color Color { get; private set; }
+        internal Color Color { get; private set; }
 
-        public SdeColorMode ColorMode { get; private set; }
+        internal SdeColorMode ColorMode { get; private set; }
 
-        public SdePointSize PointSize { get; private set; } = SdePointSize.Size1;
+        internal SdePointSize PointSize { get; private set; } = SdePointSize.Size1;
 
-        public (double Brightness, double Contrast, double BlendingFactor) Blending { get; private set; }
+        internal (double Brightness, double Contrast, double BlendingFactor) Blending { get; private set; }
 
         public void SetColor(Color color) => Color = color;
 

@@ -30,7 +30,6 @@ namespace Brimeto.Sde
 
     public enum SdePickerStrategy
     {
-        SdePickerStrategyPreferSmallerDistance = 0,
         SdePickerStrategyPreferGreaterZ = 1,
     }
 
@@ -85,10 +84,10 @@ namespace Brimeto.Sde
                 FarPlane = farPlane;
             }
 
-            public double FieldOfView { get; }
-            public double AspectRatio { get; }
-            public double NearPlane { get; }
-            public double FarPlane { get; }
+            internal double FieldOfView { get; }
+            internal double AspectRatio { get; }
+            internal double NearPlane { get; }
+            internal double FarPlane { get; }
         }
 
         public sealed class OrthographicProperty
@@ -101,10 +100,10 @@ namespace Brimeto.Sde
                 FarPlane = farPlane;
             }
 
-            public double Height { get; }
-            public double AspectRatio { get; }
-            public double NearPlane { get; }
-            public double FarPlane { get; }
+            internal double Height { get; }
+            internal double AspectRatio { get; }
+            internal double NearPlane { get; }
+            internal double FarPlane { get; }
         }
     }
 
@@ -120,7 +119,7 @@ namespace Brimeto.Sde
             Models.AddRange(models ?? Enumerable.Empty<Model>());
         }
 
-        public List<Model> Models { get; } = new();
+        internal List<Model> Models { get; } = new();
     }
 
     public sealed class PickingResult
@@ -142,7 +141,7 @@ namespace Brimeto.Sde
             ScreenPoint = screenPoint;
         }
 
-        public PointUV ScreenPoint { get; }
+        internal PointUV ScreenPoint { get; }
         public int Size { get; set; }
         public SdePickerStrategy Strategy { get; set; }
         public PickingResult PickingResult { get; internal set; } = new PickingResult();
@@ -155,7 +154,7 @@ namespace Brimeto.Sde
             ScreenPoint = screenPoint;
         }
 
-        public PointUV ScreenPoint { get; }
+        internal PointUV ScreenPoint { get; }
         public int Size { get; set; }
         public SelectionResult SelectResult { get; internal set; }
     }
@@ -169,11 +168,11 @@ namespace Brimeto.Sde
             Height = height;
         }
 
-        public int Width { get; private set; }
-        public int Height { get; private set; }
-        public SdeColorMode DefaultColorMode { get; private set; }
-        public SdeShadingMode ShadingMode { get; private set; }
-        public Color BackgroundColor { get; private set; }
+        internal int Width { get; private set; }
+        internal int Height { get; private set; }
+        internal SdeColorMode DefaultColorMode { get; private set; }
+        internal SdeShadingMode ShadingMode { get; private set; }
+        internal Color BackgroundColor { get; private set; }
 
         public void SetDefaultColorMode(SdeColorMode colorMode) => DefaultColorMode = colorMode;
 
@@ -211,8 +210,8 @@ namespace Brimeto.Sde
             Camera = camera;
         }
 
-        public PointUV[] Fence { get; }
-        public Camera Camera { get; }
+        internal PointUV[] Fence { get; }
+        internal Camera Camera { get; }
 
         internal override SdeCallbackResult Apply(ArraySegment<SdePoint> chunk, bool[] pass) =>
             throw Database.NotAvailable("Filtering by a screen fence");

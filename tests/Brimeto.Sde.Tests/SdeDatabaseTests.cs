@@ -121,6 +121,24 @@ public sealed class SdeDatabaseTests : IDisposable
     }
 
     [Fact]
+    public void CachedPointEstimateIsCappedByTheCloudCache()
+    {
+        using var context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+        using var cloud = new Cloud(WriteScan(context.Database));
+        long cacheSize = Library.CloudCacheSize;
+        try
+        {
+            Library.CloudCacheSize = 40; // room for 2 points of 20 bytes
+
+            Assert.Equal(2, CloudCacheTools.EstimateCloudCachePointCount(cloud));
+        }
+        finally
+        {
+            Library.CloudCacheSize = cacheSize;
+        }
+    }
+
+    [Fact]
     public void OpeningACorruptDatabaseGivesTheCorruptedDatabaseError()
     {
         string file = Path.Combine(_dir, "broken.sdb");
