@@ -86,13 +86,13 @@ namespace Brimeto.Sde
     public static class Library
     {
         public static long CloudCacheSize { get; set; } = 250_000_000;
-        public static long RenderCacheSize { get; set; } = 100_000_000;
-        public static long BestVideoMemorySize { get; set; } = 512_000_000;
+        public static long RenderCacheSize { get; } = 100_000_000;
+        public static long BestVideoMemorySize { get; } = 512_000_000;
 
         /// <summary>True while loading is paused by Execute("PauseOn").</summary>
         internal static bool LoadingPaused { get; private set; }
 
-        public static void Init(string licence)
+        public static void Init(string configuration)
         {
             Log.Write(SdeErrorLevel.Info, "engine stand-in started");
         }
