@@ -69,14 +69,17 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
 
     private bool WaitForNativeCallback()
     {
-        if (_completed) return false;
+        // A chunk stored after MoveNext looked, or just before the pass completed, is served
+        // first.
+        if (_completed) return _currentIndex < _currentCount;
 
         // Resetting before setting _dataConsumed keeps an earlier signal from ending the wait too
         // soon. The callback then stores the next chunk and sets _dataAvailable.
         _dataAvailable.Reset();
+        if (_currentIndex < _currentCount) return true;
         _dataConsumed.Set();
         _dataAvailable.Wait();
-        return !_completed;
+        return _currentIndex < _currentCount;
     }
 
     private SdeCallbackResult NativeCallback(CustomFilterPoint[] chunk, long chunkFillCount)
