@@ -3,7 +3,9 @@ using System.IO;
 using System.Threading.Tasks;
 using Brimeto.Callarel.ServiceManager.Sdk.Exceptions.DirectoryTransferExceptions.WorkspaceVerificationExceptions;
 using Brimeto.Callarel.ServiceManager.Sdk.Extensions;
+using Brimeto.Callarel.ServiceManager.Sdk.Exceptions.ValidationExceptions;
 using Brimeto.Callarel.ServiceManager.Sdk.Interfaces;
+using Brimeto.Callarel.ServiceManager.Sdk.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -14,6 +16,7 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Tests
         readonly string _source = Directory.CreateTempSubdirectory().FullName;
         readonly string _dest = Directory.CreateTempSubdirectory().FullName;
         readonly IVerificationService _service;
+        readonly ServiceProvider _provider;
 
         public FileVerificationServiceTests()
         {
@@ -21,7 +24,8 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Tests
 #pragma warning disable CA1416
             services.AddServiceManagerConfiguration();
 #pragma warning restore CA1416
-            _service = services.BuildServiceProvider().GetRequiredService<IVerificationService>();
+            _provider = services.BuildServiceProvider();
+            _service = _provider.GetRequiredService<IVerificationService>();
             Write(_source, "a.txt", "alpha");
             Write(_source, Path.Combine("sub", "b.txt"), "beta");
         }
@@ -67,6 +71,19 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Tests
             File.Delete(Path.Combine(_dest, "old.log"));
             Write(_dest, "a.txt", "alpha, changed");
             await Assert.ThrowsAsync<FileMismatchFoundDuringVerificationException>(() => _service.VerifyDirectories(_source, _dest, null));
+        }
+    
+
+        [Fact]
+        public async Task A_move_onto_the_same_volume_is_refused_and_leaves_the_source()
+        {
+            var settings = _provider.GetRequiredService<IWorkspaceSettingsServiceFactory>()
+                .Create(new PrimaryAppSettings(_source, Path.Combine(_source, "settings.json"), "Primary"));
+            var transfer = _provider.GetRequiredService<IDirectoryTransferService>();
+
+            await Assert.ThrowsAsync<IdenticalSourceAndDestinationDataPathsException>(
+                () => transfer.MoveDirectory(_source, Path.Combine(_dest, "moved"), settings, null));
+            Assert.True(File.Exists(Path.Combine(_source, "sub", "b.txt")));
         }
     }
 }
