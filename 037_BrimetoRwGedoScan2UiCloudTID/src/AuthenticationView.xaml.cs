@@ -24,5 +24,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Cloud.TID
 		{
 			await this.ViewModel().SafeOnLoadedAsync(owner: Window.GetWindow(this));
 		}
+
+
+		private AuthenticationViewModel ViewModel() => (AuthenticationViewModel)this.DataContext;
 	}
 }
