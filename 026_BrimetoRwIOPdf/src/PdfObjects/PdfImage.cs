@@ -19,7 +19,7 @@ namespace Brimeto.Rw.IO.Pdf.PdfObjects
       Height = height;
 
       // Load and convert image
-      using (var bmp = (Bitmap)Image.FromFile(filename))
+      using (var bmp = (Bitmap)System.Drawing.Image.FromFile(filename))
       {
         Image = ConvertToOxyPdfImage(bmp);
       }
