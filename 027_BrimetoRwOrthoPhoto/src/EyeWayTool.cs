@@ -18,7 +18,11 @@ namespace Brimeto.Rw.OrthoPhoto
 {
     public static class EyeWayTool
     {
-        private const string Exe = @"EyeWay\eyeway_standalone.exe";
+        /// <summary>
+        /// The rectification program that is started; a setting, so that it can be pointed at
+        /// another installation.
+        /// </summary>
+        public static string Exe { get; set; } = @"EyeWay\eyeway_standalone.exe";
 
         /// <summary>
         /// Optional sink that receives the full command line before each run; when it is null,

@@ -37,8 +37,8 @@ public class RieglCamFile(Vector2D focalLength, Point2D principalCenter,
             return false;
         }
 
-        if (!TryParseLine(reader, out var model) ||
-            !TryParseLine(reader, out var serial))
+        if (!TryParseLine(reader, out string? model) ||
+            !TryParseLine(reader, out string? serial))
             return false;
 
         // One line between the sections is skipped, whatever it holds.
@@ -117,7 +117,7 @@ public class RieglCamFile(Vector2D focalLength, Point2D principalCenter,
     private static bool TryParseLine(StreamReader reader, out double argument) {
         argument = double.NaN;
 
-        if (!TryParseLine(reader, out var arg)) {
+        if (!TryParseLine(reader, out string? arg)) {
             return false;
         }
 

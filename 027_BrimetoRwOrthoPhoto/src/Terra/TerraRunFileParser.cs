@@ -80,18 +80,18 @@ public sealed class TerraRunFileParser : CsvStreamReader<ImageMetadata> {
         // The calibration holds one focal length, so X and Y get the same value.
         var focLenMounting = new Vector2D(_cam.FocalLength, _cam.FocalLength);
         return new ImageMetadata(
-            ImageFile: imgFilename,
-            ImageDimensions: imgDimensions,
-            PrincipalPoint: ppMounting,
-            PixelSize: _cam.PixelSize,
-            FocalLength: focLenMounting,
-            RadialDistortion: _cam.RadialDistortion,
-            TangentialDistortion: _cam.TangentialDistortion,
-            CameraPosition: camPosition,
-            CameraDirectionForward: camDirForward,
-            CameraDirectionUp: camDirUp,
-            IsAutomaticImageDuringMovement: false,
-            IsPanorama: false);
+            imageFile: imgFilename,
+            imgDimensions: imgDimensions,
+            principalPoint: ppMounting,
+            pixelSize: _cam.PixelSize,
+            focalLength: focLenMounting,
+            radialDistortion: _cam.RadialDistortion,
+            tangentialDistortion: _cam.TangentialDistortion,
+            cameraPosition: camPosition,
+            cameraDirectionForward: camDirForward,
+            cameraDirectionUp: camDirUp,
+            isAutomaticImageDuringMovement: false,
+            isPanorama: false);
     }
 
     /// <summary>
