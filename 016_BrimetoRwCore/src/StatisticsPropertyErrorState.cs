@@ -7,6 +7,9 @@ namespace Brimeto.Rw.Core
     {
         AllFine,
         Warning,
-        Error
+        Error,
+        Ok = AllFine,
+        None = AllFine,
+        NoError = AllFine
     }
 }
