@@ -45,6 +45,7 @@ namespace LSSDKLib {
         StationaryColor = 3,
     }
 
+#if !VELNONOR_SDK_STANDIN
     /// <summary>
     /// ComImport with this GUID makes new ScanCtrlSDKClass() ask COM to create the component rather
     /// than a managed object, and ClassInterfaceType.None means no class interface exists, so
@@ -687,6 +688,8 @@ namespace LSSDKLib {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern bool insertInScannerLog([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string logMsg);
     }
+
+#endif
 
     /// <summary>
     /// Outgoing interface the component calls on its subscribers through IDispatch, so calls are

@@ -23,6 +23,20 @@ namespace IQOPENLib
     public class iQScanObjIfClass : IiQLicensedInterfaceIf, iQScanObjIf, _IiQScanObjIfEvents_Event, IiQScanObjIf
     {
         /// <summary>
+        /// The same licence string as seen through the licensed-object interface that every SDK
+        /// object shares (the caller sets it there right after creation).
+        /// </summary>
+        extern string IiQLicensedInterfaceIf.License
+        {
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [param: System.Runtime.InteropServices.InAttribute()]
+            [param: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+        /// <summary>
         /// This is an explicit implementation and is not virtual, so the license is reachable only
         /// through a reference typed as IiQScanObjIf. The value crosses to and from the COM object
         /// as a BSTR.

@@ -14,6 +14,20 @@ namespace IQOPENLib
     public class iQSelectionBorderIfClass : IiQLicensedInterfaceIf, iQSelectionBorderIf, _IiQSelectionBorderIfEvents_Event, IiQSelectionBorderIf
     {
         /// <summary>
+        /// The same licence string as seen through the licensed-object interface that every SDK
+        /// object shares (the caller sets it there right after creation).
+        /// </summary>
+        extern string IiQLicensedInterfaceIf.License
+        {
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [param: System.Runtime.InteropServices.InAttribute()]
+            [param: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+        /// <summary>
         /// Explicit implementation, so it is reachable only through an IiQSelectionBorderIf
         /// reference. The value is passed as a BSTR.
         /// </summary>

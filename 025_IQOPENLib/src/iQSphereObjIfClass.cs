@@ -13,6 +13,20 @@ namespace IQOPENLib
     public class iQSphereObjIfClass : IiQLicensedInterfaceIf, iQSphereObjIf, _IiQSphereObjIfEvents_Event, IiQSphereObjIf
     {
         /// <summary>
+        /// The same licence string as seen through the licensed-object interface that every SDK
+        /// object shares (the caller sets it there right after creation).
+        /// </summary>
+        extern string IiQLicensedInterfaceIf.License
+        {
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [param: System.Runtime.InteropServices.InAttribute()]
+            [param: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+        /// <summary>
         /// Explicit implementation, reachable only through an IiQSphereObjIf reference, with the
         /// string marshaled as a BSTR.
         /// </summary>
