@@ -29,6 +29,8 @@ namespace IQOPENLib
         int getScanNumCols(int scan);
         int getScanNumRows(int scan);
         bool HorizontalAnglesValid { get; }
+        /// <summary>Reflections as 11-bit values (0..2047) instead of 8-bit ones.</summary>
+        bool HiResReflection { get; set; }
         /// <summary>
         /// Cartesian points (x, y, z per row) and reflections of one column, with the times of its
         /// first and last point.

@@ -558,6 +558,28 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
         }
 
         /// <summary>
+        /// The scanner keeps no figure for the storage one scan second takes, so no duration can
+        /// be estimated.
+        /// </summary>
+        public TimeSpan EstimateMaximumScanDuration(IScanQuality quality)
+        {
+            throw new NotSupportedException("VELNONOR scanners give no estimate of the maximum scan duration.");
+        }
+
+        /// <summary>
+        /// The session's folder in the scanner's scan storage with every file in it, or null when
+        /// there is no such session.
+        /// </summary>
+        public IRawScan GetScanSessionInformation(string sessionName)
+        {
+            var folder = DispatchAndWait(ctx => ctx.GetRemoteDirectory(sessionName));
+            if (!System.IO.Directory.Exists(folder))
+                return null;
+            var files = System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories);
+            return new Models.RawScan(folder, folder, 0, files);
+        }
+
+        /// <summary>
         /// Preconditions are a base name set, a local connection, the scanner Idle, and a quality
         /// chosen through SetQuality. On return the scanner has reported Ready and the external
         /// ready signal is true.

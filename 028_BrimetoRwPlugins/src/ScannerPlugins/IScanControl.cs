@@ -34,7 +34,12 @@ namespace Brimeto.Rw.Plugins.ScannerPlugins
         /// <summary>
         /// Scanner is recording
         /// </summary>
-        Recording
+        Recording,
+
+        /// <summary>
+        /// Scanner is not connected or does not answer
+        /// </summary>
+        Offline
     }
 
     /// <summary>
