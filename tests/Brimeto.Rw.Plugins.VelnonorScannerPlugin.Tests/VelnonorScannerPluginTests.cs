@@ -140,6 +140,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin.Tests
             Assert.Equal(ScannerState.Ready, ctx.GetStatus());
             ctx.StopScan();
             Assert.True(ctx.RemoteDirectoryExists("Tunnel"));
+            Assert.True(ctx.GetRemainingSpace() > 0);
             Assert.Throws<InvalidOperationException>(() => ctx.StopScan());
 
             var scan = new VelnonorScanReader().EnumerateScans(Path.Combine(_root, "Tunnel")).Single();

@@ -115,7 +115,8 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin.Impl
         {
             if (result == 0)
                 return;
-            var message = _scanner.NumberExceptions > 0 ? _sdk.getExceptionMsg(0) : string.Empty;
+            var count = _scanner.NumberExceptions;
+            var message = count > 0 ? _sdk.getExceptionMsg(count - 1) : string.Empty;
             throw new InvalidOperationException($"VELNONOR ScanCtrlSDK {call} returned {result} {message}");
         }
     }
