@@ -291,7 +291,7 @@ namespace Brimeto.eCognition.Engine
                 // This is the first call into Engine.dll, so the P/Invoke binding resolves the
                 // engine here while the explicitly loaded module and the altered search path are
                 // both in place.
-                ErrorHandler.RunAndValidate(eCog_StartUp, logFileLocation, licenseToken, null);
+                ErrorHandler.RunAndValidate(eCog_StartUp, logFileLocation, licenseToken, (string)null);
             }
             finally
             {

@@ -34,6 +34,10 @@ namespace Brimeto.eCognition.Engine
         ECogPoint GetPoint();
     }
 
+    public interface IVectorLine : IVectorBase
+    {
+    }
+
     public interface IVectorPolygon : IVectorBase
     {
         List<ECogPoint[]> GetHoles();
