@@ -73,7 +73,7 @@ public abstract class ClassificationJobBase : IDisposable
                 continue;
             }
 
-            Cloud classCloud = ECogApi.GetPointCloudClassSdeHandle(ClassificationLayer, classIndex, returnAllAttributes: false);
+            Cloud classCloud = ECogApi.GetPointCloudClassSdeHandle(ClassificationLayer, classIndex, takeCloudOwnership: false);
             long numPointsInThisClass = classCloud.PointCount;
 
             logAction($" * class {cognitionClass} with {numPointsInThisClass} points");

@@ -60,7 +60,7 @@ namespace Brimeto.Rw.Core.Track
 
         CoordinateOffset MeasureOffset(Point3D referencePoint, bool perpendicularToGradient, bool perpendicularToCant);
 
-        CoordinateOffset MeasureOffsetToCenter(bool perpendicularToGradient, bool perpendicularToCant);
+        CoordinateOffset MeasureOffsetToCenter(bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
         CoordinateOffset MeasureOffsetToAxis(DesignTrackType trackType, bool perpendicularToGradient, bool perpendicularToCant);
 
