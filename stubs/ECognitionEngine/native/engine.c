@@ -373,20 +373,25 @@ int eCog_AddSDEPointCloud(const unsigned char *db, const unsigned char **clouds,
 /* ---- analysis ---- */
 static void store_centers(const cloud_layer *l)
 {
-    /* centers of the runs of points of one class, sorted along x and split where a gap exceeds 0.3 */
+    /* centers of the runs of points of one class, sorted along x or y (the longer extent) and split
+       where a gap exceeds 0.3 */
     long n = 0;
     double *cx = malloc(sizeof(double) * (size_t)(l->point_count + 1)), *cy = malloc(sizeof(double) * (size_t)(l->point_count + 1)),
            *cz = malloc(sizeof(double) * (size_t)(l->point_count + 1));
     long *order = malloc(sizeof(long) * (size_t)(l->point_count + 1)), m = 0;
     for (long i = 0; i < l->point_count; ++i)
         if (l->point_class[i] == g_centers_class) order[m++] = i;
-    for (long i = 1; i < m; ++i) /* insertion sort by x */
-        for (long j = i; j > 0 && l->xyz[3 * order[j]] < l->xyz[3 * order[j - 1]]; --j) {
+    double lo[2] = { INFINITY, INFINITY }, hi[2] = { -INFINITY, -INFINITY };
+    for (long i = 0; i < m; ++i)
+        for (int a = 0; a < 2; ++a) { lo[a] = fmin(lo[a], l->xyz[3 * order[i] + a]); hi[a] = fmax(hi[a], l->xyz[3 * order[i] + a]); }
+    int axis = hi[1] - lo[1] > hi[0] - lo[0] ? 1 : 0;
+    for (long i = 1; i < m; ++i) /* insertion sort along the axis */
+        for (long j = i; j > 0 && l->xyz[3 * order[j] + axis] < l->xyz[3 * order[j - 1] + axis]; --j) {
             long t = order[j]; order[j] = order[j - 1]; order[j - 1] = t;
         }
     for (long start = 0; start < m;) {
         long end = start + 1;
-        while (end < m && l->xyz[3 * order[end]] - l->xyz[3 * order[end - 1]] <= 0.3) ++end;
+        while (end < m && l->xyz[3 * order[end] + axis] - l->xyz[3 * order[end - 1] + axis] <= 0.3) ++end;
         double sx = 0, sy = 0, sz = 0;
         for (long k = start; k < end; ++k) { sx += l->xyz[3 * order[k]]; sy += l->xyz[3 * order[k] + 1]; sz += l->xyz[3 * order[k] + 2]; }
         cx[n] = sx / (end - start); cy[n] = sy / (end - start); cz[n] = sz / (end - start);
