@@ -108,7 +108,7 @@ namespace ValraVan.LiraExport.RecordTypes
             SaErw = 26;
             // Eight characters, exactly filling columns 300 to 307.
             Programm = "GedoScan";
-            Text = "Sample Track Systems Ltd";
+            Text = "Sample Track Systems"; // TEXT holds 20 characters (columns 308 to 327)
             GisStatus = GisStatus.GisUngenau;
         }
 

@@ -12,10 +12,10 @@ namespace ValraVan.LiraExport.Records
     public class LiraKmRecord : LiraRecord<string>
     {
         /// <summary>
-        /// Passed to GetModulo100Parts to round the station to three millimetre digits before it is
+        /// Passed to GetModulo100Parts to round the station in meters to three digits (millimetres) before it is
         /// split.
         /// </summary>
-        public static readonly UnitDisplayStyle RoundingStyle = new UnitDisplayStyle(Unit.Millimeter, 3);
+        public static readonly UnitDisplayStyle RoundingStyle = new UnitDisplayStyle(Unit.Meter, 3);
         private Station _station;
 
         public LiraKmRecord(string name, int from, int to) : this(name, from, to, false)
