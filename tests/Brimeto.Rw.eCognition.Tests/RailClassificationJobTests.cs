@@ -53,6 +53,10 @@ public sealed class RailClassificationJobTests : IDisposable
     {
         Assert.True(ECognition.IsInstalled());
         await Assert.ThrowsAsync<ECognitionException>(ECognition.InitializeAsync);
+        // The refused wrapper's finalizer closes the engine's project: let it run now, not during
+        // a later test.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 
     [Fact]

@@ -21,6 +21,10 @@ public sealed class ECognitionApiWrapperTests : IDisposable
 
         Assert.Contains("Licence", ex.Message);
         Assert.Throws<DirectoryNotFoundException>(() => new ECognitionApiWrapper(Path.Combine(_dir, "none"), log, null));
+        // The refused wrappers' finalizers close the engine's project: let them run now, not
+        // during a later test.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
     }
 
     [Fact]
