@@ -33,7 +33,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 		/// Buffer allocator handed to every scan line read; the line buffers are returned to the
 		/// shared ArrayPool after use.
 		/// </summary>
-		private readonly Func<int, byte[]> _memoryAllocator;
+		private readonly Func<int, byte[]> _memoryAllocator = n => ArrayPool<byte>.Shared.Rent(n);
 
 		private string _loadedScanFile;
 		private byte _requestedDeviceId;
@@ -51,8 +51,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 		/// </summary>
 		private GScannerSessionMetadata _metadata;
 		/// <summary>
-		/// Running total of the buffer lengths of scan lines already streamed, reset to zero by
-		/// each LoadScan.
+		/// Running byte sum of the scan lines already streamed, reset to zero by each LoadScan.
 		/// </summary>
 		private int _checksum;
 
@@ -335,49 +334,26 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 		public IEnumerable<RawScanPoint> EnumerateScanPoints()
 		{
 			var last = default(RawScanPoint);
+			// Points whose tag the filter drops are skipped, as are points without reflectance or
+			// distance.
+			_decoder.Filter = tags => !IsFiltered(tags);
 			// decoders provides a new IEnumerator if called multiple times (future me: but beware when someone implements the .net iterator interface properly!)
 			foreach (var scanLine in _reader.EnumerateScanLines(_memoryAllocator))
 			{
-				foreach (var point in _decoder.DecodeLazy(scanLine))
+				foreach (var point in _decoder.EnumerateScanPoints(scanLine))
 				{
-					if (IsFiltered(point.Tag))
-					{
-						continue;
-					}
-
-					// The incident angle byte is read as signed and scaled by 0.005, so a raw 200
-					// becomes -56 and then -0.28.
-					var rawScanPoint = last = new RawScanPoint
-					{
-						AdjustedNorth = point.X,
-						AdjustedEast = point.Y,
-						AdjustedHeight = point.Z,
-						Reflectivity = ReflectivityTranslator.GetReflectivity(point.Intensity),
-						ReflectivityClassification = ReflectivityClassificationTranslator.Translate(point.Tag),
-						EpochSystemTime = point.EpochSystemTime,
-						EpochTimestamp = (ulong)point.EpochTimestamp,
-						IncidentAngle = (float)((sbyte)point.IncidentAngle * 0.005),
-						CorrectedIntensity = point.CorrectedIntensity,
-						UncorrectedIntensity = point.Intensity, // no translator needed
-
-						HasCorrectedIntensity = point.HasCorrectedIntensity,
-						HasHiResReflectivity = false,
-						HasReflectivity = true,
-					};
-
-					yield return rawScanPoint;
+					yield return last = point;
 				}
-				// Verification runs before this line's length is added, so it compares the total
-				// of the lines already finished.
-				VerifyCheckSum();
-				_checksum += scanLine.Buffer.Length;
+				scanLine.UpdateCheckSum(ref _checksum);
 				// The buffer is returned only after the inner loop has consumed this line's
 				// points.
 				ArrayPool<byte>.Shared.Return(scanLine.Buffer);
 			}
+			// The running sum covers the whole file only once every line has been read.
+			VerifyCheckSum();
 
 			// workaround: TBC reads next scan line immediately
-			if (last.AdjustedNorth != 0 || last.AdjustedEast != 0 || last.AdjustedHeight != 0)
+			if (last.X != 0 || last.Y != 0 || last.Z != 0)
 			{
 				// The zero point is added only when the last emitted point was off the origin; if
 				// no point was emitted, last stays default and nothing is added.

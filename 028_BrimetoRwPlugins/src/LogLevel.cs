@@ -1,5 +1,6 @@
 /*
- * Severities from least to most severe; underlying values run 0 (Debug) to 4 (Fatal).
+ * Severities from least to most severe; underlying values run 0 (Debug) to 4 (Fatal). The
+ * upper-case names at the end are the host's spellings of the same values.
  */
 namespace Brimeto.Rw.Plugins
 {
@@ -10,5 +11,9 @@ namespace Brimeto.Rw.Plugins
 		Warning,
 		Error,
         Fatal,
+		VERBOSE = Debug,
+		INFORMATION = Info,
+		WARNING = Warning,
+		ERROR = Error,
 	}
 }

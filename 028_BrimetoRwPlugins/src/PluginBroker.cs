@@ -98,7 +98,12 @@ namespace Brimeto.Rw.Plugins
             foreach (var dir in root.GetDirectories())
             {
                 Logger.Debug("Add Catalog(\"{0}\")", Path.Combine(dir.Name, PluginSearchPattern));
-                catalog.Catalogs.Add(new DirectoryCatalog(dir.FullName, PluginSearchPattern));
+                // The pattern is matched regardless of case, as on Windows, also where file names
+                // are case-sensitive, so "*plugin.dll" finds "...ReaderPlugin.dll".
+                foreach (var file in dir.EnumerateFiles(PluginSearchPattern, new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }))
+                {
+                    catalog.Catalogs.Add(new DirectoryCatalog(dir.FullName, file.Name));
+                }
             }
 
             // Create CompositionContainer and satisfy our imports

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -45,6 +46,16 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol
                 offset += cnt;
             }
             return new PointStreamScanLine(buffer);
+        }
+
+        /// <summary>
+        /// blocking read of the scan lines up to the end of the stream, each in a buffer with the passed <paramref name="allocatorFunc"/>
+        /// </summary>
+        public IEnumerable<PointStreamScanLine> EnumerateScanLines(Func<int, byte[]> allocatorFunc)
+        {
+            PointStreamScanLine line;
+            while (!(line = ReadScanLine(allocatorFunc)).IsEmpty)
+                yield return line;
         }
 
         /// <summary>
