@@ -16,14 +16,13 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
     public static class SimpleTornadoEncoder
     {
         /// <summary>
-        /// This is 15 bytes per point plus five 7-byte section headers, the 75 counted for the
-        /// header and the note size. For example, 10 points without a note give 75 + 47 + 27 + 47 +
-        /// 47 + 17 = 260.
+        /// This is 15 bytes per point plus five 7-byte section headers, the 68-byte header and the
+        /// note size. For example, 10 points without a note give 68 + 47 + 27 + 47 + 47 + 17 = 253.
         /// </summary>
         public static int CalculateFullMessageSizeWithoutCompression(int numScanPoints, int noteSize = 0)
         {
             return
-                75 // header
+                PointStreamScanLineHeader.SizeInBytes // header
                 + 4 * numScanPoints + 7 // distance
                 + 2 * numScanPoints + 7 // reflection
                 + 4 * numScanPoints + 7 // vertical angle
