@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Brimeto.Rw.Core.Devices.Scanners;
+using Brimeto.Rw.Plugins.Models;
+using Brimeto.Rw.Plugins.Utils;
+using Xunit;
+
+namespace Brimeto.Rw.Plugins.Tests
+{
+    public class PluginTests
+    {
+        [Fact]
+        public void Broker_loads_the_reader_from_a_plugins_subfolder_by_scanner_type()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+            var folder = Directory.CreateDirectory(Path.Combine(root, "GScannerReader")).FullName;
+            foreach (var dll in new[] { "Brimeto.Rw.Plugins.GScannerReaderPlugin.dll", "Brimeto.Rw.Scanning.PointStreamProtocol.dll" })
+            {
+                File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(folder, dll));
+            }
+            var log = new List<string>();
+            Logger.LogAction = (level, message) => log.Add(level + " " + message);
+
+            PluginBroker.PluginSearchPath = root;
+            PluginBroker.Initialize();
+
+            // the pattern "*plugin.dll" finds "...ReaderPlugin.dll" whatever the file system's case rules
+            var reader = PluginBroker.Instance.GetScanReaderFor(ScannerType.GScanner);
+            Assert.Equal("GScannerReader", reader.GetType().Name);
+            Assert.Equal(ScannerType.GScanner, reader.Type);
+            Assert.Contains("Info MEF found IScanReader 'GScanner'", log);
+            Assert.Equal(LogLevel.INFORMATION, LogLevel.Info);
+
+            Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTzf));
+            Assert.Null(PluginBroker.Instance.GetScanControlFor(ScannerType.GScanner));
+            Assert.Throws<InvalidOperationException>(() => PluginBroker.PluginSearchPath = root);
+        }
+
+        [Fact]
+        public void Trolley_triggers_are_mapped_onto_the_drifting_scanner_clock()
+        {
+            // scanner clock = trolley clock + 5 s, running 0.02 % fast from the first trigger on;
+            // one stray scanner trigger
+            var trolley = new long[] { 10000000, 20000000, 30000000, 40000000, 50000000 };
+            Func<long, long> scannerTime = t => 5000000 + t + (long)((t - 10000000) * 0.0002);
+            var scanner = trolley.Select(scannerTime).Concat(new long[] { 42500000 }).ToArray();
+
+            var offset = ScannerSyncService.ComputeTrolleyOffset(trolley.Select(t => new TrolleyTriggerSignal(t, true)).ToArray(), scanner);
+
+            Assert.Equal(5, offset.MatchingNumberOfSignals);
+            Assert.InRange(offset.RootMeanSquaredError, 0, 0.01);
+            Assert.InRange(offset.TrolleyTime2ScannerTime(60000000) - scannerTime(60000000), -2, 2);
+        }
+    }
+}
