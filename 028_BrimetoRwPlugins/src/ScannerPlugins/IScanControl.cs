@@ -34,7 +34,12 @@ namespace Brimeto.Rw.Plugins.ScannerPlugins
         /// <summary>
         /// Scanner is recording
         /// </summary>
-        Recording
+        Recording,
+
+        /// <summary>
+        /// Scanner is not connected
+        /// </summary>
+        Offline
     }
 
     /// <summary>
