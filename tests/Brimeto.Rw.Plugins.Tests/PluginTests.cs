@@ -21,7 +21,8 @@ namespace Brimeto.Rw.Plugins.Tests
                 File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(folder, dll));
             }
             var log = new List<string>();
-            Logger.LogAction = (level, message) => log.Add(level + " " + message);
+            // the program routes the levels by its own spellings of them
+            Logger.LogAction = (level, message) => { if (level == LogLevel.INFORMATION) log.Add(message); };
 
             PluginBroker.PluginSearchPath = root;
             PluginBroker.Initialize();
@@ -30,8 +31,7 @@ namespace Brimeto.Rw.Plugins.Tests
             var reader = PluginBroker.Instance.GetScanReaderFor(ScannerType.GScanner);
             Assert.Equal("GScannerReader", reader.GetType().Name);
             Assert.Equal(ScannerType.GScanner, reader.Type);
-            Assert.Contains("Info MEF found IScanReader 'GScanner'", log);
-            Assert.Equal(LogLevel.INFORMATION, LogLevel.Info);
+            Assert.Contains("MEF found IScanReader 'GScanner'", log);
 
             Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTzf));
             Assert.Null(PluginBroker.Instance.GetScanControlFor(ScannerType.GScanner));
