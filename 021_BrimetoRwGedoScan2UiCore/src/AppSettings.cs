@@ -24,7 +24,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core
     /// properties are instance members, but listeners are static and are always handed Default
     /// rather than the object whose setter ran. With a single instance, these are the same object.
     /// </summary>
-    public class AppSettings : Settings
+    public class AppSettings : Wpf.Core.UserSettings.Settings
     {
         #region singleton
 
