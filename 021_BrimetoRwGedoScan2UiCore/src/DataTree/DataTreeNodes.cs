@@ -25,5 +25,10 @@ public enum DataTreeNodes
     ShapeTracingLine = 1 << 12,
     Profile2D = 1 << 13,
     Images = 1 << 14,
-    Export2D = 1 << 15
+    Export2D = 1 << 15,
+
+    // The names the 3D analysis and the project explorer use, as same-value aliases.
+    Analysis3DItem = Analysis3D,
+    Cloud = Analysis3DCloud,
+    ImageCollection = Images
 }   // DataTreeNodes

@@ -34,7 +34,15 @@ public enum MeasurementContentStatus
     /// <summary>
     /// Combination of preprocessing and synchronized images, track
     /// </summary>
-    CompleteData = 7
+    CompleteData = 7,
+
+    // The names the project explorer's measurement nodes use, as same-value aliases.
+    None = Empty,
+    HasContent = RawData,
+    PreProcessed = PreprocessedData,
+    Preprocessed = PreprocessedData,
+    Synchronized = SynchronizedScans,
+    SynchronizedData = SynchronizedScans
 
 }   // MeasurementContentStatus
 

@@ -22,7 +22,14 @@ public enum DetectionState
     Success,
     NoTrackFound,
     NoPointsFound,
-    FitFailed
+    FitFailed,
+
+    // The names the project explorer's point pickers use, as same-value aliases.
+    NotChecked = DetectionNotStarted,
+    IsValid = Success,
+    NotDetected = NoPointsFound,
+    NotEnoughPoints = NoPointsFound,
+    NotPlanar = FitFailed
 }    // DetectionState
     
 public interface IHandler

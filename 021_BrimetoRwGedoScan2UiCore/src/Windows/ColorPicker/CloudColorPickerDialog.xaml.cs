@@ -1,23 +1,15 @@
 using System;
-using System.CodeDom.Compiler;
-using System.Diagnostics;
 using System.Windows;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Core.Windows.ColorPicker;
 
-public class CloudColorPickerDialog : Window
+public partial class CloudColorPickerDialog : Window
 {
 	public static readonly DependencyProperty CanUseDynamicCollisionColorProperty = DependencyProperty.Register("CanUseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata((object)false));
 
 	public static readonly DependencyProperty UseDynamicCollisionColorProperty = DependencyProperty.Register("UseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata(UseDynamicCollisionColorChanged));
 
 	public static readonly DependencyProperty ColorPickerVisibilityProperty = DependencyProperty.Register("ColorPickerVisibility", typeof(Visibility), typeof(CloudColorPickerDialog), new PropertyMetadata());
-
-	internal CloudColorPickerDialog WindowCodeBehind;
-
-	internal Brimeto.Rw.Wpf.Core.Windows.ColorPicker.ColorPickerView Picker;
-
-	private bool _contentLoaded;
 
 	[Obsolete("Designer only")]
 	public CloudColorPickerDialog()
@@ -82,20 +74,5 @@ public class CloudColorPickerDialog : Window
 		CloudColorPickerDialog cloudColorPickerDialog = (CloudColorPickerDialog)d;
 		bool flag = (bool)e.NewValue;
 		cloudColorPickerDialog.ColorPickerVisibility = (flag ? Visibility.Collapsed : Visibility.Visible);
-	}
-
-	/// <summary>
-	///     InitializeComponent
-	/// </summary>
-	[DebuggerNonUserCode]
-	[GeneratedCode("PresentationBuildTasks", "10.0.2.0")]
-	public void InitializeComponent()
-	{
-		if (!_contentLoaded)
-		{
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Brimeto.Rw.GedoScan2.Ui.Core;component/windows/colorpicker/cloudcolorpickerdialog.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
 	}
 }
