@@ -18,7 +18,7 @@ using Brimeto.Rw.Wpf.Core.ViewModels;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Core.LongRunningJobs;
 
-public abstract class UiBackgroundJobBase : ViewModelBase, IGuiBackgroundJob
+public abstract class UiBackgroundJobBase : ViewModelBase, IGuiBackgroundJob, IBackgroundJob
 {
     private static readonly ILog Logger = LogManager.GetLogger(typeof(UiBackgroundJobBase).Name);
     private readonly CancellationTokenSource _cancellationTokenSource;
