@@ -36,12 +36,12 @@ public class LinearAxisWithUnit : OxyPlotAxis.LinearAxis, IUnitSystemAware
     /// base calculation, and a result of 50 exceeds 20, so it is halved to 25 and returned as 12.5
     /// base units. Halving happens at most once.
     /// </summary>
-    protected override double CalculateActualInterval(double availableSize, double maxIntervalSize)
+    protected override double CalculateActualInterval(double availableSize, double maxIntervalSize, double minIntervalCount, double maxIntervalCount)
     {
         var max = ActualMaximum - ActualMinimum;
         var preCalc = max * _unitConversionFactor;
 
-        var intervalLength = CalculateActualInterval(availableSize, maxIntervalSize, preCalc);
+        var intervalLength = CalculateActualInterval(availableSize, maxIntervalSize, preCalc, minIntervalCount, maxIntervalCount);
         if (intervalLength > preCalc)
         {
             intervalLength /= 2;

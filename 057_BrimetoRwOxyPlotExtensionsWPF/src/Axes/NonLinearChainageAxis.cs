@@ -146,7 +146,7 @@ public class NonLinearChainageAxis : Axis, IUnitSystemAware, IGlobalStationForma
             return string.Empty;
         }
 
-        var station = cl.ConvertInternalToGlobalStation(internalStation, toggleRevLine: false);
+        var station = cl.ConvertInternalToGlobalStation(internalStation, extrapolate: false);
         IFormatProvider cultureInfo = CultureInfo.CurrentUICulture;
 
         if (StationFormat == GlobalStationFormat.Metric)

@@ -66,7 +66,7 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
             axis.Minimum = -0.5;
             axis.ExtraGridlines = [0.5];
             axis.ExtraGridlineColor = OxyColor.FromArgb(25, 25, 25, 25);
-            axis.ExtraGridlineStyle = key is null ? LineStyle.Hidden : LineStyle.Dot;
+            axis.ExtraGridlineStyle = key is null ? LineStyle.None : LineStyle.Dot;
             return axis;
         }
 
