@@ -6,7 +6,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Brimeto.Rw.Core.Reference;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 using Brimeto.Rw.Wpf.SdeViewer.Camera;

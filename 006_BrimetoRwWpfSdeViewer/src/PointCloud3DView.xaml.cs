@@ -617,7 +617,7 @@ namespace Brimeto.Rw.Wpf.SdeViewer
         /// </summary>
         /// <param name="sender"> The source of the event.</param>
         /// <param name="args"> The event args.</param>
-        private void OpenGLControl_OnOpenGLInitialized(object sender, OpenGLRoutedEventArgs args)
+        private void OpenGLControl_OnOpenGLInitialized(object sender, SharpGL.SceneGraph.OpenGLEventArgs args)
         {
             // Sizes the buffer mixer and the new SDE view to the render context and gives SDE the
             // video memory budget. It then sets depth testing, flat shading, the viewport and the
@@ -656,7 +656,7 @@ namespace Brimeto.Rw.Wpf.SdeViewer
         /// </summary>
         /// <param name="sender"> The source of the event.</param>
         /// <param name="args"> The event args.</param>
-        private void OpenGLControl_OnResized(object sender, OpenGLRoutedEventArgs args)
+        private void OpenGLControl_OnResized(object sender, SharpGL.SceneGraph.OpenGLEventArgs args)
         {
             // Zero or negative sizes are ignored. Otherwise the buffers, the SDE view and the
             // viewport are resized, and the view is marked dirty so SDE renders again at the new
@@ -688,7 +688,7 @@ namespace Brimeto.Rw.Wpf.SdeViewer
         /// clouds, and stores the dirty result. Then it switches to the relative transform for the
         /// wait cursor and the overlays, and flushes.
         /// </summary>
-        private void OpenGLControl_OnOpenGLDraw(object sender, OpenGLRoutedEventArgs args)
+        private void OpenGLControl_OnOpenGLDraw(object sender, SharpGL.SceneGraph.OpenGLEventArgs args)
         {
             if (_firstRender)
                 _logger.Info("FirstRenderingPass[OpenGLDraw begin]");

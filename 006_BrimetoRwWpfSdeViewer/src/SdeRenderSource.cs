@@ -8,5 +8,12 @@ public enum SdeRenderSource
     ScanId = 0,
     Cloud,
     CloudId,
-    ColorizedInspection
+    ColorizedInspection,
+
+    // Spellings of the cloud subtraction: scans are the default source, the external clouds are
+    // subtracted from them.
+    Default = ScanId,
+    Co2A = Cloud,
+    Co2R = CloudId,
+    FrxB = ColorizedInspection,
 }

@@ -48,6 +48,8 @@ namespace Brimeto.Sde
 
         internal SdeResult Result { get; }
 
+        public SdeResult ErrorCode => Result;
+
         /// <summary>Callback answer that lets the engine go on.</summary>
         public static SdeCallbackResult Continue() => SdeCallbackResult.Continue;
 

@@ -120,6 +120,11 @@ namespace Brimeto.Sde
         }
 
         internal List<Model> Models { get; } = new();
+
+        public void Add(Model model) => Models.Add(model);
+
+        /// <summary>Points of all models in the list.</summary>
+        public long PointCount => Models.Sum(m => m.PointCount);
     }
 
     public sealed class PickingResult

@@ -12,5 +12,6 @@ public enum CameraProjectionMode
     OrthographicSection,
     TrainDriver,
     TrackCameraLeft,
-    TrackCameraRight
+    TrackCameraRight,
+    OrthographicFrontView = Orthographic,
 }

@@ -49,8 +49,8 @@ public class MouseCamera : IOpenGlObject
 	private readonly BirdsEyeCameraMode _orthographicBirdMode = new BirdsEyeCameraMode();
 	private readonly TrackSectionMode _sectionMode = new TrackSectionMode();
 	private readonly TrainDriverCameraMode _trainDriverMode = new TrainDriverCameraMode();
-	private readonly TrackSideCamera _trackCamL = new TrackSideCamera(Side.LeftRail);
-	private readonly TrackSideCamera _trackCamR = new TrackSideCamera(Side.RightRail);
+	private readonly TrackSideCamera _trackCamL = new TrackSideCamera(Side.Left);
+	private readonly TrackSideCamera _trackCamR = new TrackSideCamera(Side.Right);
 
 	/// <summary>
 	/// Holds only the modes that work without a track; the TrackToFollow setter adds or removes the
@@ -306,7 +306,7 @@ public class MouseCamera : IOpenGlObject
 			// In section view each rail gets a tick 0.014 downward from its inner edge and a line
 			// from that edge to the middle of the railhead.
 			if (ProjectionMode == CameraProjectionMode.OrthographicSection) {
-				gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Line);
+				gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Lines);
 				gl.Begin(BeginMode.Lines);
 				var pos = trackInfo.LeftRailAtInnerEdge - cameraOffset;
 				var up = trackInfo.DirectionUpwards.ScaleToLength(0.014);
@@ -375,8 +375,8 @@ public class MouseCamera : IOpenGlObject
 		// Builds a triangle with its apex at the inner edge of the height reference rail and its
 		// 0.1-wide base 0.1 below it, so it points up at the reference.
 		var p1 = trackInfo.HeightReferenceRail switch {
-			Side.LeftRail => trackInfo.LeftRailAtInnerEdge,
-			Side.RightRail => trackInfo.RightRailAtInnerEdge,
+			Side.Left => trackInfo.LeftRailAtInnerEdge,
+			Side.Right => trackInfo.RightRailAtInnerEdge,
 			_ => Point3D.Undefined
 		};
 		p1 -= cameraOffset;
@@ -393,11 +393,11 @@ public class MouseCamera : IOpenGlObject
 		double sign;
 		// Unlike the height triangle, nothing is drawn when no position reference rail is set.
 		switch (trackInfo.PositionReferenceRail) {
-			case Side.LeftRail:
+			case Side.Left:
 				pos = trackInfo.LeftRailAtInnerEdge;
 				sign = -1.0;
 				break;
-			case Side.RightRail:
+			case Side.Right:
 				pos = trackInfo.RightRailAtInnerEdge;
 				sign = +1.0;
 				break;
@@ -419,14 +419,14 @@ public class MouseCamera : IOpenGlObject
 	{
 		// The outline uses whatever colour is current on gl; the fill then sets the half-alpha
 		// position colour. Polygon mode is left as Fill afterwards.
-		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Line);
+		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Lines);
 		gl.Begin(BeginMode.Triangles);
 		gl.Vertex(p1.X, p1.Y, p1.Z);
 		gl.Vertex(p2.X, p2.Y, p2.Z);
 		gl.Vertex(p3.X, p3.Y, p3.Z);
 		gl.End();
 
-		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Fill);
+		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Filled);
 		var trackColor = (byte) (positionColor.A / 2u);
 		gl.Color(positionColor.R, positionColor.G, positionColor.B, trackColor);
 		gl.Begin(BeginMode.Triangles);
@@ -470,7 +470,7 @@ public class MouseCamera : IOpenGlObject
 		var dirRi7Pix = 7d * height / viewportHeight * dirUp;
 
 		gl.Color(0.8f, 0.8f, 0.8f);
-		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Line);
+		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Lines);
 		gl.LineWidth(2f);
 		gl.Begin(BeginMode.LineStrip);
 		var p = Pixel2World(xpos, 12);
@@ -506,7 +506,7 @@ public class MouseCamera : IOpenGlObject
 		var input_fixedSide_head = new Bounds2D(-0.1505, 0.134, 0.0445, 0.2915);
 
 		gl.Color((byte) 255, (byte) 190, (byte) 0, (byte) 125);
-		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Fill);
+		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Filled);
 		gl.Begin(BeginMode.Quads);
 		var zero = trackInfo.LeftRailAtInnerEdge - cameraOffset;
 		var ri = trackInfo.DirectionRight;

@@ -46,7 +46,7 @@ internal sealed class SdeBufferMixer
         gl.BindTexture(OpenGL.GL_TEXTURE_2D, _textureIds[1]);
         gl.TexParameter(OpenGL.GL_TEXTURE_2D, OpenGL.GL_TEXTURE_MIN_FILTER, OpenGL.GL_NEAREST);
         gl.TexParameter(OpenGL.GL_TEXTURE_2D, OpenGL.GL_TEXTURE_MAG_FILTER, OpenGL.GL_NEAREST);
-        gl.TexImage2D(OpenGL.GL_TEXTURE_2D, 0, OpenGL.GL_R32F,
+        gl.TexImage2D(OpenGL.GL_TEXTURE_2D, 0, 0x822E /* GL_R32F */,
             width, height, 0, OpenGL.GL_RED, OpenGL.GL_FLOAT, null);
         _width = width;
         _height = height;
@@ -58,7 +58,7 @@ internal sealed class SdeBufferMixer
 
     public void CombineBuffersWithShader(OpenGL gl)
     {
-        gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Fill);
+        gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Filled);
         var matrixModeFromGl = new int[1];
         // The current matrix mode is read so it can be restored at the end.
         gl.GetInteger(OpenGL.GL_MATRIX_MODE, matrixModeFromGl);

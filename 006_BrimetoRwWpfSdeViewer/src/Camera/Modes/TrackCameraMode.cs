@@ -29,7 +29,7 @@ public class TrackCameraMode : FreeCameraMode, ITrackCameraMode
     private bool _pointPickingMode;
 
 
-    public TrackCameraMode(bool orthographic, bool translateHeight, bool translateLateral)
+    public TrackCameraMode(bool orthographic, bool translateHeight, bool translateLateral = true)
         : base(orthographic)
     {
         _translateHeight = translateHeight;
