@@ -17,7 +17,7 @@ public sealed class CoordinateSystemDatabase
 
     private readonly GeodeticCoordinateSystem[] _records;
 
-    public static string FileName { get; set; } = Path.Combine(
+    private static readonly string FileName = Path.Combine(
         Path.GetDirectoryName(typeof(CoordinateSystemDatabase).Assembly.Location) ?? AppContext.BaseDirectory,
         "TGL", "CoordinateSystems.csd");
 
