@@ -19,7 +19,12 @@ namespace Brimeto.Rw.Core
         /// <summary>
         /// Against the direction of the digitization.
         /// </summary>
-        Descending
+        Descending,
+
+        /// <summary>
+        /// Other spelling used by callers: towards rising chainage.
+        /// </summary>
+        Up = Ascending,
     }
 
 }

@@ -1,5 +1,6 @@
 /*
- * Names the supported export formats; None is zero, the default value.
+ * Names the supported export formats; None is zero, the default value. The names at the end are
+ * other spellings of earlier ones.
  */
 namespace Brimeto.Rw.GedoScan2.Core
 {
@@ -10,6 +11,16 @@ namespace Brimeto.Rw.GedoScan2.Core
         WinLue = 2,
         BaneDanmark = 3,
         ClearRoute = 4,
-        GeoTiff = 5
+        GeoTiff = 5,
+        Collision = 6,
+        Pointcloud = 7,
+        Tid = 8,
+        Rc = 9,
+        // other spellings used by callers
+        DXF = Dxf,
+        WinLUE = WinLue,
+        ElroNor = BaneDanmark,
+        NorvaFen = BaneDanmark,
+        ClearRouteXml = ClearRoute
     }
 }

@@ -43,7 +43,7 @@ namespace Brimeto.Rw.Core.Track
         CoordinateOffset MeasureOffsetToCloserRailSplitAxis(bool perpendicularToGradient, bool perpendicularToCant, out Side closerRail);
     }
 
-    public interface ITrackProjectionResult : ITrackInfo
+    public interface ITrackProjectionResult : ITrackInfo, ILocalTrackProjectionResult
     {
         /// <summary>
         /// True if the stations were not projected directly but derived another way.

@@ -12,7 +12,6 @@ using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Projections;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
-using static Brimeto.Rw.Core.VectorMath.VectorUtils;
 
 namespace Brimeto.Rw.GedoScan2.Core.FixDualScanGeometry
 {

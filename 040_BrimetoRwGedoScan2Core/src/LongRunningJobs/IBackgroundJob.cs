@@ -16,6 +16,12 @@ namespace Brimeto.Rw.GedoScan2.Core.LongRunningJobs
     public enum JobQueueType
     {
         SDE = 0,
-        DiskIo = 1
+        DiskIo = 1,
+        // the names the jobs use: work on the SDE database runs on the SDE queue, file work on the disk queue
+        Background = SDE,
+        LongRunning = SDE,
+        SynchronizeTrajectory = SDE,
+        Import = DiskIo,
+        Ui = DiskIo
     }
 }

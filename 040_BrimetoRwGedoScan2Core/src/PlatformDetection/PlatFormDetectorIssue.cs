@@ -6,6 +6,7 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
     public enum PlatFormDetectorIssue
     {
         None,
+        OK = None,
         NoRailGeometry,
         NoPlatformGeometry,
         InsufficientScanPoints,

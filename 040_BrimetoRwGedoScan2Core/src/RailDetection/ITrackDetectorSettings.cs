@@ -2,7 +2,6 @@
  * Settings for detecting a track from its rails: rail geometry, inclination, reference gauge,
  * visible part, base cant, step size and whether detection is automatic.
  */
-using Brimeto.Rw.Core.GlobalNavigation;
 using Brimeto.Rw.Core.PatternMatching.Objects;
 using Brimeto.Rw.Core.VectorMath;
 

@@ -20,7 +20,6 @@ using Brimeto.Rw.Core.Track.Metadata.Generic;
 using Brimeto.Rw.Core.Track.Metadata.Generic.Annotations;
 using Brimeto.Rw.Core.Utils;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.GedoScan2.Core.GeoConversions;
 using Brimeto.Rw.GedoScan2.Core.Synchronization.Errors;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;

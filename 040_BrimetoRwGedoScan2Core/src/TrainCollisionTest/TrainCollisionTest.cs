@@ -102,8 +102,8 @@ namespace Brimeto.Rw.GedoScan2.Core.TrainCollisionTest
             // projected back onto the primary. That back projection, not primaryTrackInfo,
             // supplies the primary station, the inclination check and the result. The literal 1
             // equals MaxExtrapolationLength.
-            if (!_comparedTrack.TryProjectAndExtrapolate(clampToBegin: true, primaryTrackInfo.TrackCenter, true, 1, out ITrackProjectionResult comparedTrackInfo)) return null;
-            if (!_primaryTrack.TryProjectAndExtrapolate(clampToBegin: true, comparedTrackInfo.TrackCenter, true, maxExtrapolationLength: MaxExtrapolationLength, out ITrackProjectionResult primaryProjectionResult)) return null;
+            if (!_comparedTrack.TryProjectAndExtrapolate(indirectCalculation: true, primaryTrackInfo.TrackCenter, true, 1, out ITrackProjectionResult comparedTrackInfo)) return null;
+            if (!_primaryTrack.TryProjectAndExtrapolate(indirectCalculation: true, comparedTrackInfo.TrackCenter, true, maxExtrapolationLength: MaxExtrapolationLength, out ITrackProjectionResult primaryProjectionResult)) return null;
 
 
             // A polygon needs at least three vertices.
@@ -157,17 +157,17 @@ namespace Brimeto.Rw.GedoScan2.Core.TrainCollisionTest
             if (Math.Abs(primaryProjectionResult.Inclination) < Math.Abs(comparedTrackInfo.Inclination))
             {
                 // calculate offset between track center and center of rotation where the CoordinateOffset struct itself calculates the distance
-                rotationToCenter3D = primaryProjectionResult.MeasureOffsetToCenter(withCant: true, measureHeightOffsetSigned3D: true);
+                rotationToCenter3D = primaryProjectionResult.MeasureOffsetToCenter(perpendicularToGradient: true, perpendicularToCant: true);
                 // The 3D offset includes cant and a signed height, while the horizontal offset
                 // excludes cant. The result item keeps only the absolute lateral parts, as track
                 // distances.
-                rotationToCenterHorizontal = primaryProjectionResult.MeasureOffsetToCenter(withCant: false, measureHeightOffsetSigned3D: false);
+                rotationToCenterHorizontal = primaryProjectionResult.MeasureOffsetToCenter(perpendicularToGradient: false, perpendicularToCant: false);
             }
             else
             {
                 // calculate offset between track center and center of rotation where the CoordinateOffset struct itself calculates the distance
-                rotationToCenter3D = comparedTrackInfo.MeasureOffsetToCenter(withCant: true, measureHeightOffsetSigned3D: true);
-                rotationToCenterHorizontal = comparedTrackInfo.MeasureOffsetToCenter(withCant: false, measureHeightOffsetSigned3D: false);
+                rotationToCenter3D = comparedTrackInfo.MeasureOffsetToCenter(perpendicularToGradient: true, perpendicularToCant: true);
+                rotationToCenterHorizontal = comparedTrackInfo.MeasureOffsetToCenter(perpendicularToGradient: false, perpendicularToCant: false);
             }
 
             return new TrainCollisionTestResultItem(primaryProjectionResult, comparedTrackInfo, _referenceClearanceProfile, comparedProfile, intersectionPolygons, 

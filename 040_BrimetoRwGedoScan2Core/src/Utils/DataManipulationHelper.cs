@@ -18,7 +18,7 @@ public class DataManipulationHelper
             lateral: point.Lateral * scale,
             height: point.Height * scale,
             deltaChainage: point.DeltaChainage * scale,
-            reflection16: point.Reflection16);
+            reflection: point.Reflection16);
     }
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -32,7 +32,7 @@ public class DataManipulationHelper
     public static Point2D RotateData(Point2D point, OxyPlotCoordinateSystem oxyPlotCoordinateSystem, double rotation)
     {
         Matrix2D r = oxyPlotCoordinateSystem == OxyPlotCoordinateSystem.World 
-            ? Matrix2D.Rotate(angle: rotation)
+            ? Matrix2D.Rotate(theta: rotation)
             : Matrix2D.Identity;
 
         return r * point;
@@ -42,7 +42,7 @@ public class DataManipulationHelper
     {
         List<ScanSectionPoint> rotated = new List<ScanSectionPoint>();
         Matrix2D r = oxyPlotCoordinateSystem == OxyPlotCoordinateSystem.World 
-            ? Matrix2D.Rotate(angle: rotation)
+            ? Matrix2D.Rotate(theta: rotation)
             : Matrix2D.Identity;
             
         foreach (ScanSectionPoint p in points)
@@ -57,7 +57,7 @@ public class DataManipulationHelper
                 lateral: lateral,
                 height: height,
                 deltaChainage: deltaChainage,
-                reflection16: p.Reflection16
+                reflection: p.Reflection16
             ));
         }
         
@@ -68,7 +68,7 @@ public class DataManipulationHelper
     {
         List<Point2D> rotated = new List<Point2D>();
         Matrix2D rot = oxyPlotCoordinateSystem == OxyPlotCoordinateSystem.World 
-            ? Matrix2D.Rotate(angle: rotation)
+            ? Matrix2D.Rotate(theta: rotation)
             : Matrix2D.Identity;
         
         // Uses the same rotation as the array overload, applied to X and Y.

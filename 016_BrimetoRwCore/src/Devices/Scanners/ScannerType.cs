@@ -36,6 +36,12 @@ namespace Brimeto.Rw.Core.Devices.Scanners
         Wpp,
         XfsLx50,
         XfsLx80,
+        // scanner kinds the preprocessing tells apart
+        Brimeto5DX,
+        BrimetoX7,
+        LeicaP40,
+        LeicaP50,
+        VelnonorPlus,
         // other spellings of the models above
         GX = BrimetoGX50,
         GX50 = BrimetoGX50,

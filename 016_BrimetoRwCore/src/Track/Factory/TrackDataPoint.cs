@@ -22,6 +22,11 @@ namespace Brimeto.Rw.Core.Track.Factory
             PositionReferenceRail = positionReferenceRail;
         }
 
+        public TrackDataPoint(double easting, double northing, double elevation, double inclination, double gauge)
+            : this(easting, northing, elevation, inclination, gauge, Side.Unknown, Side.Unknown)
+        {
+        }
+
         public double Easting { get; private set; }
 
         public double Northing { get; private set; }

@@ -54,6 +54,9 @@ namespace Brimeto.Rw.Core.Track.Projections
         /// From here down, members forward to the wrapped result with the same arguments.
         /// </summary>
         public Point3D OriginalPoint => _localTrackProjectionResult.OriginalPoint;
+        public Vector3D ProjectionDirection => _localTrackProjectionResult.ProjectionDirection;
+        public double Distance => _localTrackProjectionResult.Distance;
+        public double ProjectionTangentAngle => _localTrackProjectionResult.ProjectionTangentAngle;
         public double ParametricSplineLocation => _localTrackProjectionResult.ParametricSplineLocation;
         public double LocalStation => _localTrackProjectionResult.LocalStation;
         public Point3D LeftRailAtInnerEdge => _localTrackProjectionResult.LeftRailAtInnerEdge;

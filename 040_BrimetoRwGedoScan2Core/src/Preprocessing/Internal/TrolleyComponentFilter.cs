@@ -25,7 +25,7 @@ internal class TrolleyComponentFilter
     public TrolleyComponentFilter(ScanGeometry scannerGeometry, int deviceId, double maxGauge)
     {
         // Built once per instance, so each device needs its own filter.
-        _scannerToLeftRail = scannerGeometry.InverseTransform(topDown: false, deviceId);
+        _scannerToLeftRail = scannerGeometry.InverseTransform(includingIntrinsicRotation: false, deviceId);
 
         // Shifts the odometer-side rail zone outward with the gauge, so wider tracks move that
         // corpus zone.
