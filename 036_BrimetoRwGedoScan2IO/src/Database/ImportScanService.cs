@@ -14,7 +14,6 @@ using System.Linq;
 using System.Threading;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Utils;
-using Brimeto.Rw.Core.Utils.Files;
 using Brimeto.Rw.Core.Utils.Progress;
 using Brimeto.Rw.DataExchange;
 using Brimeto.Rw.GedoScan2.IO.Project;
@@ -24,7 +23,6 @@ using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.CsvFiles.PtsScanPoints;
 using Brimeto.Sde;
 using Brimeto.Sde.Ext;
-using Brimeto.Sde.Ext.Files;
 
 namespace Brimeto.Rw.GedoScan2.IO.Database {
     using Database = Brimeto.Sde.Database;

@@ -222,7 +222,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
         /// Null until Initialize has opened the SDE context, so ValidateSdeMetadata and Save need
         /// an initialized project.
         /// </summary>
-        public Database Database => _sdeContext?.Database;
+        public Sde.Database Database => _sdeContext?.Database;
 
         /// <summary>
         /// Cross-checks ids in both directions. Ids recorded in the project but absent from the

@@ -7,7 +7,6 @@
  * measurements plus left rail, track centre and right rail positions.
  */
 using System.Globalization;
-using Brimeto.Rw.Core.Observation;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;

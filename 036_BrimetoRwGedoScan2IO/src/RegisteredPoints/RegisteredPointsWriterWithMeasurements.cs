@@ -6,7 +6,6 @@
  * gauge, reference type, offsets and height reference rail.
  */
 using System.Globalization;
-using Brimeto.Rw.Core.Observation;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;

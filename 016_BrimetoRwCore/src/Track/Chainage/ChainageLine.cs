@@ -293,7 +293,7 @@ namespace Brimeto.Rw.Core.Track.Chainage
         /// The resulting Station is tagged with this line, so it can later be read or reformatted
         /// (for example in overlength notation) against it.
         /// </summary>
-        public Station ConvertInternalToGlobalStation(double internalStation, bool extrapolate)
+        public Station ConvertInternalToGlobalStation(double internalStation, bool extrapolate = false)
         {
             var station = extrapolate
                 ? _globalInternalStationConverter.ToGlobalAndExtrapolate(internalStation)
