@@ -7,5 +7,7 @@ namespace Brimeto.Rw.GedoScan2.Core
     {
         World = 1,
         Track = 2,
+        // other spelling used by callers: the rotated pen (HPGL, Y up) coordinates of the world view
+        PenCoordinatesHpglYUpSystem = World,
     }
 }
