@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.GedoScan2.Core.SleeperDetection;
+using Brimeto.Sde;
+using Xunit;
+
+namespace Brimeto.Rw.GedoScan2.Core.Tests
+{
+    [Collection("SDE")]
+    public class DetectionTests
+    {
+        [Fact]
+        public void SleepersAreFoundWhereTheirTopSurfacesLie()
+        {
+            using var scene = new SyntheticScene();
+            var random = new Random(1);
+            var points = new List<Point3D>();
+            double[] sleeperCentres = Enumerable.Range(0, 10).Select(k => 20 + 0.6 * k).ToArray();
+            foreach (double centre in sleeperCentres)
+            {
+                for (double s = centre - 0.15; s <= centre + 0.15; s += 0.01)
+                {
+                    var info = scene.Track.EvaluateAtLocalStation(s);
+                    for (double across = 0.0; across <= 0.2; across += 0.01)
+                    {
+                        points.Add(info.LeftRailAtInnerEdge + info.DirectionRight * across
+                                   - info.DirectionUpwards * (0.25 + 0.001 * random.NextDouble()));
+                    }
+                }
+            }
+
+            using var detector = new SleeperDetector(scene.Track, new IMergeablePointSet[] { scene.Scan(points) });
+            detector.RunDetection(scene.Track.InternalBeginStation, scene.Track.InternalEndStation, CancellationToken.None);
+
+            Assert.Equal(sleeperCentres.Length, detector.StationsInBetween.Count);
+        }
+    }
+}
