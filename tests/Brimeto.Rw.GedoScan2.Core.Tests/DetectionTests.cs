@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.Core;
+using Brimeto.Rw.GedoScan2.Core.OverheadLineFinder;
 using Brimeto.Rw.GedoScan2.Core.SleeperDetection;
 using Brimeto.Sde;
 using Xunit;
@@ -36,6 +38,24 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
             detector.RunDetection(scene.Track.InternalBeginStation, scene.Track.InternalEndStation, CancellationToken.None);
 
             Assert.Equal(sleeperCentres.Length, detector.StationsInBetween.Count);
+        }
+    
+        [Fact]
+        public void OverheadWireIsFollowedFromItsStartPoint()
+        {
+            using var scene = new SyntheticScene();
+            var random = new Random(2);
+            var wire = Enumerable.Range(0, 4000).Select(i => new Point3D(0.3 + 0.004 * random.NextDouble(), 10 + 0.01 * i, 5.5 + 0.004 * random.NextDouble()));
+
+            using var finder = new OverheadLineFinder.OverheadLineFinder(scene.Track, "T1", new IMergeablePointSet[] { scene.Scan(wire) }, new Point3D(0.3, 10, 5.5), 100);
+            finder.DetectOverheadLine(Direction.Up, 30, CancellationToken.None);
+
+            Assert.NotNull(finder.OverheadLine);
+            Assert.InRange(finder.OverheadLine.Length, 20, 30.5);
+            var end = finder.OverheadLine.Line.EvaluateAtParametric(1);
+            Assert.Equal(0.3, end.X, 1);
+            Assert.Equal(5.5, end.Z, 1);
+            Assert.True(end.Y > 30);
         }
     }
 }
