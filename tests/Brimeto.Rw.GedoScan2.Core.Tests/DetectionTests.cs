@@ -4,7 +4,9 @@ using System.Linq;
 using System.Threading;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core;
+using Brimeto.Rw.Core.PatternMatching.Objects;
 using Brimeto.Rw.GedoScan2.Core.OverheadLineFinder;
+using Brimeto.Rw.GedoScan2.Core.PlatformDetection;
 using Brimeto.Rw.GedoScan2.Core.SleeperDetection;
 using Brimeto.Sde;
 using Xunit;
@@ -56,6 +58,26 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
             Assert.Equal(0.3, end.X, 1);
             Assert.Equal(5.5, end.Z, 1);
             Assert.True(end.Y > 30);
+        }
+    
+        [Fact]
+        public void PlatformEdgeIsFittedNearThePick()
+        {
+            using var scene = new SyntheticScene();
+            // platform right of the track: its edge at x = 1.7, its top 0.76 above the rails
+            var corner = new Point3D(1.7, 50, 0.76);
+            var profile = Enumerable.Range(0, 50).Select(i => new Point3D(1.7 + 0.02 * i, 0, 0.76))
+                .Concat(Enumerable.Range(1, 38).Select(i => new Point3D(1.7, 0, 0.76 - 0.02 * i))).ToList();
+            var scan = Enumerable.Range(0, 11).SelectMany(k => profile.Select(p => new Point3D(p.X, 49.9 + 0.02 * k, p.Z)));
+            var plane = new TrackPlaneProjection(scene.Track.EvaluateAtLocalStation(50), PlatformOrientation.Flat);
+            var geometry = new PlatformGeometry("edge", profile.Select(p => plane.GetProjectionToXY(new Point3D(p.X, 50, p.Z)) - plane.GetProjectionToXY(corner)).Select(v => new Point2D(v.X, v.Y)).ToList(), new Point2D(0, 0));
+
+            using var finder = new PlatformFinder(new IMergeablePointSet[] { scene.Scan(scan) }, geometry, PlatformOrientation.Flat, scene.Track);
+            var result = finder.DetectPlatform(new Point3D(1.76, 50, 0.80));
+
+            Assert.Equal(PlatFormDetectorIssue.None, result.Status);
+            // within one raster step (0.02) of the edge; the pick was 0.07 away
+            Assert.True(result.Coordinates.Distance(corner) < 0.025, result.Coordinates.ToString());
         }
     }
 }
