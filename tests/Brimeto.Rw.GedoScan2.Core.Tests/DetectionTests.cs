@@ -5,6 +5,7 @@ using System.Threading;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.PatternMatching.Objects;
+using Brimeto.Rw.Core.PatternMatching.Checkerboard;
 using Brimeto.Rw.GedoScan2.Core.OverheadLineFinder;
 using Brimeto.Rw.GedoScan2.Core.PlatformDetection;
 using Brimeto.Rw.GedoScan2.Core.SleeperDetection;
@@ -78,6 +79,28 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
             Assert.Equal(PlatFormDetectorIssue.None, result.Status);
             // within one raster step (0.02) of the edge; the pick was 0.07 away
             Assert.True(result.Coordinates.Distance(corner) < 0.025, result.Coordinates.ToString());
+        }
+    
+        [Fact]
+        public void CheckerboardIsFoundAtThePick()
+        {
+            using var scene = new SyntheticScene();
+            // a wall at y = 20 with a board centred at (0, 20, 1): bright left and right wedges, dark top and
+            // bottom, each with some spread of reflection
+            var random = new Random(3);
+            var board = new List<(Point3D, float)>();
+            for (int i = -40; i <= 40; i++)
+            for (int k = -40; k <= 40; k++)
+            {
+                double x = 0.005 * i, z = 0.005 * k;
+                board.Add((new Point3D(x, 20, 1 + z), (Math.Abs(x) > Math.Abs(z) ? 0.8f : 0.05f) + 0.15f * (float)random.NextDouble()));
+            }
+
+            var finder = new CheckerBoardFinder.CheckerBoardFinder(0.2, 0, 0);
+            var state = finder.TryGetCheckerBoard(new Point3D(0.02, 20, 1.015), new Point3D(0, 15, 1), new IMergeablePointSet[] { scene.Scan(board) }, out var result);
+
+            Assert.True(state.HasResult(), state.ToString());
+            Assert.True(result.BoardCenter.Distance(new Point3D(0, 20, 1)) < 0.005, result.BoardCenter.ToString());
         }
     }
 }
