@@ -6,6 +6,8 @@ namespace Brimeto.Rw.GedoScan2.Core
     public enum VectorizationAlgorithm
     {
         Radial = 1,
-        Delaunay = 2
+        Delaunay = 2,
+        // other spelling used by callers: the radial (angular) ray casting
+        RayTracing = Radial
     }
 }

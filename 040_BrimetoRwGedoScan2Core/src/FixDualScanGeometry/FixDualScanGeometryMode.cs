@@ -8,6 +8,10 @@ namespace Brimeto.Rw.GedoScan2.Core.FixDualScanGeometry
 	{
 		KeepTopFixBottom,
 		KeepBottomFixTop,
-		FixBothMixedMode
+		FixBothMixedMode,
+		// the names the correction window uses: Undefined leaves the top, Single leaves the bottom
+		Undefined = KeepTopFixBottom,
+		Single = KeepBottomFixTop,
+		Both = FixBothMixedMode
 	}
 }

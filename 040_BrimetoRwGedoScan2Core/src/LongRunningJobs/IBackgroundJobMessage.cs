@@ -18,7 +18,10 @@ namespace Brimeto.Rw.GedoScan2.Core.LongRunningJobs.Messages
     {
         Preprocessing,
         Synchronization,
-        ImuDataIntegration
+        ImuDataIntegration,
+        CloudUploadService,
+        // other spelling used by the IMU integration job
+        PreprocessedScanDataImport = ImuDataIntegration
     }
 
     /// <summary>

@@ -12,6 +12,8 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization.Errors
         ChainageOutOfRange,
         ReferencePointOutOfRange,
         DuplicateSynchronizationPoint,
-        DuplicateSynchronizationLocation
+        DuplicateSynchronizationLocation,
+        NotMatched,
+        HasZeroLength
     }
 }
