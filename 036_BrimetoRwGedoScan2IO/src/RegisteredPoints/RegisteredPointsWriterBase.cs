@@ -39,12 +39,7 @@ public abstract class RegisteredPointsWriterBase : IDisposable
     {
         string large = largeDistanceStyle.Unit.Symbol();
         string small = smallDistanceStyle.Unit.Symbol();
-        var columns = new List<string> { "PointNo", "Code" };
-        if (coordinates)
-        {
-            columns.AddRange(new[] { $"X [{large}]", $"Y [{large}]", $"Z [{large}]" });
-        }
-
+        var columns = PointHeaderColumns(coordinates, large);
         columns.AddRange(new[]
         {
             "Track", $"Chainage [{large}]", $"Cant [{small}]", $"Gauge [{small}]", "ReferenceType",
@@ -61,6 +56,25 @@ public abstract class RegisteredPointsWriterBase : IDisposable
         }
 
         return string.Join(columnSeparator, columns);
+    }
+
+    private static List<string> PointHeaderColumns(bool coordinates, string unit)
+    {
+        var columns = new List<string> { "PointNo", "Code" };
+        if (coordinates)
+        {
+            columns.AddRange(new[] { $"X [{unit}]", $"Y [{unit}]", $"Z [{unit}]" });
+        }
+
+        return columns;
+    }
+
+    /// <summary>
+    /// Header line of the point columns alone: number, code and coordinates.
+    /// </summary>
+    protected string PointHeader()
+    {
+        return string.Join(_columnSeparator, PointHeaderColumns(true, _largeDistanceStyle.Unit.Symbol()));
     }
 
     protected string Header(bool coordinates, bool wantTrackInfo)
