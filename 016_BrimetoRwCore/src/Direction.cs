@@ -19,7 +19,13 @@ namespace Brimeto.Rw.Core
         /// <summary>
         /// Against the direction of the digitization.
         /// </summary>
-        Descending
+        Descending,
+
+        Ahead = Ascending,
+        Forward = Ascending,
+        Backward = Descending,
+        Ignore = Unknown,
+        Undefined = Unknown
     }
 
 }

@@ -11,7 +11,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Brimeto.Rw.Core.Track;
-using Brimeto.Rw.Core.Track.BSpline;
 using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.Track.Factory;
 using Brimeto.Rw.Core.Track.Geometry;

@@ -26,6 +26,7 @@ using Brimeto.Rw.Core.IMU.Models.Measurements;
 using Brimeto.Rw.Core.IMU.MotionDetection;
 using Brimeto.Rw.Core.Serialization;
 using Brimeto.Rw.Core.VectorMath;
+using FrequencyFilterType = Brimeto.Rw.Core.IMU.Models.Config.FrequencyFilterSettings.FilterType;
 
 namespace Brimeto.Rw.IO.IMUData {
     /// <summary>
@@ -529,8 +530,7 @@ namespace Brimeto.Rw.IO.IMUData {
 
         [SuppressMessage("ReSharper", "UnusedParameter.Local")]
         private void OnLevelingAvailable(object sender, LevelingAvailableEventArgs args) {
-            Debug.Print("Leveling available: t={0}, frame={1} from {2}", args.Frame.FakeTimestampMs, args.Frame.Id,
-                args.TriggerId);
+            Debug.Print("Leveling available: {0}", args.Leveling);
             this._intermittentLevelingData.Add(args.Leveling);
         }
     }

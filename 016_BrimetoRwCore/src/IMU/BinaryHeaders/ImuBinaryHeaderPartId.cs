@@ -24,5 +24,12 @@ namespace Brimeto.Rw.Core.IMU.BinaryHeaders
         /// 0x06.
         /// </summary>
         BeginDataLitef146 = 0xA1,
+        METADATA = Metadata,
+        CONFIG_MESSAGE = ConfigMsg,
+        VERSION_INFOS = VersionInfos,
+        LEVELING = LevelingData,
+        FREQUENCY_FILTER_CONFIGRUATION = FrequencyFilterConfiguration,
+        IMU_CALIBRATION_HP = CalibrationHighPrecision,
+        IMU_RAWDATA = BeginDataLitef146,
     }
 }

@@ -12,5 +12,6 @@ namespace Brimeto.Rw.Core.IMU.SlipDetection
         AllFine,
         Warning,
         SlipDetected,
+        AllDataAvailableInit = AllFine,
     }
 }

@@ -305,6 +305,33 @@ namespace Brimeto.Rw.IO.BinaryStreams.Scans
         AbsoluteMeasurement = 2,
         IMUMeasurement = 3,
         PseudoAbsoluteMeasurement = 4,
+        SynchronizeLocal = Local,
+        SynchronizeWithDesignData = DesignData,
+        Absolute = AbsoluteMeasurement,
+        SynchronizeAbsolute = AbsoluteMeasurement,
+        UsingIMU = IMUMeasurement,
+        SynchronizeIMU = IMUMeasurement,
+        PseudoAbsolute = PseudoAbsoluteMeasurement,
+        SynchronizeAbsoluteByCentroid = 5,
+        None = 6,
+        TrolleyData = 7,
+        TrackBasedSynchronizationTrack = 8,
+        TrackBasedSynchronizationGeomDataAndTrolley = 9,
+        LocalStations = 10,
+        AbsoluteStations = 11,
+        Odometers = 12,
+        FromScannerMovement = 13,
+        ChainageFromTrackML = 14,
+        MTP = 15,
+        BTO = 16,
+        Hard = 17,
+        Device = 18,
+        Gnss = 19,
+        ImuAlreadyIntegrated = 20,
+        IncludeOriginalCoordinates = 21,
+        SynchronizationLogic = 22,
+        RecalcOnly = 23,
+        TrackRecalcRegenerate = 24,
     }
 }
 namespace Brimeto.Rw.IO.BinaryStreams.Scans
@@ -584,12 +611,14 @@ namespace Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles
         Standard = 1,
         StationSetupPlus = 2,
         FromScFile = 3,
-        Local = 4
+        Local = 4,
+        Unknown = 5
     }
     public enum TotalStationScaleType : int
     {
         Free = 0,
-        Fixed = 1
+        Fixed = 1,
+        Ppm = 2
     }
     public enum PrismAdapter : int
     {
@@ -604,6 +633,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Generic
     {
         Default = 0,
         OmitNanAndInfinity = 1,
+        Signed = 2,
     }
     /// <summary>
     /// Header gives the column title, and Value turns one item into that column's text.
@@ -672,7 +702,12 @@ namespace Brimeto.Rw.IO.Trolley
         RegionOfInterestBegin = 6,
         RegionOfInterestEnd = 7,
         EvacPauseBegin = 8,
-        EvacPauseEnd = 9
+        EvacPauseEnd = 9,
+        GoTrigger = ScannerStartTrigger,
+        StopTrigger = ScannerStopTrigger,
+        PauseStart = EvacPauseBegin,
+        PauseEnd = EvacPauseEnd,
+        TrolleyEvacPauseStartTrigger = EvacPauseBegin
     }
     public interface ITrolleyItem : IEquatable<ITrolleyItem>
     {
@@ -699,6 +734,13 @@ namespace Brimeto.Rw.IO.Trolley
         RelativeWithPointNumbersOnly = 1,
         RelativeWithChainageValuesOnly = 2,
         RelativeMixed = 3,
-        Local = 4
+        Local = 4,
+        Track = 5,
+        Sr2 = 6,
+        SixtyFiveDeg = 7,
+        FourtyFiveDeg = 8,
+        FourtyFiveDegContaining90Degrees = 9,
+        FivtyNineDeg = 10,
+        HorizontalPlane = 11
     }
 }

@@ -14,6 +14,7 @@ using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
 using Brimeto.Rw.Core.IMU.SlipDetection;
 using Brimeto.Rw.Core.Intervals;
+using SlipStatus = Brimeto.Rw.Core.IMU.SlipDetection.SlipDetectionStatus;
 
 namespace Brimeto.Rw.IO.IMUData.Analysis
 {

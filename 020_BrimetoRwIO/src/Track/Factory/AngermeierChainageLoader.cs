@@ -41,7 +41,7 @@ namespace Brimeto.Rw.IO.Track.Factory
         /// </summary>
         /// <param name="alignment">The railway alignment</param>
         /// <returns>A chainage line. If something went wrong with the point computation, an exception is thrown.</returns>
-        public static ChainageLine GetChainageLine(JalneLin.Alignment alignment)
+        public static ChainageLine GetChainageLine(global::JalneLin.Alignment alignment)
         {
             // Prefers the kilometration and falls back to the axis only when Kilometer is null.
             var ak = alignment.Kilometer ?? alignment.Achse;
