@@ -574,7 +574,7 @@ WHERE g.mt = @measurementType AND g.i = @pointId  -- join only where measurement
                     {
                         Logger.DebugFormat("DB has no GNSS data for point {0}", point);
                         offset = new CoordinateOffset3D();
-                        gnssPoint = null;
+                        gnssPoint = default;
                         return false; // Allowed for reference points!
                     }
 

@@ -21,6 +21,7 @@ namespace Brimeto.Rw.Core.Devices.Trolleys
             /// right.
             /// </summary>
             RailfixedOuter, RailfixedCenter, RailfixedInner, RailmovableInner, RailmovableCenter, RailmovableOuter,
-            Trackcenter, Trackaxis
+            Trackcenter, Trackaxis,
+            Corrected = RailfixedInner
         }
 }

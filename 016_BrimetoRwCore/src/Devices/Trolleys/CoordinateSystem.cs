@@ -19,6 +19,7 @@ namespace Brimeto.Rw.Core.Devices.Trolleys
             /// </summary>
             CantedTrolley, CantedMovement, CantedChainage,
             PerpendicularTrolley, PerpendicularMovement, PerpendicularChainage,
-            Worldcoordinates
+            Worldcoordinates,
+            Trolley = CantedTrolley
         }
 }

@@ -13,6 +13,7 @@ namespace Brimeto.Rw.Core.Devices.Trolleys
         /// Unknown ordinate
         /// </summary>
         Unknown,
-        TrackTop
+        TrackTop,
+        AsAbs = TrackTop
     }
 }
