@@ -1,0 +1,97 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Brimeto.Rw.Core.Units;
+using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.IO.BinaryStreams.PreparedScans;
+using Brimeto.Rw.IO.CsvFiles.Generic;
+using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
+using Brimeto.Rw.IO.IniFiles;
+using Xunit;
+
+namespace Brimeto.Rw.IO.Tests
+{
+    public class FormatTests
+    {
+        [Fact]
+        public void PreprocessedScanPointsReadBackWithDevice()
+        {
+            var point = new PreprocessedScanPoint(123456789L, PreprocessedScanPoint.EncodeDeviceId(42, 3), 1.5f, -2.25f, 3.0f, 40000);
+            var ms = new MemoryStream();
+            using (var writer = new PreprocessedScanPointWriter(ms))
+            {
+                writer.Write(point);
+            }
+
+            using (var reader = new PreprocessedScanPointReader(new MemoryStream(ms.ToArray())))
+            {
+                Assert.Equal(3, reader.DeviceId);
+                var read = reader.ReadAll().Single();
+                Assert.Equal(42, PreprocessedScanPoint.GetOriginalScanLine(read.ScanLine));
+                Assert.Equal(point.Timestamp, read.Timestamp);
+                Assert.Equal(point.Reflection, read.Reflection);
+                Assert.Equal(point.Y, read.Y);
+            }
+        }
+
+        [Fact]
+        public void ScanPointFileWithOtherTagIsRejected()
+        {
+            var bytes = Encoding.ASCII.GetBytes("not a scan point file at all");
+            Assert.ThrowsAny<Exception>(() => new PreprocessedScanPointReader(new MemoryStream(bytes)));
+        }
+
+        [Fact]
+        public void IniEntriesReadBackBySection()
+        {
+            var ms = new MemoryStream();
+            using (var writer = new IniStreamWriter(ms))
+            {
+                writer.WriteSection(new IniSection("Scanner", new[] { new IniEntry("Name", "S1"), new IniEntry("Height", "1.25") }));
+            }
+            using (var reader = new IniStreamReader(new MemoryStream(ms.ToArray())))
+            {
+                var section = reader.ReadSections().Single();
+                Assert.Equal("Scanner", section.Name);
+                Assert.Equal("1.25", section["Height"]);
+            }
+            using (var reader = new IniStreamReader(new MemoryStream(Encoding.UTF8.GetBytes("[A]\nno pair here\n"))))
+            {
+                Assert.Throws<InvalidDataException>(() => reader.ReadEntries().ToList());
+            }
+        }
+
+        [Fact]
+        public void ReferencePointsReadBack()
+        {
+            var ms = new MemoryStream();
+            using (var writer = new ReferencePointWriter(ms) { FieldSeparator = ';' })
+            {
+                writer.WriteCsvItem(new ReferencePoint("P1", new Point3D(1000.5, 2000.25, 300.125)));
+                writer.WriteCsvItem(new ReferencePoint("P2", new Point3D(1001.5, 2001.25, 301.125)));
+            }
+            var points = ReferencePointsReader.ReadReferencePoints(new MemoryStream(ms.ToArray()));
+            Assert.Equal(new Point3D(1000.5, 2000.25, 300.125), points["P1"]);
+            Assert.Equal(2, points.Count);
+
+            var duplicate = Encoding.UTF8.GetBytes("P1;1;2;3\nP1;4;5;6\n");
+            Assert.Throws<InvalidDataException>(() => ReferencePointsReader.ReadReferencePoints(new MemoryStream(duplicate)));
+        }
+
+        [Fact]
+        public void DoubleColumnFormatsSpecialNumbers()
+        {
+            var style = new UnitDisplayStyle(Unit.Meter, 2);
+            var plain = new DoubleExportColumn<double>("V", style, CultureInfo.InvariantCulture, v => v);
+            var omit = new DoubleExportColumn<double>("V", style, CultureInfo.InvariantCulture, v => v, DoubleExportColumnSpecialNumberFormatting.OmitNanAndInfinity);
+            var signed = new DoubleExportColumn<double>("V", style, CultureInfo.InvariantCulture, v => v, DoubleExportColumnSpecialNumberFormatting.Signed);
+
+            Assert.Equal("1.50", plain.Value(1.5));
+            Assert.Equal(string.Empty, omit.Value(double.NaN));
+            Assert.Equal("+1.50", signed.Value(1.5));
+            Assert.Equal("-1.50", signed.Value(-1.5));
+        }
+    }
+}
