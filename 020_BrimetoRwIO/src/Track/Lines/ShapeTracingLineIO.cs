@@ -142,7 +142,7 @@ namespace Brimeto.Rw.IO.Track.Lines
                 var pointBytes = new byte[3 * sizeof(double)];
                 Array.Copy(buffer2, offset, pointBytes, 0, 3 * sizeof(double));
                 offset += 3 * sizeof(double);
-                points[i] = new Point3D(pointBytes);
+                points[i] = new Point3D(pointBytes, 0);
             }
 
             // Must follow the write order, "Track" before "Feature"; swapping them fails the
