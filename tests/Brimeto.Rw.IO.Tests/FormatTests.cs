@@ -9,6 +9,8 @@ using Brimeto.Rw.IO.BinaryStreams.PreparedScans;
 using Brimeto.Rw.IO.CsvFiles.Generic;
 using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
 using Brimeto.Rw.IO.IniFiles;
+using Brimeto.Rw.IO.Track.Lines;
+using Brimeto.Rw.Core.Track.Lines;
 using Xunit;
 
 namespace Brimeto.Rw.IO.Tests
@@ -78,6 +80,22 @@ namespace Brimeto.Rw.IO.Tests
 
             var duplicate = Encoding.UTF8.GetBytes("P1;1;2;3\nP1;4;5;6\n");
             Assert.Throws<InvalidDataException>(() => ReferencePointsReader.ReadReferencePoints(new MemoryStream(duplicate)));
+        }
+
+        [Fact]
+        public void ShapeTracingLineReadsBack()
+        {
+            var points = new[] { new Point3D(0, 0, 0), new Point3D(1, 0.5, 0.1), new Point3D(2, 1.5, 0.2), new Point3D(3, 3, 0.3) };
+            var ms = new MemoryStream();
+            ShapeTracingLineIo.Write(ms, new ShapeTracingLine(points, "Wall", "Track 1"));
+            ms.Position = 0;
+            var read = ShapeTracingLineIo.Read(ms);
+            Assert.Equal(points, read.Coordinates);
+            Assert.Equal("Wall", read.FreatureCode);
+            Assert.Equal("Track 1", read.ReferenceTrackName);
+
+            var truncated = new MemoryStream(ms.ToArray().Take(10).ToArray());
+            Assert.Throws<InvalidDataException>(() => ShapeTracingLineIo.Read(truncated));
         }
 
         [Fact]
