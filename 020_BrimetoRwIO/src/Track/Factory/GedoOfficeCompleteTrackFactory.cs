@@ -135,7 +135,7 @@ namespace Brimeto.Rw.IO.Track.Factory
                 }
             }
 
-            var trackImpl = new LocalBSplineTrack(trackDataArray, BSplineTrackSource.MeasuredByBot, _referenceGauge, _baseCant, chainageStart);
+            var trackImpl = new LocalBSplineTrack(trackDataArray, BSplineTrackSource.MeasuredByBot, _referenceGauge, _baseCant, chainageStart, double.NaN);
 
             // 80 % done
             if (progressCallback.Invoke(80))
