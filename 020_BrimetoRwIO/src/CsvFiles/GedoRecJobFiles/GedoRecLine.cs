@@ -117,11 +117,11 @@ namespace Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles
 
             // Points are ordered by prism X before reduction, so output rows follow X and not file
             // order.
-            var sortedPts = _points.ToList().Sort(s => s.TotalStationMeasurement.PrismCenter, LinePointSortingExtensions.LinePointSortMode.X);
+            var sortedPts = _points.OrderBy(s => s.TotalStationMeasurement.PrismCenter.X).ToList();
 
             // Each reduced info is read later at the same index as its sorted point.
             var infos = new PrismReduction(sortedPts.Select(s => s.ToPrismDataPoint()).ToList()
-                , prismLeftSide, targetRW, fixedLeftSide, gauge, cant).GetAllTrackInfos();
+                , prismLeftSide, targetRW, fixedLeftSide, gauge, cant, PrismReduction.GaugeCorrectionMode.None).GetAllTrackInfos();
 
             var data = new RecTrackData(gauge, cant, LineName);
 
