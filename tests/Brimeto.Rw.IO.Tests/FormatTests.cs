@@ -6,6 +6,7 @@ using System.Text;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.IO.BinaryStreams.PreparedScans;
+using Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles;
 using Brimeto.Rw.IO.CsvFiles.Generic;
 using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
 using Brimeto.Rw.IO.IniFiles;
@@ -96,6 +97,20 @@ namespace Brimeto.Rw.IO.Tests
 
             var truncated = new MemoryStream(ms.ToArray().Take(10).ToArray());
             Assert.Throws<InvalidDataException>(() => ShapeTracingLineIo.Read(truncated));
+        }
+
+        [Fact]
+        public void GedoRecJobFileRejectsPointsThatDoNotMatchTheirMeasurement()
+        {
+            var text = "0;ST1;;1000.0;2000.0;300.0;1.0;0.0;1.6;0;0;1\n"
+                     + "2;R1;;1010.5;2020.25;301.0;22.8;50.0;100.0;0.0;0.0\n";
+            var ex = Assert.Throws<InvalidDataException>(() => GedoRecJobFileReader.Load(new MemoryStream(Encoding.UTF8.GetBytes(text))));
+            Assert.Contains("'R1' Invalid PrismCoordinate", ex.Message);
+            var setupOnly = GedoRecJobFileReader.Load(new MemoryStream(Encoding.UTF8.GetBytes(text.Split('\n')[0] + "\n")));
+            Assert.Empty(setupOnly.ReferencePoints);
+
+            var broken = Encoding.UTF8.GetBytes("x;R1;;1;2;3\n");
+            Assert.Throws<InvalidDataException>(() => GedoRecJobFileReader.Load(new MemoryStream(broken)));
         }
 
         [Fact]
