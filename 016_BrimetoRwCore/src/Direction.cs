@@ -21,10 +21,12 @@ namespace Brimeto.Rw.Core
         /// </summary>
         Descending,
 
-        /// <summary>
-        /// Other spelling used by callers: towards rising chainage.
-        /// </summary>
         Up = Ascending,
+        Ahead = Ascending,
+        Forward = Ascending,
+        Backward = Descending,
+        Ignore = Unknown,
+        Undefined = Unknown
     }
 
 }
