@@ -125,6 +125,13 @@ public enum ExecutionStatus {
   /// running but should not be restarted without user input.
   /// </summary>
   [pbr::OriginalName("Halted")] Halted = 6,
+  /// <summary>Same-value names used by the upload UI (035).</summary>
+  Waiting = Created,
+  Scheduled = Queued,
+  InProgress = Executing,
+  Fail = Failed,
+  Complete = Finished,
+  Canceled = Cancelled,
 }
 
 /// <summary>
