@@ -126,12 +126,12 @@ public enum ExecutionStatus {
   /// </summary>
   [pbr::OriginalName("Halted")] Halted = 6,
   /// <summary>Same-value names used by the upload UI (035).</summary>
-  Waiting = Created,
-  Scheduled = Queued,
-  InProgress = Executing,
-  Fail = Failed,
-  Complete = Finished,
-  Canceled = Cancelled,
+  [pbr::OriginalName("Waiting", PreferredAlias = false)] Waiting = Created,
+  [pbr::OriginalName("Scheduled", PreferredAlias = false)] Scheduled = Queued,
+  [pbr::OriginalName("InProgress", PreferredAlias = false)] InProgress = Executing,
+  [pbr::OriginalName("Fail", PreferredAlias = false)] Fail = Failed,
+  [pbr::OriginalName("Complete", PreferredAlias = false)] Complete = Finished,
+  [pbr::OriginalName("Canceled", PreferredAlias = false)] Canceled = Cancelled,
 }
 
 /// <summary>
