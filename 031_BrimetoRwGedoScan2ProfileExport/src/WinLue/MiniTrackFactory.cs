@@ -7,7 +7,6 @@
  * bearing are stored in the public Axis and Bearing fields, so read them only after
  * CreateMiniTrack has run.
  */
-using Brimeto.Rw.GedoScan2.Core.Track;
 using log4net;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track;
