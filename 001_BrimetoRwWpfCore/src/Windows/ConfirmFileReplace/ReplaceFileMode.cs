@@ -8,6 +8,11 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ConfirmFileReplace
   /// </summary>
   public enum ReplaceFileMode : int
   {
-    Cancel, Yes, YesToAll, No
+    Cancel, Yes, YesToAll, No,
+    // no answer yet: the next existing file is asked for
+    Manual,
+    ReplaceYes = Yes, Replace = Yes, ReplaceOnceAndAsk = Yes,
+    ReplaceAll = YesToAll, AlwaysReplace = YesToAll,
+    DYNAMIC = Manual
   }
 }
