@@ -399,7 +399,7 @@ namespace Brimeto.Rw.GedoScan2.App
                 _logger.LogCritical("{requiredOpenGlVersion} is not supported on GPU Vendor='{vendor}' Renderer='{renderer}' Version='{version}'",
                    SharpGL.Version.OpenGLVersion.OpenGL4_0, vendor, renderer, version);
 
-                Windows.ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason);
+                Windows.ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason, null);
             }
             else
             {

@@ -98,7 +98,7 @@ namespace Brimeto.Rw.GedoScan2.App.Commands
             {
                 // The exception is passed on so the OpenGL check can report it, and the
                 // application then exits with code -1.
-                Windows.App.CheckForOpenGl(e);
+                App.CheckForOpenGl(e);
                 Application.Current.Shutdown(-1);
                 return;
             }
@@ -108,7 +108,7 @@ namespace Brimeto.Rw.GedoScan2.App.Commands
             }
             
             // opengl error can not be checked during OpenExisting()
-            Windows.App.CheckForOpenGl();
+            App.CheckForOpenGl();
 
             
             // Repairs run before the project reaches the view model, so ProjectLoaded subscribers

@@ -13,6 +13,7 @@ using Brimeto.Rw.GedoScan2.DB.Models;
 using Brimeto.Rw.GedoScan2.IO;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
+using Brimeto.Rw.GedoScan2.App.Windows;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;

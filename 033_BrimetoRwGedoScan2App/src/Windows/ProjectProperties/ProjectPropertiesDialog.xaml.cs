@@ -17,7 +17,6 @@ using Brimeto.Rw.TGL.Wpf;
 using Brimeto.Rw.TGL.Wpf.SelectionDialog;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Commands;
-using Brimeto.Rw.Wpf.Core.Dialogs;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using System;
