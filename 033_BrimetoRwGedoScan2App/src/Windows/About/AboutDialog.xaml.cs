@@ -211,6 +211,13 @@ namespace Brimeto.Rw.GedoScan2.App.Windows.About
 
         public ModuleInfo Info { get; }
 
+        public uint Id => _module.ModuleId;
+
+        /// <summary>
+        /// True when the user switched the module away from the state it started with.
+        /// </summary>
+        public bool HasChanged => _isEnabled != _module.IsEnabled;
+
         public bool IsEnabled
         {
             get => _isEnabled;
