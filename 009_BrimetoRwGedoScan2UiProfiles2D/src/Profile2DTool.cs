@@ -52,7 +52,7 @@ using Brimeto.Rw.OxyPlotExtensions.WPF.PointCloud;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
-using DimensioningDirection = Brimeto.Rw.GedoScan2.Core.DimensioningDirection;
+using DimensioningDirection = Brimeto.Rw.OxyPlotExtensions.DimensioningDirection;
 using Point = System.Windows.Point;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D

@@ -40,7 +40,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
         /// enable rule, the casting line in GetDimensioning and the layer name of the created
         /// annotations.
         /// </summary>
-        private readonly GedoScan2.Core.DimensioningDirection _direction;
+        private readonly OxyPlotExtensions.DimensioningDirection _direction;
 
         /// <summary>
         /// This and the following spacing values are copied from the DXF settings by
@@ -70,7 +70,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
         /// </summary>
         /// <param name="profile2DTool">The profile2D tool.</param>
         /// <param name="direction">The direction.</param>
-        public AddAutomaticDimensioningCommand(Profile2DTool profile2DTool, GedoScan2.Core.DimensioningDirection direction)
+        public AddAutomaticDimensioningCommand(Profile2DTool profile2DTool, OxyPlotExtensions.DimensioningDirection direction)
         {
             // Registers each view-model property that CanExecute depends on.
             _viewModel = profile2DTool;
@@ -105,7 +105,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                 // after SurroundingLowerLeftAutomatic up to HorizontalAutomatic needs the
                 // horizontal flag, and it also needs the perpendicular flag.
                 if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticHorizontalDimensioning && _viewModel.CanAddAutomaticPerpendicularDimensioning
-                                         && _direction is > GedoScan2.Core.DimensioningDirection.SurroundingLowerLeftAutomatic and <= GedoScan2.Core.DimensioningDirection.HorizontalAutomatic)
+                                         && _direction is > OxyPlotExtensions.DimensioningDirection.SurroundingLowerLeftAutomatic and <= OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic)
                 {
                     return true;
                 }
@@ -113,7 +113,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                 // Same pattern for the vertical family, bounded below by
                 // SurroundingRightDownAutomatic.
                 if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticVerticalDimensioning && _viewModel.CanAddAutomaticPerpendicularDimensioning
-                                         && _direction is > GedoScan2.Core.DimensioningDirection.SurroundingRightDownAutomatic and <= GedoScan2.Core.DimensioningDirection.VerticalAutomatic)
+                                         && _direction is > OxyPlotExtensions.DimensioningDirection.SurroundingRightDownAutomatic and <= OxyPlotExtensions.DimensioningDirection.VerticalAutomatic)
                 {
                     return true;
                 }
@@ -124,18 +124,18 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                     && _viewModel.CanAddAutomaticHorizontalDimensioning
                     && _viewModel.CanAddAutomaticVerticalDimensioning
                     && _viewModel.CanAddAutomaticPerpendicularDimensioning
-                    && _direction == GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic)
+                    && _direction == OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic)
                 {
                     return true;
                 }
 
                 // Nearest-point and radial directions each depend only on their own flag.
-                if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticNearestPointDimensioning && _direction == GedoScan2.Core.DimensioningDirection.NearestPointAutomatic)
+                if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticNearestPointDimensioning && _direction == OxyPlotExtensions.DimensioningDirection.NearestPointAutomatic)
                 {
                     return true;
                 }
 
-                if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticRadialDimensioning && _direction == GedoScan2.Core.DimensioningDirection.RadialAutomatic)
+                if (!_viewModel.IsInEditMode && _viewModel.CanAddAutomaticRadialDimensioning && _direction == OxyPlotExtensions.DimensioningDirection.RadialAutomatic)
                 {
                     return true;
                 }
@@ -179,16 +179,16 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                 // A spacing of zero or less ends execution with no annotations. Vertical
                 // dimensioning is checked against the horizontal spacing, and horizontal against
                 // the vertical spacing. Nearest-point has no such check.
-                case GedoScan2.Core.DimensioningDirection.VerticalAutomatic when _offsetHorizontalDimensioning <= 0:
-                case GedoScan2.Core.DimensioningDirection.HorizontalAutomatic when _offsetVerticalDimensioning <= 0:
-                case GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic when _offsetPerpendicularDimensioning <= 0:
-                case GedoScan2.Core.DimensioningDirection.RadialAutomatic when _angularDistance <= 0:
+                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic when _offsetHorizontalDimensioning <= 0:
+                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic when _offsetVerticalDimensioning <= 0:
+                case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic when _offsetPerpendicularDimensioning <= 0:
+                case OxyPlotExtensions.DimensioningDirection.RadialAutomatic when _angularDistance <= 0:
                     return;
             }
 
             switch (_direction)
             {
-                case GedoScan2.Core.DimensioningDirection.NearestPointAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.NearestPointAutomatic:
                     {
                         // Both entries start as default points. If there are no additional
                         // polylines they stay equal, and nothing is added.
@@ -221,10 +221,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                         break;
                     }
 
-                case GedoScan2.Core.DimensioningDirection.VerticalAutomatic:
-                case GedoScan2.Core.DimensioningDirection.HorizontalAutomatic:
-                case GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic:
-                case GedoScan2.Core.DimensioningDirection.RadialAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.RadialAutomatic:
                     {
                         // The helper supplies the start points; GetDimensioning turns them into
                         // one annotation per point that finds a valid target.
@@ -259,19 +259,19 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
         {
             switch (_direction)
             {
-                case GedoScan2.Core.DimensioningDirection.VerticalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic:
                     _viewModel.CanAddAutomaticVerticalDimensioning = false;
                     break;
-                case GedoScan2.Core.DimensioningDirection.HorizontalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic:
                     _viewModel.CanAddAutomaticHorizontalDimensioning = false;
                     break;
-                case GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic:
                     _viewModel.CanAddAutomaticPerpendicularDimensioning = false;
                     break;
-                case GedoScan2.Core.DimensioningDirection.NearestPointAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.NearestPointAutomatic:
                     _viewModel.CanAddAutomaticNearestPointDimensioning = false;
                     break;
-                case GedoScan2.Core.DimensioningDirection.RadialAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.RadialAutomatic:
                     _viewModel.CanAddAutomaticRadialDimensioning = false;
                     break;
             }
@@ -308,20 +308,20 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                         var end = new Point2D(polyLine.Points[i + 1].X, polyLine.Points[i + 1].Y);
                         switch (_direction)
                         {
-                            case GedoScan2.Core.DimensioningDirection.HorizontalAutomatic:
+                            case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic:
                                 // The offset only fixes the direction from the dimensioning point;
                                 // the segment check below bounds the result.
                                 secondPoint = new Point2D(dimensioningPoint.X + 10, dimensioningPoint.Y); // + 10 mm
                                 break;
-                            case GedoScan2.Core.DimensioningDirection.VerticalAutomatic:
+                            case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic:
                                 secondPoint = new Point2D(dimensioningPoint.X, dimensioningPoint.Y + 10); // + 10 mm
                                 break;
-                            case GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic:
+                            case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic:
                                 // Uses a point offset along the normal of the nearest clearance
                                 // segment.
                                 secondPoint = this.GetPerpendicularPoint(clearance, dimensioningPoint);
                                 break;
-                            case GedoScan2.Core.DimensioningDirection.RadialAutomatic:
+                            case OxyPlotExtensions.DimensioningDirection.RadialAutomatic:
                                 // Aims at the point (0, reference level).
                                 secondPoint = new Point2D(0, _referenceLevel);
                                 break;
@@ -431,19 +431,19 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
             var assignment = "Dimensioning";
             switch (_direction)
             {
-                case GedoScan2.Core.DimensioningDirection.VerticalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic:
                     assignment = "AutomaticVerticalDimensioning";
                     break;
-                case GedoScan2.Core.DimensioningDirection.HorizontalAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic:
                     assignment = "AutomaticHorizontalDimensioning";
                     break;
-                case GedoScan2.Core.DimensioningDirection.PerpendicularAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic:
                     assignment = "AutomaticPerpendicularDimensioning";
                     break;
-                case GedoScan2.Core.DimensioningDirection.NearestPointAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.NearestPointAutomatic:
                     assignment = "AutomaticNearestPointDimensioning";
                     break;
-                case GedoScan2.Core.DimensioningDirection.RadialAutomatic:
+                case OxyPlotExtensions.DimensioningDirection.RadialAutomatic:
                     assignment = "AutomaticRadialDimensioning";
                     break;
             }

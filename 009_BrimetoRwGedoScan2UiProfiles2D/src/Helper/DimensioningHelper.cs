@@ -17,6 +17,7 @@ using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.OxyPlotExtensions.Annotations;
+using DimensioningDirection = Brimeto.Rw.OxyPlotExtensions.DimensioningDirection;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Helper;
 
