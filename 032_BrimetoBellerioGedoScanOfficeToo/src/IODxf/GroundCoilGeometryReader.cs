@@ -17,6 +17,7 @@ using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.IO.Dxf;
 using netDxf;
 using netDxf.Entities;
+using netDxf.Header;
 using Point = netDxf.Entities.Point;
 
 namespace Brimeto.Bellerio.GedoScanOfficeTool.IODxf;
