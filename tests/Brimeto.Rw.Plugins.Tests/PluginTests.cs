@@ -12,12 +12,17 @@ namespace Brimeto.Rw.Plugins.Tests
     public class PluginTests
     {
         [Fact]
-        public void Broker_loads_the_reader_from_a_plugins_subfolder_by_scanner_type()
+        public void Broker_loads_the_readers_from_plugins_subfolders_by_scanner_type()
         {
             var root = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
-            var folder = Directory.CreateDirectory(Path.Combine(root, "GScannerReader")).FullName;
-            foreach (var dll in new[] { "Brimeto.Rw.Plugins.GScannerReaderPlugin.dll", "Brimeto.Rw.Scanning.PointStreamProtocol.dll" })
+            foreach (var (sub, dll) in new[]
+                     {
+                         ("GScannerReader", "Brimeto.Rw.Plugins.GScannerReaderPlugin.dll"),
+                         ("CaldeBex", "Brimeto.Rw.Plugins.CaldeBexPlugin.dll"),
+                         ("Velnonor", "Brimeto.Rw.Plugins.VelnonorScannerPlugin.dll")
+                     })
             {
+                var folder = Directory.CreateDirectory(Path.Combine(root, sub)).FullName;
                 File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(folder, dll));
             }
             var log = new List<string>();
@@ -33,7 +38,11 @@ namespace Brimeto.Rw.Plugins.Tests
             Assert.Equal(ScannerType.GScanner, reader.Type);
             Assert.Contains("MEF found IScanReader 'GScanner'", log);
 
-            Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTzf));
+            Assert.Equal(ScannerType.BrimetoTzf, PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTzf).Type);
+            Assert.Equal(ScannerType.VELNONOR_Freestyle_Pout_ScanReader,
+                PluginBroker.Instance.GetScanReaderFor(ScannerType.VELNONOR_Freestyle_Pout_ScanReader).Type);
+
+            Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoGX50));
             Assert.Null(PluginBroker.Instance.GetScanControlFor(ScannerType.GScanner));
             Assert.Throws<InvalidOperationException>(() => PluginBroker.PluginSearchPath = root);
         }
