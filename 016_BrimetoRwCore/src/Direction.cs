@@ -25,6 +25,7 @@ namespace Brimeto.Rw.Core
         Ahead = Ascending,
         Forward = Ascending,
         Backward = Descending,
+        Decrease = Descending,
         Ignore = Unknown,
         Undefined = Unknown
     }

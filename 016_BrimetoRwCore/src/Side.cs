@@ -25,8 +25,11 @@ namespace Brimeto.Rw.Core
         /// </summary>
         None = Unknown,
         Undefined = Unknown,
+        Back = Unknown,
         LEFT = Left,
         RIGHT = Right,
+        LeftSide = Left,
+        RightSide = Right,
     }
 
 }

@@ -340,11 +340,11 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
                             break;
 
                         case TrackAnnotationType.LeftRailImage:
-                            trackAnnotations.Add(new TrackImageAnnotation(ti.LocalStation, point.Name, isLeft: true, point.Code));
+                            trackAnnotations.Add(new TrackImageAnnotation(TrackAnnotationType.LeftRailImage, ti.LocalStation, point.Name, point.Code));
                             break;
 
                         case TrackAnnotationType.RightRailImage:
-                            trackAnnotations.Add(new TrackImageAnnotation(ti.LocalStation, point.Name, isLeft: false, point.Code));
+                            trackAnnotations.Add(new TrackImageAnnotation(TrackAnnotationType.RightRailImage, ti.LocalStation, point.Name, point.Code));
                             break;
                     }
                 }

@@ -249,7 +249,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
                     }
 
                     Vector3D tangentRailAxis = default;
-                    var xl = spline.EvaluateAtParametric(referenceParametricPosition, ref tangentRailAxis);
+                    var xl = spline.EvaluateAtParametric(referenceParametricPosition, out tangentRailAxis);
                     // With a reversed track the tangent is flipped so the rail frame faces the
                     // trolley's direction of travel.
                     tangentRailAxis = IsTrackReversed ? -tangentRailAxis.Normalize() : +tangentRailAxis.Normalize();

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Interpolation.Functions;
 using Brimeto.Rw.Core.Interpolation.Parametric;
 using Brimeto.Rw.Core.Track;

@@ -43,6 +43,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners
         LeicaP50,
         VelnonorPlus,
         // other spellings of the models above
+        UnknownScanner = Unknown,
         GX = BrimetoGX50,
         GX50 = BrimetoGX50,
         Brimeto_GX50 = BrimetoGX50,

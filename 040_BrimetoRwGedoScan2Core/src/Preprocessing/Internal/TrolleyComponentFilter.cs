@@ -37,6 +37,16 @@ internal class TrolleyComponentFilter
     public Bounds2D OdometerSideCorpus { get; }
     public Bounds2D ExtraLargeGnssTabletPersonFilter { get; }
 
+    /// <summary>
+    /// True where the point, seen in the left-rail frame, lies in one of the component zones.
+    /// </summary>
+    public bool IsTrolleyComponent(Plugins.Models.RawScanPoint p)
+    {
+        var q = ConvertToLeftRail2D(p);
+        return LeftWheel.Contains(q) || FixedSideCorpus.Contains(q) || FixedSideStrengtheningPlate.Contains(q)
+               || Imu.Contains(q) || OdometerSideCorpus.Contains(q) || ExtraLargeGnssTabletPersonFilter.Contains(q);
+    }
+
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private Point2D ConvertToLeftRail2D(Plugins.Models.RawScanPoint p)

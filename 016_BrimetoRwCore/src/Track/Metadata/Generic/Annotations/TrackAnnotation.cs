@@ -124,6 +124,8 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.Annotations
                     // offset lands on the next annotation.
                     return TrackPointAnnotation.ReadCustomData(buffer, offset, type, customSize, out annotation);
 
+                case TrackAnnotationType.LeftRailImage:
+                case TrackAnnotationType.RightRailImage:
                 case TrackAnnotationType.CameraManualPhoto:
                 case TrackAnnotationType.CameraAutomaticPhoto:
                     return TrackImageAnnotation.ReadCustomData(buffer, offset, type, customSize, out annotation);
@@ -331,7 +333,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.Annotations
         {
         }
 
-        private TrackImageAnnotation(
+        public TrackImageAnnotation(
             TrackAnnotationType annotationType, double localStation,
             [NotNull] string imgFileName, [CanBeNull] string code)
             : base(annotationType)
