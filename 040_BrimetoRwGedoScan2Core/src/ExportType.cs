@@ -21,6 +21,22 @@ namespace Brimeto.Rw.GedoScan2.Core
         WinLUE = WinLue,
         ElroNor = BaneDanmark,
         NorvaFen = BaneDanmark,
-        ClearRouteXml = ClearRoute
+        ClearRouteXml = ClearRoute,
+        // callers that gate by licence module name the same formats: 203 WinLue, 204 ClearRoute,
+        // 206 ElroNor (BaneDanmark)
+        DXF_2D = Dxf,
+        WinLue_2D = WinLue,
+        DataGridView = WinLue,
+        Bd = BaneDanmark,
+        DanishElronor = BaneDanmark,
+        Analysis3D = BaneDanmark,
+        StanGeo = BaneDanmark,
+        CSV = BaneDanmark,
+        CRoute = ClearRoute,
+        Route = ClearRoute,
+        DanishClearRoute = ClearRoute,
+        ClearRouteProject = ClearRoute,
+        Pdf = ClearRoute,
+        Txt = ClearRoute
     }
 }

@@ -13,6 +13,37 @@ namespace Brimeto.Rw.GedoScan2.IO.RegisteredPoints
         /// <summary>
         /// The axis.
         /// </summary>
-        Axis
+        Axis,
+
+        /// <summary>
+        /// The top of the rail.
+        /// </summary>
+        RailTop,
+
+        /// <summary>
+        /// The edge of a detected object.
+        /// </summary>
+        Edge,
+
+        /// <summary>
+        /// The intersection with the ground.
+        /// </summary>
+        Intersection,
+
+        /// <summary>
+        /// The picked point itself.
+        /// </summary>
+        PickingResult,
+
+        /// <summary>
+        /// The start of the object.
+        /// </summary>
+        Start,
+
+        // other spellings used by callers
+        TrackAlignmentReferencePoint = Center,
+        OnCenterline = Center,
+        ProjectedPointPerpendicularToAlignment = Center,
+        ProjectedPointOnAlignmentAxis3D = Axis,
     }
 }

@@ -52,7 +52,10 @@ namespace Brimeto.Rw.GedoScan2.Core.LongRunningJobs
         {
             Success,
             Cancelled,
-            Failed
+            Failed,
+            SuccessWithWarning,
+            // other spelling used by callers
+            Done = Success
         }
     }
 }

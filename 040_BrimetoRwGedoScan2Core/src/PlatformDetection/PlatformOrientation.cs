@@ -7,6 +7,10 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
     {
         Flat,
         FixedToRail,
-        Free
+        Free,
+        Left,
+        Right,
+        Both,
+        RunAlong
     }
 }

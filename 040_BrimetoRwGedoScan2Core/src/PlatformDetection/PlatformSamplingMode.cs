@@ -7,6 +7,12 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
     {
         Manual,
         SemiAutomatic,
-        Automatic
+        Automatic,
+        Continuous,
+        Station,
+        // other spellings used by callers
+        NoPointsInterval = Manual,
+        Auto = Automatic,
+        AutomaticSampling = Automatic
     }
 }

@@ -12,6 +12,12 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.Analysis
         #region Local types
 
         /// <summary>
+        /// Unknown source.
+        /// </summary>
+        [EnumMember]
+        Unknown = -1,
+
+        /// <summary>
         /// 3D cloud data are a result from a collision test.
         /// </summary>
         [EnumMember]
@@ -28,6 +34,18 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.Analysis
         /// </summary>
         [EnumMember]
         ReplacementAfterPartialDeletion = 2,
+
+        /// <summary>
+        /// 3D cloud data are scan points.
+        /// </summary>
+        [EnumMember]
+        CloudAsScanPoints = 3,
+
+        /// <summary>
+        /// 3D cloud data come from a terrestrial scanner.
+        /// </summary>
+        [EnumMember]
+        TerrestrialScanner = 4,
 
         // From 20 to 29 - point classification results
 
@@ -88,6 +106,41 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.Analysis
         [EnumMember]
         ClassificationSleepers = 31,
 
+        /// <summary>
+        /// Result of point classification (Steel sleepers only).
+        /// </summary>
+        [EnumMember]
+        ClassifiedSleeperSteel = 32,
+
+        /// <summary>
+        /// Result of point classification (Ballast only).
+        /// </summary>
+        [EnumMember]
+        ClassifiedBallastCo = 33,
+
+        /// <summary>
+        /// Result of point classification (Ballast fouling only).
+        /// </summary>
+        [EnumMember]
+        ClassifiedBallastFouling = 34,
+
+        /// <summary>
+        /// Result of point classification (Other trackbed only).
+        /// </summary>
+        [EnumMember]
+        ClassifiedTrackbedOthers = 35,
+
         #endregion Local types
+
+        // other spellings used by callers (not serialized under these names)
+        Analysis = CollisionTest,
+        UserExtracted = CutOut,
+        Modeled = ReplacementAfterPartialDeletion,
+        Scans = CloudAsScanPoints,
+        FromScan = CloudAsScanPoints,
+        ClassifiedBuilding = ClassificationBuilding,
+        ClassifiedVegetation = ClassificationVegetation,
+        ClassifiedWireConductor = ClassificationWires,
+        ClassifiedSleeperConcrete = ClassificationSleepers,
     }
 }

@@ -30,5 +30,16 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
         /// Job with the given name not found.
         /// </summary>
         JobNotFound,
+
+        /// <summary>
+        /// The measurement needs no IMU data.
+        /// </summary>
+        NotRequired,
+
+        // other spellings used by callers
+        Complete = FullyLoaded,
+        Partial = PartiallyLoaded,
+        CorruptFile = FailedToLoad,
+        MissingFile = JobNotFound,
     }
 }

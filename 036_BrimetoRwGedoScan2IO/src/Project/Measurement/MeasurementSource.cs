@@ -79,6 +79,31 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.Measurement
         [EnumMember]
         ImportedFromE57 = 10,
 
+        /// <summary>
+        /// Scan data from an external source.
+        /// </summary>
+        [EnumMember]
+        External = 11,
+
+        /// <summary>
+        /// Imported scan data.
+        /// </summary>
+        [EnumMember]
+        Import = 12,
+
+        /// <summary>
+        /// 3D geodata measured with the trolley.
+        /// </summary>
+        [EnumMember]
+        Trolley3DGeodata = 13,
+
         #endregion Local types
+
+        // other spellings used by callers (not serialized under these names)
+        Geo = ImportedFromScn,
+        LaserScanner = ImportedFromLas,
+        BrimetoDataExchange = ImportedFromTdx,
+        Ascii = ImportedFromAscii,
+        E57 = ImportedFromE57,
     }
 }
