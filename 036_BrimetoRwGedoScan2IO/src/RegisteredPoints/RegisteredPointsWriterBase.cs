@@ -109,7 +109,7 @@ public abstract class RegisteredPointsWriterBase : IDisposable
         }
 
         columns.Add(_smallDistanceStyle.Format(heightOffsetToGradient, _nf));
-        columns.Add(heightRefRail.ToString());
+        columns.Add(Format(heightRefRail));
         return string.Join(_columnSeparator, columns);
     }
 
@@ -138,7 +138,17 @@ public abstract class RegisteredPointsWriterBase : IDisposable
 
     private IEnumerable<string> Coordinates(Point3D p)
     {
-        return new[] { p.X, p.Y, p.Z }.Select(v => _largeDistanceStyle.Format(v, _nf));
+        return new[] { p.X, p.Y, p.Z }.Select(v => Format(v, _largeDistanceStyle, _nf));
+    }
+
+    public static string Format(double value, UnitDisplayStyle style, NumberFormatInfo nf)
+    {
+        return style.Format(value, nf);
+    }
+
+    public static string Format(Side side)
+    {
+        return side.ToString();
     }
 
     public void Dispose()
