@@ -14,7 +14,6 @@ using log4net;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Lines;
-using Brimeto.Rw.GedoScan2.Core.Resources;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.IO.Track.Lines;
 using Brimeto.Rw.Wpf.Core.Localization;

@@ -101,7 +101,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
             Int32 index = 0;
             try
             {
-                PolyLineAnnotation[] polyLinAnnotations = ScanOfficeDatabase.GetPolyLineAnnotations(entryId: exportEntryID);
+                PolyLineAnnotation[] polyLinAnnotations = ScanOfficeDatabase.GetPolyLineAnnotations(exportEntryID);
                 PolyLineAnnotation clearance = polyLinAnnotations.FirstOrDefault(p => p.Layer.Equals("Clearance"));
                 // The miniature track string is built once from the design track and shared by
                 // every file written below. CreateMiniTrack runs before WriteHeader reads the
@@ -225,7 +225,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
                 }
 
                 String miniTrack = miniTrackFactory.CreateMiniTrack(track);
-                PolyLineAnnotation[] polyLinAnnotations = ScanOfficeDatabase.GetPolyLineAnnotations(entryId: exportEntryID);
+                PolyLineAnnotation[] polyLinAnnotations = ScanOfficeDatabase.GetPolyLineAnnotations(exportEntryID);
                 PolyLineAnnotation clearance = polyLinAnnotations.FirstOrDefault(p => p.Layer.Equals("Clearance"));
                 PolyLineAnnotation[] annotations = polyLinAnnotations.Where(p => p.Layer != "Clearance").ToArray();
 
@@ -322,7 +322,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
             {
                 // The double negation reads as: the code is "wa" and the projection succeeded,
                 // which also yields result.
-                if (! (referencePoint.Code.ToLower() != "wa" || !scanSection.Track.TryProject(clampTrack: true, referencePoint.Point, projectOutside: true, out ITrackProjectionResult result)))
+                if (! (referencePoint.Code.ToLower() != "wa" || !scanSection.Track.TryProject(true, referencePoint.Point, true, out ITrackProjectionResult result)))
                 {
                     // The difference is positive when the point lies before the section. For
                     // example, at section station 1250.0, points at 1200.0, 1240.5 and 1260.0 give
@@ -450,7 +450,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
             String imageFileExtendedHeader = Path.GetFileName(imageFileName).Replace(".jpg", "JPG");
             // The image is built from the section's scan points with the clearance outline. The
             // clearance may be null when no annotation lies on that layer.
-            Bitmap image = HybridImage.Create(points: scanSection.Points, clearance: clearance);
+            Bitmap image = HybridImage.Create(scanSection.Points, clearance);
             string line = $"{ExtendHeaderCommand}{Version}" +
                 $"{$"{winLueSetting.Database}",3}" +
                 $"{"0",10}" +
