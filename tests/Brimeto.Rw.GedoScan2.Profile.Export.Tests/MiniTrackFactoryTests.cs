@@ -22,7 +22,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
         /// A straight level track north along Y, chainage 1000 to 1200, whose alignment says:
         /// straight 0 to 80, then a 500 m curve to 200.
         /// </summary>
-        private static BSplineTrack DesignTrack()
+        internal static BSplineTrack DesignTrack()
         {
             var data = Enumerable.Range(0, 41).Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left)).ToList();
             var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);

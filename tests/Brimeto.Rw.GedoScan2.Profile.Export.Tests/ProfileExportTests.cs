@@ -11,7 +11,11 @@ using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.DB;
 using Brimeto.Rw.GedoScan2.DB.ComplexTypes;
 using Brimeto.Rw.GedoScan2.DB.Models;
+using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.GedoScan2.Profile.Export.ClearRoute;
+using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
+using Brimeto.Rw.GedoScan2.Profile.Export.Dxf;
+using Brimeto.Rw.GedoScan2.Profile.Export.WinLue;
 using Brimeto.Rw.GedoScan2.Profile.Export.ElroNor;
 using Xunit;
 
@@ -89,6 +93,60 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
             }, lines);
         }
 
+        // The DXF export scales by the distance unit of the settings, which load once per process.
+        private static readonly Lazy<bool> SettingsLoaded = new(() =>
+        {
+            Wpf.Core.WpfCoreSettings.Load(Path.Combine(Path.GetTempPath(), "gs2export-" + Guid.NewGuid().ToString("N") + ".settings"));
+            return true;
+        });
+
+        [Fact]
+        public void DxfWritesTheOutlineAsAPolylineOnItsLayer()
+        {
+            _ = SettingsLoaded.Value;
+            SaveGroupWithOutline(new DxfSetting { Name = "D", TemplateFile = "", CoordinateSystem = (int)OxyPlotCoordinateSystem.Original }, (int)ExportType.Dxf);
+            var helper = new DxfExportHelper(_directory, _directory, System.Drawing.Color.Red, System.Drawing.Color.Blue, System.Drawing.Color.Green, System.Drawing.Color.Black);
+
+            Assert.True(helper.ExportSingleFile("entry", _section, _entry.ExportEntryID, 0));
+
+            var document = netDxf.DxfDocument.Load(Directory.GetFiles(_directory, "entry_*.dxf").Single());
+            var outline = Assert.Single(document.Entities.Polylines2D);
+            Assert.Equal("Outline", outline.Layer.Name);
+            Assert.Equal(new[] { (-1.5, 0.25), (0, 4.5), (1.2345, 0.25) },
+                outline.Vertexes.Select(v => (Math.Round(v.Position.X, 6), Math.Round(v.Position.Y, 6))));
+        }
+
+        // The record's start-node distance comes from the nearest "wa" point at or behind the
+        // section (station 1050): the one at 1040, plus the half thickness 0.05.
+        [WindowsFact]
+        public void WinLueWritesTheRecordAndItsImageMeasuredFromTheNearestStartNodePoint()
+        {
+            var track = MiniTrackFactoryTests.DesignTrack();
+            var points = new[] { new ScanSectionPoint(-1.5f, 0.25f, 0, 100), new ScanSectionPoint(0, 4.5f, 0, 200), new ScanSectionPoint(1.2f, 0.3f, 0, 300) };
+            var section = new ScanSection("a3d", DateTimeOffset.Now, track, 50, 0.05, Array.Empty<BSplineTrack>(), points);
+            string designTrack = Path.Combine(_directory, "design.trk");
+            using (var stream = File.Create(designTrack))
+            {
+                BSplineTrack.ToStream(track, stream);
+            }
+            SaveGroupWithOutline(new WinLueSetting { Name = "W", Track = designTrack, Database = 1 }, (int)ExportType.WinLue);
+            var helper = new WinLueExportHelper
+            {
+                RegisteredPoints = new[]
+                {
+                    new RegisteredPointData("1", "WA", new Point3D(0, 40, 0), null, DateTime.Now),
+                    new RegisteredPointData("2", "km", new Point3D(0, 48, 0), null, DateTime.Now),
+                    new RegisteredPointData("3", "wa", new Point3D(0, 60, 0), null, DateTime.Now)
+                }
+            };
+
+            Assert.True(helper.ExportSingleFile(Path.Combine(_directory, "entry.lue"), section, _entry.ExportEntryID, 0));
+
+            Assert.True(File.Exists(Path.Combine(_directory, "entry00.jpg")));
+            var lines = File.ReadAllLines(Path.Combine(_directory, "entry00.lue"));
+            Assert.Contains(lines, l => l.Contains("3-D Multisensor") && l.Contains("10.050") && l.EndsWith("entry00JPG"));
+        }
+
         // The replace check in BaseExportHelper names the WPF dialog, so the method cannot even be
         // compiled without PresentationFramework: runs on Windows only.
         [Fact(Skip = "needs PresentationFramework (WPF), which does not run on Linux")]
@@ -117,6 +175,18 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
                 "+00.0000 +04.5000 000",
                 "+01.2345 +00.2500 002"
             }, lines.SkipWhile(l => !l.StartsWith("NPT=")));
+        }
+    }
+
+    /// <summary>
+    /// The WinLue image is drawn with System.Drawing, which runs on Windows only.
+    /// </summary>
+    public sealed class WindowsFactAttribute : FactAttribute
+    {
+        public WindowsFactAttribute()
+        {
+            if (!OperatingSystem.IsWindows())
+                Skip = "System.Drawing runs on Windows only";
         }
     }
 }
