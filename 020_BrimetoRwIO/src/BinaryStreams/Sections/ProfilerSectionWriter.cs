@@ -124,7 +124,7 @@ namespace Brimeto.Rw.IO.BinaryStreams.Sections
     }
 
     /// <summary>
-    /// point is computed and transformed using GEDO profiler and ConOpt coordinate system
+    /// point is computed and transformed using GEDO profiler and the trolley's canted chainage coordinate system
     /// </summary>
     public void Append(
         double internalStation,
@@ -149,14 +149,15 @@ namespace Brimeto.Rw.IO.BinaryStreams.Sections
       }
       
       // The reading is first computed with CalculateToOrigin, passing the prism only when one is
-      // given. The trolley then converts it into the ConOpt system, with height as abscissa and
-      // lateral as ordinate.
+      // given. The trolley then converts it into its canted frame along the chainage, tied to the
+      // track centre at the track top, as the other Append measures the offsets to the centre
+      // perpendicular to the cant.
       Point3D withoutTrolley = prism != null
         ? profiler.CalculateToOrigin(distanceInMeter, theta, prism)
         : profiler.CalculateToOrigin(distanceInMeter, theta);
 
       Point3D p = trolley.ConvertFromOrigin(
-          withoutTrolley, Abscissa.Height, Ordinate.Lateral, CoordinateSystem.ConOpt);
+          withoutTrolley, Abscissa.Trackcenter, Ordinate.TrackTop, CoordinateSystem.CantedChainage);
 
       this.UpdateProfileInternalStation(internalStation);
 

@@ -138,8 +138,8 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
         /// <summary>
         /// Maps each descriptor to a column by its ExportHeaderType, using the descriptor's own
         /// header text and unit display style, and keeps the descriptor order.
-        /// Chainage_S20_AddStrLetter and any type not listed in the switch add no column, so the
-        /// header and rows simply leave them out.
+        /// A type not listed in the switch adds no column, so the header and rows simply leave it
+        /// out.
         /// </summary>
         private static ICsvExportColumn<ITrackInfo>[] CreateColumns(IEnumerable<IGenericCsvColumn> headers, TrackCoordinateProvider provider, IFormatProvider formatProvider)
         {
@@ -148,64 +148,62 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
             {
                 switch (h.ExportHeaderType)
                 {
-                    case ExportHeaderType.HeightRefSide:
+                    case ExportHeaderType.HeightReferenceRail:
                         // TriStateTranslation is looked up with -1 for Left, 1 for Right and 0 for
                         // any other side; for example, a descriptor mapping -1 to L writes L for a
                         // left height reference. Each lambda captures its own iteration's h, so
                         // every column reads its own descriptor.
                         list.Add(new StringExportColumn<ITrackInfo>(h.Header, t => ((ILocalTrackInfo)t).HeightReferenceRail == Side.Left ? h.TriStateTranslation[-1] : ((ILocalTrackInfo)t).HeightReferenceRail == Side.Right ? h.TriStateTranslation[1] : h.TriStateTranslation[0]));
                         continue;
-                    case ExportHeaderType.PositionRefSide:
+                    case ExportHeaderType.PositionReferenceRail:
                         list.Add(new StringExportColumn<ITrackInfo>(h.Header, t => ((ILocalTrackInfo)t).PositionReferenceRail == Side.Left ? h.TriStateTranslation[-1] : ((ILocalTrackInfo)t).PositionReferenceRail == Side.Right ? h.TriStateTranslation[1] : h.TriStateTranslation[0]));
                         continue;
-                    case ExportHeaderType.E_l:
+                    case ExportHeaderType.LeftEasting:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.LeftPointXFunc));
                         continue;
-                    case ExportHeaderType.N_l:
+                    case ExportHeaderType.LeftNorthing:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.LeftPointYFunc));
                         continue;
-                    case ExportHeaderType.H_l:
+                    case ExportHeaderType.LeftElevation:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.LeftPointZFunc));
                         continue;
-                    case ExportHeaderType.E_r:
+                    case ExportHeaderType.RightEasting:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.RightPointXFunc));
                         continue;
-                    case ExportHeaderType.N_r:
+                    case ExportHeaderType.RightNorthing:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.RightPointYFunc));
                         continue;
-                    case ExportHeaderType.H_r:
+                    case ExportHeaderType.RightElevation:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.RightPointZFunc));
                         continue;
-                    case ExportHeaderType.E_c:
+                    case ExportHeaderType.CenterEasting:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.MidPointXFunc));
                         continue;
-                    case ExportHeaderType.N_c:
+                    case ExportHeaderType.CenterNorthing:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.MidPointYFunc));
                         continue;
-                    case ExportHeaderType.H_c:
+                    case ExportHeaderType.CenterElevation:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, provider.MidPointZFunc));
                         continue;
-                    case ExportHeaderType.H_OG:
+                    case ExportHeaderType.ElevationGradient:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ((ILocalTrackInfo)t).GetElevationOnGradient()));
                         continue;
-                    case ExportHeaderType.H_O1:
-                        // H_O1 writes the value of GetCant, while H_O1_signed writes
+                    case ExportHeaderType.Cant:
+                        // Cant writes the value of GetCant, while SignedCant writes
                         // GetSignedCant. Both, like gauge and H_OG, cast the row to
                         // ILocalTrackInfo.
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ((ILocalTrackInfo)t).GetCant()));
                         continue;
-                    case ExportHeaderType.H_O1_signed:
+                    case ExportHeaderType.SignedCant:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ((ILocalTrackInfo)t).GetSignedCant()));
                         continue;
-                    case ExportHeaderType.W:
+                    case ExportHeaderType.Gauge:
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ((ILocalTrackInfo)t).Gauge));
                         continue;
                     case ExportHeaderType.Chainage:
                         // Converted when each row is written, so an overlength station throws
                         // NotSupportedException during writing, not during construction.
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ConvertGlobalStation(t.GlobalStation)));
-                        continue;
-                    case ExportHeaderType.Chainage_S20_AddStrLetter:
                         continue;
                 }
             }
