@@ -473,16 +473,14 @@ public class TrackMergePlot
     /// </summary>
     private static IEnumerable<TrackInfoComparison> EnumerateDeltas(TrackSegment segment, double length, BSplineTrack track)
     {
-        // One cmp is refilled by ref on every step and yielded. FillDataForSegment turns each
-        // result into points before the next one is produced.
-        var cmp = TrackInfoComparison.CreateDefault();
-
+        // Each step yields a new comparison, with the reference rails taken from the projection
+        // on the joined track.
         foreach (var ti in EnumerateSegmentInfos(segment, length))
         {
             if (!track.TryProject(true, ti.TrackCenter, true, out var tpr))
                 continue;
 
-            if (!TrackInfoComparison.TryCompare(tpr, segment.UnmodifiedTrack, TrackInfoComparison.Mode.ReferenceNormalRange, true, true, ref cmp))
+            if (!TrackInfoComparison.TryCompare(tpr, segment.UnmodifiedTrack, TrackInfoComparison.Mode.HeightPosRefSideFromMaster, true, true, out var cmp))
                 continue;
 
             yield return cmp;
