@@ -57,7 +57,7 @@ public partial class TextBlockWithUnit : UserControl, ICultureAware, IUnitSystem
     /// </summary>
     protected override void OnInitialized(EventArgs e)
     {
-        WeakLocalizationReferences.Register(this);
+        WeakLocalizationReferences.Register((ICultureAware)this);
         InitializeComponent();
         base.OnInitialized(e);
 

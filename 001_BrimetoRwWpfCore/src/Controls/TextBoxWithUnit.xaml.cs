@@ -227,7 +227,7 @@ namespace Brimeto.Rw.Wpf.Core.Controls
 	    /// </summary>
 	    protected override void OnInitialized(EventArgs e)
 	    {
-		    WeakLocalizationReferences.Register(this);
+		    WeakLocalizationReferences.Register((ICultureAware)this);
 
 		    InitializeComponent();
 		    base.OnInitialized(e);

@@ -70,8 +70,8 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
 
 			// Only the first column of each reference type gets a translation map; a template
 			// without such a column gets none.
-			var height = SelectedTemplate.Columns.FirstOrDefault(c => c.ExportHeaderType == ExportHeaderType.HeightReference);
-			var position = SelectedTemplate.Columns.FirstOrDefault(c => c.ExportHeaderType == ExportHeaderType.PositionReference);
+			var height = SelectedTemplate.Columns.FirstOrDefault(c => c.ExportHeaderType == ExportHeaderType.HeightReferenceRail);
+			var position = SelectedTemplate.Columns.FirstOrDefault(c => c.ExportHeaderType == ExportHeaderType.PositionReferenceRail);
 
 			if (height != null)
 			{

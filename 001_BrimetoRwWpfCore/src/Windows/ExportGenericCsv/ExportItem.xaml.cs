@@ -3,7 +3,7 @@
  * that switches the cursor to SizeAll while the mouse is over it. The control binds to its own
  * dependency properties, which carry the column's header text, its background brush, whether it is
  * selected and its ExportHeaderType. New items start selected, with a transparent background and
- * GeodeticNorth as the header type.
+ * LeftEasting as the header type.
  */
 using System.Windows;
 using System.Windows.Input;
@@ -30,7 +30,7 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
             DependencyProperty.Register(nameof(IsSelected), typeof(bool), typeof(ExportItem), new PropertyMetadata(true));
 
         public static readonly DependencyProperty ExportHeaderTypeProperty =
-            DependencyProperty.Register(nameof(ExportHeaderType), typeof(ExportHeaderType), typeof(ExportItem), new PropertyMetadata(ExportHeaderType.GeodeticNorth));
+            DependencyProperty.Register(nameof(ExportHeaderType), typeof(ExportHeaderType), typeof(ExportItem), new PropertyMetadata(ExportHeaderType.LeftEasting));
 
 
 

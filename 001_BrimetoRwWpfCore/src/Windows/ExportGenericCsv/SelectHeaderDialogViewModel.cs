@@ -6,6 +6,7 @@
  * order, and hands it to CsvTemplateHelper.SaveTemplate along with IsNew.
  */
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Runtime.Versioning;
 using System.Windows;
 using FluentValidation;

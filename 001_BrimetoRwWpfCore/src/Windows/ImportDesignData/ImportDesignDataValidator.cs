@@ -76,12 +76,12 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportDesignData
         static bool IsReferenceGaugeWithinRange(ImportDesignDataViewModel vm, double refGauge)
         {
             var baseCant = vm.BaseCant;
-            return !InvalidRefGaugeAndCantBaseException.IsInvalid(refGauge, baseCant, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.Gauge;
+            return !InvalidRefGaugeAndCantBaseException.IsInvalid(refGauge, baseCant, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.ReferenceGaugeOutOfRange;
         }
 
         static bool IsCantBaseWithinRange(ImportDesignDataViewModel vm, double cantBase)
         {
-            return !InvalidRefGaugeAndCantBaseException.IsInvalid(vm.ReferenceGauge, cantBase, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.Cant;
+            return !InvalidRefGaugeAndCantBaseException.IsInvalid(vm.ReferenceGauge, cantBase, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.CantBaseOutOfRange;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportDesignData
         {
             var refGauge = vm.ReferenceGauge;
             var baseCant = vm.BaseCant;
-            return !InvalidRefGaugeAndCantBaseException.IsInvalid(refGauge, baseCant, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.Mismatch;
+            return !InvalidRefGaugeAndCantBaseException.IsInvalid(refGauge, baseCant, out var reason) || reason != InvalidRefGaugeAndCantBaseException.Reason.ValuesDoNotMatch;
         }
 
         /// <summary>

@@ -9,6 +9,7 @@
  * entry picked from it.
  */
 using System.Collections.ObjectModel;
+using System.IO;
 using System.ComponentModel;
 using FluentValidation;
 using Brimeto.Rw.Core;
@@ -281,7 +282,7 @@ internal class ImportGenericCsvViewModel : ValidatableViewModelBase<ImportGeneri
         var referenceGauge = ReferenceGauge;
         var baseCant = BaseCant;
         var leftSpline =
-            new LocalBSplineTrack(trackData, minDistance, BSplineTrackSource.ImportedData, referenceGauge, baseCant);
+            new LocalBSplineTrack(trackData, minDistance, BSplineTrackSource.ImportedData, referenceGauge, baseCant, 0);
         var points = trackData.Select(s => s.GetPoint());
         var referenceLength = leftSpline.ReferenceSpline.Length2D();
         // Chainage starts at 0 and is scaled to the 2D length of the spline's reference curve.
@@ -299,7 +300,7 @@ internal class ImportGenericCsvViewModel : ValidatableViewModelBase<ImportGeneri
             var referenceGauge = ReferenceGauge;
             var baseCant = BaseCant;
             var leftSpline =
-                new LocalBSplineTrack(trackData, minDistance, BSplineTrackSource.ImportedData, referenceGauge, baseCant);
+                new LocalBSplineTrack(trackData, minDistance, BSplineTrackSource.ImportedData, referenceGauge, baseCant, 0);
             var points = trackData.Select(s => s.GetPoint());
             var referenceLength = leftSpline.ReferenceSpline.Length2D();
             var chain = new ChainageLine(points, minDistance, 0, referenceLength);

@@ -140,10 +140,10 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.Internal
             [
                 Unit.Meter,
                 Unit.Inch,
-                Unit.USSurveyfoot,
-                Unit.FootIntl,
+                Unit.UsSurveyFoot,
+                Unit.Foot,
                 Unit.Degree,
-                Unit.Gradiant
+                Unit.Gon
             ];
 
             var units = UnitSystem.DistanceUnits().Intersect(allowed).ToList();
@@ -169,8 +169,8 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.Internal
             switch (UnitSystem)
             {
                 case DistanceUnitSystem.Metric: Unit = Unit.Meter; break;
-                case DistanceUnitSystem.UsImperial: Unit = Unit.USSurveyfoot; break;
-                case DistanceUnitSystem.UsStandardImperial: Unit = Unit.FootIntl; break;
+                case DistanceUnitSystem.UsSurveyFeet: Unit = Unit.UsSurveyFoot; break;
+                case DistanceUnitSystem.InternationalFeet: Unit = Unit.Foot; break;
                 default: Unit = Units[0]; break;
             }
         }
