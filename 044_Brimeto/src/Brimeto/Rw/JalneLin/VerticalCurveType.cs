@@ -1,7 +1,8 @@
 /*
  * Vertical curve shapes with explicit codes 1 and 2; no member has value 0. The other members are
- * the names callers use for the same two shapes: Circular and Sectional (a circle per section) for
- * CIRCLE; Parabola, Continuous and DinFuerStrassenbau (the road-design parabola) for PARABOLA.
+ * the names callers use for the same two shapes: Circular, Kreisbogen and Sectional (a circle per
+ * section) for CIRCLE; Parabola, Parabel, Continuous and DinFuerStrassenbau (the road-design
+ * parabola) for PARABOLA.
  */
 namespace Brimeto.Rw.JalneLin {
 	public enum VerticalCurveType {
@@ -16,8 +17,10 @@ namespace Brimeto.Rw.JalneLin {
 		PARABOLA = 2,
 
 		Circular = CIRCLE,
+		Kreisbogen = CIRCLE,
 		Sectional = CIRCLE,
 		Parabola = PARABOLA,
+		Parabel = PARABOLA,
 		Continuous = PARABOLA,
 		DinFuerStrassenbau = PARABOLA
 	}

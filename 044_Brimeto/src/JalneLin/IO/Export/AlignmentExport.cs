@@ -20,6 +20,7 @@ using Brimeto.Rw.JalneLin;
 using Brimeto.Rw.JalneLin.IO.Export;
 using Brimeto.Rw.JalneLin.Interfaces;
 using SurvComCE.CAlignmStruct;
+using SurvComCE.CCommon;
 
 namespace JalneLin.IO.Export
 {

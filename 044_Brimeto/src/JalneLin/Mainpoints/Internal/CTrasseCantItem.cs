@@ -39,10 +39,10 @@ namespace JalneLin.Mainpoints.Internal
 
         /// <summary>
         /// Slopes are taken on the incoming side (prev to this) and the outgoing side (this to
-        /// next), with the two rails merged by a bitwise or. If the incoming side is Indefinite,
+        /// next), with the two rails merged by a bitwise or. If the incoming side is XRamp (one rail rising, one falling),
         /// the result is an end of prev's RampType; if only the outgoing side is, it is an end of
-        /// this item's RampType. Example: cants 0, 0, 80 on both rails give Constant in and
-        /// Increasing out, so the result is a start of this item's type, RA for Straight.
+        /// this item's RampType. Example: cants 0, 0, 80 on both rails give Flat in and
+        /// Rising out, so the result is a start of this item's type, RA for Straight.
         /// </summary>
         public MainpointType GetCantMainPointType(CTrasseCantItem prev, CTrasseCantItem next)
         {
@@ -51,61 +51,61 @@ namespace JalneLin.Mainpoints.Internal
 
             Slope prevCantSlope = GetRampSlope(prev.CantLeft, CantLeft) | GetRampSlope(prev.CantRight, CantRight);
             Slope nextCantSlope = GetRampSlope(CantLeft, next.CantLeft) | GetRampSlope(CantRight, next.CantRight);
-            if (prevCantSlope == Slope.Indefinite && nextCantSlope == Slope.Indefinite)
+            if (prevCantSlope == Slope.XRamp && nextCantSlope == Slope.XRamp)
             {
                 return MainpointType.NONE;
             }
 
-            if (prevCantSlope == Slope.Indefinite)
+            if (prevCantSlope == Slope.XRamp)
             {
                 return GetCantMainPointType(prev.RampType, false);
             }
 
-            if (nextCantSlope == Slope.Indefinite)
+            if (nextCantSlope == Slope.XRamp)
             {
                 return GetCantMainPointType(RampType, false);
             }
 
-            if (prevCantSlope == Slope.Constant && nextCantSlope == Slope.Constant)
+            if (prevCantSlope == Slope.Flat && nextCantSlope == Slope.Flat)
             {
                 return MainpointType.NONE;
             }
 
-            if (prevCantSlope == Slope.Constant)
+            if (prevCantSlope == Slope.Flat)
             {
-                bool isRampStart = (nextCantSlope == Slope.Increasing);
+                bool isRampStart = (nextCantSlope == Slope.Rising);
                 return GetCantMainPointType(RampType, isRampStart);
             }
 
-            if (nextCantSlope == Slope.Constant)
+            if (nextCantSlope == Slope.Flat)
             {
                 // With a flat outgoing side, the type comes from prev, and the point is a start
-                // unless the incoming slope is Increasing.
-                bool isRampStart = (prevCantSlope != Slope.Increasing);
+                // unless the incoming slope is Rising.
+                bool isRampStart = (prevCantSlope != Slope.Rising);
                 return GetCantMainPointType(prev.RampType, isRampStart);
             }
 
             // Both sides slope: the type comes from prev, and the point is a start unless the
-            // incoming side is Increasing.
-            return GetCantMainPointType(prev.RampType, (prevCantSlope != Slope.Increasing));
+            // incoming side is Rising.
+            return GetCantMainPointType(prev.RampType, (prevCantSlope != Slope.Rising));
         }
 
         private static Slope GetRampSlope(double cant1, double cant2)
         {
             // Compares magnitudes, so the sign of the cant is ignored: going from 0 to -60 counts
-            // as Increasing, just like going from 0 to 60.
+            // as Rising, just like going from 0 to 60.
             double delta = Math.Abs(cant2) - Math.Abs(cant1);
             if (delta > 0)
             {
-                return Slope.Increasing;
+                return Slope.Rising;
             }
             else if (delta < 0)
             {
-                return Slope.Decreasing;
+                return Slope.Falling;
             }
             else
             {
-                return Slope.Constant;
+                return Slope.Flat;
             }
         }
 

@@ -208,7 +208,7 @@ namespace Brimeto.Rw.JalneLin.Alignments {
 
             UpdateSolutionIsSingularProperty(tpr.GlobalStation);
 
-            double c = this.Track.ChainageLine.ConvertGlobalToInternalStation(tpr.GlobalStation);
+            double c = this.Track.ChainageLine.ConvertGlobalToInternalStation(tpr.GlobalStation, false);
             Core.Side pr = GetPositionRefRail(tpr);
             Core.Side hr = GetHeightRefRail(tpr);
             return BSplineTrackAlignmentConversions.Cart2Align(tpr, c, pn, p2va, p2c, pr, hr, this._trackType);
@@ -300,8 +300,8 @@ namespace Brimeto.Rw.JalneLin.Alignments {
                 return false;
             }
 
-            startKM = this._track.ChainageLine.ConvertGlobalToInternalStation(this._track.BeginStation);
-            endKM = this._track.ChainageLine.ConvertGlobalToInternalStation(this._track.EndStation);
+            startKM = this._track.ChainageLine.ConvertGlobalToInternalStation(this._track.BeginStation, false);
+            endKM = this._track.ChainageLine.ConvertGlobalToInternalStation(this._track.EndStation, false);
             return true;
         }
 
@@ -381,7 +381,7 @@ namespace Brimeto.Rw.JalneLin.Alignments {
         public double GlobalToInternalChainage(double globalChainage, bool lower) {
             if (this._track.Contains(new Station(globalChainage))) {
                 var csl = this._track.ChainageLine;
-                var chs = csl.GetPossibleGlobalStations(globalChainage).Select(s => csl.ConvertGlobalToInternalStation(s)).ToArray();
+                var chs = csl.GetPossibleGlobalStations(globalChainage).Select(s => csl.ConvertGlobalToInternalStation(s, false)).ToArray();
                 if (chs.Length >= 2) {
                     if (!lower) {
                         return chs[1];
@@ -407,7 +407,7 @@ namespace Brimeto.Rw.JalneLin.Alignments {
                 var csl = this._track.ChainageLine;
 
                 var lchl = new List<double>(2);
-                lchl.AddRange(csl.GetPossibleGlobalStations(globalChainage).Select(s => csl.ConvertGlobalToInternalStation(s)));
+                lchl.AddRange(csl.GetPossibleGlobalStations(globalChainage).Select(s => csl.ConvertGlobalToInternalStation(s, false)));
 
                 if (lchl.Count == 2) {
                     return lchl.ToArray();

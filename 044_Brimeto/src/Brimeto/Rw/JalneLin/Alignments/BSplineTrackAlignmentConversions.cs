@@ -252,17 +252,17 @@ namespace Brimeto.Rw.JalneLin.Alignments
             if (perp2Cant)
             {
                 Point3D axisAlign = ti.GetTrackAxisVirtual(pRefRail, hRefRail, false);
-                center = ti.TransformPoint(axisAlign, dq, dh, perp2Grad, useAxis3D: true);
+                center = ti.TransformPoint(axisAlign, dq, dh, perp2Grad, perpendicularToCant: true);
             }
             else
             {
-                center = ti.TransformPoint(centerAlign, dq, dh, perp2Grad, useAxis3D: false);
+                center = ti.TransformPoint(centerAlign, dq, dh, perp2Grad, perpendicularToCant: false);
             }
             double cant = ti.GetCantVirtual(hRefRail);
             // The rail points lie half the cant base either side of Axis3D with zero height
             // offset. For example, a cant base of 1.5 puts them 0.75 left and right.
-            Point3D left = ti.TransformPointFromAxis3D(-ti.CantBase / 2.0, 0, false);
-            Point3D right = ti.TransformPointFromAxis3D(ti.CantBase / 2.0, 0, false);
+            Point3D left = ti.TransformPointFromAxis3D(-ti.CantBase / 2.0, 0, false, true);
+            Point3D right = ti.TransformPointFromAxis3D(ti.CantBase / 2.0, 0, false, true);
 
             // Gauge excludes the gauge extension, while RefGauge is the plain reference gauge.
             double gauge = ti.GaugeExtension.GaugeWithoutExtension;
@@ -308,13 +308,13 @@ namespace Brimeto.Rw.JalneLin.Alignments
             // useAxis3D set.
             Point3D centerAlign = pr.GetTrackAxisVirtual(pRefRail, hRefRail, !alignPoint);
             double cant = pr.GetCantVirtual(hRefRail);
-            Point3D origin = pr.GetTrackAxisVirtual(pRefRail, hRefRail, useAxis3D: true);
+            Point3D origin = pr.GetTrackAxisVirtual(pRefRail, hRefRail, elevationFromGradient: true);
 
             // With perp2Cant the offset is measured to Axis3D with gradient projection. Otherwise
             // it is measured from origin without it. The height component becomes DeltaH.
-            CoordinateOffset offset = perp2Cant ? pr.MeasureOffsetToAxis3D(perp2Grad, useGradientProj: true) : pr.MeasureOffset(origin, perp2Grad, useGradientProj: false);
-            Point3D left = pr.TransformPointFromAxis3D(-pr.CantBase / 2.0, 0, false);
-            Point3D right = pr.TransformPointFromAxis3D(pr.CantBase / 2.0, 0, false);
+            CoordinateOffset offset = perp2Cant ? pr.MeasureOffsetToAxis3D(perp2Grad, perpendicularToCant: true) : pr.MeasureOffset(origin, perp2Grad, perpendicularToCant: false);
+            Point3D left = pr.TransformPointFromAxis3D(-pr.CantBase / 2.0, 0, false, true);
+            Point3D right = pr.TransformPointFromAxis3D(pr.CantBase / 2.0, 0, false, true);
 
             double gauge = pr.GaugeExtension.GaugeWithoutExtension;
 
@@ -394,8 +394,8 @@ namespace Brimeto.Rw.JalneLin.Alignments
             // Both virtual axes come from the design. The one fetched with perp2Grad true is
             // reported as RefLinePoint, and the other is the origin for all four lateral
             // measurements.
-            Point3D axisAlign = pr.GetTrackAxisVirtual(pRefRail, hRefRail, perp2Grad: false);
-            Point3D axisAlign3D = pr.GetTrackAxisVirtual(pRefRail, hRefRail, perp2Grad: true);
+            Point3D axisAlign = pr.GetTrackAxisVirtual(pRefRail, hRefRail, elevationFromGradient: false);
+            Point3D axisAlign3D = pr.GetTrackAxisVirtual(pRefRail, hRefRail, elevationFromGradient: true);
             Vector3D directionRight = pr.DirectionRight;
 
             // Any side other than Left selects the right rail. The design rail comes from pr, and
@@ -436,9 +436,9 @@ namespace Brimeto.Rw.JalneLin.Alignments
             GaugeExtensionDetails gauge = pr.GaugeExtension;
             return new TrafoResultFull
             {
-                RefPointLeft = pr.TransformPointFromAxis3D(-pr.CantBase / 2.0, 0, true).Convert(),
+                RefPointLeft = pr.TransformPointFromAxis3D(-pr.CantBase / 2.0, 0, true, true).Convert(),
                 RefLinePoint = axisAlign3D.Convert(),
-                RefPointRight = pr.TransformPointFromAxis3D(pr.CantBase / 2.0, 0, true).Convert(),
+                RefPointRight = pr.TransformPointFromAxis3D(pr.CantBase / 2.0, 0, true, true).Convert(),
                 RefGauge = pr.ReferenceGauge + gauge.Left + gauge.Right,
                 RefCant = refCant,
                 PositionRefLine = pRefRail.Convert(),

@@ -199,7 +199,7 @@ namespace Brimeto.Rw.JalneLin.Alignments {
 
 						double r1 = previous.Radius;
 						double r2 = point.Radius;
-						VerticalTrackElement vte = new VerticalTrackElement(start, h1, r1, end, h2, r2, verticalCurveType);
+						VerticalTrackElement vte = new VerticalTrackElement(start, h1, r1, end, h2, r2, verticalCurveType.Convert());
 						list.Add(vte);
 					}
 				}

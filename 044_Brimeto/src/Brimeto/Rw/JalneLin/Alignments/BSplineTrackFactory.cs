@@ -831,13 +831,13 @@ namespace Brimeto.Rw.JalneLin.Alignments
         private static TrackMetadata LoadMetadata(IAlignment alignment, Brimeto.Rw.Core.Track.Metadata.IntervalData.VerticalCurveType vct, CantOffsetAlignment cantOffsetAlignment, AlignmentFilesMetadata alignmentFilesMetadata)
         {
             var chainageItems = new List<ChainageMetadataItemBase>();
-            chainageItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetTrackMainPoints(alignment, vct).Cast<ChainageMetadataItemBase>());
+            chainageItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetTrackMainPoints(alignment, vct.Convert()).Cast<ChainageMetadataItemBase>());
             chainageItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetTrackGradientPoints(alignment).Cast<ChainageMetadataItemBase>());
 
             var intervalItems = new List<IntervalMetadataItemBase>();
             intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetHorizontalTrackElements(alignment).Cast<IntervalMetadataItemBase>());
             intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetCantTrackElements(alignment).Cast<IntervalMetadataItemBase>());
-            intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetVerticalTrackElements(alignment, vct).Cast<IntervalMetadataItemBase>());
+            intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetVerticalTrackElements(alignment, vct.Convert()).Cast<IntervalMetadataItemBase>());
             intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetGaugeExtensionElements(alignment).Cast<IntervalMetadataItemBase>());
             intervalItems.AddRange(BSplineTrackAlignmentMetadataConversions.GetPrecamberElements(alignment).Cast<IntervalMetadataItemBase>());
 
@@ -881,41 +881,41 @@ namespace Brimeto.Rw.JalneLin.Alignments
             var filesData = new List<AlignmentFilesMetadataEntry>();
             AlignmentFilesMetadataEntry entry;
             if (alignment == null ||
-                !AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.HorizontalAlignment, alignment.HorAlignmentFile, out entry))
+                !AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.Axis, alignment.HorAlignmentFile, out entry))
             {
                 return false;
             }
             filesData.Add(entry);
-            if (!AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.VerticalAlignment, alignment.VertAlignmentFile, alignment.GradBezugZuKmtr, out entry))
+            if (!AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.Gradient, alignment.VertAlignmentFile, alignment.GradBezugZuKmtr, out entry))
             {
                 return false;
             }
             filesData.Add(entry);
-            if (!AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.CantAlignment, alignment.CantAlignmentFile, alignment.UeBezugZuKmtr, out entry))
+            if (!AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.Cant, alignment.CantAlignmentFile, alignment.UeBezugZuKmtr, out entry))
             {
                 return false;
             }
             filesData.Add(entry);
-            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.KilometerPointsFile, alignment.HorAlignmentKmFile, out entry))
+            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.Chainage, alignment.HorAlignmentKmFile, out entry))
             {
                 filesData.Add(entry);
             }
-            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.GaugeExtensionFile, alignment.GaugeExtensionFile, alignment.GaugeExtZuKmtr, out entry))
+            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.GaugeExtension, alignment.GaugeExtensionFile, alignment.GaugeExtZuKmtr, out entry))
             {
                 filesData.Add(entry);
             }
-            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.PrecamberFile, alignment.PrecamberFile, out entry))
+            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.Precamber, alignment.PrecamberFile, out entry))
             {
                 filesData.Add(entry);
             }
-            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.CantOffsetFile, alignment.CantOffsetsFile, out entry))
+            if (AlignmentFilesMetadataEntry.TryCreate(AlignmentFilesMetadata.FileType.CantOffsets, alignment.CantOffsetsFile, out entry))
             {
                 filesData.Add(entry);
             }
 
             // The result's track type comes from the alignment itself, not from any factory
             // instance.
-            var type = alignment.TrackType.Convert();
+            var type = BSplineTrackAlignmentConversions.Convert(alignment.TrackType);
             filesMetadata = new AlignmentFilesMetadata(type, filesData);
             return true;
         }

@@ -17,5 +17,9 @@ namespace Brimeto.Rw.JalneLin.Mainpoints {
 		/// The cant mainpoint class
 		/// </summary>
 		Cant = 3,
+
+		HorizontalAlignment = Horizontal,
+
+		HeightOfAlignment = Vertical,
 	}
 }

@@ -141,6 +141,7 @@ namespace Brimeto.Rw.JalneLin.Mainpoints {
 		UAcp = 197, // ueberhoehungsanfang des parabolischen Teils der Rampe
 		UEcp = 198, // ueberhoehungsende des parabolischen Teils der Rampe
 		UAwc = 199, // begin of the constant part of the bending radius, e.g. of a cloid
-		UEwc = 200 // end of `` ''
+		UEwc = 200, // end of `` ''
+		NO_MAINPOINT = NONE
 	}
 }

@@ -105,7 +105,7 @@ namespace Brimeto.Rw.JalneLin.Provider
         /// Explicit-argument form. The DB types here always get CantOffsetAlignment, because no
         /// Finland offset can be passed.
         /// </summary>
-        public IAlignment CreateAlignment(TrackType aligCalcMethod, bool indBerKmtr, bool gradBezugZuKmtr, bool berSenkGrad, bool ueBezugZuKmtr, bool berSenkZurUe, bool gaugeExtZuKmtr, string horAlignmentFile, string horAlignmentKmFile, string vertAlignmentFile, string cantAlignmentFile, string gaugeExtFile, VerticalCurveType verticalCurveTyp, double maxOffsetValue, List<IPrecamberRecord> precamber, TrackHeightOffsetMetadata heightOffsets)
+        public IAlignment CreateAlignment(TrackType aligCalcMethod, bool indBerKmtr, bool gradBezugZuKmtr, bool berSenkGrad, bool ueBezugZuKmtr, bool berSenkZurUe, bool gaugeExtZuKmtr, string horAlignmentFile, string horAlignmentKmFile, string vertAlignmentFile, string cantAlignmentFile, string gaugeExtFile, VerticalCurveType verticalCurveTyp, double maxOffsetValue, List<IPrecamberRecord> precamber, TrackHeightOffsetMetadata heightOffsets = null)
         {
             switch (aligCalcMethod)
             {

@@ -371,9 +371,9 @@ namespace Brimeto.Rw.JalneLin.Alignments.ReferenceRails
             double u1a = u[i].ueber1, u1b = u[i].ueber2;
             double u2a = u[i + 1].ueber1, u2b = u[i + 1].ueber2;
 
-            Brimeto.Rw.Core.Slope s1 = u1a < u2a ? Brimeto.Rw.Core.Slope.Positive : (u1a > u2a ? Brimeto.Rw.Core.Slope.Negative : Brimeto.Rw.Core.Slope.None);
-            Brimeto.Rw.Core.Slope s2 = u1b < u2b ? Brimeto.Rw.Core.Slope.Positive : (u1b > u2b ? Brimeto.Rw.Core.Slope.Negative : Brimeto.Rw.Core.Slope.None);
-            return s1 != Brimeto.Rw.Core.Slope.None && s2 != Brimeto.Rw.Core.Slope.None && s1 != s2;
+            Brimeto.Rw.Core.Slope s1 = u1a < u2a ? Brimeto.Rw.Core.Slope.Rising : (u1a > u2a ? Brimeto.Rw.Core.Slope.Falling : Brimeto.Rw.Core.Slope.Flat);
+            Brimeto.Rw.Core.Slope s2 = u1b < u2b ? Brimeto.Rw.Core.Slope.Rising : (u1b > u2b ? Brimeto.Rw.Core.Slope.Falling : Brimeto.Rw.Core.Slope.Flat);
+            return s1 != Brimeto.Rw.Core.Slope.Flat && s2 != Brimeto.Rw.Core.Slope.Flat && s1 != s2;
         }
 
         /// <remarks>
