@@ -154,7 +154,8 @@ namespace ASTCalc
         /// Reference-line point, cant and gauge at an internal chainage. The height and the cant
         /// are taken at the chainage-line station or at the axis station, as the switches say;
         /// RefCant is the raise of the right rail minus that of the left, NaN where no cant is
-        /// given. The height reference is ElevRefRail, else the lower rail, and NULL without cant.
+        /// given. The height reference is ElevRefRail, else the lower rail, the left one where
+        /// both lie level, and NULL where no cant is given.
         /// Throws ArgumentOutOfRangeException off the axis.
         /// </summary>
         public TrafoRecord Transform(double internalChainage, double refGauge, double incBase)
@@ -171,8 +172,8 @@ namespace ASTCalc
             bool hasCant = (UeBezugZuKmtr ? Kilometer : Achse).Raises(UeBezugZuKmtr ? internalChainage : station, out left, out right);
             double widening = (GaugeExpanZuKmtr ? Kilometer : Achse).GaugeWidening(GaugeExpanZuKmtr ? internalChainage : station);
             var heightRef = ElevRefRail;
-            if (heightRef == CTrasse.Direction.NULL && hasCant && Math.Abs(right - left) > 1e-9)
-                heightRef = right > left ? CTrasse.Direction.LEFT : CTrasse.Direction.RIGHT;
+            if (heightRef == CTrasse.Direction.NULL && hasCant)
+                heightRef = right > left + 1e-9 ? CTrasse.Direction.LEFT : (left > right + 1e-9 ? CTrasse.Direction.RIGHT : CTrasse.Direction.LEFT);
             return new TrafoRecord
             {
                 Station = station,

@@ -231,7 +231,55 @@ namespace SurvComCE.Berechnung
                     || e.Element == AlignmentElement.TEXT || e.Element == AlignmentElement.SENDE)
                     continue;
                 _elements.Add(e);
-                K.Add(new ELEMENT_KURVE { station = e.Station, radius1 = e.StartRadius, radius2 = e.Endradius, laenge = e.Length, art = (int)e.Element });
+                K.Add(new ELEMENT_KURVE { station = e.Station, radius1 = e.StartRadius, radius2 = e.Endradius, laenge = e.Length, art = ElementKind(e.Element) });
+            }
+            // The list closes with the end point of the alignment (no element, no length), so
+            // that the last element has a successor and the stations of K span the whole line.
+            if (K.Count > 0)
+            {
+                var last = K[K.Count - 1];
+                double end = last.station + last.laenge;
+                K.Add(new ELEMENT_KURVE { station = end, radius1 = last.radius2, radius2 = last.radius2, laenge = 0, art = ElementKind(AlignmentElement.SENDE) });
+            }
+        }
+
+        /// <summary>
+        /// The element kind that K reports in art: the callers read it as the horizontal element
+        /// type of the track metadata (2 straight line, 3 circular arc, 4 clothoid, 5 cubic
+        /// parabola, 6 sinusoid, 21 undefined: no element, such as the end point).
+        /// </summary>
+        private static int ElementKind(AlignmentElement element)
+        {
+            switch (element)
+            {
+                case AlignmentElement.LINE:
+                case AlignmentElement.STRAIGHT:
+                    return 2;
+                case AlignmentElement.CIRCLE:
+                case AlignmentElement.Curve:
+                    return 3;
+                case AlignmentElement.CLOTHOIDS:
+                case AlignmentElement.CLOTHOIDS2:
+                case AlignmentElement.TRANSITION:
+                case AlignmentElement.EulerianClothoid:
+                    return 4;
+                case AlignmentElement.KUBGRAD1:
+                case AlignmentElement.KUBGRAD2:
+                case AlignmentElement.KUBGRAD3:
+                case AlignmentElement.KUBGRAD4:
+                case AlignmentElement.KUBGRAD5:
+                case AlignmentElement.CubicTransition:
+                case AlignmentElement.CubicParabola:
+                case AlignmentElement.BlochTransition:
+                case AlignmentElement.BloskeTransition:
+                case AlignmentElement.HELMERT:
+                case AlignmentElement.HelmertTransition:
+                case AlignmentElement.ParabolicTransition:
+                    return 5;
+                case AlignmentElement.SinusoidalTransition:
+                    return 6;
+                default:
+                    return 21;
             }
         }
 

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ASTCalc;
 using Brimeto.Rw.JalneLin;
 using Brimeto.Rw.JalneLin.Alignments;
 using Brimeto.Rw.JalneLin.Interfaces;
 using Brimeto.Rw.JalneLin.IO.Export;
 using Brimeto.Rw.JalneLin.IO.Import;
+using Brimeto.Rw.JalneLin.Mainpoints;
 using Brimeto.Rw.JalneLin.Precamber;
 using Xunit;
 
@@ -62,6 +64,20 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void MainPointsOfElementsAndRamps()
+        {
+            var points = MainpointGenerator.GetAlignmentMainPointList(Load(Tdt()));
+
+            Assert.Equal(new[] { "100 UA", "150 UE" }, Of(points, MainpointClass.Horizontal));
+            Assert.Equal(new[] { "100 RA", "150 RE" }, Of(points, MainpointClass.Cant));
+        }
+
+        private static string[] Of(IEnumerable<MainpointElement> points, MainpointClass c)
+        {
+            return points.Where(p => p.MainpointClass == c).Select(p => Math.Round(p.Chainage, 4) + " " + p.MainpointType).ToArray();
+        }
+
+        [Fact]
         public void ProjectRangeIsWhereAllDataExist()
         {
             var a = Load(Tdt());
@@ -114,6 +130,47 @@ namespace Brimeto.Tests
 
             Assert.Single(read);
             Assert.Equal(2, reader.Errors.Count);
+        }
+    }
+}
+
+namespace Brimeto.Tests
+{
+    using Brimeto.Rw.Core.Track;
+    using Brimeto.Rw.Core.Track.Chainage;
+    using Brimeto.Rw.Core.Track.Factory;
+    using Brimeto.Rw.Core.Track.Geometry;
+    using Brimeto.Rw.Core.VectorMath;
+
+    /// <summary>
+    /// A spline track running straight and level north from (0, 0, 0) for 200 m, chainage 1000 to 1200.
+    /// </summary>
+    public class SplineTrackAlignmentTests
+    {
+        private static BSplineTrackAlignment Straight()
+        {
+            var data = Enumerable.Range(0, 41)
+                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Brimeto.Rw.Core.Side.Left, Brimeto.Rw.Core.Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
+            var track = new BSplineTrack(local, chainage);
+            return new BSplineTrackAlignment(track, TrackType.DBNorm, "", "", "", false, "", false, "", false, "", new List<IPrecamberRecord>());
+        }
+
+        [Fact]
+        public void PointsOnTheTrackBothWays()
+        {
+            var a = Straight();
+
+            var onTrack = a.Align2Cart(1060, 0, 0, 1.435, 1.5);
+            var measured = a.Cart2Align(new Measurement(new AIPoint("p", 0.5, 60, 0.2)), 1.435, 1.5);
+
+            Assert.Equal(0, onTrack.RefLinePoint.East, 4);
+            Assert.Equal(60, onTrack.RefLinePoint.North, 4);
+            Assert.Equal(1060, measured.StationOnChainage, 4);
+            Assert.Equal(0.5, measured.Lateral, 4);
+            Assert.Equal(0.2, measured.DeltaH, 4);
         }
     }
 }

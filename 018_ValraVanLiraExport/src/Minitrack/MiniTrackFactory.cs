@@ -87,9 +87,9 @@ namespace ValraVan.LiraExport.Minitrack
                 // from the cant base. Bearing then uses the station that Align2Cart returns, not
                 // the requested one.
                 var tr = _alignment.Align2Cart(internalStation, 0.0, 0.0, z, _cantBase);
-                Easting = tr.MeasuredPoint.East;
-                Northing = tr.MeasuredPoint.North;
-                Elevation = tr.MeasuredPoint.Elevation;
+                Easting = tr.RefLinePoint.East;
+                Northing = tr.RefLinePoint.North;
+                Elevation = tr.RefLinePoint.Elevation;
                 Bearing = _alignment.Bearing(tr.Station);
             }
             catch (GedoException)

@@ -65,12 +65,13 @@ namespace Brimeto.Rw.IO.Track.Factory
         internal static global::JalneLin.Alignment CreateAnger(DesignTrackType designTrackType, Side db2020FieldSide,
             VerticalCurveType curveType, global::JalneLin.AlignmentFiles files)
         {
-            // These settings create superelevation elements and allow no gradual gauge or cant
-            // change. The output offset limit is read from the static JalneLinMaxOffset at this
-            // moment, so later changes to that property do not affect an alignment already built.
+            // These settings calculate the chainage indirectly and take heights neither
+            // perpendicular to the gradient nor to the cant. The output offset limit is read from
+            // the static JalneLinMaxOffset at this moment, so later changes to that property do not
+            // affect an alignment already built.
             var settings = new Brimeto.Rw.JalneLin.AlignmentSettings(designTrackType, ToJalneLinCurveType(curveType),
-                createSuperELs: true, gradualGaugeChange: false, gradualSuperElevationChange: false,
-                outputMaxOffset: BSplineTrackFactory.JalneLinMaxOffset) {Db2020FieldSide = db2020FieldSide};
+                indirectCalculation: true, perpendicularToGradient: false, perpendicularToCant: false,
+                maxOffsetValue: BSplineTrackFactory.JalneLinMaxOffset) {Db2020FieldSide = db2020FieldSide};
 
             return new global::JalneLin.Alignment(files, settings);
         }

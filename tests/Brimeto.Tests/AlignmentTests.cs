@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Linq;
+using Brimeto.Rw.JalneLin;
+using Xunit;
+
+namespace Brimeto.Tests
+{
+    /// <summary>
+    /// The public entry JalneLin.Alignment on design files: a straight of 100 m heading east from
+    /// (1000, 2000), then a clothoid of 50 m to radius 200 to the right; grade 1 %; the right rail
+    /// is raised to 0.1 m along the clothoid.
+    /// </summary>
+    public class AlignmentTests
+    {
+        private static string File(string ext, params string[] lines)
+        {
+            string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
+            System.IO.File.WriteAllLines(f, lines);
+            return f;
+        }
+
+        private static global::JalneLin.Alignment Load()
+        {
+            var files = new global::JalneLin.AlignmentFiles(
+                File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 2 50 0 200"),
+                File(".hdt", "1", "0 100 0", "150 101.5 0"),
+                File(".udt", "0 -0.75 0 0.75 0 0", "100 -0.75 0 0.75 0 0", "150 -0.75 0 0.75 0.1 0"));
+            return new global::JalneLin.Alignment(files, new AlignmentSettings(TrackType.DBNorm, VerticalCurveType.PARABOLA));
+        }
+
+        [Fact]
+        public void DesignFilesLoadAndTransform()
+        {
+            var a = Load();
+
+            var r = a.Align2Cart(50, 0, 0, 1.435, 1.5);
+
+            Assert.Equal(1050, r.RefLinePoint.East, 6);
+            Assert.Equal(2000, r.RefLinePoint.North, 6);
+            Assert.Equal(100.5, r.RefLinePoint.Elevation, 6);
+        }
+
+        [Fact]
+        public void ConvertsToSplineTrackWithMetadata()
+        {
+            var spline = Load().ConvertToBSplineTrackAlignment(1.435, 1.5, p => false);
+
+            Assert.True(spline.IsBSplineTrackAlignment());
+            var r = spline.Align2Cart(50, 0, 0, 1.435, 1.5);
+            Assert.Equal(1050, r.RefLinePoint.East, 2);
+            Assert.Equal(2000, r.RefLinePoint.North, 2);
+            Assert.Equal(2, spline.GetBSplineTrack().Metadata.HorizontalElements.Count());
+        }
+    }
+}
