@@ -14,11 +14,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Veldemex.GedoScanning;
 using ZalvaVia;
 using SiGraphic;
-using SiHtml;
-using SiHtml.Tags.Text;
 using SiReferences;
 using Veldemex.Units;
 using ValraVan.Forms.Analysis;
@@ -150,11 +147,11 @@ namespace ValraVan
             string folder3 = "";
             // Only folder1 is used below, as the base folder shown in the text box and stored in
             // baseFolder.
-            FunctionsAll.AnalyseFolderSelection(folder, out folder1, out folder2, out folder3, parent.Registry, out errmsg);
+            FunctionsAll.AnalyseFolderSelection(folder, ref folder1, ref folder2, ref folder3, parent.Registry, ref errmsg);
             this.textBoxBaseFolder.Text = folder1;
             // The error text from AnalyseFolderSelection is overwritten here, so only the
             // project-search error can stop the load.
-            List<string> folders = FunctionsAll.FolderContainsProjects(folder1, out errmsg);
+            List<string> folders = FunctionsAll.FolderContainsProjects(folder1, ref errmsg);
             ResetAll();
             SetToolStrips(ListState.None, ProfileState.None);
             // With no projects or an error, baseFolder stays empty from ResetAll and the combo box
@@ -436,7 +433,7 @@ namespace ValraVan
             // Only files accepted by ScanSectionFile or ClrFile are kept, so the
             // NotSupportedException branch below is reached only if those checks disagree between
             // calls.
-            string[] files = Directory.GetFiles(folder).Where(w=> ScanSectionFile(w)|| ClrFile(w)).ToArray();
+            string[] files = Directory.GetFiles(folder).Where(w=> IsSectionFile(w)|| IsClearRouteFile(w)).ToArray();
             this.buttonCancel.Enabled = true;
             ClassSectionList liste = new ClassSectionList();
             for (int k = 0; k < files.Length; k++)
@@ -445,11 +442,11 @@ namespace ValraVan
                 ClassSection section = new ClassSection(unitM, para);
                 // The clr check is made first, so a file accepted by both checks is read as a clr
                 // file.
-                if (ClrFile(file))
+                if (IsClearRouteFile(file))
                 {
                     section.ReadClrFile(file, -1);
                 }
-                else if (ScanSectionFile(file))
+                else if (IsSectionFile(file))
                 {
                     section.ReadScanSectionFile(file, -1);
                 }

@@ -13,7 +13,6 @@ namespace ValraVan
     using System;
     using System.Windows.Forms;
 
-    using ValraVan.Core.Services;
     using ValraVan.Core.UI;
     using ValraVan.Forms.Analysis.Banedanmark;
     using ValraVan.Forms.Analysis.Lira;

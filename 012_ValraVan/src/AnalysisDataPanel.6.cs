@@ -28,10 +28,8 @@ namespace ValraVan
 
     using Core;
     using Core.UI;
-    using BanedanmarkExport;
+    using PriviRio;
     using UI.LiraExport;
-    using Shared.Interop;
-    using ZalvaVia.Plot;
     using Brimeto.Rw.Core.Track;
     using Brimeto.Rw.Core.Track.Geometry;
 
@@ -659,6 +657,7 @@ namespace ValraVan
             // The overhead lines are loaded once, so every overhead-line placeholder below looks
             // them up in the same array.
             var overheadLines = sect.LoadOverheadLines().ToArray();
+            var overheadLineContext = new OverheadLineContext { overheadLines = overheadLines, track = track, trackInfo = trackInfo, sect = sect };
 
             // Placeholders match only a whole line, without trimming, so a placeholder with
             // surrounding spaces is left in the output unchanged.
@@ -752,15 +751,15 @@ namespace ValraVan
                 else if (FullDxfData[index] == "_ohlHeight_")
                 {
                     CoordinateOffset offset;
-                    // Both overhead-line placeholders call GetNearestOhlOffsetByStation. When it
+                    // Both overhead-line placeholders call TryGetSingleHeightAndStagger. When it
                     // returns false, N/A is written; otherwise the offset's Height is used here
                     // and its Lateral value for the stagger.
-                    FullDxfData[index] = GetNearestOhlOffsetByStation(out offset, sect, track, trackInfo, overheadLines) ? unit.GetValueAsString(offset.Height, 3, true) : "N/A";
+                    FullDxfData[index] = TryGetSingleHeightAndStagger(out offset, ref overheadLineContext) ? unit.GetValueAsString(offset.Height, 3, true) : "N/A";
                 }
                 else if (FullDxfData[index] == "_ohlStagger_")
                 {
                     CoordinateOffset offset;
-                    FullDxfData[index] = GetNearestOhlOffsetByStation(out offset, sect, track, trackInfo, overheadLines) ? unit.GetValueAsString(offset.Lateral, 3, true) : "N/A";
+                    FullDxfData[index] = TryGetSingleHeightAndStagger(out offset, ref overheadLineContext) ? unit.GetValueAsString(offset.Lateral, 3, true) : "N/A";
                 }
             }
 
@@ -971,7 +970,7 @@ namespace ValraVan
                 return;
             }
 
-            List<BanedanmarkExportData> dataList = LorralorCreateDataSets(node);
+            List<PriviRioData> dataList = LorralorCreateDataSets(node);
             if (dataList.Count == 0)
             {
                 return;
@@ -1002,9 +1001,9 @@ namespace ValraVan
         /// LorralorCreateSingleDataSet returns null are left out, so the result can be empty but is
         /// never null.
         /// </summary>
-        private List<BanedanmarkExportData> LorralorCreateDataSets(TreeNode nodeLevel1)
+        private List<PriviRioData> LorralorCreateDataSets(TreeNode nodeLevel1)
         {
-            var result = new List<BanedanmarkExportData>();
+            var result = new List<PriviRioData>();
             foreach (TreeNode sectionNode in nodeLevel1.Nodes)
             {
                 var section = (ClassSection)sectionNode.Tag;

@@ -89,11 +89,10 @@ namespace ValraVan
 
 		#endregion
 
-		private delegate void SetProgressCallback(ProgressBar control, int percent);
 
 		#region Export to External File Formats
 
-		BanedanmarkExportData LorralorCreateSingleDataSet(ClassSection sect)
+		PriviRioData LorralorCreateSingleDataSet(ClassSection sect)
 		{
 			var lpr = sect.Parameters.BanedanmarkList[0];
 
@@ -135,7 +134,7 @@ namespace ValraVan
 
 			try
 			{
-				return new BanedanmarkExportData(coord_offset)
+				return new PriviRioData(coord_offset)
 				{
 					Metadata =
 						{

@@ -15,8 +15,6 @@ using System.Windows.Forms;
 
 using ValraVan.Forms.Analysis;
 using Veldemex;
-using Veldemex.ZalvaVia.Com;
-using Veldemex.ZalvaVia.Utility;
 
 namespace ValraVan
 {
@@ -233,7 +231,6 @@ namespace ValraVan
 		private const string              LegacyAnalysisFolderName = "ScanAnalysis";       // legacy subfolder for exported scanoff2 data
 		private const string              ScanOff2AnalysisFolderName = "5_Profiles";       // subfolder for exported scanoff2 data
 
-		private         System.ComponentModel.IContainer components;
 		private         SplitContainer                    splitContainer;
 		private         TreeView                          treeViewFiltered;
 		private         ContextMenuStrip                  contextMenuFilterAddParameter;
@@ -312,12 +309,12 @@ namespace ValraVan
 		private    ToolStripMenuItem toolStripItemDxfErase;
 		private    ToolStripMenuItem toolStripItemDxfBatchExport;
 		private  ToolStripMenuItem toolStripItemDxfBatchExportMetadata;
-		private  ContextMenuStrip contextMenuElronorN0;
-		private  ContextMenuStrip contextMenuElronorN2;
-		private  ValraVan.Forms.Analysis.Elronor.PanelModifyElronorParameters panelModifyElronorParameters;
+		private  ContextMenuStrip contextMenuBanedanmarkN0;
+		private  ContextMenuStrip contextMenuBanedanmarkN2;
+		private  ValraVan.Forms.Analysis.Banedanmark.PanelModifyBanedanmarkParameters panelModifyBanedanmarkParameters;
 		private  ToolStripMenuItem toolStripItemLorralorModifyParameter;
 		private  ToolStripMenuItem toolStripItemLorralorErase;
-		private  ContextMenuStrip contextMenuElronorN1;
+		private  ContextMenuStrip contextMenuBanedanmarkN1;
 		private  ToolStripMenuItem toolStripItemLorralorN1ModifyParameters;
 		private  ToolStripMenuItem toolStripItemLorralorN1Rename;
 		private  ToolStripMenuItem toolStripItemLorralorN1Erase;
@@ -345,15 +342,15 @@ namespace ValraVan
 			// Routes the change notification of each parameter-editing sub-panel to its own
 			// handler in this panel; WinLUE and Elronor each add a second subscription for their
 			// template updates.
-			panelModifyCommonParameters1.myEvent += new PanelModifyCommonEventHandler(ModifyCommonParameterEvent);
+			panelModifyCommonParameters1.myEvent += new PanelModifyCommonParameters.PanelModifyCommonEventHandler(ModifyCommonParameterEvent);
 			panelModifyFilterParameters1.myEvent += new PanelModifyFilterEventHandler(ModifyFilterParameterEvent);
 			panelModifyDxfParameters1.DxfParamatersChanged += new PanelModifyDxfEventHandler(ModifyDxfParameterEvent);
 			panelModifyClearRouteParameters1.myEvent += new PanelModifyClearRouteEventHandler(ModifyClearRouteParameterEvent);
-			panelModifyOverheadLinesParameters1.myEvent += new PanelModifyOverheadLinesEventHandler(ModifyOverheadLinesParameterEvent);
+			panelModifyOverheadLinesParameters1.myEvent += new PanelModifyOverheadLinesParameters.PanelModifyOverheadLinesEventHandler(ModifyOverheadLinesParameterEvent);
 			panelModifyWinLueParameters.WinLueParametersModified += new EventHandler<ValraVan.Forms.Analysis.Lira.WinLueParametersModifiedEventArgs>(ModifyWinLueParameterEvent);
 			panelModifyWinLueParameters.WinLueTemplatesUpdated += new EventHandler<ValraVan.Forms.Analysis.Lira.WinLueParametersEventArgs>(ModifyWinLueParametersOnWinLueTemplatesUpdated);
-			panelModifyElronorParameters.LorralorParametersModified += new EventHandler<ValraVan.Forms.Analysis.Elronor.ElronorParametersModifiedEventArgs>(ModifyLorralorParemterEvent);
-			panelModifyElronorParameters.LorralorTemplatesUpdated += new EventHandler<ValraVan.Forms.Analysis.Elronor.ElronorParametersEventArgs>(ModifyLorralorParameterOnTemplatesUpdated);
+			panelModifyBanedanmarkParameters.LorralorParametersModified += new EventHandler<ValraVan.Forms.Analysis.Banedanmark.BanedanmarkParametersModifiedEventArgs>(ModifyLorralorParemterEvent);
+			panelModifyBanedanmarkParameters.LorralorTemplatesUpdated += new EventHandler<ValraVan.Forms.Analysis.Banedanmark.BanedanmarkParametersEventArgs>(ModifyLorralorParameterOnTemplatesUpdated);
 
 			// Gives the graph control a back-reference to this panel.
 			graphControl.ParentAnalysis = this;
@@ -395,7 +392,7 @@ namespace ValraVan
 			evaluationTypeList.Add(new AnalysisEvaluationType(EvaluationType.Dxf,              txtDxfExport, "", contextMenuDxfN0, contextMenuDxfN1, contextMenuDxfN2,  3));
 			evaluationTypeList.Add(new AnalysisEvaluationType(EvaluationType.ClearRoute,       txtClearRoute, "", contextMenuClearRouteN0, contextMenuClearRouteN1, contextMenuClearRouteN2,  4));
 			evaluationTypeList.Add(new AnalysisEvaluationType(EvaluationType.WinLUE,           "WinLUE", "", contextMenuWinlueN0, contextMenuGenericN1, contextMenuWinlueN2,  5));
-			evaluationTypeList.Add(new AnalysisEvaluationType(EvaluationType.Elronor,      "Elronor", "", contextMenuElronorN0, contextMenuElronorN1, contextMenuElronorN2, 8));
+			evaluationTypeList.Add(new AnalysisEvaluationType(EvaluationType.Banedanmark,      "Elronor", "", contextMenuBanedanmarkN0, contextMenuBanedanmarkN1, contextMenuBanedanmarkN2, 8));
 
 			// Runs the base Control.Show only after the lists exist, so anything the display
 			// triggers can already use them.

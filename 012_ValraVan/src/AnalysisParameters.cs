@@ -9,7 +9,7 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using ValraVan.Forms.Analysis.Elronor;
+using ValraVan.Forms.Analysis.Banedanmark;
 
 namespace ValraVan
 {
@@ -24,6 +24,9 @@ namespace ValraVan
         public AnalysisParameterPdfList PdfList = new AnalysisParameterPdfList();
         public AnalysisParameterOverheadLinesList OverheadLinesList = new AnalysisParameterOverheadLinesList();
         public AnalysisParameterBanedamarkList ElronorList = new AnalysisParameterBanedamarkList();
+
+        [XmlIgnore]
+        public AnalysisParameterBanedamarkList BanedanmarkList { get { return ElronorList; } }
 
         public enum CoordinateSystem
         {
@@ -49,7 +52,7 @@ namespace ValraVan
                 WinlueList.Add(new AnalysisParameterWinlue());
                 PdfList.Add(new AnalysisParameterPdf());
                 OverheadLinesList.Add(new AnalysisParameterOverheadLines());
-                ElronorList.Add(new AnalysisParameterElronor());
+                ElronorList.Add(new AnalysisParameterBanedanmark());
             }
         }
         

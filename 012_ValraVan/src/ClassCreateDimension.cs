@@ -17,7 +17,7 @@ using ZalvaVia;
 using SiReferences;
 using static ZalvaVia.LayerListItem;
 using static ZalvaVia.SiGeoObject;
-using static GraphControl.MyMode;
+using static ValraVan.GraphControl.MyMode;
 
 namespace ValraVan
 {

@@ -21,7 +21,6 @@ using Veldemex.Units;
 using Brimeto.Rw.Core.ClearanceProfiles.Dynamic;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track;
-using Brimeto.Rw.Core.Track.Alignment;
 using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
@@ -397,7 +396,7 @@ namespace ValraVan
 			switch (type)
 			{
 				case AnalysisDataPanel.EvaluationType.WinLUE:
-				case AnalysisDataPanel.EvaluationType.Elronor:
+				case AnalysisDataPanel.EvaluationType.Banedanmark:
 					// restore axis direction
 					PointXYZC org = new PointXYZC(0, 0, 0, Color.Aquamarine);
 					// For WinLUE and Elronor the copied points are turned by the negative
@@ -1470,7 +1469,7 @@ namespace ValraVan
 			// whose coordinate system is handled separately.
 			if (oldPars.CoordSystem != parsC.CoordSystem
 				&& this.EvaluationType != AnalysisDataPanel.EvaluationType.WinLUE
-				&& this.EvaluationType != AnalysisDataPanel.EvaluationType.Elronor)
+				&& this.EvaluationType != AnalysisDataPanel.EvaluationType.Banedanmark)
 			{
 				// Hier sind die alten Winkel der Überhöhung eingegangen:
 				// überall hier muss also der neue Winkel eingerechnet werden
@@ -1601,7 +1600,7 @@ namespace ValraVan
 		/// <summary>
 		/// Pass LaR-Pars into Analysis.
 		/// </summary>
-		public void UpdateParametersElronor(Forms.Analysis.Elronor.AnalysisParameterElronor par)
+		public void UpdateParametersBanedanmark(Forms.Analysis.Banedanmark.AnalysisParameterBanedanmark par)
 		{
 			parameters.ElronorList[0] = par.Clone();
 		}

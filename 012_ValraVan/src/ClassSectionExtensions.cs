@@ -7,12 +7,10 @@
  */
 using System.Collections.Generic;
 using System.IO;
-using Brimeto.Rw.Core.DataAccess.Track;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Lines;
 using Brimeto.Rw.IO.Track.Lines;
 using ValraVan;
-using ValraVan.Core.Analysis;
 using System;
 
 namespace ValraVan

@@ -26,7 +26,6 @@ using Brimeto.Rw.Core.ClearanceProfiles;
 using Brimeto.Rw.Core.ClearanceProfiles.Dynamic;
 using Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Csv;
 using Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Composition.Model;
-using Brimeto.Rw.Core.Figures;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.IO.CsvFiles.ClearanceProfiles;
@@ -270,7 +269,7 @@ namespace ValraVan
 
             // Any stored value other than Global selects Rail, so an unknown number shows as Rail
             // and is written back as Rail on OK.
-            if (dxfParameters.CoordSystem == (int) CoordSystem.Global)
+            if (dxfParameters.CoordSystem == (int) AnalysisParameters.CoordinateSystem.GlobalSystem)
             {
                 radioButtonGlobalSystem.Checked = true;
                 radioButtonRailSystem.Checked = false;
@@ -536,11 +535,11 @@ namespace ValraVan
 
             if (radioButtonGlobalSystem.Checked)
             {
-                dxfParameters.CoordSystem = (int) CoordSystem.Global;
+                dxfParameters.CoordSystem = (int) AnalysisParameters.CoordinateSystem.GlobalSystem;
             }
             else
             {
-                dxfParameters.CoordSystem = (int) CoordSystem.Rail;
+                dxfParameters.CoordSystem = (int) AnalysisParameters.CoordinateSystem.RailSystem;
             }
 
             base.Visible = false;

@@ -15,12 +15,6 @@ using System.Xml.Serialization;
 using System.Resources;
 using SiReferences;
 using ValraVan;
-using Transform;
-using Menu;
-using Win;
-using Base;
-using Groups;
-using Interfaces;
 namespace ValraVan
 {
     public partial class PanelModifyFilterParameters: UserControl

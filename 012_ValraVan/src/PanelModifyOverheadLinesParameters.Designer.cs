@@ -1,4 +1,3 @@
-using ValraVan.UI.LiraExport.z.LiraSteel;
 using System;
 using System.Windows.Forms;
 using Brimeto.Rw.IO;
@@ -21,7 +20,7 @@ namespace ValraVan
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
-        public delegate void PanelModifyOverheadLinesEventHandler(object sender, TreeNode node, AnalysisParameterOverheadLines lines);
+        public delegate void PanelModifyOverheadLinesEventHandler(string msg, TreeNode node, AnalysisParameterOverheadLines lines);
         public event PanelModifyOverheadLinesEventHandler myEvent = null;
 
         /// <summary> 

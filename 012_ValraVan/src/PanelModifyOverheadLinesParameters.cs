@@ -6,7 +6,6 @@
  * "Save", "Cancel" or "Close". Save to template instead puts the object into the parent's
  * overhead-line list and writes the parameter file.
  */
-using ValraVan.UI.LiraExport.z.LiraSteel;
 using System;
 using System.Windows.Forms;
 using Brimeto.Rw.IO;

@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using SiGraphic;
 using System.ServiceModel.Configuration;
-using ZalvaVia.Com;
 
 namespace ValraVan
 {
@@ -231,7 +230,7 @@ namespace ValraVan
                         case AnalysisDataPanel.EvaluationType.Pdf: sn.Text = pn.pars.PdfList[0].Name; break;
                         case AnalysisDataPanel.EvaluationType.WinLUE: sn.Text = pn.pars.WinlueList[0].Name; break;
                         case AnalysisDataPanel.EvaluationType.OverHeadLines: sn.Text = pn.pars.OverheadLinesList[0].Name; break;
-                        case AnalysisDataPanel.EvaluationType.Elronor: sn.Text = pn.pars.ElronorList[0].Name; break;
+                        case AnalysisDataPanel.EvaluationType.Banedanmark: sn.Text = pn.pars.ElronorList[0].Name; break;
                     }
                     pn.Deserialize(sn, panel);
                     node.Nodes.Add(sn);

@@ -7,7 +7,6 @@
  * TextChanged only refreshes icons, and every array access uses _myIndex, so Show must run before
  * the handlers fire.
  */
-using Gedo;
 using ZalvaVia;
 using SiReferences;
 using System;

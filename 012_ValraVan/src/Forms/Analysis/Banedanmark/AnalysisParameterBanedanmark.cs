@@ -65,7 +65,7 @@ namespace ValraVan.Forms.Analysis.Banedanmark
 			// When no comment is given, the text is looked up in the code table using the raw
 			// code, not the adjusted one. For example, code 0 stores Code 1 but looks up 0. A
 			// failed lookup falls through to an empty comment.
-			if (!String.IsNullOrEmpty(comment) || ValraVan.PriviRio.Banedanmark.Codes.TryGetValue(code, out comment))
+			if (!String.IsNullOrEmpty(comment) || ValraVan.PriviRio.Elronor.Codes.TryGetValue(code, out comment))
 			{
 				Comment = comment;
 			}

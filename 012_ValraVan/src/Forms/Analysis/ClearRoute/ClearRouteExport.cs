@@ -12,7 +12,6 @@ namespace ValraVan.Forms.Analysis.ClearRoute
 	using System.Collections.Generic;
 	using System.Globalization;
 	using System.Text.RegularExpressions;
-	using ValraVan.Export.ClearRoute;
 	using ZalvaVia;
 	using SiReferences;
 	using Brimeto.Rw.Core.Track;
