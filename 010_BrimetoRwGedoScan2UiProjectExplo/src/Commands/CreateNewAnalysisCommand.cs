@@ -7,7 +7,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Views;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D;
 using Brimeto.Rw.Wpf.Core.Commands;

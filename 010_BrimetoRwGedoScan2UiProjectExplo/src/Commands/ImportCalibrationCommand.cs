@@ -16,7 +16,6 @@ using System.Threading;
 using System.Windows;
 using log4net;
 using Brimeto.Rw.Core.Devices.Scanners;
-using Brimeto.Rw.Core.Devices.Scanners.ScanGeometry;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.RawDataImport;

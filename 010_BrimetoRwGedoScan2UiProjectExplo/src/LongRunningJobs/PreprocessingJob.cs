@@ -25,7 +25,6 @@ using Brimeto.Rw.IO.BinaryStreams.PreparedScans;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.IO.Trolley.Items;
 using Brimeto.Rw.Core.Devices.Scanners;
-using Brimeto.Rw.Core.KeyRangeValue;
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs.Messages;
 using Brimeto.Rw.GedoScan2.Core.Logging;

@@ -39,7 +39,6 @@ using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Sde;
 using Brimeto.Sde.Ext;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.LocalPoint;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.GlobalRegistration;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;

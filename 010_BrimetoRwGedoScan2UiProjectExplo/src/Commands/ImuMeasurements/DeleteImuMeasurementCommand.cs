@@ -29,10 +29,8 @@ using Brimeto.Rw.GedoScan2.Ui.Core.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent;
 using System.Threading;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics.Services;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs;
-using Brimeto.Rw.GedoScan2.Core.LongRunningJobs.LowLevel;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
 
 

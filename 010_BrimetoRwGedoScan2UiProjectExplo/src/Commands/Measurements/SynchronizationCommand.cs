@@ -7,7 +7,6 @@
  * job is queued.
  */
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs;
-using Brimeto.Rw.GedoScan2.Core.LongRunningJobs.LowLevel;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Synchronization;

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using Brimeto.Rw.GedoScan2.Ui.Core.DatabaseAdapter2D;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Properties;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
 {

@@ -19,7 +19,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
 using Brimeto.Rw.GedoScan2.Ui.Core.DatabaseAdapter2D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Profiles2D;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Properties;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using SectionMetaData = Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D.SectionMetaData;

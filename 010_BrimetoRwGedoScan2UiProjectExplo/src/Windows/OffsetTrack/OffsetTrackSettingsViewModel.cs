@@ -10,7 +10,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using Brimeto.Rw.Core.Track;
-using Brimeto.Rw.Core.Track.BSpline3d;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 

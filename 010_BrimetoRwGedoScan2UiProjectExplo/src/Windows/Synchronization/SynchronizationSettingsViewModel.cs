@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Track;
-using Brimeto.Rw.Core.Track.BSpline3d;
-using Brimeto.Rw.Core.Tracking;
 using Brimeto.Rw.Core.Utils;
 using Brimeto.Rw.GedoScan2.Core.Synchronization;
 using Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent;

@@ -7,12 +7,7 @@
 using System;
 using FluentValidation;
 using FluentValidation.Results;
-using Brimeto.Rw.Core.Messaging;
-using Brimeto.Rw.Core.Update;
 using Brimeto.Rw.GedoScan2.Core.Synchronization;
-using Brimeto.Rw.GedoScan2.DB.Logic.Data;
-using Brimeto.Rw.GedoScan2.DB.Logic.Services;
-using Brimeto.Rw.GedoScan2.DB.Logic.Services.DataProviders;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.Wpf.Core;

@@ -9,13 +9,9 @@
  */
 using System;
 using System.Linq;
-using Brimeto.Rw.Core.Matrices;
-using Brimeto.Rw.Core.Messaging;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.Core.Synchronization;
 using Brimeto.Rw.GedoScan2.Core.Synchronization.Errors;
-using Brimeto.Rw.GedoScan2.DB.Logic.Data;
-using Brimeto.Rw.GedoScan2.DB.Logic.Services.DataProviders;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.SyncPointEditor;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;

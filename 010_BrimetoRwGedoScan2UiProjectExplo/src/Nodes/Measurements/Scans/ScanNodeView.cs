@@ -9,7 +9,6 @@ using Brimeto.Rw.GedoScan2.Core.Preprocessing;
 using Brimeto.Rw.GedoScan2.IO.Project.Measurement;
 using Brimeto.Rw.GedoScan2.IO.Project.Measurement.Scans;
 using Brimeto.Rw.GedoScan2.IO.Project.SDE;
-using Brimeto.Rw.GedoScan2.Profile.Helpers;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;

@@ -13,7 +13,6 @@ using System.Windows;
 using FluentValidation;
 using log4net;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Measurements;
-using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Tracks.External.Validation;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Validation;
 using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
 using Brimeto.Rw.Wpf.Core;
