@@ -21,12 +21,10 @@ using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.ManualStati
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.MeasuredTrajectory;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.MeasuredTrajectoryExternalChainage;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.Shared;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.MainTools;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
-using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.Track;
 using Brimeto.Rw.Wpf.SdeViewer;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool;

@@ -28,7 +28,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging.Requests;
-using Brimeto.Rw.GedoScan2.Ui.Core.Properties;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.SdeViewer;

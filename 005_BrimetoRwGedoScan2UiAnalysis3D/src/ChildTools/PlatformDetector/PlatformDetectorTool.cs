@@ -58,10 +58,7 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
 
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.Extensions;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.DataTreeControl;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.ExtendedMeasurementDisplay;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.Settings;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.ToolDialogs;

@@ -16,7 +16,6 @@ using Brimeto.Rw.Core.Track.Chainage;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.Shared;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
-using Brimeto.Rw.Wpf.Core.Validation;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.ManualStationEquations;
 

@@ -12,7 +12,6 @@ using System.Linq;
 using Brimeto.Rw.Eco;
 using Brimeto.Rw.eCognition.Rail;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Classification.SleeperDetection;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows;
 using Brimeto.Rw.IO.CsvFiles;

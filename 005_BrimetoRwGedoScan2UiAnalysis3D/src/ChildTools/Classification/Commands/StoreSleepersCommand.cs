@@ -7,7 +7,6 @@ using System.Linq;
 
 using Brimeto.Rw.Eco;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Classification.SleeperDetection;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.Wpf.Core.Commands;

@@ -11,9 +11,10 @@ using System.Linq;
 using FluentValidation;
 using Brimeto.Rw.eCognition;
 using Brimeto.Rw.eCognition.Rail;
+using Brimeto.eCognition.Engine;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 using Brimeto.Rw.Wpf.Core.Commands;
-using Brimeto.Rw.Wpf.Core.Dialogs;
+using static Brimeto.Rw.Wpf.Core.Dialogs;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 

@@ -19,7 +19,6 @@ using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.Core.CollisionTesting;
 using Brimeto.Rw.GedoScan2.IO.CollisionTesting;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.TrackTool;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Enumerations;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;

@@ -25,7 +25,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.ComputedPointTolerance;
 using MeasurementViewModel = Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.MeasurementViewModel;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.Settings;

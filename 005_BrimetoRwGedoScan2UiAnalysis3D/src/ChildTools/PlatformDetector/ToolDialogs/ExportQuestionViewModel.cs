@@ -9,7 +9,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using System.Windows;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.ComputedPointTolerance;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.ToolDialogs;
 

@@ -7,8 +7,6 @@
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Brimeto.Rw.Analysis3D;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ViewModels.ChildTools;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows;
 using Brimeto.Rw.IO.CsvFiles;

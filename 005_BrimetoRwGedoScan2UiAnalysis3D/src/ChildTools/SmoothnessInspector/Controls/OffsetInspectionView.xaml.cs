@@ -3,7 +3,6 @@
  * XAML.
  */
 using System.Windows.Controls;
-using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ViewModels.ChildTools;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.SmoothnessInspector.Controls
