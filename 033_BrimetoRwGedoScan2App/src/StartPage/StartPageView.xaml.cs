@@ -9,7 +9,6 @@ using Microsoft.Extensions.Logging;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Brimeto.Rw.GedoScan2.App.BackStage;
 using Brimeto.Rw.GedoScan2.App.Jumplist;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
