@@ -21,7 +21,6 @@ using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.GedoScan2.Core.Utils;
-using Brimeto.Rw.GedoScan2.Core.Utils.ObjectSnap;
 using Brimeto.Rw.GedoScan2.DB;
 using Brimeto.Rw.GedoScan2.DB.ComplexTypes;
 using Brimeto.Rw.GedoScan2.DB.Logic;

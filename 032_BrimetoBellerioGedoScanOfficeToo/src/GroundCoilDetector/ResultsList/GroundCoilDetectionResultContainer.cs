@@ -7,7 +7,6 @@
  * Measurement must be set before containers are compared.
  */
 using System;
-using Brimeto.Rw.Core.Extensions;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Core;
