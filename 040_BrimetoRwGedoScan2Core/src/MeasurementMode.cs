@@ -1,15 +1,20 @@
 /*
  * Selects the measurement reference; CenterLine is zero and is therefore the default mode.
+ * SingleCenterLine, SingleRail and TrackCenter are other spellings used by callers; each stands
+ * right after its member so that ToString prints the member's own name.
  */
 namespace Brimeto.Rw.GedoScan2.Core
 {
     public enum MeasurementMode
     {
         CenterLine = 0,
+        SingleCenterLine = CenterLine,
         CantedCenterLine = 1,
         Rail = 2,
+        SingleRail = Rail,
         CantedRail = 3,
         Track = 4,
+        TrackCenter = Track,
         SuperElevation = 5,
         SuperElevationVertical = 6,
         SuperElevationPerpendicular = 7,
@@ -26,9 +31,5 @@ namespace Brimeto.Rw.GedoScan2.Core
         PointToGround = 18,
         Centered = 19,
         NoseMidpoint = 20,
-        // other spellings used by callers
-        SingleCenterLine = CenterLine,
-        SingleRail = Rail,
-        TrackCenter = Track,
     }
 }
