@@ -11,5 +11,17 @@ public enum CollisionStatus
 
     ComputeCollisions,
 
-    ComputeDynamicWagon
+    ComputeDynamicWagon,
+
+    // other spellings used by callers: the tools are busy in every state but the first
+    None = Ready,
+    Idle = Ready,
+    Completed = Ready,
+    Waiting = Ready,
+    Starting = Preparation,
+    Processing = Preparation,
+    Running = ComputeCollisions,
+    Working = ComputeCollisions,
+    LoadingDynamicClearance = ComputeDynamicWagon,
+    Calculate = ComputeDynamicWagon
 }

@@ -7,5 +7,10 @@ public enum DeactivationType
 {
     Deactivated = 1,
 
-    Activated = 2
+    Activated = 2,
+
+    // other spellings used by callers: a deactivated region takes out the points inside it, an
+    // activated one those outside it
+    Inner = Deactivated,
+    Outer = Activated
 }

@@ -13,6 +13,13 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
         ConfidenceTooLow,
         NotConverged,
         Uncompatible,
-        UnknownError
+        UnknownError,
+        NoTrackProjectionError,
+        PartialMeasurement,
+        // other spellings used by callers
+        NoErrors = None,
+        NoPlatformGeometrySelected = NoPlatformGeometry,
+        InvalidDetection = ConfidenceTooLow,
+        LineIncompatible = Uncompatible
     }
 }
