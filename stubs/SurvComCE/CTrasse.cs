@@ -233,13 +233,16 @@ namespace SurvComCE.Berechnung
                 _elements.Add(e);
                 K.Add(new ELEMENT_KURVE { station = e.Station, radius1 = e.StartRadius, radius2 = e.Endradius, laenge = e.Length, art = ElementKind(e.Element) });
             }
-            // The list closes with the end point of the alignment (no element, no length), so
-            // that the last element has a successor and the stations of K span the whole line.
+            // The list closes with the end point of the alignment (no element, no length): the
+            // last line of the file where it has no length, else one added at the end of the last
+            // element, so that the last element has a successor and K spans the whole line.
             if (K.Count > 0)
             {
                 var last = K[K.Count - 1];
-                double end = last.station + last.laenge;
-                K.Add(new ELEMENT_KURVE { station = end, radius1 = last.radius2, radius2 = last.radius2, laenge = 0, art = ElementKind(AlignmentElement.SENDE) });
+                if (last.laenge == 0 && K.Count > 1)
+                    last.art = ElementKind(AlignmentElement.SENDE);
+                else
+                    K.Add(new ELEMENT_KURVE { station = last.station + last.laenge, radius1 = last.radius2, radius2 = last.radius2, laenge = 0, art = ElementKind(AlignmentElement.SENDE) });
             }
         }
 

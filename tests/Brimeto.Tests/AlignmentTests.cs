@@ -23,7 +23,7 @@ namespace Brimeto.Tests
         private static global::JalneLin.Alignment Load()
         {
             var files = new global::JalneLin.AlignmentFiles(
-                File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 2 50 0 200"),
+                File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 2 50 0 200", "150 1149.921875 1997.919 107.957747 15 0 0 0"),
                 File(".hdt", "1", "0 100 0", "150 101.5 0"),
                 File(".udt", "0 -0.75 0 0.75 0 0", "100 -0.75 0 0.75 0 0", "150 -0.75 0 0.75 0.1 0"));
             return new global::JalneLin.Alignment(files, new AlignmentSettings(TrackType.DBNorm, VerticalCurveType.PARABOLA));
@@ -51,6 +51,38 @@ namespace Brimeto.Tests
             Assert.Equal(1050, r.RefLinePoint.East, 2);
             Assert.Equal(2000, r.RefLinePoint.North, 2);
             Assert.Equal(2, spline.GetBSplineTrack().Metadata.HorizontalElements.Count());
+        }
+
+        [Fact]
+        public void ExportWritesFilesThatLoadAgain()
+        {
+            string prefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+            new global::JalneLin.IO.Export.AlignmentExport(Load()).SaveAll(prefix, 20, 130);
+
+            var files = new global::JalneLin.AlignmentFiles(prefix + ".tdt", prefix + ".hdt", prefix + ".udt");
+            var a = new global::JalneLin.Alignment(files, new AlignmentSettings(TrackType.DBNorm, VerticalCurveType.PARABOLA));
+            var r = a.Align2Cart(50, 0, 0, 1.435, 1.5);
+            Assert.Equal(1050, r.RefLinePoint.East, 6);
+            Assert.Equal(100.5, r.RefLinePoint.Elevation, 6);
+        }
+
+        [Fact]
+        public void PackagedFilesUnpackUnchanged()
+        {
+            var a = Load();
+            var info = new global::JalneLin.Common.AlignmentFileInfo("1", "", a.HorAlignmentFile, "", a.VertAlignmentFile, a.CantAlignmentFile, "", "", true, false, false, false, false);
+            var doc = new System.Xml.XmlDocument();
+            var root = doc.AppendChild(doc.CreateElement("Alignments"));
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+
+            var node = new global::JalneLin.IO.Export.Alignment2XmlNode().ExportAlignment(info, doc, root);
+            var back = new global::JalneLin.IO.Import.XmlNode2Alignment().ImportAlignment(folder, doc, node);
+
+            Assert.Equal(System.IO.File.ReadAllBytes(a.HorAlignmentFile), System.IO.File.ReadAllBytes(back.HorizontalFile));
+            Assert.Equal(System.IO.File.ReadAllBytes(a.CantAlignmentFile), System.IO.File.ReadAllBytes(back.CantFile));
+            Assert.True(back.IndirectCalculation);
         }
     }
 }
