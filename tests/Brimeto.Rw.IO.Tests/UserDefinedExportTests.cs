@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Brimeto.Rw.Core;
+using Brimeto.Rw.Core.Devices.Profilers;
+using Brimeto.Rw.Core.Devices.Trolleys;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Chainage;
@@ -114,6 +116,32 @@ namespace Brimeto.Rw.IO.Tests
             Assert.Equal(1.0f, Math.Abs(p[1].Lateral), 4);
             Assert.Equal(2.0f, Math.Abs(p[0].Lateral), 4);
             Assert.Equal(-Math.Sign(p[1].Lateral), Math.Sign(p[0].Lateral));
+        }
+
+        [Fact]
+        public void ProfilerReadingIsTakenInTheTrolleyFrameAlongTheChainage()
+        {
+            ScanSectionPoint Measure(Side fixedSide)
+            {
+                var cart = new GEDOCE20 { ReferenceGauge = 1.435, TrolleyGauge = 1.435, GaugeValue = 1.435, CantBase = 1.5, Chainage = Direction.Ascending, FixedSideChainage = fixedSide };
+                var profiler = new GEDOProfiler20 { PickUpPoint = cart.PickUpPointCenter };
+                var writer = new ProfilerSectionWriter("Profile", StraightTrack());
+                writer.Append(1100.0, cart, profiler, null, 2.0, Angle.FromDeg(30));
+                Assert.Throws<ArgumentOutOfRangeException>(() => writer.Append(1300.0, cart, profiler, null, 2.0, Angle.FromDeg(30)));
+
+                var ms = new MemoryStream();
+                writer.Save(ms);
+                return ScanSectionReader.Read(new MemoryStream(ms.ToArray()), null, CancellationToken.None).Points.Single();
+            }
+
+            var left = Measure(Side.Left);
+            var right = Measure(Side.Right);
+
+            // Turning the trolley round on the track mirrors the lateral offset and keeps the height.
+            Assert.True(Math.Abs(left.Lateral) > 0.01);
+            Assert.Equal(-left.Lateral, right.Lateral, 4);
+            Assert.Equal(left.Height, right.Height, 4);
+            Assert.Equal(0f, left.DeltaChainage);
         }
 
         [Fact]
