@@ -190,7 +190,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
                         continue;
                     case ExportHeaderType.Cant:
                         // Cant writes the value of GetCant, while SignedCant writes
-                        // GetSignedCant. Both, like gauge and H_OG, cast the row to
+                        // GetSignedCant. Both, like gauge and ElevationGradient, cast the row to
                         // ILocalTrackInfo.
                         list.Add(new DoubleExportColumn<ITrackInfo>(h.Header, h.UnitDisplayStyle, formatProvider, t => ((ILocalTrackInfo)t).GetCant()));
                         continue;
