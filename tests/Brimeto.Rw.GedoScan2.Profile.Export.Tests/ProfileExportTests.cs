@@ -116,6 +116,27 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
                 outline.Vertexes.Select(v => (Math.Round(v.Position.X, 6), Math.Round(v.Position.Y, 6))));
         }
 
+        // In the world system the outline is turned by the section's cant inclination.
+        [Fact]
+        public void DxfTurnsTheOutlineByTheCantInTheWorldSystem()
+        {
+            _ = SettingsLoaded.Value;
+            var data = Enumerable.Range(0, 41).Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0.1, 1.435, Side.Left, Side.Left)).ToList();
+            var canted = new BSplineTrack(new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN),
+                                          new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200));
+            var section = new ScanSection("a3d", canted, 50, 0.05, Array.Empty<BSplineTrack>());
+            double theta = section.TrackInfo.Inclination;
+            Assert.NotEqual(0, theta);
+            SaveGroupWithOutline(new DxfSetting { Name = "D", TemplateFile = "", CoordinateSystem = (int)OxyPlotCoordinateSystem.World }, (int)ExportType.Dxf);
+
+            Assert.True(new DxfExportHelper(_directory, _directory, System.Drawing.Color.Red, System.Drawing.Color.Blue, System.Drawing.Color.Green, System.Drawing.Color.Black)
+                .ExportSingleFile("entry", section, _entry.ExportEntryID, 0));
+
+            var outline = Assert.Single(netDxf.DxfDocument.Load(Directory.GetFiles(_directory, "entry_*.dxf").Single()).Entities.Polylines2D);
+            var top = outline.Vertexes[1].Position;
+            Assert.Equal((Math.Round(-4.5 * Math.Sin(theta), 6), Math.Round(4.5 * Math.Cos(theta), 6)), (Math.Round(top.X, 6), Math.Round(top.Y, 6)));
+        }
+
         // The record's start-node distance comes from the nearest "wa" point at or behind the
         // section (station 1050): the one at 1040, plus the half thickness 0.05.
         [WindowsFact]
