@@ -18,9 +18,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
         /// chainage 1000 at Y 0). Its two sync points are surveyed at Y 10 and Y 40, which it passed
         /// at odometer 0 and 30, so a scan line taken at odometer o lies at Y 10 + o.
         /// </summary>
-        // Passes once LocalBSplineTrack.ComputeLinearizedKnotValues (016) handles the
-        // LinearizationMode.PerDegree that BSplineTrackWithSyncPoints asks for.
-        [Fact(Skip = "016: LocalBSplineTrack.ComputeLinearizedKnotValues throws for LinearizationMode.PerDegree")]
+        [Fact]
         public void ScanLinesArePlacedOnTheDesignTrackBetweenTheSyncPoints()
         {
             using var scene = new SyntheticScene();

@@ -11,12 +11,15 @@ namespace Brimeto.Rw.Core.Track.Geometry
         Simple = 0,
         HighPrecision,
         ConsiderInclination,
-        EquidistantByKnot,
-        PerDegree,
-        Parametric,
-        Geometric,
-        SameLengthInAllPaths,
-        Adaptive,
-        Exact,
+
+        // Other names callers use: the knot values alone, the knots split where the inclination
+        // changes, or also where neighbouring knots lie far apart.
+        EquidistantByKnot = Simple,
+        Parametric = Simple,
+        PerDegree = ConsiderInclination,
+        Geometric = HighPrecision,
+        SameLengthInAllPaths = HighPrecision,
+        Adaptive = HighPrecision,
+        Exact = HighPrecision,
     }
 }
