@@ -34,6 +34,7 @@ using Brimeto.Rw.GedoScan2.IO.ClearanceProfiles.NorraviaWagon;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynamic;
+using Brimeto.Rw.GedoScan2.DB.Enums;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Enums;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D;
 using Brimeto.Rw.IO.Trolley.Items;

@@ -19,6 +19,7 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynamic;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.Dxf;
+using Brimeto.Rw.GedoScan2.DB.Enums;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Enums;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;

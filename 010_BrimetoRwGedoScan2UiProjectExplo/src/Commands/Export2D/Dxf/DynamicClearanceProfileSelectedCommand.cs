@@ -5,6 +5,7 @@
 using Brimeto.Rw.Core.ClearanceProfiles.Dynamic.NorraviaWagon3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynamic;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
+using Brimeto.Rw.GedoScan2.DB.Enums;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Enums;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D;
 using Brimeto.Rw.Wpf.Core.Commands;

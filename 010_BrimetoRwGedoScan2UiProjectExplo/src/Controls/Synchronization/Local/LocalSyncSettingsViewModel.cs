@@ -12,7 +12,6 @@ using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.ViewModels;
-using SynchronizationSettings = Brimeto.Rw.GedoScan2.DB.Logic.Data.SynchronizationSettings;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local
 {

@@ -31,7 +31,7 @@ using Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.OverheadLines
 {
-    public class OverheadLineNodeViewModel : ObservableFileLoaderTreeViewItemViewModel, IOverheadLine
+    public class OverheadLineNodeViewModel : ObservableFileLoaderTreeViewItemViewModel, IOverheadLine, ILineObject
     {
         #region private fields
         private CommandBase _showOverheadLineCommand;
