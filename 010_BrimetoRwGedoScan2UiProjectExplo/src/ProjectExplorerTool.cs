@@ -34,6 +34,7 @@ using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.LinkedTracks;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Tracks;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services;
+using Brimeto.Rw.Wpf.Core.ViewModels;
 using Brimeto.Rw.Wpf.Core.Windows.TextInputDialog;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer
