@@ -23,7 +23,6 @@ using Brimeto.Rw.OrthoPhoto.IO;
 using Brimeto.Rw.OrthoPhoto.Terra;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Localization;
-using Brimeto.Rw.Wpf.Core.ViewModels.Windows;
 using Brimeto.Rw.Wpf.Core.Windows.Progress;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images

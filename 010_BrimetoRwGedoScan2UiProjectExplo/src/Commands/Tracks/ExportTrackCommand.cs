@@ -36,9 +36,7 @@ using Brimeto.Rw.IO.Track;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
-using Brimeto.Rw.Wpf.Core.Units;
 using Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv;
-using Brimeto.Rw.Wpf.Core.Windows.Generic;
 using Brimeto.Rw.Wpf.Core.Windows.TrackCoordinateExportOptions;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Tracks;

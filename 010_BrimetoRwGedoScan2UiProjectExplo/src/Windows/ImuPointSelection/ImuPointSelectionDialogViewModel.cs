@@ -61,7 +61,6 @@ using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
-using Brimeto.Rw.Wpf.Core.Wpf;
 using Brimeto.Rw.Wpf.SdeViewer;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
 using Brimeto.Sde;
