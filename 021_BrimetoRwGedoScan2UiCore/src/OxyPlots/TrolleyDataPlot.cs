@@ -368,6 +368,46 @@ public partial class TrolleyDataPlot : ViewModelBase
     }
 
     /// <summary>
+    /// Marks the end of an evacuation pause with a vertical line at its time and a label with the
+    /// odometer offset closed across the pause.
+    /// </summary>
+    private void AnnotateEvacPauseOffset(TrolleyEvacPauseEndTrigger trigger, long timeOffset)
+    {
+        var timeInSeconds = ToSeconds(trigger.TimeStamp - timeOffset);
+        var odometerInDisplayUnit = trigger.Odometer * _largeDistanceDisplayStyle.Unit.ConversionFactor();
+
+        PlotModel.Annotations.Add(new LineAnnotation
+        {
+            Layer = AnnotationLayer.BelowSeries,
+            Type = LineAnnotationType.Vertical,
+            X = timeInSeconds,
+            Color = EvacPauseOffsetColor,
+        });
+
+        PlotModel.Annotations.Add(new TextAnnotation
+        {
+            Layer = AnnotationLayer.AboveSeries,
+            Text = _largeDistanceDisplayStyle.FormatWithUnit(trigger.Offset),
+            TextHorizontalAlignment = HorizontalAlignment.Left,
+            TextVerticalAlignment = VerticalAlignment.Bottom,
+            TextColor = EvacPauseOffsetColor,
+            TextPosition = new DataPoint(timeInSeconds, odometerInDisplayUnit),
+            StrokeThickness = 0,
+        });
+    }
+
+    /// <summary>
+    /// Point numbers are shown as they are; a chainage value in the large distance display style.
+    /// </summary>
+    private string GetSyncText(ITrolleySynchronizationItem item) => item switch
+    {
+        TrolleySynchronizationPoint p => p.PointNumber,
+        TrolleyChainagePointNumber c => c.PointNumber,
+        TrolleyChainageValue v => _largeDistanceDisplayStyle.Format(v.Chainage),
+        _ => string.Empty,
+    };
+
+    /// <summary>
     /// Duplicates take priority: a duplicate chainage value is drawn in the duplicate colour, not
     /// blue.
     /// </summary>

@@ -5,6 +5,7 @@
  * access. SetActiveCoordinateSystemAndSyncToProject writes or deletes the file, and every change
  * raises ActiveCoordinateSystemChanged.
  */
+using System.IO;
 using Microsoft.Extensions.Logging;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;

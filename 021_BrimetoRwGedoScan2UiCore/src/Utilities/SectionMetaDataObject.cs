@@ -31,6 +31,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Utilities
         ///     The chainage line to associate this station with or <c>null</c>.
         /// </param>
         public void LinkChainageLine(ChainageLine? chainageLine)
-            => Station.SetChainageLine(ref _station, chainageLine);
+        {
+            // Without a station there is nothing to link.
+            if (_station is not Rw.Core.Track.Station station)
+                return;
+            Rw.Core.Track.Station.SetChainageLine(ref station, chainageLine);
+            _station = station;
+        }
     }
 }

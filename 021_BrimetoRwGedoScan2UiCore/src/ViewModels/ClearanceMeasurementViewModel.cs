@@ -71,7 +71,7 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 			Vector3D a2 = Vector3D.CrossProduct(-a, Vector3D.ZAxis);
 			SharpGL.SceneGraph.Matrix modelViewMatrix = gl.GetModelViewMatrix();
 			Vector3D vector3D = new Vector3D(0f - modelViewMatrix[0, 2], 0f - modelViewMatrix[1, 2], 0f - modelViewMatrix[2, 2]);
-			double num = vector3D.DotProductNormalized(a2);
+			double num = Vector3D.DotProductNormalized(vector3D, a2);
 			// When the normalized dot product lies between -0.5 and 0.5, the view is nearly
 			// edge-on to the label's plane and no text is drawn.
 			if (num > -0.5 && num < 0.5)
@@ -116,7 +116,7 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 			}
 			gl.Scale(fontHeight, fontHeight, fontHeight);
 			gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Filled);
-			gl.DrawText3D("Courier New", 0f, 0.01f, distance);
+			gl.DrawText3D("Courier New", 1f, 0f, 0.01f, distance);
 			gl.PopMatrix();
 		}
 	}

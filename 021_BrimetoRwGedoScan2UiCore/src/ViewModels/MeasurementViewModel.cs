@@ -64,7 +64,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels
                     ReferencePoint = trackProjectionResult.TrackCenter;
                     break;
 
+                // Orientation (the sphere target) measures in the track's own orientation, like
+                // SuperElevation.
                 case GedoScan2.Core.MeasurementMode.SuperElevation:
+                case GedoScan2.Core.MeasurementMode.Orientation:
                     PerpendicularToCant = true;
                     ReferencePoint = trackProjectionResult.TrackCenter;
                     break;
@@ -88,7 +91,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels
                     ReferencePoint = trackProjectionResult.GetTrackAxisDbStd();
                     break;
 
-                // Any value outside these five modes throws, so no object exists with an unset
+                // Any value outside these six modes throws, so no object exists with an unset
                 // reference point.
                 default:
                     throw new ArgumentOutOfRangeException(nameof(mode), mode, null);

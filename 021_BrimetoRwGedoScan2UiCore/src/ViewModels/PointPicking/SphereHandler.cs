@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using log4net;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.Track;
+using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.GedoScan2.Core.SphereFitter;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.PointPicking.Settings;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;

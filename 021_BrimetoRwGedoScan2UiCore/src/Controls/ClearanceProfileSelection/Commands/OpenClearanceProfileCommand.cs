@@ -21,7 +21,7 @@ internal class OpenClearanceProfileCommand : CommandBase
 
     protected override void DoExecute(object parameter)
     {
-        var clearance = ProfileService.OpenClearanceProfileFromDialog(asReadonly: true);
+        var clearance = ProfileService.OpenClearanceProfileFromDialog(autoSave: false);
         if (clearance == null) return;
 
         var name = Path.GetFileName(clearance.Filename);

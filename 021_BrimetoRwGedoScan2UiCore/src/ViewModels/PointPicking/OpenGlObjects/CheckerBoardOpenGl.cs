@@ -40,7 +40,7 @@ public class CheckerBoardOpenGl : IOpenGlObject
         // the middle of two adjacent sides. With center at the origin, v1=(1,0,0) and v2=(0,1,0),
         // the corners are e1=(1,1,0), e2=(-1,1,0), e3=(-1,-1,0) and e4=(1,-1,0). That order walks
         // around the rectangle, which the LineLoop in Draw depends on.
-        board.GetBoardVectors(ref v1, ref v2);
+        board.GetBoardVectors(out v1, out v2);
         var center = board.BoardCenter;
         _center = center;
         _l1 = center + v1;
