@@ -65,6 +65,9 @@ namespace Brimeto.Sde
         public SdeScaleFactors Scale { get; set; } = new SdeScaleFactors { xFactor = 1, yFactor = 1, zFactor = 1 };
         public Color Color { get; set; }
 
+        // cloud property (kept in memory only)
+        public int Layer { get; set; }
+
         /// <summary>The points in project coordinates: a scan's points are relative to its position, orientation and scale.</summary>
         public SdePoint[] WorldPoints()
         {
@@ -232,6 +235,9 @@ namespace Brimeto.Sde
         internal CloudId(SdeEntry entry) : base(entry)
         {
         }
+
+        /// <summary>Layer number of the stored cloud's points, taken from the cloud when it was stored.</summary>
+        public int Layer => Entry.Layer;
     }
 
     public sealed class InspectionId : DbObject
@@ -299,7 +305,11 @@ namespace Brimeto.Sde
         }
 
         /// <summary>Layer number of the cloud's points.</summary>
-        public int Layer { get; set; }
+        public int Layer
+        {
+            get => Entry.Layer;
+            set => Entry.Layer = value;
+        }
 
         protected override void Dispose(bool disposing)
         {
