@@ -30,5 +30,10 @@ public enum DataTreeNodes
     // The names the 3D analysis and the project explorer use, as same-value aliases.
     Analysis3DItem = Analysis3D,
     Cloud = Analysis3DCloud,
-    ImageCollection = Images
+    ImageCollection = Images,
+    // A fix point node is the reference point list; a linked fix point is selected as a
+    // measurement; a profile entry is of the 2D profile kind.
+    FixPoint = ReferencePointList,
+    LinkedFixPoints = Measurement,
+    ProfileEntry = Profile2D
 }   // DataTreeNodes

@@ -43,6 +43,9 @@ public static class AppArmor
     private const uint ScanImages = 213;
     private const uint ScanGroundCoil = 214;
 
+    /// <summary>The 2D profile functions belong to the point cloud module.</summary>
+    public const uint FEATURE_2D_PROFILE = ScanPointCloud;
+
     internal static readonly uint[] AllModules =
     {
         ScanPreprocess,

@@ -24,8 +24,9 @@ public enum DetectionState
     NoPointsFound,
     FitFailed,
 
-    // The names the project explorer's point pickers use, as same-value aliases.
+    // The names the project explorer's point pickers and the 3D analysis use, as same-value aliases.
     NotChecked = DetectionNotStarted,
+    Start = DetectionNotStarted,
     IsValid = Success,
     NotDetected = NoPointsFound,
     NotEnoughPoints = NoPointsFound,
