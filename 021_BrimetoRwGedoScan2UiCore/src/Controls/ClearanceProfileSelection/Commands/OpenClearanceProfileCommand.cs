@@ -21,6 +21,7 @@ internal class OpenClearanceProfileCommand : CommandBase
 
     protected override void DoExecute(object parameter)
     {
+        // Opened read-only: the profile is not copied into the user's clearance folder.
         var clearance = ProfileService.OpenClearanceProfileFromDialog(autoSave: false);
         if (clearance == null) return;
 
