@@ -63,7 +63,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             }
 
             Grid.Children.Add(pcView);
-            pcView.SetBinding(DataContextProperty, new System.Windows.Data.Binding(nameof(Analysis3DToolViewModel.PointCloud3DViewModel)));
+            pcView.SetBinding(DataContextProperty, new System.Windows.Data.Binding(nameof(Analysis3DTool.PointCloud3DViewModel)));
         }
 
         private static void PointCloud3DViewOnLoaded(object sender, RoutedEventArgs routedEventArgs)

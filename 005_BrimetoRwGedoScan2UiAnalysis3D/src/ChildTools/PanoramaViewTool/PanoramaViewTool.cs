@@ -175,7 +175,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PanoramaViewTool
             }
 
 
-            var panoramas = new List<OrthoPhoto.ImageMetadata>();
+            var panoramas = new List<Brimeto.Rw.OrthoPhoto.ImageMetadata>();
             foreach (var panos in ActiveAnalysis.ImageCollections.Where(static i => i.IsPanoramaCollection))
             {
                 if (FindClosest(panos.Images, _track, currentTrackInfo, out var pano))
@@ -207,7 +207,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PanoramaViewTool
 
             // The matrix is built from right, front and up, where right is the cross product of
             // front and up.
-            Matrix3D BuildCameraOrientation(OrthoPhoto.ImageMetadata img)
+            Matrix3D BuildCameraOrientation(Brimeto.Rw.OrthoPhoto.ImageMetadata img)
             {
                 var front = img.CameraDirectionForward;
                 var up = img.CameraDirectionUp;
@@ -257,7 +257,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PanoramaViewTool
         /// 11.8, the differences are 1.8 and 0.7, so the second image wins because 0.7 ≤ 1. An
         /// empty list leaves the distance at MaxValue and returns false.
         /// </summary>
-        internal static bool FindClosest(IList<OrthoPhoto.ImageMetadata> images, BSplineTrack track, ITrackInfo trackInfo, out OrthoPhoto.ImageMetadata? closest)
+        internal static bool FindClosest(IList<Brimeto.Rw.OrthoPhoto.ImageMetadata> images, BSplineTrack track, ITrackInfo trackInfo, out Brimeto.Rw.OrthoPhoto.ImageMetadata? closest)
         {
             closest = null;
             if (track == null || trackInfo == null)
