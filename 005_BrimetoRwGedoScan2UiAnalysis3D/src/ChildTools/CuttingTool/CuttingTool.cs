@@ -26,7 +26,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows.ExportScanPoints;
-using Brimeto.Rw.Sde;
 using Brimeto.Rw.TGL;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;

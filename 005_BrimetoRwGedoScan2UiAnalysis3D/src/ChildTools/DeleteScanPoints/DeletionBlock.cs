@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using SharpGL.SceneGraph;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.Wpf.SdeViewer;
-using Brimeto.Rw.Wpf.SdeViewer.Lighting;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
 using Brimeto.Sde;
 using Brimeto.Sde.Ext;

@@ -15,7 +15,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls;
-using Brimeto.Rw.GedoScan2.Ui.Core.Mapping;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.SdeViewer;

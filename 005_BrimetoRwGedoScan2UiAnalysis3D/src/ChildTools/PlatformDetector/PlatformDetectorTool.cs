@@ -22,16 +22,12 @@ using System.Threading.Tasks;
 
 using log4net;
 
-using Sde;
 using SharpGL;
 using SharpGL.Enumerations;
 
-using Brimeto.Rw.Core.Logging;
 using Brimeto.Rw.Core.Track;
-using Brimeto.Rw.Core.SDE.Type;
 using Brimeto.Rw.Core.Exceptions;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.Core.ViewModels.Extensions;
 using Brimeto.Rw.Core.Track.Lines;
 
 using Brimeto.Rw.GedoScan2.IO.Project;
@@ -45,9 +41,7 @@ using Brimeto.Rw.Wpf.Core.ViewModels;
 using Brimeto.Rw.Wpf.SdeViewer;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
 
-using Brimeto.Rw.GedoScan2.Core.SpacePoints;
 using Brimeto.Rw.GedoScan2.Core.PlatformDetection;
-using Brimeto.Rw.GedoScan2.Core.PlatformTypeProvider;
 
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.Core.Settings;

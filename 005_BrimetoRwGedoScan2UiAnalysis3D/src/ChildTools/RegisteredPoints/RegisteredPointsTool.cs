@@ -14,7 +14,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Input;
 using SharpGL;
-using Brimeto.Rw.Core.Misc;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;

@@ -33,7 +33,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.PointPicking;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.PointPicking.Settings;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows;
 using Brimeto.Rw.Wpf.Core;
-using Brimeto.Rw.Wpf.Core.Avalon;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.SdeViewer;

@@ -25,7 +25,6 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
-using Brimeto.Rw.GedoScan2.Ui.Core.Structure;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Commands;

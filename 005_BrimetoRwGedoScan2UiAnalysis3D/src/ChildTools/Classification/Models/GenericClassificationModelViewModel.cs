@@ -17,7 +17,6 @@ using Brimeto.Rw.eCognition;
 using Brimeto.Rw.eCognition.Generic;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.IO.IniFiles;
-using Brimeto.Rw.Sde;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using Brimeto.Sde;
 

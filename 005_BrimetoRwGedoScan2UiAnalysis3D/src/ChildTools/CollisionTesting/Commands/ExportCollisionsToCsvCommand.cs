@@ -20,7 +20,6 @@ using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.Core.CollisionTesting;
 using Brimeto.Rw.GedoScan2.IO.CollisionTesting;
 using Brimeto.Rw.GedoScan2.Ui.Core;
-using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Enumerations;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows;
 using Brimeto.Rw.IO.ClearanceProfiles.Dynamic.Composition;

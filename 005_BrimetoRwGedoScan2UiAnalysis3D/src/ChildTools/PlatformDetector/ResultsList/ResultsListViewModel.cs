@@ -14,7 +14,6 @@ using System.Windows.Data;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.Core.VectorMath.Comparer;
 using Brimeto.Rw.GedoScan2.Core;
-using Brimeto.Rw.GedoScan2.Core.Constants;
 using Brimeto.Rw.GedoScan2.Core.PlatformDetection;
 using Brimeto.Rw.GedoScan2.IO;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Modes;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.Wpf.Core.Commands;
-using Brimeto.Rw.Wpf.Core.Constants;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Commands
 {

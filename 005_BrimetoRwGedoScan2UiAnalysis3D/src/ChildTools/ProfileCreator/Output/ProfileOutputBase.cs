@@ -5,7 +5,6 @@
  * then gets a signed lateral distance, or double.MaxValue when it is unusable. Sorting moves the
  * unusable tracks behind the usable ones, which are returned ordered by signed distance.
  */
-using Brimeto.Rw.Core.Linq;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.VectorMath;

@@ -12,7 +12,6 @@ using Brimeto.Rw.Core.Filter;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;
-using Brimeto.Rw.Core.VectorMath.Distances;
 using Brimeto.Rw.Core.VectorMath.Geometry;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.IO.BinaryStreams.Sections;

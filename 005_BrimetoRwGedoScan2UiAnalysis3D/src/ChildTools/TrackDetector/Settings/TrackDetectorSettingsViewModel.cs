@@ -12,11 +12,9 @@ using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.Commands;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.Wpf.Core;
-using Brimeto.Rw.Core.IO;
 using Brimeto.Rw.Core.PatternMatching.Objects;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;
-using Brimeto.Rw.GedoScan2.Ui.Core.ProjectCommands;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.Settings;
