@@ -75,7 +75,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Windows
             if (HasErrors)
                 return null;
 
-            var mode = new CustomProfileViewModel(Chainage, Thickness);
+            var mode = new CustomProfileViewModel(Chainage.Value, Thickness);
             mode.Update(Track);
             return mode;
         }
