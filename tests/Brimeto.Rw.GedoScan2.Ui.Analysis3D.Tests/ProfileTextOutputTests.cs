@@ -23,7 +23,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("a3d").FullName;
 
-        private static BSplineTrack StraightTrack()
+        internal static BSplineTrack StraightTrack()
         {
             var data = Enumerable.Range(0, 21)
                 .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
