@@ -9,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-using Brimeto.Rw.Eco;
 using Brimeto.Rw.eCognition.Rail;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
 using Brimeto.Rw.GedoScan2.Ui.Core;

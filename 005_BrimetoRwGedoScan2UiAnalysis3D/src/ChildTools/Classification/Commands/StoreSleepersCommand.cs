@@ -5,7 +5,6 @@
  */
 using System.Linq;
 
-using Brimeto.Rw.Eco;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
