@@ -13,6 +13,7 @@ using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Ui.Core.Settings;
 using Brimeto.Rw.Wpf.Core;
+using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
 

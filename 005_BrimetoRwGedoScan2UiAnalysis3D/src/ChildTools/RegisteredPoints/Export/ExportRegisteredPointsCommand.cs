@@ -9,6 +9,7 @@ using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.Wpf.Core;
+using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.Commands;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.RegisteredPoints.Export;
