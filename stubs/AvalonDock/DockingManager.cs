@@ -1,6 +1,7 @@
 // Stand-in for AvalonDock's DockingManager (package Dirkster.AvalonDock, not served): a plain content
 // control that keeps one layout anchorable per item of AnchorablesSource and shows the documents and
-// visible tools in a tab control. No docking, dragging or floating.
+// visible tools in a tab control, refreshed when an item's IsVisible changes. No docking, dragging or
+// floating.
 using System.Collections;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -27,6 +28,11 @@ namespace AvalonDock
             new PropertyMetadata(null, (d, e) => ((DockingManager)d).OnSourceChanged(e)));
 
         private readonly TabControl _tabs = new TabControl();
+
+        private readonly HashSet<INotifyPropertyChanged> _observed = [];
+
+        // One tab per item, kept while the item is hidden, so its view is not built again.
+        private readonly Dictionary<object, TabItem> _tabItems = [];
 
         public DockingManager()
         {
@@ -78,9 +84,22 @@ namespace AvalonDock
             _tabs.Items.Clear();
             foreach (var item in (DocumentsSource?.Cast<object>() ?? []).Concat(Layout.Anchorables.Select(a => a.Content)))
             {
+                if (item is INotifyPropertyChanged observable && _observed.Add(observable))
+                    observable.PropertyChanged += OnItemPropertyChanged;
                 if (item != null && ReadBool(item, "IsVisible") != false)
-                    _tabs.Items.Add(new TabItem { Header = ReadString(item, "Title"), Content = item });
+                {
+                    if (!_tabItems.TryGetValue(item, out var tab))
+                        _tabItems[item] = tab = new TabItem { Content = item };
+                    tab.Header = ReadString(item, "Title");
+                    _tabs.Items.Add(tab);
+                }
             }
+        }
+
+        private void OnItemPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsVisible")
+                UpdateContents();
         }
 
         internal static string ReadContentId(object item) => ReadString(item, "ContentId");
