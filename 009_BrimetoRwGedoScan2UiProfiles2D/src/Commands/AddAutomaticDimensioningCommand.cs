@@ -176,11 +176,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
             var dimensioningAnnotations = new List<GedoScanOfficeDimensioningAnnotation>();
             switch (_direction)
             {
-                // A spacing of zero or less ends execution with no annotations. Vertical
-                // dimensioning is checked against the horizontal spacing, and horizontal against
-                // the vertical spacing. Nearest-point has no such check.
-                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic when _offsetHorizontalDimensioning <= 0:
-                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic when _offsetVerticalDimensioning <= 0:
+                // A spacing of zero or less ends execution with no annotations; each direction is
+                // checked against the spacing its sampler steps by. Nearest-point has no such check.
+                case OxyPlotExtensions.DimensioningDirection.VerticalAutomatic when _offsetVerticalDimensioning <= 0:
+                case OxyPlotExtensions.DimensioningDirection.HorizontalAutomatic when _offsetHorizontalDimensioning <= 0:
                 case OxyPlotExtensions.DimensioningDirection.PerpendicularAutomatic when _offsetPerpendicularDimensioning <= 0:
                 case OxyPlotExtensions.DimensioningDirection.RadialAutomatic when _angularDistance <= 0:
                     return;
