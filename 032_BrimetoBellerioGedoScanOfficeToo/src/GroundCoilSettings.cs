@@ -18,6 +18,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
         protected override IEnumerable<SettingsEntry> EnumerateEntries()
         {
             yield return _orientation;
+            yield return _measurementReference;
             yield return _shape;
             yield return _listViewConfig;
             yield return _maxGap;
