@@ -7,6 +7,7 @@ using Xunit;
 namespace ValraVan.Tests
 {
     // One class: the tests share the process-wide address setting and AppArmor's client.
+    [Collection("Permission service")]
     public class LicenceTests
     {
         private const string AddressSetting = "BRIMETO_PERMISSION_SERVICE_URL";

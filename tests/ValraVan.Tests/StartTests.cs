@@ -7,6 +7,7 @@ using Xunit;
 
 namespace ValraVan.Tests
 {
+    [Collection("Permission service")]
     public class StartTests
     {
         /// <summary>
