@@ -670,9 +670,10 @@ namespace ValraVan
         #region LiraWinLueParameterEditor
 
         /// <summary>
-        /// WinLUE counterpart of the DXF handler, driven by EventAction. ApplyNewParameters plays
-        /// the Close role: it compares with the stored set and, if the user confirms, re-enters as
-        /// a Save event. Cancel re-shows the node.
+        /// WinLUE counterpart of the DXF handler, driven by EventAction. ApplyNewParameters (from
+        /// the export dialog) and Close (the editor hidden) play the Close role: it compares with
+        /// the stored set and, if the user confirms, re-enters as a Save event. Cancel re-shows the
+        /// node.
         /// </summary>
         private void ModifyWinLueParameterEvent(object sender, WinLueParametersModifiedEventArgs e)
         {
@@ -713,7 +714,7 @@ namespace ValraVan
 
                 this.SwitchToNextEvaluationNode(destNode);
             }
-            else if (e.EventAction == EventAction.ApplyNewParameters)
+            else if (e.EventAction == EventAction.ApplyNewParameters || e.EventAction == EventAction.Close)
             {
                 AnalysisParameterWinlue testpar = null;
                 if (destNode.Level == 1)
@@ -827,7 +828,7 @@ namespace ValraVan
 
                 this.SwitchToNextEvaluationNode(destNode);
             }
-            else if (e.EventAction == EventAction.ApplyNewParameters)
+            else if (e.EventAction == EventAction.ApplyNewParameters || e.EventAction == EventAction.Close)
             {
                 AnalysisParameterBanedanmark testpar = null;
                 if (destNode.Level == 1)

@@ -2,7 +2,7 @@
  * Editor of one Banedanmark (Elronor) parameter set: name, description, route, section, track,
  * issuer, date, object code and comment. Like the WinLUE editor it reports to its owner through
  * events instead of saving: Save raises LorralorParametersModified with Save, hiding the control
- * raises it with ApplyNewParameters (the owner then offers to keep changed values), and the
+ * raises it with Close (the owner then offers to keep changed values), and the
  * template button raises LorralorTemplatesUpdated. Choosing a code fills in its text from the code
  * table when the comment is empty or still holds another code's text.
  */
@@ -135,7 +135,7 @@ namespace ValraVan.Forms.Analysis.Banedanmark
 		{
 			if (!this.Visible && this.Node != null)
 			{
-				var ea = new BanedanmarkParametersModifiedEventArgs(this.Node, this.LorralorParameters, EventAction.ApplyNewParameters);
+				var ea = new BanedanmarkParametersModifiedEventArgs(this.Node, this.LorralorParameters, EventAction.Close);
 				this.LorralorParametersModified(this, ea);
 			}
 		}
