@@ -11,7 +11,6 @@ namespace ValraVan.Tests
         [Fact]
         public void The_winlue_parameters_come_back_unchanged_from_the_editor_panels()
         {
-            Display.Ensure();
             var p = new AnalysisParameterWinlue("Set A")
             {
                 FileHorAlign = "/data/track.tdt",
@@ -34,27 +33,15 @@ namespace ValraVan.Tests
                 MessDatum = new DateTime(2021, 3, 2),
             };
             AnalysisParameterWinlue back = null;
-            Exception failure = null;
-            var thread = new Thread(() =>
+            UiThread.Run(() =>
             {
-                try
+                using (var panel = new LiraParameterPanel())
                 {
-                    using (var panel = new LiraParameterPanel())
-                    {
-                        panel.SetWinLueParameters(p);
-                        back = panel.GetWinLueParameters(null);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    failure = ex;
+                    panel.SetWinLueParameters(p);
+                    back = panel.GetWinLueParameters(null);
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
 
-            Assert.Null(failure);
             back.Name = p.Name;
             Assert.True(p.IsEqual(back));
         }

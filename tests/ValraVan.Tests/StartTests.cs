@@ -11,48 +11,35 @@ namespace ValraVan.Tests
     public class StartTests
     {
         /// <summary>
-        /// Runs the program's entry point on an STA thread; a timer on that thread notes the
-        /// caption of every window shown (message boxes included) and closes it, so a modal box
-        /// ends. Returns the captions in order, once the entry point has returned.
+        /// Runs the program's entry point on the test run's UI thread; a timer on that thread notes
+        /// the caption of every window shown (message boxes included) and closes it, so a modal
+        /// box ends. Returns the captions in order, once the entry point has returned.
         /// </summary>
         private static List<string> RunProgram()
         {
             var shown = new List<string>();
-            Exception failure = null;
-            var thread = new Thread(() =>
+            UiThread.Run(() =>
             {
-                try
+                using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
                 {
-                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    timer.Tick += (s, e) =>
                     {
-                        timer.Tick += (s, e) =>
+                        foreach (var form in Application.OpenForms.Cast<Form>().ToList())
                         {
-                            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-                            {
-                                shown.Add(form.Text);
-                                form.Close();
-                            }
-                        };
-                        timer.Start();
-                        typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[0]);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    failure = ex;
+                            shown.Add(form.Text);
+                            form.Close();
+                        }
+                    };
+                    timer.Start();
+                    typeof(Form1).Assembly.EntryPoint.Invoke(null, new object[0]);
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the program did not end");
-            Assert.Null(failure);
             return shown;
         }
 
         [Fact]
         public void A_start_the_permission_service_refuses_ends_through_the_program_message()
         {
-            Display.Ensure();
             using (var service = new PermissionServiceProcess())
             {
                 Environment.SetEnvironmentVariable("BRIMETO_PERMISSION_SERVICE_URL", service.Address);

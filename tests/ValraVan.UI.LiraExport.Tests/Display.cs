@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
+// Mono's Windows Forms serves one UI thread at a time: the tests of this assembly run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ValraVan.UI.LiraExport.Tests
 {
     /// <summary>

@@ -28,28 +28,13 @@ namespace ValraVan.UI.LiraExport.Tests
             return path;
         }
 
-        private static void OnStaThread(Action action)
-        {
-            Display.Ensure();
-            Exception failure = null;
-            var thread = new Thread(() =>
-            {
-                try { action(); }
-                catch (Exception ex) { failure = ex; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (failure != null) throw new Exception(failure.Message, failure);
-        }
-
         [Fact]
         public void Choosing_the_axis_file_fills_in_gradient_and_cant_files_beside_it()
         {
             var axis = File("track.tdt");
             var gradient = File("track.hdt");
             var cant = File("track.udt");
-            OnStaThread(() =>
+            UiThread.Run(() =>
             {
                 using (var panel = new GedoTrackFilesPanel { IsStrictChecking = true })
                 {
@@ -72,7 +57,7 @@ namespace ValraVan.UI.LiraExport.Tests
         public void The_chainage_references_count_only_with_a_chainage_file()
         {
             var chainage = File("chainage.tdt");
-            OnStaThread(() =>
+            UiThread.Run(() =>
             {
                 using (var panel = new GedoTrackFilesPanel())
                 {

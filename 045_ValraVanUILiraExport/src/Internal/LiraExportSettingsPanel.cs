@@ -1,8 +1,9 @@
 /*
  * Input fields of the LIRA header (database, route, direction, chainage, start and end node,
  * track, object, dates and editors). Each field is a plain property for the export dialog and the
- * WinLUE parameter panel. With IsStrictChecking, route and track number must be filled in and a
- * database chosen; every change raises UserInputChanged with the panel's IsValid and IsComplete.
+ * WinLUE parameter panel. With IsStrictChecking, the fields whose header records may not be empty
+ * (route, start and end object, both editors) must be filled in; every change raises
+ * UserInputChanged with the panel's IsValid and IsComplete.
  */
 using System;
 using System.ComponentModel;
@@ -190,15 +191,14 @@ namespace ValraVan.UI.LiraExport.Internal
             }
         }
 
+        /// <summary>
+        /// The text fields whose LIRA header records may not be empty.
+        /// </summary>
         private Control[] MissingFields()
         {
-            var missing = new Control[] { tbStrecke, tbGleisNr }.Where(c => string.IsNullOrWhiteSpace(c.Text)).ToList();
-            if (DbNr == DbNr.None)
-            {
-                missing.Add(cbDbNr);
-            }
-
-            return missing.ToArray();
+            return new Control[] { tbStrecke, tbKnaObjBz, tbKneObjBz, tbBearbErst, tbBearbAkt }
+                .Where(c => string.IsNullOrWhiteSpace(c.Text))
+                .ToArray();
         }
 
         private void Input_Changed(object sender, EventArgs e)
