@@ -18,6 +18,7 @@ namespace Brimeto.Rw.Core.Track
         MetersFormatted = Default,
         Adaptive = Default,
         WithOffset = Default,
+        Full = Default,
         OneDecimalWithGluedStation100 = Germany,
         FormattedMeter = Germany,
         Kilometers = Scandinavia,

@@ -21,5 +21,10 @@ namespace ValraVan.LiraExport.Enums
         Saarbrücken = 13,
         Schwerin = 14,
         Stuttgart = 15,
+
+        /// <summary>
+        /// The name the clearance (Lichtraum) parameters start with: no division chosen yet.
+        /// </summary>
+        Lichtraum = None,
     }
 }

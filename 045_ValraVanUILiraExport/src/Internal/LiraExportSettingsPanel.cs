@@ -270,7 +270,7 @@ namespace ValraVan.UI.LiraExport.Internal
             components = new System.ComponentModel.Container();
             errorProvider = new ErrorProvider(components);
             table = new TableLayoutPanel();
-            cbDbNr = NewCombo(Enum.GetValues(typeof(DbNr)).Cast<object>().ToArray());
+            cbDbNr = NewCombo(Enum.GetValues(typeof(DbNr)).Cast<object>().Distinct().ToArray());
             cbRichtKz = NewCombo(Enum.GetValues(typeof(RichtKennzeichen)).Cast<object>().ToArray());
             cbGuete = NewCombo(Enum.GetValues(typeof(Guete)).Cast<object>().ToArray());
             cbStrGegenst = NewCombo(Constants.StrGegenst.DisplayValues.Cast<object>().ToArray());

@@ -18,7 +18,6 @@ using Brimeto.Rw.Core.Track.Metadata.IntervalData;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynamic;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.Wpf.Core.Commands;
-using Brimeto.Rw.Wpf.Core.Windows.TrackMetadataEditor;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Commands;
 

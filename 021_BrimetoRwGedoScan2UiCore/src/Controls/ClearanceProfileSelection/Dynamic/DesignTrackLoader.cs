@@ -182,8 +182,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynami
 
       switch (result)
       {
-        case MeasuredTrackWithDesignMetadataFactory.MergeTestResult.Success:
-        case MeasuredTrackWithDesignMetadataFactory.MergeTestResult.WithUnmatchingChainages:
+        case MeasuredTrackWithDesignMetadataFactory.MergeTestResult.Valid:
+        case MeasuredTrackWithDesignMetadataFactory.MergeTestResult.ValidPartial:
           logger.InfoFormat(" + track '{0}' is a valid option", w.Name);
           return true;
 

@@ -16,12 +16,12 @@ public class DesignWagonsManagerViewModel: WagonsManagerViewModel
     /// Static fields initialise in textual order, so each wagon built from the one before it finds
     /// that one already set; the first wagon of each chain gets null.
     /// </summary>
-    static internal Wagon WagPull = WagonBaseType.PowerCartPull.GetDefaultWagon(null);
-    static internal Wagon WagStd = WagonBaseType.Default.GetDefaultWagon(WagPull);
-    static internal Wagon WagPush = WagonBaseType.PowerCartPush.GetDefaultWagon(WagStd);
-    static internal Wagon WagJaF = WagonBaseType.JTwoWa.GetDefaultWagon(null);
-    static internal Wagon WagJaB = WagonBaseType.JThreeWaSquare.GetDefaultWagon(WagJaF);
-    static internal Wagon WagJaR = WagonBaseType.JOneWa.GetDefaultWagon(WagJaB);
+    static internal Wagon WagPull = WagonBaseType.PullOnly.GetDefaultWagon(null);
+    static internal Wagon WagStd = WagonBaseType.Standard.GetDefaultWagon(WagPull);
+    static internal Wagon WagPush = WagonBaseType.PushOnly.GetDefaultWagon(WagStd);
+    static internal Wagon WagJaF = WagonBaseType.JacobsFront.GetDefaultWagon(null);
+    static internal Wagon WagJaB = WagonBaseType.JacobsBoth.GetDefaultWagon(WagJaF);
+    static internal Wagon WagJaR = WagonBaseType.JacobsRear.GetDefaultWagon(WagJaB);
 
     public DesignWagonsManagerViewModel()
     {
