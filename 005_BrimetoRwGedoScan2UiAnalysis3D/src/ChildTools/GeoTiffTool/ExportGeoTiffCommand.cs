@@ -85,13 +85,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
                 {
                     Dialogs.Show(Localizer.Get("GeoTiffTool/ExportSuccess/Message", directory),
                         Localizer.Get("GeoTiffTool/ExportSuccess/Header"),
-                        image: MessageBoxImage.Information);
+                        icon: MessageBoxImage.Information);
                 }
                 else
                 {
                     Dialogs.Show(Localizer.Get("GeoTiffTool/ExportError/Message", directory),
                         Localizer.Get("GeoTiffTool/ExportError/Header"),
-                        image: MessageBoxImage.Error);
+                        icon: MessageBoxImage.Error);
                 }
             }
         }

@@ -235,7 +235,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
             using var sdeCloud = new Cloud(pointSets);
             foreach (var box in boxes)
             {
-                using var filter = SdeFactory.CreateFilterByBox(in box);
+                using var filter = SdeFactory.CreateFilterByBox(box);
                 using var pointIterator = new FilterByBoxIterator<CustomFilterPoint>(filter, sdeCloud, cfp => cfp);
                 foreach (var chunk in pointIterator.EnumerateChunks())
                 {

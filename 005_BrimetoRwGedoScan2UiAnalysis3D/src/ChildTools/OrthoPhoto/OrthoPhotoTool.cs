@@ -406,10 +406,10 @@ public sealed class OrthoPhotoTool : AvalonToolBase, IAnalysisAvalonTool
     /// <summary>
     /// Each command is created on first access and then cached for the lifetime of the tool.
     /// </summary>
-    public ICommand SelectPreviousPhotoCommand => _selectPreviousPhotoCommand ??= new SelectPrevNextPhotoCommand(this, isNext: false);
+    public ICommand SelectPreviousPhotoCommand => _selectPreviousPhotoCommand ??= new SelectPrevNextPhotoCommand(this, selectNext: false);
     public ICommand OrthoPhotoSettingsCommand => _orthoPhotoSettingsCommand ??= new OrthoPhotoSettingsCommand(this);
     public AsyncCommandBase CreateOrthoPhotoCommand => _createOrthoPhotoCommand ??= new CreateOrthoPhotoCommand(this);
-    public ICommand SelectNextPhotoCommand => _selectNextPhotoCommand ??= new SelectPrevNextPhotoCommand(this, isNext: true);
+    public ICommand SelectNextPhotoCommand => _selectNextPhotoCommand ??= new SelectPrevNextPhotoCommand(this, selectNext: true);
     public AsyncCommandBase EditOrthoPhotoCommand => _editOrthoPhotoCommand ??= new EditOrthoPhotoCommand(this);
     public ICommand SaveOrthoPhotoCommand => _saveOrthoPhotoCommand ??= new SaveOrthoPhotoCommand(this);
 

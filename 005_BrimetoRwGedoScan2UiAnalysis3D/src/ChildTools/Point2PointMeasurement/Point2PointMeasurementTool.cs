@@ -31,6 +31,7 @@ using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.SdeViewer;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
+using Matrix = SharpGL.SceneGraph.Matrix;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
 {

@@ -24,6 +24,11 @@ internal sealed class CreateOrthoPhotoCommand : AsyncCommandBase
 {
     private readonly OrthoPhotoTool _tool;
 
+    public CreateOrthoPhotoCommand(OrthoPhotoTool tool)
+    {
+        this._tool = tool ?? throw new ArgumentNullException(nameof(tool));
+    }
+
     public OrthoPhotoSettingsViewModel Settings => _tool.Settings;
 
     public string TempFile => _tool.TempImageFile;
