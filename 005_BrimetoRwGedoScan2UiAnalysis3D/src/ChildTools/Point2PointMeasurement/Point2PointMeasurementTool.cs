@@ -402,7 +402,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
             var z = a.Z > b.Z ? (byte)255 : (byte)127;
 
             // Faces
-            gl.Color(255, z, 0, 127);
+            gl.Color((byte)255, z, (byte)0, (byte)127);
             gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Filled);
 
             gl.Begin(BeginMode.Triangles);
@@ -413,7 +413,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
 
             // Edges
             gl.LineWidth(1);
-            gl.Color(255, z, 0, 255);
+            gl.Color((byte)255, z, (byte)0, (byte)255);
             gl.Begin(BeginMode.LineLoop);
             gl.Vertex(a);
             gl.Vertex(b);
@@ -441,7 +441,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
             // A |cos| below 0.5 means the plane is seen more than 60° away from its normal, close
             // to edge-on, and the labels are skipped. Example: cos 0.3 draws no labels, while -0.7
             // draws them from the back side.
-            var cos  = sight.DotProductNormalized(sightUp);
+            var cos  = Vector3D.DotProductNormalized(sight, sightUp);
             if(-0.5 < cos && cos < 0.5)
                 return;
 
@@ -454,8 +454,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
 
             // The start points match the reversed vectors: the horizontal label starts from b, or
             // from c, and the 3D label from a, or from b.
-            var vertex = cos > 0 ? b : c;
-            var origin = cos > 0 ? a : b;
+            Point3D vertex = cos > 0 ? b : c;
+            Point3D origin = cos > 0 ? a : b;
                 
             // Both angles are converted to degrees for gl.Rotate.
             var horizontalAngle = vecBC.HorizontalAngle()*180/Math.PI;
