@@ -511,7 +511,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
         foreach (var item in Results.Results.OrderBy(o => o.Measurement.InternalStation))
         {
             var vertex = item.Result;
-            gl.Vertex(vertex, cameraOffset);
+            gl.Vertex(vertex - cameraOffset);
         }
         gl.End();
 
@@ -527,7 +527,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
         gl.Begin(BeginMode.LineStrip);
         foreach (var item in _currentResult.RasterPoints3D())
         {
-            gl.Vertex(item, cameraOffset);
+            gl.Vertex(item - cameraOffset);
         }
         gl.End();
         ExtendedMeasurement.Draw(gl, cameraOffset);
