@@ -92,4 +92,25 @@ public abstract class CommandBase : ICommand, INotifyPropertyChanged
 
         return this;
     }
+
+    /// <summary>
+    /// Raised when the licensed modules change: the licence client starts or is released.
+    /// </summary>
+    public static event EventHandler AppArmorChanged;
+
+    public static void RaiseAppArmorChanged() => AppArmorChanged?.Invoke(null, EventArgs.Empty);
+
+    /// <summary>
+    /// Re-queries CanExecute whenever the licensed modules change.
+    /// </summary>
+    public CommandBase ListenToAppArmorChanges()
+    {
+        AppArmorChanged += (_, _) => RaiseCanExecuteChanged();
+        return this;
+    }
+
+    /// <summary>
+    /// Whether the command applies to its target at all; commands that can tell override it.
+    /// </summary>
+    public virtual bool IsApplicable => true;
 }

@@ -115,6 +115,7 @@ public static class AppArmor
             _client = new LivePermissionClient(
                 AssemblyLicense.BuildDateUtc, path, @"C:\temp\GedoScanOffice2", Modules
             );
+            Wpf.Core.Commands.CommandBase.RaiseAppArmorChanged();
 
             logger.LogInformation(
                 "PID {pid} (build {date:s}) {path}", _client.PID, _client.BuildDateUtc, path
@@ -217,6 +218,7 @@ public static class AppArmor
     public static void Release()
     {
         _client?.Dispose();
+        Wpf.Core.Commands.CommandBase.RaiseAppArmorChanged();
     }
 
     public static bool Check(uint id)
