@@ -115,7 +115,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D
             _templateID = templateID;
             // The order gives indexes their meaning: the view treats FileExtensions index 1 as the
             // single-track format and compares the unit text with "M".
-            FileExtensions.AddRange(typeof(ClearRouteFileExtension).GetEnumDescription());
+            FileExtensions.AddRange(EnumExtension.GetEnumDescription(typeof(ClearRouteFileExtension)));
             DistanceBase.Add("M");
             DistanceBase.Add("K");
 

@@ -34,8 +34,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D
 
         public ClearRouteTrackViewModel()
         {
-            TrackIDs.AddRange( typeof( ClearRouteTrackID ).GetEnumWithDescription( "\t" ) );
-            Tolerances.AddRange( typeof( Enums.ClearRouteTolerance ).GetEnumDescription() );
+            TrackIDs.AddRange( EnumExtension.GetEnumWithDescription( typeof( ClearRouteTrackID ), "\t" ) );
+            Tolerances.AddRange( EnumExtension.GetEnumDescription( typeof( Enums.ClearRouteTolerance ) ) );
         }
         /// <summary>
         /// Chains to the parameterless constructor so both lists are filled, then replaces the

@@ -50,7 +50,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
 
             UpdateMaxMin();
             var clippingRect = GetClippingRect();
-            foreach (var p in ItemsSource)
+            foreach (ScatterPoint p in ItemsSource)
             {
                 if (lastPoint != null)
                 {
@@ -58,8 +58,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
                     // never colours anything.
                     var color = ColorAxis.GetColor(lastPoint.Value);
 
-                    var p0 = Transform(lastPoint.X, lastPoint.Y);
-                    var p1 = Transform(p.X, p.Y);
+                    var p0 = Transform(new DataPoint(lastPoint.X, lastPoint.Y));
+                    var p1 = Transform(new DataPoint(p.X, p.Y));
                     // A segment with either end outside the clipping rectangle is skipped whole
                     // rather than cut.
                     if (clippingRect.Contains(p0) && clippingRect.Contains(p1))
@@ -79,7 +79,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
             double minY = double.MaxValue;
             double maxY = double.MinValue;
 
-            foreach (var p in ItemsSource)
+            foreach (ScatterPoint p in ItemsSource)
             {
                 maxX = p.X > maxX ? p.X : maxX;
                 minX = p.X < minX ? p.X : minX;
@@ -140,7 +140,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
             _pointList = new List<DataPoint>();
             _tags = new List<double>();
             _values = new List<double>();
-            foreach (var scatterPoint in this.ItemsSource)
+            foreach (ScatterPoint scatterPoint in this.ItemsSource)
             {
                 _pointList.Add(new DataPoint(scatterPoint.X, scatterPoint.Y));
                 if (scatterPoint.Tag is double tag)

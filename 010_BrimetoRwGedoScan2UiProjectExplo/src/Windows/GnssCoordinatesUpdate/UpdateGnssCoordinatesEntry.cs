@@ -38,6 +38,13 @@ public sealed partial class UpdateGnssCoordinatesEntry
     /// Deltas are old minus new: stored X 100.00 and new X 99.98 give DeltaX 0.02. Without a match
     /// the updated position is undefined, so read these only for matched entries.
     /// </summary>
+    public string PtNo => _gnssData.Name;
+
+    /// <summary>
+    /// True when the new point list held a position of the same name.
+    /// </summary>
+    public bool IsValid => !_updatedPosition.IsUndefined;
+
     public double DeltaX => _oldPosition.X - _updatedPosition.X;
 
     public double DeltaY => _oldPosition.Y - _updatedPosition.Y;
