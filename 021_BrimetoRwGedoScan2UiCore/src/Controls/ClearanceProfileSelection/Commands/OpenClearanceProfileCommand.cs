@@ -21,7 +21,8 @@ internal class OpenClearanceProfileCommand : CommandBase
 
     protected override void DoExecute(object parameter)
     {
-        var clearance = ProfileService.OpenClearanceProfileFromDialog(asReadonly: true);
+        // Opened read-only: the profile is not copied into the user's clearance folder.
+        var clearance = ProfileService.OpenClearanceProfileFromDialog(autoSave: false);
         if (clearance == null) return;
 
         var name = Path.GetFileName(clearance.Filename);
