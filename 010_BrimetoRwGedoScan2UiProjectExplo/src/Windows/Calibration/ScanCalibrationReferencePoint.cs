@@ -153,7 +153,7 @@ public class ScanCalibrationReferencePoint : ViewModelBase, IOpenGlObject
         // arm runs from −0.05 to +0.05 around the point.
         void DrawCross(Point3D p)
         {
-            gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Line);
+            gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Lines);
             gl.Begin(BeginMode.Lines);
 
             gl.Vertex(p.X - radius, p.Y, p.Z);
