@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using Brimeto.Rw.GedoScan2.IO.Project;
-using Brimeto.Rw.GedoScan2.IO.Project.FixationPoints;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.FixPoints;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements;

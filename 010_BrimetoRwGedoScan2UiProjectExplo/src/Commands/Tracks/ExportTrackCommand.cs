@@ -24,7 +24,6 @@ using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
-using Brimeto.Rw.GedoScan2.Ui.Core.Directories;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.Core.Windows;

@@ -13,8 +13,6 @@ using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.Project.Images;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls;
-using Brimeto.Rw.GedoScan2.Ui.Core.Localization;
-using Brimeto.Rw.GedoScan2.Ui.Core.Measurements;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D;

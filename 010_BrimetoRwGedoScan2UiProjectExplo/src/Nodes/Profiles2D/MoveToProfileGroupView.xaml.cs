@@ -3,7 +3,6 @@
  * the existing profile groups and preselects the first.
  */
 using System.Windows;
-using Brimeto.Rw.GedoScan2.Ui.Core.DatabaseAdapter2D;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
 {

@@ -16,12 +16,10 @@ using log4net;
 using Brimeto.Rw.GedoScan2.DB;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
-using Brimeto.Rw.GedoScan2.Ui.Core.DatabaseAdapter2D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Profiles2D;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
-using SectionMetaData = Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D.SectionMetaData;
 using Models = Brimeto.Rw.GedoScan2.DB.Models;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Input;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.GedoScan2.Ui.Core;
-using Brimeto.Rw.GedoScan2.Ui.Core.Commands;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Tracks;

@@ -13,7 +13,6 @@ using Brimeto.Rw.GedoScan2.DB.Models;
 using Brimeto.Rw.GedoScan2.IO;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
-using Brimeto.Rw.GedoScan2.Ui.Core.Models;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D;
 using Brimeto.Rw.Wpf.Core.Windows;
 

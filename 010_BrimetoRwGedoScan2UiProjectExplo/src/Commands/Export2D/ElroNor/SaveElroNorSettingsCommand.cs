@@ -6,7 +6,6 @@
 using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
-using Brimeto.Rw.GedoScan2.Ui.Core.Models;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Export2D;
 using Brimeto.Rw.Wpf.Core.Windows;
 

@@ -4,7 +4,6 @@
  * synchronized.
  */
 using Brimeto.Rw.GedoScan2.Core.Synchronization;
-using Brimeto.Rw.GedoScan2.Ui.Core.Ioc;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.IO.Trolley.Items;

@@ -19,7 +19,6 @@ using log4net;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.Project.Analysis;
-using Brimeto.Rw.GedoScan2.IO.Project.Logging;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.License;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;

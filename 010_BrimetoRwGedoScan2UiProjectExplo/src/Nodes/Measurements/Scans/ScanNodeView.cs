@@ -7,13 +7,10 @@
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Core.Preprocessing;
 using Brimeto.Rw.GedoScan2.IO.Project.Measurement;
-using Brimeto.Rw.GedoScan2.IO.Project.Measurement.Scans;
 using Brimeto.Rw.GedoScan2.IO.Project.SDE;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Controls;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
-using Brimeto.Rw.GedoScan2.Ui.Core.Localization;
-using Brimeto.Rw.GedoScan2.Ui.Core.Preprocessing.Config;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Shared;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;
