@@ -7,6 +7,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
     public enum ClickedToolbarButton
     {
         None,
+        NotClicked = None,
         DeactivatePoints,
         DeactivatePointsInverse,
         AddPolyLine,

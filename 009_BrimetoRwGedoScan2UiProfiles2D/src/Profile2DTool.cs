@@ -54,6 +54,7 @@ using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using DimensioningDirection = Brimeto.Rw.OxyPlotExtensions.DimensioningDirection;
 using Point = System.Windows.Point;
+using CursorType = OxyPlot.CursorType;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 {
@@ -846,6 +847,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// points. Collision lines are drawn once polylines and clearance are in place, and the
         /// licence check runs last, against the newly active profiles.
         /// </summary>
+        /// <summary>
+        /// The items selected in the data tree, or null when the selection is empty.
+        /// </summary>
+        private static ITreeViewItemViewModel[] GetSelectedItems(DataTreeSelectionChangedEventArgs e)
+        {
+            var items = e?.Selection?.SelectedItems;
+            return items == null || items.Length == 0 ? null : items;
+        }
+
         private async void MessageBusOnDataTreeSelectionChanged(object sender, DataTreeSelectionChangedEventArgs e)
         {
 
@@ -1177,14 +1187,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     switch (DimensioningDataPoints.Count)
                     {
                         case 1:
-                            var tooltip3 = Localizer.Get("OxyPlotTooltip/SelectDimensioningEndPoint");
+                            var endPointTooltip = Localizer.Get("OxyPlotTooltip/SelectDimensioningEndPoint");
                             var tooltipEndEditing3 = Localizer.Get("OxyPlotTooltip/EndEditingPolyLine", escapeKeyDisplayString, enterKeyDisplayString);
-                            OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, tooltip3 + "\n" + tooltipEndEditing3);
+                            OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, endPointTooltip + "\n" + tooltipEndEditing3);
                             break;
                         case 2:
-                            var tooltip4 = Localizer.Get("OxyPlotTooltip/SelectDimensioningTextPosition");
+                            var textPositionTooltip = Localizer.Get("OxyPlotTooltip/SelectDimensioningTextPosition");
                             var tooltipEndEditing4 = Localizer.Get("OxyPlotTooltip/EndEditingPolyLine", escapeKeyDisplayString, enterKeyDisplayString);
-                            OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, tooltip4 + "\n" + tooltipEndEditing4);
+                            OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, textPositionTooltip + "\n" + tooltipEndEditing4);
                             break;
                         default:
                             AddDimensioning(false);
@@ -1207,9 +1217,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     if (DimensioningDataPoints.Count == 0)
                     {
                         DimensioningDataPoints.Add(new DataPoint(0, 0));
-                        var tooltip6 = Localizer.Get("OxyPlotTooltip/SelectHorizontalDimensioningTextPosition");
+                        var originTooltip = Localizer.Get("OxyPlotTooltip/SelectHorizontalDimensioningTextPosition");
                         var tooltipEndEditing6 = Localizer.Get("OxyPlotTooltip/EndEditingPolyLine", escapeKeyDisplayString, enterKeyDisplayString);
-                        OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, tooltip6 + "\n" + tooltipEndEditing6);
+                        OxyPlotHelper.ShowPlotHint(Plot.Model.PlotView, originTooltip + "\n" + tooltipEndEditing6);
                     }
 
                     var dataPointsDictionary = GetDataPointsDictionary(dataPoint, out var clearanceAnnotation, out var searchNearClearanceProfile);
@@ -1951,13 +1961,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
                 if (AppSettings.Default.OxyPlotCoordinateSystem == OxyPlotCoordinateSystem.RotatedClockwise)
                 {
-                    secondPoint = GedoScanOfficeDimensioningAnnotation.RotatePoint(
+                    var rotatedSecond = GedoScanOfficeDimensioningAnnotation.RotatePoint(
                         new Point2D(DimensioningDataPoints[1].X, DimensioningDataPoints[1].Y), -scanSection.TrackInfo.Inclination);
+                    secondPoint = new DataPoint(rotatedSecond.X, rotatedSecond.Y);
                     if (!isOrthogonal)
                     {
-                        firstPoint = GedoScanOfficeDimensioningAnnotation.RotatePoint(
+                        var rotatedFirst = GedoScanOfficeDimensioningAnnotation.RotatePoint(
                             new Point2D(DimensioningDataPoints[0].X, DimensioningDataPoints[0].Y),
                             -scanSection.TrackInfo.Inclination);
+                        firstPoint = new DataPoint(rotatedFirst.X, rotatedFirst.Y);
                     }
                 }
 

@@ -97,7 +97,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
             // consecutive listed sizes.
             if (_viewModel.DoubleReUndoIndexes.Count > 0 && _viewModel.DoubleReUndoIndexes.Contains(_viewModel.UndoPoints.Count + 1))
             {
-                Execute();
+                Execute(null);
             }
         }
     }

@@ -33,6 +33,7 @@ using Brimeto.Rw.OxyPlotExtensions.Annotations;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;
 using Point2D = Brimeto.Rw.Core.VectorMath.Point2D;
+using DimensioningDirection = Brimeto.Rw.OxyPlotExtensions.DimensioningDirection;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Helper;
 
@@ -151,7 +152,7 @@ public class OxyPlotHelper
         // the removed points are rotated before they reach the series.
         oxyPlotModel.TryGetLoadedSection(out var section);
         var pointsInside = DataManipulationHelper.RotateData(allPointsInsideBounds.ToArray(), AppSettings.Default.OxyPlotCoordinateSystem, section!.TrackInfo!.Inclination);
-        _profilePlot.PointCloudSeries.AppendFilterScanSection(pointsInside);
+        _profilePlot.PointCloudSeries.AppendFilterScanSection(pointsInside, null, System.Threading.CancellationToken.None);
         // Passing true makes OxyPlot update the series data before redrawing.
         _profilePlot.Model.InvalidatePlot(true);
     }

@@ -46,6 +46,17 @@ public class GedoScanOfficeDimensioningAnnotation : Annotation
         return new Point2D(point.X * cos - point.Y * sin, point.X * sin + point.Y * cos);
     }
 
+    /// <summary>Distance in data units from the point to the line between FirstPoint and SecondPoint.</summary>
+    public double GetDistance(DataPoint point)
+    {
+        double dx = SecondPoint.X - FirstPoint.X, dy = SecondPoint.Y - FirstPoint.Y;
+        double lengthSquared = dx * dx + dy * dy;
+        double t = lengthSquared == 0 ? 0 : ((point.X - FirstPoint.X) * dx + (point.Y - FirstPoint.Y) * dy) / lengthSquared;
+        t = Math.Max(0, Math.Min(1, t));
+        double nearestX = FirstPoint.X + t * dx, nearestY = FirstPoint.Y + t * dy;
+        return Math.Sqrt((point.X - nearestX) * (point.X - nearestX) + (point.Y - nearestY) * (point.Y - nearestY));
+    }
+
     /// <summary>The measured length in data units.</summary>
     public double GetLength()
     {
