@@ -400,7 +400,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
         private void SettingsChanged(object? sender, PropertyChangedEventArgs e)
         {
             //when common settings change, reset cached result
-            if(e.PropertyName != nameof(Settings.ComeFromBackground) &&
+            if(e.PropertyName != nameof(Settings.NameFromBackground) &&
                e.PropertyName != nameof(Settings.SelectedMeasurementReference) &&
                e.PropertyName != nameof(Settings.Display) &&
                e.PropertyName != nameof(Settings.Errors) &&
@@ -413,7 +413,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
 
             // A Display change, which keeps the fit, passes the chosen measurement mode on to the
             // results list.
-            if (e.PropertyName == nameof(ExtendedMeasurementViewModel.Display))
+            if (e.PropertyName == nameof(Settings.Display))
             {
                 Results.MeasurementMode = ExtendedMeasurement.SelectedMeasurementMode;
             }

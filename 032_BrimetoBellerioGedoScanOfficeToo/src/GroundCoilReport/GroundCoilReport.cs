@@ -183,7 +183,7 @@ public class GroundCoilReport : PdfExportBase
         var tblMeasurements = AddTable(
             measData,
             x, y,
-            columnDistances: new double[] { 60, 120, 60, 60 });
+            minWidths: new double[] { 60, 120, 60, 60 });
         
         // The gray color is set before drawing the table's separator lines.
         SetColor(BrimetoColors.Gray);

@@ -183,7 +183,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.GroundCoilDetector.ResultsList
         throw new ArgumentNullException("detectionResultPoint");
       }
 
-      var projection = CurrentTrack.Project(false,detectionResultPoint);
+      var projection = CurrentTrack.Project(false,detectionResultPoint, false);
 
       var meas = new MeasurementViewModel(trackName, projection, true, track, MeasurementMode);
 
@@ -214,7 +214,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.GroundCoilDetector.ResultsList
 
       foreach (var point in GroundCoilShape)
       {
-        gl.Vertex(point, cameraOffset);
+        gl.Vertex(point.X - cameraOffset.X, point.Y - cameraOffset.Y, point.Z - cameraOffset.Z);
       }
 
       gl.End();

@@ -189,7 +189,7 @@ public class GroundCoilToolSettings : ValidatableViewModelBase<GroundCoilToolSet
         try
         {
             // A null result means nothing was picked, and the list is left unchanged.
-            var groundCoilGeo = GroundCoilProfileService.OpenGroundCoilFigureFromDialog(withPorI: true);
+            var groundCoilGeo = GroundCoilProfileService.OpenGroundCoilFigureFromDialog(autoSave: true);
             if(groundCoilGeo is null)
                 return;
                 
@@ -213,7 +213,7 @@ public class GroundCoilToolSettings : ValidatableViewModelBase<GroundCoilToolSet
             Logger.Error("Failed to load profile", e);
             Dialogs.Show(Localizer.Get("GroundCoilTool/ShapeLoadingError"),
                 Localizer.Get("GroundCoilTool/ShapeLoadingErrorHeader"), 
-                image: MessageBoxImage.Error);
+                icon: MessageBoxImage.Error);
         }
     }
 
