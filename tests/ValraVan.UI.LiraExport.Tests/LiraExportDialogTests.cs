@@ -10,6 +10,8 @@ using ValraVan.LiraExport.Enums;
 using Xunit;
 using ZalvaVia;
 
+using ValraVan.Tests;
+
 namespace ValraVan.UI.LiraExport.Tests
 {
     public class LiraExportDialogTests : IDisposable

@@ -5,6 +5,8 @@ using ValraVan.UI.LiraExport.Constants;
 using ValraVan.UI.LiraExport.Internal;
 using Xunit;
 
+using ValraVan.Tests;
+
 namespace ValraVan.UI.LiraExport.Tests
 {
     public class TrackFilesPanelTests : IDisposable
