@@ -2,7 +2,8 @@
  * Writes the metadata of every section of one DXF evaluation node (level 1 of the evaluation
  * tree) into one CSV file: one header line, then one line per section in tree order with its
  * name, chainage, gauge, cant and the position of the first track's centre line, in the current
- * big-distance unit with three decimals, the same values the DXF template placeholders take.
+ * big-distance unit with three decimals (the values the DXF template placeholders take, without
+ * the unit, which the last column names).
  */
 namespace ValraVan
 {
@@ -43,12 +44,12 @@ namespace ValraVan
 				lines.Add(string.Join(
 					Separator,
 					sect.Name,
-					unit.GetValueAsString(sect.Station, 3, true),
-					unit.GetValueAsString(track.RightRail - track.LeftRail, 3, true),
-					unit.GetValueAsString(track.Cant, 3, true),
-					unit.GetValueAsString(track.CenterLine.X, 3, true),
-					unit.GetValueAsString(track.CenterLine.Y, 3, true),
-					unit.GetValueAsString(track.CenterLine.Z, 3, true),
+					unit.GetValueAsString(sect.Station, 3, false),
+					unit.GetValueAsString(track.RightRail - track.LeftRail, 3, false),
+					unit.GetValueAsString(track.Cant, 3, false),
+					unit.GetValueAsString(track.CenterLine.X, 3, false),
+					unit.GetValueAsString(track.CenterLine.Y, 3, false),
+					unit.GetValueAsString(track.CenterLine.Z, 3, false),
 					unit.Extension));
 			}
 
