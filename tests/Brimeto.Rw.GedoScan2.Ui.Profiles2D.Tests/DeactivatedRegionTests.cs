@@ -86,12 +86,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Tests
         }
 
         // The plot's constructor reads translated axis titles through WPF, which does not run
-        // here; the helper needs only the plot's model and point series.
+        // here; the helper needs only the plot's model and point series, shown in feet.
         private static OxyPlotHelper Helper()
         {
             var plot = (ProfilePlot)RuntimeHelpers.GetUninitializedObject(typeof(ProfilePlot));
             var model = new PlotModel();
-            var series = new ScanSectionSeries { Unit = Unit.Meter };
+            var series = new ScanSectionSeries { Unit = Unit.Foot };
             model.Series.Add(series);
             typeof(ProfilePlot).GetField("<Model>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(plot, model);
             typeof(ProfilePlot).GetField("<PointCloudSeries>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(plot, series);

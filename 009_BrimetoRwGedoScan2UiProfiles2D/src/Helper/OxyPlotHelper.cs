@@ -1,9 +1,8 @@
 /*
  * Hides scan points inside or outside a rectangle, stores those rectangles, replays them, restores
  * the full point set, and loads stored dimensions and polylines from the database into a profile
- * plot. The plot passed to the constructor, and the unit factor read from its point cloud series
- * at that moment, are shared by all instance methods. AddDeactivatedPoints narrows the entry's
- * DeactivatedPoints pool and pushes the removed points into the series filter.
+ * plot. The plot passed to the constructor is shared by all instance methods. AddDeactivatedPoints
+ * narrows the entry's DeactivatedPoints pool and pushes the removed points into the series filter.
  * ApplyDeactivatedPoints feeds stored regions back through AddDeactivatedPoints without saving
  * them again. The static members convert colours and map between screen and data coordinates.
  */
@@ -47,11 +46,6 @@ public class OxyPlotHelper
     /// its Model is redrawn.
     /// </summary>
     private readonly ProfilePlot _profilePlot;
-    /// <summary>
-    /// Captured once in the constructor, so a later change of the series unit is not seen by this
-    /// instance; it is used only to scale stored region corners in GetRectangleBounds.
-    /// </summary>
-    private readonly double _unitFactor;
 
     /// <summary>
     /// Instantiates a new <see cref="OxyPlotHelper"/> instance for Dimensioning functionality.
@@ -60,7 +54,6 @@ public class OxyPlotHelper
     public OxyPlotHelper(ProfilePlot profilePlot)
     {
         _profilePlot = profilePlot;
-        _unitFactor = _profilePlot.PointCloudSeries.Unit.ConversionFactor();
     }
 
     /// <summary>
@@ -460,9 +453,8 @@ public class OxyPlotHelper
             maxY = points[0].DbCoordinate.Y;
         }
 
-        // Divides by the unit factor captured at construction; for example, a corner X of 2000
-        // with factor 1000 becomes 2.
-        return new Bounds2D(minX / _unitFactor, minY / _unitFactor, maxX / _unitFactor, maxY / _unitFactor);
+        // The corners are stored in metres, as AddDeactivatedPoints received them.
+        return new Bounds2D(minX, minY, maxX, maxY);
     }
 
 }
