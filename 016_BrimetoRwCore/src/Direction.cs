@@ -21,6 +21,16 @@ namespace Brimeto.Rw.Core
         /// </summary>
         Descending,
 
+        /// <summary>
+        /// Along a line from a point to its end (crop direction of the overhead-line edit).
+        /// </summary>
+        North,
+
+        /// <summary>
+        /// Along a line from its start to a point (crop direction of the overhead-line edit).
+        /// </summary>
+        South,
+
         Up = Ascending,
         Ahead = Ascending,
         Forward = Ascending,

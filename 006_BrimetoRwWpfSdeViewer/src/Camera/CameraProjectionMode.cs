@@ -14,4 +14,14 @@ public enum CameraProjectionMode
     TrackCameraLeft,
     TrackCameraRight,
     OrthographicFrontView = Orthographic,
+    // Spellings of 005's track detector and helper window for the same views: the front view looks
+    // along the track direction, the section is the elevation in that direction
+    // (Elevation | Direction is OrthographicSection).
+    Orthogonal = Orthographic,
+    FromFront = Orthographic,
+    Direction = Orthographic,
+    Elevation = OrthographicSection,
+    Birdseye = OrthographicBirdsView,
+    ZoomToFitNorth = OrthographicBirdsView,
+    PerspectiveAndOrthographic = Perspective,
 }

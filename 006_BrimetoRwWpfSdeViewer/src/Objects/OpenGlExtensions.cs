@@ -13,6 +13,12 @@ public static class OpenGlExtensions
 
     public static void Vertex(this OpenGL gl, Vector3D vector) => gl.Vertex(vector.X, vector.Y, vector.Z);
 
+    /// <summary>Vertex shifted by the camera offset.</summary>
+    public static void Vertex(this OpenGL gl, Point3D point, Point3D cameraOffset) => gl.Vertex(point.X - cameraOffset.X, point.Y - cameraOffset.Y, point.Z - cameraOffset.Z);
+
+    /// <summary>Vertex (x, y, z) shifted by the camera offset.</summary>
+    public static void Vertex(this OpenGL gl, double[] vertex, Point3D cameraOffset) => gl.Vertex(vertex[0] - cameraOffset.X, vertex[1] - cameraOffset.Y, vertex[2] - cameraOffset.Z);
+
     public static void Color(this OpenGL gl, System.Windows.Media.Color color) => gl.Color(color.R, color.G, color.B, color.A);
 
     /// <summary>Outlines every four vertices (x, y, z) as one quad.</summary>

@@ -50,9 +50,9 @@ namespace Brimeto.Rw.Core.Track
 
         Point3D TransformPoint(Point3D reference, double lateral, double height, bool perpendicularToGradient, bool perpendicularToCant);
 
-        Point3D TransformPointFromAxis3D(double lateral, double height, bool perpendicularToGradient, bool perpendicularToCant);
+        Point3D TransformPointFromAxis3D(double lateral, double height, bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
-        Point3D TransformPointFromCenter(double lateral, double height, bool perpendicularToGradient, bool perpendicularToCant);
+        Point3D TransformPointFromCenter(double lateral, double height, bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
         double GetCant(DesignTrackType trackType);
 

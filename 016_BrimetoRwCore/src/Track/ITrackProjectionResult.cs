@@ -28,9 +28,9 @@ namespace Brimeto.Rw.Core.Track
 
         void ThrowIfInvalid();
 
-        CoordinateOffset MeasureOffset(Point3D referencePoint, bool perpendicularToGradient, bool perpendicularToCant);
+        CoordinateOffset MeasureOffset(Point3D referencePoint, bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
-        CoordinateOffset MeasureOffsetToCenter(bool perpendicularToGradient, bool perpendicularToCant);
+        CoordinateOffset MeasureOffsetToCenter(bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
         CoordinateOffset MeasureOffsetToAxis(DesignTrackType trackType, bool perpendicularToGradient, bool perpendicularToCant);
 
@@ -58,7 +58,7 @@ namespace Brimeto.Rw.Core.Track
 
         void ThrowIfInvalid();
 
-        CoordinateOffset MeasureOffset(Point3D referencePoint, bool perpendicularToGradient, bool perpendicularToCant);
+        CoordinateOffset MeasureOffset(Point3D referencePoint, bool perpendicularToGradient = true, bool perpendicularToCant = true);
 
         CoordinateOffset MeasureOffsetToCenter(bool perpendicularToGradient = true, bool perpendicularToCant = true);
 

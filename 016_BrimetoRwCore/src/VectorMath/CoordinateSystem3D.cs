@@ -71,6 +71,18 @@ public readonly struct CoordinateSystem3D : IEquatable<CoordinateSystem3D>
         this.Axis3 = Vector3D.CrossProduct(this.Axis1, this.Axis2).Normalize();
     }
 
+    /// <summary>
+    /// Creates a CoordinateSystem from Axis1 alone: Axis2 is horizontal (Z × Axis1) and Axis3 =
+    /// Axis1 × Axis2 completes the right-handed frame. For example, Axis1 (1,0,0) gives Axis2
+    /// (0,1,0) and Axis3 (0,0,1).
+    /// </summary>
+    public CoordinateSystem3D(Vector3D axis1)
+    {
+        this.Axis1 = axis1.Normalize();
+        this.Axis2 = Vector3D.CrossProduct(Vector3D.ZAxis, this.Axis1).Normalize();
+        this.Axis3 = Vector3D.CrossProduct(this.Axis1, this.Axis2).Normalize();
+    }
+
     public Matrix3D GetRotation()
     {
         Vector3D a = this.Axis1;

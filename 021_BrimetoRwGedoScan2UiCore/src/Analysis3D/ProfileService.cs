@@ -163,7 +163,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D
         /// same 0.001 argument TryLoadGeometry uses, so a figure reads the same whether picked here
         /// or loaded from a folder.
         /// </summary>
-        public static RailGeometry OpenRailFigureFromDialog(bool autoSave)
+        public static RailGeometry OpenRailFigureFromDialog(bool autoSave = true)
         {
             string filename;
 

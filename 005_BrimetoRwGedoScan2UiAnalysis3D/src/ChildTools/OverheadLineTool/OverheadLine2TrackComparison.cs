@@ -22,7 +22,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
     private ILinkedTrack _track;
     private double _pointDistance;
 
-    public OverheadLine2TrackComparison(OverheadLine overheadLine, ILinkedTrack track, double pointDistance, double[] stationMinMax = null!)
+    public OverheadLine2TrackComparison(OverheadLine overheadLine, ILinkedTrack track, double pointDistance = 1, double[] stationMinMax = null!)
     {
       ArgumentNullException.ThrowIfNull(track, nameof(track));
       // With no interval given, the track's own begin and end stations are used; a passed array is

@@ -15,6 +15,10 @@ public enum TrackDetailsCategory
     VerticalMainPoints = 0x8,
     ImageIcons = 0x10,
     /// <summary>
+    /// The four categories read from the track's metadata (elements and main points), 0xF.
+    /// </summary>
+    Header = HorizontalElements | HorizontalMainPoints | CantMainPoints | VerticalMainPoints,
+    /// <summary>
     /// All is 0x1F, the five single flags ORed together (1 + 2 + 4 + 8 + 16 = 31).
     /// </summary>
     All = 0x1F,

@@ -270,7 +270,7 @@ internal class TrackDetectorOpenGlObject : IOpenGlObject
             var confidenceText = $"{(qualitiy * 100):F0}%";
             // Shifts left by a quarter unit per character, so "87%" moves by 0.75.
             gl.Translate(-confidenceText.Length / 4f, -0.25, 0); // Bild im 3D Fenster zentrieren (Schriftzug zentriert)
-            gl.DrawText3D("Consolas", 0, 0.01f, confidenceText);
+            gl.DrawText3D("Consolas", 1f, 0f, 0.01f, confidenceText);
         }
 
         gl.PopMatrix();

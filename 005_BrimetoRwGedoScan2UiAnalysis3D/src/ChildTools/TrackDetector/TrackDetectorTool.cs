@@ -386,11 +386,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector
         /// Sets the busy flag and a placeholder result for the target, so the view shows the target
         /// while detection runs off the UI thread.
         /// </summary>
-        internal async Task DetectRailsAsync(LocalTrackData target, bool updateTrackAndCamera)
+        internal async Task DetectRailsAsync(LocalTrackData target, bool autoCamToTrack)
         {
             IsBusy = true;
             //switch to busy state
-            DetectionResult = new DetectionResult(target, 0);
+            DetectionResult = new DetectionResult(target, 0.0);
             try
             {
                 // The detector is created and disposed on the worker thread; ConfigureAwait(true)
@@ -402,7 +402,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector
                 }).ConfigureAwait(true);
                 // If detection throws, this update is skipped and the placeholder stays the
                 // current result, while finally still clears IsBusy.
-                UpdateDetectionResult(result, updateTrackAndCamera);
+                UpdateDetectionResult(result, autoCamToTrack);
             }
             finally
             {

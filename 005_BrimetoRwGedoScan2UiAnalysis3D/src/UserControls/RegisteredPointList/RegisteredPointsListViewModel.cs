@@ -24,6 +24,7 @@ using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.DataGrid;
 using Brimeto.Rw.Wpf.Core;
+using Clipboard = Brimeto.Rw.Wpf.Core.Clipboard;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.ViewModels;

@@ -11,5 +11,8 @@ namespace Brimeto.Rw.Core.PatternMatching.Objects
         None = 0,
         OneToTwenty,
         OneToFourty,
+        // spellings of 005's track detector settings
+        OneInTwenty = OneToTwenty,
+        OneInForty = OneToFourty,
     }
 }

@@ -181,7 +181,7 @@ namespace Brimeto.Rw.Core.Track.Projections
         /// <param name="point">2D/3D point to project onto the track, with Z-coordinate ignored for 2D projection.</param>
         /// <param name="perpendicularToGradient">True, if strict 3D projection, false if use 2D gradient system for height projection.</param>
         /// <returns>Projection result object.</returns>
-        public ILocalTrackProjectionResult Project(Point3D point, bool perpendicularToGradient)
+        public ILocalTrackProjectionResult Project(Point3D point, bool perpendicularToGradient = true)
         {
             return ProjectInternal(extrapolate: false, point, perpendicularToGradient);
         }

@@ -257,7 +257,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
                     // A row with fewer than three fields or any unparsable coordinate rejects the
                     // whole file. The message is shown through the UI dispatcher because this runs
                     // on a worker, and null is returned.
-                    if (item.Length < 3 || !units.TryParse(item[0], ref x) || !units.TryParse(item[1], ref y) || !units.TryParse(item[2], ref z))
+                    if (item.Length < 3 || !units.TryParse(item[0], out x) || !units.TryParse(item[1], out y) || !units.TryParse(item[2], out z))
                     {
                         System.Windows.Application.Current.Dispatcher.Invoke(() => { Dialogs.Show(Localizer.Get("InvalidDataException/Message"), Localizer.Get("InvalidDataException/Header")); });
                         return null;

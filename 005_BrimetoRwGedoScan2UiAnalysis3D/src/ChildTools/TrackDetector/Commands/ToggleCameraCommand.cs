@@ -44,9 +44,9 @@ public class ToggleCameraCommand : CommandBase
             FixCamera(estimatedTrack);
         }
 
-        // Perspective goes to the combined Elevation|Direction mode. Direction alone, or the
-        // combined mode, goes back to Perspective. Any other mode, such as Elevation alone, throws
-        // NotSupportedException.
+        // Perspective goes to the combined Elevation|Direction mode (the section view). Direction
+        // alone (the front view), or the combined mode, goes back to Perspective. Any other mode,
+        // such as the bird's-eye view, throws NotSupportedException.
         PointCloud3DViewModel.CameraProjectionMode = PointCloud3DViewModel.CameraProjectionMode switch
         {
             CameraProjectionMode.Perspective => CameraProjectionMode.Elevation | CameraProjectionMode.Direction,

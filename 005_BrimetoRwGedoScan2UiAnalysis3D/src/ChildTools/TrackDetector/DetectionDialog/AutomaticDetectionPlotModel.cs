@@ -404,6 +404,19 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.DetectionD
             TrackPlotModel.ResetAllAxes();
         }
 
+        /// <summary>
+        /// Moves the arrow to the current track centre, pointing forward along the track from a
+        /// tenth of the visible length behind it, and labels it with the chainage estimate.
+        /// </summary>
+        private void UpdateTrackArrowAnnotation(double localChainage, LocalTrackData trackData)
+        {
+            var factor = _largeUnitDisplayStyle.Unit.ConversionFactor();
+            var tail = trackData.TrackCenter - 0.1d * _visibleLength * trackData.CoordinateSystemForward;
+            _trackEndAnnotation.StartPoint = ToCartesian(tail, factor);
+            _trackEndAnnotation.EndPoint = ToCartesian(trackData.TrackCenter, factor);
+            _trackEndAnnotation.Text = _largeUnitDisplayStyle.FormatWithUnit(localChainage);
+        }
+
         private static DataPoint ToCartesian(Point3D p, double unitConversionFactor)
         {
             return new DataPoint(p.X * unitConversionFactor, p.Y * unitConversionFactor);

@@ -142,7 +142,7 @@ public class PageContinueTrackViewModel :
             // With no spline data points, items[^1] throws, and the finally block still clears
             // IsBusy.
             await dispatcher.InvokeAsync(() =>
-                tool.UpdateDetectionResult(items[^1], suppressEventHandlers: true));
+                tool.UpdateDetectionResult(items[^1], true));
             await delayTask;
 
             var action = new Action(() =>

@@ -107,7 +107,7 @@ public class PageFromPrimaryTrackViewModel : ViewModelBase, ITrackDetectionPage
     {
       // A failed or incomplete prediction is passed to the tool as a finished result instead of
       // running detection.
-      _trackDetectorTool.UpdateDetectionResult(detectionResult, finished: true);
+      _trackDetectorTool.UpdateDetectionResult(detectionResult, true);
     }
   }
 

@@ -137,6 +137,11 @@ public class TrackDetectorSettingsViewModel :
         }
     } = 3;
 
+    /// <summary>
+    /// How many of the newest accepted results the track prediction is fitted through.
+    /// </summary>
+    public int NumberOfKnotsForPrediction { get; } = 10;
+
     public bool AutomaticDetection
     {
         get;
