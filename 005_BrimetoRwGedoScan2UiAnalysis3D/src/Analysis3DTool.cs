@@ -68,6 +68,7 @@ using Brimeto.Rw.Wpf.Core.Windows.Exceptions;
 using Brimeto.Rw.Wpf.SdeViewer;
 using Brimeto.Rw.Wpf.SdeViewer.Objects;
 using Brimeto.Sde;
+using Ext = Brimeto.Sde.Ext;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
 {
@@ -795,7 +796,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             }
             catch (Exception exception)
             {
-                ExceptionDialog.ShowDialog(exception, "railway_support@vendor.example", Appdata.EnumerateLogFiles(includeDataMgmtLog: true));
+                ExceptionDialog.ShowDialog(exception, "railway_support@vendor.example", Appdata.EnumerateLogFiles(true, false));
             }
         }
 
@@ -952,7 +953,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             catch (Exception exception)
             {
                 Logger.Error("failed", exception);
-                ExceptionDialog.ShowDialog(exception, "railway_support@vendor.example", Appdata.EnumerateLogFiles(includeDataMgmtLog: true));
+                ExceptionDialog.ShowDialog(exception, "railway_support@vendor.example", Appdata.EnumerateLogFiles(true, false));
             }
         }
 

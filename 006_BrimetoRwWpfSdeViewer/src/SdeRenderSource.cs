@@ -16,4 +16,6 @@ public enum SdeRenderSource
     Co2A = Cloud,
     Co2R = CloudId,
     FrxB = ColorizedInspection,
+    // the 3D analysis host's name for scan models
+    Scan = ScanId,
 }

@@ -45,7 +45,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.RegisteredPoints;
 /// <summary>
 /// Allows selecting checkerboards or other targets in PointCloud3D to create registered points.
 /// </summary>
-public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSettingsAware
+public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSettingsAware, IOpenGlObject
 {
     private const string AvalonToolContentId = "RegisteredPoints";
     private static readonly log4net.ILog Logger = LogManager.GetLogger(nameof(RegisteredPointsTool));

@@ -16,5 +16,8 @@ public sealed class ShowAnalysis3DToolRequest
     {
         RegisteredPointsTool,
         ObjectRegistrationTool,
+        // the names the 3D analysis host handles
+        RegisteredPoints = RegisteredPointsTool,
+        ObjectRegistration = ObjectRegistrationTool,
     }
 }
