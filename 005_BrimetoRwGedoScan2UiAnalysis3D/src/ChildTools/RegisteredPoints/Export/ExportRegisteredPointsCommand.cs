@@ -1,12 +1,9 @@
 /*
- * Writes the registered points of the active analysis to a CSV file the user picks: number, code
- * and coordinates, followed by the track measurement columns for points that carry one. Distances
- * use the ASCII export style of the current unit system, ';' separates the columns.
+ * Writes the registered points of the active analysis to a CSV file the user picks: number,
+ * coordinates and code, followed by the track measurement columns for points that carry one.
+ * Distances use the ASCII export style of the current unit system, ';' separates the columns.
  */
-using System.Globalization;
 
-using Brimeto.Rw.Core.Units;
-using Brimeto.Rw.GedoScan2.IO.RegisteredPoints;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Localization;
@@ -38,26 +35,13 @@ internal sealed class ExportRegisteredPointsCommand : CommandBase
         Write(filename, points);
     }
 
+    /// <summary>
+    /// One row per point in the registered points' own row format (the one the point list copies
+    /// to the clipboard), without a header, so the file reads back through the column selector
+    /// import: name column 1, coordinates 2 to 4, code 5.
+    /// </summary>
     internal static void Write(string filename, IEnumerable<RegisteredPoint> points)
     {
-        var units = UnitsManager.DistanceUnitSystem;
-        var distanceStyle = UnitsManager.GetAsciiExportStyle(units, UnitType.Distance);
-        var smallDistanceStyle = UnitsManager.GetAsciiExportStyle(units, UnitType.Height);
-        var nf = CultureInfo.CurrentUICulture.NumberFormat;
-
-        using var writer = new RegisteredPointsWriterWithMeasurements(filename, distanceStyle, smallDistanceStyle, ";", nf, WpfCoreSettings.Default.GlobalStationFormat);
-        foreach (var point in points)
-        {
-            var m = point.Measurement;
-            if (m is null)
-            {
-                writer.Write(point.PointNumber, point.Code, point.Point);
-            }
-            else
-            {
-                writer.Write(point.PointNumber, point.Code, point.Point, m.TrackName, m.GlobalStation, m.SignedCant, m.Gauge, m.ReferenceType.ToString(),
-                    m.CenterlineOffsetPerpendicular, m.CenterlineOffsetVerticalUp, m.NearOffsetPerpendicular, m.NearOffsetVerticalUp, m.HeightOffsetToGradient, m.HeightRefRail);
-            }
-        }
+        File.WriteAllLines(filename, points.Select(p => p.ToClipboardString()));
     }
 }
