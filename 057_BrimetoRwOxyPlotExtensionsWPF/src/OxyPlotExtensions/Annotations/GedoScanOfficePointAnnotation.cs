@@ -12,6 +12,9 @@ public class GedoScanOfficePointAnnotation : PointAnnotation
 {
     public GedoScanOfficePolyLineAnnotation? GedoScanOfficePolyLineAnnotation { get; set; }
 
+    /// <summary>Name of the layer the point belongs to (a map tool's registered points or photos).</summary>
+    public string EntityLayer { get; set; } = string.Empty;
+
     public bool IsMiddlePoint { get; set; }
 
     public GedoScanOfficePointAnnotation? PreviousPointAnnotation { get; set; }
