@@ -19,7 +19,7 @@ namespace Brimeto.Sde
     public delegate SdeCallbackResult InspectionDelegate(InspectedPoint[] points, long count);
 
     /// <summary>Colours from range[0] to range[1], and the colours below and above.</summary>
-    public sealed class ColorMap
+    public sealed class ColorMap : IDisposable
     {
         public ColorMap(double[] range, Color[] colors, Color colorBelow, Color colorAbove)
         {
@@ -33,6 +33,11 @@ namespace Brimeto.Sde
         internal Color[] Colors { get; }
         internal Color ColorBelow { get; }
         internal Color ColorAbove { get; }
+
+        /// <summary>The engine's colour map is released by its owner; this one holds managed data only.</summary>
+        public void Dispose()
+        {
+        }
     }
 
     public sealed class Inspection : SdeObject

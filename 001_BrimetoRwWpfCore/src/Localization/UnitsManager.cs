@@ -134,7 +134,7 @@ namespace Brimeto.Rw.Wpf.Core.Localization
         public static UnitDisplayStyle GetDisplayStyle(this DistanceUnitSystem system, UnitType type) =>
             UnitDisplayStyleSystem.GetGuiStyle(system, type);
 
-        public static UnitDisplayStyle GetAsciiExportStyle(this DistanceUnitSystem system, UnitType type) =>
+        public static UnitDisplayStyle GetAsciiExportStyle(this DistanceUnitSystem system, UnitType type = UnitType.Distance) =>
             UnitDisplayStyleSystem.GetAsciiExportStyle(system, type);
     }
 }

@@ -13,6 +13,9 @@ public static class OpenGlExtensions
 
     public static void Vertex(this OpenGL gl, Vector3D vector) => gl.Vertex(vector.X, vector.Y, vector.Z);
 
+    /// <summary>A vertex given as (x, y, z), relative to the camera offset.</summary>
+    public static void Vertex(this OpenGL gl, double[] vertex, Point3D cameraOffset) => gl.Vertex(vertex[0] - cameraOffset.X, vertex[1] - cameraOffset.Y, vertex[2] - cameraOffset.Z);
+
     public static void Color(this OpenGL gl, System.Windows.Media.Color color) => gl.Color(color.R, color.G, color.B, color.A);
 
     /// <summary>Outlines every four vertices (x, y, z) as one quad.</summary>

@@ -59,7 +59,7 @@ public readonly struct GeodeticReturnCode
     public override string ToString() => Message;
 }
 
-public sealed class GeodeticCoordinateTransformer
+public sealed class GeodeticCoordinateTransformer : IDisposable
 {
     private static readonly Ellipsoid Wgs84 = new("WGS 84", 6378137.0, 298.257223563);
 
@@ -111,5 +111,10 @@ public sealed class GeodeticCoordinateTransformer
 
         grid = new GeodeticCoordinateENE(easting, northing, h - _system.Geoid.Undulation);
         return GeodeticReturnCode.Success;
+    }
+
+    /// <summary>The transformer holds no unmanaged resources here; callers release it when the system changes.</summary>
+    public void Dispose()
+    {
     }
 }

@@ -41,6 +41,7 @@ using Brimeto.Rw.TGL.Transforms;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.SdeViewer;
+using ImageMetadata = Brimeto.Rw.OrthoPhoto.ImageMetadata;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.MapViewTool;
 
@@ -579,7 +580,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		{
 			return false;
 		}
-		ILinkedTrack[] linkedTracks = ActiveAnalysis?.LinkedTracks;
+		ILinkedTrack[] linkedTracks = ActiveAnalysis?.LinkedTracks.ToArray();
 		ILinkedTrack primaryTrack = ((linkedTracks != null) ? (from t in linkedTracks
 			where t.IsPrimaryTrack
 			select t).FirstOrDefault() : null);
@@ -609,7 +610,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			}
 			// The grid point is projected onto the primary track, and the resulting position is
 			// published to the other tools through the message bus.
-			if (primaryTrack.Track.TryProject(precise: false, new Point3D(gridPoint.Easting, gridPoint.Northing, gridPoint.Elevation), getIndex: false, out var result))
+			if (primaryTrack.Track.TryProject(false, new Point3D(gridPoint.Easting, gridPoint.Northing, gridPoint.Elevation), false, out var result))
 			{
 				TrackMessageBus.RaiseCurrentPositionChanged(this, result);
 			}
@@ -746,7 +747,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	private bool CreateTracks()
 	{
 		GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation = null;
-		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks;
+		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks.ToArray();
 		foreach (ILinkedTrack linkedTrack in linkedTracks)
 		{
 			BSplineTrack track = linkedTrack.Track;
@@ -864,7 +865,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		double num2 = double.MinValue;
 		double num3 = double.MaxValue;
 		double num4 = double.MinValue;
-		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks;
+		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks.ToArray();
 		foreach (ILinkedTrack linkedTrack in linkedTracks)
 		{
 			foreach (Point3D item in linkedTrack.Track.LocalTrack.ReferenceSpline.ComputeLinearization())

@@ -22,7 +22,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.MapViewTool
             // Does nothing until the DataContext is a MapViewTool.
             if (DataContext is MapViewTool mapViewTool)
             {
-                mapViewTool.ZoomPlot(null, reloadImage: true);
+                mapViewTool.ZoomPlot(null, sizeChanged: true);
             }
         }
     }

@@ -26,7 +26,8 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             LessThanThreePoints = 0,
             SimpleConvex = 1,
             SimpleConcave = 2,
-            Complex = 3
+            Complex = 3,
+            ComplexPolygon = Complex
         }
     
         /// <summary>

@@ -58,8 +58,8 @@ public sealed class ExportSleeperDetectionDataCommand : CommandBase
         var exportSettings = defaultSettings.GetCsvExportSettings();
         // Only the first character of the configured separators string is used as the field
         // separator.
-        string columnSeparators = exportSettings.columnSeparators;
-        NumberFormatInfo numberFormatInfo = exportSettings.numberFormatInfo;
+        string columnSeparators = exportSettings.columnSeparator;
+        NumberFormatInfo numberFormatInfo = exportSettings.numberFormat;
 
         using ExportSleeperDetectionDataWriter writer = new(filename, numberFormatInfo, columnSeparators[0]);
         // The using declaration disposes the writer when the method ends. Rows come in group,
@@ -169,6 +169,6 @@ internal sealed class ExportSleeperDetectionDataWriter : Brimeto.Rw.IO.CsvFiles.
         // The separator is assigned before WriteHeader runs, so the header is written with the
         // configured value already in place.
         FieldSeparator = columnSeparator;
-        WriteHeader(isHorizontalSeparator: true);
+        WriteHeader(asComment: true);
     }
 }

@@ -312,7 +312,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.CollisionTesting.Command
             AppSettings.Default.RenderingBrightness,
             AppSettings.Default.RenderingContrast,
             AppSettings.Default.RenderingBlendingFactor,
-            AppSettings.Default.RenderingScanPointSize);
+            AppSettings.Default.RenderingScanPointSize,
+            Sde.SdeColorMode.Standard);
 
           // Removing the id when the render model is disposed ties the inspection's life in the
           // database to the model. The save command switches this action off to keep the
