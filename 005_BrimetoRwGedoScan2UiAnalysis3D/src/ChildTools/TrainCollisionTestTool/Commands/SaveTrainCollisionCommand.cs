@@ -1,12 +1,16 @@
 /*
  * Command for the collision results, gated on the same license check as the other tool commands.
  * It is enabled only when the tool holds at least one collision. Listening on `TrainCollisions`
- * makes it re-check that condition whenever the property changes.
+ * makes it re-check that condition whenever the property changes. Saving stores each collision as
+ * a registered point of the active analysis (number TC1, TC2, ... not yet taken there; the point
+ * is the reference track centre at the collision, the code the compared track's name) and writes
+ * the analysis's registered points.
  */
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool.Commands;
 
 using System.Threading.Tasks;
 using Ui.Core;
+using Ui.Core.Analysis3D;
 using Ui.Core.DataTree;
 using Ui.Core.License;
 using Wpf.Core.Commands;
@@ -37,8 +41,28 @@ internal class SaveTrainCollisionCommand : AsyncCommandBase
         return _tool.TrainCollisions.Count > 0;
     }
 
-    protected override async Task ExecuteAsync(object parameter, CancellationToken ct)
+    protected override Task ExecuteAsync(object parameter, CancellationToken ct)
     {
-        await Task.CompletedTask;
+        var registeredPointList = ActiveAnalysisNode?.RegisteredPointList;
+        if (registeredPointList == null)
+            return Task.CompletedTask;
+
+        var names = new HashSet<string>(registeredPointList.RegisteredPoints.Select(p => p.PointNumber));
+        string code = _tool.ComparedTrack?.Name ?? string.Empty;
+        int number = 0;
+        foreach (var collision in _tool.TrainCollisions.ToArray())
+        {
+            string pointNumber;
+            do
+            {
+                pointNumber = "TC" + ++number;
+            }
+            while (!names.Add(pointNumber));
+
+            registeredPointList.RegisteredPoints.Add(new RegisteredPoint(pointNumber, collision.PrimaryTrackInfo.TrackCenter, code, DateTime.Now));
+        }
+
+        registeredPointList.WriteRegisteredPoints();
+        return Task.CompletedTask;
     }
 }
