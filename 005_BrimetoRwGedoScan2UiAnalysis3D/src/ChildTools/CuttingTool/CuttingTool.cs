@@ -616,7 +616,7 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
             height = Box.Height;
             length = Box.Length;
 
-            if (track.TryProject(keepStation: true, Box.LowerLeft, true, out var tInfoOrig))
+            if (track.TryProject(indirectCalculation: true, Box.LowerLeft, true, out var tInfoOrig))
             {
                 offset = tInfoOrig.MeasureOffset(tInfoOrig.LeftRailAtInnerEdge, true, PerpendicularToCant);
 
@@ -657,7 +657,7 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
             return;
         }
 
-        if (CurrentTrack.TryProject(keepStation: true, Box.LowerLeft, true, out var tInfoOrig))
+        if (CurrentTrack.TryProject(indirectCalculation: true, Box.LowerLeft, true, out var tInfoOrig))
         {
             _pointCloud.CenterOnLocalChainageWithTarget(tInfoOrig);
         }

@@ -255,8 +255,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints
             var mode =
                 request.Mode switch
                 {
-                    DeleteStationRangeRequest.DeleteStationRangeMode.ExactPlaneCutForward => DeleteScanPointsByStationRange.DeletionDirectionMode.ExactPlaneCutForward,
-                    DeleteStationRangeRequest.DeleteStationRangeMode.ExactPlaneCutBackward => DeleteScanPointsByStationRange.DeletionDirectionMode.ExactPlaneCutBackward,
+                    DeleteStationRangeRequest.DeleteStationRangeMode.ExactPlaneCutAtMinStation => DeleteScanPointsByStationRange.DeletionDirectionMode.ExactPlaneCutForward,
+                    DeleteStationRangeRequest.DeleteStationRangeMode.ExactPlaneCutAtMaxStation => DeleteScanPointsByStationRange.DeletionDirectionMode.ExactPlaneCutBackward,
                     _ => throw new ArgumentOutOfRangeException(nameof(request), request.Mode, request.Mode.ToString())
                 };
 
@@ -319,11 +319,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints
 #nullable enable
         internal SdeRenderModel[] GetDeletableRenderModels()
         {
-            // Only non-empty models whose source is Master or Alternative can be deleted from.
+            // Only non-empty models whose source is a scan or a cloud of the database can be deleted from.
             return _pointCloud3DViewModel
                 .PointCloudModels
                 .Where(w => w.PointCount > 0 &&
-                    w.Source is SdeRenderSource.Master or SdeRenderSource.Alternative)
+                    w.Source is SdeRenderSource.ScanId or SdeRenderSource.CloudId)
                 .ToArray();
         }
 

@@ -39,7 +39,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints
                 if (null == model || model.PointCount <= 0)
                     continue;
 
-                if (model.Source != SdeRenderSource.OriginalCloud && model.Source != SdeRenderSource.Scan)
+                if (model.Source != SdeRenderSource.ScanId && model.Source != SdeRenderSource.CloudId)
                     continue;
 
                 switch (model.SdePointSet)
@@ -51,15 +51,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints
                         if (boundingBox.Volume <= 0d)
                             continue;
 
-                        // An OriginalCloud model is matched against linked scan ids and a Scan
+                        // A ScanId model is matched against linked scan ids and a CloudId
                         // model against cloud ids. If neither matches, the model is dropped.
-                        if (model.Source == SdeRenderSource.OriginalCloud && TryGetNode(analysis, dbo.Id, out ILinkedScan scan))
+                        if (model.Source == SdeRenderSource.ScanId && TryGetNode(analysis, dbo.Id, out ILinkedScan scan))
                         {
                             yield return new DeletionScanDataSource(model, dbo, boundingBox, analysis, scan);
                             continue;
                         }
 
-                        if (model.Source == SdeRenderSource.Scan && TryGetNode(analysis, dbo.Id, out IAnalysis3DCloud cloud))
+                        if (model.Source == SdeRenderSource.CloudId && TryGetNode(analysis, dbo.Id, out IAnalysis3DCloud cloud))
                         {
                             yield return new DeletionScanDataSource(model, dbo, boundingBox, analysis, cloud);
                         }

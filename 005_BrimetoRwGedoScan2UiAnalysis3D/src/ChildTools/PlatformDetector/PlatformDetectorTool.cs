@@ -629,10 +629,10 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
             }
             LinesService.WriteShapeTracingLine(line, ActiveAnalysis.Header, Settings.LineName);
             Results.AllPointsExported = true;
-            // After saving the tool hides itself and switches to the measurement tree tool.
+            // After saving the tool hides itself and switches to the object registration tool, which lists the saved lines.
             IsSelected = false;
             IsVisible = false;
-            Mediator.ShowTool(ShowAnalysis3DToolRequest.Tool.MeasurementTreeTool);
+            Mediator.ShowTool(ShowAnalysis3DToolRequest.Tool.ObjectRegistrationTool);
         }
         catch (InvalidPointException e)
         {

@@ -488,7 +488,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
             else
                 gl.Translate(0, .25 * fontHeight, 0);
             gl.Scale(fontHeight, fontHeight, fontHeight);
-            gl.DrawText3D("Courier New", 0.5f, .01f, text);
+            gl.DrawText3D("Courier New", 1f, 0.5f, .01f, text);
             gl.PopMatrix();
             
             // Direct distance
@@ -513,7 +513,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
             else
                 gl.Translate(0, -0.8 * fontHeight, 0);
             gl.Scale(fontHeight, fontHeight, fontHeight);
-            gl.DrawText3D("Courier New", 0, .01f, text);
+            gl.DrawText3D("Courier New", 1f, 0f, .01f, text);
             gl.PopMatrix();
             
             // Height
@@ -538,7 +538,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
                 gl.Rotate(-90, 0, 0, 1);
             gl.Translate(0, .25 * fontHeight, 0);
             gl.Scale(fontHeight, fontHeight, fontHeight);
-            gl.DrawText3D("Courier New", 0.5f, .01f, text);
+            gl.DrawText3D("Courier New", 1f, 0.5f, .01f, text);
             gl.PopMatrix();
 
         }

@@ -202,7 +202,7 @@ public sealed class DeleteScanPointsByFence : Brimeto.Rw.Wpf.Core.ViewModels.Vie
         // A fence that crosses itself or has more than 100 vertices is drawn as an outline only,
         // with an empty triangulation so there is no fill. For example, a 101-vertex fence gets no
         // fill, but it is not flagged unless its type is also wrong.
-        if (poly.PolygonType == Polygon2D.Type.SelfIntersecting || poly.Vertices.Length > 100)
+        if (poly.PolygonType == Polygon2D.Type.Complex || poly.Vertices.Length > 100)
         {
             _threadSafeRenderPoly = new DeleteScanPointsByFenceRenderingObject(poly, []);
         }
@@ -213,11 +213,11 @@ public sealed class DeleteScanPointsByFence : Brimeto.Rw.Wpf.Core.ViewModels.Vie
         }
 
         var polygonType = poly.PolygonType;
-        // Any type other than Convex or Concave, such as SelfIntersecting, sets the error. Vertex
+        // Any type other than SimpleConvex or SimpleConcave, such as Complex, sets the error. Vertex
         // count alone never does.
         HasErrors = polygonType is not
-            (Polygon2D.Type.Convex or
-            Polygon2D.Type.Concave);
+            (Polygon2D.Type.SimpleConvex or
+            Polygon2D.Type.SimpleConcave);
         SettingsChanged?.Invoke(this, EventArgs.Empty);
     }
 

@@ -316,7 +316,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.Results
             // The project is saved and the registered points tool is shown even when every result
             // was skipped.
             ActiveAnalysis?.SynchronizeMetadataAndSaveProject();
-            Mediator.ShowTool(ShowAnalysis3DToolRequest.Tool.RegisteredPoints);
+            Mediator.ShowTool(ShowAnalysis3DToolRequest.Tool.RegisteredPointsTool);
         }
 
         public CommandBase ExportCommand => _exportCommand ??= new DelegateCommand(ExportExecute, ExportCanExecute, nameof(ExportCommand)).ListenOn(Results, vm => vm.Count);
