@@ -35,7 +35,7 @@ using Matrix = SharpGL.SceneGraph.Matrix;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Point2PointMeasurement
 {
-    public class Point2PointMeasurementTool : AvalonToolBase, IAnalysisAvalonTool
+    public class Point2PointMeasurementTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGlObject
     {
         private const string AvalonContentId = "Point2PointMeasurementTool";
 

@@ -43,7 +43,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool
 	/// <summary>
 	/// Tool class implementation for train collision test
 	/// </summary>
-	public class TrainCollisionTestTool : AvalonToolBase, IAnalysisAvalonTool, IAppSettingsAware, ISettingsAware
+	public class TrainCollisionTestTool : AvalonToolBase, IAnalysisAvalonTool, IAppSettingsAware, ISettingsAware, IOpenGlObject
 	{
 		#region Constants
 
