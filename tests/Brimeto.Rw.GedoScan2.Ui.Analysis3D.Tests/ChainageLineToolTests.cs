@@ -1,10 +1,7 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.ManualStationEquations;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ChainageLineTool.Shared;
-using Brimeto.Rw.Wpf.Core;
 using Xunit;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
@@ -14,28 +11,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
     /// </summary>
     public class ChainageLineToolTests
     {
-        private static readonly object SettingsGate = new object();
-
-        /// <summary>Unit styles are read from the core settings, loaded once from a fresh file.</summary>
-        internal static void LoadSettings()
-        {
-            lock (SettingsGate)
-            {
-                try
-                {
-                    _ = WpfCoreSettings.Default;
-                }
-                catch (InvalidOperationException)
-                {
-                    WpfCoreSettings.Load(Path.Combine(Path.GetTempPath(), "a3d-tests-" + Guid.NewGuid().ToString("N") + ".ini"));
-                }
-            }
-        }
-
         [Fact]
         public void StationEquationJumpsTheChainageAfterItsPoint()
         {
-            LoadSettings();
+            SdeFixture.LoadSettings();
             var track = ProfileTextOutputTests.StraightTrack();
             var list = new List<StationEquationViewModel>();
             var begin = new StationEquationViewModel(track, track.EvaluateAtInternalStation(track.InternalBeginStation));

@@ -21,7 +21,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
         [Fact]
         public void ExportedPointsImportWithNumbersCodesAndCoordinates()
         {
-            ChainageLineToolTests.LoadSettings();
+            SdeFixture.LoadSettings();
             var culture = Thread.CurrentThread.CurrentUICulture;
             Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
             try

@@ -25,6 +25,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
             return true;
         });
 
+        /// <summary>The settings alone, for tests that read unit styles but open no database.</summary>
+        public static void LoadSettings() => _ = Initialized.Value;
+
         public static SdeContext Open(string dir)
         {
             _ = Initialized.Value;
