@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Brimeto.Rw.Core;
+using Brimeto.Rw.Core.ClearanceProfiles;
+using Brimeto.Rw.Core.Track;
+using Brimeto.Rw.Core.Track.Chainage;
+using Brimeto.Rw.Core.Track.Factory;
+using Brimeto.Rw.Core.Track.Geometry;
+using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.GedoScan2.Core.CollisionTesting;
+using Brimeto.Sde;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests;
+
+// SdeContext holds one engine start-up and one open database per process, so the tests that use
+// it share one collection.
+[Collection("SdeContext")]
+public sealed class CollisionTestTests : IDisposable
+{
+    private static readonly Lazy<bool> Initialized = new(() =>
+    {
+        try
+        {
+            SdeContext.Initialize(NullLoggerFactory.Instance);
+        }
+        catch (InvalidOperationException)
+        {
+            // started up already by another test class of this process
+        }
+        return true;
+    });
+
+    private readonly string _dir = Directory.CreateTempSubdirectory("collision-tests").FullName;
+    private readonly SdeContext _context;
+
+    public CollisionTestTests()
+    {
+        _ = Initialized.Value;
+        _context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+    }
+
+    public void Dispose()
+    {
+        _context.Dispose();
+        Directory.Delete(_dir, true);
+    }
+
+    /// <summary>A straight level track running north along the Y axis from 0 to 200.</summary>
+    private static BSplineTrack StraightTrack()
+    {
+        var data = Enumerable.Range(0, 41)
+            .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
+            .ToList();
+        var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+        return new BSplineTrack(local, new ChainageLine(data.Select(d => d.GetPoint()), 1000, 1200));
+    }
+
+    private ScanId Scan(IEnumerable<Point3D> points)
+    {
+        using var stream = new ScanStream2(_context.Database);
+        foreach (var p in points)
+            stream.AddPoint(p.X, p.Y, p.Z, 0.5f);
+        return stream.Close();
+    }
+
+    [Fact]
+    public async Task PointsInsideTheProfileAlongTheStationRangeCollideAndNoOthers()
+    {
+        BSplineTrack track = StraightTrack();
+        // a box 4 m wide and 5 m high above the track
+        IClearanceProfile profile = StraightLinesClearanceProfile.Create("box", new List<double[]>
+        {
+            new[] { -2.0, 0.0 }, new[] { -2.0, 5.0 }, new[] { 2.0, 5.0 }, new[] { 2.0, 0.0 },
+        });
+        ScanId scan = Scan(new[]
+        {
+            new Point3D(0.5, 45, 1.0), new Point3D(-1.0, 62, 3.0), // inside
+            new Point3D(3.0, 50, 1.0), new Point3D(0.0, 52, 7.0), // beside and above
+            new Point3D(0.0, 150, 1.0), // in the profile, but beyond the station range
+        });
+        double start = track.InternalBeginStation + 40;
+        double end = track.InternalBeginStation + 70;
+
+        // the sectioned run of the collision tool (RunCollisionTestCommand)
+        var test = new CollisionTest(new IMergeablePointSet[] { scan }, track, start, end, profile, true, new Progress<int>(), CancellationToken.None);
+        double[] parts = await test.PrepareTrackPartitionsAsync(10.0);
+        var collisions = new List<Point3D>();
+        for (int i = 1; i < parts.Length; i++)
+        {
+            using Cloud? cloud = await test.RunPartialCollisionTestAsync(parts[i - 1], parts[i]);
+            if (cloud is { PointCount: > 0 })
+                collisions.AddRange(Points(cloud));
+        }
+
+        Assert.Equal(new[] { 45.0, 62.0 }, collisions.Select(p => p.Y).OrderBy(y => y));
+        Assert.NotEmpty(test.AllCollisionItems);
+        Assert.NotEmpty(test.CollisionClusters);
+    }
+
+    private static IEnumerable<Point3D> Points(Cloud cloud)
+    {
+        var points = new List<Point3D>();
+        using var filter = new FilterCustom((buffer, count) =>
+        {
+            for (long i = 0; i < count; ++i)
+                points.Add(new Point3D(buffer[i].X, buffer[i].Y, buffer[i].Z));
+            return SdeCallbackResult.Continue;
+        });
+        using var all = new Cloud(cloud, filter);
+        _ = all.PointCount;
+        return points;
+    }
+}
