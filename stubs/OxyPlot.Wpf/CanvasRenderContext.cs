@@ -1,4 +1,4 @@
-// Stand-in for OxyPlot.Wpf (not served): renders OxyPlot primitives as WPF shapes on a canvas.
+// Stand-in for OxyPlot.Wpf (not served): renders OxyPlot primitives as WPF shapes and images on a canvas.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -87,6 +87,24 @@ namespace OxyPlot.Wpf
             var formatted = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
                 new Typeface(fontFamily ?? "Segoe UI"), fontSize > 0 ? fontSize : 10, Brushes.Black, 1.0);
             return new OxySize(formatted.Width, formatted.Height);
+        }
+
+        public override void DrawImage(OxyImage source, double srcX, double srcY, double srcWidth, double srcHeight,
+            double destX, double destY, double destWidth, double destHeight, double opacity, bool interpolate)
+        {
+            if (source == null || destWidth <= 0 || destHeight <= 0)
+                return;
+            var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+            bitmap.BeginInit();
+            bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+            bitmap.StreamSource = new System.IO.MemoryStream(source.GetData());
+            bitmap.EndInit();
+            var cropped = new System.Windows.Media.Imaging.CroppedBitmap(bitmap, new Int32Rect((int)srcX, (int)srcY, (int)srcWidth, (int)srcHeight));
+            var image = new Image { Source = cropped, Width = destWidth, Height = destHeight, Stretch = Stretch.Fill, Opacity = opacity };
+            RenderOptions.SetBitmapScalingMode(image, interpolate ? BitmapScalingMode.Linear : BitmapScalingMode.NearestNeighbor);
+            Canvas.SetLeft(image, destX);
+            Canvas.SetTop(image, destY);
+            Add(image);
         }
 
         protected override void SetClip(OxyRect clippingRectangle) =>
