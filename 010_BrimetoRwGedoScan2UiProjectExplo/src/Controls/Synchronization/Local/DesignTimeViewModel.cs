@@ -18,11 +18,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local
         /// </summary>
         private static readonly ITrolleyItem[] Items =
         {
-            new TrolleySynchronizationPoint("s1", cantValue: 12345, odometer: -4.321),
-            new TrolleyMeasurement(cantValue: 12346, odometer: -4.321, distanceToGround: 0, cantInDegrees: 1.435),
-            new TrolleyMeasurement(cantValue: 12347, odometer: 0, distanceToGround: 0, cantInDegrees: 1.435),
-            new TrolleyMeasurement(cantValue: 12348, odometer: 54.321, distanceToGround: 0, cantInDegrees: 1.435),
-            new TrolleySynchronizationPoint("s2", cantValue: 23456, odometer: 54.321),
+            new TrolleySynchronizationPoint("s1", timeStamp: 12345, odometer: -4.321),
+            new TrolleyMeasurement(timeStamp: 12346, odometer: -4.321, inclinationCw: 0, gauge: 1.435),
+            new TrolleyMeasurement(timeStamp: 12347, odometer: 0, inclinationCw: 0, gauge: 1.435),
+            new TrolleyMeasurement(timeStamp: 12348, odometer: 54.321, inclinationCw: 0, gauge: 1.435),
+            new TrolleySynchronizationPoint("s2", timeStamp: 23456, odometer: 54.321),
         };
 
         public DesignTimeViewModel()
