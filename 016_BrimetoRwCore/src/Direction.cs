@@ -27,7 +27,9 @@ namespace Brimeto.Rw.Core
         Backward = Descending,
         Decrease = Descending,
         Ignore = Unknown,
-        Undefined = Unknown
+        Undefined = Unknown,
+        /// <summary>Chainage increasing with the travel direction (trolley chainage items).</summary>
+        Cw = Ascending
     }
 
 }
