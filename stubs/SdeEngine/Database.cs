@@ -90,7 +90,7 @@ namespace Brimeto.Sde
         public CloudId AddCloudId(Cloud cloud)
         {
             ArgumentNullException.ThrowIfNull(cloud);
-            return new CloudId(Add(new SdeEntry(SdeType.AnyPointCloud, cloud.Entry.Points) { Layer = cloud.Layer }));
+            return new CloudId(Add(new SdeEntry(SdeType.AnyPointCloud, cloud.Entry.Points) { Layer = cloud.Layer, ScanIds = cloud.Entry.ScanIds }));
         }
 
         /// <summary>Stores a copy of the inspection's points with their distances.</summary>

@@ -65,8 +65,9 @@ namespace Brimeto.Sde
         public SdeScaleFactors Scale { get; set; } = new SdeScaleFactors { xFactor = 1, yFactor = 1, zFactor = 1 };
         public Color Color { get; set; }
 
-        // cloud property (kept in memory only)
+        // cloud properties (kept in memory only)
         public int Layer { get; set; }
+        public Guid[] ScanIds { get; set; } = Array.Empty<Guid>();
 
         /// <summary>The points in project coordinates: a scan's points are relative to its position, orientation and scale.</summary>
         public SdePoint[] WorldPoints()
@@ -238,6 +239,9 @@ namespace Brimeto.Sde
 
         /// <summary>Layer number of the stored cloud's points, taken from the cloud when it was stored.</summary>
         public int Layer => Entry.Layer;
+
+        /// <summary>The scans of this database that the stored cloud was merged from.</summary>
+        public List<ScanId> ScanList => Entry.ScanIds.Select(id => Entry.Owner?.GetScan(id)).Where(s => s != null).ToList();
     }
 
     public sealed class InspectionId : DbObject
@@ -269,6 +273,9 @@ namespace Brimeto.Sde
         public Cloud(IEnumerable<IMergeablePointSet> pointSets, ProgressionDelegate callback = null, IntPtr userData = default)
             : this(Merge(pointSets))
         {
+            Entry.ScanIds = pointSets.Where(s => s != null)
+                .SelectMany(s => s is ScanId scan ? new[] { scan.Id } : ((SdeObject)s).Entry.ScanIds)
+                .Distinct().ToArray();
         }
 
         public Cloud(Cloud source, Filter filter)

@@ -27,6 +27,13 @@ public class OpenGlSphere : IOpenGlObject
 
     protected static IEnumerable<Vector3D> GenerateTriangleVertices(double radius) => Mesh.Sphere(radius);
 
+    /// <summary>Moves the sphere to position and draws it there.</summary>
+    public void DrawAt(Point3D position, OpenGL gl, Point3D cameraOffset)
+    {
+        Center = position;
+        Draw(gl, cameraOffset);
+    }
+
     public virtual void Draw(OpenGL gl, Point3D cameraOffset)
     {
         var c = Center - cameraOffset;

@@ -46,6 +46,18 @@ public static class AppArmor
     /// <summary>The 2D profile functions belong to the point cloud module.</summary>
     public const uint FEATURE_2D_PROFILE = ScanPointCloud;
 
+    /// <summary>Licence ids of track data, image and clearance plug-in functions by their module.</summary>
+    public static class License
+    {
+        public const uint Track5 = ScanPreprocess;
+        public const uint GS2Smu = ScanImages;
+        public const uint GS2Ems = ScanImages;
+        public const uint Plugin_NORRAVIA_Measurement = ScanNorravia;
+        public const uint Plugin_SBB_Measurement = ScanClearRoute;
+        public const uint Plugin_CIS_Measurement = ScanCis;
+        public const uint Plugin_NOUVLR_Measurement = ScanNouvlr;
+    }
+
     internal static readonly uint[] AllModules =
     {
         ScanPreprocess,

@@ -19,16 +19,14 @@ namespace Brimeto.Rw.Wpf.Core.Windows.TextInputDialog
 			DataContext = new TextInputViewModel();
         }
         
-        public TextInputDialog(Window owner, string titleKey, string messageKey)
+        public TextInputDialog(Window owner, string title, string message)
         {
             InitializeComponent();
 
             Owner = owner;
             
             // Title and message arrive as keys and are resolved through Localizer.
-            var title = Localizer.Get(titleKey);
-            var msg = Localizer.Get(messageKey);
-            DataContext = new TextInputViewModel(title, msg);
+            DataContext = new TextInputViewModel(Localizer.Get(title), Localizer.Get(message));
         }
         
         public TextInputDialog(Window owner, string titleKey, string messageKey, IValidator<TextInputViewModel> validator)

@@ -1335,7 +1335,17 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             /// <summary>
             ///   Defines an enum value.
             /// </summary>
-            FixedSide = 2
+            FixedSide = 2,
+
+            /// <summary>
+            ///   Tower on the left of the trolley.
+            /// </summary>
+            Left = 3,
+
+            /// <summary>
+            ///   Tower on the right of the trolley.
+            /// </summary>
+            Right = 4
         }
 
         #endregion
