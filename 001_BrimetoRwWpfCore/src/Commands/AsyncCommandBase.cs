@@ -42,6 +42,9 @@ public abstract class AsyncCommandBase : CommandBase, ICancellableCommand
         }
     }
 
+    /// <summary>The source of the running execution's token; null while idle.</summary>
+    protected CancellationTokenSource CancellationTokenSource => _cts;
+
     public bool IsCancellationRequested => _cts?.IsCancellationRequested ?? false;
 
     public ICommand CancelCommand => _cancelCommand ??= new DelegateCommand(_ => Cancel(), _ => IsBusy && !IsCancellationRequested, nameof(CancelCommand));

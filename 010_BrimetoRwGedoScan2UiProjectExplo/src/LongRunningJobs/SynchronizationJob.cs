@@ -295,7 +295,7 @@ public class SynchronizationJob : UiBackgroundJobBase
                 if (Math.Abs(scaleFactorAbs - 1.0) > 0.05)
                 {
                     logger.Warning("Excessive odometer correction (odometer sensor value does not match traveled length of the rail)!");
-                    const BackgroundJobWarning excessiveCorrection = BackgroundJobWarning.ExcessiveOdometerCorrection;
+                    var excessiveCorrection = BackgroundJobWarning.ExcessiveOdometerCorrection;
                     // The warning is added only once per job, however many sections exceed the
                     // limit.
                     if (!Warnings.Contains(excessiveCorrection))

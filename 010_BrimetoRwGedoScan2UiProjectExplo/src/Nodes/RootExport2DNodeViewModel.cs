@@ -140,7 +140,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 // The stored numeric type is cast straight to ExportType, and each row becomes one
                 // ExportGroupViewModel carrying its id, name and settings id.
                 var exportType = (ExportType)exportGroupFromDatabase.Type;
-                int exportSettingsId = exportGroupFromDatabase.SettingsID;
+                long exportSettingsId = exportGroupFromDatabase.SettingsID;
                 Add(new ExportGroupViewModel(exportGroupFromDatabase.ExportGroupID, exportName, exportType, exportSettingsId));
             }
         }

@@ -7,6 +7,7 @@
  * exports depend on its entries; otherwise section files, deactivated points and the database row
  * go before the node is removed.
  */
+using Brimeto.Rw.GedoScan2.Core;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -208,7 +209,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
             foreach (var profileEntry in ScanOfficeDatabase.GetProfileEntriesForGroup(profileGroupViewModel.ProfileGroupID))
             {
                 File.Delete(Path.Combine(IO.Project.GedoScan2Project.Current.ProfilesDirectory, profileEntry.SectionFile));
-                ScanOfficeDatabase.DeleteDeactivatedPoints((int)DataPointGroups.Profiles2D, profileEntry.ProfileEntryID);
+                ScanOfficeDatabase.DeleteDeactivatedPoints((int)EntryType.Profile, profileEntry.ProfileEntryID);
             }
 
             // The node is removed only when the database reports the group was deleted; that

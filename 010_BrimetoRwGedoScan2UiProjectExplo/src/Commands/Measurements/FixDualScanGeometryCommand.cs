@@ -276,8 +276,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
         private void DeleteSynchronizationData()
         {
             // When the node belongs to an IMU measurement, the data is deleted through the mother
-            // node; otherwise only the node's own preprocessed and synchronized data goes, and the
-            // keep file stays.
+            // node; otherwise only the node's own preprocessed and synchronized data goes.
             if (_measurementNode.MotherNode is not null)
             {
                 var imuToDelete = _measurementNode.MotherNode;
@@ -286,7 +285,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
             }
             else
             {
-                var progTask = new DeleteMeasurementTask(_measurementNode, DeletionLevel.PreProcessedAndSynchronized, deleteKeepFile: true);
+                var progTask = new DeleteMeasurementTask(_measurementNode, DeletionLevel.PreProcessedAndSynchronized);
                 new ProgressDialog(Localizer.Get("ProjectExplorer/DeletingMeasurement"), progTask).ShowDialog();
             }
         }

@@ -36,7 +36,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
             var lastBackgroundJobException = _measurementNodeViewModel?.BackgroundJobMessages.OfType<BackgroundJobException>().FirstOrDefault();
             if (lastBackgroundJobException == null)
                 return;
-            var logFiles = Appdata.EnumerateLogFiles(currentProjectOnly: true).ToList();
+            var logFiles = Appdata.EnumerateLogFiles(onlyReadable: true, excludeCurrent: false).ToList();
             var logFileName = GetLogFile(_measurementNodeViewModel, lastBackgroundJobException.JobType);
             if (logFileName != null)
             {

@@ -678,9 +678,9 @@ public class ExportTrackCommand : CommandBase
             filename,
             largeStyle,
             smallStyle,
-            delimiter: delimiter[0],
-            sharpNumberFormat: sharpNumberFormat,
-            stationFormat: stationFormat);
+            columnSeparator: delimiter[0],
+            nf: sharpNumberFormat,
+            globalStationFormat: stationFormat);
 
         // The rail-point delegates must be set through InitializeWriter before WriteTrack samples
         // both tracks.

@@ -20,6 +20,7 @@ using System.Windows.Media;
 using log4net;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.Project.Analysis;
+using Brimeto.Rw.GedoScan2.Ui.Cloud.RealityCapture.Export;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;
@@ -410,7 +411,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D
     {
       vm.IsDisplayed = false;
       Nodes.Add(vm);
-      vm.UpdateVisibilityForTrack(primaryTrack?.Name, notifyPlugins: true);
+      vm.UpdateVisibilityForTrack(primaryTrack?.Name);
     }
 
     #endregion

@@ -164,7 +164,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
 
             //remove setting  from db if they are created on the export entry
             SettingsHelper.RemoveSettingFromExportEntry(exportEntryViewModel.ExportType, exportEntry);
-            ScanOfficeDatabase.DeleteDeactivatedPoints((int) DataExportType.Profile, exportEntry.ExportEntryID);
+            ScanOfficeDatabase.DeleteDeactivatedPoints((int) EntryType.Export, exportEntry.ExportEntryID);
 
             if (!ScanOfficeDatabase.DeleteExportEntry(exportEntryViewModel.ExportEntryID))
             {

@@ -105,7 +105,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
             SettingsHelper.DeleteSettingsForExportGroup((ExportType)exportGroup.Type, ExportGroupID, exportGroup.SettingsID);
             foreach (var exportEntry in exportGroup.ExportEntries)
             {
-                ScanOfficeDatabase.DeleteDeactivatedPoints((int) DataExportType.Profile, exportEntry.ExportEntryID);
+                ScanOfficeDatabase.DeleteDeactivatedPoints((int) EntryType.Export, exportEntry.ExportEntryID);
             }
 
             // The database group is deleted before the node is removed from the explorer, and the

@@ -115,6 +115,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Images
             this.IsPanoramaCollection = images.Any(a => a.IsPanorama);
         }
 
+        /// <summary>A link of the collection into a 3D analysis.</summary>
+        public ImageCollectionNodeViewModel(ImageCollectionNodeViewModel source, Analysis3DNodeViewModel parentAnalysis)
+            : this(source.Header, source.Images, source.ImsCameraMeasurementMetadata)
+        {
+            this._parentAnalysis = parentAnalysis;
+        }
+
         #region IImageCollection Implementation
 
         public string Name => Header;

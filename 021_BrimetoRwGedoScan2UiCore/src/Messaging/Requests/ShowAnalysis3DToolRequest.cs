@@ -16,5 +16,6 @@ public sealed class ShowAnalysis3DToolRequest
     {
         RegisteredPointsTool,
         ObjectRegistrationTool,
+        Analysis3DRegisteredPoints = RegisteredPointsTool,
     }
 }

@@ -129,7 +129,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements.Copy
             // files copied above.
             var progress = new Progress<int>(i =>
             {
-                 progressCallback.Report(new ProgressInfo(percentageCompleted: i));
+                 progressCallback.Report(new ProgressInfo(progress: i));
             });
             ScanCopyService.BulkCopy(_rawScans, _targetDir, progress, ct);
             _target.UpdateRawDataContentStatus();

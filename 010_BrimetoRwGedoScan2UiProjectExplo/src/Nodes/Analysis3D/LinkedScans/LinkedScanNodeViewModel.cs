@@ -19,6 +19,7 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Shared;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.Clouds;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements.Scans;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.ViewModels;
@@ -52,6 +53,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.LinkedScans
             PointCount = pointCount;
             MeasurementMetadata = measurementMeta;
             ScanGeometry = scanGeometry;
+        }
+
+        /// <summary>Links a measurement's scan into the analysis.</summary>
+        internal LinkedScanNodeViewModel(string analysis3DHeader, ScanNodeViewModel scan)
+            : this(analysis3DHeader, scan.ScanId, scan.Header, scan.PointCount, scan.MeasurementMetadata, scan.ScanGeometry)
+        {
         }
         #endregion constructor
 

@@ -214,7 +214,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.ShapeTracingL
 
             // With labels Easting, Northing and Elevation, unit symbol m and separator ';', the
             // header reads "# Easting[m] ; Northing[m] ; Elevation[m]".
-            var style = UnitsManager.GetAsciiExportStyle(UnitsManager.DistanceUnitSystem);
+            var style = UnitsManager.GetAsciiExportStyle(UnitsManager.DistanceUnitSystem, UnitType.Length);
 
             // Write header line
             writer.WriteLine(
