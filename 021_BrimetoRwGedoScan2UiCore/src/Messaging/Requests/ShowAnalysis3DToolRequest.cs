@@ -19,5 +19,6 @@ public sealed class ShowAnalysis3DToolRequest
         // the names the 3D analysis host handles
         RegisteredPoints = RegisteredPointsTool,
         ObjectRegistration = ObjectRegistrationTool,
+        Analysis3DRegisteredPoints = RegisteredPointsTool,
     }
 }
