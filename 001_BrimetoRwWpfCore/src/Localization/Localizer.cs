@@ -9,6 +9,9 @@ namespace Brimeto.Rw.Wpf.Core.Localization
     /// </summary>
     public static class Localizer
     {
+        /// <summary>Mark written for a set flag (e.g. an enabled row in a CSV export).</summary>
+        public const string CheckMark = "\u2713";
+
         public static string Get(string key)
         {
             var value = LocalizeDictionary.Instance.GetLocalizedObject(key, null, LocalizeDictionary.CurrentCulture);

@@ -36,4 +36,11 @@ public class OpenGlSphere : IOpenGlObject
             gl.Vertex(c.X + v.X, c.Y + v.Y, c.Z + v.Z);
         gl.End();
     }
+
+    /// <summary>Moves the sphere to <paramref name="center"/> and draws it there.</summary>
+    public void DrawAt(Point3D center, OpenGL gl, Point3D cameraOffset)
+    {
+        Center = center;
+        Draw(gl, cameraOffset);
+    }
 }

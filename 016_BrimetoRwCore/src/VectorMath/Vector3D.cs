@@ -126,6 +126,13 @@ namespace Brimeto.Rw.Core.VectorMath
             return string.Format(CultureInfo.InvariantCulture, "[{0:F3}, {1:F3}, {2:F3}]", X, Y, Z);
         }
 
+        /// <summary>The components with the given number of decimals.</summary>
+        public string ToString(int decimals)
+        {
+            var f = "F" + decimals;
+            return "[" + X.ToString(f, CultureInfo.InvariantCulture) + ", " + Y.ToString(f, CultureInfo.InvariantCulture) + ", " + Z.ToString(f, CultureInfo.InvariantCulture) + "]";
+        }
+
         #region Operators
         public static Vector3D operator +(Vector3D a, Vector3D b) { return new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
         public static Vector3D operator -(Vector3D a, Vector3D b) { return new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }

@@ -46,6 +46,15 @@ public static class AppArmor
     /// <summary>The 2D profile functions belong to the point cloud module.</summary>
     public const uint FEATURE_2D_PROFILE = ScanPointCloud;
 
+    /// <summary>Module ids under the names the dynamic clearance-profile lists check (as in ClearanceProfileSelectionViewModel).</summary>
+    public static class License
+    {
+        public const uint Plugin_NORRAVIA_Measurement = ScanNorravia;
+        public const uint Plugin_SBB_Measurement = ScanZenmetor;
+        public const uint Plugin_CIS_Measurement = ScanCis;
+        public const uint Plugin_NOUVLR_Measurement = ScanNouvlr;
+    }
+
     internal static readonly uint[] AllModules =
     {
         ScanPreprocess,

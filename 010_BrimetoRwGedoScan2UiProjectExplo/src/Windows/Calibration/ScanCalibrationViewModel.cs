@@ -655,11 +655,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Calibration
                     try
                     {
                         calibration.AddMeasurementPoint(
-                            name: measurement.Name,
-                            hid: point.Id,
-                            referencePoint: point.ReferencePoint,
+                            measurement: measurement.Name,
+                            ptno: point.Id,
+                            refPoint: point.ReferencePoint,
                             track: track,
-                            geometry: geometry,
+                            scanGeometry: geometry,
                             measuredPoint: point.MeasuredLocation
                         );
                     }

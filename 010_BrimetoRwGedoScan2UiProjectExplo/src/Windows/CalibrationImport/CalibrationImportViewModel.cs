@@ -180,7 +180,7 @@ public class CalibrationImportViewModel : ViewModelBase
         var scanGeometries = checkedItems.Select(s => s.Measurement.Scanner).ToArray();
         for (int i = 1; i < itemCount; i++)
         {
-            if (!scanGeometries[i].IsSimilarTo(scanGeometries[0], strict: false, ignoreConfiguration: true))
+            if (!scanGeometries[i].IsSimilarTo(scanGeometries[0], checkScanRotation: false, ignoreConfiguration: true))
                 return Localizer.Get("ImportScanCalibrationDialog/ErrorGeometriesDontMatch");
         }
 

@@ -19,7 +19,6 @@ using Brimeto.Rw.GedoScan2.DB;
 using Brimeto.Rw.GedoScan2.DB.Models;
 using Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
-using Brimeto.Rw.GedoScan2.Ui.Core.Entities.Profiles2D;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.WinLue;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Enums;

@@ -178,7 +178,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.FixDualScanGeometry
             // NOTE: Even if a custom point was clicked (which happens with `HasPoint`),
             // there is still a track in the scene, which can be used to center the camera,
             // to make scrolling easier.
-            bool hasProjection = MeasurementTrack.TryProject(true, p, projectToPath: true, out ITrackProjectionResult trackProjection);
+            bool hasProjection = MeasurementTrack.TryProject(true, p, perpendicularToGradient: true, out ITrackProjectionResult trackProjection);
 
             // Only Control by itself matches, so Ctrl+Shift does not recenter. A free camera
             // centers on the clicked point. A track camera centers on the projected chainage, and
@@ -242,7 +242,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.FixDualScanGeometry
         {
             if (ti != null && ti.IsValid())
             {
-                var hOffset = ti.MeasureOffsetToCenter(true);
+                var hOffset = ti.MeasureOffsetToCenter(true, true);
                 Vector3D lat = hOffset.Lateral > 0 ? +ti.DirectionRight : -ti.DirectionRight;
 
                 PointCloud3DViewModel.CenterOnCustomPoint(p, lat);

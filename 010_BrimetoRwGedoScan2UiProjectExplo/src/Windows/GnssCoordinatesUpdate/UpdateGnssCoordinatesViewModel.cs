@@ -62,7 +62,7 @@ public sealed class UpdateGnssCoordinatesViewModel : ViewModelBase
 
         foreach (UpdateGnssCoordinatesEntry p in UpdatedPoints.Where(w => w.IsValid))
         {
-            p.StoreUpdatedPositionInMetaData();
+            p.StoreUpdatedPositionInMetaData(GnssMetaData);
         }
         // Saving happens once, after all matched points are stored; unmatched points are not
         // touched and keep their old coordinates.

@@ -464,13 +464,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
                         return;
                     }
 
-                    await _checkerBoardTool.UpdateAsync(pickingResult);
+                    await _checkerBoardTool.UpdateAsync(pickingResult, measurement: null);
                     OnCheckerBoardUpdated();
                     break;
                 // Direct selection is handled by the plane tool.
                 case PointPickingType.DirectSelection:
                     Logger.InfoFormat("Using Plane detection");
-                    await _planeDetectionTool.UpdateAsync(pickingResult);
+                    await _planeDetectionTool.UpdateAsync(pickingResult, measurement: null);
                     OnPlaneUpdated();
                     break;
                 case PointPickingType.Sphere:
@@ -915,7 +915,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
         /// </summary>
         public bool CloseImuPointSelectionWithoutMessage()
         {
-            FixPointSelection? selection = _localNode.MotherNode.Nodes.FirstOrDefault(n => n.IsSelected)?.FixPointSelection;
+            LinkedFixPointSelection? selection = _localNode.MotherNode.Nodes.FirstOrDefault(n => n.IsSelected)?.FixPointSelection;
 
             // if there is no selection, we have just added a measurement node, so there can be no unsaved changes
             // alternatively we can check if the statistic list has undone points

@@ -913,10 +913,13 @@ namespace Brimeto.Rw.Core.Devices.Scanners
 		/// <param name="compareDevices">
 		///   if set to <c>true</c> [check device ids].
 		/// </param>
+		/// <param name="ignoreConfiguration">
+		///   if set to <c>true</c> the devices' configuration names are not compared.
+		/// </param>
 		/// <returns>
 		///   <c>true</c> if this instance is identical to the other; otherwise <c>false</c>.
 		/// </returns>
-		public bool IsSimilarTo(ScanGeometry other, bool checkScanRotation, bool compareDevices = true)
+		public bool IsSimilarTo(ScanGeometry other, bool checkScanRotation, bool compareDevices = true, bool ignoreConfiguration = false)
         {
             // 2nd check
             var numberOfDevices = NumberOfDevices;
@@ -946,7 +949,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             {
                 // Devices are compared position by position with their own similarity rule,
                 // skipped entirely when compareDevices is false.
-                if (compareDevices && !_devices[i].IsSimilarTo(other._devices[i]))
+                if (compareDevices && !_devices[i].IsSimilarTo(other._devices[i], ignoreConfiguration))
                     return false;
             }
 

@@ -115,14 +115,14 @@ namespace Brimeto.Rw.Core.Devices.Scanners
                                                              && ScannerRotationZ.Equals(0d);
         }
 
-        public bool IsSimilarTo(ScanGeometryDevice other)
+        public bool IsSimilarTo(ScanGeometryDevice other, bool ignoreConfiguration = false)
         {
             // Compares identity, type, offsets and rotations with exact double equality and
             // ignores calibration. A missing serial on either side is accepted, so a template
             // without a serial is similar to the same mounting that has one.
             return other != null
                 && DeviceId == other.DeviceId
-                && ConfigName == other.ConfigName
+                && (ignoreConfiguration || ConfigName == other.ConfigName)
                 && ScannerType == other.ScannerType
                 && (ScannerSerialNo == null || other.ScannerSerialNo == null || ScannerSerialNo == other.ScannerSerialNo)
                 && ScannerDq.Equals(other.ScannerDq)

@@ -27,6 +27,8 @@ namespace Brimeto.Rw.Core.Track.Prism
             GedoCe1 = 1,
             GedoCe2 = 2,
             TrackBar = 3,
+            // The scanning trolley's correction through its bearings (three points on the rail).
+            CorrectVia3PointsCorrectionLine = GedoCe2,
         }
 
         /// <summary>

@@ -151,7 +151,7 @@ public class CalibrationRefPointsImportViewModel : ValidatableViewModelBase<Cali
             using var cp3 = new ReferencePointsReader(filename);
             foreach (var item in cp3.ReadCsvItems())
             {
-                AddOrReplace(new(item));
+                AddOrReplace(new CalibrationRefPointViewModel(item));
             }
 
             Logger.Info("Loading CSV done");
@@ -180,7 +180,7 @@ public class CalibrationRefPointsImportViewModel : ValidatableViewModelBase<Cali
 
         foreach (var refPoint in refPoints)
         {
-            AddOrReplace(new(refPoint));
+            AddOrReplace(new CalibrationRefPointViewModel(refPoint));
         }
     }
 

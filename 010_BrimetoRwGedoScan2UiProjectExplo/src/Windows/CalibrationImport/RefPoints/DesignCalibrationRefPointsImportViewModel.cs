@@ -31,18 +31,18 @@ public class DesignCalibrationRefPointsImportViewModel : CalibrationRefPointsImp
         // Every sample is measured from one station at a default-constructed point with fixed
         // instrument height, so samples differ only by the random angles and distance.
         var tsSetup = new TotalStationSetup(
-            ptNumber: "1000",
+            ptNo: "1000",
             code: string.Empty,
-            point3D: new(),
+            point: new(),
+            scale: 1.0,
+            orientation: 0.0,
             instrumentHeight: 1.0,
-            prismHeight: 0.0,
-            sphereHeight: 0.0,
             resectionType: TotalStationResectionType.Unknown,
             scaleType: TotalStationScaleType.Ppm,
-            isTiltCorrectionOn: true);
+            isElevationComputed: true);
 
         // this is not the sphere center!
         var prismPoint = TotalStationPoint.CalculatePrismPoint(tsSetup, azim, zen, dist, prismConstant: -0.034);
-        return new(ptno, code ?? "foo", prismPoint, tsSetup, dist, azim, zen, prismConstant: -0.034, refractData: 0.1);
+        return new(ptno, code ?? "foo", prismPoint, tsSetup, dist, azim, zen, prismConstant: -0.034, targetHeight: 0.0);
     }
 }

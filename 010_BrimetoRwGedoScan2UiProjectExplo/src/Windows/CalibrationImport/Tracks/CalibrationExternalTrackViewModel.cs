@@ -77,7 +77,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Trac
 
                 // Combines the surveyed position with the trolley's inclination and gauge at that
                 // point as input for the reduction.
-                syncPoints.Add(new TrackDataPoint(targetCoord.Point.X, targetCoord.Point.Y, targetCoord.Point.Z, tm.InclinationCcw, tm.Gauge, side: Side.Unknown, switchSide: Side.Unknown));
+                syncPoints.Add(new TrackDataPoint(targetCoord.Point.X, targetCoord.Point.Y, targetCoord.Point.Z, tm.InclinationCcw, tm.Gauge, heightReferenceRail: Side.Unknown, positionReferenceRail: Side.Unknown));
             }
 
             double targetHeight = externalTrackData.TrolleyPrismTargetHeight;
@@ -131,7 +131,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Trac
                 }
 
                 prevInfo = info;
-                var recLine = new RecTrackDataRow(id: trackCoordinates.Id, code: trackCoordinates.Code, x: trackCenterPoint.X, y: trackCenterPoint.Y, z: trackCenterPoint.Z, gauge: info.Gauge, inclination: info.Inclination, chainage: chainage, side: Side.Unknown, switchSide: Side.Unknown);
+                var recLine = new RecTrackDataRow(pointNumber: trackCoordinates.Id, code: trackCoordinates.Code, trackCenterEasting: trackCenterPoint.X, trackCenterNorthing: trackCenterPoint.Y, trackCenterElevation: trackCenterPoint.Z, gauge: info.Gauge, inclinationCcw: info.Inclination, chainage: chainage, heightReferenceRail: Side.Unknown, positionReferenceRail: Side.Unknown);
                 data.Add(recLine);
             }
         }

@@ -712,7 +712,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.Stat
             // The non-short-circuit & runs both projections every time, so both out values are
             // assigned; the track projection may extrapolate up to 10 beyond the track ends, and a
             // failure of either throws.
-            if (!(_localImuTrack.TryProjectAndExtrapolate(false, coordinate, allowExtrapolate: true, maxExtrapolation: 10, out var trackProjection) &
+            if (!(_localImuTrack.TryProjectAndExtrapolate(false, coordinate, perpendicularToGradient: true, maxExtrapolationLength: 10, out var trackProjection) &
                   _localImuTrackScannerProjection.TryProject(coordinate, out var planeProjection)))
             {
                 throw new InvalidOperationException();

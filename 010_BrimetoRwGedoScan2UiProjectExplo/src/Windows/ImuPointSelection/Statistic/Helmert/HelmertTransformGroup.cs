@@ -83,11 +83,11 @@ public sealed class HelmertTransformGroup
       RigidBodyRegression.GetTransformation2DWithLinearElevation(
          points.Select(s => new RigidBodyRotationPointDoublet(
                             weight:   1.0,
-                            sourcePt: odoScale.GetScaleLocalPoint(s),
-                            targetPt: s.ReferencePoint)).ToList(),
+                            sourcePoint: odoScale.GetScaleLocalPoint(s),
+                            targetPoint: s.ReferencePoint)).ToList(),
          line,
-         ref rotation,
-         ref translation);
+         out rotation,
+         out translation);
 
       group = new HelmertTransformGroup(points, odoScale, rotation, translation);
       return true;
@@ -127,7 +127,7 @@ public sealed class HelmertTransformGroup
          return new CoordinateOffset3D();
 
       var residual = GetResidual(point);
-      var ts       = CoordinateOffset3D.Calculate(point.TrackProjection, residual);
+      var ts       = CoordinateOffset3D.Calculate(point.TrackProjection, residual, true, true);
       return ts;
    }
 
@@ -206,7 +206,7 @@ public sealed class HelmertTransformGroup
    {
       var p = OdometerScale.GetScaleLocalPoint(point);
 
-      return new Vector3D(origin : Rotation * p + Translation,
-                          point  : point.ReferencePoint);
+      return new Vector3D(from : Rotation * p + Translation,
+                          to   : point.ReferencePoint);
    }
 }

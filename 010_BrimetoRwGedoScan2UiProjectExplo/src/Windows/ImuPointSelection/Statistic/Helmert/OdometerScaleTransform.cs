@@ -93,8 +93,8 @@ public class OdometerScaleTransform
       var    trackPoint1           = GetTrackPoint(point1);
       var    trackPoint2           = GetTrackPoint(point2);
       var    sphere                = new Sphere3D(center: r1, radius: distanceLocalStation);
-      var    trackSegmentDirection = new Vector3D(origin: trackPoint1, point: trackPoint2);
-      var    trackLine             = new Line3D(origin: r2, direction: trackSegmentDirection);
+      var    trackSegmentDirection = new Vector3D(from: trackPoint1, to: trackPoint2);
+      var    trackLine             = new Line3D(point: r2, direction: trackSegmentDirection);
 
       var intersections = sphere.Intersect(trackLine).OrderBy(o => Math.Abs(o.Item1)).ToArray();
       if (intersections.Length != 2)
@@ -124,7 +124,7 @@ public class OdometerScaleTransform
    {
       var r1 = GetTrackPoint(point);
       var r2 = OptimalScale * r1;
-      return new Vector3D(origin: r1, point: r2);
+      return new Vector3D(from: r1, to: r2);
    }
 
    public Point3D GetScaledTrackPoint(PointStatistics point)

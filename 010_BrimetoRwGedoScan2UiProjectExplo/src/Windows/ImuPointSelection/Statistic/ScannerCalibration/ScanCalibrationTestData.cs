@@ -55,7 +55,7 @@ public sealed class ScanCalibrationTestData : ViewModelBase
         var planeL = scanGeometry.ComputeRelativeScannerPlane(deviceId);
         // The orientation comes from the uncalibrated forward transform. Columns 2 and 3 of this
         // matrix are later used as the device's forward and up axes.
-        var cal = scanGeometry.ForwardTransform(useCalibration: false, deviceId).Transformation;
+        var cal = scanGeometry.ForwardTransform(includingIntrinsicRotation: false, deviceId).Transformation;
 
         var projection = new LocalTrackPlaneProjection(globalImuTrack.Track.LocalTrack, planeL, fixedSide);
         // TryProject results are not checked. A null projection makes DeltaRefPoint
