@@ -27,6 +27,13 @@ public class OpenGlSphere : IOpenGlObject
 
     protected static IEnumerable<Vector3D> GenerateTriangleVertices(double radius) => Mesh.Sphere(radius);
 
+    /// <summary>Moves the sphere to position and draws it there.</summary>
+    public void DrawAt(Point3D position, OpenGL gl, Point3D cameraOffset)
+    {
+        Center = position;
+        Draw(gl, cameraOffset);
+    }
+
     public virtual void Draw(OpenGL gl, Point3D cameraOffset)
     {
         var c = Center - cameraOffset;
@@ -35,12 +42,5 @@ public class OpenGlSphere : IOpenGlObject
         foreach (var v in _vertices)
             gl.Vertex(c.X + v.X, c.Y + v.Y, c.Z + v.Z);
         gl.End();
-    }
-
-    /// <summary>Moves the sphere to <paramref name="center"/> and draws it there.</summary>
-    public void DrawAt(Point3D center, OpenGL gl, Point3D cameraOffset)
-    {
-        Center = center;
-        Draw(gl, cameraOffset);
     }
 }

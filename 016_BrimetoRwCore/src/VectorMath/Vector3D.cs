@@ -126,7 +126,6 @@ namespace Brimeto.Rw.Core.VectorMath
             return string.Format(CultureInfo.InvariantCulture, "[{0:F3}, {1:F3}, {2:F3}]", X, Y, Z);
         }
 
-        /// <summary>The components with the given number of decimals.</summary>
         public string ToString(int decimals)
         {
             var f = "F" + decimals;
