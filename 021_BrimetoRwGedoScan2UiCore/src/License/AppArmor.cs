@@ -53,7 +53,8 @@ public static class AppArmor
         public const uint GS2Smu = ScanImages;
         public const uint GS2Ems = ScanImages;
         public const uint Plugin_NORRAVIA_Measurement = ScanNorravia;
-        public const uint Plugin_SBB_Measurement = ScanClearRoute;
+        // 021 ClearanceProfileSelectionViewModel loads the SBB functions under module 208.
+        public const uint Plugin_SBB_Measurement = ScanZenmetor;
         public const uint Plugin_CIS_Measurement = ScanCis;
         public const uint Plugin_NOUVLR_Measurement = ScanNouvlr;
     }
