@@ -13,36 +13,19 @@ using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Core.CollisionTesting;
 using Brimeto.Sde;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests;
 
-// SdeContext holds one engine start-up and one open database per process, so the tests that use
-// it share one collection.
-[Collection("SdeContext")]
+[Collection(SdeFixture.Name)]
 public sealed class CollisionTestTests : IDisposable
 {
-    private static readonly Lazy<bool> Initialized = new(() =>
-    {
-        try
-        {
-            SdeContext.Initialize(NullLoggerFactory.Instance);
-        }
-        catch (InvalidOperationException)
-        {
-            // started up already by another test class of this process
-        }
-        return true;
-    });
-
     private readonly string _dir = Directory.CreateTempSubdirectory("collision-tests").FullName;
     private readonly SdeContext _context;
 
     public CollisionTestTests()
     {
-        _ = Initialized.Value;
-        _context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+        _context = SdeFixture.Open(_dir);
     }
 
     public void Dispose()
