@@ -13,36 +13,19 @@ using Brimeto.Rw.Core.Track.Geometry;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.GedoScan2.Core.CollisionTesting;
 using Brimeto.Sde;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests;
 
-// SdeContext holds one engine start-up and one open database per process, so the tests that use
-// it share one collection.
-[Collection("SdeContext")]
+[Collection(SdeFixture.Name)]
 public sealed class CollisionTestTests : IDisposable
 {
-    private static readonly Lazy<bool> Initialized = new(() =>
-    {
-        try
-        {
-            SdeContext.Initialize(NullLoggerFactory.Instance);
-        }
-        catch (InvalidOperationException)
-        {
-            // started up already by another test class of this process
-        }
-        return true;
-    });
-
     private readonly string _dir = Directory.CreateTempSubdirectory("collision-tests").FullName;
     private readonly SdeContext _context;
 
     public CollisionTestTests()
     {
-        _ = Initialized.Value;
-        _context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+        _context = SdeFixture.Open(_dir);
     }
 
     public void Dispose()
@@ -61,14 +44,6 @@ public sealed class CollisionTestTests : IDisposable
         return new BSplineTrack(local, new ChainageLine(data.Select(d => d.GetPoint()), 1000, 1200));
     }
 
-    private ScanId Scan(IEnumerable<Point3D> points)
-    {
-        using var stream = new ScanStream2(_context.Database);
-        foreach (var p in points)
-            stream.AddPoint(p.X, p.Y, p.Z, 0.5f);
-        return stream.Close();
-    }
-
     [Fact]
     public async Task PointsInsideTheProfileAlongTheStationRangeCollideAndNoOthers()
     {
@@ -78,12 +53,10 @@ public sealed class CollisionTestTests : IDisposable
         {
             new[] { -2.0, 0.0 }, new[] { -2.0, 5.0 }, new[] { 2.0, 5.0 }, new[] { 2.0, 0.0 },
         });
-        ScanId scan = Scan(new[]
-        {
-            new Point3D(0.5, 45, 1.0), new Point3D(-1.0, 62, 3.0), // inside
-            new Point3D(3.0, 50, 1.0), new Point3D(0.0, 52, 7.0), // beside and above
-            new Point3D(0.0, 150, 1.0), // in the profile, but beyond the station range
-        });
+        ScanId scan = SdeFixture.WriteScan(_context.Database,
+            (0.5, 45, 1.0), (-1.0, 62, 3.0), // inside
+            (3.0, 50, 1.0), (0.0, 52, 7.0), // beside and above
+            (0.0, 150, 1.0)); // in the profile, but beyond the station range
         double start = track.InternalBeginStation + 40;
         double end = track.InternalBeginStation + 70;
 
