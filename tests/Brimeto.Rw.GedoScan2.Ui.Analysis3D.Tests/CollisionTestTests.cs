@@ -44,14 +44,6 @@ public sealed class CollisionTestTests : IDisposable
         return new BSplineTrack(local, new ChainageLine(data.Select(d => d.GetPoint()), 1000, 1200));
     }
 
-    private ScanId Scan(IEnumerable<Point3D> points)
-    {
-        using var stream = new ScanStream2(_context.Database);
-        foreach (var p in points)
-            stream.AddPoint(p.X, p.Y, p.Z, 0.5f);
-        return stream.Close();
-    }
-
     [Fact]
     public async Task PointsInsideTheProfileAlongTheStationRangeCollideAndNoOthers()
     {
@@ -61,12 +53,10 @@ public sealed class CollisionTestTests : IDisposable
         {
             new[] { -2.0, 0.0 }, new[] { -2.0, 5.0 }, new[] { 2.0, 5.0 }, new[] { 2.0, 0.0 },
         });
-        ScanId scan = Scan(new[]
-        {
-            new Point3D(0.5, 45, 1.0), new Point3D(-1.0, 62, 3.0), // inside
-            new Point3D(3.0, 50, 1.0), new Point3D(0.0, 52, 7.0), // beside and above
-            new Point3D(0.0, 150, 1.0), // in the profile, but beyond the station range
-        });
+        ScanId scan = SdeFixture.WriteScan(_context.Database,
+            (0.5, 45, 1.0), (-1.0, 62, 3.0), // inside
+            (3.0, 50, 1.0), (0.0, 52, 7.0), // beside and above
+            (0.0, 150, 1.0)); // in the profile, but beyond the station range
         double start = track.InternalBeginStation + 40;
         double end = track.InternalBeginStation + 70;
 
