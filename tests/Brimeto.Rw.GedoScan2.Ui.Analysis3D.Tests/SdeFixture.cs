@@ -14,18 +14,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
     [CollectionDefinition(Name)]
     public class SdeFixture
     {
-        public const string Name = "SdeContext";
+        public const string Name = "SDE";
 
         private static readonly Lazy<bool> Initialized = new(() =>
         {
-            try
-            {
-                SdeContext.Initialize(NullLoggerFactory.Instance);
-            }
-            catch (InvalidOperationException)
-            {
-                // started up already by another test class of this process
-            }
+            SdeContext.Initialize(NullLoggerFactory.Instance);
             var dir = Directory.CreateTempSubdirectory("a3dsettings").FullName;
             Brimeto.Rw.GedoScan2.Ui.Core.AppSettings.Load(Path.Combine(dir, "GedoScanOffice2.ini"));
             Brimeto.Rw.Wpf.Core.WpfCoreSettings.Load(Path.Combine(dir, "Core.ini"));
