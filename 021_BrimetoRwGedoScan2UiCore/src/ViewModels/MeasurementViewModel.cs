@@ -60,6 +60,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels
             switch (mode)
             {
                 case GedoScan2.Core.MeasurementMode.TrackCenter:
+                case GedoScan2.Core.MeasurementMode.DistanceToGround:
                     PerpendicularToCant = false;
                     ReferencePoint = trackProjectionResult.TrackCenter;
                     break;
@@ -68,6 +69,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels
                 // SuperElevation.
                 case GedoScan2.Core.MeasurementMode.SuperElevation:
                 case GedoScan2.Core.MeasurementMode.Orientation:
+                case GedoScan2.Core.MeasurementMode.TrackToGround:
                     PerpendicularToCant = true;
                     ReferencePoint = trackProjectionResult.TrackCenter;
                     break;
@@ -91,7 +93,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels
                     ReferencePoint = trackProjectionResult.GetTrackAxisDbStd();
                     break;
 
-                // Any value outside these six modes throws, so no object exists with an unset
+                // Any value outside these modes throws, so no object exists with an unset
                 // reference point.
                 default:
                     throw new ArgumentOutOfRangeException(nameof(mode), mode, null);

@@ -131,7 +131,7 @@ public sealed class GroundCoilDetectionResultContainer : ViewModelBase, IEquatab
 
         // A new view model always differs by reference, so the setter rebuilds ExportMeasurement
         // and raises its notifications.
-        Measurement = new MeasurementViewModel(trackName, inMeasurement, true, true, track);
+        Measurement = new MeasurementViewModel(trackName, inMeasurement, true, track, Measurement.MeasurementMode);
         NotActiveTrack  = false;
     }
 
@@ -162,10 +162,12 @@ public sealed class GroundCoilDetectionResultContainer : ViewModelBase, IEquatab
         switch (Measurement.MeasurementMode)
         {
             case MeasurementMode.Centered:
+            case MeasurementMode.DistanceToGround:
                 noseMidpoint = false;
                 break;
             
             case MeasurementMode.NoseMidpoint:
+            case MeasurementMode.TrackToGround:
                 noseMidpoint = true;
                 break;
             
