@@ -75,7 +75,7 @@ namespace ValraVan.Forms.Analysis {
 
             foreach (TreeNode node in dxfParameterNode.Nodes) {
                 var bf = new BatchFile { Name = dxfParameterNode.Text + "_" + node.Text, Selected = true };
-                bf.Exists = File.Exists(FolderExport + "\\" + bf.Name + ".dxf");
+                bf.Exists = File.Exists(Path.Combine(FolderExport, bf.Name + ".dxf"));
                 fileList.Add(bf);
             }
 
@@ -181,7 +181,7 @@ namespace ValraVan.Forms.Analysis {
         private void BatchExport(bool withoutTemplate) {
             ErrorList.Clear();
             foreach (BatchFile file in fileList) {
-                if (file.Selected && File.Exists(FolderExport + "\\" + file.Name + ".dxf")) {
+                if (file.Selected && File.Exists(Path.Combine(FolderExport, file.Name + ".dxf"))) {
                     if (parentForm1.MessageBoxYesNo("One or more files alredy exists, overwrite them?") != DialogResult.Yes) {
                         return;
                     }
@@ -194,7 +194,7 @@ namespace ValraVan.Forms.Analysis {
                 if (!fileList[i].Selected) {
                     continue;
                 }
-                string filename = FolderExport + "\\" + fileList[i].Name + ".dxf";
+                string filename = Path.Combine(FolderExport, fileList[i].Name + ".dxf");
                 var section = GetClassSection(i);
                 string templatepath = withoutTemplate
                     ? Path.Combine(parentForm1.FolderApplication, "Resources", "default.dxf")
@@ -341,7 +341,7 @@ namespace ValraVan.Forms.Analysis {
 
             // Look for existing files
             foreach (BatchFile file in fileList) {
-                if (File.Exists(folder + "\\" + file.Name + ".dxf") != file.Exists) {
+                if (File.Exists(Path.Combine(folder, file.Name + ".dxf")) != file.Exists) {
                     sameFiles = false;
                     file.Exists = !file.Exists;
                 }
