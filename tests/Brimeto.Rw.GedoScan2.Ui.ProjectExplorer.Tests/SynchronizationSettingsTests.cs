@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.IO;
+using Brimeto.Rw.GedoScan2.Ui.Core;
+using Brimeto.Rw.Wpf.Core;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local;
+using Brimeto.Rw.IO.Trolley;
+using Brimeto.Rw.IO.Trolley.Items;
+using Xunit;
+
+namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Tests;
+
+/// <summary>
+/// Synchronization settings of a small synthetic trolley recording (50 m of odometer,
+/// two sync points).
+/// </summary>
+public class SynchronizationSettingsTests
+{
+    static SynchronizationSettingsTests()
+    {
+        // The program loads its settings once at start; here they come from temporary files and
+        // every test sets the values it relies on.
+        var dir = Directory.CreateTempSubdirectory("settings").FullName;
+        AppSettings.Load(Path.Combine(dir, "GedoScanOffice2.ini"));
+        WpfCoreSettings.Load(Path.Combine(dir, "Core.ini"));
+    }
+
+    private static TrolleyData Recording()
+    {
+        var items = new List<ITrolleyItem> { new TrolleySynchronizationPoint("s1", 1000, 10.0) };
+        for (var i = 0; i <= 50; i++)
+        {
+            items.Add(new TrolleyMeasurement(2000 + i * 1000L, i, 0.001, 1.435));
+        }
+        items.Add(new TrolleySynchronizationPoint("s2", 60000, 40.0));
+        return new TrolleyData(items, isSynchronized: true);
+    }
+
+    [Fact]
+    public void LocalSynchronizationBuildsTheOdometerTrackTiedToTheFirstItem()
+    {
+        var settings = new LocalSyncSettingsViewModel(Recording()) { ReferenceGauge = 1.435, CantBase = 1.5 };
+
+        var track = settings.TryCreateTrackWithSyncPoints();
+
+        Assert.NotNull(track);
+        Assert.True(track.IsValid);
+        Assert.Equal("local", Assert.Single(track.SynchronizationPoints).Identifier);
+        Assert.Equal(50.0, track.Track.LocalEndStation - track.Track.LocalBeginStation, 1);
+    }
+
+    [Fact]
+    public void LocalSynchronizationRefusesAGaugeNotBelowTheBaseCant()
+    {
+        var settings = new LocalSyncSettingsViewModel(Recording()) { CantBase = 1.5, ReferenceGauge = 1.6 };
+
+        Assert.True(settings.HasErrors);
+        Assert.Null(settings.TryCreateTrackWithSyncPoints());
+    }
+}
