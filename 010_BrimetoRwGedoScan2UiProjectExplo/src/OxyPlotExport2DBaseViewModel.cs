@@ -73,7 +73,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer
 
         public SectionMetaDataObject SectionMetaData { get; set; }
 
-        public async ValueTask<ScanSection> GetFullSectionAsync(IProgress<int> progressCallback, CancellationToken ct)
+        public async ValueTask<ScanSection> GetFullSectionAsync(IProgress<int> progressCallback = null, CancellationToken ct = default)
         {
 	        var section = _section;
 	        // A cached section is reused only when it has at least one point; a missing or empty

@@ -187,6 +187,9 @@ namespace Brimeto.Sde
             public Dictionary<CloudId, byte> cloudLayer;
         }
 
+        /// <summary>Closes the database; unsaved changes are dropped.</summary>
+        public void Close() => Dispose();
+
         public void Dispose()
         {
             OpenDatabases.TryRemove(_id, out _);

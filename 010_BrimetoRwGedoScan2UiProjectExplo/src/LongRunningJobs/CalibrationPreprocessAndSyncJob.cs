@@ -14,6 +14,7 @@ using System.Linq;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs;
+using Messages = Brimeto.Rw.GedoScan2.Core.LongRunningJobs.Messages;
 using Brimeto.Rw.GedoScan2.Core.Logging;
 using Brimeto.Rw.GedoScan2.Core.Preprocessing;
 using Brimeto.Rw.GedoScan2.Core.Preprocessing.Internal;
@@ -284,7 +285,7 @@ public class CalibrationPreprocessAndSyncJob : UiBackgroundJobBase
         // The absolute track is built from the first device's trolley data only. First throws when
         // the geometry has no devices.
         var firstTrolley = synchronizedTrolleyData.Values.First();
-        var originalTrackSection = SynchronizationTrackService.CreateAbsoluteTrack(measurement.TrackFileName, 1.0, firstTrolley);
+        var originalTrackSection = SynchronizationTrackService.CreateAbsoluteTrack(measurement.TrackFileName, 1.0, firstTrolley, null);
         var rangeMax = AppSettings.Default.SynchronizationSweepMaxDistance;
 
         return new SynchronizationService(

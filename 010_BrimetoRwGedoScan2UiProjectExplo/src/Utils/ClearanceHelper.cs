@@ -141,7 +141,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Utils
 
             // Stored with rotation 0 on the "Clearance" layer, in the configured plot orientation.
             ScanOfficeDatabase.SaveClearanceProfile(PolyLineHelper.CreatePolyLineAnnotation(
-            exportEntryID, clearancePolyLine, orientation, 0, "Clearance"));
+            exportEntryID, clearancePolyLine, orientation, 0, "Clearance", 1));
         }
 
         public static void SetClearanceProfileToolTip(ExportEntryViewModel entryViewModel,
@@ -219,10 +219,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Utils
         private static async Task<IDynamicClearanceProfile> CreateDynamicClearanceProfile(
             string filePath, ScanSection scanSection)
         {
-            var wagon = new CustomFunctionMetadata(filePath);
+            var wagon = new CustomFunctionMetadata(filePath, isDesignTrackRequired: false);
             // The function file is loaded asynchronously first; only the profile construction
             // moves to the thread pool.
-            var func = await wagon.LoadFuncAsync();
+            var func = await wagon.LoadFuncAsync(CancellationToken.None);
             return await Task.Run(() => CustomFunctionClearanceProfile.CreateSimple(
                     wagon.FileName,
                     wagon.Name,

@@ -135,7 +135,7 @@ namespace Brimeto.Rw.Core.Utils
         /// <param name="newValue">A <see cref="string"/> replacing <paramref name="oldValue"/>.</param>
         /// <param name="comparisonType">One of the enumeration values that specifies how the comparison should be done.</param>
         /// <returns>A <see cref="string"/> whose last instance of <paramref name="oldValue"/> is replaced by <paramref name="newValue"/>.</returns>
-        public static string ReplaceLastOccurrence(this string str, string oldValue, string newValue, StringComparison comparisonType)
+        public static string ReplaceLastOccurrence(this string str, string oldValue, string newValue, StringComparison comparisonType = StringComparison.Ordinal)
         {
             if (str == null) { return null; }
             if (oldValue == null) { return str; }

@@ -26,6 +26,7 @@ using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Localization;
 using Brimeto.Rw.Wpf.Core.Windows;
+using ConfirmFileReplace = Brimeto.Rw.Wpf.Core.Windows.ConfirmFileReplace;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D;
 
@@ -76,7 +77,7 @@ public class ExportFilesCommand : CommandBase
 
             if (_isBatchExport) filenameMaxLength = 8;
 
-            if (!ExportDialog.ExportFileWithExactLength("WinLue File|*.lue", "Export.lue", ref fileName,
+            if (!ExportDialog.ExportFileWithExactLength("WinLue File|*.lue", "Export.lue", out fileName,
                     filenameMaxLength,
                     Localizer.Get("Common/ExactFileNameLengthError/Message", filenameMaxLength),
                     Localizer.Get("Common/ExactFileNameLengthError/Header"))) return;
@@ -97,7 +98,7 @@ public class ExportFilesCommand : CommandBase
         {
             // The other formats write into a chosen folder; cancelling the folder dialog ends the
             // command.
-            if (!ExportDialog.SetExportFolder(ref folderPath)) return;
+            if (!ExportDialog.SetExportFolder(out folderPath)) return;
         }
 
         var filesSaved = 0;

@@ -400,8 +400,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
                 // until the task ends.
                 var clearSyncFolderTask = new ClearDirectoryTask(syncDir);
                 var dlg = new ProgressDialog(Localizer.Get("ScanCalibrationDialog/WarningSyncDataWillBeDeletedTitle"),
-                                             clearSyncFolderTask,
-                                             logErrors: false);
+                                             clearSyncFolderTask);
 
                 dlg.ShowDialog();
             }

@@ -375,7 +375,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
                     continue;
 
                 List<Point2D> usedClearancePoints = ThinOutPoints(clearancePoints);
-                PolyLine polyLine = PolyLineHelper.CreatePolyLineAnnotation(exportEntryID, usedClearancePoints, oxyPlotCoordinateSystem, 0, "Additional Poly Lines", unitFactor);
+                PolyLineAnnotation polyLine = PolyLineHelper.CreatePolyLineAnnotation(exportEntryID, usedClearancePoints, oxyPlotCoordinateSystem, 0, "Additional Poly Lines", unitFactor);
                 ScanOfficeDatabase.SavePolyLine(polyLine);
             }
         }

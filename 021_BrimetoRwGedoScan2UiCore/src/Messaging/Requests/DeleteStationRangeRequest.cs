@@ -131,5 +131,11 @@ public sealed class DeleteStationRangeRequest
         /// Cut the range with a plane at the maximum station.
         /// </summary>
         ExactPlaneCutAtMaxStation = 1,
+
+        /// <summary>Track merge: the range runs from the merge station to the end, cut at its minimum.</summary>
+        EverythingAfterStationRange = ExactPlaneCutAtMinStation,
+
+        /// <summary>Track merge: the range runs from the begin to the merge station, cut at its maximum.</summary>
+        EverythingBeforeStationRange = ExactPlaneCutAtMaxStation,
     };
 }
