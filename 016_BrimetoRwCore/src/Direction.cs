@@ -21,13 +21,25 @@ namespace Brimeto.Rw.Core
         /// </summary>
         Descending,
 
+        /// <summary>
+        /// Along a line from a point to its end (crop direction of the overhead-line edit).
+        /// </summary>
+        North,
+
+        /// <summary>
+        /// Along a line from its start to a point (crop direction of the overhead-line edit).
+        /// </summary>
+        South,
+
         Up = Ascending,
         Ahead = Ascending,
         Forward = Ascending,
         Backward = Descending,
         Decrease = Descending,
         Ignore = Unknown,
-        Undefined = Unknown
+        Undefined = Unknown,
+        /// <summary>Chainage increasing with the travel direction (trolley chainage items).</summary>
+        Cw = Ascending
     }
 
 }
