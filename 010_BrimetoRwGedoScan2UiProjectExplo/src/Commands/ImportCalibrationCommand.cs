@@ -16,6 +16,7 @@ using System.Threading;
 using System.Windows;
 using log4net;
 using Brimeto.Rw.Core.Devices.Scanners;
+using TowerPosition = Brimeto.Rw.Core.Devices.Scanners.ScanGeometry.TowerPosition;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.RawDataImport;
@@ -138,7 +139,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             if (scanner.NumberOfDevices == 1)
             {
                 int devId = scanner.Devices.First().DeviceId;
-                scanner.GetScanRotation(withOffset: true, out double angleRad, out double _, out double _, devId);
+                scanner.GetScanRotation(includingIntrinsicRotation: true, out double angleRad, out double _, out double _, devId);
                 // For a single device, the scan rotation including its offset is converted to
                 // degrees, shifted by 90 and rounded. A rotation of 0 rad gives "90°", and one of
                 // -π/2 rad gives "0°".
@@ -207,7 +208,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             // so this must happen before the dialog calls Run.
             CopyCalibrationDataTask task = new(calibrationName, measurements, tracks, refPoints);
             string windowTitle = Localizer.Get("CopyFilesDialog/Title");
-            ProgressDialog dialog = new(windowTitle, task, canCancel: false);
+            ProgressDialog dialog = new(windowTitle, task, isCancellable: false);
             bool result = dialog.ShowDialog() ?? false;
             if (!result)
                 return false;
@@ -283,7 +284,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
                 using (ReferencePointWriter w = new(targetFilename))
                 {
                     foreach (ReferencePoint ptItem in _refPoints)
-                        _ = w.WriteCsvItem(ptItem);
+                        w.WriteCsvItem(ptItem);
                 }
 
                 // write geometries and tracks

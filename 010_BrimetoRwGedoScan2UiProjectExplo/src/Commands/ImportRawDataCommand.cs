@@ -99,7 +99,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             // Check for faulty cal-info: Gauge and CantBase
             try
             {
-                Brimeto.Rw.Core.Devices.Scanners.ScanGeometry.ScanGeometry scanGeometry = ScanGeometryReader.Read(importVm.Measurement.ScannerFilename);
+                Brimeto.Rw.Core.Devices.Scanners.ScanGeometry scanGeometry = ScanGeometryReader.Read(importVm.Measurement.ScannerFilename);
                 TrolleyMeasurement tlm = importVm.Measurement.TrolleyData.Items.OfType<TrolleyMeasurement>().First();
                 double cantBase = scanGeometry.TrolleyGaugeAdapterDq + 1;
                 double gauge = tlm.Gauge;
@@ -110,7 +110,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
                 // evaluates every part, so GaugeCheck is always constructed.
                 bool areValuesOk = (0.55 < cantBase && cantBase < 1.9)
                     & (0.55 < gauge && gauge < 1.9)
-                    & new GaugeCheck(gauge, cantBase).State == GaugeCheck.GaugeCheckState.Ok;
+                    & new GaugeCheck(gauge, cantBase).State == GaugeCheck.GaugeCheckState.OK;
                 if (!areValuesOk)
                 {
                     // The warning shows both values formatted in the user's distance display

@@ -24,7 +24,7 @@ namespace Brimeto.Rw.Core.Devices.GNSS
         /// <summary>
         /// Height of the antenna reference point above the mounting point [m]
         /// </summary>
-        public double AntennaHeightOffset { get; }
+        public double AntennaHeightOffset { get; set; }
 
         /// <summary>
         /// Height of the phase centre above the antenna reference point [m]
