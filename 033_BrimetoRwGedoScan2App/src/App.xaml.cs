@@ -391,7 +391,7 @@ namespace Brimeto.Rw.GedoScan2.App
             // created.
             if (sdeInitException != null)
             {
-                Windows.ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason,
+                ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason,
                    sdeInitException.Message);
             }
             else if (!contextCreated)
@@ -399,7 +399,7 @@ namespace Brimeto.Rw.GedoScan2.App
                 _logger.LogCritical("{requiredOpenGlVersion} is not supported on GPU Vendor='{vendor}' Renderer='{renderer}' Version='{version}'",
                    SharpGL.Version.OpenGLVersion.OpenGL4_0, vendor, renderer, version);
 
-                Windows.ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason, null);
+                ComponentErrorDialog.ShowDialog(vendor, renderer, version, failReason, null);
             }
             else
             {

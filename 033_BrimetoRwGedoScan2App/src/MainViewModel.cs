@@ -390,7 +390,7 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
                 // The flush of pending writes is done only when this setting is enabled.
                 if (AppSettings.Default.FlushPendingWritesOnProjectClosing)
                 {
-                    WindowsFileApi.TryFlushPendingWritesToDisk(projectDir);
+                    WindowsFileApi.TryFlushPendingWritesToDisk(projectDir.FullName);
                 }
             }
             catch (Exception e)
