@@ -39,8 +39,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.TowerEditor
             this._selectedTowerType = GuessTowerType(this.TowerTypes, this.ModifiedGeometry);
             this.TowerPositions = new[]
                                   {
-                                      ScanGeometry.TowerPosition.Center,
-                                      ScanGeometry.TowerPosition.FixedSide
+                                      ScanGeometry.TowerPosition.Left,
+                                      ScanGeometry.TowerPosition.Right
                                   };
         }
 
@@ -56,8 +56,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.TowerEditor
             this._selectedTowerType = GuessTowerType(this.TowerTypes, this.ModifiedGeometry);
             this.TowerPositions = new[]
                                   {
-                                      ScanGeometry.TowerPosition.Center,
-                                      ScanGeometry.TowerPosition.FixedSide
+                                      ScanGeometry.TowerPosition.Left,
+                                      ScanGeometry.TowerPosition.Right
                                   };
         }
 

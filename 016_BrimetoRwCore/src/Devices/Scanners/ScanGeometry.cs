@@ -1341,14 +1341,14 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             FixedSide = 2,
 
             /// <summary>
-            ///   Tower on the left of the trolley.
+            ///   The tower editor's name for <see cref="FixedSide"/>: the fixed side is the left rail of the trolley frame.
             /// </summary>
-            Left = 3,
+            Left = FixedSide,
 
             /// <summary>
-            ///   Tower on the right of the trolley.
+            ///   The tower editor's name for <see cref="Center"/>: the mount beyond the gauge adapter, right of the fixed side.
             /// </summary>
-            Right = 4
+            Right = Center
         }
 
         #endregion
