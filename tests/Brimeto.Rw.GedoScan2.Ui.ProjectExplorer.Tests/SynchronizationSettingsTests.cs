@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using Brimeto.Rw.GedoScan2.Ui.Core;
-using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.IO.Trolley.Items;
@@ -17,11 +14,7 @@ public class SynchronizationSettingsTests
 {
     static SynchronizationSettingsTests()
     {
-        // The program loads its settings once at start; here they come from temporary files and
-        // every test sets the values it relies on.
-        var dir = Directory.CreateTempSubdirectory("settings").FullName;
-        AppSettings.Load(Path.Combine(dir, "GedoScanOffice2.ini"));
-        WpfCoreSettings.Load(Path.Combine(dir, "Core.ini"));
+        TestSettings.Load();
     }
 
     private static TrolleyData Recording()
