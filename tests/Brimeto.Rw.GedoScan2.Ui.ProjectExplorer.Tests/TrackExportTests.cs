@@ -12,6 +12,7 @@ using Brimeto.Rw.IO.GedoRecTrackData;
 using Brimeto.Rw.IO.Track;
 using Brimeto.Rw.Wpf.Core;
 using Brimeto.Rw.Wpf.Core.Localization;
+using Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv;
 using Xunit;
 
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Tests;
@@ -132,5 +133,28 @@ public class TrackExportTests
         var text = System.IO.File.ReadAllText(file);
         Assert.Contains("Min. Axis-To-Axis Lateral:\t500.0 mm", text);
         Assert.Contains("Min. Rail-To-Rail Lateral:\t935.0 mm", text);
+    }
+
+    /// <summary>UserDefined: the columns of the template picked in the dialog, after the comment lines.</summary>
+    [Fact]
+    public void UserTemplateWritesItsColumnsAfterTheComments()
+    {
+        var file = File("u.csv");
+        var provider = new TrackCoordinateProvider(ti => ti.LeftRailAtInnerEdge, ti => ti.TrackCenter, ti => ti.RightRailAtInnerEdge);
+        IGenericCsvColumn[] columns =
+        [
+            new GenericCsvExportColumn("E", ExportHeaderType.CenterEasting, Large),
+            new GenericCsvExportColumn("Cant", ExportHeaderType.SignedCant, Small),
+        ];
+        using (var writer = new UserDefinedTrackWriter(provider, file, ";", NumberFormatInfo.InvariantInfo, true, columns, ["line"]))
+        {
+            writer.AutoFlush = false;
+            writer.WriteTrack(Track(), 3, false);
+            writer.Flush();
+        }
+
+        var lines = System.IO.File.ReadAllLines(file);
+        Assert.Equal(["#line", "#E[m];Cant[mm]", "1000.0000;3.0"], lines.Take(3));
+        Assert.Equal("1010.0000;3.0", lines[^1]);
     }
 }
