@@ -35,7 +35,7 @@ public class TrackExportTests
         TestSettings.Load();
     }
 
-    /// <summary>A straight 10 m track heading east, 2 mm of cant.</summary>
+    /// <summary>A straight 10 m track heading east, inclined 0.002 (3 mm of cant on the 1.5 m base).</summary>
     private static BSplineTrack Track(double y = 0)
     {
         var data = new RecTrackData(1.435, 1.5, "line");
