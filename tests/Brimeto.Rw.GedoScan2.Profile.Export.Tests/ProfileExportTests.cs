@@ -169,8 +169,8 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
         }
 
         // The replace check in BaseExportHelper names the WPF dialog, so the method cannot even be
-        // compiled without PresentationFramework: runs on Windows only.
-        [Fact(Skip = "needs PresentationFramework (WPF), which does not run on Linux")]
+        // compiled without PresentationFramework: runs on Windows only. The entry name's dot stays.
+        [WindowsFact]
         public void ClearRouteWritesTheHeaderRailsAndOutlineKeys()
         {
             var setting = new ClearRouteSetting { Name = "C", CustomerID = "N1", FileExtension = "SCP", Distance = 1.5, MeasurementDate = new DateTime(2024, 3, 5) };
@@ -178,13 +178,13 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
             SaveGroupWithOutline(setting, 4);
 
             var helper = new ClearRouteExportHelper(_directory, Path.Combine(_directory, "objects"));
-            Assert.True(helper.ExportSingleFile("entry", _section, _entry.ExportEntryID, 0));
+            Assert.True(helper.ExportSingleFile("km12.5", _section, _entry.ExportEntryID, 0));
 
-            var lines = File.ReadAllLines(Path.Combine(_directory, "entry.SCP"));
+            var lines = File.ReadAllLines(Path.Combine(_directory, "km12.5.SCP"));
             Assert.Equal("VER=5.01", lines[0]);
             Assert.Contains("CUS=N1", lines);
             Assert.Contains("DIST=1.500000", lines);
-            Assert.Contains("FLN=entry.SCP", lines);
+            Assert.Contains("FLN=km12.5.SCP", lines);
             Assert.Contains("RAD1=-800", lines);
             Assert.DoesNotContain(lines, l => l.StartsWith("R-J1="));
             Assert.Equal(new[]
@@ -200,14 +200,15 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
     }
 
     /// <summary>
-    /// The WinLue image is drawn with System.Drawing, which runs on Windows only.
+    /// The WinLue image is drawn with System.Drawing and the ClearRoute replace check names a WPF
+    /// dialog, both of which run on Windows only.
     /// </summary>
     public sealed class WindowsFactAttribute : FactAttribute
     {
         public WindowsFactAttribute()
         {
             if (!OperatingSystem.IsWindows())
-                Skip = "System.Drawing runs on Windows only";
+                Skip = "System.Drawing and WPF run on Windows only";
         }
     }
 }

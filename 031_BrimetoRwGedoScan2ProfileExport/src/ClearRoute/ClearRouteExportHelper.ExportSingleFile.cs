@@ -1,8 +1,8 @@
 /*
  * The main ClearRoute writer, the half of ClearRouteExportHelper that was missing (written from
  * its callers and the other half). It picks the setting given by ID, or else the group's fallback
- * setting, names the file after the entry with the setting's file extension in the output folder
- * and asks before replacing it. The outline and stepping points are moved by the centre between
+ * setting, names the file after the entry with the setting's file extension appended (km12.5
+ * gives km12.5.SCP) in the output folder and asks before replacing it. The outline and stepping points are moved by the centre between
  * the rails of the track with order 1, so they stand in the frame of the rail points that the
  * header writes. NPT counts the rail, outline and stepping point lines that follow the header.
  */
@@ -37,7 +37,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ClearRoute
 
                 // The plain setting lookup leaves the tracks unloaded.
                 clearRouteSetting = ScanOfficeDatabase.GetClearRouteSettingWithTracks(clearRouteSetting.SettingID);
-                var filePath = Path.ChangeExtension(Path.Combine(_outPutFolderPath, exportEntryName), clearRouteSetting.FileExtension);
+                var filePath = Path.Combine(_outPutFolderPath, exportEntryName + "." + clearRouteSetting.FileExtension);
                 if (!CheckFileExistsAndConfirmReplace(filePath))
                 {
                     return false;
