@@ -166,9 +166,9 @@ public class TemplateHelper
     /// </summary>
     public static Template GetDefaultTemplate(ExportType exportType, string filePath)
     {
-        // Joined with a backslash, so filePath Templates and type Dxf give
+        // Joined as a path, so filePath Templates and type Dxf give
         // Templates\Dxf_StandardTemplate.otpl.
-        var defaultTemplate = filePath + "\\" + exportType + DefaultTemplateFile;
+        var defaultTemplate = IOPath.Combine(filePath, exportType + DefaultTemplateFile);
         Logger.Info("Get default template: " + exportType + DefaultTemplateFile);
 
         if (!IOFile.Exists(defaultTemplate))
@@ -433,7 +433,7 @@ public class TemplateHelper
         // missing ID reads as 0 and keeps the stored paths.
         if (Convert.ToInt32(GetTemplateInfo(_xDocument, "TemplateID")).Equals(-1))
         {
-            setting.TemplateFile = templateFilePath + "\\" + DefaultDxfTemplateFile;
+            setting.TemplateFile = IOPath.Combine(templateFilePath, DefaultDxfTemplateFile);
             setting.ClearanceFile = clearanceFile;
         }
 
