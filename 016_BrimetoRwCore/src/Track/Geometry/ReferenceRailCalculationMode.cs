@@ -1,5 +1,7 @@
 /*
- * How the height and position reference rails are derived.
+ * How the height and position reference rails are derived. Custom, FixedHeightPosition and IMPORT
+ * (tracks built from given reference rails) are aliases of StepFunctionStayAtValue, the mode the
+ * reference rail interpolator gives them.
  */
 namespace Brimeto.Rw.Core.Track.Geometry
 {
@@ -10,8 +12,8 @@ namespace Brimeto.Rw.Core.Track.Geometry
     {
         StepFunctionStayAtValue = 0,
         StepFunctionSnapToNext,
-        Custom,
-        FixedHeightPosition,
-        IMPORT,
+        Custom = StepFunctionStayAtValue,
+        FixedHeightPosition = StepFunctionStayAtValue,
+        IMPORT = StepFunctionStayAtValue,
     }
 }
