@@ -47,6 +47,21 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportDesignData
         private bool _cantRefersToChainage;
         private bool _gaugeExtensionRefersToChainage;
 
+        /// <summary>
+        /// The lists hold the values that the design track import maps onto the alignment library.
+        /// </summary>
+        public ImportDesignDataViewModel()
+        {
+            TrackTypes = new[]
+            {
+                DesignTrackType.Dim2, DesignTrackType.Dim2VariableGauge, DesignTrackType.Dim360,
+                DesignTrackType.Dim360VariableGauge, DesignTrackType.Db85, DesignTrackType.Db2020
+            };
+            FieldSides = new[] { Side.Left, Side.Right };
+            VerticalCurveTypes = new[] { VerticalCurveType.Continuous, VerticalCurveType.Sectional };
+            ErrorsChanged += ev;
+        }
+
         #region Properties
 
         public DesignTrackType[] TrackTypes { get; }
@@ -78,9 +93,10 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportDesignData
         public Side[] FieldSides { get; }
 
         /// <summary>
-        /// Unlike the settings-backed options, this value belongs to this instance alone.
+        /// Unlike the settings-backed options, this value belongs to this instance alone. It starts
+        /// at Left, the side a track type change resets it to.
         /// </summary>
-        private Side _fieldSide;
+        private Side _fieldSide = Side.Left;
 
         public Side FieldSide
         {
