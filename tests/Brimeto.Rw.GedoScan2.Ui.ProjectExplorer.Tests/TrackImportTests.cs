@@ -2,10 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Track;
+using Brimeto.Rw.Core.Track.Factory;
+using Brimeto.Rw.Core.Track.Metadata.IntervalData;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.IO.GedoRecTrackData;
+using Brimeto.Rw.Wpf.Core;
+using Brimeto.Rw.Wpf.Core.Windows.ImportDesignData;
 using Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.Enums;
 using Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.FormatDescriptions;
 using Xunit;
@@ -89,5 +95,52 @@ public class TrackImportTests
         Assert.Equal(0, firstEnd.Y, 2);
         Assert.Equal(100, secondEnd.X, 2);
         Assert.Equal(100, secondEnd.Y, 2);
+    }
+
+    /// <summary>
+    /// Design data: the dialog's view model, with the stored Core.ini defaults (Db2020, sectional
+    /// curves) for a straight and other choices for a right-hand arc of radius 200, goes through
+    /// the command's LoadDesignTrack. The file paths are put where the dialog's pickers put them
+    /// (its property setters run the validator, whose texts come from the WPF localizer).
+    /// </summary>
+    [Fact]
+    public void DesignDataSetsImportSaveAndReopen()
+    {
+        TestSettings.Load();
+        var load = typeof(Commands.Tracks.ExportTrackCommand).Assembly
+            .GetType("Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.ImportTrackFromDesignDataCommand")!
+            .GetMethod("LoadDesignTrack", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        BSplineTrack Import(string element, double cant)
+        {
+            var dir = Directory.CreateTempSubdirectory("design").FullName;
+            var vm = new ImportDesignDataViewModel();
+            foreach (var (field, ext, lines) in new[]
+                     {
+                         ("_horizontalAlignmentFile", "tdt", new[] { "0 0 0 0 0 0 0 0", $"0 1000 2000 100 {element} 100 200 200" }),
+                         ("_verticalAlignmentFile", "hdt", ["1", "0 100 0", "100 101 0"]),
+                         ("_cantFile", "udt", [$"0 -0.75 0 0.75 {cant} 0", $"100 -0.75 0 0.75 {cant} 0"]),
+                     })
+            {
+                File.WriteAllLines(Path.Combine(dir, "axis." + ext), lines);
+                typeof(ImportDesignDataViewModel).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!
+                    .SetValue(vm, Path.Combine(dir, "axis." + ext));
+            }
+
+            Assert.Contains(vm.TrackType, vm.TrackTypes);
+            return SaveAndReload((BSplineTrack)load.Invoke(null, [vm, new Progress<int>(), CancellationToken.None])!);
+        }
+
+        var straight = Import("0", 0);
+        WpfCoreSettings.Default.TrackType = DesignTrackType.Dim360;
+        WpfCoreSettings.Default.VerticalCurveType = VerticalCurveType.Continuous;
+        var arc = Import("1", 0.1);
+
+        Assert.Equal(100, straight.LocalEndStation - straight.LocalBeginStation, 2);
+        var end = straight.EvaluateAtLocalStation(straight.LocalEndStation).TrackCenter;
+        Assert.Equal((1100, 2000), (Math.Round(end.X, 2), Math.Round(end.Y, 2)));
+        Assert.Equal("StepFunctionStayAtValue", straight.LocalTrack.ReferenceRailInterpolationMode.ToString());
+        end = arc.EvaluateAtLocalStation(arc.LocalEndStation).TrackCenter;
+        Assert.Equal((Math.Round(1000 + 200 * Math.Sin(0.5), 2), Math.Round(2000 - 200 * (1 - Math.Cos(0.5)), 2)), (Math.Round(end.X, 2), Math.Round(end.Y, 2)));
     }
 }
