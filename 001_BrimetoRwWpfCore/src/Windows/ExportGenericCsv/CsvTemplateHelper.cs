@@ -258,15 +258,15 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         /// <summary>
         /// Unit styles are read from UnitsManager on every call, so columns follow the distance
         /// unit system active when the template is loaded. Coordinate, elevation, gradient and
-        /// chainage columns use the length export style. Cant, signed cant and gauge use the angle
-        /// style. The two rail reference columns use a default UnitDisplayStyle. An enum member
+        /// chainage columns use the length export style. Cant, signed cant and gauge use the small
+        /// distance style. The two rail reference columns use a default UnitDisplayStyle. An enum member
         /// with no case here returns null, and GetTemplate would add that null to Columns.
         /// </summary>
         public static IGenericCsvColumn GetExportColumn(ExportHeaderType columnType)
         {
             DistanceUnitSystem distanceUnitSystem = UnitsManager.DistanceUnitSystem;
             UnitDisplayStyle unitDisplayStyle = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.Length);
-            UnitDisplayStyle unitDisplayStyle2 = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.Angle);
+            UnitDisplayStyle unitDisplayStyle2 = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.SmallDistance);
 
             IGenericCsvColumn column = null;
 
