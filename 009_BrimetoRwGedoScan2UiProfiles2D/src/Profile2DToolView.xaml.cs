@@ -1,5 +1,6 @@
 /*
- * Fills the undo and redo tooltips with the current culture's display text for Ctrl+E and Ctrl+B,
+ * Fills the undo and redo tooltips with the current culture's display text for Ctrl+Z and Ctrl+W
+ * (the keys the tool's plot controller binds),
  * replacing the "XXX" placeholder in each tooltip. On every mouse move it reads the DataContext as
  * a Profile2DTool. If that tool asks for a preview line, it draws one from the clicked data point,
  * converted to screen coordinates through the plot model's bottom and left axes, to just short of
@@ -25,8 +26,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
             InitializeComponent();
 
             //setting tooltip for button btnUndo
-            KeyGesture undoKeyGesture = new(Key.E, ModifierKeys.Control);
-            KeyGesture redoKeyGesture = new(Key.B, ModifierKeys.Control);
+            KeyGesture undoKeyGesture = new(Key.Z, ModifierKeys.Control);
+            KeyGesture redoKeyGesture = new(Key.W, ModifierKeys.Control);
             String undoKeyDisplayString = undoKeyGesture.GetDisplayStringForCulture(System.Globalization.CultureInfo.CurrentUICulture);
             String redoKeyDisplayString = redoKeyGesture.GetDisplayStringForCulture(System.Globalization.CultureInfo.CurrentUICulture);
             btnUndo.ToolTip = btnUndo.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
