@@ -39,6 +39,22 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Tests
             Assert.Equal(distance, System.Math.Sqrt(System.Math.Pow(points[1].X - 1, 2) + System.Math.Pow(points[1].Y, 2)), 9);
         }
 
+        // A vertical wall 2 m right of the outline and a horizontal one 2 m above it: the
+        // perpendicular from an outline corner is shorter than any corner-to-corner distance.
+        [Theory]
+        [InlineData(3, -1, 3, 5, 1, 0, 3, 0)]
+        [InlineData(-3, 6, 3, 6, 1, 4, 1, 6)]
+        public void Nearest_point_dimension_to_a_vertical_or_horizontal_wall_is_perpendicular(
+            double x1, double y1, double x2, double y2, double fromX, double fromY, double toX, double toY)
+        {
+            var distance = double.MaxValue;
+
+            var points = Helper(DimensioningDirection.NearestPointAutomatic).GetAbsoluteNearestDimensioningPoints(new[] { new DataPoint(x1, y1), new DataPoint(x2, y2) }, ref distance);
+
+            Assert.Equal(2, distance, 9);
+            Assert.Equal(new[] { new DataPoint(fromX, fromY), new DataPoint(toX, toY) }, points);
+        }
+
         [Fact]
         public void Horizontal_dimensioning_samples_both_sides_at_each_height_step()
         {

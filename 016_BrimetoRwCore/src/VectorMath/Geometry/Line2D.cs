@@ -115,15 +115,10 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
         /// <param name="p">The p.</param>
         public static Point2D GetPerpendicularIntersectionPoint(Point2D a, Point2D b, Point2D p)
         {
-            // Works in slope-intercept form, so AB must be neither vertical nor horizontal for a
-            // finite result.
-            var slopeAb = (b.Y - a.Y)/(b.X - a.X);
-            var slopePp = -1/slopeAb;
-            var yInterceptPp = p.Y - slopePp*p.X;
-            var yInterceptAb = a.Y - slopeAb*a.X;
-            var x = (yInterceptPp - yInterceptAb)/(slopeAb - slopePp);
-            var y = slopeAb*x + yInterceptAb;
-            return new Point2D(x, y);
+            // Projects p onto the infinite line AB, so every direction works; identical a and b
+            // give a NaN point.
+            var ab = new Vector2D(a, b);
+            return a + Vector2D.DotProduct(new Vector2D(a, p), ab) / ab.SquaredLength() * ab;
         }
 
         /// <summary>
