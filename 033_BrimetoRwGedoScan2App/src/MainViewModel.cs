@@ -23,6 +23,8 @@ using Brimeto.Rw.GedoScan2.App.StartPage;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.Utils;
 using Brimeto.Rw.GedoScan2.Ui.Analysis3D;
+using Brimeto.Rw.GedoScan2.Ui.Cloud.RealityCapture;
+using Brimeto.Rw.GedoScan2.Ui.Cloud.RealityCapture.Monitoring;
 using Brimeto.Rw.GedoScan2.Ui.Cloud.TID;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.Avalon;
@@ -58,6 +60,7 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
     private MeasurementInformationViewModel? _measurementInfo;
     private FixPointInformationViewModel? _fixpointInfo;
     private Profile2DTool? _profile2D;
+    private SeuratUploadsTool? _uploads;
     private GedoScan2Project? _project;
     private string _windowTitle = Appdata.ApplicationDisplayName;
     private ICommand? _newProjectCommand;
@@ -191,7 +194,7 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
 
     /// <summary>
     /// Order is explorer, 3D view, the 3D view's own sub-tools, measurement info, fix-point info,
-    /// 2D profile; reading this creates every pane.
+    /// 2D profile, upload jobs; reading this creates every pane.
     /// </summary>
     public List<IAvalonTool> Tools => _tools ??=
     [
@@ -200,7 +203,8 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
         ..Analysis3D.Tools,
         MeasurementInformation,
         FixPointInformation,
-        Profile2DTool
+        Profile2DTool,
+        Uploads
     ];
 
     public ProjectExplorerTool ProjectExplorer => _projectExplorer ??= new ProjectExplorerTool();
@@ -212,6 +216,8 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
     public FixPointInformationViewModel FixPointInformation => _fixpointInfo ??= new FixPointInformationViewModel();
 
     public Profile2DTool Profile2DTool => _profile2D ??= new Profile2DTool();
+
+    public SeuratUploadsTool Uploads => _uploads ??= new SeuratUploadsTool(ServiceLocator.Services.GetRequiredService<ISeuratUploadCollections>());
 
     /// <summary>
     /// Uses reference comparison; setting a project gives a title such as "Name - ProjectName", and
