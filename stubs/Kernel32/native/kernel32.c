@@ -1,7 +1,9 @@
 /*
- * Stand-in for the three Windows kernel32 calls with which Brimeto.eCognition.Engine loads the
- * engine (SetDllDirectoryW, LoadLibraryExW, FreeLibrary), so that its start-up runs on Linux.
- * Paths arrive as UTF-16; LoadLibraryExW loads the named library with dlopen.
+ * Stand-in for the Windows kernel32 calls that the project imports, one library for all of them:
+ * SetDllDirectory (part 011, before the TZF_API_x64 library loads) and SetDllDirectoryW,
+ * LoadLibraryExW and FreeLibrary (Brimeto.eCognition.Engine, to load the engine), so that both
+ * run on Linux. Paths of the W calls arrive as UTF-16; LoadLibraryExW loads the named library
+ * with dlopen.
  */
 #include <dlfcn.h>
 #include <stddef.h>
@@ -19,14 +21,26 @@ static void to_utf8(const unsigned short *text, char *buffer, size_t size)
     buffer[n] = 0;
 }
 
+static int is_directory(const char *path)
+{
+    struct stat st;
+    return stat(path, &st) == 0 && S_ISDIR(st.st_mode);
+}
+
+/* On this system native libraries are found beside the plug-in assembly without a search path,
+   so it only accepts an existing directory, as the Windows call does. */
+int SetDllDirectory(const char *path)
+{
+    return path != NULL && is_directory(path);
+}
+
 /* nonzero on success: a null path restores the default search, any other path must be a folder */
 int SetDllDirectoryW(const unsigned short *path)
 {
     char buffer[4096];
-    struct stat st;
     if (path == NULL) return 1;
     to_utf8(path, buffer, sizeof buffer);
-    return stat(buffer, &st) == 0 && S_ISDIR(st.st_mode);
+    return is_directory(buffer);
 }
 
 void *LoadLibraryExW(const unsigned short *fileName, void *file, unsigned flags)
