@@ -28,6 +28,7 @@ namespace Brimeto.Sde
         static Database()
         {
             ScanStreams.Register();
+            EngineClouds.Register();
         }
 
         private Database(string fileName)

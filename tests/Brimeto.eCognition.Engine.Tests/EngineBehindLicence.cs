@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using Brimeto.eCognition.Engine.StandIn;
 using Brimeto.Sde;
 using Microsoft.Extensions.Logging.Abstractions;
 
@@ -13,8 +12,8 @@ namespace Brimeto.eCognition.Engine.Tests;
 /// The engine (here its stand-in) refuses to start without a licence, so the wrapper's
 /// constructor throws (see the refusal tests). The tests begin behind that refusal: the wrapper is
 /// made without running its constructor, with the two fields a licensed start-up leaves set (the
-/// engine folder and the list of pinned buffers), and the stand-in engine is connected to the SDE
-/// stand-in that holds the clouds.
+/// engine folder and the list of pinned buffers), with the SDE engine started as the program
+/// starts it.
 /// </summary>
 internal static class EngineBehindLicence
 {
@@ -23,7 +22,6 @@ internal static class EngineBehindLicence
     private static readonly Lazy<bool> SdeStarted = new(() =>
     {
         SdeContext.Initialize(NullLoggerFactory.Instance);
-        SdeBridge.Connect();
         return true;
     });
 

@@ -2,12 +2,13 @@
  * Stand-in for the native eCognition engine library (Engine.dll): the eCog_* entry points that
  * Brimeto.eCognition.Engine imports. It is no analysis engine. Its start-up always refuses, as the
  * engine does without a licence. Behind it, a project takes SDE point clouds, whose points it reads
- * through the SDE bridge that the managed stand-in registers (ecogstandin_SetSdeBridge), and an
+ * from the SDE library that the process has loaded (the SDE stand-in, see connect_sde), and an
  * analysis classifies every point by its height above the cloud's lowest point, in the height
  * bands of the loaded rule set (a plain text file, see rulesets/). Rule-set variables, vector
  * layers and model class lists are kept in memory. Every call returns 0 on success, 1 on an error
  * (text in eCog_LastGetErrorText) and 2 on a cancelled analysis.
  */
+#include <dlfcn.h>
 #include <math.h>
 #include <stdarg.h>
 #include <stdio.h>
@@ -25,7 +26,7 @@ typedef struct { ecog_point *points; int count; } point_array;
 typedef struct { point_array *holes; int count; } hole_array;
 typedef struct { double dbl; const char *str; int type; } attr_val;
 
-/* the bridge into the SDE library: points of a cloud, and a new cloud of the chosen points */
+/* the SDE library: points of a cloud, and a new cloud of the chosen points */
 typedef long (*read_points_fn)(const unsigned char *cloud, double *xyz, long capacity);
 typedef long (*make_cloud_fn)(const unsigned char *clouds, int count, const unsigned char *keep, unsigned char *result);
 
@@ -45,10 +46,16 @@ static int fail(const char *format, ...)
 
 static const char *map_of(const char *map) { return map ? map : "main"; }
 
-void ecogstandin_SetSdeBridge(read_points_fn read_points, make_cloud_fn make_cloud)
+/* The engine links the SDE library as the real one does: the SDE stand-in, which the process has
+   loaded before it has any cloud, found by its soname; nonzero once both calls are found. */
+static int connect_sde(void)
 {
-    g_read_points = read_points;
-    g_make_cloud = make_cloud;
+    if (g_read_points && g_make_cloud) return 1;
+    void *sde = dlopen("libSDE_API_x64.dll.so", RTLD_NOW | RTLD_NOLOAD);
+    if (!sde) return 0;
+    g_read_points = (read_points_fn)dlsym(sde, "sdestandin_ReadCloudPoints");
+    g_make_cloud = (make_cloud_fn)dlsym(sde, "sdestandin_MakeCloud");
+    return g_read_points && g_make_cloud;
 }
 
 const char *eCog_LastGetErrorText(void) { return g_error; }
@@ -345,7 +352,7 @@ int eCog_AddPointCloud(const char *path, const char *layer, const char *map)
 
 int eCog_AddSDEPointCloud(const unsigned char *db, const unsigned char **clouds, int count, const char *layer, const char *map)
 {
-    if (!g_read_points) return fail("No SDE library is connected to the engine");
+    if (!connect_sde()) return fail("No SDE library is connected to the engine");
     if (count <= 0 || !layer) return fail("No point cloud given");
     if (find_layer(layer, map) || g_layer_count == MAX_ITEMS) return fail("Cloud layer %s exists already", layer);
     cloud_layer *l = &g_layers[g_layer_count];
@@ -462,7 +469,7 @@ int eCog_GetPointCloudClassSDEHandle(const char *name, int index, unsigned char 
     (void)own;
     if (analysed_layer(name, map, &l) != OK) return FAILED;
     if (index < 0 || index >= g_class_count) return fail("Class index %d out of range", index);
-    if (!g_make_cloud) return fail("No SDE library is connected to the engine");
+    if (!connect_sde()) return fail("No SDE library is connected to the engine");
     unsigned char *keep = malloc((size_t)(l->point_count + 1));
     for (long p = 0; p < l->point_count; ++p) keep[p] = l->point_class[p] == g_classes[index].id;
     long result = g_make_cloud(l->clouds, l->cloud_count, keep, l->class_handle);

@@ -3,6 +3,10 @@
  * entry points that Brimeto.Sde (ScanStream2) imports. Scan points live here; the streams, scans
  * and databases live in the managed stand-in (Brimeto.Sde.Engine), which registers its callbacks
  * through sdestandin_SetStreamCallbacks. Every call returns 0 on success.
+ * Native engines that link this library (the eCognition engine stand-in) read clouds through
+ * sdestandin_ReadCloudPoints and make clouds through sdestandin_MakeCloud, which the managed
+ * stand-in answers through sdestandin_SetCloudCallbacks. The library is built with its file name
+ * as soname, so that they find it loaded by name.
  */
 #include <stdlib.h>
 #include <string.h>
@@ -26,15 +30,42 @@ typedef long (*open_fn)(const unsigned char *db, unsigned char *stream);
 typedef long (*add_fn)(const unsigned char *stream, const sde_point *points, long count);
 typedef long (*close_fn)(const unsigned char *stream, unsigned char *scan);
 
+typedef long (*read_cloud_fn)(const unsigned char *cloud, double *xyz, long capacity);
+typedef long (*make_cloud_fn)(const unsigned char *clouds, int count, const unsigned char *keep, unsigned char *result);
+
 static open_fn g_open;
 static add_fn g_add;
 static close_fn g_close;
+static read_cloud_fn g_read_cloud;
+static make_cloud_fn g_make_cloud;
 
 void sdestandin_SetStreamCallbacks(open_fn open, add_fn add, close_fn close)
 {
     g_open = open;
     g_add = add;
     g_close = close;
+}
+
+void sdestandin_SetCloudCallbacks(read_cloud_fn read_cloud, make_cloud_fn make_cloud)
+{
+    g_read_cloud = read_cloud;
+    g_make_cloud = make_cloud;
+}
+
+/* copies up to capacity points (x, y, z) of the cloud into xyz (none when xyz is null) and returns
+   the number of points of the cloud (at most capacity when xyz is given), -1 for a bad handle */
+long sdestandin_ReadCloudPoints(const unsigned char *cloud, double *xyz, long capacity)
+{
+    if (g_read_cloud == NULL || cloud == NULL) return -1;
+    return g_read_cloud(cloud, xyz, capacity);
+}
+
+/* a new cloud of the points of the count clouds (16-byte handles one after another) whose keep
+   byte, counted over all of them in order, is nonzero; its handle goes to result */
+long sdestandin_MakeCloud(const unsigned char *clouds, int count, const unsigned char *keep, unsigned char *result)
+{
+    if (g_make_cloud == NULL || clouds == NULL || keep == NULL || result == NULL) return SDE_FAILED;
+    return g_make_cloud(clouds, count, keep, result);
 }
 
 static sde_point *point_of(sde_ptr handle)
