@@ -3,7 +3,8 @@
  * scans, clouds and inspection clouds, with their ids and points, in memory and writes them to
  * the file on Create and Save; Open reads them back and fails with an SdeException on a file that
  * is not such a database. Scans arrive through the native scan stream (SDE_API_x64 stand-in),
- * which calls back into ScanStreams. Exports and imports of other formats are not rebuilt.
+ * which calls back into ScanStreams. LAS files are exported and imported (LasFiles.cs); E57 and
+ * RWCX are not rebuilt.
  */
 using System;
 using System.Collections.Concurrent;
@@ -164,16 +165,36 @@ namespace Brimeto.Sde
             callback?.Invoke(100.0, userData);
         }
 
+        /// <summary>Writes the points of the objects, in project coordinates, into one LAS file.</summary>
         public void ExportLas(IEnumerable<DbObject> dbObjects, string fileName, LasExportParameters parameters,
-                              ProgressionDelegate callback, IntPtr userData = default) =>
-            throw NotAvailable("LAS export");
+                              ProgressionDelegate callback, IntPtr userData = default)
+        {
+            ArgumentNullException.ThrowIfNull(dbObjects);
+            ArgumentException.ThrowIfNullOrEmpty(fileName);
+            ArgumentNullException.ThrowIfNull(parameters);
+            SdePoint[] points = dbObjects.Where(o => o != null).SelectMany(o => o.Entry.WorldPoints()).ToArray();
+            LasFiles.Write(fileName, points, parameters.LasVersion != SdeLasVersion.Las12, parameters.ExportColor, callback, userData);
+        }
 
         public void ExportE57(DbObject dbObject, string fileName, e57ExportParameters parameters,
                               ProgressionDelegate callback, IntPtr userData = default) =>
             throw NotAvailable("E57 export");
 
-        public ScanCloudListResult ImportLas(string fileName, ProgressionDelegate callback) =>
-            throw NotAvailable("LAS import");
+        /// <summary>Reads the points of a LAS file into a new scan; it makes no clouds, and a stopped import makes no scan.</summary>
+        public ScanCloudListResult ImportLas(string fileName, ProgressionDelegate callback)
+        {
+            ArgumentException.ThrowIfNullOrEmpty(fileName);
+            SdePoint[] points = LasFiles.Read(fileName, callback, IntPtr.Zero);
+            if (points is { Length: 0 })
+            {
+                throw new SdeException(SdeResult.EmptyScan, fileName + " holds no points");
+            }
+            return new ScanCloudListResult
+            {
+                scanId = points == null ? null : AddScan(points),
+                cloudLayer = new Dictionary<CloudId, byte>(),
+            };
+        }
 
         public IEnumerable<ScanId> ImportE57(string fileName, ProgressionDelegate callback) =>
             throw NotAvailable("E57 import");

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
+using Brimeto.Rw.GedoScan2.IO.Database;
 using Brimeto.Rw.GedoScan2.IO.Exceptions;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.IO.Project.Measurement;
@@ -62,6 +65,46 @@ namespace Brimeto.Rw.GedoScan2.IO.Tests
             finally
             {
                 reopened.Close();
+            }
+        }
+
+        [Fact]
+        public void AScanExportedAsLasComesBackThroughTheLasImportWithItsColours()
+        {
+            _ = SdeInitialized.Value;
+            var project = GedoScan2Project.CreateNew(Path.Combine(_dir, "las.gs2"));
+            try
+            {
+                Brimeto.Sde.Database db = project.Database;
+                var stream = new ScanStream2(db);
+                stream.AddPoint(500000.1234, 6000000.5, 12.25, 0.5f, 255, 128, 0);
+                stream.AddPoint(500010.0, 6000001.0, 13.0, 1f, 10, 20, 30);
+                ScanId scan = stream.Close();
+                string file = Path.Combine(_dir, "run1.laz");
+
+                // as the cloud upload (035) exports a scan: LAS 1.4 with colour
+                db.ExportLas(new DbObject[] { scan }, file, new LasExportParameters(default(SdeUnit))
+                {
+                    LasVersion = SdeLasVersion.LasExportVersion14,
+                    ExportColor = true,
+                }, null, 0);
+                byte[] header = File.ReadAllBytes(file);
+                Assert.Equal("LASF", Encoding.ASCII.GetString(header, 0, 4));
+                Assert.Equal((1, 4, 7), (header[24], header[25], header[104]));
+
+                var imported = new ImportScanService(MeasurementSource.ImportedFromLas, db, false, 0)
+                    .ImportFiles(new[] { file }, "run1", new Progress<int>(), CancellationToken.None);
+                var points = new SdeCloudIterator(new Cloud(db.GetScan(Assert.Single(imported).ScanId))).ToList();
+                Assert.Equal(2, points.Count);
+                Assert.Equal(500000.1234, points[0].X, 4);
+                Assert.Equal(6000000.5, points[0].Y, 4);
+                Assert.Equal(13.0, points[1].Z, 4);
+                Assert.Equal((128, 255, 128, 0), (points[0].Luminance, points[0].R, points[0].G, points[0].B));
+                Assert.Equal((255, 10, 20, 30), (points[1].Luminance, points[1].R, points[1].G, points[1].B));
+            }
+            finally
+            {
+                project.Close();
             }
         }
     }
