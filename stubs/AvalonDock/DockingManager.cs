@@ -107,7 +107,13 @@ namespace AvalonDock
         private static string ReadString(object item, string name) =>
             TypeDescriptor.GetProperties(item)[name]?.GetValue(item) as string;
 
-        private static bool? ReadBool(object item, string name) =>
+        internal static bool? ReadBool(object item, string name) =>
             TypeDescriptor.GetProperties(item)[name]?.GetValue(item) as bool?;
+
+        internal static void WriteBool(object item, string name, bool value)
+        {
+            if (TypeDescriptor.GetProperties(item)[name] is { IsReadOnly: false, PropertyType: var type } property && type == typeof(bool))
+                property.SetValue(item, value);
+        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for AvalonDock's XmlLayoutSerializer (package Dirkster.AvalonDock, not served): writes the
-// anchorables of a DockingManager (content id, hidden flag) to an XML file and restores them, asking
-// the callback to match each restored entry to its content.
+// anchorables of a DockingManager (content id, hidden flag taken from the content's IsVisible) to an
+// XML file and restores them, asking the callback to match each restored entry to its content and
+// setting that content's IsVisible from the hidden flag.
 using System.Xml.Linq;
 using AvalonDock.Layout;
 
@@ -37,7 +38,7 @@ namespace AvalonDock.Layout.Serialization
             var root = new XElement("LayoutRoot",
                 Manager.Layout.Anchorables.Select(a => new XElement("LayoutAnchorable",
                     new XAttribute("ContentId", a.ContentId ?? string.Empty),
-                    new XAttribute("IsHidden", a.IsHidden))));
+                    new XAttribute("IsHidden", a.Content is { } content ? DockingManager.ReadBool(content, "IsVisible") == false : a.IsHidden))));
             root.Save(filepath);
         }
 
@@ -57,6 +58,8 @@ namespace AvalonDock.Layout.Serialization
                 if (args.Cancel || model is not LayoutAnchorable anchorable)
                     continue;
                 anchorable.Content = args.Content;
+                if (args.Content != null)
+                    DockingManager.WriteBool(args.Content, "IsVisible", !anchorable.IsHidden);
                 restored.Add(anchorable);
             }
 
