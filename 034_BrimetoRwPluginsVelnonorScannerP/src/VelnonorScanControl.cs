@@ -7,7 +7,7 @@
  * ResumeRecording and PauseRecording (Ready to Recording and back, driven by external trigger
  * functions), then EndRecordingSession (Ready to Idle). Each transition runs under one lock and
  * polls Status until the expected state appears or 60 seconds pass. Scan qualities come from the
- * ScannerVelnonor section of an ini file next to the entry executable, and are checked against a fixed
+ * ScannerVelnonor section of an ini file next to the entry assembly, and are checked against a fixed
  * list of supported combinations.
  */
 using System;
@@ -373,10 +373,10 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
         public IEnumerable<IScanQuality> AvailableQualities {
             get {
                 try {
-                    // The ini path is the entry executable's path with .exe replaced by .ini. With
-                    // no entry assembly the path is null, Regex.Replace throws, and the catch
-                    // below returns the defaults.
-                    var iniPath = Regex.Replace(Assembly.GetEntryAssembly()?.Location, "\\.exe$", ".ini");
+                    // The ini path is the entry assembly's path (.exe or, on .NET, .dll) with its
+                    // extension replaced by .ini. With no entry assembly the path is null,
+                    // Regex.Replace throws, and the catch below returns the defaults.
+                    var iniPath = Regex.Replace(Assembly.GetEntryAssembly()?.Location, "\\.(exe|dll)$", ".ini");
                     using (var stream = new IniStreamReader(iniPath)) {
                         var scannerVelnonorSection =
                             stream.ReadSections().FirstOrDefault(s => s.Name == "ScannerVelnonor");
@@ -567,8 +567,8 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
         }
 
         /// <summary>
-        /// The session's folder in the scanner's scan storage with every file in it, or null when
-        /// there is no such session.
+        /// The session's folder in the scanner's scan storage with every file in it, the first
+        /// being the primary file, or null when there is no such session.
         /// </summary>
         public IRawScan GetScanSessionInformation(string sessionName)
         {
@@ -576,7 +576,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
             if (!System.IO.Directory.Exists(folder))
                 return null;
             var files = System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories);
-            return new Models.RawScan(folder, folder, 0, files);
+            return new Models.RawScan(folder, files[0], 0, files);
         }
 
         /// <summary>

@@ -106,6 +106,24 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin.Tests
         }
 
         [Fact]
+        public void QualitiesComeFromTheIniBesideTheEntryAssembly()
+        {
+            var control = new VelnonorXScanControl();
+            var defaults = control.AvailableQualities.ToList();
+            var ini = Path.ChangeExtension(Assembly.GetEntryAssembly().Location, ".ini");
+            File.WriteAllText(ini, "[ScannerVelnonor]\nQualities=\"Fine, slow\",16,1,2;Coarse,32,1,1\n");
+            try
+            {
+                Assert.Equal(new[] { "Fine, slow", "Coarse" }, control.AvailableQualities.Select(q => q.LocalizationXPath));
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
+            Assert.Equal(4, defaults.Count);
+        }
+
+        [Fact]
         public void TheSdkRefusesThePluginsLicenceStrings()
         {
             var file = WriteScan();
@@ -145,6 +163,16 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin.Tests
 
             var scan = new VelnonorScanReader().EnumerateScans(Path.Combine(_root, "Tunnel")).Single();
             Assert.Equal(1, scan.ScanFileIndex);
+
+            // the session as the scan control reports it, over the same SDK context
+            var control = new VelnonorXScanControl();
+            typeof(VelnonorScanControl).GetField("_lazyVelnonorCtrlContext", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(control, new Lazy<VelnonorControlContext>(ctx));
+            var session = control.GetScanSessionInformation("Tunnel");
+            Assert.Equal(scan.FileName, session.FileName);
+            Assert.Equal(new[] { Path.Combine("Tunnel001.fls", "Tunnel001.fls") }, session.RelativeFilePaths);
+            Assert.Null(control.GetScanSessionInformation("Bridge"));
+
             var reader = OpenBehindLicence(scan.FileName, false);
             // 40960 / (16 * 2) points per turn, one recorded scan line
             var points = reader.EnumerateScanPoints().ToList();
