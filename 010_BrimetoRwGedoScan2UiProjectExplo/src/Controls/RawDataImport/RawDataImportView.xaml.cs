@@ -1,7 +1,7 @@
 /*
  * Keeps the select-all CheckBox in step with the rows and handles pasting into the two directory
  * boxes. On load, it hooks every row added to Measurements, refreshes the view model and syncs the
- * CheckBox once. Any row property change recomputes the CheckBox as checked, unchecked or
+ * CheckBox once; a change of either folder refreshes the view model again. Any row property change recomputes the CheckBox as checked, unchecked or
  * indeterminate. Clicking the CheckBox writes its value to every row in ValidMeasurements, with
  * recomputation suppressed by _isUpdating during the loop.
  */
@@ -33,10 +33,21 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
                 // get their PropertyChanged handler. The call afterwards syncs the CheckBox once
                 // the refresh has finished.
                 vm.Measurements.CollectionChanged += MeasurementsOnCollectionChanged;
+                // A folder typed into either box is listed as soon as the binding writes it.
+                vm.PropertyChanged -= ViewModelOnPropertyChanged;
+                vm.PropertyChanged += ViewModelOnPropertyChanged;
 
                 await vm.RefreshAsync();
 
                 RowOnIsCheckedChanged(null, null);
+            }
+        }
+
+        private async void ViewModelOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName is nameof(RawDataImportViewModel.GedoProjectDirectory) or nameof(RawDataImportViewModel.ScansDirectory))
+            {
+                await ((RawDataImportViewModel)sender).RefreshAsync();
             }
         }
 
@@ -140,7 +151,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
             }
         }
 
-        private async void TextBoxOnPasting(object sender, DataObjectPastingEventArgs e)
+        private void TextBoxOnPasting(object sender, DataObjectPastingEventArgs e)
         {
             // The default paste is always cancelled. Pasted text replaces the whole bound property
             // instead of being inserted at the caret, and non-text or blank clipboard content is
@@ -170,7 +181,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
             }
 
             // The TextBox name selects the property. The view model is written directly instead of
-            // through the binding and is then refreshed.
+            // through the binding; the property change refreshes it.
             switch (tb.Name)
             {
                 case nameof(TbProjectDir):
@@ -184,8 +195,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
                 default:
                     return;
             }
-
-            await ctx.RefreshAsync();
         }
     }
 }
