@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Devices.Scanners.Calibration;
@@ -45,6 +46,20 @@ namespace Brimeto.Rw.Core.Tests
 
             Assert.False(calibration.TryCalibrate());
             Assert.Equal(ScannerCalibrationResult.NotEnoughReferencePoints, calibration.Status);
+        }
+
+        /// <summary>
+        /// The plug-ins' names of the models are the same values; the geometry files and the
+        /// plug-in list print the models' own names.
+        /// </summary>
+        [Fact]
+        public void Scanner_models_print_their_own_names()
+        {
+            Assert.Equal(new[] { "Velnonor", "BrimetoTX8", "VelnonorX", "VelnonorS", "BrimetoGX50" },
+                new[] { ScannerType.VELNONOR_Freestyle_Pout_ScanReader, ScannerType.BrimetoTzf, ScannerType.VELNONOR_Photon_XReg,
+                    ScannerType.VELNONOR_Freestyle_Xchange, ScannerType.GScanner }.Select(t => t.ToString()));
+            Assert.Empty(Enum.GetValues<ScannerType>().Select(t => t.ToString()).Intersect(new[]
+                { "GScanner", "BrimetoTzf", "VELNONOR_Freestyle_Xchange", "VELNONOR_Freestyle_Pout_ScanReader", "VELNONOR_Photon_XReg", "GX", "SX", "GX50", "Brimeto_GX50", "X" }));
         }
     }
 }

@@ -32,18 +32,22 @@ namespace Brimeto.Rw.Plugins.Tests
             PluginBroker.PluginSearchPath = root;
             PluginBroker.Initialize();
 
-            // the pattern "*plugin.dll" finds "...ReaderPlugin.dll" whatever the file system's case rules
-            var reader = PluginBroker.Instance.GetScanReaderFor(ScannerType.GScanner);
+            // the pattern "*plugin.dll" finds "...ReaderPlugin.dll" whatever the file system's case rules;
+            // a measurement's geometry (here its template) names the model, the plug-ins their own
+            // names of it
+            var reader = PluginBroker.Instance.GetScanReaderFor(ScanGeometry.FromTemplate(ScannerType.BrimetoGX50).ScannerType);
             Assert.Equal("GScannerReader", reader.GetType().Name);
-            Assert.Equal(ScannerType.GScanner, reader.Type);
-            Assert.Contains("MEF found IScanReader 'GScanner'", log);
+            Assert.Equal("BrimetoGX50", reader.Type.ToString());
+            Assert.Contains("MEF found IScanReader 'BrimetoGX50'", log);
+            Assert.Equal("TzfReader", PluginBroker.Instance.GetScanReaderFor(ScanGeometry.FromTemplate(ScannerType.BrimetoTX8).ScannerType).GetType().Name);
+            Assert.Equal(ScannerType.BrimetoTX8, PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTX8).Type);
+            // both Velnonor models are read by the one reader and driven by their own controls
+            Assert.Equal("VelnonorScanReader", PluginBroker.Instance.GetScanReaderFor(ScannerType.VelnonorS).GetType().Name);
+            Assert.Equal("VelnonorSScanControl", PluginBroker.Instance.GetScanControlFor(ScannerType.VelnonorS).GetType().Name);
+            Assert.Equal("VelnonorXScanControl", PluginBroker.Instance.GetScanControlFor(ScannerType.VelnonorX).GetType().Name);
 
-            Assert.Equal(ScannerType.BrimetoTzf, PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoTzf).Type);
-            Assert.Equal(ScannerType.VELNONOR_Freestyle_Pout_ScanReader,
-                PluginBroker.Instance.GetScanReaderFor(ScannerType.VELNONOR_Freestyle_Pout_ScanReader).Type);
-
-            Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.BrimetoGX50));
-            Assert.Null(PluginBroker.Instance.GetScanControlFor(ScannerType.GScanner));
+            Assert.Null(PluginBroker.Instance.GetScanReaderFor(ScannerType.TS15));
+            Assert.Null(PluginBroker.Instance.GetScanControlFor(ScannerType.BrimetoGX50));
             Assert.Throws<InvalidOperationException>(() => PluginBroker.PluginSearchPath = root);
         }
 

@@ -1,5 +1,8 @@
 /*
  * The known scanner kinds (the names at the end are other spellings of earlier ones); TX5 and GedoScanner carry Obsolete attributes with the message invalid.
+ * The plug-ins name the models by their own names: same values, so the broker finds a reader or
+ * control for a measurement's type. An enum prints an arbitrary one of several names of a value;
+ * the order of the aliases below is the one that prints the first names (ScannerTypeTests).
  */
 using System;
 
@@ -17,13 +20,13 @@ namespace Brimeto.Rw.Core.Devices.Scanners
         BrimetoGX50,
         [Obsolete("invalid")] GedoScanner,
         // scan readers and controls of the plug-ins
-        GScanner,
-        BrimetoTzf,
-        VELNONOR_Freestyle_Xchange,
-        VELNONOR_Photon_XReg,
-        VELNONOR_Freestyle_Pout_ScanReader,
+        GScanner = BrimetoGX50,
+        BrimetoTzf = BrimetoTX8,
+        VELNONOR_Freestyle_Xchange = VelnonorS,
+        VELNONOR_Freestyle_Pout_ScanReader = Velnonor,
+        VELNONOR_Photon_XReg = VelnonorX,
         // further scanner models the tower and geometry editors name
-        TS15,
+        TS15 = 9,
         FX,
         X_Pro,
         Gsi,
@@ -43,11 +46,11 @@ namespace Brimeto.Rw.Core.Devices.Scanners
         LeicaP50,
         VelnonorPlus,
         // other spellings of the models above
-        UnknownScanner = Unknown,
         GX = BrimetoGX50,
+        SX = VelnonorS,
         GX50 = BrimetoGX50,
         Brimeto_GX50 = BrimetoGX50,
         X = VelnonorX,
-        SX = VelnonorS,
+        UnknownScanner = Unknown,
     }
 }
