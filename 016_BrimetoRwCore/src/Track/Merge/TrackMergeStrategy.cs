@@ -1,5 +1,7 @@
 /*
- * How two tracks are merged.
+ * How two tracks are merged. The merge dialog names the strategies by the distances it plots:
+ * DistanceDirect keeps the left (first) track whole, DistanceInvert the right one, DistanceMix
+ * cuts both at the mid-point; these are the same values and print the first names.
  */
 namespace Brimeto.Rw.Core.Track.Merge
 {
@@ -11,8 +13,8 @@ namespace Brimeto.Rw.Core.Track.Merge
         StandardSymmetric = 0,
         PreferLeftTrack,
         PreferRightTrack,
-        DistanceDirect,
-        DistanceInvert,
-        DistanceMix,
+        DistanceDirect = PreferLeftTrack,
+        DistanceInvert = PreferRightTrack,
+        DistanceMix = StandardSymmetric,
     }
 }
