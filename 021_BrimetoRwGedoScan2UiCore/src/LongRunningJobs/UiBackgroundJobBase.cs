@@ -67,13 +67,13 @@ public abstract class UiBackgroundJobBase : ViewModelBase, IGuiBackgroundJob, IB
             case JobResult.JobStatus.Success:
             case JobResult.JobStatus.SuccessWithWarning:
             case JobResult.JobStatus.Cancelled:
+            case JobResult.JobStatus.Failed:
                 Logger.InfoFormat("Completed {0}", Name);
 
                 Action jobCompleted = () => { OnCompleted(result); };
 
-                // BeginInvoke queues OnCompleted on the UI dispatcher and returns at once; any
-                // status not listed above throws on the calling thread instead and OnCompleted is
-                // not called.
+                // BeginInvoke queues OnCompleted on the UI dispatcher and returns at once; a failed
+                // job completes too, so OnCompleted can show its error.
                 Application.Current.Dispatcher.BeginInvoke(jobCompleted);
                 break;
             default:
