@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Synchronization;
+using Brimeto.Rw.IO.BinaryStreams.Scans;
 using Brimeto.Rw.IO.Trolley;
 using Brimeto.Rw.IO.Trolley.Items;
 using Xunit;
@@ -48,5 +51,19 @@ public class SynchronizationSettingsTests
 
         Assert.True(settings.HasErrors);
         Assert.Null(settings.TryCreateTrackWithSyncPoints());
+    }
+
+    [Fact]
+    public void TheDialogsModesAreTheModesOfTheirSettings()
+    {
+        // the synchronization dialogs offer FromScannerMovement, MTP and BTO; the settings factory
+        // (its Window parameter and the absolute and design-data settings need WPF) switches on
+        // Local, Absolute and DesignData, the modes the settings report
+        Assert.Equal(SynchronizationMode.FromScannerMovement, new LocalSyncSettingsViewModel(Recording()).Mode);
+        Assert.Equal((SynchronizationMode.Absolute, SynchronizationMode.DesignData), (SynchronizationMode.MTP, SynchronizationMode.BTO));
+        Assert.Equal(new[] { "Local", "AbsoluteMeasurement", "DesignData" },
+            new[] { SynchronizationMode.FromScannerMovement, SynchronizationMode.MTP, SynchronizationMode.BTO }.Select(m => m.ToString()));
+        // "store into new measurement" of the sync-exists dialog takes the preprocessing command's copy path
+        Assert.Equal(SyncExistsDialogResult.NewMeasurement, SyncExistsDialogResult.StoreIntoNewMeasurement);
     }
 }

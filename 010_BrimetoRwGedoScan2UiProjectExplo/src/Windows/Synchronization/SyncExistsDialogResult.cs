@@ -1,5 +1,6 @@
 /*
- * The answer of SyncDataAlreadyExistsDialog when a measurement already holds processed data.
+ * The answer of SyncDataAlreadyExistsDialog when a measurement already holds processed data. The
+ * dialog's StoreIntoNewMeasurement is the NewMeasurement the preprocessing command copies for.
  */
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Synchronization;
 
@@ -8,5 +9,5 @@ public enum SyncExistsDialogResult
     Cancel,
     NewMeasurement,
     ReplaceExisting,
-    StoreIntoNewMeasurement,
+    StoreIntoNewMeasurement = NewMeasurement,
 }
