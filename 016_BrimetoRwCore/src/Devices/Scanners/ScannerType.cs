@@ -2,7 +2,7 @@
  * The known scanner kinds (the names at the end are other spellings of earlier ones); TX5 and GedoScanner carry Obsolete attributes with the message invalid.
  * The plug-ins name the models by their own names: same values, so the broker finds a reader or
  * control for a measurement's type. An enum prints an arbitrary one of several names of a value;
- * the order of the aliases below is the one that prints the first names (ScannerTypeTests).
+ * the order of the aliases below is one that prints the first names (ScannerTests).
  */
 using System;
 
