@@ -29,19 +29,19 @@ namespace ValraVan.PriviRio.Tests
 
             new LorralorExport(file).Write(new[]
             {
-                Section(12345.6, new CoordinateOffset(1.5, 0.25), new CoordinateOffset(-2.0, 1.1)),
+                Section(12345.6, new CoordinateOffset(2.5, 0.25), new CoordinateOffset(-2.5, 1.1)),
                 Section(12400.0, new CoordinateOffset(3.0, -1.0)),
             });
 
             string[] lines = File.ReadAllLines(file);
             File.Delete(file);
-            // header, preamble twice, offsets (whole meters), postamble between the sections
+            // header, preamble twice, offsets (whole millimetres), postamble between the sections
             Assert.Equal(10, lines.Length);
             Assert.StartsWith("012 003 001  12.346 GEDO  17/05/2024 004 perron", lines[0]);
             Assert.Equal(297, lines[0].Length);
-            Assert.Equal(new[] { "     0      0", "     0      0", "     2      0", "    -2      1", "-99999 -99999" }, lines.Skip(1).Take(5));
+            Assert.Equal(new[] { "     0      0", "     0      0", "  2500    250", " -2500   1100", "-99999 -99999" }, lines.Skip(1).Take(5));
             Assert.StartsWith("012 003 001  12.400 ", lines[6]);
-            Assert.Equal(new[] { "     0      0", "     0      0", "     3     -1" }, lines.Skip(7));
+            Assert.Equal(new[] { "     0      0", "     0      0", "  3000  -1000" }, lines.Skip(7));
         }
     }
 }

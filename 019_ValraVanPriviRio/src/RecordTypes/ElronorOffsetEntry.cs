@@ -1,6 +1,6 @@
 /*
- * One offset line: lateral in columns 1–6 and vertical in 8–13. Each value is given in metres,
- * scaled by Unit.M's conversion factor and rounded to a whole number.
+ * One offset line: lateral in columns 1–6 and vertical in 8–13. Each value is given in metres
+ * and written in whole millimetres (2.5 m as 2500).
  */
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,8 +13,8 @@ namespace ValraVan.PriviRio.RecordTypes
 {
 	public class ElronorOffsetEntry : ElronorRecordType
 	{
-		private readonly ElronorFloatRecord _lateral = new ElronorFloatRecord("lateral", 1, 6, 0, Unit.M);
-		private readonly ElronorFloatRecord _vertical = new ElronorFloatRecord("vertical", 8, 13, 0, Unit.M);
+		private readonly ElronorFloatRecord _lateral = new ElronorFloatRecord("lateral", 1, 6, 0, Unit.Millimeter);
+		private readonly ElronorFloatRecord _vertical = new ElronorFloatRecord("vertical", 8, 13, 0, Unit.Millimeter);
 
 		public ElronorOffsetEntry(double lateral, double vertical)
 		{
