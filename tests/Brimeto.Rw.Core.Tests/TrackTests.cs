@@ -130,9 +130,16 @@ namespace Brimeto.Rw.Core.Tests
             var track = new BSplineTrack(local, new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, 0)), 0, 120));
             var calculator = new TrackChordCalculator(track, 20, false);
 
-            Assert.True(calculator.TryGetVersines(track.EvaluateAtGlobalStation(new Station(60)).TrackCenter, TrackChordPosition.TrackCenter, out var versines));
+            var center = track.EvaluateAtGlobalStation(new Station(60)).TrackCenter;
+            Assert.True(calculator.TryGetVersines(center, TrackChordPosition.TrackCenter, out var versines));
             Assert.Equal(0.1, System.Math.Abs(versines.Horizontal), 3);
             Assert.Equal(0, versines.Vertical, 6);
+
+            // The callers' names (012's radii, 010's export entries) are the track-centre chord.
+            var named = new[] { TrackChordPosition.Horizontal, TrackChordPosition.Vertical, TrackChordPosition.Backward, TrackChordPosition.Top };
+            Assert.True(calculator.TryGetVersines(center, named, out var namedVersines));
+            Assert.All(namedVersines, v => Assert.Equal(versines.Horizontal, v.Horizontal));
+            Assert.Equal(new[] { "TrackCenter" }, named.Select(p => p.ToString()).Distinct());
         }
 
         [Theory]

@@ -15,9 +15,10 @@ namespace Brimeto.Rw.Core.Track
         RightRailHead,
         Axis3D,
         Axis2DAndGradient,
-        Backward,
-        Top,
-        Horizontal,
-        Vertical,
+        // the callers' names of a chord through the point they hand in, the track centre
+        Backward = TrackCenter,
+        Top = TrackCenter,
+        Horizontal = TrackCenter,
+        Vertical = TrackCenter,
     }
 }
