@@ -188,9 +188,9 @@ namespace ValraVan.UI.LiraExport
             liraExportSettingsPanel1.Spurweite = spurweite;
 
             // The kilometre fields are taken from the start of the section (mid station minus half
-            // thickness, e.g. 500 - 0.5 = 499.5). If a track is present and can be evaluated
-            // there, its global station is used.
-            if (sectionTrack != null && sectionTrack.TryEvaluateAtInternalStation(internalProfileMidStation - halfProfileThickness, out var trackPoint))
+            // thickness, e.g. 500 - 0.5 = 499.5; an unknown thickness gives the mid station). If a
+            // track is present and can be evaluated there, its global station is used.
+            if (sectionTrack != null && sectionTrack.TryEvaluateAtInternalStation(internalProfileMidStation - GetHalfThicknessSafe(), out var trackPoint))
             {
                 StationDe.GetModulo100Parts(trackPoint.GlobalStation, LiraKmRecord.RoundingStyle, out var km, out var meter);
                 liraExportSettingsPanel1.KmKilometer = km;
@@ -200,7 +200,7 @@ namespace ValraVan.UI.LiraExport
             {
                 // Without a track, or when evaluation fails, the internal station itself is
                 // treated as the global station.
-                StationDe.GetModulo100Parts(new Station(internalProfileMidStation - halfProfileThickness), LiraKmRecord.RoundingStyle, out var km, out var meter);
+                StationDe.GetModulo100Parts(new Station(internalProfileMidStation - GetHalfThicknessSafe()), LiraKmRecord.RoundingStyle, out var km, out var meter);
                 liraExportSettingsPanel1.KmKilometer = km;
                 liraExportSettingsPanel1.KmMeter = meter;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using SiGraphic;
@@ -104,6 +105,30 @@ namespace ValraVan.UI.LiraExport.Tests
             Assert.Contains(lines, l => l.StartsWith("3003") && l.Contains("r=200"));
             Assert.Equal(3, lines.Count(l => l.StartsWith("4003")));
             Assert.True(new FileInfo(image).Length > 0);
+        }
+
+        /// <summary>
+        /// As the WinLUE menu handler feeds the dialog for a .clr section (thickness unknown)
+        /// before it shows it: the validation marks the empty required header fields, the
+        /// kilometre is the mid station.
+        /// </summary>
+        [Fact]
+        public void A_clr_section_without_files_shows_its_validation_errors_at_the_mid_station()
+        {
+            UiThread.Run(() =>
+            {
+                using (var dialog = new LiraExportDialog())
+                {
+                    dialog.InitializeData(new List<SiGeoPolyline>(), new List<PointXYZC>(), 1234.5, double.NaN, 0, 1.435, null);
+                    dialog.ShowValidationErrors();
+
+                    Assert.False(dialog.IsComplete);
+                    var settings = dialog.LiraExportSettingsPanel;
+                    Assert.Equal((1.2m, 34.5m), (settings.KmKilometer, settings.KmMeter));
+                    Func<string, object> field = name => settings.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+                    Assert.Equal("Eingabe erforderlich.", ((ErrorProvider)field("errorProvider")).GetError((Control)field("tbStrecke")));
+                }
+            });
         }
     }
 }

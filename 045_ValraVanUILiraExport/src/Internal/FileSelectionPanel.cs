@@ -190,7 +190,6 @@ namespace ValraVan.UI.LiraExport.Internal
             // 
             // errorProvider
             // 
-            errorProvider.BlinkRate = 0;
             errorProvider.BlinkStyle = ErrorBlinkStyle.NeverBlink;
             errorProvider.ContainerControl = this;
             // 
