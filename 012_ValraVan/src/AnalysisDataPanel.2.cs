@@ -287,13 +287,13 @@ namespace ValraVan
             this.SaveCurrentState();
             string projName = (string)this.comboBoxProjects.Items[this.comboBoxProjects.SelectedIndex];
             parent.Registry.WriteKeyString("ProjectName", projName);
-            string folder = this.baseFolder + "\\" + projName;
+            string folder = Path.Combine(this.baseFolder, projName);
             string analysisPathLegacy = Path.Combine(folder, LegacyAnalysisFolderName);
             string analysisPathScanOff2 = Path.Combine(folder, ScanOff2AnalysisFolderName);
             // The ScanOff2 layout wins when both analysis folders exist; otherwise the legacy path
             // is used even if it is missing.
             this.analysisFolder = Directory.Exists(analysisPathScanOff2) ? analysisPathScanOff2 : analysisPathLegacy;
-            this.saveFileName = this.analysisFolder + "\\CurrentState.ana";
+            this.saveFileName = Path.Combine(this.analysisFolder, "CurrentState.ana");
             this.labelError.Text = "";
             try
             {

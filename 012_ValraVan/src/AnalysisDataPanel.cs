@@ -407,8 +407,8 @@ namespace ValraVan
 			ActivatePanel(AnalysisActivePanel.GraphControl);
 			// Hands the parent's registry to the graph control before any project data is loaded.
 			graphControl.SetRegistry(Parent.Registry);
-			// Cleared here and overwritten at the end of Show with whatever SetComboProjects
-			// reports.
+			// Cleared here; set at the end of Show when SetComboProjects reports an error (a
+			// project that fails to load has already put its message here).
 			labelError.Text = "";
 			SetToolStrips(ListState.None, ProfileState.None);
 			baseFolder = Parent.Registry.ReadKeyString ("FolderPC", "");
@@ -438,13 +438,13 @@ namespace ValraVan
 					parameters = new AnalysisParameters(1);
 
 					// set path of clearance profile
-					string[] files = Directory.GetFiles (Parent.FolderApplication + "\\ClearanceProfiles", "*.dxf");
+					string[] files = Directory.GetFiles (Path.Combine(Parent.FolderApplication, "ClearanceProfiles"), "*.dxf");
 					if (files.Length != 0)
 					{
 						parameters.DxfList[0].ClearanceProfile = files[0];
 					}
 					// set path of template file
-					files = Directory.GetFiles (Parent.FolderApplication + "\\DxfTemplates","*.dxf");
+					files = Directory.GetFiles (Path.Combine(Parent.FolderApplication, "DxfTemplates"),"*.dxf");
 					if (files.Length != 0)
 					{
 						parameters.DxfList[0].DxfTemplate = files[0];
@@ -456,7 +456,7 @@ namespace ValraVan
 					// The registry is pointed at the new file before the file is saved. If
 					// SaveToXml throws, the next start reads a path that may hold no file and
 					// falls back to defaults again.
-					fileParameters = parent.FolderAppData + "\\AnalysisParameters.xml";
+					fileParameters = Path.Combine(parent.FolderAppData, "AnalysisParameters.xml");
 					parent.Registry.WriteKeyString ("Analysis", "FileParameters", fileParameters);
 					Parent.MessageBoxWarning(txtNewParametersCreated);
 					parameters.SaveToXml(fileParameters);
@@ -522,7 +522,7 @@ namespace ValraVan
 			{
 				string txt = "";
 				SetComboProjects(baseFolder, "", ref txt);
-				labelError.Text = txt;
+				if (txt.Length > 0) labelError.Text = txt;
 			}
 		}
 

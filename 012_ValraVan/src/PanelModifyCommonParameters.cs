@@ -788,7 +788,7 @@ namespace ValraVan
                 // folder and is kept, so later calls and the folder dialog start there.
                 if (folderRailFigures.Length == 0)
                 {
-                    folderRailFigures = parentForm1.FolderApplication + "\\RailFigures";
+                    folderRailFigures = Path.Combine(parentForm1.FolderApplication, "RailFigures");
                 }
 
                 // A missing folder leaves the combo completely empty, with no None entry, and
@@ -848,7 +848,7 @@ namespace ValraVan
             {
                 // The path is rebuilt from the current folder plus the listed file name, so it
                 // matches the form that SetComboRailFigures compares against.
-                filename = folderRailFigures + "\\" + (string)comboBoxRailFigures.Items[index];
+                filename = Path.Combine(folderRailFigures, (string)comboBoxRailFigures.Items[index]);
                 // The figure is read into the rail figures layer taken from
                 // parentAnalysis.Parameters.Common, not from the commonParameters field, and
                 // ZoomExtend then fits it into the small preview.

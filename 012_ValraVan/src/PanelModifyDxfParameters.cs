@@ -581,7 +581,7 @@ namespace ValraVan
                 comboBoxClearanceProfiles.Items.Clear();
                 if (folderClearance.Length == 0)
                 {
-                    folderClearance = parentForm1.FolderApplication + @"\ClearanceProfiles";
+                    folderClearance = Path.Combine(parentForm1.FolderApplication, "ClearanceProfiles");
                 }
 
                 if (!Directory.Exists(folderClearance))
@@ -628,7 +628,7 @@ namespace ValraVan
             int i = comboBoxClearanceProfiles.SelectedIndex;
             if (i >= 0 && i < comboBoxClearanceProfiles.Items.Count - 1)
             {
-                cp = folderClearance + @"\" + (string) comboBoxClearanceProfiles.Items[i];
+                cp = Path.Combine(folderClearance, (string) comboBoxClearanceProfiles.Items[i]);
 
                 SiGeoObjectList ol = ClearanceDxfReader.ReadObjListClearance(cp);
                 ol.SetLayerProperties(parentAnalysis.Parameters.Common.LayerClearance);
@@ -805,7 +805,7 @@ namespace ValraVan
                 comboBoxDxfTemplate.Items.Clear();
                 if (folderDxfTemplates.Length == 0)
                 {
-                    folderDxfTemplates = parentForm1.FolderApplication + @"\DxfTemplates";
+                    folderDxfTemplates = Path.Combine(parentForm1.FolderApplication, "DxfTemplates");
                 }
 
                 if (!Directory.Exists(folderDxfTemplates))
@@ -844,7 +844,7 @@ namespace ValraVan
             int i = comboBoxDxfTemplate.SelectedIndex;
             if (i >= 0)
             {
-                string t = folderDxfTemplates + @"\" + (string) comboBoxDxfTemplate.Items[i];
+                string t = Path.Combine(folderDxfTemplates, (string) comboBoxDxfTemplate.Items[i]);
                 dxfParameters.DxfTemplate = t;
             }
         }
