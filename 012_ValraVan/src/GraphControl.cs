@@ -214,7 +214,7 @@ namespace ValraVan
 		}
 
 		/// <summary>
-		/// Shows the section held by the node's Tag: its points and a copy of its objects.
+		/// Shows the section held by the node's Tag: its points, a copy of its objects and its layers.
 		/// </summary>
 		public void SetSectionToGraf(TreeNode node)
 		{
@@ -228,6 +228,7 @@ namespace ValraVan
 
 			this.SetPointList(section.OrgFullPliste);
 			this.GeoDatabase = section.ObjectList.Clone();
+			this.userGraphics.LayerList = section.LayerList;
 			this.undoList1.Clear();
 			this.redoList.Clear();
 			this.SetUndoEnable(false);

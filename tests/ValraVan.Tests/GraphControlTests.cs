@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Veldemex.Units;
 using Xunit;
@@ -107,6 +108,30 @@ namespace ValraVan.Tests
                     view.EraseDimensions();
                     Assert.Equal(0, onLayer(common.LayerDimensions.Name));
                     Assert.True(view.UndoEnabled);
+                }
+            });
+        }
+
+        [Fact]
+        public void A_line_drawn_in_the_view_lands_on_the_current_layer_of_the_section()
+        {
+            UiThread.Run(() =>
+            {
+                using (var view = new GraphControl())
+                {
+                    var section = ReadSection();
+                    var layer = section.Parameters.Common.LayerPolylineStraight.Name;
+                    section.LayerList.CurrentLayer = section.LayerList.GetByName(layer);
+                    view.SetSectionToGraf(new TreeNode(section.Name) { Tag = section });
+
+                    // Line from the origin to a point typed on the drawing's command line.
+                    view.UserGraphics.CmdLine(new SiPoint(0, 0));
+                    var command = view.UserGraphics.Controls.Find("textBoxCommand", true).Single();
+                    command.Text = "1,2";
+                    typeof(SiDraw.UserGraphics).GetMethod("textBoxCommand_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(view.UserGraphics, new object[] { command, new KeyEventArgs(Keys.Return) });
+
+                    Assert.Equal(layer, section.ObjectList.OfType<SiGeoLine>().Last().Layer);
                 }
             });
         }
