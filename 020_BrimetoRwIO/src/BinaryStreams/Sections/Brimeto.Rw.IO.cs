@@ -736,12 +736,15 @@ namespace Brimeto.Rw.IO.Trolley
         RelativeWithChainageValuesOnly = 2,
         RelativeMixed = 3,
         Local = 4,
-        Track = 5,
-        Sr2 = 6,
-        SixtyFiveDeg = 7,
-        FourtyFiveDeg = 8,
-        FourtyFiveDegContaining90Degrees = 9,
-        FivtyNineDeg = 10,
-        HorizontalPlane = 11
+        // the synchronization dialogs' names (their offered modes: Absolute gtd track first, mixed
+        // design data first, relative design data only, local only "without sync points"), and the
+        // calibration import's and IMU preprocessing's name of a measurement with sync points
+        SixtyFiveDeg = Absolute,
+        HorizontalPlane = RelativeWithPointNumbersOnly,
+        FivtyNineDeg = RelativeWithChainageValuesOnly,
+        FourtyFiveDegContaining90Degrees = RelativeMixed,
+        FourtyFiveDeg = Local,
+        Track = Absolute,
+        Sr2 = Absolute
     }
 }
