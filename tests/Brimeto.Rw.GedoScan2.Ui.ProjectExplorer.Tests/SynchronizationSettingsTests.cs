@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Local;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Synchronization;
 using Brimeto.Rw.IO.BinaryStreams.Scans;
@@ -65,5 +67,39 @@ public class SynchronizationSettingsTests
             new[] { SynchronizationMode.FromScannerMovement, SynchronizationMode.MTP, SynchronizationMode.BTO }.Select(m => m.ToString()));
         // "store into new measurement" of the sync-exists dialog takes the preprocessing command's copy path
         Assert.Equal(SyncExistsDialogResult.NewMeasurement, SyncExistsDialogResult.StoreIntoNewMeasurement);
+    }
+
+    /// <summary>The modes a dialog offers (GetAllowedModes, run by its constructors), then the one it selects.</summary>
+    private static SynchronizationMode[] DialogModes(TrolleyData data, bool perpendicularScan)
+    {
+        var args = new object?[] { data.ScanningMode, perpendicularScan, null };
+        var allowed = (SynchronizationMode[])typeof(SynchronizationSettingsViewModel)
+            .GetMethod("GetAllowedModes", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args)!;
+        return allowed.Append((SynchronizationMode)args[2]!).ToArray();
+    }
+
+    [Fact]
+    public void ARecordedMeasurementOpensTheDialogsWithModesTheSettingsFactoryBuilds()
+    {
+        // a trolley file with sync points as the writer writes it and the raw data import reads it
+        var file = Path.GetTempFileName();
+        Recording().Save(file);
+        var recorded = new TrolleyData(file, strictMode: true);
+        File.Delete(file);
+
+        Assert.Equal(new[] { SynchronizationMode.Local, SynchronizationMode.Absolute, SynchronizationMode.DesignData, SynchronizationMode.Absolute },
+            DialogModes(recorded, true));
+        // the calibration import and the IMU preprocessing take a measurement with sync points
+        Assert.Equal((ScanningMode.Track, ScanningMode.Sr2), (recorded.ScanningMode, recorded.ScanningMode));
+        Assert.Equal("Absolute", recorded.ScanningMode.ToString());
+
+        // no sync points: local only, and only for a perpendicular scan; chainage values only: design data
+        var local = new TrolleyData(Recording().Items.OfType<TrolleyMeasurement>());
+        Assert.Equal(new[] { SynchronizationMode.Local, SynchronizationMode.Local }, DialogModes(local, true));
+        Assert.IsType<System.InvalidOperationException>(Assert.Throws<TargetInvocationException>(() => DialogModes(local, false)).InnerException);
+        var chainage = new TrolleyData(new ITrolleyItem[] { new TrolleyChainageValue(100.0, 1000, 0.0, Brimeto.Rw.Core.Direction.Ahead), new TrolleyMeasurement(2000, 1.0, 0.001, 1.435) });
+        Assert.Equal(new[] { SynchronizationMode.DesignData, SynchronizationMode.DesignData }, DialogModes(chainage, false));
+        Assert.Equal(new[] { "Absolute", "RelativeWithPointNumbersOnly", "RelativeWithChainageValuesOnly", "RelativeMixed", "Local" },
+            System.Enum.GetValues<ScanningMode>().Distinct().Select(m => m.ToString()));
     }
 }
