@@ -60,6 +60,8 @@ public class TrackImportTests
     public void GenericCsvWithARightAngleTurnGivesTwoTracks()
     {
         TestSettings.Load();
+        WpfCoreSettings.Default.ReferenceGauge = 1.435;
+        WpfCoreSettings.Default.CantBase = 1.5;
         var csv = Path.Combine(Directory.CreateTempSubdirectory("csv").FullName, "survey.csv");
         var lines = new List<string>();
         for (var i = 0; i <= 20; i++)
