@@ -186,7 +186,6 @@ namespace ValraVan.Forms.Analysis.Lira
 			this.textBoxName.TextChanged += new EventHandler(this.textBoxName_TextChanged);
 
 			// errorProvider
-			this.errorProvider.BlinkRate = 0;
 			this.errorProvider.BlinkStyle = ErrorBlinkStyle.NeverBlink;
 			this.errorProvider.ContainerControl = this;
 
