@@ -1,8 +1,8 @@
 /*
  * Edits or creates a template in a dialog that shows a name box, a list of column items and a
  * select-all check box. The add constructor ticks select-all; the edit constructor passes the
- * existing template to the view model. OK closes only when the view model holds a non-empty name,
- * which callers then read through TemplateName.
+ * existing template to the view model. OK closes only when the view model holds a non-empty name
+ * and a ticked column, and callers then read the name through TemplateName.
  */
 using System;
 using System.Linq;
@@ -61,8 +61,9 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            // An empty name keeps the dialog open without setting a result.
-            if (string.IsNullOrEmpty(_viewModel.TemplateName))
+            // An empty name, or no ticked column (OkCommand then saves nothing), keeps the dialog
+            // open without setting a result.
+            if (string.IsNullOrEmpty(_viewModel.TemplateName) || !_viewModel.OkCommand.CanExecute(null))
             {
                 return;
             }
