@@ -1,5 +1,6 @@
 /*
- * Hosts the GNSS statistics view as a modal dialog owned by the main window. It closes when the
+ * Hosts the preprocessing settings and the GNSS statistics view (the view model's two pages, with
+ * Continue and Back) as a modal dialog owned by the main window. It closes when the
  * statistics view model requests it, with DialogResult true only for a Yes answer. Its
  * subscription follows the DataContext, and any running fit is cancelled on closing.
  */
