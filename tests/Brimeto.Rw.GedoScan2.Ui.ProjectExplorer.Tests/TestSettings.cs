@@ -2,6 +2,9 @@ using System.IO;
 using Brimeto.Rw.GedoScan2.Ui.Core;
 using Brimeto.Rw.Wpf.Core;
 
+// the settings are shared by every test class, so the classes run one after another
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Tests;
 
 /// <summary>
