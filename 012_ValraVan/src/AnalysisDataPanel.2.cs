@@ -165,7 +165,7 @@ namespace ValraVan
             // An empty project name makes SetComboProjects fall back to the name saved in the
             // registry.
             SetComboProjects(this.baseFolder, "", ref errmsg);
-            this.labelError.Text = errmsg;
+            if (errmsg.Length > 0) this.labelError.Text = errmsg;
         }
         /// <summary>
         /// Clears every view and the save path so that no section or tree node from the previous

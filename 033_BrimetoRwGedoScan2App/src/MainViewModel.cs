@@ -396,7 +396,7 @@ public sealed class MainViewModel : ViewModelBase, IDisposable
                 // The flush of pending writes is done only when this setting is enabled.
                 if (AppSettings.Default.FlushPendingWritesOnProjectClosing)
                 {
-                    WindowsFileApi.TryFlushPendingWritesToDisk(projectDir.FullName);
+                    WindowsFileApi.TryFlushPendingWritesToDisk(projectDir);
                 }
             }
             catch (Exception e)

@@ -59,8 +59,8 @@ try
         var d2 = mean25[i] - mean70[i];
         text.AppendLine(string.Join(separator,
             F(s.InternalStation), F(s.TrackCenter.X), F(s.TrackCenter.Y), F(s.TrackCenter.Z),
-            F(Dot(d1, s.DirectionRight)), F(Dot(d1, s.DirectionUpwards)),
-            F(Dot(d2, s.DirectionRight)), F(Dot(d2, s.DirectionUpwards))));
+            F(d1.DotProduct(s.DirectionRight)), F(d1.DotProduct(s.DirectionUpwards)),
+            F(d2.DotProduct(s.DirectionRight)), F(d2.DotProduct(s.DirectionUpwards))));
     }
 
     File.WriteAllText(resultFile, text.ToString());
@@ -73,8 +73,6 @@ catch (Exception e)
 }
 
 string F(double value) => value.ToString("0.0000", number);
-
-static double Dot(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 
 // Centred moving average over a window of the given length; near the ends of the track the window
 // shrinks on both sides so it stays centred.

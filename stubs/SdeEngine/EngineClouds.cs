@@ -79,6 +79,6 @@ namespace Brimeto.Sde
             }
         }
 
-        private static SdeEntry Find(byte* handle) => SdeEntry.Find(new SdeOpaquePtr { _ = new ReadOnlySpan<byte>(handle, 16).ToArray() });
+        private static SdeEntry Find(byte* handle) => SdeEntry.Find(ScanStreams.Read(handle));
     }
 }

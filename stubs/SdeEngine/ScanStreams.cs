@@ -95,7 +95,7 @@ namespace Brimeto.Sde
             }
         }
 
-        private static SdeOpaquePtr Read(byte* handle) => new SdeOpaquePtr { _ = new ReadOnlySpan<byte>(handle, 16).ToArray() };
+        internal static SdeOpaquePtr Read(byte* handle) => new SdeOpaquePtr { _ = new ReadOnlySpan<byte>(handle, 16).ToArray() };
 
         private static void Write(byte* handle, Guid id) => id.ToByteArray().CopyTo(new Span<byte>(handle, 16));
     }

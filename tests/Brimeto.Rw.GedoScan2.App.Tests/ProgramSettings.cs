@@ -10,19 +10,15 @@ namespace Brimeto.Rw.GedoScan2.App.Tests
     /// </summary>
     internal static class ProgramSettings
     {
-        private static readonly object Lock = new();
-        private static bool _loaded;
+        static ProgramSettings()
+        {
+            var dir = Directory.CreateTempSubdirectory("settings").FullName;
+            AppSettings.Load(Path.Combine(dir, "GedoScanOffice2.ini"));
+            WpfCoreSettings.Load(Path.Combine(dir, "Core.ini"));
+        }
 
         public static void Load()
         {
-            lock (Lock)
-            {
-                if (_loaded) return;
-                var dir = Directory.CreateTempSubdirectory("settings").FullName;
-                AppSettings.Load(Path.Combine(dir, "GedoScanOffice2.ini"));
-                WpfCoreSettings.Load(Path.Combine(dir, "Core.ini"));
-                _loaded = true;
-            }
         }
     }
 }

@@ -14,13 +14,13 @@ namespace Brimeto.Rw.GedoScan2.IO.Utils
         /// <summary>
         /// Flushes every file below the folder to the disk; false when a file could not be flushed.
         /// </summary>
-        public static bool TryFlushPendingWritesToDisk(string directory)
+        public static bool TryFlushPendingWritesToDisk(DirectoryInfo directory)
         {
             try
             {
-                foreach (var file in Directory.EnumerateFiles(directory, "*", SearchOption.AllDirectories))
+                foreach (var file in directory.EnumerateFiles("*", SearchOption.AllDirectories))
                 {
-                    using var stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    using var stream = new FileStream(file.FullName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite);
                     stream.Flush(true);
                 }
 
@@ -28,7 +28,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Utils
             }
             catch (Exception e)
             {
-                Logger.Warn("failed to flush pending writes in " + directory, e);
+                Logger.Warn("failed to flush pending writes in " + directory.FullName, e);
                 return false;
             }
         }
