@@ -450,11 +450,19 @@ public static class TextBoxBehavior
             // Only the culture's separator is searched, with an ordinal comparison.
             var decimalSeparatorIndex = text.IndexOf(decimalSeparator, StringComparison.Ordinal);
 
-            // With no separator present the key is left unhandled and inserted as typed, e.g.
-            // separator "." and text "12" gives "12.".
+            // With no separator present the culture's separator is inserted in place of the key,
+            // e.g. separator "." and text "12" gives "12.".
             if (decimalSeparatorIndex < 0)
             {
                 Logger.DebugFormat("AllowDoubleInputOnly_PreviewTextInput separator {0} detected, but not found in '{1}', noop", e.Text, text);
+
+                if (e.Text != decimalSeparator)
+                {
+                    var selectionStart = tb.SelectionStart;
+                    tb.SelectedText = decimalSeparator;
+                    tb.CaretIndex = selectionStart + decimalSeparator.Length;
+                    e.Handled = true;
+                }
 
                 return;
             }
@@ -630,7 +638,10 @@ public static class TextBoxBehavior
         {
             // GetWatermark is non-null here because these handlers are only attached while the
             // value is non-null.
-            layer.Add(new Adorners.WatermarkAdorner(tb, GetWatermark(tb)!));
+            if (layer.GetAdorners(tb)?.OfType<Adorners.WatermarkAdorner>().Any() != true)
+            {
+                layer.Add(new Adorners.WatermarkAdorner(tb, GetWatermark(tb)!));
+            }
         }
         else
         {
