@@ -36,8 +36,8 @@ namespace Brimeto.Rw.Wpf.Core.Controls
         public Color PickedColor
         {
             get => (Color)GetValue(PickedColorProperty);
-            // Only assignments through this CLR property repaint the Result swatch; the dependency
-            // property callback does not touch it.
+            // The Result swatch is repainted here and also by the dependency property callback, so
+            // values set through bindings or styles are shown as well.
             set
             {
                 SetValue(PickedColorProperty, value);
@@ -73,6 +73,7 @@ namespace Brimeto.Rw.Wpf.Core.Controls
         {
             if (eNewValue is Color color)
             {
+                ((Shape)Result).Fill = new SolidColorBrush(color);
                 //preventing loop
                 if (_lastPick.Equals(color))
                     return;
@@ -80,11 +81,13 @@ namespace Brimeto.Rw.Wpf.Core.Controls
                 // marker stays where the pointer was instead of snapping to the spot recomputed
                 // from the colour.
                 SetPositionMarkers(color);
+                _lastPick = color;
             }
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            ((Shape)Result).Fill = new SolidColorBrush(PickedColor);
             SetPositionMarkers(PickedColor);
         }
 
@@ -234,21 +237,24 @@ namespace Brimeto.Rw.Wpf.Core.Controls
             // the middle one and Last the smallest.
             dicRgb = dicRgb.OrderBy(v => v.Value).Reverse().ToDictionary(v => v.Key, v => v.Value);
             var hueBrush = (LinearGradientBrush)FindResource("HueBrush");
-            // Hue is a base stop's offset plus up to 0.2, one stop spacing, scaled by how far the
+            // Hue is a base stop's offset moved by up to 0.2, one stop spacing, scaled by how far the
             // middle channel exceeds the smallest. For example, (0,255,128) ranks G, B, R, takes
             // stop 2 at 0.4 and adds 0.2*128/255≈0.1, giving about 0.5, between green and cyan.
             var stepSide = (dicRgb.Skip(1).First().Value - dicRgb.Last().Value) / 255.0;
+            var middleKey = dicRgb.Skip(1).First().Key;
+            if ((dicRgb.First().Key == "R" && middleKey == "B") || (dicRgb.First().Key == "G" && middleKey == "R") || (dicRgb.First().Key == "B" && middleKey == "G"))
+                stepSide = -stepSide;
             double stepBottom = 0;
             if (dicRgb.First().Key == "R")
                 stepBottom = hueBrush.GradientStops[0].Offset;
-            // For green or blue dominance, the stop before the dominant colour's own stop is used
-            // only when the middle channel is the one preceding it on the strip and differs from
-            // the smallest; otherwise the dominant colour's own stop is used.
+            // For green or blue dominance, the dominant colour's own stop is used; when the middle
+            // channel is the one preceding it on the strip, the offset moves back towards that
+            // preceding stop.
             if (dicRgb.First().Key == "G")
             {
                 if (dicRgb.Skip(1).First().Key == "R")
                     if (dicRgb.Skip(1).First().Value != dicRgb.Last().Value)
-                        stepBottom = hueBrush.GradientStops[1].Offset;
+                        stepBottom = hueBrush.GradientStops[2].Offset;
                     else
                         stepBottom = hueBrush.GradientStops[2].Offset;
                 else
@@ -259,16 +265,23 @@ namespace Brimeto.Rw.Wpf.Core.Controls
             {
                 if (dicRgb.Skip(1).First().Key == "G")
                     if (dicRgb.Skip(1).First().Value != dicRgb.Last().Value)
-                        stepBottom = hueBrush.GradientStops[3].Offset;
+                        stepBottom = hueBrush.GradientStops[4].Offset;
                     else
                         stepBottom = hueBrush.GradientStops[4].Offset;
                 else
                     stepBottom = hueBrush.GradientStops[4].Offset;
             }
 
+            var hueOffset = 0.20 * stepSide + stepBottom;
+            // Red dominance with blue as the middle channel lies between magenta at the strip's
+            // end and red at its start, a hue the strip does not hold, so the marker goes to the
+            // nearer of the two ends instead of above the strip.
+            if (hueOffset < 0)
+                hueOffset = hueOffset < -0.1 ? hueBrush.GradientStops[5].Offset : hueBrush.GradientStops[0].Offset;
+
             // Index 0 is the hue strip offset; indexes 1 and 2 are the largest and smallest
             // channels as 0..1 fractions.
-            return new[] { 0.20 * stepSide + stepBottom, dicRgb.First().Value / 255.0, dicRgb.Last().Value / 255.0 };
+            return new[] { hueOffset, dicRgb.First().Value / 255.0, dicRgb.Last().Value / 255.0 };
         }
 
         private Color GetSideColor(Color mainColor)
@@ -281,12 +294,12 @@ namespace Brimeto.Rw.Wpf.Core.Controls
             };
             dicRgb = dicRgb.OrderBy(v => v.Value).Reverse().ToDictionary(v => v.Key, v => v.Value);
             // The largest channel is pushed to 255 and the smallest to 0, while the middle one
-            // gains the smallest value and loses the largest's shortfall from 255. For example,
-            // (200,150,50) gives G=150+50-55=145, so the result is (255,145,0).
+            // keeps its relative place between them on a 0..255 scale. For example,
+            // (200,150,50) gives G=(150-50)*255/150=170, so the result is (255,170,0).
             var last = dicRgb.Last().Value;
-            var first = 255 - dicRgb.First().Value;
+            var first = dicRgb.First().Value - last;
             dicRgb[dicRgb.First().Key] = 255;
-            dicRgb[dicRgb.Skip(1).First().Key] += last - first;
+            dicRgb[dicRgb.Skip(1).First().Key] = first == 0 ? 0 : (dicRgb.Skip(1).First().Value - last) * 255 / first;
             dicRgb[dicRgb.Last().Key] = 0;
             
             return Color.FromRgb((byte)dicRgb["R"], (byte)dicRgb["G"], (byte)dicRgb["B"]);
