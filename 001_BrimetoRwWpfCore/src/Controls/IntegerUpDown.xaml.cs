@@ -92,7 +92,7 @@ public partial class IntegerUpDown
     {
         // One notch is a delta of 120, and integer division truncates, so 240 adds 2, -120
         // subtracts 1 and a partial delta of 60 adds nothing.
-        int newValue = this.Value + e.Delta / 120;
+        long newValue = (long)this.Value + e.Delta / 120;
 
         if (newValue > this.Maximum)
         {
@@ -106,7 +106,7 @@ public partial class IntegerUpDown
             return;
         }
 
-        this.Value = newValue;
+        this.Value = (int)newValue;
     }
 
     private void OnIsMouseDirectlyOverChanged(object sender, RoutedEventArgs e)
