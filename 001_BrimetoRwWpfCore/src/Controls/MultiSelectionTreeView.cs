@@ -56,6 +56,7 @@ public class MultiSelectionTreeView : TreeView
 
     public MultiSelectionTreeView()
     {
+        SetCurrentValue(SelectedItemsProperty, new ObservableCollectionEx<ITreeViewItemViewModel>());
         Loaded += OnTreeViewLoaded;
         // Registered with handledEventsToo set to true, so these handlers still run after an
         // element inside an item has marked the event handled.
