@@ -4,7 +4,7 @@
  * the display unit changes. On initialization and on each unit-system change, UnitsManager
  * supplies the display unit and decimal places for Type, and assigning DisplayUnit then drives the
  * conversion. On a culture change, the TextBlock's Text binding, whether single or multi, is
- * pushed back through its expression so the text refreshes.
+ * re-read into the target through its expression so the text refreshes.
  */
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Wpf.Core.Localization;
@@ -111,9 +111,9 @@ public partial class TextBlockWithUnit : UserControl, ICultureAware, IUnitSystem
         }
 
         var expressionBase1 = BindingOperations.GetBindingExpression(TbwuTextBlock, TextBlock.TextProperty);
-        expressionBase1?.UpdateSource();
+        expressionBase1?.UpdateTarget();
         var expressionBase2 = BindingOperations.GetMultiBindingExpression(TbwuTextBlock, TextBlock.TextProperty);
-        expressionBase2?.UpdateSource();
+        expressionBase2?.UpdateTarget();
     }
 
     /// <summary>
