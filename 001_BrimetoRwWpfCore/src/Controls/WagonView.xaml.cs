@@ -90,9 +90,9 @@ public partial class WagonView : UserControl
         if (ClipAtWagonBounds)
         {
             // Rect takes x, y, width and height; the area starts half a pen width left of and
-            // above the origin, reaches the front end at x = Length and extends down to the wheel
-            // bottom at ClippingMax.
-            var clipArea = new Rect(-DefaultPenThickness/2, ClippingMin-DefaultPenThickness / 2, w.Length + DefaultPenThickness / 2, ClippingMax + DefaultPenThickness / 2);
+            // above the origin, reaches half a pen width past the front end at x = Length and
+            // extends down to the wheel bottom at ClippingMax.
+            var clipArea = new Rect(-DefaultPenThickness/2, ClippingMin-DefaultPenThickness / 2, w.Length + DefaultPenThickness, ClippingMax + DefaultPenThickness / 2);
             DrawingGroup.ClipGeometry = new RectangleGeometry(clipArea);
         }
         else
