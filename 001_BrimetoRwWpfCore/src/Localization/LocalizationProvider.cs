@@ -195,8 +195,11 @@ namespace Brimeto.Rw.Wpf.Core.Localization
             string cultureKey,
             out Dictionary<string, string> dictionary)
         {
-            if (_cache.TryGetValue(cultureKey, out dictionary))
-                return true; // File does not exist OR has been cached
+            lock (InstanceLock)
+            {
+                if (_cache.TryGetValue(cultureKey, out dictionary))
+                    return true; // File does not exist OR has been cached
+            }
             if (TryReadFile(cultureKey, out dictionary))
             {
                 Logger.InfoFormat("Loaded localization file '{0}{1}'", cultureKey, Extension);
@@ -222,7 +225,7 @@ namespace Brimeto.Rw.Wpf.Core.Localization
             if (!directory.Exists)
                 return false;
             
-            if (!_cultureFileMapping.TryGetValue(cultureKey, out var fileInfo))
+            if (_cultureFileMapping == null || !_cultureFileMapping.TryGetValue(cultureKey, out var fileInfo))
                 return false;
             if (!fileInfo.Exists)
                 return false;
@@ -410,7 +413,8 @@ namespace Brimeto.Rw.Wpf.Core.Localization
                 if (info != null)
                 {
                     Logger.Info($" {file.Name} => '{info.EnglishName}' ({info.IetfLanguageTag})");
-                    cultureFileMapping.Add(info.IetfLanguageTag, file);
+                    if (!cultureFileMapping.TryAdd(info.IetfLanguageTag, file))
+                        Logger.WarnFormat("Ignoring '{0}': language '{1}' is already provided by another file", file.Name, info.IetfLanguageTag);
                 }
             }
 
