@@ -61,9 +61,9 @@ public static class Utilities
     public static void SendMail(string to, string subject, string body)
     {
         ArgumentNullException.ThrowIfNull(body);
-        // CRLF is replaced before a lone LF, so each CRLF becomes one %0D%0A; the subject goes in
-        // unencoded.
-        body = body.Replace("\r\n", "%0D%0A").Replace("\n", "%0D%0A").Replace(" ", "%20");
+        // Line breaks are normalised to CRLF and the body is percent-encoded, so each CRLF becomes
+        // one %0D%0A; the subject goes in unencoded.
+        body = Uri.EscapeDataString(body.Replace("\r\n", "\n").Replace("\n", "\r\n"));
         using var p = Process.Start(new ProcessStartInfo($"mailto:{to}?subject={subject}&body={body}") { UseShellExecute = true });
         if (p == null)
             return;
