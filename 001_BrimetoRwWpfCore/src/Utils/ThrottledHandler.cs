@@ -46,7 +46,7 @@ namespace Brimeto.Rw.Wpf.Core.Utils
         private async void HandleFastPacedEvent(object sender, TArgs args)
         {
             // Increment *before* this test to ensure a unique _int result indentifying the pending event
-            var thisPendingEventSentry = ++_callCount;
+            var thisPendingEventSentry = Interlocked.Increment(ref _callCount);
 
             var ticksNow = DateTime.UtcNow.Ticks;
 
@@ -64,7 +64,7 @@ namespace Brimeto.Rw.Wpf.Core.Utils
                 // Only the thread with the last sentry value actually fires the target event.
                 if (thisPendingEventSentry == _callCount)
                 {
-                    FireEvent(sender, args, ticksNow);
+                    FireEvent(sender, args, DateTime.UtcNow.Ticks);
                 }
             }
         }
