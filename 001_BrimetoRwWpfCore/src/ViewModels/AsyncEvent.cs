@@ -93,7 +93,7 @@ public sealed class AsyncEvent<TEventArgs> where TEventArgs : EventArgs
 			if (wrapper == null)
 				return e;
 
-			e._synchronousRefs = e._synchronousRefs.Where(x => x != wrapper).ToArray();
+			e._synchronousRefs = e._synchronousRefs.Where(x => !ReferenceEquals(x, wrapper)).ToArray();
 			e._invocationList = e._invocationList.Where(w => w != new AsyncEventHandler<TEventArgs>(wrapper.CallbackAsync))
 				.ToArray();
 			return e;
