@@ -103,7 +103,11 @@ public sealed class AsyncProperty<TResult> : INotifyPropertyChanged
 	{
 		var propertyChanged = PropertyChanged;
 		if (propertyChanged == null)
+		{
+			_completionCallback?.Invoke(this);
+			_completionCallback = null;
 			return;
+		}
 
 		var task = _task;
 
