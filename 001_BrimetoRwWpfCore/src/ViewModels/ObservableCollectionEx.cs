@@ -1,5 +1,5 @@
 /*
- * Extends the observable collection so many items can be appended while listeners get one Add
+ * Extends the observable collection so many items can be appended while listeners get one
  * notification instead of one per item. Items go straight into the inner list, which skips the
  * per-item events. One change event then follows, together with Count and indexer notifications.
  * Callers that change the inner list themselves can announce it with a reset.
@@ -72,9 +72,11 @@ public class ObservableCollectionEx<T> : ObservableCollection<T>
 		if (addedItems.Count == 0)
 			return;
 
-		// Example: with 3 existing items and 2 added, the event carries both items and a starting
-		// index of 3.
-		NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)addedItems, oldCount);
+		// Example: with 3 existing items and 1 added, the event carries that item and a starting
+		// index of 3; adding more than one item raises a reset instead.
+		NotifyCollectionChangedEventArgs e = addedItems.Count == 1
+			? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)addedItems[0], oldCount)
+			: new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 		// single event for sender and count and individual items
 		RaiseBulkChangedEvent(e);
 	}
