@@ -2,7 +2,7 @@
  * Keeps an observable list of file view models in step with one directory, building each item
  * through a caller-supplied factory that receives the file name and full path. The constructor
  * only configures a FileSystemWatcher. SyncWithExistingFilesAndStartWatching must be called next:
- * it seeds the list from the files already present and then turns on events. Watcher events arrive
+ * it turns on events and then seeds the list from the files already present. Watcher events arrive
  * on pool threads and are posted to the WPF dispatcher, so every change to the collection runs on
  * the UI thread. Items are matched by exact full path. Dispose stops watching and disposes every
  * item it removes.
@@ -44,7 +44,7 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
                 : new FileSystemWatcher(path);
 
             //This is used to find out which events to get the notification for.
-            _watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite;
+            _watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite;
 
             //This method is invoked when the file has been created within the directory defined 
             //with the help of the FileSystemWatcher class.
@@ -70,6 +70,11 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
             var dInfo = new DirectoryInfo(Path);
             var files = Filter != null ? dInfo.EnumerateFiles(Filter) : dInfo.EnumerateFiles();
 
+            Logger.Debug("Enable file system monitoring...");
+            // Events are enabled before seeding, so a file created during enumeration is still
+            // reported; the duplicate check in AddObservableFile absorbs any overlap.
+            _watcher.EnableRaisingEvents = true;
+
             foreach (var file in files)
             {
                 // Existing files go through the same add path as a real Created event, so
@@ -77,11 +82,6 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
                 var eventArgs = new FileSystemEventArgs(WatcherChangeTypes.Created, file.DirectoryName ?? string.Empty, file.Name);
                 AddObservableFile(eventArgs);
             }
-
-            Logger.Debug("Enable file system monitoring...");
-            // Events are enabled only after seeding. A file created in between is added only if a
-            // later Changed event reaches UpdateObservableFile, which adds unknown paths.
-            _watcher.EnableRaisingEvents = true;
         }
 
         private void OnFileCreated(object sender, FileSystemEventArgs e)
@@ -145,10 +145,15 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
         {
             var file = this.FirstOrDefault(f => f.FullPath == e.FullPath);
             // A Changed event for a path not in the list, such as a file missed before watching
-            // began, adds the file instead.
+            // began, adds the file instead; a subdirectory whose last write time changed is not a
+            // file and is skipped.
             if (file == null)
             {
-                AddObservableFile(e);
+                if (!Directory.Exists(e.FullPath))
+                {
+                    AddObservableFile(e);
+                }
+
                 return;
             }
 
