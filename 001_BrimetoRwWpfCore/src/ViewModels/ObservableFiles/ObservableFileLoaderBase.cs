@@ -93,7 +93,10 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
 
         public async Task<IDisposable> AquireContentLockAsync(int millisecondsTimeout, CancellationToken ct)
         {
-            await _semaphore.WaitAsync(millisecondsTimeout, ct).ConfigureAwait(false);
+            if (!await _semaphore.WaitAsync(millisecondsTimeout, ct).ConfigureAwait(false))
+            {
+                return null;
+            }
             return new DisposableSemaphoreLock(_semaphore);
         }
 
@@ -228,7 +231,7 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
                 {
                     FileContentStatus = FileContentStatus.Failed;
                     var msg = $"Loading '{FullPath}' failed after {MaxReadAttempts} attemps with delay {ReadAttemptMillisecondsDelay}ms";
-                    Logger.ErrorFormat(msg, ioe);
+                    Logger.Error(msg, ioe);
 
                     Action action = () => OnLoadingFailed(count, ReadAttemptMillisecondsDelay, ioe);
                     Application.Current.Dispatcher?.BeginInvoke(action, System.Windows.Threading.DispatcherPriority.Normal);
@@ -240,7 +243,7 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
                 // fails at once without retrying.
                 FileContentStatus = FileContentStatus.Failed;
                 var msg = $"Loading '{FullPath}' failed at attempt {count} of {MaxReadAttempts} with delay {ReadAttemptMillisecondsDelay}ms";
-                Logger.ErrorFormat(msg, e);
+                Logger.Error(msg, e);
 
                 Action action = () => OnLoadingFailed(count, ReadAttemptMillisecondsDelay, e);
                 Application.Current.Dispatcher?.BeginInvoke(action, System.Windows.Threading.DispatcherPriority.Normal);
