@@ -155,7 +155,7 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
 
         public override int GetHashCode()
         {
-            return Header.GetHashCode();
+            return StringComparer.CurrentCulture.GetHashCode(Header);
         }
 
         public override string ToString()
