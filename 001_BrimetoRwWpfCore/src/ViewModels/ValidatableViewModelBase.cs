@@ -84,6 +84,7 @@ public abstract class ValidatableViewModelBase<T> : ViewModelBase, INotifyDataEr
 
 		// Starting from an empty map means properties that are now valid simply drop out of the
 		// results.
+		var previousKeys = _errors.Keys.ToList();
 		_errors.Clear();
 
 		// Errors grouped by properties
@@ -92,6 +93,8 @@ public abstract class ValidatableViewModelBase<T> : ViewModelBase, INotifyDataEr
 			_errors[group.Key] = group.ToArray();
 			RaiseErrorsChanged(group.Key);
 		}
+		foreach (var key in previousKeys.Where(k => !_errors.ContainsKey(k)))
+			RaiseErrorsChanged(key);
 		// Force event if no errors
 		if (_errors.Count == 0)
 			RaiseErrorsChanged(null);
