@@ -150,39 +150,47 @@ namespace Brimeto.Rw.Wpf.Core.Windows.Exceptions
             var destination = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
             if (!Dialogs.SaveFile("ZIP file|*.zip", name, destination, out var fileName)) return;
 
-            var files = AttachedFiles;
-            // File.Create overwrites an existing file at the chosen path.
-            await using var zipStream = File.Create(fileName);
-            using (var zip = new ZipArchive(zipStream, ZipArchiveMode.Create))
+            try
             {
-                foreach (var file in files)
+                var files = AttachedFiles;
+                // File.Create overwrites an existing file at the chosen path.
+                await using var zipStream = File.Create(fileName);
+                using (var zip = new ZipArchive(zipStream, ZipArchiveMode.Create))
                 {
-                    var entry = zip.CreateEntry(file.Name, CompressionLevel.Optimal);
-                    // Each entry is named by the bare file name and keeps the file's last write
-                    // time.
-                    entry.LastWriteTime = file.LastWriteTime;
-
-                    // FileShare.ReadWrite lets a file be read while another process still has it
-                    // open for writing.
-                    await using var source = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                    await using var destination2 = entry.Open();
-                    await source.CopyToAsync(destination2);
-                }
-
-                // The folder holding the ZIP is opened in the shell; a failure to open it is
-                // ignored.
-                var path = Path.GetDirectoryName(fileName);
-                if (path != null)
-                {
-                    try
+                    foreach (var file in files)
                     {
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true, Verb = "open" });
-                    }
-                    catch 
-                    { }
-                }
+                        var entry = zip.CreateEntry(file.Name, CompressionLevel.Optimal);
+                        // Each entry is named by the bare file name and keeps the file's last write
+                        // time.
+                        entry.LastWriteTime = file.LastWriteTime;
 
-                await Dispatcher.BeginInvoke(new Action(() => { DialogResult = true; }));
+                        // FileShare.ReadWrite lets a file be read while another process still has it
+                        // open for writing.
+                        await using var source = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                        await using var destination2 = entry.Open();
+                        await source.CopyToAsync(destination2);
+                    }
+
+                    // The folder holding the ZIP is opened in the shell; a failure to open it is
+                    // ignored.
+                    var path = Path.GetDirectoryName(fileName);
+                    if (path != null)
+                    {
+                        try
+                        {
+                            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true, Verb = "open" });
+                        }
+                        catch 
+                        { }
+                    }
+
+                    await Dispatcher.BeginInvoke(new Action(() => { DialogResult = true; }));
+                }
+            }
+            catch
+            {
+                // Any failure while writing the ZIP shows this message and leaves the dialog open.
+                Dialogs.Show("Cannot save log files.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
