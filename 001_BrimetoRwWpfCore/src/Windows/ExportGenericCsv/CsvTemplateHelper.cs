@@ -134,9 +134,9 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         }
 
         /// <summary>
-        /// Builds the path from TemplateName, not FileName, so it assumes the file is named after
-        /// the template. The personal folder is tried first. If the file is not there, the shared
-        /// path is used without checking it exists.
+        /// Deletes the file held in FileName when it exists. Otherwise the path is built from
+        /// TemplateName, trying the personal folder first and then the shared path without checking
+        /// it exists.
         /// </summary>
         public void RemoveCsvTemplate(GenericCsvExportTemplate template)
         {
@@ -145,6 +145,11 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
             if (!File.Exists(filePath))
             {
                 filePath = Path.Combine(_commonTemplatePath, template.TemplateName + FileExtension);
+            }
+
+            if (!string.IsNullOrEmpty(template.FileName) && File.Exists(template.FileName))
+            {
+                filePath = template.FileName;
             }
 
             File.Delete(filePath);
