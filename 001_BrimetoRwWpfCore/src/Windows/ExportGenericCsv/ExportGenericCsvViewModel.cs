@@ -104,6 +104,7 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
             // Reloads the whole list so it shows the edit. The old selection's name is read before
             // SelectedTemplate is replaced.
             Templates = new ObservableCollection<GenericCsvExportTemplate>(_csvTemplateHelper.GetTemplates());
+            this.OnPropertyChanged(nameof(Templates));
             SelectedTemplate = _csvTemplateHelper.GetTemplate(SelectedTemplate.TemplateName);
         }
 
