@@ -34,7 +34,10 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportDesignData
 
         ~ImportDesignDataDialog()
         {
-            Instance = null;
+            if (ReferenceEquals(Instance, this))
+            {
+                Instance = null;
+            }
         }
 
         public static ImportDesignDataDialog Instance { get; private set; }
