@@ -150,7 +150,7 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ImportGenericCsv.FormatDescriptions
             hashCode = (hashCode * 397) ^ (int)UnitSystem;
             hashCode = (hashCode * 397) ^ ReferenceGauge.GetHashCode();
             hashCode = (hashCode * 397) ^ BaseCant.GetHashCode();
-            hashCode = (hashCode * 397) ^ (ColumnDescriptions != null ? ColumnDescriptions.GetHashCode() : 0);
+            hashCode = (hashCode * 397) ^ (ColumnDescriptions != null ? ColumnDescriptions.Aggregate(0, (h, c) => (h * 397) ^ (c != null ? c.GetHashCode() : 0)) : 0);
             return hashCode;
         }
 
