@@ -288,7 +288,7 @@ internal class ColumnMapping
                 // while a height difference of 0.3 gives exactly 0.2 and is rejected.
                 if (-0.2 < z && z < 0.2)
                 {
-                    inclinationCw = Math.Asin(z);
+                    inclinationCw = Math.Atan(z);
                     return true;
                 }
             }
