@@ -28,7 +28,10 @@ public partial class ImportOfficeCompleteTrackDialog : Window
 
     ~ImportOfficeCompleteTrackDialog()
     {
-        Instance = null;
+        if (ReferenceEquals(Instance, this))
+        {
+            Instance = null;
+        }
     }
 
     public ImportOfficeCompleteTrackViewModel? ViewModel
