@@ -263,7 +263,7 @@ public partial class ProgressDialog : Window, IDisposable
         if (disposing)
         {
             _cts.Dispose();
-            _safeBackgroundTask?.Dispose();
+            if (_safeBackgroundTask?.IsCompleted == true) _safeBackgroundTask.Dispose();
         }
     }
 
