@@ -26,6 +26,11 @@ public class WrappedProgessCallBack : IProgress<ProgressInfo>
     /// <inheritdoc />
     public void Report(ProgressInfo value)
     {
+        if (value.Progress < 0)
+        {
+            _originalCallback.Report(new ProgressInfo((int) value.Progress));
+            return;
+        }
         _originalCallback.Report(new ProgressInfo((int) Math.Round(_offset + _scale * value.Progress)));
     }
 }
