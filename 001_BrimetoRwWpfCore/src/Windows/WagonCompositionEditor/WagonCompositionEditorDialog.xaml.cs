@@ -53,9 +53,9 @@ namespace Brimeto.Rw.Wpf.Core.Windows.WagonCompositionEditor
             var totalWidth = sv.ExtentWidth;
             var viewWidth = sv.ViewportWidth;
             var hOffset = sv.HorizontalOffset;
-            // Example: an extent of 1200, a viewport of 800 and an offset of 350 leave 50, so the
+            // Example: when the extent grows to 1200, a viewport of 800 and an offset of 350 leave 50, so the
             // view jumps to the right end. An offset of 395 leaves 5, so it stays where it is.
-            if (totalWidth - viewWidth - hOffset > 10)
+            if (e.ExtentWidthChange > 0 && totalWidth - viewWidth - hOffset > 10)
             {
                 ScrollViewer.ScrollToRightEnd();
             }
