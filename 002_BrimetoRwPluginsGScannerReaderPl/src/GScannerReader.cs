@@ -242,7 +242,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 				var checksum = GetSimpleCheckSum(scanFile);
 				var name = Path.GetFileName(scanFile);
 				var sessionScanFile = _metadata.ScanFiles.FirstOrDefault(f => f.ScanFile == name);
-				if (sessionScanFile != null && checksum != sessionScanFile.Checksum)
+				if (sessionScanFile != null && sessionScanFile.Checksum != 0 && checksum != sessionScanFile.Checksum)
 				{
 					throw new CheckSumException(sessionScanFile.Checksum, checksum, ex);
 				}
@@ -256,7 +256,15 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 				throw new InvalidDataException("Failed to read any data");
 			}
 
-			decoder = line.CreateDecoder();
+			try
+			{
+				decoder = line.CreateDecoder();
+			}
+			catch
+			{
+				reader.Dispose();
+				throw;
+			}
 			_numScanPointsPerLine = line.Header.NbPoints;
 
 			// The probe buffer goes back to the pool and the stream is rewound, so
@@ -295,7 +303,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 		/// <summary>
 		/// Assumes every line holds as many points as the first line read in LoadScan.
 		/// </summary>
-		public long GetNumberScanPoints() => GetNumberScanLines() * GetNumberScanPointsPerLine();
+		public long GetNumberScanPoints() => (long)GetNumberScanLines() * GetNumberScanPointsPerLine();
 
 		/// <summary>
 		/// Zero when the file has no session entry or the entry has no count for the requested

@@ -74,6 +74,21 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin.Tests
         }
 
         [Fact]
+        public void A_long_recording_counts_its_points_beyond_the_int_range()
+        {
+            var reader = new GScannerReader();
+            var root = MakeSession(sum => sum.ToString("X"));
+            var sessionFile = Path.Combine(root, "session1", "session.txt");
+            File.WriteAllText(sessionFile, File.ReadAllText(sessionFile).Replace(" 0#2 ", " 0#100000000 "));
+            var scan = reader.EnumerateScans(root).Single();
+
+            using (reader.LoadScan(scan))
+            {
+                Assert.Equal(100000000L * PointsPerLine, reader.GetNumberScanPoints());
+            }
+        }
+
+        [Fact]
         public void A_file_whose_byte_sum_differs_from_the_session_is_refused()
         {
             var reader = new GScannerReader();
