@@ -61,6 +61,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 			if (a == null || b == null) return false;
 			if (!a.FullName.Equals(b.FullName)) return false;
 			if (!a.Exists && !b.Exists) return true;
+			if (a.Exists != b.Exists) return false;
 			return a.Length == b.Length && a.CreationTimeUtc.Equals(b.CreationTimeUtc) && a.LastWriteTimeUtc.Equals(b.LastWriteTimeUtc);
 		}
 
