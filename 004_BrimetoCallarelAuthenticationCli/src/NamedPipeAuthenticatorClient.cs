@@ -68,7 +68,7 @@ public class NamedPipeAuthenticatorClient
     /// The timeout is applied twice: once to the connect and again as a fresh budget for flushing
     /// and reading. A single call can therefore take up to about twice the value.
     /// </summary>
-    private async Task<string> SendRequest(int timeout)
+    private async Task<string> SendRequest(int timeout, CancellationToken callerToken)
     {
         // The impersonation level lets the server act with this caller's Windows identity.
         var pipeClientStream = new NamedPipeClientStream(".", _pipeName, PipeDirection.InOut, PipeOptions.Asynchronous, TokenImpersonationLevel.Impersonation);
@@ -76,8 +76,9 @@ public class NamedPipeAuthenticatorClient
         {
             // ConnectAsync(int) throws TimeoutException when no server accepts in time; it is
             // raised outside the inner catch and propagates as is.
-            await pipeClientStream.ConnectAsync(timeout);
-            using var cts = new CancellationTokenSource(timeout);
+            await pipeClientStream.ConnectAsync(timeout, callerToken);
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(callerToken);
+            cts.CancelAfter(timeout);
             var cancellationToken = cts.Token;
             
             try
@@ -120,7 +121,7 @@ public class NamedPipeAuthenticatorClient
                 
                 return decryptedInfo;
             }
-            catch (OperationCanceledException) when (cts.IsCancellationRequested)
+            catch (OperationCanceledException) when (cts.IsCancellationRequested && !callerToken.IsCancellationRequested)
             {
                 throw new TimeoutException($"Named pipe operation timed out after {timeout}ms");
             }
@@ -138,7 +139,7 @@ public class NamedPipeAuthenticatorClient
     {
         NamedPipeUserAuthInfo userAuthInfo = null;
 
-        string responseLine = await SendRequest(_timeoutMs);
+        string responseLine = await SendRequest(_timeoutMs, cancellationToken);
         
         // The generic failure check runs first, so a line containing both "Failed" and
         // "UserIsLoggedOutException" is reported as unknown. SendRequest throws instead of

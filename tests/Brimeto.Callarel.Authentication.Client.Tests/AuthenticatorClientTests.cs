@@ -95,6 +95,17 @@ public class AuthenticatorClientTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Client_CancelledByItsCaller_StopsWaitingForThePipe()
+    {
+        var client = new NamedPipeAuthenticatorClient("missing-" + _pipeName, "App", false, "client", UserId, _protector, timeoutMs: 10000);
+        using var cancel = new System.Threading.CancellationTokenSource(200);
+
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.GetUserAuthInfoAsync(cancel.Token));
+        Assert.True(watch.ElapsedMilliseconds < 5000);
+    }
+
+    [Fact]
     public async Task TokenProvider_HandsOutTheAuthenticatorsToken()
     {
         using var manager = Manager(30);
