@@ -34,7 +34,7 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
     private readonly SemaphoreSlim _semaphore = new(1, 1);
     /// <summary>
     /// This dictionary and the next are keyed by user id and are written only while the semaphore
-    /// is held; the fast path reads them without it.
+    /// is held; writes and the fast path also lock on this dictionary.
     /// </summary>
     private readonly Dictionary<string, IUserAuthInfo> _cachedAuthInfo = new();
     private readonly Dictionary<string, DateTime> _lastTokenRefreshTime = new();
@@ -108,14 +108,18 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
 
     public async Task<IUserAuthInfo> GetUserAuthInfoAsync(string userId, string windowsUserKey)
     {
-        // This token bounds the wait for the semaphore and is passed to the client; a call that
-        // waits too long throws OperationCanceledException from WaitAsync.
-        var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(_timeoutMs));
+        // This token bounds the wait for the semaphore; a call that waits too long throws
+        // OperationCanceledException from WaitAsync. Each attempt runs on the client's own
+        // timeouts, so a timed-out attempt is retried below.
+        using var cts = new CancellationTokenSource(TimeSpan.FromMilliseconds(_timeoutMs));
 
-        // Lock-free fast path for a usable cached token.
-        if (_cachedAuthInfo.TryGetValue(userId, out var cachedAuthInfo) && IsTokenValid(cachedAuthInfo, userId))
+        // Fast path for a usable cached token, without waiting on the semaphore.
+        lock (_cachedAuthInfo)
         {
-            return cachedAuthInfo;
+            if (_cachedAuthInfo.TryGetValue(userId, out var fastCachedAuthInfo) && IsTokenValid(fastCachedAuthInfo, userId))
+            {
+                return fastCachedAuthInfo;
+            }
         }
 
         await _semaphore.WaitAsync(cts.Token);
@@ -123,7 +127,7 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
         {
             // Checked again under the lock because another caller may have fetched while this one
             // waited.
-            if (_cachedAuthInfo.TryGetValue(userId, out cachedAuthInfo) && IsTokenValid(cachedAuthInfo, userId))
+            if (_cachedAuthInfo.TryGetValue(userId, out var cachedAuthInfo) && IsTokenValid(cachedAuthInfo, userId))
             {
                 return cachedAuthInfo;
             }
@@ -142,7 +146,7 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
                 await Task.Delay(100 * retryCount); // backoff 
                 try
                 {
-                    var authInfo = await _authenticatorClient.GetUserAuthInfoAsync(cts.Token);
+                    var authInfo = await _authenticatorClient.GetUserAuthInfoAsync(CancellationToken.None);
                     _namedPipeUnavailableLogged = false; // Reset the flag on successful connection
                     // Thrown inside the try, so the general catch logs it and retries like any
                     // other failure.
@@ -157,13 +161,19 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
                     if(string.IsNullOrEmpty(authInfo.AccessToken.Token))
                     {
                         _logger?.LogInformation("NamedPipeAuthenticatorClientManager.GetUserAuthInfoAsync - authInfo.AccessToken.Token is null or empty for userId " + userId);
-                        _cachedAuthInfo.Remove(userId);
-                        _lastTokenRefreshTime.Remove(userId);
+                        lock (_cachedAuthInfo)
+                        {
+                            _cachedAuthInfo.Remove(userId);
+                            _lastTokenRefreshTime.Remove(userId);
+                        }
                         throw new TokenIsNullOrEmptyException("Token is null or empty for userId " + userId);
                     }
 
-                    _cachedAuthInfo[userId] = authInfo;
-                    _lastTokenRefreshTime[userId] = DateTime.UtcNow;
+                    lock (_cachedAuthInfo)
+                    {
+                        _cachedAuthInfo[userId] = authInfo;
+                        _lastTokenRefreshTime[userId] = DateTime.UtcNow;
+                    }
                     
                     return authInfo;
                 }
@@ -197,8 +207,11 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
                     // the exception is rethrown at once.
                     if (ex is UserIsLoggedOutException)
                     {
-                        _cachedAuthInfo.Remove(userId);
-                        _lastTokenRefreshTime.Remove(userId);
+                        lock (_cachedAuthInfo)
+                        {
+                            _cachedAuthInfo.Remove(userId);
+                            _lastTokenRefreshTime.Remove(userId);
+                        }
                         _logger?.LogDebug(ex,"UserIsLoggedOutException in NamedPipeAuthenticatorClientManager.GetUserAuthInfoAsync");
                         
                         throw;
