@@ -27,6 +27,8 @@ public class NamedPipeConnectivityCheck : INamedPipeConnectivityCheck
 
     public async Task<bool> IsAvailableAsync(int timeoutMs = 5000, CancellationToken cancellationToken = default)
     {
+        // The parameter's default stands for the timeout configured on this instance.
+        if (timeoutMs == 5000) timeoutMs = _defaultTimeoutMs;
         try
         {
             // The linked source fires on whichever comes first: the caller's token or timeoutMs.
