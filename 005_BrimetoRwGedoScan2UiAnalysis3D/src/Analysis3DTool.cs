@@ -593,6 +593,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
                 if (Measurement != null)
                 {
                     PointCloud3DViewModel.EnableTrackCamera(value, Measurement.LocalStation);
+                    HelperWindow.SetTrack(value);
                     return;
                 }
 
@@ -639,15 +640,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             get => _pickingResult;
             set
             {
+                if (_pickingResult == value)
+                {
+                    return;
+                }
+
                 if (_pickingResult != null)
                 {
                     PointCloud3DViewModel.Remove(_pickingResult);
                     HelperTool.PointCloud3DViewModel.Remove(_pickingResult);
-                }
-
-                if (_pickingResult == value)
-                {
-                    return;
                 }
 
                 _pickingResult = value;
@@ -667,15 +668,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             get => _measurement;
             set
             {
+                if (_measurement == value)
+                {
+                    return;
+                }
+
                 if (_measurement != null)
                 {
                     PointCloud3DViewModel.Remove(_measurement);
                     HelperTool.PointCloud3DViewModel.Remove(_measurement);
-                }
-
-                if (_measurement == value)
-                {
-                    return;
                 }
 
                 _measurement = value;
@@ -699,15 +700,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
             get => _clearanceMeasurement;
             set
             {
+                if (_clearanceMeasurement == value)
+                {
+                    return;
+                }
+
                 if (_clearanceMeasurement != null)
                 {
                     PointCloud3DViewModel.Remove(_clearanceMeasurement);
                     HelperTool.PointCloud3DViewModel.Remove(_clearanceMeasurement);
-                }
-
-                if (_clearanceMeasurement == value)
-                {
-                    return;
                 }
 
                 _clearanceMeasurement = value;
