@@ -246,6 +246,7 @@ internal sealed class StationEquationViewModel : ViewModelBase, IOpenGlObject
                 return;
             _isEquation = value;
             OnPropertyChanged();
+            OnPropertyChanged(nameof(ResultingStationOffset));
         }
     }
 
