@@ -240,6 +240,11 @@ public sealed class ClassificationTool : AvalonToolBase, IAnalysisAvalonTool, IO
         // The engine is only set after a successful InitializeAsync, so it is null when the tool
         // was never activated.
         ECogInstance?.Dispose();
+
+        if (disposing && _activeAnalysis is not null)
+        {
+            _activeAnalysis.NodesCollectionChanged -= OnAnalysisNodesCollectionChanged;
+        }
     }
 
     public void Dispose()
