@@ -16,13 +16,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Classification.Commands
     public AddExternalClassificationModelCommand(ClassificationTool tool)
     {
       _tool = tool ?? throw new ArgumentNullException(nameof(tool));
+      // The engine is set during activation, which ends by clearing IsBusy.
+      ListenOn(tool, t => t.IsBusy);
     }
 
     /// <summary>
-    /// Enabled only when the engine is installed, because loading the model needs the tool's
-    /// ECogInstance.
+    /// Enabled only when the engine is installed and the tool's ECogInstance exists, because
+    /// loading the model needs the tool's ECogInstance.
     /// </summary>
-    public override bool CanExecute(object? parameter) => _tool.IsECognitionInstalled;
+    public override bool CanExecute(object? parameter) => _tool.IsECognitionInstalled && _tool.ECogInstance != null;
 
     protected override void DoExecute(object? parameter)
     {
