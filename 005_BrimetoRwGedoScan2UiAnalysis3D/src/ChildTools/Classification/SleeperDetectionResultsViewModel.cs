@@ -101,9 +101,11 @@ public sealed class SleeperDetectionResultsViewModel : ViewModelBase, IOpenGlObj
         _sleeperCenters = Array.Empty<Point3D>();
         _sleeperVectors = Array.Empty<Vector3D>();
         _points = Array.Empty<RegisteredPointData>();
+        SleeperGroups = Array.Empty<RailClassificationSleeperGroup>();
 
         OnPropertyChanged(nameof(SleeperPoints));
         OnPropertyChanged(nameof(HasData));
+        OnPropertyChanged(nameof(SleeperGroups));
     }
 
     public void Draw(OpenGL gl, Point3D cameraOffset)
