@@ -287,7 +287,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints
                 deletedScanPoints += block.DeletedPointCount;
                 // Replacing a cloud in the analysis goes through the dispatcher captured at
                 // construction rather than running on the thread that enumerates blocks.
-                await _dispatcher.InvokeAsync(() => block.ReplaceInAnalysisAsync(db));
+                await await _dispatcher.InvokeAsync(() => block.ReplaceInAnalysisAsync(db));
 
                 // Only sources that had an earlier cloud id found again in the database are
                 // queued; the ids are removed only after rendering has stopped, as described
