@@ -166,19 +166,29 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints.Modes
             {
                 if (ct.IsCancellationRequested)
                 {
+                    removedClouds.ForEach(c => c.Dispose());
                     return null;
                 }
 
                 // create intersection of source data point set with deletion box
-                var removedCloud = await Task.Run(() =>
+                Cloud removedCloud;
+                try
                 {
-                    using FilterByBox filter = SdeFactory.CreateFilterByBox(obb);
-                    // The filter splits the source into the inside and remainder parts; only the
-                    // inside part is needed, so the remainder is disposed at once.
-                    Cloud intersection = new Cloud(sourceCloud, filter, default(SdePointSource), out Cloud? remainder);
-                    remainder?.Dispose();
-                    return intersection;
-                }, ct);
+                    removedCloud = await Task.Run(() =>
+                    {
+                        using FilterByBox filter = SdeFactory.CreateFilterByBox(obb);
+                        // The filter splits the source into the inside and remainder parts; only the
+                        // inside part is needed, so the remainder is disposed at once.
+                        Cloud intersection = new Cloud(sourceCloud, filter, default(SdePointSource), out Cloud? remainder);
+                        remainder?.Dispose();
+                        return intersection;
+                    }, ct);
+                }
+                catch
+                {
+                    removedClouds.ForEach(c => c.Dispose());
+                    throw;
+                }
                 removedClouds.Add(removedCloud);
             }
 
@@ -535,6 +545,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints.Modes
             if (scale < 0)
             {
                 origin += scale * fw;
+                fw *= 1 - scale;
             }
             if (scale > 1)
             {
