@@ -27,12 +27,16 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
 
             var geoTiffTool = (GeoTiffTool)DataContext;
 
-            string templatefilename = TemplateHelper.GetDefaultTemplate(GedoScan2.Core.ExportType.GeoTiff, ProfileService.CommonExportDirectory).File;
+            string templatefilename = TemplateHelper.GetDefaultTemplate(GedoScan2.Core.ExportType.GeoTiff, ProfileService.CommonExportDirectory)?.File;
 
             // A null selection makes this comparison false, so the common default template stays
             // in use; only a positive template ID switches to the user export directory.
             if (geoTiffTool.SelectedTemplate?.TemplateID > 0)
                 templatefilename =  TemplateHelper.GetTemplateFile(ProfileService.UserExportDirectory, geoTiffTool.SelectedTemplate.TemplateID);
+
+            // Without a default template and a user template there are no tags to show.
+            if (templatefilename == null)
+                return;
 
             var templateHelper = new TemplateHelper(templatefilename, 0);
 
@@ -44,7 +48,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
             {
                 // Each tag adds a Label followed by its TextBox, and the click handler depends on
                 // this order to pair them.
-                var tagName = new Label() { Content = tag.TagName.Replace("_", " ") };
+                var tagName = new Label() { Content = tag.TagName.Replace("_", " "), Tag = tag.TagName };
                 var txt = new TextBox() { Text = tag.TagValue };
 
                 pnlTags.Children.Add(tagName);
@@ -65,7 +69,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
                 {
                     // Each label starts a new tag and the next text box completes it; a text box
                     // that comes before any label would fill the initial empty tag.
-                    label = new GeoTiffTag() { TagName = l.Content.ToString() };
+                    label = new GeoTiffTag() { TagName = l.Tag.ToString() };
                 }
 
                 var txt = child as TextBox;
