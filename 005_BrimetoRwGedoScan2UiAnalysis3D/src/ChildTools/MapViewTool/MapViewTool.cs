@@ -424,7 +424,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 					// A tile is deleted when its .txt is missing or empty, the .png is empty, the
 					// first line doesn't parse, or the expiry is earlier than now; both files are
 					// removed.
-					if (!fileInfo.Exists || fileInfo.Length <= 0 || item.Length <= 0 || !long.TryParse(File.ReadLines(fileInfo.FullName).First(), out var result) || !(DateTime.FromFileTimeUtc(result) >= DateTime.Now))
+					if (!fileInfo.Exists || fileInfo.Length <= 0 || item.Length <= 0 || !long.TryParse(File.ReadLines(fileInfo.FullName).First(), out var result) || !(DateTime.FromFileTimeUtc(result) >= DateTime.UtcNow))
 					{
 						num2++;
 						File.Delete(item.FullName);
@@ -467,11 +467,11 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	/// Recolors every visible track line; the line named after the new primary track is recolored,
 	/// moved to the top, photos are rebuilt and the station is set to the track start.
 	/// </summary>
-	public async ValueTask OnPrimaryTrackChangedAsync(ILinkedTrack? primaryTrack)
+	public ValueTask OnPrimaryTrackChangedAsync(ILinkedTrack? primaryTrack)
 	{
-		await Task.Run(delegate
+		_synchronizationContext.Send(delegate
 		{
-			foreach (GedoScanOfficePolyLineAnnotation item in PlotModel.Annotations.OfType<GedoScanOfficePolyLineAnnotation>())
+			foreach (GedoScanOfficePolyLineAnnotation item in PlotModel.Annotations.OfType<GedoScanOfficePolyLineAnnotation>().OrderBy((GedoScanOfficePolyLineAnnotation a) => a.EntityLayer != null && a.EntityLayer.Equals(primaryTrack?.Name)))
 			{
 				// Lines that are Transparent belong to hidden tracks and keep that color.
 				if (!item.Color.ToUint().Equals(OxyColors.Transparent.ToUint()))
@@ -498,7 +498,8 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			// Reached only when no visible line matches the new primary track, in which case the
 			// whole view is rebuilt.
 			UpdateMapView();
-		});
+		}, null);
+		return ValueTask.CompletedTask;
 	}
 
 	public ValueTask OnPointCloudCameraChanged(object sender, CameraChangedEventArgs cameraOrientation)
@@ -558,6 +559,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		}
 		else
 		{
+			_transformer?.Dispose();
 			_transformer = _coordinateSystem.CreateTransformer();
 			CanUseMapTiles = true;
 			UpdateMapView();
@@ -868,6 +870,10 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks.ToArray();
 		foreach (ILinkedTrack linkedTrack in linkedTracks)
 		{
+			if (linkedTrack.Track == null)
+			{
+				continue;
+			}
 			foreach (Point3D item in linkedTrack.Track.LocalTrack.ReferenceSpline.ComputeLinearization())
 			{
 				GetCoordinates(item, out var longitude, out var latitude);
