@@ -36,6 +36,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
         [Theory]
         [InlineData("30000;20000;1000;760;0.5;0.25;0.1;0.2;-10;25;-5\n")]
         [InlineData("30000;20000;1000;760;x;0.25;0.1;0.2;-10;25;-5;15\n")]
+        [InlineData("30000;20000;1000;760;0,5;0.25;0.1;0.2;-10;25;-5;15\n")]
         public void IncompleteOrUnreadableNormIsRejected(string content)
         {
             Assert.False(ControlReportNorm.TryCreateFromFile(Write("bad.csv", content), out _));

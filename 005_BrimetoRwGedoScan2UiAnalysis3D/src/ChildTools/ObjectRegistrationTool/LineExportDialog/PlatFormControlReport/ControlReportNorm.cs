@@ -68,7 +68,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ObjectRegistrationTool.L
             {
                 // Uses the invariant culture, so a decimal comma in the file makes parsing fail
                 // and rejects the whole file.
-                if (!double.TryParse(v, NumberStyles.Any, CultureInfo.InvariantCulture, out var result))
+                if (!double.TryParse(v, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
                 {
                     return false;
                 }
