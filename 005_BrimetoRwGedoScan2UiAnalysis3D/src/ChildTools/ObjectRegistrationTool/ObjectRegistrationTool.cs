@@ -215,9 +215,10 @@ public class ObjectRegistrationTool : AvalonToolBase, IAnalysisAvalonTool, IOpen
     /// </summary>
     private void DeleteExecute(object parameter)
     {
-        for (int indx = 0; indx < SelectedShapes.Count; indx--, indx++)
+        ShapeRepresentation[] selected = SelectedShapes.ToArray();
+        for (int indx = 0; indx < selected.Length; indx++)
         {
-            ShapeRepresentation item = SelectedShapes[indx];
+            ShapeRepresentation item = selected[indx];
             // Logged before the delete so the name is recorded even if the delete throws.
             Logger.Info($"Deleting line {item.Name}");
             item.DeleteLine();
