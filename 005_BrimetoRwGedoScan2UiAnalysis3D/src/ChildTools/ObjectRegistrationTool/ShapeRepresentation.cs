@@ -98,6 +98,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ObjectRegistrationTool
             OnPropertyChanged(nameof(Name));
             OnPropertyChanged(nameof(Length));
             OnPropertyChanged(nameof(StartChainage));
+            OnPropertyChanged(nameof(NVertices));
         }
 
         private void SetContentAfterLoading(BSplineTrack track)
@@ -268,10 +269,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ObjectRegistrationTool
 
         private void SetMinMaxOffsets(BSplineTrack track)
         {
-            // The maxima start at 0 and the minima at double.MaxValue, so the first projected
-            // sample sets each minimum.
+            // The offset maximum starts at 0, the height maximum at double.MinValue and the minima
+            // at double.MaxValue, so the first projected sample sets the height maximum and each
+            // minimum.
             MaxOffset = 0;
-            MaxElevation = 0;
+            MaxElevation = double.MinValue;
+            var projected = false;
             MinElevation = double.MaxValue;
             MinOffset = double.MaxValue;
 
@@ -282,6 +285,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ObjectRegistrationTool
                 var point = this.LineObject.Line.Line.EvaluateAtStation(sta, 0, Length);
                 if (track.TryProject(true, point, true, out var projectionResult))
                 {
+                    projected = true;
                     // Lateral offsets are compared as absolute values, so the side of the track
                     // doesn't affect MinOffset or MaxOffset; heights keep their sign.
                     var offset = projectionResult.MeasureOffset(projectionResult.TrackCenter, true, true);
@@ -306,6 +310,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ObjectRegistrationTool
                         MinOffset = Math.Abs(offset.Lateral);
                     }
                 }
+            }
+
+            if (!projected)
+            {
+                MinOffset = 0;
+                MinElevation = 0;
+                MaxElevation = 0;
             }
         }
 
