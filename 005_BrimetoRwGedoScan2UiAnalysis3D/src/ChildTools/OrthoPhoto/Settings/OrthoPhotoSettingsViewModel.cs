@@ -115,7 +115,7 @@ public sealed class OrthoPhotoSettingsViewModel : ValidatableViewModelBase<Ortho
         }
 
         // Assigning through the properties rather than the fields raises change notifications on
-        // the singleton; _displayExtraFile is set directly and raises none.
+        // the singleton; the extra-file choice passes the stored field, not the combined getter.
         BaseDirectory = copy.BaseDirectory;
         Name = copy.Name;
         DimensionLeft = copy.DimensionLeft;
@@ -125,7 +125,7 @@ public sealed class OrthoPhotoSettingsViewModel : ValidatableViewModelBase<Ortho
         PixelSize = copy.PixelSize;
         DrawClearance = copy.DrawClearance;
         DrawCoordinateSystem = copy.DrawCoordinateSystem;
-        _displayExtraFile = copy._displayExtraFile;
+        DisplayExtraFile = copy._displayExtraFile;
     }
 
     public double DimensionLeft
