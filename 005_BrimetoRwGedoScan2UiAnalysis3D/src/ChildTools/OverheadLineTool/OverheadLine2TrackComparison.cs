@@ -77,7 +77,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
         if (Math.Abs(_pointDistance - value) > 0.000001)
         {
           _pointDistance = value;
-          GetDeviation(Track.Track, OverheadLine, _pointDistance, StationMinMax);
+          if (Track is not null)
+          {
+            GetDeviation(Track.Track, OverheadLine, _pointDistance, StationMinMax);
+          }
         }
       }
     }
