@@ -594,7 +594,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
       // spans. This branch emits nothing unless there are at least two poles, so a single pole is
       // not listed.
       var sortedPoints = line.Points.Where(p => p.Type.Equals(OverheadLinePointType.Pole)).OrderBy(p => p.Coordinate.Y).ToArray();
-      if (sortedPoints.Length > 1)
+      if (sortedPoints.Length > 1 && track != null)
       {
         for (var i = 0; i < sortedPoints.Length - 1; i++)
         {
