@@ -29,6 +29,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
         private readonly PointCloud3DViewModel[] _pointCloudViewModel;
         private readonly Action<object> _selectionCompleted;
         private OverheadLineBusyDialog _busyDialog;
+        private DispatcherOperation _startOperation;
 
         public OverheadLineDetector(PointCloud3DViewModel[] pointClouds, OverheadLineBusyContent busyContent, Action<object> sectionCompleted)
         {
@@ -55,7 +56,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
 
             // Queued rather than invoked, because ShowDialog blocks until EndDetectionBusy closes
             // the dialog.
-            _uiDispatcher.InvokeAsync(StartDetectionBusy);
+            _startOperation = _uiDispatcher.InvokeAsync(StartDetectionBusy);
             try
             {
                 if (BusyContent.Cancel.IsCancellationRequested)
@@ -110,7 +111,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
         {
             _uiDispatcher.Invoke(() =>
             {
-                _busyDialog?.Close();
+                // A still queued opening is dropped, so the dialog never opens after its close.
+                if (_startOperation == null || !_startOperation.Abort())
+                {
+                    _busyDialog?.Close();
+                }
             });
         }
 
