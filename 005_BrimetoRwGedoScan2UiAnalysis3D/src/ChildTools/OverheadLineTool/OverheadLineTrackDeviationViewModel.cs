@@ -296,7 +296,7 @@ public class OverheadLineTrackDeviationViewModel : AvalonToolBase, IAnalysisAval
     public void OnUnitSystemChanged(DistanceUnitSystem newSystem)
     {
         var oldScale = _displayStyle.Unit.ConversionFactor();
-        _displayStyle = UnitsManager.GetAsciiExportStyle(newSystem, UnitType.Distance);
+        _displayStyle = UnitsManager.GetDisplayStyle(newSystem, UnitType.Distance);
         var newScale = _displayStyle.Unit.ConversionFactor();
         // Factors within 1e-10 of each other count as equal, so no rescaling or redraw happens.
         const double delta = 1e-10; 
