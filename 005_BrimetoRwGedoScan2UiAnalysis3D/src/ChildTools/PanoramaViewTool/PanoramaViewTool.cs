@@ -252,7 +252,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PanoramaViewTool
         }
 
         /// <summary>
-        /// Returns a single image without any tolerance check. Otherwise it picks the image with
+        /// Returns a single image only when it lies within the tolerance. Otherwise it picks the image with
         /// the smallest difference in local station. With images at 10.0 and 12.5 and the track at
         /// 11.8, the differences are 1.8 and 0.7, so the second image wins because 0.7 ≤ 1. An
         /// empty list leaves the distance at MaxValue and returns false.
@@ -268,7 +268,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PanoramaViewTool
             if (images.Count == 1)
             {
                 closest = images[0];
-                return true;
+                return Math.Abs(closest.EstimateLocalStation(track).Item1 - trackInfo.LocalStation) <= ShowImageTolerance;
             }
 
             var distance = double.MaxValue;
