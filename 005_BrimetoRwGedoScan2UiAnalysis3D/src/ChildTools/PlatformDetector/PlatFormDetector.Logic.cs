@@ -56,7 +56,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector
 
                 result = await PerformFitAsync(finder, userSelectedPoint);
 
-                if (!CheckLineCompatibility(result))
+                if (result != null && !CheckLineCompatibility(result))
                     result.Status = PlatFormDetectorIssue.LineIncompatible;
                 return result;
             }
