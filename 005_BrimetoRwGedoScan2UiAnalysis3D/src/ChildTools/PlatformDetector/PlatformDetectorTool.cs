@@ -133,6 +133,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
             // line names from it.
             Settings.LineName = GenerateLineName();
             _currentResult = null;
+            AddToListCommand.RaiseCanExecuteChanged();
         }
     }
 
@@ -145,6 +146,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
         // activation starts with an empty, unsaved line.
         Results.CameraFollow = false;
         _currentResult = null;
+        AddToListCommand.RaiseCanExecuteChanged();
         _currentLine = null; 
         PointsDisplay.Clear();
         Results.ResetPoints();
@@ -202,6 +204,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
                 // The previous fit is dropped before the new detection, so a failed detection
                 // never leaves an older result addable.
                 _currentResult = null;
+                AddToListCommand.RaiseCanExecuteChanged();
                 {
                     Logger.InfoFormat("Fit Platform with Geometry {0} and pickining result {1}", Settings.SelectedPlatform.Name, pickingResult.Point);
 
@@ -256,6 +259,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
             if (ReferenceEquals(value, _currentTrack)) return;
             _currentTrack = value;
             _currentResult = null;
+            AddToListCommand.RaiseCanExecuteChanged();
             Results.CurrentTrack = _currentTrack;
         }
     }
@@ -321,6 +325,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
             // null check.
             _currentResult = await _processor.DetectPlatformAsync(userSelectedPoint, PointCloud, CurrentTrack);
             UpdateExtendedMeasurement();
+            AddToListCommand.RaiseCanExecuteChanged();
             if (_currentResult is not null)
             {
                 UpdateCurrentResult();
@@ -410,6 +415,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
             e.PropertyName != nameof(Settings.HasNoErrors))
         {
             _currentResult = null;
+            AddToListCommand.RaiseCanExecuteChanged();
             PointsDisplay.Clear();
         }
 
