@@ -82,9 +82,9 @@ public sealed class DetectionResultContainer : ViewModelBase, IEquatable<Detecti
             this.NotActiveTrack = true;
         else
         {
-            // Assigns the field directly, so no change notification for Measurement, LateralOffset
-            // or HeightOffset is raised here.
-            this._measurement = new MeasurementViewModel(trackName, external, true, true, track);
+            // Assigns through the property, so change notifications for Measurement, LateralOffset
+            // and HeightOffset are raised here.
+            this.Measurement = new MeasurementViewModel(trackName, external, true, true, track);
             this.NotActiveTrack = false;
         }
     }
@@ -101,6 +101,7 @@ public sealed class DetectionResultContainer : ViewModelBase, IEquatable<Detecti
 
     public override int GetHashCode()
     {
-        return this.Measurement.InternalStation.GetHashCode();
+        // Equality uses a tolerance on the station, so all instances share one hash code.
+        return 0;
     }
 }
