@@ -245,7 +245,7 @@ public class PlatformDetectorSettings : ValidatableViewModelBase<PlatformDetecto
         foreach (var featureCode in analysisNode.ShapeTracingLines
                      .Select(l => l.ShapeTracingLine?.FreatureCode))
         {
-            if (!this.FeatureCodes.Contains(featureCode))
+            if (featureCode != null && !this.FeatureCodes.Contains(featureCode))
                 this.FeatureCodes.Add(featureCode);
         }
     }
