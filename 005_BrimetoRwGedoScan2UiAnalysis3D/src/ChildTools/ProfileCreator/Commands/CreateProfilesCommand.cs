@@ -272,7 +272,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Commands
         /// </summary>
         private DateTime GetMeasurementDateFromAnyScanOrNow()
         {
-            var geometry = _tool.ActiveAnalysis.LinkedScans.FirstOrDefault()?.MeasurementMetadata?.GetScanGeometry();
+            var geometry = _tool.ActiveAnalysis?.LinkedScans.FirstOrDefault()?.MeasurementMetadata?.GetScanGeometry();
             if (geometry == null || !geometry.TryGetMeasurementTime(out var measurementTime))
                 return DateTime.Now;
             return measurementTime;
