@@ -96,9 +96,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Output
                 return double.MaxValue;
             }
 
-            // Positive when the other track's centre lies along that track's own right vector, as
-            // seen from the section point.
-            var sign = Math.Sign(Vector3D.DotProduct(new Vector3D(point, intersected.TrackCenter), intersected.DirectionRight));
+            // Positive when the other track's centre lies along the current track's right vector, as
+            // seen from the section point; the other track's right vector is flipped when that track
+            // runs opposite to the current forward direction.
+            var orientation = Math.Sign(Vector3D.DotProduct(intersected.DirectionForward, sectionPlane.NormalVector));
+            var sign = orientation * Math.Sign(Vector3D.DotProduct(new Vector3D(point, intersected.TrackCenter), intersected.DirectionRight));
             var distance = intersected.TrackCenter.Distance2D(point);
             var trackDistance = sign * distance;
             if (distance > MaxTrackDistance || distance <= gauge)
