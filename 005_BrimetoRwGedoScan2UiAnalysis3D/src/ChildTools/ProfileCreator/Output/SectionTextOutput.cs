@@ -2,8 +2,8 @@
  * Writes a profile as a text section file, with the mode choosing between the basic and extended
  * point formats and their extensions. CreateOutputAsync checks the interval and takes the header
  * track name from the analysis's primary track. It builds the ScanSection with the side tracks and
- * the mapped points and hands them to SectionTextWriter. It then logs and returns the writer's
- * point count.
+ * the mapped points and hands them to SectionTextWriter. It then logs and returns the count that
+ * WriteSectionAsync reports.
  */
 using System.Diagnostics;
 using System.Globalization;
@@ -80,10 +80,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Output
             var sw = Stopwatch.StartNew();
             // A new writer for each call, so PointCount refers only to this file.
             var writer = new SectionTextWriter(filename, Mode);
-            await writer.WriteSectionAsync(scanSection, trackName, points, ct);
+            var written = await writer.WriteSectionAsync(scanSection, trackName, points, ct);
             sw.Stop();
-            Logger.InfoFormat(CultureInfo.InvariantCulture, "{0} points written to {1} in {2:F3}s", writer.PointCount, filename, sw.Elapsed.TotalSeconds);
-            return writer.PointCount;
+            Logger.InfoFormat(CultureInfo.InvariantCulture, "{0} points written to {1} in {2:F3}s", written, filename, sw.Elapsed.TotalSeconds);
+            return written;
         }
     }
 }
