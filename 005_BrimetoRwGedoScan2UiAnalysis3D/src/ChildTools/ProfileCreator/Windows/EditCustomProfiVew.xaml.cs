@@ -89,6 +89,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Windows
 
             dlg.Top = top;
             dlg.Left = left;
+
+            // ActualHeight is only known once the window has been laid out, so the bottom bound is
+            // applied again when it has loaded.
+            dlg.Loaded += (s, e) =>
+            {
+                if (dlg.Top + dlg.ActualHeight > screenHeight)
+                    dlg.Top = screenHeight - dlg.ActualHeight;
+            };
         }
 
 
