@@ -337,7 +337,7 @@ public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSet
 
             AddPointForm.MeasuredPoint = Point3D.Undefined;
             ExtendedMeasurement.Update(null, null);
-            AddPointForm.MeasuredPoint = Point3D.Undefined;
+            AddPointForm.Measurement = null;
 
             return null;
         }
@@ -360,8 +360,6 @@ public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSet
         // for detected targets.
         var pickingResult = new PickingResultViewModel(selectedPoint, ModifierKeys.None, MouseButton.Left);
 
-        ExtendedMeasurement.GetRegisteredMeasurement();
-
         // If projection onto the track fails, measurement stays null and ExtendedMeasurement
         // receives only the point.
         if (track.TryProject(true, selectedPoint, true, out var trackProjectionResult))
@@ -375,7 +373,8 @@ public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSet
 
         DetectionState = DetectionState.Success;
 
-        AddPointForm.MeasuredPoint = Point3D.Undefined;
+        AddPointForm.MeasuredPoint = selectedPoint;
+        AddPointForm.Measurement = ExtendedMeasurement.GetRegisteredMeasurement();
 
         return measurement;
     }
