@@ -345,6 +345,7 @@ public class SmoothnessInspectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpe
         // the early return as well.
         using var detector = new SleeperDetector(track, pointSets);
         _failedPoints.Clear();
+        _points.Clear();
         var internalStart = StationRange.InternalStartStation;
         var internalEnd = StationRange.InternalEndStation;
         // The range must lie inside the track's internal stations and must be ordered; for
@@ -353,6 +354,8 @@ public class SmoothnessInspectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpe
             internalStart > internalEnd)
         {
             Dialogs.Show(Localizer.Get("StationErrorMessage"), Localizer.Get("StationErrorHeader"), MessageBoxButton.OK, MessageBoxImage.Error);
+            _stations = null;
+            MeasureSmoothnessCommand.RaiseCanExecuteChanged();
             return;
         }
 
@@ -489,7 +492,7 @@ public class SmoothnessInspectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpe
             else
             {
                 // A failed point is recorded for drawing and left out of the export.
-                _failedPoints.Add(refPoint.Key, refPoint.Value);
+                _failedPoints[refPoint.Key] = refPoint.Value;
                 continue;
             }
 
@@ -564,6 +567,10 @@ public class SmoothnessInspectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpe
             if (!ct.IsCancellationRequested)
             {
                 await FindStationValuesAsync(ct);
+                if (_stations == null)
+                {
+                    return;
+                }
             }
             
             var measurements = new List<RegisteredPoint>();
@@ -574,8 +581,8 @@ public class SmoothnessInspectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpe
                 measurements = await GetMeasurementsAsync(refPoints, ct);
             }
             
-            // If FindStationValuesAsync rejects the range, GetPoints still uses the stations from
-            // an earlier run.
+            // If FindStationValuesAsync rejects the range, the method returns above, so no
+            // stations from an earlier run are exported.
             await Task.Run(() => Export(filename, measurements), ct);
         }
         finally
