@@ -388,6 +388,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetails
             {
                 return;
             }
+            lock (_lock)
+            {
             switch (ea.EventType)
             {
                 case TrackCollisionsChangedEventArgs.Type.UpdateSingle:
@@ -418,6 +420,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetails
                     throw new NotSupportedException(ea.EventType.ToString());
             }
             UpdatePlot();
+            }
         }
         
         /// <summary>
@@ -430,6 +433,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetails
             {
                 return;
             }
+            lock (_lock)
+            {
             switch (ea.EventType)
             {
                 case TrainCollisionsChangedEventArgs.Type.UpdateSingle:
@@ -453,6 +458,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetails
                     throw new NotSupportedException(ea.EventType.ToString());
             }
             UpdatePlot();
+            }
         }
         
         public void UpdateSelectedImage(SelectedImageChangedEventArgs args)
