@@ -93,10 +93,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.Commands
 
         public static CommandBase Get(TrackDetectorTool trackDetectorTool, ManualCorrectionMode mode)
         {
-            // GetOrAdd builds a command only the first time a mode is requested. Later calls
-            // return the cached instance and ignore the tool argument.
-            return CommandsDictionary.GetOrAdd(mode,
-                                               m => new ManualCorrectionCommand(trackDetectorTool, m));
+            // AddOrUpdate builds a command the first time a mode is requested. Later calls
+            // return the cached instance while it belongs to the same tool, else replace it.
+            return CommandsDictionary.AddOrUpdate(mode,
+                                                  m => new ManualCorrectionCommand(trackDetectorTool, m),
+                                                  (m, existing) => existing is ManualCorrectionCommand cached
+                                                                   && ReferenceEquals(cached.TrackDetectorTool, trackDetectorTool)
+                                                      ? existing
+                                                      : new ManualCorrectionCommand(trackDetectorTool, m));
         }
     }
 }
