@@ -40,7 +40,8 @@ public class DesignTrackDetectorViewModel : TrackDetectorTool
 
         var initialOrientation = new CoordinateSystem3D(initialDirection, initialRoll);
 
-        for (var i = 0; i < rnd.Next(5, 20); ++i)
+        var sectionCount = rnd.Next(5, 20);
+        for (var i = 0; i < sectionCount; ++i)
         {
             // Each centre lies 5 * i along the sloped direction, so neighbouring centres are
             // slightly more than 5 apart. With slope 0.05 the gap is about 5.006.
