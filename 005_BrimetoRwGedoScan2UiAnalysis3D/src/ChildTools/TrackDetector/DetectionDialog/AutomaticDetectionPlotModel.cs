@@ -328,8 +328,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.DetectionD
             UpdateTrackArrowAnnotation(result.LocalTrackData.LocalChainageEstimate, trackData);
 
             // Trimming runs after all five enqueues so the queues stay the same length. Because
-            // EnsureQueueSize removes while Count ≥ MaxItemsToPlot, each queue holds at most
-            // MaxItemsToPlot − 1 points after an update.
+            // EnsureQueueSize removes while Count > MaxItemsToPlot, each queue holds at most
+            // MaxItemsToPlot points after an update.
             EnsureQueueSize(_dataConfidence, _dataCant, _dataGauge, _dataLeftRail, _dataRightRail);
 
             // The ranges are derived after trimming because they read only the points still
@@ -349,8 +349,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.DetectionD
         private void UpdateGraphXAxisRange()
         {
             // The window starts at the oldest retained index and spans MaxItemsToPlot slots.
-            // Example: after 30 updates with MaxItemsToPlot 25, indices 6–29 remain, so the axis
-            // runs from 6 to 30 and the newest point sits one slot from the right edge.
+            // Example: after 30 updates with MaxItemsToPlot 25, indices 5–29 remain, so the axis
+            // runs from 5 to 29 and the newest point sits at the right edge.
             var minItemIndex = Math.Round(_dataConfidence.Peek().X);
             var maxItemIndex = minItemIndex + MaxItemsToPlot - 1.0d;
             _graphXAxis.Minimum = minItemIndex;
@@ -431,7 +431,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.DetectionD
 
             foreach (var queue in queues)
             {
-                while (queue.Count >= maxCapacity)
+                while (queue.Count > maxCapacity)
                 {
                     queue.Dequeue();
                 }
