@@ -94,7 +94,7 @@ internal class ExportTrainCollisionsToCsvCommand : CommandBase
     {
         yield return "Analysis=" + AnalysisName;
         yield return "Track=" + TrackName;
-        yield return "Profile=" + FirstProfile!.Name;
+        yield return "Profile=" + FirstProfile?.Name;
         static string ProcessComposition(WagonCompositionClearanceProfile compositionProfile)
         {
             var stringBuilder = new StringBuilder("WagonComposition=");
