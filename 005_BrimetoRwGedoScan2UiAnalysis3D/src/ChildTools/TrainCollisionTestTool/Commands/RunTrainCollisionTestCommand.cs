@@ -41,6 +41,7 @@ internal class RunTrainCollisionTestCommand : AsyncCommandBase
         ListenOn(tool.ComparedTrackClearanceSelection, vm => vm.SelectedClearanceProfile);
         ListenOn(tool, vm => vm.PolygonError);
         ListenOn(tool, vm => vm.ReferenceTrack);
+        ListenOn(tool, vm => vm.ComparedTrack);
         ListenOnValidationErrors(tool.StationRange);
     }
 
