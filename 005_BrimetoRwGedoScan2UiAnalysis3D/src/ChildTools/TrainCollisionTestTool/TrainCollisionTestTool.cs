@@ -491,6 +491,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool
 		{
 			ClearCollisionCommandExecute();
 
+			CurrentTrainCollision = null;
 			UpdateVertices();
 
 			if (ReferenceTrack is null || ComparedTrack is null ||
@@ -704,7 +705,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool
 			_referenceClearanceVertices = referenceClearance != null ? ProfileToOpenGlVertices(referenceClearance.Linearized, fromInfo) : null;
 
 			IDynamicClearanceProfile referenceDynamicClearance = ReferenceTrackClearanceSelection.SelectedDynamicClearanceProfile;
-			_referenceClearanceDynVertices = referenceDynamicClearance != null ? ProfileToOpenGlVertices(referenceDynamicClearance.GetLinearizedProfileForRendering(fromInfo.LocalStation), fromInfo) : null;
+			_referenceClearanceDynVertices = referenceDynamicClearance != null && fromInfo != null ? ProfileToOpenGlVertices(referenceDynamicClearance.GetLinearizedProfileForRendering(fromInfo.LocalStation), fromInfo) : null;
 
 			if (CurrentTrainCollision is null)
 			{
@@ -775,19 +776,20 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrainCollisionTestTool
 		{
 			// The previous result is cleared first, so a short profile, an empty result or an
 			// exception leaves CurrentTrainCollision null and the overlap hidden.
+			CurrentTrainCollision = null;
+
 			if (info == null || ReferenceTrack == null || ComparedTrack == null)
 			{
 				return;
 			}
-
-			CurrentTrainCollision = null;
 
 			// A dynamic profile, when selected, overrides the static one on each side.
 			var referenceClearance = ReferenceTrackClearanceSelection.SelectedDynamicClearanceProfile ?? ReferenceTrackClearanceSelection.SelectedClearanceProfile;
 			var comparedClearanceprofile = ComparedTrackClearanceSelection.SelectedDynamicClearanceProfile ?? ComparedTrackClearanceSelection.SelectedClearanceProfile;
 
 			// A profile with fewer than three points cannot enclose an area, so no test is run.
-			if (referenceClearance.Points.Length < 3 || comparedClearanceprofile.Points.Length < 3)
+			if (referenceClearance == null || comparedClearanceprofile == null ||
+			    referenceClearance.Points.Length < 3 || comparedClearanceprofile.Points.Length < 3)
 			{
 				return;
 			}
