@@ -31,6 +31,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews
     {
       if (e.NewValue is HelperTool3DViewModel vm)
       {
+        if (_viewModel != null)
+        {
+          _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+        }
         _viewModel = vm;
         _viewModel.PropertyChanged += OnViewModelPropertyChanged;
 
@@ -118,6 +122,17 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews
 
     public void Dispose()
     {
+      DataContextChanged -= OnDataContextChanged;
+      if (_viewModel != null)
+      {
+        _viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+        _view?.UnregisterEvents(_viewModel.PointCloud3DViewModel);
+        _viewModel = null;
+      }
+      if (_view != null)
+      {
+        _view.Loaded -= Sde3DViewLoaded;
+      }
       _view?.Dispose();
       _view = null;
     }
