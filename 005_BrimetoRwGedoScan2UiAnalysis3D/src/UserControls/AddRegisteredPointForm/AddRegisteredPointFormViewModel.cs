@@ -72,6 +72,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.AddRegisteredPointForm
         PointNumber = "1";
 
         EnsureUniquePointNumber();
+
+        OnPropertyChanged(nameof(AnalysisNode));
+        OnPropertyChanged(nameof(IsValid));
+        OnPropertyChanged(nameof(IsDuplicate));
       }
     }
 
