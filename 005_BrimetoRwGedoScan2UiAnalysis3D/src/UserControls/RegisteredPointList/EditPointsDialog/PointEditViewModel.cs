@@ -115,7 +115,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.RegisteredPointList.Ed
             // fails with the in-use message, and changing it back to 1 skips the rule.
             When(vm => vm.PointList != null && vm.Point.PointNumber != vm.PointNumber, () =>
             {
-                RuleFor(vm => vm.PointNumber).NotEmpty().Must((s, k) => s.PointList.All(p => p.PointNumber != k)).WithMessage("The value is already in use.");
+                RuleFor(vm => vm.PointNumber).NotEmpty().Must((s, k) => s.PointList.All(p => p == s.Point || p.PointNumber != k?.Trim())).WithMessage("The value is already in use.");
             });
         }
     }
