@@ -165,13 +165,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.RegisteredPointList
                 doApply = true;
             }
 
-            // A range yielding exactly one point does not filter and does not count as a
-            // criterion. For example, if neither text matches a point number, GetPointRange
+            // A range yielding exactly one point filters only when that point's number matches
+            // one of the texts. For example, if neither text matches a point number, GetPointRange
             // returns only the first point and nothing is narrowed.
             if (!string.IsNullOrEmpty(PointNumberSearchStart.SearchText) || !string.IsNullOrEmpty(PointNumberSearchEnd.SearchText))
             {
                 var pointRangeList = GetPointRange().ToList();
-                if (pointRangeList.Count != 1) 
+                if (pointRangeList.Count != 1
+                    || pointRangeList[0].PointNumber == PointNumberSearchStart.SearchText
+                    || pointRangeList[0].PointNumber == PointNumberSearchEnd.SearchText)
                 {
                     pointList = pointList.Intersect(pointRangeList).ToList();
                     doApply = true;
