@@ -39,4 +39,16 @@ public class TrackCameraModeTests
         Assert.Equal(track.InternalEndStation, mode.TrackInfo!.InternalStation, 6);
         Assert.Equal(200, mode.CameraParameters.Target.Y, 3);
     }
+
+    [Fact]
+    public void PointPickingCameraStartsAtTheTrackCentreLookingAlongTheTrack()
+    {
+        var track = StraightTrack();
+        var mode = new TrackCameraMode(false, true) { PointPickingMode = true };
+
+        mode.InitializeTrack(track, track.LocalBeginStation + 50);
+
+        Assert.Equal(50, mode.CameraParameters.Eye.Y, 3);
+        Assert.True(mode.CameraParameters.Target.Y > 50);
+    }
 }

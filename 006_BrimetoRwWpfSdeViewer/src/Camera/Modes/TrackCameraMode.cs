@@ -218,13 +218,15 @@ public class TrackCameraMode : FreeCameraMode, ITrackCameraMode
         // the offsets applied.
         var oldTarget = Target;
         // Without previous info the eye is placed Distance back along the tilted tangent; in point
-        // picking it is placed at the track centre instead.
+        // picking it is placed at the track centre instead, looking Distance ahead along the tangent.
         if (previousTrackInfo == null)
         {
             Point3D eye;
+            var target = oldTarget;
             if (PointPickingMode == true)
             {
                 eye = currentTrackInfo.TrackCenter;
+                target = eye + currentTrackInfo.DirectionForward.ScaleToLength(CameraParameters.Distance);
             }
             else
             {
@@ -233,7 +235,7 @@ public class TrackCameraMode : FreeCameraMode, ITrackCameraMode
                 eye = oldTarget - dirToTarget.ScaleToLength(distance);
             }
 
-            CameraParameters = new CameraLookAtParameters(oldTarget, eye);
+            CameraParameters = new CameraLookAtParameters(target, eye);
         }
         else
         {
