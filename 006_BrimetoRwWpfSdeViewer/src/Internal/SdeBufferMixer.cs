@@ -114,7 +114,7 @@ internal sealed class SdeBufferMixer
         gl.BindTexture(OpenGL.GL_TEXTURE_2D, _textureIds[1]);
         gl.Uniform1(SdeShaderProgram.GetUniformLocation(gl, "usDepth"), 1);
         gl.TexSubImage2D(OpenGL.GL_TEXTURE_2D, 0, 0, 0, _width, _height,
-            OpenGL.GL_DEPTH_COMPONENT, OpenGL.GL_FLOAT, DepthBuffer);
+            OpenGL.GL_RED, OpenGL.GL_FLOAT, DepthBuffer);
 
         gl.Begin(OpenGL.GL_QUADS);
         // Texture coordinate t = 1 is placed at the bottom, which flips the image so that the
