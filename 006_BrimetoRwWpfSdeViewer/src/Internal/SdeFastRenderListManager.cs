@@ -50,6 +50,14 @@ internal class SdeFastRenderListManager : ISdeRenderListManager
                 _renderingQueue.Dequeue();
             }
 
+            if (_renderingQueue.Count == 0)
+            {
+                updatesAreQueued = false;
+                var empty = new List();
+                ScanPointsOnDisplay = empty.PointCount;
+                return empty;
+            }
+
             if (_initialLoadingPhase > 0)
             {
                 // During the phase between rendering lower and higher priorities there is no need to initial loading.
@@ -58,7 +66,9 @@ internal class SdeFastRenderListManager : ISdeRenderListManager
                     Logger.Debug("Initial loading useless, skip it");
                     _initialLoadingPhase = 0;
                     updatesAreQueued = false;
-                    return _renderingQueue.Peek();
+                    var only = _renderingQueue.Peek();
+                    ScanPointsOnDisplay = only.PointCount;
+                    return only;
                 }
 
                 Logger.DebugFormat("Initial Loading {0}", _initialLoadingPhase);
@@ -76,7 +86,9 @@ internal class SdeFastRenderListManager : ISdeRenderListManager
             if (_renderingQueue.Count > 1)
             {
                 updatesAreQueued = true;
-                return _renderingQueue.Dequeue();
+                var older = _renderingQueue.Dequeue();
+                ScanPointsOnDisplay = older.PointCount;
+                return older;
             }
 
             updatesAreQueued = false;
