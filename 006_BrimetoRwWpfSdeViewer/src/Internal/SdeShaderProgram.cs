@@ -108,6 +108,8 @@ internal static class SdeShaderProgram
         if (vertexShader.CompileStatus != true)
         {
             var message = "Failed to compile vertex shader! Message: " + infoLogVertexShader;
+            vertexShader.DestroyInContext(gl);
+            fragmentShader.DestroyInContext(gl);
             Logger.Error(message);
             throw new System.InvalidOperationException(message);
         }
@@ -115,16 +117,25 @@ internal static class SdeShaderProgram
         if (fragmentShader.CompileStatus != true)
         {
             var message = "Failed to compile fragment shader! Message: " + infoLogFragmentShader;
+            vertexShader.DestroyInContext(gl);
+            fragmentShader.DestroyInContext(gl);
             Logger.Error(message);
             throw new System.InvalidOperationException(message);
         }
 
         // The program is created and the shaders attached only after both have compiled
         // successfully.
+        if (gl.IsProgram(ShaderProgram.ProgramObject))
+        {
+            gl.DeleteProgram(ShaderProgram.ProgramObject);
+        }
         ShaderProgram.CreateInContext(gl);
         ShaderProgram.AttachShader(vertexShader);
         ShaderProgram.AttachShader(fragmentShader);
         ShaderProgram.Link();
+        // Shaders are flagged for deletion here and freed once the program that holds them is deleted.
+        vertexShader.DestroyInContext(gl);
+        fragmentShader.DestroyInContext(gl);
 
         if (ShaderProgram.LinkStatus != true)
         {
