@@ -76,9 +76,9 @@ namespace Brimeto.Rw.Wpf.SdeViewer.Objects.Interactive
             var (x, y) = (v.DotProduct(v1.Normalize()), v.DotProduct(v2.Normalize()));
             if (x > 0 && x < v1.Length() && y > 0 && y < v2.Length())
             {
-                // Line parameter from the X components: with the line starting at X 1, direction X
-                // 2 and the hit at X 5, w is 2.
-                w = (pointOfIntersection.X - line.Point.X) / line.Direction.X;
+                // Line parameter from projecting the hit offset onto the direction: with the line
+                // starting at X 1, direction X 2 and the hit at X 5, w is 2.
+                w = new Vector3D(line.Point, pointOfIntersection).DotProduct(line.Direction) / line.Direction.DotProduct(line.Direction);
                 return true;
             }
             w = double.NaN;
