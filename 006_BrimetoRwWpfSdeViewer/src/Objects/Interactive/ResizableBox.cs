@@ -284,6 +284,7 @@ public class ResizableBox : Box3D, IInteractiveOpenGlObject
     public void SetPosition(Point3D p)
     {
         Origin = p;
+        RepositionObjects();
     }
 
     public void Drag(OpenGL gl, Point screenPosition, Point3D cameraOffset)
