@@ -220,7 +220,8 @@ namespace Brimeto.Rw.Wpf.SdeViewer
             ViewModel = viewModel;
             if (viewModel != null)
             {
-                _shadingMode = viewModel.ShadingMode;
+                _shadingMode = _sdeViewHandler == null ? viewModel.ShadingMode : (SdeShadingMode)(-1);
+                _changeBackgroundColorOnNextRenderingPass = viewModel.BackgroundColor;
                 // ToArray passes a snapshot; later changes to the collection reach the manager
                 // through PointCloudModels_CollectionChanged.
                 _sdeRenderListManager.QueueUpdateTask(viewModel.PointCloudModels.ToArray());
@@ -282,8 +283,8 @@ namespace Brimeto.Rw.Wpf.SdeViewer
             _sdeRenderListManager.QueueUpdateTask(models);
         }
         /// <summary>
-        /// Add, Remove and Replace are applied from OldItems and NewItems; Reset clears the merged
-        /// list first; Move and any other action throw NotSupportedException.
+        /// Add, Remove and Replace are applied from OldItems and NewItems; Reset rebuilds the merged
+        /// list from both collections; Move and any other action throw NotSupportedException.
         /// </summary>
         private void OpenGlObjects_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -295,6 +296,11 @@ namespace Brimeto.Rw.Wpf.SdeViewer
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     _glObjects.Clear();
+                    if (ViewModel != null)
+                    {
+                        _glObjects.AddRange(ViewModel.OpenGlObjects);
+                        _glObjects.AddRange(ViewModel.InteractiveObjects);
+                    }
                     break;
                 default:
                     throw new NotSupportedException(e.Action.ToString());
