@@ -155,6 +155,7 @@ internal static class PointCloud3DViewManager
         await WaitForAllRenderingThreadsAsync(sw, timeoutMilliseconds).ConfigureAwait(false);
 
         // Now refresh all rendering contents and wait for everything to be ready
+        RefreshViews();
         return await WaitForAllRenderingThreadsAsync(sw, timeoutMilliseconds).ConfigureAwait(false);
     }
 
