@@ -300,7 +300,7 @@ public class PointCloud3DViewModel : ViewModelBase
     /// <summary>Gets or sets a value indicating whether the camera rotation is inverted (i.e. correlated) with the mouse move direction.</summary>
     public bool InvertCameraRotation
     {
-        get => MouseCamera.CameraRotationDirection == 1;
+        get => MouseCamera.CameraRotationDirection == -1;
         set => MouseCamera.CameraRotationDirection = value ? -1 : +1;
     }
 
