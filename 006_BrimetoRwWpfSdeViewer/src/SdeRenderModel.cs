@@ -234,7 +234,7 @@ namespace Brimeto.Rw.Wpf.SdeViewer
 			return false;
 		}
 
-		public override int GetHashCode() => SdeModel.GetHashCode();
+		public override int GetHashCode() => unchecked((Id.GetHashCode() * 397) ^ Source.GetHashCode());
 
 		public override string ToString() => $"{Source}({Id}/M{SdeModel.HandleId()})";
 
