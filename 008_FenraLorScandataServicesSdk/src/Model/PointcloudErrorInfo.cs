@@ -1,6 +1,6 @@
 /*
  * Explains why a processing run failed, with a free-text description and a PointcloudErrorType
- * category, both exposed through getters only.
+ * category, both exposed as properties that are set only at initialisation.
  */
 namespace FenraLor.ScandataServices.Sdk.Model
 {
@@ -9,11 +9,11 @@ namespace FenraLor.ScandataServices.Sdk.Model
         /// <summary>
         /// A description giving context to what happened
         /// </summary>
-        public string? Description { get; }
+        public string? Description { get; init; }
 
         /// <summary>
         /// Categorization of the error
         /// </summary>
-        public PointcloudErrorType Type { get; }
+        public PointcloudErrorType Type { get; init; }
     }
 }
