@@ -9,10 +9,10 @@ namespace FenraLor.ScandataServices.Sdk.Model
     {
         public string Id { get; set; }
 
-        string Type { get; set; }
+        public string Type { get; set; }
 
-        string Format { get; set; }
+        public string Format { get; set; }
 
-        Uri DownloadUrl { get; set; }
+        public Uri DownloadUrl { get; set; }
     }
 }
