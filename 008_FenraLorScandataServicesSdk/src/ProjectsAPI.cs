@@ -54,7 +54,7 @@ namespace FenraLor.ScandataServices.Sdk
         public async Task<IEnumerable<Project>> ListAsync(string nameLike = null) {
             // For example, "scan" gives "projects/?nameLike=scan", and null or empty gives
             // "projects/".
-            string nameFilter = string.IsNullOrEmpty(nameLike) ? string.Empty : "?nameLike=" + nameLike;
+            string nameFilter = string.IsNullOrEmpty(nameLike) ? string.Empty : "?nameLike=" + Uri.EscapeDataString(nameLike);
             List<Project> outFinal = (await projectsClient.RunUsingAllRegions<IEnumerable<Project>>(region => projectsClient.GetItem<IEnumerable<Project>>(new Uri("projects/" + nameFilter, UriKind.Relative), region.SdsBaseUrl))).SelectMany(projects => projects, (projects, project) => project)
                 .Aggregate(new
             {
@@ -83,7 +83,7 @@ namespace FenraLor.ScandataServices.Sdk
         public Task<IEnumerable<Project>> ListByRegionAsync(string region, string nameLike = null) {
             if (string.IsNullOrEmpty(region))
                 throw new ArgumentNullException(nameof (region));
-            string nameFilter = string.IsNullOrEmpty(nameLike) ? string.Empty : "?nameLike=" + nameLike;
+            string nameFilter = string.IsNullOrEmpty(nameLike) ? string.Empty : "?nameLike=" + Uri.EscapeDataString(nameLike);
             // The caller's region is passed as the second argument, unlike ListAsync, which
             // queries every region.
             return projectsClient.RunUsingAnyRegion(

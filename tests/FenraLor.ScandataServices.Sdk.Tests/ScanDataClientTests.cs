@@ -54,6 +54,16 @@ namespace FenraLor.ScandataServices.Sdk.Tests
         }
 
         [Fact]
+        public async Task AFilterWithAnAmpersandFindsOnlyTheProjectsNamedSo()
+        {
+            server.Store.AddProject(new ProjectEntry { Id = "p-rd", Name = "R&D yard", ConnectRegion = "us", HasTenancy = true });
+
+            var found = await client.Projects.ListAsync("R&D");
+
+            Assert.Equal("p-rd", Assert.Single(found).Id);
+        }
+
+        [Fact]
         public async Task ReadsTheQuotaOfAProject()
         {
             var quota = await client.Projects.GetQuotaAsync("p-us");
