@@ -95,7 +95,7 @@ namespace FenraLor.ScandataServices.Sdk
             // Only 200 counts as success, so any other status, including other 2xx codes, returns
             // false and keeps the region record.
             if ((await projectsClient.RunUsingRegionByProjectId(region => projectsClient.DeleteItemResult(new Uri("projects/" + projectId, UriKind.Relative), region.SdsBaseUrl), projectId)).StatusCode == HttpStatusCode.OK) {
-                projectsClient.ClearRegionByProjectId(projectId);
+                await projectsClient.ClearRegionByProjectId(projectId);
                 return true;
             }
             return false;

@@ -128,7 +128,7 @@ namespace FenraLor.ScandataServices.Sdk
             await GetOrAddToCacheAsync(projectId, () => Task.FromResult(allRegions.FirstOrDefault(t => t.ConnectRegion == connectRegion)));
         }
 
-        internal void ClearRegionByProjectId(string projectId)
+        internal async Task ClearRegionByProjectId(string projectId)
         {
             // Empty ids are never used as cache keys, so there is nothing to remove.
             if (string.IsNullOrEmpty(projectId))
@@ -137,7 +137,7 @@ namespace FenraLor.ScandataServices.Sdk
             }
             try
             {
-                semaphore.Wait();
+                await semaphore.WaitAsync();
                 memoryCache.Remove(projectId);
             }
             finally
@@ -167,7 +167,7 @@ namespace FenraLor.ScandataServices.Sdk
 
             try
             {
-                semaphore.Wait();
+                await semaphore.WaitAsync();
                 // Must run before Get so that entries from an old base URL are evicted before they
                 // can be returned.
                 CheckCacheMonitorForChanges();
