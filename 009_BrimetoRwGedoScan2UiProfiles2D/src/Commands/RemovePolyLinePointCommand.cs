@@ -63,6 +63,18 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D.Commands
                 nextMiddlePoint.PreviousPointAnnotation = newPoint;
                 _viewModel.Plot.Model.Annotations.Add(newPoint);
             }
+            else
+            {
+                if (previousMiddlePoint != null)
+                {
+                    previousMiddlePoint.NextPointAnnotation = null;
+                }
+
+                if (nextMiddlePoint != null)
+                {
+                    nextMiddlePoint.PreviousPointAnnotation = null;
+                }
+            }
 
             if (annotation.PreviousPointAnnotation != null)
             {
