@@ -227,8 +227,8 @@ public class OxyPlotHelper
             if (viewModel is IExport2DEntry exportEntry)
             {
                 var annotations = ScanOfficeDatabase.GetDimensioningAnnotations(exportEntry.ExportEntryID);
-                // As in AddDeactivatedPoints, the section's TrackInfo is dereferenced directly, so
-                // annotations are drawn only for an export with a loaded section.
+                // Unlike AddDeactivatedPoints, a missing section gives an inclination of 0, so
+                // annotations are drawn also for an export without a loaded section.
                 exportEntry.TryGetLoadedSection(out var section);
                 foreach (var annotation in annotations)
                 {
@@ -249,7 +249,7 @@ public class OxyPlotHelper
                         (DimensioningDirection)annotation.DimensioningDirection,
                         _profilePlot.GetUnitForDimensioning(),
                         AppSettings.Default.OxyPlotCoordinateSystem == OxyPlotCoordinateSystem.PlaneCoordinates,
-                        section!.TrackInfo!.Inclination);
+                        section?.TrackInfo?.Inclination ?? 0d);
                 }
             }
         }
