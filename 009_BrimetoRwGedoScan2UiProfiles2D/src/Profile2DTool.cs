@@ -696,6 +696,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
             Logger.Info("Save poly lines to database...");
 
+            var removeOldRows = true;
+
             foreach (var profile in Plot.ActiveProfiles)
             {
                 if (profile is not IExport2DEntry exportEntry)
@@ -727,10 +729,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                         annotation.EntityLayer,
                         conversionFactor);
 
-                    ScanOfficeDatabase.RemovePolyLineAnnotation(annotation.PolyLineAnnotationID);
+                    if (removeOldRows)
+                    {
+                        ScanOfficeDatabase.RemovePolyLineAnnotation(annotation.PolyLineAnnotationID);
+                    }
                     ScanOfficeDatabase.SavePolyLine(polyLineAnnotation);
                     annotation.PolyLineAnnotationID = polyLineAnnotation.PolyLineAnnotationID;
                 }
+
+                removeOldRows = false;
             }
 
             ChangedAnnotations.Clear();
@@ -775,8 +782,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// <summary>
         /// Stores and shows automatically generated dimensionings for every active export entry,
         /// skipping any whose two points coincide. In the RotatedClockwise system the points are
-        /// rotated by the negative inclination before being converted and saved. The first and
-        /// second points are then set back to the values they had on arrival. The database id is
+        /// rotated by the negative inclination before being converted and saved. The first, second
+        /// and text points are then set back to the values they had on arrival. The database id is
         /// copied onto the annotation so a later removal can delete the matching row.
         /// </summary>
         public void AddAutomaticDimensioning(List<GedoScanOfficeDimensioningAnnotation> annotations)
@@ -801,6 +808,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                 {
                     var firstPoint = annotation.FirstPoint;
                     var secondPoint = annotation.SecondPoint;
+                    var textPoint = annotation.TextPoint;
 
                     if (firstPoint.Equals(secondPoint))
                     {
@@ -825,6 +833,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
                     annotation.FirstPoint = new DataPoint(firstPoint.X, firstPoint.Y);
                     annotation.SecondPoint = new DataPoint(secondPoint.X, secondPoint.Y);
+                    annotation.TextPoint = new DataPoint(textPoint.X, textPoint.Y);
                     annotation.DimensioningAnnotationID = dimensioningAnnotation.DimensioningAnnotationID;
 
                     Plot.Model.Annotations.Add(annotation);
@@ -1704,9 +1713,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     -scanSection.TrackInfo.Inclination);
 
                 var conversionFactor = Plot.PointCloudSeries.Unit.ConversionFactor();
-                bounds = new Bounds2D(minPoint.X / conversionFactor, minPoint.Y / conversionFactor, maxPoint.X / conversionFactor, maxPoint.Y / conversionFactor);
+                var profileBounds = new Bounds2D(minPoint.X / conversionFactor, minPoint.Y / conversionFactor, maxPoint.X / conversionFactor, maxPoint.Y / conversionFactor);
 
-                helper.AddDeactivatedPoints(profile, bounds, deactivationType, true);
+                helper.AddDeactivatedPoints(profile, profileBounds, deactivationType, true);
             }
 
             //clean plot up after inverse
@@ -1725,6 +1734,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         private void OnRemovePolyLinePointsCompleted(DataPoint tls, DataPoint tle, Bounds2D bounds)
         {
             var removePolyLinePoints = new List<PolyLineAnnotationPoint>();
+            var polyLinesRemoved = false;
             var helper = new OxyPlotHelper(Plot);
 
             foreach (var profile in Plot.ActiveProfiles)
@@ -1742,7 +1752,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     -scanSection.TrackInfo.Inclination);
 
                 var conversionFactor = Plot.PointCloudSeries.Unit.ConversionFactor();
-                bounds = new Bounds2D(minPoint.X / conversionFactor, minPoint.Y / conversionFactor, maxPoint.X / conversionFactor, maxPoint.Y / conversionFactor);
+                var entryBounds = new Bounds2D(minPoint.X / conversionFactor, minPoint.Y / conversionFactor, maxPoint.X / conversionFactor, maxPoint.Y / conversionFactor);
 
                 // Only the Additional Poly Lines layer is searched, so clearance and custom
                 // polylines keep all their points.
@@ -1750,7 +1760,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                 {
                     foreach (var annotationPoint in polyLineAnnotation.PolyLineAnnotationPointPoints)
                     {
-                        if (bounds.Contains(new Point2D(annotationPoint.Coordinate.X, annotationPoint.Coordinate.Y)))
+                        if (entryBounds.Contains(new Point2D(annotationPoint.Coordinate.X, annotationPoint.Coordinate.Y)))
                         {
                             removePolyLinePoints.Add(annotationPoint);
                         }
@@ -1762,9 +1772,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     ScanOfficeDatabase.RemovePolyLineAnnotationPoint(removePolyLinePoint.PolyLineAnnotationPointID);
                 }
 
+                removePolyLinePoints.Clear();
+
                 // The plot is rebuilt from the database instead of being edited in place, so it
                 // shows exactly the points that remain stored.
-                RemoveAllPolyLines();
+                if (!polyLinesRemoved)
+                {
+                    RemoveAllPolyLines();
+                    polyLinesRemoved = true;
+                }
                 helper.AddPolyLinesToPlot(export2DEntry);
             }
 
@@ -1880,7 +1896,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
             var tolerance = Plot.Model.Axes[0].ActualMinorStep;
             var selectedAnnotation = GetNearbyPolyLineAnnotation(dataPoint, "Additional Poly Lines");
 
-            if (selectedAnnotation == null)
+            if (selectedAnnotation == null || selectedAnnotation == SelectedPolyLineAnnotation)
             {
                 return;
             }
