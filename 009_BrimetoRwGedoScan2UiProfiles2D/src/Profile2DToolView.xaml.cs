@@ -32,10 +32,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
             String redoKeyDisplayString = redoKeyGesture.GetDisplayStringForCulture(System.Globalization.CultureInfo.CurrentUICulture);
             btnUndo.ToolTip = btnUndo.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
             btnRedo.ToolTip = btnRedo.ToolTip.ToString().Replace("XXX", redoKeyDisplayString);
-            // These two buttons take the undo button's tooltip text, which already holds the undo
-            // shortcut.
-            btnUndoAddPolyLine.ToolTip = btnUndo.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
-            btnUndoAddNearestPoint.ToolTip = btnUndo.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
+            // These two buttons keep their own tooltip text, with the undo shortcut filled in.
+            btnUndoAddPolyLine.ToolTip = btnUndoAddPolyLine.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
+            btnUndoAddNearestPoint.ToolTip = btnUndoAddNearestPoint.ToolTip.ToString().Replace("XXX", undoKeyDisplayString);
         }
 
         private void UIElement_OnMouseMove(object sender, MouseEventArgs e)
