@@ -14,7 +14,7 @@ public static class ServiceConfiguration
     {
         if (services == null || ctx == null)
         {
-            throw new ArgumentNullException(nameof(services));
+            throw new ArgumentNullException(services == null ? nameof(services) : nameof(ctx));
         }
     }
 }
