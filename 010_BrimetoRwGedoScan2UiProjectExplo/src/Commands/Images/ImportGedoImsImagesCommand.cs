@@ -76,7 +76,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images
       {
         // ToArray drives the lazy iterator here, inside the try, so failures during the read are
         // caught. InvalidDataException shows an error dialog with its Source, and anything else is
-        // only logged; in both cases nothing has been created yet.
+        // logged and shown with its message; in both cases nothing has been created yet.
         metadata = ReadImageMetadata(vm, camGeo).ToArray();
       }
       catch (InvalidDataException e)
@@ -89,6 +89,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images
       catch (Exception e)
       {
         _logger.LogError(e, "failed");
+        Dialogs.Show(e.Message, Localizer.Get("Common/Error"),
+                     MessageBoxButton.OK, MessageBoxImage.Error);
         return;
       }
 
