@@ -61,8 +61,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images
 
       string target = Path.Combine(project.ImagesDirectory, name);
       this.Logger.InfoFormat("rmdir '{0}'", target);
-      // If the folder is missing, Directory.Delete throws and the node stays in the tree.
-      Directory.Delete(target, true);
+      // If the folder is already missing, the delete is skipped and the node is still removed.
+      if (Directory.Exists(target))
+      {
+        Directory.Delete(target, true);
+      }
 
       mainTreeView.ImagesRootNode.Remove(_node);
     }
