@@ -63,7 +63,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.ImuMeasurements {
             _addNew = addNew;
 
             // Check for fix point nodes loading completion
-            ProjectExplorerTool.Instance.FixPointsRootNode.FixPointFiles.CollectionChanged += OnFixPointsRootNodeCollectionChanged;
+            CollectionChangedEventManager.AddHandler(
+                ProjectExplorerTool.Instance.FixPointsRootNode.FixPointFiles,
+                OnFixPointsRootNodeCollectionChanged);
         }
 
         /// <summary>
