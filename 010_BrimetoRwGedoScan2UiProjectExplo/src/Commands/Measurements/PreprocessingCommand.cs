@@ -116,8 +116,10 @@ public class PreprocessingCommand : CommandBase {
 
 		dialog.DataContext = viewModel;
 
-		if (dialog.ShowDialog() != true)
+		if (dialog.ShowDialog() != true) {
+			rawData.IMUData?.EnableAllSections(); //If the dialog was closed by the escape-key, we need it to enable all imu sections
 			return;
+		}
 
 		// Persists the pause regions edited in the dialog before the node may be deleted and
 		// reloaded below.
