@@ -43,7 +43,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
 
         protected override void DoExecute(object parameter)
         {
-            _viewModel = (ExportEntryViewModel)parameter;
+            // The menu passes no parameter, so an entry's own command falls back to its entry.
+            _viewModel = (ExportEntryViewModel)parameter ?? _export2D as ExportEntryViewModel;
 
             Window dialog;
 
@@ -55,11 +56,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             }
             else
             {
-                oSetting = SettingsHelper.GetFallBackSettingFromGroup(_exportType, _viewModel.ExportEntryID);
+                oSetting = SettingsHelper.GetFallBackSettingFromGroup(_exportType, _viewModel?.ExportEntryID ?? 0);
                 // The fallback's ID is overwritten with 0 and its name replaced; an entry headed
                 // 'Track A' gets the name 'Name: Track A'.
                 oSetting.SettingID = 0;
-                oSetting.Name = "Name: " + _viewModel.Header;
+                oSetting.Name = "Name: " + _viewModel?.Header;
             }
 
             // Each case casts the setting to the type its dialog expects, so the setting's type
