@@ -36,10 +36,10 @@ public class TrackExportTests
     }
 
     /// <summary>A straight 10 m track heading east, inclined 0.002 (3 mm of cant on the 1.5 m base).</summary>
-    private static BSplineTrack Track(double y = 0)
+    private static BSplineTrack Track(double y = 0, int length = 10)
     {
         var data = new RecTrackData(1.435, 1.5, "line");
-        for (var i = 0; i <= 10; i++)
+        for (var i = 0; i <= length; i++)
         {
             data.Add(new RecTrackDataRow((i + 1).ToString(), "", 1000 + i, 2000 + y, 300, 1.435, 0.002, i, Side.Left, Side.Left));
         }
@@ -93,6 +93,17 @@ public class TrackExportTests
         Assert.Equal(9, rows[3].Chainage, 3);
         Assert.Equal(10, rows[4].Chainage, 6);
         Assert.Equal(1010, rows[4].TrackCenterEasting, 6);
+    }
+
+    [Fact]
+    public void GedoTrackDataFileWritesTheEndStationOnceWhenAStepEndsOnIt()
+    {
+        var file = File("t9.gtd");
+        RunWriter("WriteGedoTrackData", Track(length: 9), "line", null, file);
+
+        var rows = RecTrackData.Load(file).Data;
+        Assert.Equal(["1", "2", "3", "4"], rows.Select(r => r.PointNumber));
+        Assert.Equal(9, rows[3].Chainage, 6);
     }
 
     /// <summary>AlmostCompleteTrack: the options dialog's rail choices feed TrackWriter.</summary>

@@ -371,7 +371,7 @@ public class ExportTrackCommand : CommandBase
         {
             // The first station past the end is clamped to the end and flagged, so the loop writes
             // that row and then stops.
-            if (currentStation > end)
+            if (currentStation >= end)
             {
                 currentStation = end;
                 isLastStation = true;
@@ -622,7 +622,7 @@ public class ExportTrackCommand : CommandBase
             $"--decimalseparator \"{sharpNumberFormat.NumberDecimalSeparator}\" " +
             $"--pointseparator \"{delimiter}\"";
 
-        var processExe = new System.Diagnostics.Process
+        using var processExe = new System.Diagnostics.Process
         {
             EnableRaisingEvents = true,
             StartInfo = processInfo
@@ -630,11 +630,11 @@ public class ExportTrackCommand : CommandBase
 
         processExe.Start();
         // Waits at most five seconds for the filter to exit.
-        processExe.WaitForExit(TimeSpan.FromSeconds(5));
+        var exited = processExe.WaitForExit(TimeSpan.FromSeconds(5));
 
-        // The success dialog is chosen when the process used no more than five seconds of
-        // processor time; otherwise the error dialog is shown and logged.
-        if (processExe.TotalProcessorTime <= TimeSpan.FromSeconds(5))
+        // The success dialog is chosen when the process exited within the wait with exit code 0;
+        // otherwise the error dialog is shown and logged.
+        if (exited && processExe.ExitCode == 0)
         {
             var title = Localizer.Get("ProjectExplorer/ExportTrackCommand/SuccessTitle");
             Dialogs.Show(Localizer.Get("ProjectExplorer/ExportTrackCommand/SuccessMessage"), title,
@@ -646,6 +646,11 @@ public class ExportTrackCommand : CommandBase
             var message = Localizer.Get("ProjectExplorer/ExportTrackCommand/ErrorMessage");
             Logger.Info("No respond from the Datafilter.exe");
             Dialogs.Show(message, title);
+            if (!exited)
+            {
+                processExe.Kill();
+                processExe.WaitForExit();
+            }
         }
 
         // The temporary track file is removed whichever dialog was shown.
