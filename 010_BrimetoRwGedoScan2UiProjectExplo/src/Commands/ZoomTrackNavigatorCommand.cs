@@ -28,7 +28,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
         {
 
             // At a limit only the matching flag is cleared and false is returned; every other
-            // case, including 'default', sets both flags true. At factor 0.5, for example, '-' is
+            // case, including 'default', sets each flag from the factor and its limit. At factor 0.5, for example, '-' is
             // disabled while '+' is still allowed.
             switch (parameter.ToString())
             {
@@ -48,8 +48,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
                     break;
             }
 
-            _viewModel.CanZoomIn = true;
-            _viewModel.CanZoomOut = true;
+            _viewModel.CanZoomIn = _viewModel.ZoomFactor < _maxZoomFactor;
+            _viewModel.CanZoomOut = _viewModel.ZoomFactor > _minZoomFactor;
             return true;
         }
 
