@@ -42,10 +42,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Information
                 {
                     _currentFixPointNode = value;
 
-                    // A node that is not loaded is still stored as current. The list and the
-                    // change notification are left as they were.
+                    // A node that is not loaded is not kept as current, so it can be assigned
+                    // again once loaded. The list is emptied and the change is notified.
                     if (value != null && value.FileContentStatus != FileContentStatus.Loaded)
                     {
+                        _currentFixPointNode = null;
+                        ReferencePoints.Clear();
+                        OnPropertyChanged(nameof(CurrentFixPointNode));
                         return;
                     }
 
