@@ -462,7 +462,7 @@ public class MeasurementInformationViewModel : AvalonToolBase
         }
 
         if (Dialogs.Show(Localizer.Get("MeasurementInformation/DeleteSynchronization"), Localizer.Get("MeasurementInformation/DeleteSynchronizationHeader"), MessageBoxButton.YesNo, MessageBoxImage.Warning, null) !=
-            MessageBoxResult.OK)
+            MessageBoxResult.Yes)
         {
             return false;
         }
