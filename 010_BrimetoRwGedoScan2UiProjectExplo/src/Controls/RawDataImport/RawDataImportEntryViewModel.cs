@@ -160,6 +160,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
                 return;
             }
 
+            RawScans.Clear();
+
             var isProperlyInstalled = plugin.IsProperlyInstalled;
 
             if (isProperlyInstalled && !CannotProcess)
