@@ -32,6 +32,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.RawDataImport
                 // The handler is subscribed before RefreshAsync, so rows added during the refresh
                 // get their PropertyChanged handler. The call afterwards syncs the CheckBox once
                 // the refresh has finished.
+                vm.Measurements.CollectionChanged -= MeasurementsOnCollectionChanged;
                 vm.Measurements.CollectionChanged += MeasurementsOnCollectionChanged;
                 // A folder typed into either box is listed as soon as the binding writes it.
                 vm.PropertyChanged -= ViewModelOnPropertyChanged;
