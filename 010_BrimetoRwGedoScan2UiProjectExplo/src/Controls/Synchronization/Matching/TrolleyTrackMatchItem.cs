@@ -141,6 +141,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Match
                     _isItemEnabled = value;
                     OnPropertyChanged(nameof(IsItemEnabled));
                     OnPropertyChanged(nameof(SyncPointDisplayValue));
+                    OnPropertyChanged(nameof(HasError));
+                    OnPropertyChanged(nameof(HasWarning));
                     UserModification?.Invoke(this, EventArgs.Empty);
                 }
             }
