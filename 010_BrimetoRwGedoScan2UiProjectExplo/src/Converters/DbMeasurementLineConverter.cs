@@ -16,9 +16,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Converters
         {
             if (value is DbMeasurementLine line)
             {
-                // A line whose Points is null or holds only one or two points gets an empty
+                // A line whose Points is null or holds fewer than two points gets an empty
                 // string, as does any value that is not a DbMeasurementLine.
-                if (line.Points?.Length > 2)
+                if (line.Points?.Length >= 2)
                 {
                     return line.Points.First().ImuPoint.PointNo + "->" + line.Points.Last().ImuPoint.PointNo;
                 }
