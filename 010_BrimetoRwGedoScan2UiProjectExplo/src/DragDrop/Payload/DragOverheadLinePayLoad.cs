@@ -23,10 +23,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.DragDrop.Payload
     {
         public OverheadLineNodeViewModel OverheadLineNode { get; }
 
+        private OverheadLineNodeViewModel otherOverheadLineNode;
+
         /// <summary>
         /// Returns false with a null payload unless the selection holds only overhead lines and
-        /// exactly two items. The payload keeps the first overhead line node found, and the drop
-        /// target supplies the other line.
+        /// exactly two items. The payload keeps the first overhead line node found and the other
+        /// selected one for a drop onto that first node; otherwise the drop target supplies the
+        /// other line.
         /// </summary>
         public static bool TryDrag(DataTreeSelection selection, out IDragDropPayload payload)
         {
@@ -45,7 +48,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.DragDrop.Payload
                 return false;
             }
 
-            payload = new DragOverheadLinePayLoad(overheadLineNodeViewModel);
+            payload = new DragOverheadLinePayLoad(overheadLineNodeViewModel)
+            {
+                otherOverheadLineNode = selection.SelectedItems
+                    .OfType<OverheadLineNodeViewModel>().LastOrDefault()
+            };
 
             return true;
         }
@@ -81,7 +88,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.DragDrop.Payload
 
         private void DropOntoOverheadLineNode(OverheadLineNodeViewModel nodeTarget)
         {
-            if (!OverheadLine.TryMergeLines(OverheadLineNode.OverheadLine, nodeTarget.OverheadLine, out OverheadLine mergedLine))
+            var sourceNode = nodeTarget == OverheadLineNode ? otherOverheadLineNode : OverheadLineNode;
+            if (!OverheadLine.TryMergeLines(sourceNode.OverheadLine, nodeTarget.OverheadLine, out OverheadLine mergedLine))
             {
                 Dialogs.Show(Localizer.Get("OverheadLineTool/MergeFailed"),
                     Localizer.Get("OverheadLineTool/MergeFailedHeader"),
