@@ -1,6 +1,6 @@
 /*
  * Links dragged scan and track nodes into a 3D analysis node. TryDrag proceeds only when the
- * selection holds nothing but scans, then splits the selected items into track and scan arrays. A
+ * selection holds nothing but scans and tracks, then splits the selected items into track and scan arrays. A
  * drop on an Analysis3DNodeViewModel wraps each scan in a LinkedScanNodeViewModel and each track
  * header in a LinkedTrackNodeViewModel, both tied to the analysis header. It adds them, calls
  * EnsurePrimaryTrack, and expands the node.
@@ -23,8 +23,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.DragDrop.Payload
         public static bool TryDrag(DataTreeSelection selection, out IDragDropPayload payload)
         {
             payload = null;
-            // A selection mixing scans with any other node type is rejected with a null payload.
-            if (!selection.ContainsOnly(DataTreeNodes.Scan))
+            // A selection mixing scans and tracks with any other node type is rejected with a null payload.
+            if (!selection.ContainsOnly(DataTreeNodes.Scan | DataTreeNodes.Track))
             {
                 return false;
             }
