@@ -63,6 +63,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D.RegisteredPoi
             RegisteredPoints = new ObservableCollection<RegisteredPoint>();
             LoadRegisteredPoints();
             RegisteredPoints.CollectionChanged += OnRegisteredPointsCollectionChanged;
+            foreach (var point in RegisteredPoints)
+            {
+                point.PropertyChanged += OnRegisteredPointChanged;
+            }
         }
 
         /// <summary>
