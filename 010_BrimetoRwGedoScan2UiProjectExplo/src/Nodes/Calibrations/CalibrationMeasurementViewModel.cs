@@ -50,7 +50,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
             {
                 // The string switch compares extensions ordinally, so upper-case extensions such
                 // as .GTD are not recognized. When several files share an extension, the one
-                // enumerated last is kept.
+                // enumerated last is kept; for .csv only paths ending with Trolley.csv count.
                 switch (file.Extension)
                 {
                     case ".gtd":
@@ -71,7 +71,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
                         break;
 
                     case ".csv":
-                        trolleyDataFile = file.FullName;
+                        if (file.FullName.EndsWith("Trolley.csv", StringComparison.Ordinal))
+                        {
+                            trolleyDataFile = file.FullName;
+                        }
+
                         break;
                 }
             }
@@ -88,9 +92,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
                 return false;
             }
 
-            // Only the last .csv found is kept, and its path must end with Trolley.csv in exactly
-            // that case. A remembered RunTrolley.csv passes; a remembered Notes.csv fails the
-            // load.
+            // Only the last .csv whose path ends with Trolley.csv in exactly that case is kept.
+            // A RunTrolley.csv passes; a Notes.csv is ignored.
             if (trolleyDataFile == null || !trolleyDataFile.EndsWith("Trolley.csv", StringComparison.Ordinal))
             {
                 Logger.Error($"TryLoad '{measName}' failed, *Trolley.csv file not found");
