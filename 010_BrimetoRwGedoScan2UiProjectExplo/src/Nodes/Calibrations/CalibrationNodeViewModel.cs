@@ -215,13 +215,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
 
         public BackgroundJobWarning[] Warnings
         {
-            // Never returns null. Setting Warnings raises no Status change, so the icon follows
-            // only when another member raises Status.
+            // Never returns null. Setting Warnings also raises Status, so the icon follows the
+            // warnings.
             get => _warnings ?? Array.Empty<BackgroundJobWarning>();
             set
             {
                 _warnings = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(Status));
             }
         }
 
