@@ -492,7 +492,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
 
             // Resets the selection to the first template of the fresh list, which is the default
             // template whenever one was found.
-            SelectedTemplate = Templates[0];
+            SelectedTemplate = Templates.FirstOrDefault();
         }
 
         /// <summary>
@@ -948,7 +948,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
         }
 
         /// <summary>
-        /// Evaluates the track at an internal station and returns the signed cant times -1000, so a
+        /// Evaluates the track at a local station and returns the signed cant times -1000, so a
         /// signed cant of 0.1 gives -100; returns 0 when there is no track or evaluation fails.
         /// </summary>
         private static double ClearRouteCant(double internalStation, BSplineTrack track)
@@ -956,7 +956,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
             if (track == null)
                 return 0;
 
-            if (!track.TryEvaluateAtInternalStation(internalStation, out var trackInfo))
+            if (!track.TryEvaluateAtLocalStation(internalStation, out var trackInfo))
                 return 0;
 
             return -trackInfo.GetSignedCant() * 1000;
