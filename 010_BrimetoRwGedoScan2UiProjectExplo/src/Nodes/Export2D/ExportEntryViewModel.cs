@@ -132,8 +132,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
                     MessageBoxImage.Warning) != MessageBoxResult.OK)
                 return;
 
-            // Every selected entry is deleted through this instance, so its removal from the tree
-            // goes through this entry's group view model.
+            // Every selected entry is deleted through this instance, and its removal from the tree
+            // goes through that entry's own group view model.
             foreach (var exportNode in exportNodes)
             {
                 DeleteExportEntry(exportNode);
@@ -171,11 +171,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
                 Logger.Error($"Can not delete export entry with ID '{exportEntryViewModel.ExportEntryID}'");
                 return;
             }
-            _exportGroupViewModel.Remove(exportEntryViewModel);
+            exportEntryViewModel._exportGroupViewModel.Remove(exportEntryViewModel);
 
             // First throws if no group in the explorer has this group's ID.
             var exportGroupViewModel =
-                ProjectExplorerTool.Instance.Exports2DNode.ExportGroups.First(p => p.ExportGroupID.Equals(_exportGroupViewModel.ExportGroupID));
+                ProjectExplorerTool.Instance.Exports2DNode.ExportGroups.First(p => p.ExportGroupID.Equals(exportEntryViewModel._exportGroupViewModel.ExportGroupID));
 
             string fullPath = exportEntryViewModel.FullPath;
             // Get exports with same name (different directories)
