@@ -23,7 +23,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
 
         private void TxtRename_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (Visibility.Equals(Visibility.Visible))
+            if ((bool)e.NewValue)
             {
                 // Focus is deferred to Render priority so that it is set after the box has been
                 // laid out and shown.
