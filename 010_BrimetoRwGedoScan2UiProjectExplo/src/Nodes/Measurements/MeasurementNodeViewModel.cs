@@ -180,7 +180,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements
                 if (_motherNode is null || !MotherNode.Equals(value))
                 {
                     _motherNode = value;
-                    _motherNode.CheckForBusyChildren();
+                    _motherNode?.CheckForBusyChildren();
                     OnPropertyChanged(nameof(IsFreeNode));
                     OnPropertyChanged(nameof(AllowPseudoRelativeProcessing));
                 }
