@@ -286,7 +286,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
 
         /// <summary>
         /// File.Delete does not throw when the file is already gone. The node is removed through
-        /// _profileGroupViewModel, the group passed to this node's constructor.
+        /// _profileGroupViewModel, the group passed to that entry's constructor.
         /// </summary>
         private void DeleteProfileEntry(ProfileEntryViewModel profileEntryViewModel)
         {
@@ -306,7 +306,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
             File.Delete(profileEntryViewModel.FullPath);
 
             // Remove the entry in the user interface.
-            _profileGroupViewModel.Remove(profileEntryViewModel);
+            profileEntryViewModel._profileGroupViewModel.Remove(profileEntryViewModel);
         }
         
         /// <summary>
