@@ -19,7 +19,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Profiles2D
 
         private void TxtRename_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (Visibility == Visibility.Visible)
+            if ((bool)e.NewValue)
             {
                 // Deferred to Render priority so that focus is set after the box has been laid
                 // out.
