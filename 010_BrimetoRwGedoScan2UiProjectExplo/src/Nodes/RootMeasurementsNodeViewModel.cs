@@ -211,22 +211,24 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 var measurementName = di.Name;
                 if (!loadedMeasurements.Contains(measurementName))
                 {
-                    var meta = metadata.FirstOrDefault(f => f.Name == measurementName);
+                    var meta = metadata.FirstOrDefault(f => f != null && f.Name == measurementName);
                     if (meta == null)
                     {
                         var parent = GedoScan2Project.Current.MeasurementParentMetaData
                             .FirstOrDefault(n => n.MeasurementMetadata
                                 .Select(m => n.Name + "-" + m.Name).Contains(measurementName));
                         // A folder with a combined parent and child name goes under its parent
-                        // group, but only if that group joined the tree during the scan pass;
-                        // otherwise the folder is skipped.
+                        // group; the group joins the tree here if the scan pass did not add it.
                         if (parent != null)
                         {
                             meta = parent.MeasurementMetadata.First(m => parent.Name + "-" + m.Name == measurementName);
                             var parentNode = Nodes.OfType<ParentMeasurementNodeViewModel>()
                                 .SingleOrDefault(p => p.Header == parent.Name);
                             if (parentNode == null)
-                                continue;
+                            {
+                                parentNode = new ParentMeasurementNodeViewModel(parent.Name);
+                                Add(parentNode);
+                            }
                             var nodeNew = new MeasurementNodeViewModel(db, meta.Name, meta)
                             {
                                 MotherNode = parentNode
