@@ -6,6 +6,7 @@
  * DesignTrackFiles on the UI dispatcher. On project close the watcher is unhooked and disposed and
  * both lists are emptied.
  */
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
@@ -35,6 +36,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         /// created this node and owns its bound collections.
         /// </summary>
         private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
+        /// <summary>
+        /// Track nodes currently listed; used to drop design checks that finish after removal.
+        /// </summary>
+        private readonly HashSet<TrackNodeViewModel> _liveTracks = new HashSet<TrackNodeViewModel>();
 
         public ObservableCollection<TrackNodeViewModel> DesignTrackFiles { get; } = new ObservableCollection<TrackNodeViewModel>();
 
@@ -79,6 +84,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         {
             if (TrackFiles == null) return;
             DesignTrackFiles.Clear();
+            _liveTracks.Clear();
             TrackFiles.CollectionChanged -= TrackFilesOnCollectionChanged;
             TrackFiles.Dispose();
             Clear();
@@ -115,6 +121,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 foreach (TrackNodeViewModel item in e.OldItems)
                 {
                     Remove(item);
+                    _liveTracks.Remove(item);
                     DesignTrackFiles.Remove(item);
                 }
 
@@ -122,6 +129,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 foreach (TrackNodeViewModel item in e.NewItems)
                 {
                     Add(item);
+                    _liveTracks.Add(item);
                     // Waiting for the file content runs on the thread pool so the change handler
                     // returns at once.
                     Task.Run(() => ItemOnPropertyChanged(item));
@@ -137,7 +145,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         {
             await item.WaitForContentAsync().ConfigureAwait(false);
             if (item.Track is { TrackSource: Brimeto.Rw.Core.Track.BSplineTrackSource.Design })
-                await _dispatcher.InvokeAsync(() => DesignTrackFiles.Add(item));
+                await _dispatcher.InvokeAsync(() =>
+                {
+                    if (_liveTracks.Contains(item))
+                        DesignTrackFiles.Add(item);
+                });
         }
 
 
