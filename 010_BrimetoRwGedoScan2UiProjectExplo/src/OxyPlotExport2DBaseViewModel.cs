@@ -50,7 +50,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer
 
         public ScanSectionHeader Metadata => _metadata;
 
-        public double LocalStation => _metadata.LocalStation;
+        public double LocalStation => _metadata?.LocalStation ?? 0;
 
 
         public long ProfileEntryID { get; set; }
