@@ -28,6 +28,6 @@ public static class ServiceConfiguration
 		// Both arguments are checked in one condition, so either one being null stops the call
 		// before anything else runs.
 		if (services is null || ctx is null)
-			throw new ArgumentNullException(nameof(services));
+			throw new ArgumentNullException(services is null ? nameof(services) : nameof(ctx));
 	}
 }
