@@ -56,8 +56,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
         /// </summary>
         private IMUDataProcessor _processor;
         /// <summary>
-        /// Holds the processor from before a preview or a list fit began, so that RemovePreview or
-        /// TryFitPointList can restore it.
+        /// Holds the processor from before a preview began, so that RemovePreview can restore it.
         /// </summary>
         private IMUDataProcessor _backupProcessor;
 
@@ -277,6 +276,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
             if (_relativeCoordinates.ContainsKey(pointId))
             {
                 _previewPoint = null;
+                RestoreBackupProcessor();
                 return PointSelectionStatus.PointAlreadyInList;
             }
 
@@ -290,10 +290,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                 return PointSelectionStatus.ValidPoint;
             }
 
-            // A rejected point is taken out again, but the processor is not touched, because
-            // LoadTrajectory swaps processors only on success.
+            // A rejected point is taken out again, and the processor from before previewing began
+            // is restored.
             _relativeCoordinates.Remove(pointId);
             _previewPoint = null;
+            RestoreBackupProcessor();
             if (status == ImuFitStatus.PointsToClose)
             {
                 return PointSelectionStatus.PointsToClose;
@@ -307,7 +308,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
         /// </summary>
         public bool TryFitPointList(Dictionary<string, LocalPointWithTarget> points)
         {
-            _backupProcessor = _processor;
+            var backupProcessor = _processor;
+            var backupTrack = Track;
             Dictionary<string, LocalPointWithTarget> backup = _relativeCoordinates;
             _relativeCoordinates = points;
             ImuFitStatus status = LoadTrajectory();
@@ -316,13 +318,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                 return true;
             }
 
-            _processor = _backupProcessor;
+            _processor = backupProcessor;
+            Track = backupTrack;
             _relativeCoordinates = backup;
             return false;
         }
         /// <summary>
         /// Does nothing unless both a preview id and a backup exist. It removes the tentative point
-        /// and restores the backup processor; Track is not reassigned here.
+        /// and restores the backup processor and its track.
         /// </summary>
         public void RemovePreview()
         {
@@ -332,6 +335,18 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
             }
             _relativeCoordinates.Remove(_previewPoint);
             _processor = _backupProcessor;
+            Track = _processor.IMUTrack;
+            _backupProcessor = null;
+        }
+
+        private void RestoreBackupProcessor()
+        {
+            if (_backupProcessor is null)
+            {
+                return;
+            }
+            _processor = _backupProcessor;
+            Track = _processor.IMUTrack;
             _backupProcessor = null;
         }
         /// <summary>
@@ -668,9 +683,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                 if (sign * points[i].UnmodifiedOdometer < sign * desiredOdometer)
                 {
                     //target point is further along the odometer direction than the corresponding imu data point
-                    ind += sign;
+                    ind += 1;
                 }
 
+                var insertIndex = ind;
                 // A target past the last sample would index one beyond the list, so it is clamped
                 // to the last sample.
                 if (ind == imuData.Count)
@@ -699,7 +715,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                     Point3D.Undefined);
 
                 result.Add(pids[i], intpoldData);
-                imuData.Insert(ind, intpoldData);
+                imuData.Insert(insertIndex, intpoldData);
             }
             IMUTrajectory.LinearForwardTrajectory(imuData);
             return result;
