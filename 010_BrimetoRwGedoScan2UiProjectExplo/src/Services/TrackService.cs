@@ -122,7 +122,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services
         /// The lookup is repeated every 250 ms until a node appears or the timeout has passed.
         /// Elapsed time is checked before each delay, so a zero timeout means a single lookup. Once
         /// a node is found, WaitForContentAsync is awaited with no limit from this method.
-        /// ConfigureAwait(false) allows later lookups to run off the calling thread.
+        /// The polling delay resumes on the caller's context, so later lookups run on the calling thread.
         /// </summary>
         internal static async Task<BSplineTrack> GetTrackAsync(string uniqueName, TimeSpan timeout)
         {
@@ -132,7 +132,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services
 
             while (trackNode is null && sw.Elapsed < timeout)
             {
-                await Task.Delay(250).ConfigureAwait(false);
+                await Task.Delay(250);
                 trackNode = GetTrackNode(uniqueName);
             }
 
