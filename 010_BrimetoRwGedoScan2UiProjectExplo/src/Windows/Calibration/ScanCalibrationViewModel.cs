@@ -373,6 +373,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Calibration
                     UpdateCalibrationResult();
                 }
             }
+            catch (Exception exception)
+            {
+                Logger.Error(@"sphere fitting at picked point failed", exception);
+            }
             finally
             {
                 IsBusy = false;
@@ -621,7 +625,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Calibration
             // Builds a fresh calibration for each device from scratch on every call. The
             // TryCalibrate result is not checked here; validity is read later through
             // Calibration.IsValid by ResultGeometry and OkCanExecute.
-            foreach (var deviceId in OriginalScanGeometry.Devices.Select(s => s.DeviceId))
+            foreach (var deviceId in (OriginalScanGeometry?.Devices ?? Array.Empty<ScanGeometryDevice>()).Select(s => s.DeviceId))
             {
                 var calibration = CreateCalibrationFor(deviceId);
                 calibration.TryCalibrate();
