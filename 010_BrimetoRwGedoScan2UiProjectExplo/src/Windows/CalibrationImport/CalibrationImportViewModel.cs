@@ -117,17 +117,19 @@ public class CalibrationImportViewModel : ViewModelBase
             .ListenOn<CalibrationImportViewModel, bool>(this, vm => vm.IsNextButtonVisible)
             .ListenOn<RawDataImportViewModel, bool>(RawData, vm => vm.IsReadyForImport)
             .ListenOn<RawDataImportViewModel, int>(RawData, vm => vm.NumberOfItemsCheckedForImport)
+            .ListenOn<CalibrationImportViewModel, string>(this, vm => vm.RawDataSelectionError)
             .ListenOn<CalibrationTracksImportViewModel, bool>(CalibrationTracks, vm => vm.HasErrors);
 
     /// <summary>
-    /// Tab 0 needs the raw data ready and at least two items checked, and tab 1 needs error-free
+    /// Tab 0 needs the raw data ready, at least two items checked and no selection error, and tab 1 needs error-free
     /// track settings; on any other index Next is always disabled.
     /// </summary>
     private bool NextCanExecute(object parameter)
     {
         return SelectedTabIndex switch
         {
-            0 => IsNextButtonVisible && RawData.IsReadyForImport && RawData.NumberOfItemsCheckedForImport >= 2,
+            0 => IsNextButtonVisible && RawData.IsReadyForImport && RawData.NumberOfItemsCheckedForImport >= 2
+                 && RawDataSelectionError == null,
             1 => !CalibrationTracks.HasErrors,
             _ => false
         };
