@@ -265,10 +265,10 @@ public class CalibrationRefPointViewModel : ValidatableViewModelBase<Calibration
     {
         _totalStationPoint = tsp ?? throw new ArgumentNullException(nameof(tsp));
         _prismTargetHeight = tsp.TargetHeight;
-        // Both heights start at the observation's target height, so the first height edit sets the
-        // target height to their difference. Starting at 0.5 and setting PrismTargetHeight to 0.6
-        // gives 0.6 - 0.5 = 0.1.
-        _sphereCenterHeight = tsp.TargetHeight;
+        // The prism height starts at the observation's target height and the sphere center height
+        // at zero, so the first height edit keeps their difference. Starting at 0.5 and setting
+        // PrismTargetHeight to 0.6 gives 0.6 - 0 = 0.6.
+        _sphereCenterHeight = 0;
 
         PtNo = tsp.PtNo;
         Code = tsp.Code;
