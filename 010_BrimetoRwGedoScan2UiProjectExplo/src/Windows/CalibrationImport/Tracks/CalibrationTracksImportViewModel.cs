@@ -145,6 +145,8 @@ public class CalibrationTracksImportViewModel : ViewModelBase
 			importCalibrationMeasurementViewModel.PropertyChanged += MeasurementOnPropertyChanged;
 			Measurements.Add(importCalibrationMeasurementViewModel);
 		}
+		AssignedTracksError = ValidateAssignedTracks();
+		OnPropertyChanged("AreTracksAvailable");
 		OnPropertyChanged("HasErrors");
 	}
 
