@@ -227,8 +227,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
                 // Marker colours are looked up from the reference point's deviation on each
                 // series' colour axis. The cast assumes the first series is the ColoredLineSeries
                 // added in the constructor.
-                var hColor = ((ColoredLineSeries)LateralPlot.Series.First()).ColorAxis.GetColor(usedRefpoint.Value.DeviationHorizontal);
-                var vColor = ((ColoredLineSeries)VerticalPlot.Series.First()).ColorAxis.GetColor(usedRefpoint.Value.DeviationVertical);
+                var hColor = ((ColoredLineSeries)LateralPlot.Series.First()).ColorAxis.GetColor(conversionFactor * usedRefpoint.Value.DeviationHorizontal);
+                var vColor = ((ColoredLineSeries)VerticalPlot.Series.First()).ColorAxis.GetColor(conversionFactor * usedRefpoint.Value.DeviationVertical);
                 LateralPlot.Annotations.Add(new PointAnnotation
             {
                 X = conversionFactor * point.X,
@@ -272,17 +272,30 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
             SetLabels();
             var conversionRatio = _unitStyle.Unit.ConversionFactor() / oldConversionFactor;
             // The cast needs Tag to hold a boxed double, which CreatePlots always stores.
-            var horizontalPoints = _hPoints.Select(p => new ScatterPoint(conversionRatio * p.X, conversionRatio * p.Y, p.Size, p.Value, conversionRatio * (double)p.Tag))
+            var horizontalPoints = _hPoints.Select(p => new ScatterPoint(conversionRatio * p.X, conversionRatio * p.Y, p.Size, conversionRatio * p.Value, conversionRatio * (double)p.Tag))
                 .ToList();
             // The list is cleared and refilled instead of reassigned, because the series keeps a
             // reference to this list instance.
             _hPoints.Clear();
             _hPoints.AddRange(horizontalPoints);
 
-            var verticalPoints = _vPoints.Select(p => new ScatterPoint(conversionRatio * p.X, conversionRatio * p.Y, p.Size, p.Value, conversionRatio * (double)p.Tag))
+            var verticalPoints = _vPoints.Select(p => new ScatterPoint(conversionRatio * p.X, conversionRatio * p.Y, p.Size, conversionRatio * p.Value, conversionRatio * (double)p.Tag))
                 .ToList();
             _vPoints.Clear();
             _vPoints.AddRange(verticalPoints);
+            foreach (var annotation in LateralPlot.Annotations.OfType<PointAnnotation>())
+            {
+                annotation.X *= conversionRatio;
+                annotation.Y *= conversionRatio;
+            }
+            foreach (var annotation in VerticalPlot.Annotations.OfType<LineAnnotation>())
+            {
+                annotation.X *= conversionRatio;
+            }
+            foreach (var colorAxis in LateralPlot.Axes.OfType<LinearColorAxis>().Concat(VerticalPlot.Axes.OfType<LinearColorAxis>()))
+            {
+                colorAxis.AbsoluteMaximum *= conversionRatio;
+            }
             UpdatePlots();
         }
 
