@@ -344,8 +344,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
         {
             if (args.Error is { } error)
             {
-                // Rethrows on the thread that raised completion, with the original as inner
-                // exception, so a worker failure is not lost.
+                // Clears the busy state, then rethrows on the thread that raised completion, with
+                // the original as inner exception, so a worker failure is not lost.
+                this.IsBusy = false;
                 throw new Exception(error.GetType().Name + ": " + error.Message, error);
             }
 
