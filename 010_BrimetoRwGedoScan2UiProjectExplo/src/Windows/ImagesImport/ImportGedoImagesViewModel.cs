@@ -205,7 +205,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImagesImport
             if (imuSections is null)
                 return [];
             // Lazy, so every count re-reads the sections.
-            return imuSections.SelectMany(s => s.Points).Where(w => w.Type is MeasurementPointType.ImageExtern or MeasurementPointType.ImageIntern);
+            return imuSections.SelectMany(s => s.Points ?? Enumerable.Empty<IMUPointInfo>()).Where(w => w.Type is MeasurementPointType.ImageExtern or MeasurementPointType.ImageIntern);
         }
 
         /// <summary>
