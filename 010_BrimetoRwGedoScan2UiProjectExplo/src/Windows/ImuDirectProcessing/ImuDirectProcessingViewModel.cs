@@ -172,11 +172,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuDirectProcessing
             set
             {
                 var fixPointListHeader = ImuService.Instance?.InputReferencePointList?.Header;
-                // && binds tighter than ||, so a reload happens when a list is chosen before the
-                // service exists, or when the chosen header differs from the current one. Lists
+                // A reload happens only when a list is chosen and either the service does not
+                // exist yet or the chosen header differs from the current one. Lists
                 // are compared by Header only, so a different list with the same header is not
                 // loaded.
-                if (value != null && ImuService.Instance == null || fixPointListHeader != value?.Header)
+                if (value != null && (ImuService.Instance == null || fixPointListHeader != value.Header))
                 {
                     UpdateFixPointNode(value);
                 }
@@ -383,7 +383,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuDirectProcessing
             // A change to a check state or fix status only marks the fit stale; error states stay
             // as they are until the next refresh.
             if (args.PropertyName == nameof(ExtendedImuPointStatistics.IsChecked)
-                || args.PropertyName == "isFixPoint")
+                || args.PropertyName == nameof(ExtendedImuPointStatistics.IsFixPoint))
             {
                 NeedsToRefresh = true;
                 RefreshCommand.RaiseCanExecuteChanged();
@@ -536,6 +536,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuDirectProcessing
 
             Application.Current.Dispatcher.Invoke(() =>
             {
+                // If statistics already exist they are reused, so the check states and ids on the
+                // existing items survive a list change.
+                CreatePointStatistics(ImuService.Instance.PointsOfInterest);
+
                 // A list without reference points still shows the measured points but leaves the
                 // fit marked stale.
                 if (ImuService.Instance.ReferencePoints == null)
@@ -545,9 +549,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuDirectProcessing
                     RefreshCommand.RaiseCanExecuteChanged();
                 }
 
-                // If statistics already exist they are reused, so the check states and ids on the
-                // existing items survive a list change.
-                CreatePointStatistics(ImuService.Instance.PointsOfInterest);
                 SynchronizeCommand.RaiseCanExecuteChanged();
                 OnPropertyChanged(nameof(SelectedFixPointNode));
             });
