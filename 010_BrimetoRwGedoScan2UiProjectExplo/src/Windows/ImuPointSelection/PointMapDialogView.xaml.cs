@@ -28,6 +28,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
     /// </summary>
     private PointCloud3DView _pointCloud3DView;
 
+    private bool _closingForSde3DView;
+
 
     public ImuPointSelectionDialogView()
     {
@@ -52,6 +54,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
     private void OnSde3DViewOpening(object sender, CancelEventArgs e)
     {
       // Don't ask if this window is closing because of SDE3dView visibility change
+      _closingForSde3DView = true;
       DialogResult = false;
     }
 
@@ -91,7 +94,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
       // Answering No cancels the close and leaves the subscription and the view in place.
       if (!viewModel.CloseImuPointSelectionWithoutMessage())
       {
-        if (DialogResult != true)
+        if (DialogResult != true && !_closingForSde3DView)
         {
           var localization = Wpf.Core.Localization.Localizer.Get("ImuPointSynchronizationDialog/PointListChanged/Message");
           var header = Wpf.Core.Localization.Localizer.Get("ImuPointSynchronizationDialog/PointListChanged/Header");
