@@ -419,7 +419,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.Stat
 
         private void CalculateOffset(BSplineTrack designTrack)
         {
-            if (designTrack == null)
+            if (designTrack == null || TrackProjection == null)
             {
                 return;
             }
