@@ -120,7 +120,7 @@ public sealed class ScanCalibrationTestData : ViewModelBase
     public ILocalTrackPlaneProjectionResult RefPoint2Projection { get; }
     public Vector3D DeltaRefPoint { get; }
 
-    public bool IsComplete => IsComplete1 && IsComplete2;
+    public bool IsComplete => IsComplete1 && IsComplete2 && RefPoint1Projection is not null && RefPoint2Projection is not null;
     public bool IsComplete1 => LocalPoint1Projection is not null;
     public bool IsComplete2 => LocalPoint2Projection is not null;
     public bool IsCompleteAndNotTilted => IsComplete && !IsTiltedDevice;
