@@ -329,7 +329,9 @@ public sealed class ScannerCalibrationCheckViewModel : ViewModelBase {
         var coordinate = pick.Point;
         try {
             // find nearest point pair
-            ScanCalibrationTest nearest = ScanCalibrationPairs.MinBy ( m => Math.Min ( m.PointL.LocalCoordinate.SquaredDistance ( coordinate ), m.PointR.LocalCoordinate.SquaredDistance ( coordinate ) ) )!;
+            ScanCalibrationTest? nearest = ScanCalibrationPairs.MinBy ( m => Math.Min ( m.PointL.LocalCoordinate.SquaredDistance ( coordinate ), m.PointR.LocalCoordinate.SquaredDistance ( coordinate ) ) );
+            if ( nearest is null )
+                return;
             var isLeft = nearest.PointL.LocalCoordinate.SquaredDistance ( coordinate ) < nearest.PointR.LocalCoordinate.SquaredDistance ( coordinate );
             var point = isLeft ? nearest.PointL : nearest.PointR;
             var distance = point.LocalCoordinate.Distance ( coordinate );
