@@ -94,7 +94,7 @@ public partial class StatisticsTextBox : System.Windows.Controls.UserControl, IN
         {
             if (e.NewValue is FrameworkElement el)
             {
-                self.Element = el;
+                self.SetCurrentValue(ElementProperty, el);
             }
         }
     }
@@ -105,7 +105,7 @@ public partial class StatisticsTextBox : System.Windows.Controls.UserControl, IN
         {
             if (e.NewValue is bool show)
             {
-                self.ShowFrame = show;
+                self.SetCurrentValue(ShowFrameProperty, show);
             }
         }
     }
