@@ -69,7 +69,18 @@ public partial class TrackNavigatorView
     {
         // The span is taken once per data context, so it assumes the start and stop points never
         // change afterwards.
+        if (e.OldValue is TrackNavigatorViewModel oldViewModel)
+        {
+            oldViewModel.PropertyChanged -= ViewModelOnPropertyChanged;
+        }
+
+        pnlCanvas.MouseDown -= OnMouseDown;
+        pnlCanvas.MouseMove -= OnMouseMove;
+        pnlCanvas.MouseWheel -= PnlCanvasOnMouseWheel;
+        pnlCanvas.MouseUp -= OnMouseUp;
+
         _viewModel = (TrackNavigatorViewModel)DataContext;
+        if (_viewModel is null) return;
         _totalInternalStation = Math.Abs(_viewModel.StopPoint.InternalStation - _viewModel.StartPoint.InternalStation);
 
         ResetView();
@@ -262,6 +273,10 @@ public partial class TrackNavigatorView
             var offset = position - scrollViewer.ActualWidth / 2;
             scrollViewer.ScrollToHorizontalOffset(offset);
         }
+        else
+        {
+            scrollViewer.ScrollToHorizontalOffset(0);
+        }
     }
 
     private void ResetView()
@@ -334,6 +349,7 @@ public partial class TrackNavigatorView
         if (_mouseMoving)
         {
             _mouseMoving = false;
+            _moveCamera = false;
             return;
         }
 
