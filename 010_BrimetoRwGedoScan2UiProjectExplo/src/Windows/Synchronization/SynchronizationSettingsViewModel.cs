@@ -118,7 +118,7 @@ public class SynchronizationSettingsViewModel : ViewModelBase
 
 				// Drops the track built for the old mode before the new settings trigger a
 				// rebuild.
-				_trackWithSyncPoints = null;
+				TrackWithSyncPoints = null;
 				Settings = GenerateSettings(value);
 			}
 		}
