@@ -40,9 +40,9 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         public long GetTimestampInMicroSeconds(int i)
         {
             // Example: t0 = 1.5 s, dt = 0.000039999459 s and i = 1000 give 1.539999459 s;
-            // multiplied by 1e6 that is 1539999.459, and the cast truncates toward zero to
+            // multiplied by 1e6 that is 1539999.459, which rounds to the nearest microsecond,
             // 1539999.
-            return (long)(1e6 * GetTimestampInSeconds(i));
+            return (long)System.Math.Round(1e6 * GetTimestampInSeconds(i));
         }
 
         /// <summary>
