@@ -571,6 +571,7 @@ namespace ValraVan
                 {
                     obj.Id = "Scannerpos";
                 }
+                this.section.ObjectList.RemoveAll(o => "Scannerpos".Equals(o.Id));
                 this.section.ObjectList.AddRange(sceneries);
             }
             // Initialising and zooming only on the first display keeps the user's zoom while

@@ -112,6 +112,33 @@ namespace ValraVan.Tests
         }
 
         [Fact]
+        public void Showing_a_profile_again_keeps_one_scanner_marker_in_its_section()
+        {
+            var project = Path.Combine(_folder, "ProjA", "ScanAnalysis");
+            Directory.CreateDirectory(project);
+            WriteSection(Path.Combine(project, "a.sect"), 50);
+            _main.Registry.WriteKeyString("FolderPC", _folder);
+            // The constructor's field initialiser.
+            _main.AvoidClosing = new Form1.CloseHandling(false);
+
+            WithPanel(panel =>
+            {
+                var list = (ListView)panel.Controls.Find("listViewProfiles0", true).Single();
+                // The list keeps a selection only once its window exists.
+                Assert.NotEqual(IntPtr.Zero, list.Handle);
+                list.Items[0].Selected = true;
+                var show = typeof(AnalysisDataPanel).GetMethod("listViewProfiles0_Click", BindingFlags.Instance | BindingFlags.NonPublic);
+                show.Invoke(panel, new object[] { list, null });
+                var section = (ClassSection)Field(panel, "section");
+                var markers = section.ObjectList.Count(o => o.Id == "Scannerpos");
+                show.Invoke(panel, new object[] { list, null });
+
+                Assert.True(markers > 0);
+                Assert.Equal(markers, section.ObjectList.Count(o => o.Id == "Scannerpos"));
+            });
+        }
+
+        [Fact]
         public void A_project_whose_section_cannot_be_read_shows_why()
         {
             var project = Path.Combine(_folder, "ProjA", "ScanAnalysis");
