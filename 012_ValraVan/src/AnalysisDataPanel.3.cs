@@ -129,7 +129,7 @@ public partial class AnalysisDataPanel : System.Windows.Forms.UserControl {
           hitTestTreeNode.Parent.Expand();
         }
       }
-      else if (dragKind == "F" && entries.Length == 1)
+      else if (dragKind == "F" && entries.Length == 1 && entries[0].Length > 0)
       {
         // This branch runs only for a single entry. Dragging a root with more than one child
         // matches neither branch and only clears the graph.
@@ -401,6 +401,7 @@ public partial class AnalysisDataPanel : System.Windows.Forms.UserControl {
       // "F;0,0" is the shortest usable filtered payload, at 5 characters.
       if (text.Length < 5)
       {
+        Cursor = System.Windows.Forms.Cursors.Default;
         return;
       }
       if (text.Substring(0, 1) == "F")
@@ -494,6 +495,7 @@ public partial class AnalysisDataPanel : System.Windows.Forms.UserControl {
           var movedNode = new System.Windows.Forms.TreeNode(sourceNode.Text)
                           {
                             Tag = sourceNode.Tag,
+                            ContextMenuStrip = sourceNode.ContextMenuStrip,
                             ImageIndex = sourceNode.ImageIndex,
                             SelectedImageIndex = sourceNode
                                                 .SelectedImageIndex
@@ -994,10 +996,13 @@ public partial class AnalysisDataPanel : System.Windows.Forms.UserControl {
         {
           Parent.MessageBoxError(txtSectionCannotBeChanged);
         }
-        section.UpdateParametersFiltered(parf);
-        if (!section.RunBorderlines())
+        else
         {
-          Parent.MessageBoxError(txtErrorOnCreatingPolyline);
+          section.UpdateParametersFiltered(parf);
+          if (!section.RunBorderlines())
+          {
+            Parent.MessageBoxError(txtErrorOnCreatingPolyline);
+          }
         }
       }
       // Redisplays the node so the graph shows the new boundaries.
