@@ -266,7 +266,7 @@ namespace ValraVan
         private void toolStripItemUpdateDxfSection_Click(object sender, EventArgs e)
         {
             TreeNode node = treeViewEvaluation.SelectedNode;
-            if (node == null)
+            if (node == null || node.Level != 2)
             {
                 return;
             }
@@ -641,7 +641,7 @@ namespace ValraVan
             {
                 foreach (SiGraphic.PointXYZC point in sect.OrgFullPliste)
                 {
-                    var p = new SiGeoPoint(point.X, point.Y) { Layer = layerVertices.Name };
+                    var p = new SiGeoPoint(point.X, point.Y) { Layer = layerVertices.UserName };
                     AddDxfObject(newLinesTmp, p, unit, ref dwordHandle);
                 }
             }
@@ -814,7 +814,7 @@ namespace ValraVan
         private void ToolStripItemClearRouteBatchExport_Click(object sender, EventArgs args)
         {
             var selectedNode = treeViewEvaluation.SelectedNode;
-            if (selectedNode.Nodes.Count == 0)
+            if (selectedNode == null || selectedNode.Nodes.Count == 0)
             {
                 return;
             }
@@ -964,8 +964,13 @@ namespace ValraVan
         private void toolStripItemLorralorN1BatchExport_Click(object sender, EventArgs e)
         {
             var node = treeViewEvaluation.SelectedNode;
+            if (node == null || node.Level != 1)
+            {
+                return;
+            }
+
             var evalType = (EvaluationType)node.Parent.Tag;
-            if (node.Level != 1 || evalType != EvaluationType.Banedanmark)
+            if (evalType != EvaluationType.Banedanmark)
             {
                 return;
             }
