@@ -294,6 +294,7 @@ namespace ValraVan
 			catch (Exception f)
 			{
 				MessageBox.Show(f.Message);
+				return;
 			}
 
 			if(this.modified || mem.Length != this.memoryStream.Length)
@@ -335,10 +336,12 @@ namespace ValraVan
 				try
 				{
                     
-					var f=new FileStream(savePath, FileMode.Create);
-					mem.WriteTo(f);
-					this.memoryStream = mem;
-					f.Close();
+					using (var f=new FileStream(savePath, FileMode.Create))
+					{
+						mem.WriteTo(f);
+						this.memoryStream = mem;
+						f.Close();
+					}
 				}
 				catch (Exception g)
 				{
