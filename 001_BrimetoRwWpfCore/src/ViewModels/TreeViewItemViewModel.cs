@@ -158,7 +158,7 @@ public class TreeViewItemViewModel :
 	/// <inheritdoc />
 	public override int GetHashCode()
 	{
-		return Header.GetHashCode();
+		return StringComparer.CurrentCulture.GetHashCode(Header);
 	}
 
 	/// <inheritdoc />
