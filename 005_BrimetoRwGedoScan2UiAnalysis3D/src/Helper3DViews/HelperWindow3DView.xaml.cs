@@ -206,7 +206,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews
         /// </summary>
         public void Dispose()
         {
+            DataContextChanged -= OnDataContextChanged;
+            if (_viewModel != null)
+            {
+                _viewModel.IsActiveChanged -= OnIsActiveChanged;
+                _view?.UnregisterEvents(_viewModel.PointCloud3DViewModel);
+            }
             _view?.Dispose();
+            _view = null;
             System.GC.SuppressFinalize(this);
         }
     }
