@@ -3,8 +3,8 @@
  * Measurement rebuilds ExportMeasurement, which the CSV export reads. UpdateTrack projects the
  * position onto a track and either replaces Measurement or sets NotActiveTrack when the projection
  * fails. SetOffset projects the position again and stores a lateral and height offset from a
- * chosen rail or the track centre. Equality and hashing use the projected station, so a
- * Measurement must be set before containers are compared.
+ * chosen rail or the track centre. Equality uses the projected station, so a Measurement must be
+ * set before containers are compared.
  */
 using System;
 using Brimeto.Rw.Core.Track;
@@ -144,7 +144,8 @@ public sealed class GroundCoilDetectionResultContainer : ViewModelBase, IEquatab
     }
 
     public override bool Equals(object obj) => Equals(obj as GroundCoilDetectionResultContainer);
-    public override int GetHashCode() => Measurement.InternalStation.GetHashCode();
+    // Equality uses a tolerance on the station, so all instances share one hash code.
+    public override int GetHashCode() => 0;
 
     /// <summary>
     /// The projection onto the given track is separate from the one held in Measurement, but the
