@@ -232,7 +232,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
             Stop
         }
         /// <summary>
-        /// Seconds become microseconds by multiplying by 1e6 and truncating, so "1.5" gives
+        /// Seconds become microseconds by multiplying by 1e6 and rounding, so "1.5" gives
         /// 1500000; a value that is not a number throws FormatException from double.Parse.
         /// </summary>
         static ParserState ParseStartTrigger(ParserState state, string str, out long timeMicroSeconds)
@@ -242,7 +242,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
                 case ParserState.None:
                 case ParserState.Stop:
                     var timeSeconds = double.Parse(str, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
-                    timeMicroSeconds = (long)(timeSeconds * 1e6);
+                    timeMicroSeconds = (long)Math.Round(timeSeconds * 1e6);
                     return ParserState.Start;
             }
             throw new InvalidDataException($"Invalid state transition ({state.ToString()} -> Start)");
@@ -273,7 +273,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
                 case ParserState.Start:
                 case ParserState.Files:
                     var timeSeconds = double.Parse(str, NumberStyles.Float, NumberFormatInfo.InvariantInfo);
-                    timeMicroSeconds = (long)(timeSeconds * 1e6);
+                    timeMicroSeconds = (long)Math.Round(timeSeconds * 1e6);
                     return ParserState.Stop;
             }
             throw new InvalidDataException($"Invalid state transition ({state.ToString()} -> Stop)");
