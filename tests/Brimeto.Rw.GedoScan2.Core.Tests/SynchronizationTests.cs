@@ -11,6 +11,7 @@ using Xunit;
 
 namespace Brimeto.Rw.GedoScan2.Core.Tests
 {
+    [Collection("SDE")]
     public class SynchronizationTests
     {
         /// <summary>
