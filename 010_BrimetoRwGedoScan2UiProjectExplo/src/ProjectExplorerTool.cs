@@ -164,10 +164,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer
 	        TrackService.SaveTrackAtRoot(request.Track, uniqueName);
 
 	        // Waits on TrackService.GetTrackAsync with a 30-second limit before looking the node
-	        // up; with ConfigureAwait(false) the rest may continue off the UI thread, and the
-	        // lookup yields null if no track carries that name.
-	        await TrackService.GetTrackAsync(uniqueName, TimeSpan.FromSeconds(30d))
-		        .ConfigureAwait(continueOnCapturedContext: false);
+	        // up; the rest continues on the UI thread that owns the tree, and the lookup yields
+	        // null if no track carries that name.
+	        await TrackService.GetTrackAsync(uniqueName, TimeSpan.FromSeconds(30d));
 	        var track = TracksRootNode.TrackFiles.FirstOrDefault(f => f.Name == uniqueName);
 	        
 	        Logger.InfoFormat("SaveNewTrackRequest done: {0}", track);
@@ -193,16 +192,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer
 	        // The node is told to reload and is awaited, so its new content is loaded before the
 	        // analyses below are relinked.
 	        node.OnUpdate();
-	        await node.WaitForContentAsync()
-		        .ConfigureAwait(continueOnCapturedContext: false);
+	        await node.WaitForContentAsync();
 
 	        foreach (var analysis in Analysis3DRootNode)
 	        {
 		        var link = analysis.LinkedTracks.FirstOrDefault(f => f.Name == request.TrackName);
 		        if(link == null) continue;
 
-		        // Earlier awaits use ConfigureAwait(false), so changes to the analysis collections
-		        // are marshalled to the captured dispatcher.
+		        // Changes to the analysis collections are marshalled to the captured dispatcher.
 		        await _dispatcher.InvokeAsync(() =>
 		        {
 			        var wasPrimaryTrack = link.IsPrimaryTrack;
