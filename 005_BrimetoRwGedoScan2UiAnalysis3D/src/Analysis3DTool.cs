@@ -593,11 +593,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
                 if (Measurement != null)
                 {
                     PointCloud3DViewModel.EnableTrackCamera(value, Measurement.LocalStation);
-                    HelperWindow.SetTrack(value);
-                    return;
+                }
+                else
+                {
+                    PointCloud3DViewModel.EnableTrackCamera(value);
                 }
 
-                PointCloud3DViewModel.EnableTrackCamera(value);
                 HelperWindow.SetTrack(value);
             }
         }

@@ -683,9 +683,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
         /// <summary>
         /// Writes every polyline in ChangedAnnotations to the database for each active export
-        /// entry, then empties the list. Each write removes the row under the annotation's current
-        /// PolyLineAnnotationID and saves a freshly built one. The new id is then stored on the
-        /// annotation, so the next save replaces that row instead of adding another.
+        /// entry, then empties the list. For the first entry each write removes the row under the
+        /// annotation's current PolyLineAnnotationID; every entry saves a freshly built one. The new
+        /// id is then stored on the annotation, so the next save replaces that row instead of adding
+        /// another.
         /// </summary>
         public void SavePolyLines()
         {
@@ -1733,7 +1734,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// </summary>
         private void OnRemovePolyLinePointsCompleted(DataPoint tls, DataPoint tle, Bounds2D bounds)
         {
-            var removePolyLinePoints = new List<PolyLineAnnotationPoint>();
             var polyLinesRemoved = false;
             var helper = new OxyPlotHelper(Plot);
 
@@ -1756,6 +1756,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
                 // Only the Additional Poly Lines layer is searched, so clearance and custom
                 // polylines keep all their points.
+                var removePolyLinePoints = new List<PolyLineAnnotationPoint>();
                 foreach (var polyLineAnnotation in ScanOfficeDatabase.GetPolyLineAnnotations(export2DEntry.ExportEntryID).Where(p => p.Layer.Equals("Additional Poly Lines")))
                 {
                     foreach (var annotationPoint in polyLineAnnotation.PolyLineAnnotationPointPoints)
@@ -1771,8 +1772,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                 {
                     ScanOfficeDatabase.RemovePolyLineAnnotationPoint(removePolyLinePoint.PolyLineAnnotationPointID);
                 }
-
-                removePolyLinePoints.Clear();
 
                 // The plot is rebuilt from the database instead of being edited in place, so it
                 // shows exactly the points that remain stored.

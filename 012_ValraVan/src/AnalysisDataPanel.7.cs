@@ -286,7 +286,7 @@ namespace ValraVan
 				return;
 			}
 
-			var mem = new MemoryStream();
+			MemoryStream mem;
 			try
 			{
 				mem = this.CreateMemoryStream();
@@ -340,7 +340,6 @@ namespace ValraVan
 					{
 						mem.WriteTo(f);
 						this.memoryStream = mem;
-						f.Close();
 					}
 				}
 				catch (Exception g)

@@ -16,7 +16,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin.Tests
         /// A session folder with two snappy-encoded scan lines of device 0 in "gsd00001.gsd";
         /// every fifth point carries filter tag 3.
         /// </summary>
-        private static string MakeSession(Func<int, string> checksumText)
+        internal static string MakeSession(Func<int, string> checksumText)
         {
             var root = Path.Combine(Path.GetTempPath(), "gscanner-" + Guid.NewGuid().ToString("N"));
             var dir = Directory.CreateDirectory(Path.Combine(root, "session1")).FullName;

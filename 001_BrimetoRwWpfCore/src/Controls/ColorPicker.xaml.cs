@@ -36,13 +36,9 @@ namespace Brimeto.Rw.Wpf.Core.Controls
         public Color PickedColor
         {
             get => (Color)GetValue(PickedColorProperty);
-            // The Result swatch is repainted here and also by the dependency property callback, so
-            // values set through bindings or styles are shown as well.
-            set
-            {
-                SetValue(PickedColorProperty, value);
-                ((Shape)Result).Fill = new SolidColorBrush(PickedColor);
-            }
+            // The Result swatch is repainted by the dependency property callback, so values set
+            // through bindings or styles are shown as well.
+            set => SetValue(PickedColorProperty, value);
         } 
         #endregion
 
@@ -251,26 +247,10 @@ namespace Brimeto.Rw.Wpf.Core.Controls
             // channel is the one preceding it on the strip, the offset moves back towards that
             // preceding stop.
             if (dicRgb.First().Key == "G")
-            {
-                if (dicRgb.Skip(1).First().Key == "R")
-                    if (dicRgb.Skip(1).First().Value != dicRgb.Last().Value)
-                        stepBottom = hueBrush.GradientStops[2].Offset;
-                    else
-                        stepBottom = hueBrush.GradientStops[2].Offset;
-                else
-                    stepBottom = hueBrush.GradientStops[2].Offset;
-            }
+                stepBottom = hueBrush.GradientStops[2].Offset;
 
             if (dicRgb.First().Key == "B")
-            {
-                if (dicRgb.Skip(1).First().Key == "G")
-                    if (dicRgb.Skip(1).First().Value != dicRgb.Last().Value)
-                        stepBottom = hueBrush.GradientStops[4].Offset;
-                    else
-                        stepBottom = hueBrush.GradientStops[4].Offset;
-                else
-                    stepBottom = hueBrush.GradientStops[4].Offset;
-            }
+                stepBottom = hueBrush.GradientStops[4].Offset;
 
             var hueOffset = 0.20 * stepSide + stepBottom;
             // Red dominance with blue as the middle channel lies between magenta at the strip's

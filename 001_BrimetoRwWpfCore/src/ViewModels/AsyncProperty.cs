@@ -101,13 +101,8 @@ public sealed class AsyncProperty<TResult> : INotifyPropertyChanged
 
 	private void NotifyPropertiesChanged()
 	{
-		var propertyChanged = PropertyChanged;
-		if (propertyChanged == null)
-		{
-			_completionCallback?.Invoke(this);
-			_completionCallback = null;
-			return;
-		}
+		// With no listener the notifications go nowhere, but the completion callback still runs.
+		var propertyChanged = PropertyChanged ?? ((_, _) => { });
 
 		var task = _task;
 

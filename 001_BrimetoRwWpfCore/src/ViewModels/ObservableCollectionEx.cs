@@ -74,11 +74,11 @@ public class ObservableCollectionEx<T> : ObservableCollection<T>
 
 		// Example: with 3 existing items and 1 added, the event carries that item and a starting
 		// index of 3; adding more than one item raises a reset instead.
-		NotifyCollectionChangedEventArgs e = addedItems.Count == 1
-			? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)addedItems[0], oldCount)
-			: new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
 		// single event for sender and count and individual items
-		RaiseBulkChangedEvent(e);
+		if (addedItems.Count == 1)
+			RaiseBulkChangedEvent(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)addedItems[0], oldCount));
+		else
+			RaiseBulkResetEvent();
 	}
 
 	/// <summary>

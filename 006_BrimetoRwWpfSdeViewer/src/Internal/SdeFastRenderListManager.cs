@@ -53,9 +53,8 @@ internal class SdeFastRenderListManager : ISdeRenderListManager
             if (_renderingQueue.Count == 0)
             {
                 updatesAreQueued = false;
-                var empty = new List();
-                ScanPointsOnDisplay = empty.PointCount;
-                return empty;
+                ScanPointsOnDisplay = 0;
+                return new List();
             }
 
             if (_initialLoadingPhase > 0)

@@ -6,7 +6,6 @@
  * DesignTrackFiles on the UI dispatcher. On project close the watcher is unhooked and disposed and
  * both lists are emptied.
  */
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
@@ -36,10 +35,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         /// created this node and owns its bound collections.
         /// </summary>
         private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
-        /// <summary>
-        /// Track nodes currently listed; used to drop design checks that finish after removal.
-        /// </summary>
-        private readonly HashSet<TrackNodeViewModel> _liveTracks = new HashSet<TrackNodeViewModel>();
 
         public ObservableCollection<TrackNodeViewModel> DesignTrackFiles { get; } = new ObservableCollection<TrackNodeViewModel>();
 
@@ -84,7 +79,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         {
             if (TrackFiles == null) return;
             DesignTrackFiles.Clear();
-            _liveTracks.Clear();
             TrackFiles.CollectionChanged -= TrackFilesOnCollectionChanged;
             TrackFiles.Dispose();
             Clear();
@@ -121,7 +115,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 foreach (TrackNodeViewModel item in e.OldItems)
                 {
                     Remove(item);
-                    _liveTracks.Remove(item);
                     DesignTrackFiles.Remove(item);
                 }
 
@@ -129,7 +122,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
                 foreach (TrackNodeViewModel item in e.NewItems)
                 {
                     Add(item);
-                    _liveTracks.Add(item);
                     // Waiting for the file content runs on the thread pool so the change handler
                     // returns at once.
                     Task.Run(() => ItemOnPropertyChanged(item));
@@ -139,7 +131,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
         /// <summary>
         /// After ConfigureAwait(false) the check runs off the UI thread, so the add to
         /// DesignTrackFiles is marshalled through the captured dispatcher. A track whose content
-        /// never loads stays null and is never added.
+        /// never loads stays null and is never added, and neither is one no longer listed here.
         /// </summary>
         private async Task ItemOnPropertyChanged(TrackNodeViewModel item)
         {
@@ -147,7 +139,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
             if (item.Track is { TrackSource: Brimeto.Rw.Core.Track.BSplineTrackSource.Design })
                 await _dispatcher.InvokeAsync(() =>
                 {
-                    if (_liveTracks.Contains(item))
+                    if (Contains(item))
                         DesignTrackFiles.Add(item);
                 });
         }

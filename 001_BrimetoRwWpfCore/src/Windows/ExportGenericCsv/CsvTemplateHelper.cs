@@ -140,16 +140,16 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         /// </summary>
         public void RemoveCsvTemplate(GenericCsvExportTemplate template)
         {
-            var filePath = Path.Combine(_userTemplatePath, template.TemplateName + FileExtension);
+            var filePath = template.FileName;
 
-            if (!File.Exists(filePath))
+            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
             {
-                filePath = Path.Combine(_commonTemplatePath, template.TemplateName + FileExtension);
-            }
+                filePath = Path.Combine(_userTemplatePath, template.TemplateName + FileExtension);
 
-            if (!string.IsNullOrEmpty(template.FileName) && File.Exists(template.FileName))
-            {
-                filePath = template.FileName;
+                if (!File.Exists(filePath))
+                {
+                    filePath = Path.Combine(_commonTemplatePath, template.TemplateName + FileExtension);
+                }
             }
 
             File.Delete(filePath);

@@ -25,6 +25,7 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         private readonly CsvTemplateHelper _csvTemplateHelper;
 
         private GenericCsvExportTemplate _selectedTemplate;
+        private ObservableCollection<GenericCsvExportTemplate> _templates = new ObservableCollection<GenericCsvExportTemplate>();
 
         public ICommand ShowEditCsvTemplateCommand
         {
@@ -54,7 +55,20 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
             }
         }
 
-        public ObservableCollection<GenericCsvExportTemplate> Templates { get; set; } = new ObservableCollection<GenericCsvExportTemplate>();
+        public ObservableCollection<GenericCsvExportTemplate> Templates
+        {
+            get => _templates;
+            set
+            {
+                if (value == _templates)
+                {
+                    return;
+                }
+
+                _templates = value;
+                this.OnPropertyChanged(nameof(Templates));
+            }
+        }
 
 
         /// <summary>
@@ -104,7 +118,6 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
             // Reloads the whole list so it shows the edit. The old selection's name is read before
             // SelectedTemplate is replaced.
             Templates = new ObservableCollection<GenericCsvExportTemplate>(_csvTemplateHelper.GetTemplates());
-            this.OnPropertyChanged(nameof(Templates));
             SelectedTemplate = _csvTemplateHelper.GetTemplate(SelectedTemplate.TemplateName);
         }
 

@@ -26,9 +26,9 @@ public class WrappedProgessCallBack : IProgress<ProgressInfo>
     /// <inheritdoc />
     public void Report(ProgressInfo value)
     {
-        if (value.Progress < 0)
+        if (value.IsIndeterminate)
         {
-            _originalCallback.Report(new ProgressInfo((int) value.Progress));
+            _originalCallback.Report(new ProgressInfo(value.Progress));
             return;
         }
         _originalCallback.Report(new ProgressInfo((int) Math.Round(_offset + _scale * value.Progress)));

@@ -215,10 +215,8 @@ public class ObjectRegistrationTool : AvalonToolBase, IAnalysisAvalonTool, IOpen
     /// </summary>
     private void DeleteExecute(object parameter)
     {
-        ShapeRepresentation[] selected = SelectedShapes.ToArray();
-        for (int indx = 0; indx < selected.Length; indx++)
+        foreach (ShapeRepresentation item in SelectedShapes.ToArray())
         {
-            ShapeRepresentation item = selected[indx];
             // Logged before the delete so the name is recorded even if the delete throws.
             Logger.Info($"Deleting line {item.Name}");
             item.DeleteLine();

@@ -369,8 +369,8 @@ public class ExportTrackCommand : CommandBase
         var isLastStation = false;
         do
         {
-            // The first station past the end is clamped to the end and flagged, so the loop writes
-            // that row and then stops.
+            // The first station at or past the end is clamped to the end and flagged, so the loop
+            // writes that row and then stops.
             if (currentStation >= end)
             {
                 currentStation = end;

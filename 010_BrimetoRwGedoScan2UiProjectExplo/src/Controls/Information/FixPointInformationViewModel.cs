@@ -40,17 +40,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Information
                 // skipped.
                 if (!(_currentFixPointNode?.Equals(value) ?? false))
                 {
-                    _currentFixPointNode = value;
-
                     // A node that is not loaded is not kept as current, so it can be assigned
                     // again once loaded. The list is emptied and the change is notified.
                     if (value != null && value.FileContentStatus != FileContentStatus.Loaded)
                     {
-                        _currentFixPointNode = null;
-                        ReferencePoints.Clear();
-                        OnPropertyChanged(nameof(CurrentFixPointNode));
-                        return;
+                        value = null;
                     }
+
+                    _currentFixPointNode = value;
 
                     ReferencePoints.Clear();
                     if (value != null)

@@ -94,7 +94,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
 
             // Only the last .csv whose path ends with Trolley.csv in exactly that case is kept.
             // A RunTrolley.csv passes; a Notes.csv is ignored.
-            if (trolleyDataFile == null || !trolleyDataFile.EndsWith("Trolley.csv", StringComparison.Ordinal))
+            if (trolleyDataFile == null)
             {
                 Logger.Error($"TryLoad '{measName}' failed, *Trolley.csv file not found");
                 return false;

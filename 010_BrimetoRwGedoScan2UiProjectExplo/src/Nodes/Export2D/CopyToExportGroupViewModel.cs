@@ -951,12 +951,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
         /// Evaluates the track at a local station and returns the signed cant times -1000, so a
         /// signed cant of 0.1 gives -100; returns 0 when there is no track or evaluation fails.
         /// </summary>
-        private static double ClearRouteCant(double internalStation, BSplineTrack track)
+        private static double ClearRouteCant(double localStation, BSplineTrack track)
         {
             if (track == null)
                 return 0;
 
-            if (!track.TryEvaluateAtLocalStation(internalStation, out var trackInfo))
+            if (!track.TryEvaluateAtLocalStation(localStation, out var trackInfo))
                 return 0;
 
             return -trackInfo.GetSignedCant() * 1000;

@@ -334,9 +334,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                 return;
             }
             _relativeCoordinates.Remove(_previewPoint);
-            _processor = _backupProcessor;
-            Track = _processor.IMUTrack;
-            _backupProcessor = null;
+            RestoreBackupProcessor();
         }
 
         private void RestoreBackupProcessor()

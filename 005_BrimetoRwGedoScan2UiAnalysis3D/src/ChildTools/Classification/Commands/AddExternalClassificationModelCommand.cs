@@ -21,10 +21,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.Classification.Commands
     }
 
     /// <summary>
-    /// Enabled only when the engine is installed and the tool's ECogInstance exists, because
-    /// loading the model needs the tool's ECogInstance.
+    /// Enabled only when the tool's ECogInstance exists, because loading the model needs it; the
+    /// tool creates it only when the engine is installed.
     /// </summary>
-    public override bool CanExecute(object? parameter) => _tool.IsECognitionInstalled && _tool.ECogInstance != null;
+    public override bool CanExecute(object? parameter) => _tool.ECogInstance != null;
 
     protected override void DoExecute(object? parameter)
     {

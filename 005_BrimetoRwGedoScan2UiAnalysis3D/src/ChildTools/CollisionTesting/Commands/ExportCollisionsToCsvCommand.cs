@@ -54,7 +54,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.CollisionTesting.Command
     /// lets the writer express positions as stations; while that track is not loaded, the track
     /// the test ran on is used.
     /// </summary>
-    private BSplineTrack Track => _tool.ActiveAnalysis.LinkedTracks.FirstOrDefault(f => f.IsPrimaryTrack)?.Track;
+    private BSplineTrack Track => _tool.ActiveAnalysis.LinkedTracks.FirstOrDefault(f => f.IsPrimaryTrack)?.Track ?? _tool.StationRange.Track;
 
     private string TrackName => _tool.ActiveAnalysis.LinkedTracks.FirstOrDefault(f => f.IsPrimaryTrack)?.Name;
 
@@ -100,7 +100,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.CollisionTesting.Command
       // itself is passed on to WriteHeaders.
       UnitDisplayStyle displayStyle = UnitsManager.GetAsciiExportStyle(unitStyle);
       GlobalStationFormat stationFormat = WpfCoreSettings.Default.GlobalStationFormat;
-      using (var csvWriter = new CollisionTestResultsCsvWriter(filename, (Track ?? _tool.StationRange.Track).ChainageLine, displayStyle,
+      using (var csvWriter = new CollisionTestResultsCsvWriter(filename, Track.ChainageLine, displayStyle,
         csvSeparator, csvNumberFormat, stationFormat))
       {
         // With AutoFlush off, rows are buffered and written by the single Flush after the loop.

@@ -534,7 +534,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.DeleteScanPoints.Modes
         /// <summary>
         /// Extends the box along fw only, using scale = (w·fw)/|fw|². Example: with origin at x=0
         /// and fw=(10,0,0), a point at x=12 gives scale 1.2 and fw becomes (12,0,0); a point at
-        /// x=−2 gives scale −0.2 and moves the origin to x=−2.
+        /// x=−2 gives scale −0.2, moves the origin to x=−2 and fw becomes (12,0,0).
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         private static void EnsureBoxContains(ref Point3D origin, ref Vector3D fw, Point3D p)

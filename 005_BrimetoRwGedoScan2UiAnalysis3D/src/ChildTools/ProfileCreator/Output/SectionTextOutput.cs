@@ -78,7 +78,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Output
             }
 
             var sw = Stopwatch.StartNew();
-            // A new writer for each call, so PointCount refers only to this file.
+            // A new writer for each call, one per file.
             var writer = new SectionTextWriter(filename, Mode);
             var written = await writer.WriteSectionAsync(scanSection, trackName, points, ct);
             sw.Stop();

@@ -55,11 +55,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Output
         public Mode WriterMode { get; }
 
         /// <summary>
-        /// Points written so far
-        /// </summary>
-        public long PointCount { get; private set; }
-
-        /// <summary>
         /// Write the scan section to file
         /// </summary>
         /// <param name="section"></param>
@@ -85,25 +80,26 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Output
                 Share = FileShare.None
             };
             var writer = new StreamWriter(FileName, options);
+            long pointCount;
             // await using disposes the writer, which flushes its buffer and closes the file,
             // before the file may be deleted below.
             await using (writer)
             {
                 await WriteHeaderAsync(writer, section, trackName).ConfigureAwait(false);
-                // WriteScanDataAsync returns -1 when cancelled part way, so PointCount can hold -1
-                // after a cancelled run.
-                PointCount = await WriteScanDataAsync(writer, points, ct).ConfigureAwait(false);
+                // WriteScanDataAsync returns -1 when cancelled part way; the check below turns a
+                // cancelled run into 0.
+                pointCount = await WriteScanDataAsync(writer, points, ct).ConfigureAwait(false);
             }
 
             // A cancelled run, or one where no point passed the filter, deletes the file even
             // though the header was written, and returns 0.
-            if (ct.IsCancellationRequested || PointCount == 0)
+            if (ct.IsCancellationRequested || pointCount == 0)
             {
                 File.Delete(FileName);
                 return 0;
             }
 
-            return PointCount;
+            return pointCount;
         }
 
         /// <summary>

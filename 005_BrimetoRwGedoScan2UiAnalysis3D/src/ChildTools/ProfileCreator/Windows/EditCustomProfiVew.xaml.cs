@@ -80,12 +80,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Windows
             else if (left + DialogWidth > screenWidth)
                 left = screenWidth - DialogWidth;
 
-            // bounds bottom and top
+            // bounds top; the bottom is bounded once the window has loaded
             var top = screenPoint.Y;
             if (top < 0)
                 top = 0;
-            else if (top + dlg.ActualHeight > screenHeight)
-                top = screenHeight - dlg.ActualHeight;
 
             dlg.Top = top;
             dlg.Left = left;
