@@ -394,13 +394,13 @@ namespace ValraVan
 		}
 
 		/// <summary>
-		/// True only for a file whose extension is exactly .nouvlr, whose track has no
+		/// True only for a file whose extension is .nouvlr in any case, whose track has no
 		/// PantographHeightElement interval item, and whose error message mentions "pantograph" in
 		/// any case.
 		/// </summary>
 		private static bool IsNouvlrPantographException(InvalidOperationException e, FileInfo fi, BSplineTrack track)
 		{
-			if (!fi.Extension.Equals(".nouvlr"))
+			if (!fi.Extension.Equals(".nouvlr", StringComparison.OrdinalIgnoreCase))
 				return false;
 			var hasPantograph = (track.Metadata.IntervalItems
 				.OfType<PantographHeightElement>()).Any();
@@ -413,7 +413,8 @@ namespace ValraVan
 		/// </summary>
 		private static bool IsDesignMetaDataException(InvalidOperationException e, FileInfo fi, BSplineTrack track) {
 			var extension = fi.Extension;
-			if ((extension == ".cis" || extension == ".nouvlr") == false)
+			if ((string.Equals(extension, ".cis", StringComparison.OrdinalIgnoreCase)
+				|| string.Equals(extension, ".nouvlr", StringComparison.OrdinalIgnoreCase)) == false)
 				return false;
 			return e.Message.Contains("metadata") && track.Metadata.HasMetadata == false;
 		}
