@@ -712,7 +712,6 @@ namespace ValraVan
                             if (i < pcount)
                             {
                                 polyNew.Add(polyOld.Point(i));
-                                i += 1;
                             }
                             // A piece is stored, and a new one started, only once it has at least
                             // two vertices.
@@ -722,8 +721,8 @@ namespace ValraVan
                                 polyNew = new SiGeoPolyline();
                             }
                         }
-                        // After a piece ends, one more index is stepped over before the search for
-                        // the next inside vertex resumes.
+                        // After a piece ends, its closing outside vertex is stepped over; the search
+                        // for the next inside vertex resumes right after it.
                         i += 1;
                     }
                 }
