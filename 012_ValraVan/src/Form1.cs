@@ -376,7 +376,9 @@ namespace ValraVan
 
                 try
                 {
-                    languageDoc.Load(FolderApplication + "\\Languages\\" + preferencesDlg.SelectedLanguage + ".gxl");
+                    XmlDocument newLanguageDoc = new XmlDocument();
+                    newLanguageDoc.Load(FolderApplication + "\\Languages\\" + preferencesDlg.SelectedLanguage + ".gxl");
+                    languageDoc.LoadXml(newLanguageDoc.OuterXml);
                     UpdateLanguage(languageDoc.SelectSingleNode("DataSet/Form1"));
                     // The panel re-reads its texts only while it is visible.
                     if (analysisDataPanel != null && (analysisDataPanel.Visible))
@@ -471,7 +473,14 @@ namespace ValraVan
             }
             // The working directory is always the folder of the chosen executable.
             valraVan.StartInfo.WorkingDirectory = Path.GetDirectoryName(valraVan.StartInfo.FileName);
-            valraVan.Start();
+            try
+            {
+                valraVan.Start();
+            }
+            finally
+            {
+                valraVan.Dispose();
+            }
         }
 
         /// <summary>
