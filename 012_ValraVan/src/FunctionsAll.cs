@@ -74,7 +74,19 @@ namespace ValraVan
                 // check project-folders inside folder, whether they contain the subfolder "ScanAnalysis" or "5_Profiles"
                 foreach (string subFolderName in folders)
                 {
-                    string[] allSubFolderFiles = Directory.GetDirectories(subFolderName);
+                    string[] allSubFolderFiles;
+                    try
+                    {
+                        allSubFolderFiles = Directory.GetDirectories(subFolderName);
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        continue;
+                    }
+                    catch (IOException)
+                    {
+                        continue;
+                    }
                     foreach (string projectSubFolder in allSubFolderFiles)
                     {
                         string fn = Path.GetFileName(projectSubFolder);
@@ -90,8 +102,9 @@ namespace ValraVan
             }
             catch (Exception ex)
             {
-                // Any failure, such as a missing or unreadable folder, ends the scan; names found
-                // so far are still returned, and errmsg carries the (FunAll-1) tag.
+                // A failure to list folder itself, such as a missing or unreadable folder, ends the
+                // scan (an unreadable subfolder is skipped); names found so far are still returned,
+                // and errmsg carries the (FunAll-1) tag.
                 errmsg = ex.Message + "(FunAll-1)";
             }
             return subFolder;
