@@ -459,18 +459,19 @@ namespace ValraVan
         /// </summary>
         private void buttonExportFolder_Click(object sender, EventArgs e)
         {
-            var fbd = new FolderBrowserDialog
+            using (var fbd = new FolderBrowserDialog
                       {
                           Description = "Select ClearRoute Export Folder",
                           SelectedPath = parametersClearRoute.ExportFolder
-                      };
-
-            if (fbd.ShowDialog() != DialogResult.OK)
+                      })
             {
-                return;
+                if (fbd.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                textBoxExportFolder.Text = fbd.SelectedPath;
+                parametersClearRoute.ExportFolder = textBoxExportFolder.Text;
             }
-            textBoxExportFolder.Text = fbd.SelectedPath;
-            parametersClearRoute.ExportFolder = textBoxExportFolder.Text;
         }
 
         /// <summary>
