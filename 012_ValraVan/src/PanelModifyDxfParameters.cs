@@ -983,8 +983,8 @@ namespace ValraVan
         }
 
         /// <summary>
-        /// Asks for a CSV file, then records its path, name and mode in the parameters and
-        /// refreshes the UI before the track check, so the choice is kept even when
+        /// Asks for a CSV file, then records its path, name and mode in the parameters, clears the
+        /// old throw and refreshes the UI before the track check, so the choice is kept even when
         /// TryPrepareForDynamicProfile returns false. Mode 0 then computes and stores the throw;
         /// mode 1 only checks that the file loads against the track. All exceptions end in one
         /// error box titled with the exception type.
@@ -1019,6 +1019,7 @@ namespace ValraVan
                 DxfParameters.DynamicClearanceFilename = filename;
                 DxfParameters.DynamicClearanceName = name;
                 DxfParameters.DynamicClearanceType = mode;
+                DxfParameters.DynamicClearanceExtension = null;
                 UpdateDynamicClearanceUi();
 
                 if (!TryPrepareForDynamicProfile(out var sect, out var innerProfile, out var track, out var trackInfo))
