@@ -88,7 +88,7 @@ namespace ValraVan
                 SetErrorTbToFocus();
                 return;
             }
-            if (parentAnalysis.Parameters.DxfList.GetByName(overheadLinesParameters.Name) != null)
+            if (parentAnalysis.Parameters.OverheadLinesList.GetByName(overheadLinesParameters.Name) != null)
             {
                 if (MessageBox.Show("Parameterlist already exists with other values, override?", "Question", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
