@@ -100,6 +100,7 @@ internal sealed class CustomStorage : IPersistantStorage
 			System.Text.Json.JsonSerializer.Serialize(ms, store);
 			var jsonBytes = ms.ToArray();
 			var protectedBytes = ProtectedData.Protect(jsonBytes, Pepper, Scope);
+			Directory.CreateDirectory(Path.GetDirectoryName(_filename)!);
 			// FileMode.Create truncates any existing file, and FileShare.None blocks other access
 			// while writing.
 			using var fs = new FileStream(_filename, FileMode.Create, FileAccess.Write, FileShare.None);
