@@ -17,9 +17,10 @@ internal class DeactivatedRegionConfiguration : IEntityTypeConfiguration<Deactiv
         builder.HasMany(d => d.DeactivatedRegionsPoints)
             .WithOne(d => d.DeactivatedRegion);
 
-        // EF Core leaves a column out of the insert when its value equals the type default. A
-        // region saved with EntryType 0 therefore reads back with 1.
+        // EF Core would leave a column out of the insert when its value equals the type default, so
+        // EntryType is always sent and a region saved with EntryType 0 reads back with 0.
         builder.Property(d => d.EntryType)
-            .HasDefaultValue(1);
+            .HasDefaultValue(1)
+            .ValueGeneratedNever();
     }
 }
