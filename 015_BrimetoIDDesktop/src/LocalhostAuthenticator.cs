@@ -346,6 +346,7 @@ namespace Brimeto.ID.Desktop
                         if (queryString != null && queryString.AllKeys.Contains("error"))
                         {
                             completionSource.SetException(new InvalidOperationException(queryString["error_description"]));
+                            return;
                         }
                     }
 
@@ -529,6 +530,7 @@ namespace Brimeto.ID.Desktop
                     _listener = new LocalhostListener(_address);
                     if (!_listener.Start(_port))
                     {
+                        _listener = null;
                         return null;
                     }
                 }
