@@ -10,6 +10,7 @@ using System.Collections.Specialized;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Brimeto.ID.Desktop
@@ -65,8 +66,7 @@ namespace Brimeto.ID.Desktop
 
         public async Task SetCallbackFunction(CallbackFunction callback)
         {
-            var temp = _callback;
-            _callback = null;
+            var temp = Interlocked.Exchange(ref _callback, null);
 
             if (temp != null)
             {
@@ -106,6 +106,7 @@ namespace Brimeto.ID.Desktop
         /// </summary>
         private bool TryOpenPort(int port, out HttpListener listener)
         {
+            listener = null;
             try
             {
                 listener = new HttpListener();
@@ -115,6 +116,7 @@ namespace Brimeto.ID.Desktop
             }
             catch (Exception)
             {
+                listener?.Close();
                 listener = null;
                 return false;
             }
@@ -155,8 +157,7 @@ namespace Brimeto.ID.Desktop
                 Task
                     .Run(async () =>
                     {
-                        var temp = _callback;
-                        _callback = null;
+                        var temp = Interlocked.Exchange(ref _callback, null);
 
                         if (temp != null)
                         {
