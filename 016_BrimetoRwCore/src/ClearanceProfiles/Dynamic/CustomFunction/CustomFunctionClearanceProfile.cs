@@ -121,7 +121,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.CustomFunction
             foreach (var horzElem in track.Metadata.HorizontalElements)
             {
                 if (horzElem.Length <= 0.002) continue; // only 2 millimeters long - skip
-                if (horzElem.LocalEndChainage < localChainage) continue; // the track can start after the BEG and END of this element
+                if (horzElem.LocalEndChainage - 0.0015 <= localChainage) continue; // the track can start after the BEG and END of this element (or within 1.5 mm of its END)
                 if (horzElem.LocalStartChainage >= localEnd) break; // the track can also end BEFORE this element
                 var localStart = horzElem.LocalStartChainage + 0.0005; // half a millimeter after the beginning of this element
                 var localEndLarger = Math.Min(horzElem.LocalEndChainage - 0.0005, localEnd); // half a millimeter before the end of this element, don't take into account elements after the end of the track
