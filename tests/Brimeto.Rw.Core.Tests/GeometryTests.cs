@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Brimeto.Rw.Core.ClearanceProfiles;
+using Brimeto.Rw.Core.ClearanceProfiles.Dynamic;
 using Brimeto.Rw.Core.Devices.Totalstations;
 using Brimeto.Rw.Core.Interpolation.Parametric;
 using Brimeto.Rw.Core.Projections;
@@ -64,6 +66,22 @@ namespace Brimeto.Rw.Core.Tests
             Assert.False(profile.IsPointInside(2.5, 2, 0));
             Assert.Equal(0.5, Math.Abs(profile.ComputeDistanceToProfile(2.5, 2, 0)), 9);
             Assert.Throws<ArgumentNullException>(() => PolyLineClearanceProfile.Create("none", null));
+        }
+
+        [Fact]
+        public void Dynamic_profile_cuts_an_arc_at_the_cut_height()
+        {
+            // the right arc bulges out to x = 1.45 and crosses the cut height 0 set by (-2, 0)
+            var profile = PolyLineClearanceProfile.Create("bulge", new[]
+            {
+                new[] { 0.5, -1.0, 0.45, 0.0, Math.Sqrt(1.0025) }, new[] { 0.4, 1.0 }, new[] { -2.0, 0.0 },
+            });
+            var track = TrackTests.StraightTrack();
+            var dynamic = SimpleDynamicClearanceProfile.Create("wide", new DynamicClearanceOffset(0, 0.1, 0.1, 0.1, 0), profile, track);
+
+            var segments = dynamic.GetDynamicSegments(track.LocalBeginStation + 10).ToArray();
+
+            Assert.Equal(1.1, segments.Max(s => Math.Max(s.StartPoint.Y, s.EndPoint.Y)), 9);
         }
 
         [Fact]

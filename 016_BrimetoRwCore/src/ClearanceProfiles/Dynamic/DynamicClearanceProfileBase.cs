@@ -503,7 +503,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic
             if (arc != null)
                 foreach (Arc2D dynSplit in arc.SplitVertically(0))
                 {
-                    foreach (Arc2D dynStatSplit in dynSplit.SplitVertically(cutY))
+                    foreach (Arc2D dynStatSplit in dynSplit.SplitHorizontally(cutY))
                     {
                         yield return dynStatSplit;
                     }
