@@ -117,6 +117,14 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Simulation
                     throw new ArgumentOutOfRangeException(nameof(simLength), $"simulated length only {simLength:F3}m");
                 }
 
+                foreach (var wagonBins in _bins)
+                {
+                    foreach (var bin in wagonBins)
+                    {
+                        bin.Clear();
+                    }
+                }
+
                 // Starting at -1 makes the first step report 0; after that a report is sent only
                 // when the integer percentage rises. For example, with simLength 40 the step at
                 // simStart + 10.25 reports 25.
