@@ -209,8 +209,8 @@ namespace Brimeto.Rw.Core.ClearanceProfiles
                 // A five-value vertex is replaced by the points Arc2D produces for the arc to the
                 // next vertex, wrapping to the first, with the direction taken from the sign of
                 // the fifth value. Two-value vertices are kept as the same arrays.
-                var rotationCW = ordinate[4] < 0.0 ? RotationDirection.Counterclockwise
-                    : RotationDirection.Clockwise;
+                var rotationCW = ordinate[4] < 0.0 ? RotationDirection.Clockwise
+                    : RotationDirection.Counterclockwise;
 
                 var nextOrd = vertices[(i + 1) % len];
 
