@@ -69,6 +69,20 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Clearance_profile_arc_with_positive_radius_bulges_counterclockwise()
+        {
+            // a box with a half circle on top: the arc runs counterclockwise from (1, 0) over (0, 1)
+            var profile = PolyLineClearanceProfile.Create("dome", new[]
+            {
+                new[] { -1.0, -1.0 }, new[] { 1.0, -1.0 }, new[] { 1.0, 0.0, 0.0, 0.0, 1.0 }, new[] { -1.0, 0.0 },
+            });
+
+            Assert.Equal(1.0, profile.Bounds.MaxY, 9);
+            Assert.True(profile.IsPointInside(0, 0.5, 0));
+            Assert.Equal(1.0, profile.Linearized.Max(p => p[1]), 2);
+        }
+
+        [Fact]
         public void Dynamic_profile_cuts_an_arc_at_the_cut_height()
         {
             // the right arc bulges out to x = 1.45 and crosses the cut height 0 set by (-2, 0)

@@ -50,8 +50,8 @@ namespace Brimeto.Rw.Core.ClearanceProfiles
                     var centerY = v[3];
                     var bulgeOrRadius = v[4];
 
-                    var rotationCW = bulgeOrRadius < 0.0 ? RotationDirection.Counterclockwise
-                        : RotationDirection.Clockwise;
+                    var rotationCW = bulgeOrRadius < 0.0 ? RotationDirection.Clockwise
+                        : RotationDirection.Counterclockwise;
 
                     // An arc ends at the next vertex, and the last vertex wraps to the first, so a
                     // closing arc is measured too. Using the arc's own bounds catches a bulge that
