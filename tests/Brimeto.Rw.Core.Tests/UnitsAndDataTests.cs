@@ -95,6 +95,17 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Dbscan_keeps_a_chain_in_one_cluster_whatever_its_order()
+        {
+            // each inner point has exactly three neighbors within 1, the ends two
+            var dbscan = new Brimeto.Rw.Core.Clustering.Dbscan<double>(1.0, (a, b) => Math.Abs(a - b), 3, new[] { 0.0, 1, 2, 3, 4 });
+
+            Assert.Equal(new[] { 5 }, dbscan.EnumerateClusters().Select(c => c.Length).ToArray());
+            Assert.Empty(dbscan.EnumerateClusterAt(10.0));
+            Assert.Equal(new[] { 5 }, dbscan.EnumerateClusters().Select(c => c.Length).ToArray());
+        }
+
+        [Fact]
         public void Uniform_range_includes_both_ends()
         {
             Assert.Equal(new[] { 0.0, 2.5, 5.0, 7.5, 10.0 }, DoubleRange.Uniform(0, 10, 3));

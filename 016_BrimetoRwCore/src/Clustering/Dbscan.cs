@@ -104,13 +104,14 @@ namespace Brimeto.Rw.Core.Clustering
         /// <summary>
         /// Being an iterator, nothing is reset until enumeration starts. The start needs at least
         /// MinPoints neighbors, counting itself if it is in the list; otherwise nothing is yielded
-        /// and _status keeps its old value.
+        /// and _status ends as None.
         /// </summary>
         public IEnumerable<T> EnumerateClusterAt(T target)
         {
             if (_status != ClusterStatus.None)
             {
                 ResetClusterIds();
+                _status = ClusterStatus.None;
             }
 
             var cluster = GetNeighbors(target);
@@ -185,8 +186,8 @@ namespace Brimeto.Rw.Core.Clustering
                 }
 
                 // A point with fewer than MinPoints neighbors, itself included, is marked noise.
-                // Expand skips points that already hold any id, so a point marked noise stays
-                // noise even when a later cluster reaches it.
+                // Expand skips points that already hold a cluster id, but a point marked noise
+                // joins the first later cluster that reaches it.
                 var neighborQueue = GetNeighbors(p.Point);
 
                 if (neighborQueue.Count < MinPoints)
@@ -227,9 +228,9 @@ namespace Brimeto.Rw.Core.Clustering
         }
 
         /// <summary>
-        /// Breadth-first growth: each unlabelled point taken from the queue joins the cluster. Only
-        /// points with more than MinPoints neighbors enqueue their still-unlabelled neighbors, and
-        /// the id check drops duplicates.
+        /// Breadth-first growth: each unlabelled or noise point taken from the queue joins the
+        /// cluster. Only points with at least MinPoints neighbors enqueue their unlabelled or noise
+        /// neighbors, and the id check drops duplicates.
         /// </summary>
         private void Expand(Queue<DbscanPoint<T>> cluster, byte clusterId)
         {
@@ -237,7 +238,7 @@ namespace Brimeto.Rw.Core.Clustering
             {
                 var c = cluster.Dequeue();
 
-                if (c.ClusterId > UndefinedClusterId)
+                if (c.ClusterId > UndefinedClusterId && c.ClusterId != NoiseClusterId)
                 {
                     continue;
                 }
@@ -246,12 +247,12 @@ namespace Brimeto.Rw.Core.Clustering
 
                 var neighbors = GetNeighbors(c.Point);
 
-                if (neighbors.Count <= MinPoints)
+                if (neighbors.Count < MinPoints)
                 {
                     continue;
                 }
 
-                EnqueueAll(cluster, neighbors.Where(w => w.ClusterId <= UndefinedClusterId));
+                EnqueueAll(cluster, neighbors.Where(w => w.ClusterId == UndefinedClusterId || w.ClusterId == NoiseClusterId));
             }
         }
 
