@@ -17,9 +17,10 @@ namespace Brimeto.Rw.Core
         public static long ToUnixTime(this DateTime date)
         {
             var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            // DateTime subtraction ignores Kind, so a local time is treated as if it were UTC.
+            // DateTime subtraction ignores Kind, so a local time is converted to UTC first.
             // Convert.ToInt64 rounds half to even, so 2.5 seconds gives 2.
-            return Convert.ToInt64((date - epoch).TotalSeconds);
+            var utc = date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : date;
+            return Convert.ToInt64((utc - epoch).TotalSeconds);
         }
 
         /// <summary>
