@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Brimeto.Rw.Core.Devices.IMU;
 using Brimeto.Rw.Core.Devices.IMU.Processing;
 using Brimeto.Rw.Core.IMU.Models.Config;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
+using Brimeto.Rw.Core.IMU.MotionDetection;
+using Brimeto.Rw.Core.Projections;
+using Brimeto.Rw.Core.VectorMath;
 using Xunit;
 
 namespace Brimeto.Rw.Core.Tests
@@ -39,6 +43,34 @@ namespace Brimeto.Rw.Core.Tests
             var stop = processor.MeasuredPoints[1].IMUData.Position;
             Assert.Equal(18, stop.Y - start.Y, 1);
             Assert.Equal(0, stop.X - start.X, 1);
+        }
+
+        [Fact]
+        public void Global_trajectory_runs_through_its_reference_points()
+        {
+            var raw = Enumerable.Range(0, 2001)
+                .Select(i => new TrolleyIMUDataPoint(i / 100.0, i / 100.0, i / 100.0, 1.435, 0, 0, 0))
+                .ToList();
+            var points = new List<IMUPointInfo>
+            {
+                new IMUPointInfo("1", MeasurementPointType.StartPoint, 1000, null, 0, 0),
+                new IMUPointInfo("R1", MeasurementPointType.ReferencePoint, 2000, null, 0, 0),
+                new IMUPointInfo("R2", MeasurementPointType.ReferencePoint, 18000, null, 0, 0),
+                new IMUPointInfo("2", MeasurementPointType.StopPoint, 19000, null, 0, 0),
+            };
+            var line = new IMUMeasurementLineInfo(points, (LevelingData)null, Calibration(Math.PI));
+            var data = new IMUProcessorData(1.435, 1.5, line, raw);
+            var referencePoints = new[]
+            {
+                new IMUReferencePointInfo(new CoordinateOffset3D(0, 0, 0), new Point3D(100, 200, 10), 2000),
+                new IMUReferencePointInfo(new CoordinateOffset3D(0, 0, 0), new Point3D(100, 216, 10), 18000),
+            };
+
+            var result = data.GlobalTrajectory(IMUProcessorSettings.Default, referencePoints, new Progress<int>(), CancellationToken.None);
+
+            Assert.False(result.IsPreviewTrajectory);
+            var synced = data.ImuData.Single(d => d.TimeStamp.Equals(18.0)).Position;
+            Assert.True(synced.Distance(new Point3D(100, 216, 10)) < 0.01, synced.ToString());
         }
 
         [Fact]

@@ -117,8 +117,13 @@ namespace Brimeto.Rw.Core.Devices.IMU
         return null;
 
       var refPoints = preprocessingResult.DistantReferencePoints;
-      if (refPoints.Length == referencePoints.Length)
+      if (refPoints.Length != referencePoints.Length)
         throw new InvalidDataException();
+
+      // The internal overload adds the reference points to a preview state, so the preprocessing
+      // is kept without them.
+      this._preprocessing = new IMUPreprocessing(preprocessingResult.ImuDataFrequency, preprocessingResult.Levelings,
+        preprocessingResult.Calibration, preprocessingResult.ValidPoints, preprocessingResult.InvalidPoints, null);
 
       return GlobalTrajectory(settings, refPoints, progressCallback, ct);
     }
