@@ -106,7 +106,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
         imuData = new TrolleyIMUDataPoint(
            LinearInterpolation.Interpolate(x, x0, x1, before.TimeStamp, after.TimeStamp),
            calcOdometerByParameter,
-           LinearInterpolation.Interpolate(x, x0, x1, before.ModifiedOdometer, after.ModifiedOdometer),
+           LinearInterpolation.Interpolate(x, x0, x1, before.UnmodifiedOdometer, after.UnmodifiedOdometer),
            LinearInterpolation.Interpolate(x, x0, x1, before.Gauge, after.Gauge),
            checkerboardProjection.DirectionForward,
            checkerboardProjection.DirectionRight,
