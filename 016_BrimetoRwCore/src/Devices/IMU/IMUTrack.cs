@@ -488,6 +488,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
 				{
 					throw new ArgumentException("data not ordered (expected descending) @ " + i);
 				}
+				last = value;
 				++i;
 			}
 			// An empty input, a single value or all-equal values never set a direction, so they
