@@ -127,7 +127,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
                     {
                         // not found any, accept anything
                         pois[j] = item;
-                        intervalsOfPois[j] = intervalOfPois;
+                        intervalsOfPois[j] = Math.Abs(deltaOdometer) < 1e-5 ? null : intervalOfPois;
                         continue;
                     }
 
@@ -184,15 +184,18 @@ namespace Brimeto.Rw.Core.Devices.IMU
                 // Update the indices for previously computed stuff
                 for (var j = i; j < intervalsOfPois.Length; j++)
                 {
-                    // Both indices of this target's interval and every later target's interval go
-                    // up by one; targets without an interval are skipped.
+                    // Indices at or after the insertion point, in this target's interval and every
+                    // later target's interval, go up by one; targets without an interval are skipped.
                     if (intervalsOfPois[j] == null)
                     {
                         continue;
                     }
                     for (var k = 0; k < intervalsOfPois[j].Length; k++)
                     {
-                        intervalsOfPois[j][k]++;
+                        if (intervalsOfPois[j][k] >= insertIndex)
+                        {
+                            intervalsOfPois[j][k]++;
+                        }
                     }
                 }
             }
@@ -227,7 +230,16 @@ namespace Brimeto.Rw.Core.Devices.IMU
             // Uses the derived Yaw, Pitch and Roll of both ends, blended linearly; the angle
             // constructor then rebuilds the vectors. Example: a value halfway between ends with
             // yaw 0.10 and 0.20 rad gives 0.15.
-            double yaw = LinearInterpolation.Interpolate(value, startValue, endValue, start.Yaw, end.Yaw);
+            double endYaw = end.Yaw;
+            if (endYaw - start.Yaw > Math.PI)
+            {
+                endYaw -= 2 * Math.PI;
+            }
+            else if (start.Yaw - endYaw > Math.PI)
+            {
+                endYaw += 2 * Math.PI;
+            }
+            double yaw = LinearInterpolation.Interpolate(value, startValue, endValue, start.Yaw, endYaw);
             double pitch = LinearInterpolation.Interpolate(value, startValue, endValue, start.Pitch, end.Pitch);
             double roll = LinearInterpolation.Interpolate(value, startValue, endValue, start.Roll, end.Roll);
             double gauge = LinearInterpolation.Interpolate(value, startValue, endValue, start.Gauge, end.Gauge);
