@@ -301,10 +301,10 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
             IMUTrack = Devices.IMU.IMUTrack.Create(Data, _preprocessingInfo.ValidMeasurementPoints.ToArray(),
                 IMUTrackPointMinDistance, _refGauge, _baseCant);
 
-            // Uses the first statistics entry that starts at or before the earliest new point.
-            // First throws if none does. Its line list is then replaced by the line infos lying
+            // Uses the last statistics entry that starts at or before the earliest new point.
+            // Last throws if none does. Its line list is then replaced by the line infos lying
             // fully between the first and last new points.
-            var stat = Statistics.First(p => p.StartPoint.TimestampMs <= pois[0].TimestampMs);
+            var stat = Statistics.Last(p => p.StartPoint.TimestampMs <= pois[0].TimestampMs);
             stat.LineStatistics.Clear();
 
             foreach (var ls in _mainProcessingInfo.LineInfo.Where(
@@ -473,9 +473,9 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
 
             var points = new[] {_mainProcessingInfo.LineInfo[index].StartPoint, _mainProcessingInfo.LineInfo[index].EndPoint};
             var interval2 = new IMULineStatistics(rotation, odoScale, points.ToList());
-            // The last leveling ending at or before the line's end point, or null.
+            // The last leveling ending at or before the line's start point, or null.
             var initialLeveling2 =
-                _preprocessingInfo.LevelingList.LastOrDefault(l => l.LastTimestampMs <= points[points.Length - 1].TimestampMs);
+                _preprocessingInfo.LevelingList.LastOrDefault(l => l.LastTimestampMs <= points[0].TimestampMs);
 
             return new IMUStatistics(data, _preprocessingInfo.DataFrequency,
                 _preprocessingInfo.MechanicalCalibration, initialLeveling2, interval2,
