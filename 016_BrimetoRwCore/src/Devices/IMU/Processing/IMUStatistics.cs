@@ -374,11 +374,11 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
                 }
             }
 
-            // If no two samples are far enough apart, a single signed value over the whole span,
+            // If no two samples are far enough apart, a single absolute value over the whole span,
             // first to last, is used instead.
             if (stats.Count == 0 && imuData.Count >= 2)
             {
-                stats.AddData(new double[] { velocity(imuData.Last(), imuData.First()), });
+                stats.AddData(new double[] { System.Math.Abs(velocity(imuData.Last(), imuData.First())), });
             }
 
             // The mean and maximum of the collected velocity values.
