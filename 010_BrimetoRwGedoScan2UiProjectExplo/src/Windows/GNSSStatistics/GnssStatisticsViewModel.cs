@@ -334,6 +334,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
                     AppSettings.Default.GnssMaxError);
             }
 
+            // A cancelled fit returns no processor, so there is nothing to show.
+            if (this._currentProcessor is null)
+            {
+                args.Result = "Cancel";
+                return;
+            }
+
             Logger.InfoFormat("Trajectory created");
             this.UpdateReferencePoints();
             this.UpdateStationAndOdometer();

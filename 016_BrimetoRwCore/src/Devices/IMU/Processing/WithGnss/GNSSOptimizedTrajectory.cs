@@ -40,6 +40,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.WithGnss
         /// offsets from it.
         /// </summary>
         private int _progress;
+        private bool _cancelled;
 
         private GNSSOptimizedTrajectory(
             IEnumerable<TrolleyIMUDataPoint> imuData,
@@ -129,7 +130,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.WithGnss
             }
 
             GetGpsSynchronizedData(processor, pointSections);
-            return processor;
+            return _cancelled ? null : processor;
         }
 
         /// <summary>
@@ -309,8 +310,12 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.WithGnss
                 // the previous one stopped.
                 var offset = _progress;
                 var sync = new GnssRoverDataSynchronization(processor, pointSection.ToArray(), imuAntennaOffset,
-                    p => ProgressCallbackWrapped(offset + (int)Math.Round(factor * p)));
+                    p => _cancelled |= ProgressCallbackWrapped(offset + (int)Math.Round(factor * p)));
                 sync.FitGnssPoints();
+                if (_cancelled)
+                {
+                    return;
+                }
             }
 
             // The track is updated once, after every section has been fitted.
