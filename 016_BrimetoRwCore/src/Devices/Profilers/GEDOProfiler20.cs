@@ -275,14 +275,15 @@ namespace Brimeto.Rw.Core.Devices.Profilers
         }
 
         /// <summary>
-        /// The offset is computed from the point passed in and added to it, not subtracted, before
-        /// the from-origin transform is applied.
+        /// The from-origin transform is applied first; the offset is then computed from the point
+        /// in the profiler's frame and added to it, not subtracted.
         /// </summary>
         public Point3D CalculateFromOrigin(Point3D point, Prism prism)
         {
             var transformationMatrix = CreateTransformationMatrixFromOrigin();
+            point = transformationMatrix * point;
             point += _calculateTargetOffset(point, prism);
-            return transformationMatrix * point;
+            return point;
         }
 
         #endregion
