@@ -36,6 +36,28 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Calibration_rotation_is_not_biased_by_a_mount_offset()
+        {
+            var track = TrackTests.StraightTrack();
+            var geometry = ScanGeometry.FromTemplate(ScannerType.Velnonor);
+            var calibration = new ScannerCalibration(geometry, geometry.Devices.First().DeviceId);
+            // the scanner sees every target turned by 10 mrad about the track axis and shifted by 5 cm
+            var center = new Point3D(0, 100, 0);
+            var shift = new Vector3D(0.05, 0, 0.05);
+            var targets = new[] { new Point3D(-3, 100, 2), new Point3D(3, 100, 2.5), new Point3D(0.5, 100, 5) };
+            foreach (var measurement in new[] { "m1", "m2" })
+            {
+                for (var i = 0; i < targets.Length; i++)
+                {
+                    calibration.AddMeasurementPoint(measurement, "P" + i, targets[i], track, geometry, targets[i].RotateAboutPoint(center, Vector3D.YAxis, 0.01) + shift);
+                }
+            }
+
+            Assert.True(calibration.TryCalibrate());
+            Assert.Equal(0.01, System.Math.Abs(calibration.RotationY), 6);
+        }
+
+        [Fact]
         public void Calibration_needs_three_targets()
         {
             var track = TrackTests.StraightTrack();

@@ -376,13 +376,22 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
         }
 
         /// <summary>
-        /// Fits the rotation from the SVD of the average cross-correlation of measured and
-        /// reference coordinates, then derives the translation from the centroids. Returns the
+        /// Fits the rotation from the SVD of the average cross-correlation of centroid-centred
+        /// measured and reference coordinates, then derives the translation from the centroids. Returns the
         /// rotation and hands out the translation.
         /// </summary>
         private static Matrix3D ComputeRigidMotion(Match3D[] matches, out Vector3D translation)
         {
             var n = matches.Length;
+
+            var centroidMeas_Po = new Point3D();
+            var centroidRef_Pn = new Point3D();
+            for (int i = 0; i < n; i++)
+            {
+                var match = matches[i];
+                centroidMeas_Po += match.MeasPoint/(double)n;
+                centroidRef_Pn += match.RefPoint/(double)n;
+            }
 
             // compute the cross-correlation matrix of measured and reference points
             var c11 = 0.0;
@@ -397,11 +406,11 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
             for (int i = 0; i < n; i++)
             {
                 var match = matches[i];
-                var rp = match.MeasPoint;
-                var rr = match.RefPoint;
+                var rp = new Vector3D(match.MeasPoint.X - centroidMeas_Po.X, match.MeasPoint.Y - centroidMeas_Po.Y, match.MeasPoint.Z - centroidMeas_Po.Z);
+                var rr = new Vector3D(match.RefPoint.X - centroidRef_Pn.X, match.RefPoint.Y - centroidRef_Pn.Y, match.RefPoint.Z - centroidRef_Pn.Z);
 
-                // Entry (i, j) averages measured coordinate i times reference coordinate j over
-                // all matches. TryCalibrate only calls this with at least six matches (three ids
+                // Entry (i, j) averages centred measured coordinate i times centred reference
+                // coordinate j over all matches. TryCalibrate only calls this with at least six matches (three ids
                 // with two samples each), so n is never zero here.
                 c11 += (rp.X) * (rr.X) / n;
                 c12 += (rp.X) * (rr.Y) / n;
@@ -433,14 +442,6 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
                 rigid = pa*InvertLastCol*pb;
             }
 
-            var centroidMeas_Po = new Point3D();
-            var centroidRef_Pn = new Point3D();
-            for (int i = 0; i < n; i++)
-            {
-                var match = matches[i];
-                centroidMeas_Po += match.MeasPoint/(double)n;
-                centroidRef_Pn += match.RefPoint/(double)n;
-            }
             // Maps the rotated measured centroid onto the reference centroid. With an identity
             // rotation, a reference centroid (0.5, 0, 0) and a measured centroid (0.2, 0, 0) give
             // a translation of (0.3, 0, 0).
