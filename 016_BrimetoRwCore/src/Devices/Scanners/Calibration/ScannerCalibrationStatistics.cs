@@ -232,7 +232,8 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
                     TrackPointsMaxDistanceStatus,
                     SpheresLeftRightStatus,
                     SpheresHeightVariationStatus,
-                    SpheresDistanceVariationStatus
+                    SpheresDistanceVariationStatus,
+                    SpheresDistanceMaxStatus
                 };
 
                 foreach (var item in properties)
