@@ -58,6 +58,20 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Scan_rotation_shortcut_matches_the_transform_for_a_non_TX8_scanner()
+        {
+            var geometry = ScanGeometry.FromTemplate(ScannerType.Velnonor);
+            var device = geometry.Devices.First();
+            device.ScannerCalibrationZ = 0.002;
+            geometry.ScannerIntrinsicCalibrationZ = double.NaN;
+
+            geometry.GetScanRotation(true, out var az, out _, out _, device.DeviceId);
+
+            var angles = geometry.InverseTransform(true, device.DeviceId).Transformation.EulerAnglesFromRotationMatrixXzy();
+            Assert.Equal(angles[2], az, 9);
+        }
+
+        [Fact]
         public void Calibration_needs_three_targets()
         {
             var track = TrackTests.StraightTrack();

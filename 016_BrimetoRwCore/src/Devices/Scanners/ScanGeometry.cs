@@ -534,14 +534,14 @@ namespace Brimeto.Rw.Core.Devices.Scanners
                 // own Z rotation.
                 az = d.ScannerRotationZ + ScannerMechanicalAngleZ + d.ScannerCalibrationZ;
 
-                // Example with intrinsic calibration NaN: device Z 0.01, mechanical 0, calibration
+                // Example for a TX8 with intrinsic calibration NaN: device Z 0.01, mechanical 0, calibration
                 // Z 0.002 and intrinsic 0.03 give az = 0.01 + 0.002 + 0.03 − 0.002 = 0.04, so the
                 // device calibration Z drops out; a stored number instead is added on top of it.
                 if (includingIntrinsicRotation)
                 {
                     az += ScannerIntrinsicAngleZ;
                     az += double.IsNaN(ScannerIntrinsicCalibrationZ)
-                        ? -d.ScannerCalibrationZ
+                        ? (ScannerType == ScannerType.BrimetoTX8 ? -d.ScannerCalibrationZ : 0d)
                         : ScannerIntrinsicCalibrationZ;   
                 }
             }
