@@ -139,6 +139,10 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             // agreeing calibration date and X/Y/Z.
             return other != null
                 && ScannerSerialNo == other.ScannerSerialNo
+                && ScannerType == other.ScannerType
+                && ScannerRotationX.Equals(other.ScannerRotationX)
+                && ScannerRotationY.Equals(other.ScannerRotationY)
+                && ScannerRotationZ.Equals(other.ScannerRotationZ)
                 && DeviceId == other.DeviceId
                 && string.Equals(ConfigName, other.ConfigName)
                 && ScannerDq.Equals(other.ScannerDq)
