@@ -720,7 +720,7 @@ namespace Brimeto.Rw.Core.Devices.Trolleys
             // chord as the direction.
             if (c.SquaredLength() <= 1E-15)
             {
-                direction = a;
+                direction = a.Normalize();
             }
             else
             {
