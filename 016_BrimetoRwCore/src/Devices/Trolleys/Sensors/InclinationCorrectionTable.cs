@@ -48,9 +48,9 @@ namespace Brimeto.Rw.Core.Devices.Trolleys.Sensors
 
         public override int GetHashCode()
         {
-            // XOR of the row hashes does not depend on row order. Aggregate without a seed throws
-            // InvalidOperationException for an empty table.
-            return this.Select(item => item.GetHashCode()).Aggregate((total, nextCode) => total ^ nextCode);
+            // XOR of the distinct row hashes does not depend on row order or repeated rows. The seed
+            // gives an empty table the hash 0.
+            return this.Distinct().Select(item => item.GetHashCode()).Aggregate(0, (total, nextCode) => total ^ nextCode);
         }
 
         /// <summary>
