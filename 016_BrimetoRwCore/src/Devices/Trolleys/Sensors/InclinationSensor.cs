@@ -115,12 +115,12 @@ namespace Brimeto.Rw.Core.Devices.Trolleys.Sensors
             var nf = NumberFormatInfo.InvariantInfo;
             // Only the first three rows are printed, as raw -> degrees; the full row count is
             // shown separately.
-            var entries = this.Table.Take(3).Select(s => string.Format(nf, "{0} -> {1}", s.Value, s.Angle.Deg)).ToArray();
+            var entries = this.Table?.Take(3).Select(s => string.Format(nf, "{0} -> {1}", s.Value, s.Angle.Deg)).ToArray() ?? new string[0];
             return string.Format(
                 NumberFormatInfo.InvariantInfo, 
                 "offset={0} rad, table[{1}]=[{2}, ...]", 
                 this.Offset.Rad, 
-                this.Table.Count,
+                this.Table?.Count ?? 0,
                 string.Join(", ", entries));
         }
     }
