@@ -37,7 +37,7 @@ namespace Brimeto.Rw.Core
       }
 
       var seq = sequence.CumulativeSum().ToArray();
-      if (n > seq.Count())
+      if (2 * n >= seq.Count())
       {
         throw new ArgumentException("Too few elements.");
       }
