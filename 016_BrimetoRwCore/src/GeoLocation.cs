@@ -114,11 +114,11 @@ namespace Brimeto.Rw.Core
     /// </summary>
     public Vector3D GetEarthRate()
     {
-      // 7.292115e-5 rad/s is the Earth's rotation rate. At latitude 0 only the second component is
+      // 7.292115e-5 rad/s is the Earth's rotation rate. At latitude 0 only the first component is
       // non-zero, and at ±π/2 only the third.
-      double vN = -Math.Cos(this.Latitude) * 7.292115e-5;
+      double vN = Math.Cos(this.Latitude) * 7.292115e-5;
       double vD = -Math.Sin(this.Latitude) * 7.292115e-5;
-      return new Vector3D(0, vN, vD);
+      return new Vector3D(vN, 0, vD);
     }
 
     public string LatitudeDms(IFormatProvider formatProvider)
