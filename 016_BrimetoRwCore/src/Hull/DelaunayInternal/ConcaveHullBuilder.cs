@@ -337,11 +337,11 @@ namespace Brimeto.Rw.Core.Hull.DelaunayInternal
             {
                 InsertFromHead(edge);
             }
-            else if (!_allowDuplicateEdges)
+            else
             {
-                // Both ends are known and the reverse edge is already stored, so the two describe
-                // the same segment and the edge is consumed without being stored.
-                if (_edges.Any(e => e.A == b && e.B == a))
+                // Both ends are known; unless duplicates are allowed, a stored reverse edge
+                // describes the same segment and the edge is consumed without being stored.
+                if (!_allowDuplicateEdges && _edges.Any(e => e.A == b && e.B == a))
                 {
                     return true; // no need to connect, already exists
                 }
