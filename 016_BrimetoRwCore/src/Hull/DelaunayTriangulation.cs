@@ -318,9 +318,8 @@ namespace Brimeto.Rw.Core.Hull
                 edges[i] = new DelaunayEdge(i, triangulation[i], triangulation[end], 0);
             }
 
-            // The slot array itself serves as the node list, so a point appears once for every
-            // triangle corner it occupies.
-            return Create(allPoints, triangulation, edges);
+            // Each point used by a triangle corner is listed once as a node, in index order.
+            return Create(allPoints, new SortedSet<int>(triangulation), edges);
         }
 
         /// <summary>
