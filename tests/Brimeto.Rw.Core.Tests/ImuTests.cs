@@ -4,8 +4,10 @@ using System.Linq;
 using System.Threading;
 using Brimeto.Rw.Core.Devices.IMU;
 using Brimeto.Rw.Core.Devices.IMU.Processing;
+using Brimeto.Rw.Core.IMU.AlignmentExternal;
 using Brimeto.Rw.Core.IMU.Models.Config;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
+using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.IMU.MotionDetection;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.VectorMath;
@@ -78,6 +80,23 @@ namespace Brimeto.Rw.Core.Tests
         {
             Assert.Equal(CalibrationStatus.Valid, Calibration(Math.PI).Status);
             Assert.Equal(CalibrationStatus.DeltaYawNot180, Calibration(0.5).Status);
+        }
+
+        [Fact]
+        public void Two_sided_alignment_of_noisy_means_finishes()
+        {
+            var latitude = 0.8;
+            var earthRate = AlignmentEx.AbsoluteRate * new Vector3D(Math.Cos(latitude), 0, -Math.Sin(latitude));
+            var bias = new Vector3D(2e-6, -1e-6, 3e-6);
+            // the second side is turned by half a circle; each mean carries a little noise
+            var gyro1 = Matrix3D.Rotate(Vector3D.ZAxis, -0.3) * earthRate + bias + new Vector3D(1e-8, -2e-8, 1e-8);
+            var gyro2 = Matrix3D.Rotate(Vector3D.ZAxis, -0.3 - Math.PI) * earthRate + bias + new Vector3D(-1e-8, 1e-8, 2e-8);
+            var gravity = new Vector3D(0, 0, -9.81);
+
+            var run = System.Threading.Tasks.Task.Run(() => AlignmentEx.GetAlignment2Sided(gravity, gyro1, gravity, gyro2, new AlignmentMetaData(60, 0, latitude, false)));
+
+            Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(run.Result.EarthRatePlausible);
         }
     }
 }

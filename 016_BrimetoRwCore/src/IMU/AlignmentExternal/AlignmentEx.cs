@@ -141,8 +141,8 @@ namespace Brimeto.Rw.Core.IMU.AlignmentExternal
             Vector3D biasOld = Vector3D.Undefined;
             double meanYawSide2 = 0;
 
-            // Starts from zero bias and alternates yaw and bias estimates until the per-side
-            // biases b1 and b2 differ by less than 1e-12; Undefined forces the first pass.
+            // Starts from zero bias and alternates yaw and bias estimates until the bias estimate
+            // changes by less than 1e-12; Undefined forces the first pass.
             while (biasOld.IsUndefined || (biasOld.Length() > 1e-12))
             {
                 var aInBase1 = toBaseRotationSide1 * (gyrometerSide1 - bias);
@@ -153,7 +153,7 @@ namespace Brimeto.Rw.Core.IMU.AlignmentExternal
                 var b1 = gyrometerSide1 - toBaseRotationSide1.Transpose() * Matrix3D.Rotate(Vector3D.ZAxis, -meanYawSide1) * earthRateNED;
                 var b2 = gyrometerSide2 - toBaseRotationSide2.Transpose() * Matrix3D.Rotate(Vector3D.ZAxis, -meanYawSide2) * earthRateNED;
 
-                biasOld = b1 - b2;
+                biasOld = 0.5 * (b1 + b2) - bias;
                 // Each side's bias is its gyro mean minus the earth rate rotated into that side's
                 // axes, and their average becomes the next estimate.
                 bias = 0.5 * (b1 + b2);
