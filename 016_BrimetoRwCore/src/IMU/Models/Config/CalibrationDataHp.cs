@@ -201,10 +201,8 @@ namespace Brimeto.Rw.Core.IMU.Models.Config
         {
             unchecked
             {
-                var hashCode = Roll.GetHashCode();
-                hashCode = (hashCode * 397) ^ Pitch.GetHashCode();
-                hashCode = (hashCode * 397) ^ Yaw.GetHashCode();
-                return hashCode;
+                // Equality is tolerance-based, so angles cannot be hashed consistently with it.
+                return 0;
             }
         }
 
