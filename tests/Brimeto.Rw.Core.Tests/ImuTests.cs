@@ -5,6 +5,7 @@ using System.Threading;
 using Brimeto.Rw.Core.Devices.IMU;
 using Brimeto.Rw.Core.Devices.IMU.Processing;
 using Brimeto.Rw.Core.IMU.AlignmentExternal;
+using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.IMU.Models.Config;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
 using Brimeto.Rw.Core.IMU.Models;
@@ -97,6 +98,18 @@ namespace Brimeto.Rw.Core.Tests
 
             Assert.True(run.Wait(TimeSpan.FromSeconds(10)));
             Assert.True(run.Result.EarthRatePlausible);
+        }
+
+        [Fact]
+        public void Valid_message_with_a_warning_is_logged_as_warning()
+        {
+            var message = new ImuDataMessage
+            {
+                MechanicalStatus = IMUMechanizationStatus.DataValid | IMUMechanizationStatus.MechanicalWarning,
+            };
+
+            Assert.False(message.IsInitializing());
+            Assert.StartsWith("WARN ", message.ToString());
         }
     }
 }

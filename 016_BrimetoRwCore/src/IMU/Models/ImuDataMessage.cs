@@ -83,7 +83,7 @@ namespace Brimeto.Rw.Core.IMU.Models
 
         public bool IsInitializing()
         {
-            return (this.MechanicalStatus & IMUMechanizationStatus.MechanicalNoGo) == 0;
+            return (this.MechanicalStatus & IMUMechanizationStatus.DataValid) == 0;
         }
 
         public bool HasWarning()
