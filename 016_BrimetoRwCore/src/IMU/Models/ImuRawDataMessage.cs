@@ -284,9 +284,9 @@ namespace Brimeto.Rw.Core.IMU.Models
 
         public bool IsInitializing()
         {
-            // Returns true whenever the no-go bit is clear in the mechanization byte, whatever the
-            // other flags are.
-            return (MechanicalStatus & IMUMechanizationStatus.MechanicalNoGo) == 0;
+            // Returns true whenever the data-valid bit is clear in the mechanization byte, whatever
+            // the other flags are.
+            return (MechanicalStatus & IMUMechanizationStatus.DataValid) == 0;
         }
 
         /// <summary>
