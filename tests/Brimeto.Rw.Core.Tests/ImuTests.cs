@@ -8,7 +8,6 @@ using Brimeto.Rw.Core.IMU.AlignmentExternal;
 using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.IMU.Models.Config;
 using Brimeto.Rw.Core.IMU.Models.Measurements;
-using Brimeto.Rw.Core.IMU.Models;
 using Brimeto.Rw.Core.IMU.MotionDetection;
 using Brimeto.Rw.Core.Projections;
 using Brimeto.Rw.Core.VectorMath;
@@ -110,6 +109,14 @@ namespace Brimeto.Rw.Core.Tests
 
             Assert.False(message.IsInitializing());
             Assert.StartsWith("WARN ", message.ToString());
+        }
+
+        [Fact]
+        public void Motion_detector_at_two_hertz_takes_messages()
+        {
+            var detector = new MotionDetector(2);
+
+            Assert.Equal(MotionDetectorStatus.Idle, detector.Update(new ImuRawDataMessage(null), true));
         }
     }
 }

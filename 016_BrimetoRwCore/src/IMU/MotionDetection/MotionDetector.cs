@@ -70,7 +70,7 @@ namespace Brimeto.Rw.Core.IMU.MotionDetection
 
             this.IMUFreqency = imuFreqency;
             this.MaxDataCount = this.IMUFreqency * duration;
-            this._checkEveryDataCount = this.IMUFreqency / 4;
+            this._checkEveryDataCount = Math.Max(1, this.IMUFreqency / 4);
             this._dataStats = new OnlineStatistics();
             // Without a notch filter the filter fields stay null, which is how IsFiltering tells
             // the modes apart. Each axis gets its own filter because a filter keeps state between
