@@ -52,6 +52,7 @@ namespace Brimeto.Rw.Core.IMU.SlipDetection
         /// </summary>
         private volatile bool _isEnabled;
         private volatile bool _resetOnNextUpdate;
+        private readonly object _sync = new object();
 
         /// <summary>
         /// The detector starts enabled only when an odometer is given; gravity comes from the
@@ -121,13 +122,16 @@ namespace Brimeto.Rw.Core.IMU.SlipDetection
             // enabled Update starts from a fresh baseline.
             set
             {
-                if (this._isEnabled == value)
+                lock (this._sync)
                 {
-                    return;
-                }
+                    if (this._isEnabled == value)
+                    {
+                        return;
+                    }
 
-                this.Reset();
-                this._isEnabled = value;
+                    this.Reset();
+                    this._isEnabled = value;
+                }
             }
         }
 
@@ -198,13 +202,24 @@ namespace Brimeto.Rw.Core.IMU.SlipDetection
         /// </summary>
         public void Reset()
         {
-            this._status = SlipDetectionStatus.Unknown;
-            this._estimatedSlip = 0;
-            this._resetOnNextUpdate = true;
-            this.SlipInfo = SlipInfo.Unknown;
+            lock (this._sync)
+            {
+                this._status = SlipDetectionStatus.Unknown;
+                this._estimatedSlip = 0;
+                this._resetOnNextUpdate = true;
+                this.SlipInfo = SlipInfo.Unknown;
+            }
         }
 
         public void Update(ImuRawDataMessage message)
+        {
+            lock (this._sync)
+            {
+                this.UpdateCore(message);
+            }
+        }
+
+        private void UpdateCore(ImuRawDataMessage message)
         {
             if (this.OdometerSensor is null || !this._isEnabled)
             {
