@@ -111,5 +111,15 @@ namespace Brimeto.Rw.Core.Tests
             Assert.Equal(new[] { 0.0, 2.5, 5.0, 7.5, 10.0 }, DoubleRange.Uniform(0, 10, 3));
             Assert.Throws<ArgumentOutOfRangeException>(() => DoubleRange.Uniform(0, 10, 0));
         }
+
+        [Fact]
+        public void Interval_overlaps_an_interval_that_encloses_it()
+        {
+            var inner = new Brimeto.Rw.Core.Intervals.LongInterval(20, 30);
+            var outer = new Brimeto.Rw.Core.Intervals.LongInterval(10, 40);
+
+            Assert.True(inner.Overlaps(outer, false));
+            Assert.True(inner.Overlaps(outer, true));
+        }
     }
 }

@@ -36,12 +36,14 @@ namespace Brimeto.Rw.Core.Intervals
 
         public bool Overlaps(LongInterval other, bool exclusive)
         {
-            // Overlap is judged only by whether this interval contains the other's endpoints,
+            // Overlap is judged by whether either interval contains the other's endpoints,
             // inclusive or strictly inside.
             if (exclusive)
-                return ContainsExclusively(other.Low) || ContainsExclusively(other.High);
+                return ContainsExclusively(other.Low) || ContainsExclusively(other.High)
+                    || other.ContainsExclusively(Low) || other.ContainsExclusively(High);
 
-            return Contains(other.Low) || Contains(other.High);
+            return Contains(other.Low) || Contains(other.High)
+                || other.Contains(Low) || other.Contains(High);
         }
 
         public bool Equals(LongInterval other)
