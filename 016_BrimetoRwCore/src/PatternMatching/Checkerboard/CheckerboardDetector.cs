@@ -126,7 +126,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Checkerboard
         /// <summary>
         /// number of points the detectorn had to work with (some points might have been removed internally)
         /// </summary>
-        public int PointCount => _scanPoints.Count;
+        public int PointCount => _scanPoints?.Count ?? 0;
 
         public int OriginalPointCount { get; }
 
