@@ -206,12 +206,13 @@ namespace Brimeto.Rw.Core.PatternMatching.ColoredShapes
 			{
 				rotation = v * InvertLastCol * uT;
 			}
-			var translation = new Vector2D(averageSrc, averageReference);
+			var translation = new Vector2D(rotation * averageSrc, averageReference);
 
-			// The step's rotation is multiplied onto the accumulated one, and the offset between
-			// the centroids is added to the accumulated translation.
+			// The step's rotation is multiplied onto the accumulated one. The accumulated
+			// translation is rotated by the step, and the offset from the rotated source centroid
+			// to the reference centroid is added to it.
 			Rotation = Rotation * rotation;
-			Translation = Translation + translation;
+			Translation = new Vector2D(new Point2D(), rotation * (new Point2D() + Translation)) + translation;
 			#endregion
 
 			IterationCount++;
