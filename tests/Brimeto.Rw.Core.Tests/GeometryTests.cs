@@ -138,6 +138,23 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Iterative_closest_point_recovers_a_turn_and_shift()
+        {
+            var reference = new Point2D[60];
+            for (var i = 0; i < reference.Length; i++)
+                reference[i] = new Point2D(100 + i * 0.05, 200 + (i % 7) * 0.04 + (i % 3) * 0.03);
+            // the source is in a local frame, turned a little; its place is roughly known
+            var place = new Vector2D(100, 200);
+            var turn = Matrix2D.Rotate(0.002);
+            var source = Array.ConvertAll(reference, p => turn * (p - place));
+            var icp = new Brimeto.Rw.Core.PatternMatching.IterativeClosestPoint2D(source, reference, Matrix2D.Identity, place + new Vector2D(0.003, -0.002));
+
+            Assert.True(icp.IterateUntilConverged(50, 1e-9));
+            var moved = icp.Rotation * source[30] + icp.Translation;
+            Assert.True(moved.Distance(reference[30]) < 1e-4, moved.ToString());
+        }
+
+        [Fact]
         public void Overhead_line_point_survives_its_byte_format()
         {
             var point = new Brimeto.Rw.Core.Track.Lines.OverheadLinePoint("M12", Brimeto.Rw.Core.Track.Lines.OverheadLinePointType.Pole, new Point3D(1, 2, 6.2));

@@ -119,7 +119,7 @@ namespace Brimeto.Rw.Core.PatternMatching
                 // A drop in correspondence gives a negative delta, which also ends the loop.
                 delta = Correspondence - prevCorrespondence;
             }
-            while (delta > correspondenceDelta && IterationCount <= maxIterations);
+            while (delta > correspondenceDelta && IterationCount < maxIterations);
 
             return true;
         }
@@ -250,10 +250,10 @@ namespace Brimeto.Rw.Core.PatternMatching
             // The translation that moves the rotated source centroid onto the reference centroid.
             var dT = (Vector2D)(refCenterOfMass - RR*srcCenterOfMass);
 
-            // The increment is applied by multiplying RR onto the current Rotation and adding dT
-            // to Translation.
-            Rotation *= RR;
-            Translation += dT;
+            // The increment is applied after the current transform: RR premultiplies Rotation and
+            // rotates Translation before dT is added.
+            Rotation = RR * Rotation;
+            Translation = (Vector2D)(RR * (new Point2D() + Translation) - new Point2D()) + dT;
 
             IterationCount++;
             // Mean weight per source point; for example 100 points with weights summing to 85 give
