@@ -155,6 +155,22 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Iterative_closest_point_3d_recovers_a_turn_and_shift()
+        {
+            var reference = new Point3D[125];
+            for (var i = 0; i < reference.Length; i++)
+                reference[i] = new Point3D(100 + (i % 5) * 0.1, 200 + (i / 5 % 5) * 0.1 + (i % 2) * 0.01, 10 + (i / 25) * 0.1);
+            var place = new Vector3D(100, 200, 10);
+            var turn = Matrix3D.Rotate(new Vector3D(1, 2, 3), 0.004);
+            var source = Array.ConvertAll(reference, p => turn * (p - place));
+            var icp = new Brimeto.Rw.Core.PatternMatching.IterativeClosestPoint3D(source, reference, Matrix3D.Identity, place + new Vector3D(0.003, -0.002, 0.001));
+
+            Assert.True(icp.IterateUntilConverged(50, 1e-9));
+            var moved = icp.Rotation * source[62] + icp.Translation;
+            Assert.True(moved.Distance(reference[62]) < 1e-4, moved.ToString());
+        }
+
+        [Fact]
         public void Overhead_line_point_survives_its_byte_format()
         {
             var point = new Brimeto.Rw.Core.Track.Lines.OverheadLinePoint("M12", Brimeto.Rw.Core.Track.Lines.OverheadLinePointType.Pole, new Point3D(1, 2, 6.2));
