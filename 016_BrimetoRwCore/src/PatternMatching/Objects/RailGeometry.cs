@@ -198,19 +198,15 @@ namespace Brimeto.Rw.Core.PatternMatching.Objects
 		private IEnumerable<Point2D> GetCachedOrCreate(RailInclinationRatio ratio, IDictionary<RailInclinationRatio, Point2D[]> cache, Func<RailInclinationRatio, Point2D[]> factory)
 		{
 			Point2D[] listPoint2Ds;
-			if (!cache.TryGetValue(ratio, out listPoint2Ds))
+			// A single lock shared by all four caches guards every read and lets a factory add its
+			// result at most once per inclination and cache.
+			lock (_cacheLock)
 			{
-				// A single lock shared by all four caches, together with the re-check, lets a
-				// factory add its result at most once per inclination and cache.
-				lock (_cacheLock)
+				if (!cache.TryGetValue(ratio, out listPoint2Ds))
 				{
-					// TryGetValue could have been successful in between
-					if (!cache.TryGetValue(ratio, out listPoint2Ds))
-					{
-						// First time call: Fill cache for rail parts 
-						listPoint2Ds = factory(ratio);
-						cache.Add(ratio, listPoint2Ds);
-					}
+					// First time call: Fill cache for rail parts 
+					listPoint2Ds = factory(ratio);
+					cache.Add(ratio, listPoint2Ds);
 				}
 			}
 
