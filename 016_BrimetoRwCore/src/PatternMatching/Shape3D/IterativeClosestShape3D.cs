@@ -195,8 +195,8 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
                 dr = matV * InvertLastCol * matUT;
             }
             var translationDelta = (Vector3D)(centroidReference - dr * centroidSrc);
-            Rotation = oldR * dr;
-            Translation += translationDelta;
+            Rotation = dr * oldR;
+            Translation = (Vector3D)(dr * (default(Point3D) + Translation) - default(Point3D)) + translationDelta;
             IterationCount++;
             // This is computed from the pairs found before this step's update.
             Correspondence = sumOfWeights / count;
