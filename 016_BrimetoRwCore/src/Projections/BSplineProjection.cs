@@ -36,7 +36,7 @@ namespace Brimeto.Rw.Core.Projections
 
         /// <summary>
         /// Starting probe width for every Project call, taken from the lookupPointDistance that
-        /// CreateProjection computes as spline length divided by node count.
+        /// CreateProjection computes as one divided by node count, in parametric units.
         /// </summary>
         private readonly double _initialIntervalWidth;
 
@@ -84,9 +84,9 @@ namespace Brimeto.Rw.Core.Projections
             double splineLength = spline.Length();
             // Example: a 1000 m spline with lookupPrecision 1 gives h = 9 and 512 nodes.
             int numberOfNodes = GetOptimalNumberOfNodes(splineLength, lookupPrecision, maxTreeDepth);
-            // With the numbers above this is 1000 / 512, about 1.95, and it becomes the initial
-            // probe width used by Project.
-            double lookupPointDistance = splineLength / numberOfNodes;
+            // With the numbers above this is 1 / 512, about the parametric spacing of the samples,
+            // and it becomes the initial probe width used by Project.
+            double lookupPointDistance = 1.0 / numberOfNodes;
 
             // create array of parametric positions
             var data = new NodeData<double>[numberOfNodes];
