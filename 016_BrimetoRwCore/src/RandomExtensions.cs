@@ -18,7 +18,7 @@ namespace Brimeto.Rw.Core
     /// <returns>Standard normal (gaussian) distributed number.</returns>
     public static double NextGaussian(this Random rnd)
     {
-      double u1 = rnd.NextDouble();
+      double u1 = 1.0 - rnd.NextDouble();
       double u2 = rnd.NextDouble();
 
       // Box–Muller transform, sine branch: two uniform draws give one standard normal variate, and
