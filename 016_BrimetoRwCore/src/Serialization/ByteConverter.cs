@@ -120,7 +120,12 @@ namespace Brimeto.Rw.Core.Serialization
 
             // The byte after the tag is returned as the version, so the next read starts just past
             // it.
-            return (byte)stream.ReadByte();
+            int version = stream.ReadByte();
+            if (version < 0) {
+                throw new EndOfStreamException();
+            }
+
+            return (byte)version;
         }
 
         /// <summary>
