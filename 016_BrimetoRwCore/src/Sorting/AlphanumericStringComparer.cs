@@ -32,9 +32,9 @@ namespace Brimeto.Rw.Core.Sorting
         /// <param name="second">The second.</param>
         public static int CompareStrings(string first, string second)
         {
-            // If either argument is null, the result is 0, so null compares equal to every string.
+            // A null argument sorts before every string, and two nulls compare equal.
             if (first == null || second == null) {
-                return 0;
+                return first == null ? (second == null ? 0 : -1) : 1;
             }
 
             int lenFirst = first.Length;
