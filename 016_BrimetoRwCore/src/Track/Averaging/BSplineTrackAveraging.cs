@@ -192,7 +192,11 @@ namespace Brimeto.Rw.Core.Track.Averaging
             for (int i = 1; i < nbTracks; i++) {
                 // first project the point
                 LocalTrackPlaneProjection tp = ltp[i];
-                tp.TryIntersectAbsolutePlane(absPlane, out ILocalTrackPlaneProjectionResult projResp1);
+                if (!tp.TryIntersectAbsolutePlane(absPlane, out ILocalTrackPlaneProjectionResult projResp1) || projResp1 == null) {
+                    data = null;
+                    return false;
+                }
+
                 // The check uses the absolute dot product, so a track recorded in the opposite
                 // direction still passes. Example: with the default of 45° the limit is cos 45° ≈
                 // 0.707; a projected direction 50° off gives about 0.643 and fails the whole
