@@ -104,6 +104,20 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Track_against_its_chainage_line_is_built_without_metadata()
+        {
+            var data = Enumerable.Range(0, 41)
+                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var chainage = new ChainageLine(data.AsEnumerable().Reverse().Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
+
+            var track = new BSplineTrack(local, chainage, null);
+
+            Assert.Equal(150, track.EvaluateAtGlobalStation(new Station(1050)).TrackCenter.Y, 3);
+        }
+
+        [Fact]
         public void Two_parallel_tracks_average_to_the_middle()
         {
             var tracks = new List<BSplineTrack> { StraightTrack(null, -0.1), StraightTrack(null, 0.1) };

@@ -68,7 +68,7 @@ namespace Brimeto.Rw.Core.Track
         var max = LocalTrack.LocalEndStation;
         // Interval items are mirrored about the local range: with min 0 and max 100, an item at 30
         // moves to 0 + (100 - 30) = 70.
-        Metadata = new TrackMetadata(metadata, s => min + (max - s)); // interval items are now reversed
+        Metadata = new TrackMetadata(Metadata, s => min + (max - s)); // interval items are now reversed
         // Computed again because the reversed track's ends now project onto the opposite ends of
         // the chainage line.
         UpdateBeginEndChainage();
@@ -289,8 +289,7 @@ namespace Brimeto.Rw.Core.Track
 
     /// <summary>
     /// Uses the same refinement as EvaluateAtGlobalStation. Here steps are not clamped to the track
-    /// ends and there is no stall check, so the loop continues until the offset falls below the
-    /// precision.
+    /// ends, and the loop stops when the offset falls below the precision or fails to shrink.
     /// </summary>
     public ITrackInfo ExtrapolateAtGlobalStation(Station globalStation)
     {
@@ -312,7 +311,9 @@ namespace Brimeto.Rw.Core.Track
         extrapolatedInfo = LocalTrack.ExtrapolateAtParametric(parametric);
         trackCenter = extrapolatedInfo.TrackCenter;
         trackTangent = extrapolatedInfo.DirectionForward;
-        trackCenterDistance = ComputeDeltaChainageFromOrthoProjection(chainageLinePosition, chainageLineOrthoLine, trackCenter, trackTangent);
+        var nextTrackCenterDistance = ComputeDeltaChainageFromOrthoProjection(chainageLinePosition, chainageLineOrthoLine, trackCenter, trackTangent);
+        if (Math.Abs(nextTrackCenterDistance) >= Math.Abs(trackCenterDistance)) break;
+        trackCenterDistance = nextTrackCenterDistance;
       }
 
       double internalStation = ChainageLine.ConvertGlobalToInternalStation(globalStation, true); // extrapolation
