@@ -90,8 +90,8 @@ namespace Brimeto.Rw.Core.Track
 		        throw new ArgumentOutOfRangeException(nameof(other), "tracks don't share any chainage region");
 
             // is the track really closer than the other ones
-            double distMin = Point3D.Distance(otherLocalStartPt, validMin.TrackCenter);
-            double distMax = Point3D.Distance(otherLocalEndPt, validMax.TrackCenter);
+            double distMin = Point3D.Distance(direction == Direction.Ascending ? otherLocalStartPt : otherLocalEndPt, validMin.TrackCenter);
+            double distMax = Point3D.Distance(direction == Direction.Ascending ? otherLocalEndPt : otherLocalStartPt, validMax.TrackCenter);
 
 			// If this track's own begin point lies closer to the other track than the clamped
 			// projection was, the begin point becomes the lower bound.
@@ -209,8 +209,8 @@ namespace Brimeto.Rw.Core.Track
             }
 
             // is the track really closer than the other ones
-            double distMin = Point3D.Distance(otherLocalStartPt, validMin.TrackCenter);
-            double distMax = Point3D.Distance(otherLocalEndPt, validMax.TrackCenter);
+            double distMin = Point3D.Distance(direction == Direction.Ascending ? otherLocalStartPt : otherLocalEndPt, validMin.TrackCenter);
+            double distMax = Point3D.Distance(direction == Direction.Ascending ? otherLocalEndPt : otherLocalStartPt, validMax.TrackCenter);
 
             ITrackInfo bf = track.EvaluateAtLocalStation(track.LocalBeginStation);
             ILocalTrackProjectionResult prj = other.LocalTrackProjection.Project(bf.TrackCenter, perpendicularToGradient);
