@@ -118,6 +118,17 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Chainage_correction_works_when_its_cache_cannot_be_written()
+        {
+            var cacheFile = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N"), "chainage.cache");
+
+            var correction = new ChainageCorrection(StraightTrack(), cacheFile);
+
+            Assert.Equal(1100, correction.GetLeftChainage(1050, 50, false), 3);
+            Assert.False(File.Exists(cacheFile));
+        }
+
+        [Fact]
         public void Two_parallel_tracks_average_to_the_middle()
         {
             var tracks = new List<BSplineTrack> { StraightTrack(null, -0.1), StraightTrack(null, 0.1) };

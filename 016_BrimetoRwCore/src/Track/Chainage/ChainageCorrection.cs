@@ -76,7 +76,13 @@ namespace Brimeto.Rw.Core.Track.Chainage
 			catch
 			{
 				data = this.CreateInterpolationData();
-				this.SaveInterpolationData(data);
+				try
+				{
+					this.SaveInterpolationData(data);
+				}
+				catch
+				{
+				}
 			}
 			_interpolationData = data;
 
