@@ -60,7 +60,7 @@ namespace Brimeto.Rw.Core.Track.Chainage
         private double[] _knotInternalStations;
 
         /// <summary>
-        /// Filled on the first call to GetPossibleGlobalStations and kept from then on.
+        /// Filled on the first call to GetPossibleGlobalStations and kept until the stationing is shifted.
         /// </summary>
         private StationEquation[] _stationEquations;
 
@@ -469,6 +469,7 @@ namespace Brimeto.Rw.Core.Track.Chainage
 
             ArrayUtils.AddOffset(_knotInternalStations, delta);
             _globalInternalStationConverter.Offset(delta);
+            _stationEquations = null;
         }
 
         /// <summary>
@@ -693,6 +694,7 @@ namespace Brimeto.Rw.Core.Track.Chainage
 
             ArrayUtils.AddOffset(_knotInternalStations, delta);
             _globalInternalStationConverter.Offset(delta);
+            _stationEquations = null;
 
             return delta;
         }
