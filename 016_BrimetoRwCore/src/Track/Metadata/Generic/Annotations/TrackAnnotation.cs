@@ -680,7 +680,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.Annotations
         public override bool Equals(TrackAnnotation other)
         {
             // Compares the stored payload bytes one by one, in order.
-            return other is UnknownTrackAnnotation o && _customData.SequenceEqual(o._customData);
+            return other is UnknownTrackAnnotation o && o.Type == Type && _customData.SequenceEqual(o._customData);
         }
         
         #endregion
