@@ -129,6 +129,20 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Track_speed_of_the_last_entry_applies_to_the_track_end()
+        {
+            var metadata = new TrackMetadata(new ChainageMetadataItemBase[0], new IntervalMetadataItemBase[0],
+                new GenericMetadata[] { new TrackSpeedMetadata(new[] { new TrackSpeedMetadataItem(0, 80), new TrackSpeedMetadataItem(100, 120) }, false) });
+            var track = StraightTrack(metadata);
+            Assert.True(track.Metadata.TryGetGenericMetadata(out TrackSpeedMetadata speeds));
+
+            Assert.True(speeds.TryGetSpeed(track.EvaluateAtLocalStation(50), out var speed));
+            Assert.Equal(80, speed);
+            Assert.True(speeds.TryGetSpeed(track.EvaluateAtLocalStation(150), out speed));
+            Assert.Equal(120, speed);
+        }
+
+        [Fact]
         public void Two_parallel_tracks_average_to_the_middle()
         {
             var tracks = new List<BSplineTrack> { StraightTrack(null, -0.1), StraightTrack(null, 0.1) };

@@ -58,9 +58,9 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.TrackSpeed
             var station = this.StationRefersToChainageLine ? ti.InternalStation : ti.LocalStation;
 
             // Each pair forms a half-open interval [prev, next) that carries prev's speed. With
-            // items (0, 80), (100, 120), (250, 60), station 150 gives 120, while station 250 or -5
-            // matches no pair and returns false with speed 0. A single-item table never enters the
-            // loop.
+            // items (0, 80), (100, 120), (250, 60), station 150 gives 120. The last item's speed
+            // applies from its station on, so station 250 gives 60, while -5 returns false with
+            // speed 0. A single-item table never enters the loop.
             for (int i = 1, count = this.Items.Length; i < count; i++)
             {
                 var prev = this.Items[i - 1];
@@ -71,6 +71,13 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.TrackSpeed
                     speed = prev.Speed;
                     return true;
                 }
+            }
+
+            var last = this.Items[this.Items.Length - 1];
+            if (station >= last.Station)
+            {
+                speed = last.Speed;
+                return true;
             }
 
             speed = 0;
