@@ -276,9 +276,9 @@ namespace Brimeto.Rw.Core.Track.Projections
         /// </remarks>
         private static Point3D GetElevationPoint(ILocalTrackInfo ti)
         {
-            // This equals the mean of ReferenceGauge and CantBase: 1.435 and 1.500 give 1.4675.
+            // This equals half the CantBase, the middle of the rail head: 1.435 and 1.500 give 0.75.
             // Left and right references step that distance sideways from the 3D track axis.
-            var dist = ti.ReferenceGauge + (ti.CantBase - ti.ReferenceGauge) / 2d;
+            var dist = ti.ReferenceGauge / 2d + (ti.CantBase - ti.ReferenceGauge) / 2d;
             switch (ti.HeightReferenceRail)
             {
                 case Side.Left:
@@ -336,14 +336,14 @@ namespace Brimeto.Rw.Core.Track.Projections
         }
 
         /// <summary>
-        /// Uses the station of the measured info and throws InvalidDataException when no vertical
+        /// Uses the station of the reference info and throws InvalidDataException when no vertical
         /// element covers it.
         /// </summary>
         public double DesignVerticalRadius
         {
             get
             {
-                var ls = _originalMeasuredTrackInfo.LocalStation;
+                var ls = _originalReferenceTrackInfo.LocalStation;
                 var meta = GetMetaElement<VerticalTrackElement>(_track, ls, required: true);
                 return meta.VerticalRadiusAt(ls);
             }
