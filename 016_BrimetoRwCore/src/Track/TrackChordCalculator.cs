@@ -244,26 +244,28 @@ namespace Brimeto.Rw.Core.Track
         }
 
         /// <summary>
-        /// The position reference rail is fixed from the given trackInfo, while the height
-        /// reference rail is read from each evaluated point. The last argument is false here and
+        /// The position and height reference rails are both fixed from the given trackInfo, so
+        /// every evaluated point follows one rule. The last argument is false here and
         /// true in GetAxis2DRefPointFunc, which is otherwise identical.
         /// </summary>
         internal static Func<ILocalTrackInfo, Point3D> GetAxis3DRefPointFunc(ILocalTrackInfo trackInfo)
         {
             // capture the values, not the reference: they are used in a loop of 100 iterations
             Side fixedPosRef = trackInfo.PositionReferenceRail;
+            Side fixedHeightRef = trackInfo.HeightReferenceRail;
             
 
-            return info => info.GetTrackAxisVirtual(fixedPosRef, info.HeightReferenceRail, false);
+            return info => info.GetTrackAxisVirtual(fixedPosRef, fixedHeightRef, false);
         }
 
         internal static Func<ILocalTrackInfo, Point3D> GetAxis2DRefPointFunc(ILocalTrackInfo trackInfo)
         {
             // capture the values, not the reference: they are used in a loop of 100 iterations
             Side fixedPosRef = trackInfo.PositionReferenceRail;
+            Side fixedHeightRef = trackInfo.HeightReferenceRail;
             
 
-            return info => info.GetTrackAxisVirtual(fixedPosRef, info.HeightReferenceRail, true);
+            return info => info.GetTrackAxisVirtual(fixedPosRef, fixedHeightRef, true);
         }
     }
 }
