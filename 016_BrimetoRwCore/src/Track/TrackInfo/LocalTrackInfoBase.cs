@@ -406,9 +406,9 @@ namespace Brimeto.Rw.Core.Track.TrackInfo
                 case Side.Left:
                     return string.Format(CultureInfo.InvariantCulture, "_ g = {0:F1}mm, i = {1:+0.0;-0.0; 0.0}°, c = {2:F1}mm ^", this.Gauge * 1e3, this.Inclination * 180.0 / Math.PI, this.GetCant() * 1e3);
                 case Side.Right:
-                    return string.Format(CultureInfo.InvariantCulture, "^ g = {0:F0}mm, i = {1:+0.0;-0.0; 0.0}°, c = {2:F1}mm _", this.Gauge * 1e3, this.Inclination * 180.0 / Math.PI, this.GetCant() * 1e3);
+                    return string.Format(CultureInfo.InvariantCulture, "^ g = {0:F1}mm, i = {1:+0.0;-0.0; 0.0}°, c = {2:F1}mm _", this.Gauge * 1e3, this.Inclination * 180.0 / Math.PI, this.GetCant() * 1e3);
                 default:
-                    return string.Format(CultureInfo.InvariantCulture, "? g = {0:F0}mm, i = {1:+0.0;-0.0; 0.0}°, c = {2:F1}mm ?", this.Gauge * 1e3, this.Inclination * 180.0 / Math.PI, this.GetCant() * 1e3);
+                    return string.Format(CultureInfo.InvariantCulture, "? g = {0:F1}mm, i = {1:+0.0;-0.0; 0.0}°, c = {2:F1}mm ?", this.Gauge * 1e3, this.Inclination * 180.0 / Math.PI, this.GetCant() * 1e3);
             }
         }
 
