@@ -141,7 +141,7 @@ namespace Brimeto.Rw.Core.Trees{
       }
       else
       {
-        return _left.CountNodes() + _right.CountNodes();
+        return 1 + _left.CountNodes() + _right.CountNodes();
       }
     }
 
