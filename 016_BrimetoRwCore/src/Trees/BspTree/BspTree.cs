@@ -181,6 +181,10 @@ namespace Brimeto.Rw.Core.Trees.BspTree
                     }
                     if (tree.PositiveChild != null)
                     {
+                        if (tree.PositiveChild.IsRegion)
+                        {
+                            return PointPosition.Outside;
+                        }
                         return GetPointPosition(tree.PositiveChild, point);
                     }
                     else if (tree.NegativeChild != null)
@@ -208,6 +212,11 @@ namespace Brimeto.Rw.Core.Trees.BspTree
             var minimumPartPoint = Point2D.Undefined;
             var minimumPointStart = edge.StartPoint;
             LineSegment2D closestSegment = null;
+            if (remainingIntersectionSegments.Count == 0)
+            {
+                nonCoincidentSegments.Add(edge);
+                return nonCoincidentSegments;
+            }
             // Stops when the cursor exactly equals edge's end point, or, below, when no overlaps
             // are left.
             while (!minimumPointStart.Equals(edge.EndPoint))
@@ -240,7 +249,11 @@ namespace Brimeto.Rw.Core.Trees.BspTree
                     nonCoincidentSegments.Add(partSegment);
                 minimumPointStart = minimumPartPoint;
                 if (remainingIntersectionSegments.Count == 0)
+                {
+                    if (!minimumPointStart.Equals(edge.EndPoint))
+                        nonCoincidentSegments.Add(new LineSegment2D(minimumPointStart, edge.EndPoint));
                     break;
+                }
             }
 
             return nonCoincidentSegments;
@@ -291,10 +304,9 @@ namespace Brimeto.Rw.Core.Trees.BspTree
             intersectionSegments = intersectionSegments.Where(s => s != null).ToList();
             foreach (var intersectionSegment in intersectionSegments)
             {
-                // The overlap's direction follows the order in which FindIntersection found its
-                // end points. It is compared by == with the splitting line's direction after both
-                // are normalized; any mismatch sends the overlap to the different-direction list.
-                if (intersectionSegment.Direction.Normalize() == tree.SplittingLine.Direction.Normalize())
+                // The edge's direction is compared by == with the splitting line's direction after
+                // both are normalized; any mismatch sends the overlap to the different-direction list.
+                if (edge.Direction.Normalize() == tree.SplittingLine.Direction.Normalize())
                 {
                     // Contains, using LineSegment2D's equality, keeps an overlap that is met again
                     // from being listed twice.
