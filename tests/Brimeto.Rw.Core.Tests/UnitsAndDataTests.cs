@@ -22,9 +22,10 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
-        public void Angle_without_unit_needs_a_default_unit()
+        public void Angle_without_unit_is_read_in_the_default_unit()
         {
-            Assert.False(Angle.TryParse("12", out _));
+            Assert.True(Angle.TryParse("12", out var rad));
+            Assert.Equal(12, rad.Rad, 9);
             Assert.True(Angle.TryParse("12", Unit.Gon, out var gon));
             Assert.Equal(12, gon.Gon, 9);
             Assert.False(Angle.TryParse("12 m", Unit.Gon, out _));

@@ -280,7 +280,7 @@ namespace Brimeto.Rw.Core.Units {
         }
 
         public static bool TryParse(string s, out Angle result) {
-            return TryParse( s, Unit.Millimeter, out result );
+            return TryParse( s, Unit.Rad, out result );
         }
 
         /// <summary>
