@@ -26,7 +26,7 @@ namespace Brimeto.Rw.Core.Utils
         /// </summary>
         static readonly string[] FormatsWithDecPlaces =
         {
-            "min {0} | {1} +- {2} | max {3}", //        0 decimal places
+            "min {0:+0;-0} | {1:+0;-0} ±{2:0} | max {3:+0;-0}", //        0 decimal places
             "min {0:+0.0;-0.0} | {1:+0.0;-0.0} ±{2:0.0} | max {3:+0.0;-0.0}", //      1 decimal place
             "min {0:+0.00;-0.00} | {1:+0.00;-0.00} ±{2:0.00} | max {3:+0.00;-0.00}", //    2 decimal places
             "min {0:+0.000;-0.000} | {1:+0.000;-0.000} ±{2:0.000} | max {3:+0.000;-0.000}", //  3 decimal places
