@@ -126,7 +126,7 @@ namespace Brimeto.Rw.Core.Utils
         {
             if (Outliers.Length == 0)
                 return Invariant($"min={Min:F3}, low={Q1:F3}, median={Median:F3}, high={Q3:F3}, max={Max:F3}");
-            string[] outliers = Outliers.Select(s => s.ToString("F3")).ToArray();
+            string[] outliers = Outliers.Select(s => Invariant($"{s:F3}")).ToArray();
             return Invariant($"min={Min:F3}, low={Q1:F3}, median={Median:F3}, high={Q3:F3}, max={Max:F3}, outliers[{string.Join(" ", outliers)}]");
         }
 
