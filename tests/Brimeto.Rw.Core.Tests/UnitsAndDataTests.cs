@@ -107,6 +107,14 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Closest_key_is_found_in_descending_keys()
+        {
+            var search = new SequenceBinarySearch(new[] { 30.0, 20.0, 10.0, 0.0 });
+
+            Assert.Equal(2, search.FindClosestIndex(12));
+        }
+
+        [Fact]
         public void Uniform_range_includes_both_ends()
         {
             Assert.Equal(new[] { 0.0, 2.5, 5.0, 7.5, 10.0 }, DoubleRange.Uniform(0, 10, 3));

@@ -82,8 +82,8 @@ namespace Brimeto.Rw.Core.Utils
 
             Correlated = Math.Abs(lo - _lastIndex) <= _correlationDistance;
             _lastIndex = lo;
-            var loDif = value - _keys[lo];
-            var hiDif = _keys[hi] - value;
+            var loDif = Math.Abs(value - _keys[lo]);
+            var hiDif = Math.Abs(_keys[hi] - value);
             // Picks the nearer of the two neighbours, and hi on a tie; 12 gives index 1, and
             // values beyond either end of ascending keys return that end's index.
             return loDif < hiDif ? lo : hi;
