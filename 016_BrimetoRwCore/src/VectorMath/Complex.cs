@@ -31,7 +31,7 @@ namespace Brimeto.Rw.Core.VectorMath
 
     public bool Equals(Complex other)
     {
-      return Abs(this).Equals(Abs(other));
+      return !ReferenceEquals(other, null) && Abs(this).Equals(Abs(other));
     }
 
     public static implicit operator double(Complex c)
