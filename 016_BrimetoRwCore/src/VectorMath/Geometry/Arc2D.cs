@@ -121,7 +121,11 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             {
                 throw new ArgumentException("cannot reliably determine direction, points too close");
             }
-            var h = Math.Sqrt(radius*radius - length*length);
+            if (radius < length - MinAngleSplittingDifference)
+            {
+                throw new ArgumentException("arc with radius " + radius + " is too small for the distance between the points");
+            }
+            var h = Math.Sqrt(Math.Max(0, radius*radius - length*length));
             // if the direction is left, h needs to be multiplied by -1
             if (rotationDirection == RotationDirection.Left)
             {
