@@ -55,7 +55,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
         /// <param name="point">The point.</param>
         public bool Contains(Point3D point)
         {
-            return Contains(point, 0);
+            return Distance(point) <= 0;
         }
 
         /// <summary>
