@@ -277,6 +277,22 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
 
             // are the lines colinear
             double l0w = w.SquaredLength();
+            // A zero-length first segment is a single point: test it against the second segment
+            // instead, or against the other point when both have zero length.
+            if (l0u == 0)
+            {
+                if (l0v > 0)
+                    return IntersectLineSegments(q0, q1, p0, p1, out x0, out x1);
+                if (l0w > 0)
+                {
+                    x0 = default;
+                    x1 = default;
+                    return LineSegment2DIntersectionType.None;
+                }
+                x0 = p0;
+                x1 = p0;
+                return LineSegment2DIntersectionType.SinglePointIntersection;
+            }
             // Applies the same scale-free test to w and u to check whether q0 lies on p's line. If
             // it does not, the lines are distinct parallels and share nothing.
             d0 = Vector2D.CrossProduct(w, u);
