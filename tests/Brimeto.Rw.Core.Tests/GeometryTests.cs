@@ -123,6 +123,21 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Collision_lines_cover_the_closing_edge_of_an_open_outline()
+        {
+            var square = new Polygon2D(new[] { new Point2D(0, 0), new Point2D(10, 0), new Point2D(10, 10), new Point2D(0, 10) });
+            var other = new Polygon2D(new[] { new Point2D(-2, 5), new Point2D(5, -2), new Point2D(20, -20) });
+
+            var lines = Polygon2D.GetCollisionLines(square, other);
+
+            // the first edge enters through the square's closing edge x = 0 and leaves through y = 0
+            Assert.Equal(0, lines[0].StartPoint.X, 9);
+            Assert.Equal(3, lines[0].StartPoint.Y, 9);
+            Assert.Equal(3, lines[0].EndPoint.X, 9);
+            Assert.Equal(0, lines[0].EndPoint.Y, 9);
+        }
+
+        [Fact]
         public void Iterative_closest_point_recovers_a_shift()
         {
             var reference = new Point2D[40];

@@ -457,13 +457,14 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
         private static List<Point2D> GetIntersectionPoints(Polygon2D polygon, Point2D p1, Point2D p2)
         {
             // Edges are taken as consecutive vertex pairs; the edge from the last vertex back to
-            // the first is covered only when the outline repeats its first vertex at the end.
+            // the first is also taken unless the outline already repeats its first vertex at the end.
             var points = new List<Point2D>();
+            var edgeCount = polygon.Vertices.Length > 2 && !polygon.IsClosed ? polygon.Vertices.Length : polygon.Vertices.Length - 1;
 
-            for (var i = 0; i < polygon.Vertices.Length - 1; i++)
+            for (var i = 0; i < edgeCount; i++)
             {
                 var v1 = polygon.Vertices[i];
-                var v2 = polygon.Vertices[i + 1];
+                var v2 = polygon.Vertices[(i + 1) % polygon.Vertices.Length];
 
                 if (!LineSegment2D.DoLineSegmentsIntersect(p1, p2, v1, v2))
                 {
@@ -529,11 +530,13 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             if (isP1Inside && !isP2Inside)
             {
                 // Starting inside, the piece normally runs from p1 to the first crossing and later
-                // crossings pair from index 1; with exactly two crossings the piece between them
-                // is used instead.
+                // crossings pair from index 1; with exactly two distinct crossings the piece
+                // between them is used instead.
                 if (intersectionPoints.Count == 2)
                 {
-                    lines.Add(new LineSegment2D(intersectionPoints[0], intersectionPoints[1]));
+                    lines.Add(intersectionPoints[0].Equals(intersectionPoints[1])
+                        ? new LineSegment2D(p1, intersectionPoints[0])
+                        : new LineSegment2D(intersectionPoints[0], intersectionPoints[1]));
                 }
                 else
                 {
@@ -660,10 +663,12 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             // outline's edges that lie inside the first.
             var lines = new List<LineSegment2D>();
 
-            for (var i = 0; i < secondPolygon.Vertices.Length - 1; i++)
+            var edgeCount = secondPolygon.Vertices.Length > 2 && !secondPolygon.IsClosed ? secondPolygon.Vertices.Length : secondPolygon.Vertices.Length - 1;
+
+            for (var i = 0; i < edgeCount; i++)
             {
                 var p1 = secondPolygon.Vertices[i];
-                var p2 = secondPolygon.Vertices[i + 1];
+                var p2 = secondPolygon.Vertices[(i + 1) % secondPolygon.Vertices.Length];
 
                 var isP1Inside = firstPolygon.Contains(p1);
                 var isP2Inside = firstPolygon.Contains(p2);
