@@ -553,9 +553,9 @@ namespace Brimeto.Rw.Core.VectorMath
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The hash mixes the reference identity of the row array with the two dimensions, not
-            // the element values.
-            return (((_content != null ? _content.GetHashCode() : 0) * 397) ^ Lines) * 397 ^ Columns;
+            // The hash mixes only the two dimensions, not the element values, so matrices that
+            // are equal within the tolerance always share a hash code.
+            return (Lines * 397) ^ Columns;
         }
 
         /// <summary>
