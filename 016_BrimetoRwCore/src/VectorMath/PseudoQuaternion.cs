@@ -69,6 +69,10 @@ namespace Brimeto.Rw.Core.VectorMath
         public (double x, double y, double z) TaitBryanAngles()
         {
             var a = _rotation.Length();
+            if (a == 0)
+            {
+                return (0, 0, 0);
+            }
             var sinA2 = Math.Sin(a / 2);
             var sinqao2 = new Vector(Math.Cos(a / 2), _rotation.X / a * sinA2, _rotation.Y / a * sinA2, _rotation.Z / a * sinA2);
 
