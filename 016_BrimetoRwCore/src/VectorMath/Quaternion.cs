@@ -305,7 +305,7 @@ namespace Brimeto.Rw.Core.VectorMath
         public Quaternion Inverse()
         {
             var simd = SquaredLength();
-            if (simd < 0.0 || double.IsNaN(simd))
+            if (simd <= 0.0 || double.IsNaN(simd))
             {
                 throw new DivideByZeroException("cannot invert zero quaternion");
             }
