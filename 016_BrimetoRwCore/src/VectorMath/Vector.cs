@@ -227,7 +227,7 @@ namespace Brimeto.Rw.Core.VectorMath
         public override int GetHashCode()
         {
             if (_content == null) return 0;
-            return _content.GetHashCode();
+            return _content.Length;
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
