@@ -93,7 +93,7 @@ namespace ValraVan.LiraExport.RecordTypes
         private readonly LiraRecord<string> _text = new LiraRecord<string>("TEXT", 308, 327, true, false);
         private readonly LiraRecord<int> _ueberhoeh = new LiraRecord<int>("UEBERHOEH", 248, 251);
         private readonly LiraFloatRecord _wirkrtg = new LiraFloatRecord("WIRKRTG", 405, 412, 4, true);
-        private readonly LiraFloatRecord _x = new LiraFloatRecord("z", 393, 404, 3, true);
+        private readonly LiraFloatRecord _x = new LiraFloatRecord("X", 393, 404, 3, true);
         private readonly LiraFloatRecord _y = new LiraFloatRecord("Y", 381, 392, 3, true);
 
         /// <summary>
