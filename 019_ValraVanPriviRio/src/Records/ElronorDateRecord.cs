@@ -26,7 +26,7 @@ namespace ValraVan.PriviRio.Records
 		}
 		protected override string ConvertValueToString(DateTime rawValue)
 		{
-			return rawValue.ToString(Format);
+			return rawValue.ToString(Format, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }
