@@ -94,7 +94,7 @@ namespace Brimeto.Rw.IO.BinaryStreams
 
     public IEnumerable<T> ReadAll()
     {
-      for (int i = 0; i < Count; i++)
+      while (Position < Count)
       {
         yield return this.Read();
       }
