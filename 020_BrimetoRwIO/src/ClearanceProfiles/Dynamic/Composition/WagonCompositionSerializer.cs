@@ -110,6 +110,11 @@ namespace Brimeto.Rw.IO.ClearanceProfiles.Dynamic.Composition
         [PublicAPI]
         public void Write(WagonComposition wagonComposition, string filename)
         {
+            if (wagonComposition == null)
+                throw new ArgumentNullException();
+            if (!wagonComposition.IsValid)
+                throw new ArgumentException("invalid wagon composition");
+
             using (TextWriter writer = new StreamWriter(filename))
                 Write(wagonComposition, writer);
         }
