@@ -106,10 +106,10 @@ namespace Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles
             get => _prismConstant;
             set
             {
-                _prismConstant = value;
                 // Recomputes the centre from the stored polar values so that it stays consistent
                 // with the new constant.
-                PrismCenter = CalculatePrismPoint(TotalStation, MeasuredHorizontalAngle, MeasuredVerticalAngle, MeasuredDistance, PrismConstant);
+                PrismCenter = CalculatePrismPoint(TotalStation, MeasuredHorizontalAngle, MeasuredVerticalAngle, MeasuredDistance, value);
+                _prismConstant = value;
             }
         }
 
