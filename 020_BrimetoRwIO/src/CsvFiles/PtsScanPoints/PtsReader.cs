@@ -21,7 +21,12 @@ namespace Brimeto.Rw.IO.CsvFiles.PtsScanPoints
             TotalCount = ReadHeader();
         }
         public PtsReader(string path) : base(path) {
-            TotalCount = ReadHeader();
+            try {
+                TotalCount = ReadHeader();
+            } catch {
+                Dispose();
+                throw;
+            }
         }
 
         public long TotalCount { get; }
