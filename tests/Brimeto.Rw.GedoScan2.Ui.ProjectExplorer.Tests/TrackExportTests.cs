@@ -79,7 +79,7 @@ public class TrackExportTests
 
         var lines = System.IO.File.ReadAllLines(file);
         Assert.Equal("line;2;6.0000;0;6.0000;6.0000;1.4350;0.0030;0.0000;0.0000;", lines[4]);
-        Assert.Equal("line;3;9.0000;0;9.0000;9.0000;1.4350;0.0030;;", lines[5]);
+        Assert.Equal("line;3;9.0000;0;9.0000;9.0000;1.4350;0.0030;;;", lines[5]);
     }
 
     [Fact]

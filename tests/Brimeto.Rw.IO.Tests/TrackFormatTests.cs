@@ -78,6 +78,20 @@ namespace Brimeto.Rw.IO.Tests
         }
 
         [Fact]
+        public void GaugeCantTwistRowWithoutTwistPartnerKeepsAllColumns()
+        {
+            var ms = new MemoryStream();
+            var large = new UnitDisplayStyle(Unit.Meter, 3);
+            using (var writer = new GaugeCantTwistWriter(ms, DistanceUnitSystem.Metric, large, 3.0, 50.0, false, ";", NumberFormatInfo.InvariantInfo, GlobalStationFormat.WithOffset))
+            {
+                writer.WriteTrack(StraightTrack(), "T1");
+            }
+            var lines = new StreamReader(new MemoryStream(ms.ToArray())).ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+
+            Assert.Equal(lines[2].Split(';').Length, lines[lines.Length - 1].Split(';').Length);
+        }
+
+        [Fact]
         public void TrackDistanceReportGivesTheAxisDistance()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");

@@ -158,6 +158,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
             else
             {
                 sb.Append(FieldSeparator);
+                sb.Append(FieldSeparator);
             }
 
             WriteLine(sb.ToString());
