@@ -44,9 +44,19 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
         }
 
         public GiCTrackWriter(string filename, DistanceUnitSystem system, UnitDisplayStyle large, UnitDisplayStyle small, string columnSeparator, NumberFormatInfo nf)
-            : base(filename, CreateColumns(large, small, nf))
+            : base(filename, CheckSeparator(columnSeparator, CreateColumns(large, small, nf)))
         {
             Initialize(system, columnSeparator, nf);
+        }
+
+        private static ICsvExportColumn<ITrackInfo>[] CheckSeparator(string columnSeparator, ICsvExportColumn<ITrackInfo>[] columns)
+        {
+            if (columnSeparator.Length != 1)
+            {
+                throw new ArgumentException(columnSeparator);
+            }
+
+            return columns;
         }
 
         private void Initialize(DistanceUnitSystem system, string columnSeparator, NumberFormatInfo nf)
