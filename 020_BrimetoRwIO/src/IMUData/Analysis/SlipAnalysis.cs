@@ -73,9 +73,8 @@ namespace Brimeto.Rw.IO.IMUData.Analysis
 
         int timestampMs = imuMessageRaw.TimestampMs;
         LongInterval pauseRegion = pauseRegions.FirstOrDefault(f => f.Contains(timestampMs));
-        // Only a region containing the timestamp that is not a single point changes IsEnabled.
-        // Detection stays off until the timestamp reaches High; otherwise the flag keeps its last
-        // value.
+        // Only a region containing the timestamp that is not a single point can switch detection off.
+        // Detection stays off until the timestamp reaches High; otherwise detection is enabled.
         if (!pauseRegion.IsSinglePoint)
         {
           if (timestampMs < pauseRegion.High)
@@ -86,6 +85,10 @@ namespace Brimeto.Rw.IO.IMUData.Analysis
           {
             _slipDetector.IsEnabled = true;
           }
+        }
+        else
+        {
+          _slipDetector.IsEnabled = true;
         }
 
         _slipDetector.Update(imuMessageRaw);
