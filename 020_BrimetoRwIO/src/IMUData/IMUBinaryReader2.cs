@@ -86,14 +86,18 @@ namespace Brimeto.Rw.IO.IMUData {
         /// The opened FileStream belongs to this instance and is closed by Dispose.
         /// </summary>
         public IMUBinaryReader2(string filename, OdometerSensor odometerSensor, GaugeSensor gaugeSensor)
-            : this(new FileStream(filename, FileMode.Open, FileAccess.Read), odometerSensor, gaugeSensor) {
+            : this(new FileStream(filename, FileMode.Open, FileAccess.Read), odometerSensor, gaugeSensor, true) {
         }
 
         /// <summary>
         /// Reads all header parts at once, so the stream must be positioned at the first header
         /// part id; afterwards it sits at the first raw message.
         /// </summary>
-        public IMUBinaryReader2(Stream stream, OdometerSensor odometerSensor, GaugeSensor gaugeSensor) {
+        public IMUBinaryReader2(Stream stream, OdometerSensor odometerSensor, GaugeSensor gaugeSensor)
+            : this(stream, odometerSensor, gaugeSensor, false) {
+        }
+
+        private IMUBinaryReader2(Stream stream, OdometerSensor odometerSensor, GaugeSensor gaugeSensor, bool ownsStream) {
             if (stream == null) {
                 throw new ArgumentNullException();
             }
@@ -107,6 +111,7 @@ namespace Brimeto.Rw.IO.IMUData {
             this._intermittentLevelingData = new List<LevelingData>();
             this._triggerSignals = new List<IMUTriggerSignal>();
 
+            try {
             // read headers
             ImuBinaryHeaderPartId partId;
             // Each part starts with a 4-byte big-endian id. Known parts have fixed sizes read by
@@ -152,6 +157,12 @@ namespace Brimeto.Rw.IO.IMUData {
             // Leveling results reported by the detector during ReadRaw are collected by
             // OnLevelingAvailable.
             this._levelingDetector.LevelingAvailable += this.OnLevelingAvailable;
+            } catch {
+                if (ownsStream) {
+                    stream.Dispose();
+                }
+                throw;
+            }
         }
 
         public int ImuFrequency { get; }
