@@ -67,6 +67,18 @@ namespace Brimeto.Rw.IO.Tests
         }
 
         [Fact]
+        public void IniValueInSquareBracketsStaysAnEntry()
+        {
+            var text = "[Scanner]\nName=S1 [left]\nHeight=1.25\n";
+            using (var reader = new IniStreamReader(new MemoryStream(Encoding.UTF8.GetBytes(text))))
+            {
+                var section = reader.ReadSections().Single();
+                Assert.Equal("Scanner", section.Name);
+                Assert.Equal("S1 [left]", section["Name"]);
+            }
+        }
+
+        [Fact]
         public void ReferencePointsReadBack()
         {
             var ms = new MemoryStream();

@@ -22,10 +22,10 @@ namespace Brimeto.Rw.IO.IniFiles
   public class IniStreamReader : StreamReader
   {
     /// <summary>
-    /// Takes whatever lies between the first '[' and the last ']' as the section name.
+    /// A header starts the line; whatever lies between that '[' and the last ']' is the section name.
     /// </summary>
     private static readonly Regex SectionExpression
-      = new Regex(@"\[(?<section>.+)\]");
+      = new Regex(@"^\[(?<section>.+)\]");
     /// <summary>
     /// The key is a run of non-blank characters, and the value is everything after the '=' and any
     /// blanks that follow it; "Gauge = 1435" gives key "Gauge" and value "1435".
