@@ -83,14 +83,14 @@ namespace Brimeto.Rw.IO.IniFiles
     }
 
     /// <summary>
-    /// Names are compared ignoring case under the current culture, so "Column" after "column"
-    /// writes no new header. A null or empty name after a named section throws, while a null name
+    /// Names are compared ordinally and case-sensitively, so "Column" after "column" writes a new
+    /// header. A null or empty name after a named section throws, while a null name
     /// at the start matches the initial state and writes no header.
     /// </summary>
     private void WriteSectionHeaderIfRequired(string name)
     {
       if (string.Equals(_currentSection, name,
-        StringComparison.CurrentCultureIgnoreCase))
+        StringComparison.Ordinal))
       {
         return;
       }
