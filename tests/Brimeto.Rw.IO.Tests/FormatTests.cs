@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Brimeto.Rw.Core.Devices.Scanners;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.IO.BinaryStreams.PreparedScans;
@@ -10,6 +11,7 @@ using Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles;
 using Brimeto.Rw.IO.CsvFiles.Generic;
 using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
 using Brimeto.Rw.IO.IniFiles;
+using Brimeto.Rw.IO.IniFiles.Scanners;
 using Brimeto.Rw.IO.Track.Lines;
 using Brimeto.Rw.Core.Track.Lines;
 using Xunit;
@@ -75,6 +77,22 @@ namespace Brimeto.Rw.IO.Tests
                 var section = reader.ReadSections().Single();
                 Assert.Equal("Scanner", section.Name);
                 Assert.Equal("S1 [left]", section["Name"]);
+            }
+        }
+
+        [Fact]
+        public void ScanGeometryKeepsAnIntrinsicCalibrationAlone()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".geo");
+            try
+            {
+                var geometry = new ScanGeometry(new ScanGeometryDevice()) { ScannerIntrinsicCalibrationZ = 0.002 };
+                ScanGeometryWriter.Write(geometry, file);
+                Assert.Equal(0.002, ScanGeometryReader.Read(file).ScannerIntrinsicCalibrationZ);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 

@@ -237,7 +237,8 @@ namespace Brimeto.Rw.IO.IniFiles.Scanners {
 			if (!s.ScannerMechanicalAngleZ.Equals(0.0) || !s.ScannerIntrinsicAngleZ.Equals(0.0))
 				return true;
 
-			// s.ScannerIntrinsicCalibrationZ ignored
+			if (!double.IsNaN(s.ScannerIntrinsicCalibrationZ) && !s.ScannerIntrinsicCalibrationZ.Equals(0.0))
+				return true;
 
 			return false;
 		}
