@@ -56,7 +56,7 @@ namespace Brimeto.Rw.IO.Track.Lines
         {
             // read bytes for the axis
             var buffer = new byte[sizeof(int)];
-            if (_stream.Read(buffer, 0, sizeof(int)) != sizeof(int))
+            if (ReadFully(buffer, sizeof(int)) != sizeof(int))
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -69,7 +69,7 @@ namespace Brimeto.Rw.IO.Track.Lines
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
             var buffer2 = new byte[sizeaxis];
-            if (_stream.Read(buffer2, 0, sizeaxis) != sizeaxis)
+            if (ReadFully(buffer2, sizeaxis) != sizeaxis)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -125,6 +125,21 @@ namespace Brimeto.Rw.IO.Track.Lines
                 line.ReferenceTrackName = Encoding.UTF8.GetString(name);
             }
             return line;
+        }
+
+        private int ReadFully(byte[] buffer, int count)
+        {
+            var total = 0;
+            while (total < count)
+            {
+                var read = _stream.Read(buffer, total, count - total);
+                if (read == 0)
+                {
+                    break;
+                }
+                total += read;
+            }
+            return total;
         }
 
         public void Dispose()
