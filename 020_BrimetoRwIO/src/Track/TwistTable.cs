@@ -17,7 +17,7 @@ namespace Brimeto.Rw.IO.Track
         {
             // FileMode.Open requires an existing file, which is closed after parsing. The Stream
             // constructor leaves its stream open for the caller.
-            using (var stream = new FileStream(filename, FileMode.Open))
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 _parse(stream);
             }
