@@ -115,6 +115,18 @@ namespace Brimeto.Rw.IO.Tests
         }
 
         [Fact]
+        public void SynchronizationItemsOfABackwardRunAreNoDuplicates()
+        {
+            var data = new TrolleyData(new ITrolleyItem[]
+            {
+                new TrolleySynchronizationPoint("P3", 1000, 9.0),
+                new TrolleySynchronizationPoint("P2", 2000, 5.0),
+                new TrolleySynchronizationPoint("P1", 3000, 1.0),
+            });
+            Assert.DoesNotContain(data.SynchronizationItems, s => s.IsDuplicate);
+        }
+
+        [Fact]
         public void ReverseDriveMeasurementsAreRemoved()
         {
             var data = new TrolleyData(new ITrolleyItem[]

@@ -1,7 +1,7 @@
 /*
  * Base for synchronization items that can be flagged as duplicates within a log. CheckDuplication
  * must run before IsDuplicate is read. It compares this item only with later items in the given
- * array and sets the flag when one of them is less than 0.1 m further along, repeats the same
+ * array and sets the flag when one of them is less than 0.1 m away in odometer, repeats the same
  * code, or repeats the same chainage value. Codes come from synchronization points and chainage
  * point numbers alike, while chainage values come only from TrolleyChainageValue, so any other
  * subclass is rejected.
@@ -79,14 +79,14 @@ namespace Brimeto.Rw.IO.Trolley.Items.Base
         }
 
         /// <summary>
-        /// The difference is signed, so a later item at a lower odometer also counts. With this
-        /// item at 100.00 m, later items at 100.05 m or at 95.0 m flag it, while one at 100.20 m
-        /// does not.
+        /// The difference is absolute, so a later item counts on either side. With this item at
+        /// 100.00 m, later items at 100.05 m or at 99.95 m flag it, while ones at 100.20 m or at
+        /// 95.0 m do not.
         /// </summary>
         private bool CheckOdometerDuplication(TrolleySynchronizationItemBase[] others)
         {
             return others.Where(w => w.TimeStamp > TimeStamp)
-                .Any(other => other.Odometer - Odometer < MinimumOdometerDistance);
+                .Any(other => Math.Abs(other.Odometer - Odometer) < MinimumOdometerDistance);
         }
 
         private bool CheckCodeDuplication(string code, TrolleySynchronizationItemBase[] others)
