@@ -562,13 +562,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core
                     .Select(sub =>
                     {
                         // Parts that don't parse as a byte, such as "x", the empty part in "3;;7",
-                        // or "300", become byte.MaxValue as a marker, which the Where below
-                        // removes. A genuinely stored 255 is removed too, because it equals the
-                        // marker: "3;x;255;7" gives [3, 7].
-                        if (!byte.TryParse(sub, out byte result)) return byte.MaxValue;
+                        // or "300", become null as a marker, which the Where below
+                        // removes. A stored 255 is kept, because it is distinct from the
+                        // marker: "3;x;255;7" gives [3, 255, 7].
+                        if (!byte.TryParse(sub, out byte result)) return (byte?)null;
                         return result;
                     })
-                    .Where(w => w != byte.MaxValue)
+                    .Where(w => w.HasValue)
+                    .Select(w => w.Value)
                     .ToArray();
             }
             set

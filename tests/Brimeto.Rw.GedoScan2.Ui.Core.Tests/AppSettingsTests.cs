@@ -29,6 +29,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Tests
             settings.ExportCsvSeparatorsFromSystem = false;
             settings.ExportCsvColumnSeparator = "|";
             settings.ExportCsvDecimalSeparator = ",";
+            // 255 is a tag like any other and is read back
+            settings.AcceptedPointFilterTags = new byte[] { 3, 255, 7 };
             settings.Save();
 
             Assert.Equal(new[] { settings }, listener.Heard);
@@ -43,6 +45,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Tests
             var (column, number) = settings.GetCsvExportSettings();
             Assert.Equal("|", column);
             Assert.Equal(",", number.NumberDecimalSeparator);
+            Assert.Equal(new byte[] { 3, 255, 7 }, settings.AcceptedPointFilterTags);
         }
     }
 }
