@@ -68,7 +68,7 @@ internal class LoadCustomFunctionClearanceCommand : AsyncCommandBase
         if (meta.IsDesignTrackRequired && !track.Metadata.HasMetadata)
         {
             Logger.Info("request design metadata");
-            bool useArBuesAbweichung = meta.FileExtension == ".nouvlr";
+            bool useArBuesAbweichung = string.Equals(meta.FileExtension, ".nouvlr", StringComparison.OrdinalIgnoreCase);
             track = await Context.RequestMergedDesignMetaDataFromUserAsync(track, useArBuesAbweichung, Logger);
             if (track == null) return;
             Logger.Info("track merged");
