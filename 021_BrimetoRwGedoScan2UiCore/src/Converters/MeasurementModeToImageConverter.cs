@@ -44,7 +44,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Converters
             }
             else
             {
-                return new InvalidOperationException("Trying to convert object of invalid format");
+                return DependencyProperty.UnsetValue;
             }
 
             DataTemplate template;
