@@ -133,6 +133,8 @@ public partial class TrolleyDataPlot : ViewModelBase
 
         if (odometerItems.Count == 0)
         {
+            UpdateInclinationVisibility();
+            PlotModel.InvalidatePlot(updateData: true);
             return;
         }
 
