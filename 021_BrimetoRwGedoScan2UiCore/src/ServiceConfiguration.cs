@@ -11,8 +11,11 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Services;
 namespace Brimeto.Rw.GedoScan2.Ui.Core {
     public static class ServiceConfiguration {
         public static void RegisterGso2CoreServices(this IServiceCollection services, HostBuilderContext ctx) {
-            if (services == null || ctx == null) {
+            if (services == null) {
                 throw new ArgumentNullException(nameof(services));
+            }
+            if (ctx == null) {
+                throw new ArgumentNullException(nameof(ctx));
             }
 
             services.AddSingleton<IGeodeticCoordinateSystemService, ScanOfficeGeodeticCoordinateSystemService>();
