@@ -233,6 +233,8 @@ public sealed class DiskSpaceMonitoringService : ViewModelBase, IDisposable
     public void Dispose()
     {
         Logger.Info("Disposing");
+        MessageBus.ProjectLoaded -= MessageBusOnProjectLoading;
+        MessageBus.ProjectClosing -= MessageBusOnProjectClosing;
         _timer.Dispose();
     }
 
