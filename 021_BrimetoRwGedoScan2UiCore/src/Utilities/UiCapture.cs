@@ -35,6 +35,7 @@ public static class UiCapture
         e.Save(stream);
         // The stream must be rewound after Save, otherwise the Bitmap would read from the end.
         stream.Seek(0, SeekOrigin.Begin);
-        return new Bitmap(stream);
+        using var decoded = new Bitmap(stream);
+        return new Bitmap(decoded);
     }
 }
