@@ -108,6 +108,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.PointPicking
             CheckerBoardState = CheckerBoardDetectorResult.Uninitialized;
 
             Reset();
+            Measurement = null;
 
             if (PointCloud3D is null)
             {
@@ -149,6 +150,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.ViewModels.PointPicking
             // Needs an existing board: the fitted geometry and reflection values are kept, and
             // only the options, target height and target lateral offset come from the current
             // settings.
+            if (CheckerBoard is null)
+            {
+                return;
+            }
+
             CheckerBoard = new CheckerBoard2(
                 Settings.OptionsFieldValue,
                 true,
