@@ -120,7 +120,7 @@ internal abstract class ApiBase
 		// Only the HTTP call is timed; logging and parsing are excluded from the reported
 		// milliseconds.
 		var stopwatch = Stopwatch.StartNew();
-		HttpResponseMessage response = await _MobileMappingApiClient.HttpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
+		using HttpResponseMessage response = await _MobileMappingApiClient.HttpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
 		stopwatch.Stop();
 
 		// Must run before the status check, which throws and would otherwise skip logging of
