@@ -261,7 +261,7 @@ namespace Brimeto.Rw.IO.Pdf.Exports
         private void CreatePage1Part3(ref double y)
         {
             var hdr1 = AddText("Calibration angles", Margin, y, HorizontalAlignment.Left, VerticalAlignment.Top, FontH3);
-            var hdr2 = AddText("Target errors"     , Col2X, y, HorizontalAlignment.Left, VerticalAlignment.Top, null);
+            var hdr2 = AddText("Target errors"     , Col2X, y, HorizontalAlignment.Left, VerticalAlignment.Top, FontH3);
             // Both headers start at the same y, so y drops by the taller header plus the small gap
             // before the tables.
             y -= (System.Math.Max(hdr1.Height, hdr2.Height) + TableHeaderOffset);
@@ -604,7 +604,7 @@ namespace Brimeto.Rw.IO.Pdf.Exports
             else { AddImage(_footerImg, 0.0, Margin, maxWidth, height); }
 
             AddText($"Created by {Creator}", Margin, 52.69291338582678, HorizontalAlignment.Left, VerticalAlignment.Bottom, FontFooter);
-            AddText($"Page {pageNumber}/{pagesTotal}", PageWidth - Margin - 91.84251968503938, 52.69291338582678, HorizontalAlignment.Right, VerticalAlignment.Bottom, null);
+            AddText($"Page {pageNumber}/{pagesTotal}", PageWidth - Margin - 91.84251968503938, 52.69291338582678, HorizontalAlignment.Right, VerticalAlignment.Bottom, FontFooter);
         }
 
         #endregion Helpers
