@@ -19,7 +19,8 @@ namespace Brimeto.Rw.IO.Pdf.Resources
       // A resource name is this class's namespace plus the file name, so the images must be
       // embedded under that namespace.
       var name = nameSpace + "." + bitmapName;
-      using (var stream = thisType.Assembly.GetManifestResourceStream(name)) return new Bitmap(stream);
+      using (var stream = thisType.Assembly.GetManifestResourceStream(name))
+      using (var source = new Bitmap(stream)) return new Bitmap(source);
     }
   }
 }
