@@ -84,16 +84,17 @@ namespace Brimeto.Rw.OrthoPhoto
             using var p = Process.Start(info)
                 ?? throw new ApplicationException("failed to start rectification");
 
+            var stdErrTask = p.StandardError.ReadToEndAsync();
+            var stdOut = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             // Exit code zero is the only success signal; the output file is not checked
             // afterwards.
             if (p.ExitCode == 0)
                 return;
 
-            // Output and error text are read only on failure and joined into the exception
-            // message.
-            var stdOut = p.StandardOutput.ReadToEnd();
-            var stdErr = p.StandardError.ReadToEnd();
+            // Output and error text are drained while the tool runs and joined into the exception
+            // message on failure.
+            var stdErr = stdErrTask.Result;
             throw new ApplicationException(stdOut + stdErr);
         }
 
