@@ -2,8 +2,21 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Brimeto.Rw.Core;
+using Brimeto.Rw.Core.Devices.Cameras;
+using Brimeto.Rw.Core.Devices.Scanners;
+using Brimeto.Rw.Core.Track;
+using Brimeto.Rw.Core.Track.Chainage;
+using Brimeto.Rw.Core.Track.Factory;
+using Brimeto.Rw.Core.Track.Geometry;
+using Brimeto.Rw.Core.Track.Metadata;
+using Brimeto.Rw.Core.Track.Metadata.ChainageData;
+using Brimeto.Rw.Core.Track.Metadata.Generic;
+using Brimeto.Rw.Core.Track.Metadata.Generic.Annotations;
+using Brimeto.Rw.Core.Track.Metadata.IntervalData;
 using Brimeto.Rw.Core.VectorMath;
 using Brimeto.Rw.OrthoPhoto;
+using Brimeto.Rw.OrthoPhoto.Gedo;
 using Brimeto.Rw.OrthoPhoto.IO;
 using Brimeto.Rw.OrthoPhoto.Riegl;
 using Brimeto.Rw.OrthoPhoto.Terra;
@@ -64,6 +77,47 @@ namespace Brimeto.Rw.OrthoPhoto.Tests
             var m = Assert.Single(read);
             Assert.Equal(Path.Combine(_dir, "a.jpg"), m.ImageFile);
             Assert.False(m.IsPanorama);
+        }
+
+        /// <summary>
+        /// A straight track running north along the Y axis with the given cant, and one image
+        /// annotation at local station 50.
+        /// </summary>
+        private static BSplineTrack AnnotatedTrack(double inclination)
+        {
+            var data = Enumerable.Range(0, 41)
+                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, inclination, 1.435, Side.Left, Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
+            var metadata = new TrackMetadata(new ChainageMetadataItemBase[0], new IntervalMetadataItemBase[0],
+                new GenericMetadata[] { new TrackAnnotationMetadata(new TrackAnnotation[] { new TrackImageAnnotation(50, "img.jpg", false, null) }) });
+            return new BSplineTrack(local, chainage, metadata);
+        }
+
+        [Fact]
+        public void GedoCameraCalculator_KeepsTheCameraFixedToTheTrackOnACantedSection()
+        {
+            var camGeo = new CameraGeometry { RotationX = 0.3, RotationY = 0.2, RotationZ = 0.5 };
+            var scanGeo = ScanGeometry.FromTemplate(ScannerType.BrimetoTX8);
+            double[] PoseInTrackFrame(BSplineTrack track)
+            {
+                Assert.True(GedoCameraCalculator.TryCreate(track, camGeo, scanGeo, out var calc));
+                Assert.True(calc.TryGetAnnotation("img.jpg", out var annotation));
+                Assert.True(calc.TryCalculate(annotation, out _, out var dir, out var up));
+                Assert.True(track.TryEvaluateAtLocalStation(annotation.LocalStation, out var t));
+                return new[]
+                {
+                    dir.DotProduct(t.DirectionRight), dir.DotProduct(t.DirectionForward), dir.DotProduct(t.DirectionUpwards),
+                    up.DotProduct(t.DirectionRight), up.DotProduct(t.DirectionForward), up.DotProduct(t.DirectionUpwards)
+                };
+            }
+
+            var level = PoseInTrackFrame(AnnotatedTrack(0));
+            var canted = PoseInTrackFrame(AnnotatedTrack(0.1));
+
+            for (int i = 0; i < level.Length; i++)
+                Assert.Equal(level[i], canted[i], 9);
         }
 
         [Fact]

@@ -99,9 +99,16 @@ public sealed class GedoCameraCalculator {
             + offset.Y * track.DirectionForward
             + offset.Z * track.DirectionUpwards;
 
-        // The same fixed rotation turns the track's forward and up axes into the camera's axes.
-        camDir = rotation * track.DirectionForward;
-        camUp = rotation * track.DirectionUpwards;
+        // The same fixed rotation, applied in the track's local frame, turns the track's forward
+        // and up axes into the camera's axes.
+        var localDir = rotation * new Vector3D(0, 1, 0);
+        var localUp = rotation * new Vector3D(0, 0, 1);
+        camDir = localDir.X * track.DirectionRight
+            + localDir.Y * track.DirectionForward
+            + localDir.Z * track.DirectionUpwards;
+        camUp = localUp.X * track.DirectionRight
+            + localUp.Y * track.DirectionForward
+            + localUp.Z * track.DirectionUpwards;
 
         return true;
     }
