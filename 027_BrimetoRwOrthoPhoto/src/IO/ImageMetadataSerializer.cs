@@ -245,6 +245,11 @@ public static class ImageMetadataSerializer {
     /// Every element must parse, so one bad element rejects the whole row.
     /// </summary>
     private static bool TryReadVariableLengthArray(string str, out double[] arr) {
+        if (str.Length == 0) {
+            arr = [];
+            return true;
+        }
+
         var strs = str.Split(SeparatorAlt);
 
         arr = new double[strs.Length];
