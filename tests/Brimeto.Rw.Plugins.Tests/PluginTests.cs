@@ -66,5 +66,21 @@ namespace Brimeto.Rw.Plugins.Tests
             Assert.InRange(offset.RootMeanSquaredError, 0, 0.01);
             Assert.InRange(offset.TrolleyTime2ScannerTime(60000000) - scannerTime(60000000), -2, 2);
         }
+
+        [Fact]
+        public void Raw_scan_counts_a_file_listed_twice_once()
+        {
+            var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rawscan-" + Guid.NewGuid().ToString("N"))).FullName;
+            var scan = Path.Combine(root, "scan.fls");
+            var part = Path.Combine(root, "scan.part");
+            File.WriteAllBytes(scan, new byte[100]);
+            File.WriteAllBytes(part, new byte[20]);
+
+            var raw = new RawScan(root, scan, 0, new[] { scan, part, scan });
+
+            Assert.Equal(new[] { "scan.fls", "scan.part" }, raw.RelativeFilePaths);
+            Assert.Equal(120, raw.SizeInBytes);
+            Directory.Delete(root, true);
+        }
     }
 }

@@ -84,10 +84,13 @@ namespace Brimeto.Rw.Plugins.Models
                 // A file outside the root is not rejected; its relative path then begins with ".."
                 // segments.
                 string relFilePath = MakeRelativePath(fi, di);
-                relativeFilePaths.Add(relFilePath);
-                // Sizes are summed before duplicates are removed, so a file listed twice counts
-                // twice in SizeInBytes.
-                totalBytes += fi.Length;
+                // Only the first listing of a file is kept and counted, so a file listed twice
+                // counts once in SizeInBytes.
+                if (!relativeFilePaths.Contains(relFilePath))
+                {
+                    relativeFilePaths.Add(relFilePath);
+                    totalBytes += fi.Length;
+                }
             }
 
             if (!found)
