@@ -51,9 +51,9 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Internal
             _data = buffer ?? throw new ArgumentNullException(nameof(buffer));
             Offset = offset;
 
-            // The comparison is >=, so the header must end strictly before the buffer ends. For
-            // example, offset 3 in a 10-byte buffer gives 3 + 7 = 10, which is rejected.
-            if (offset + SizeInBytes >= buffer.Length)
+            // The comparison is >, so the header may end exactly at the buffer end. For
+            // example, offset 3 in a 10-byte buffer gives 3 + 7 = 10, which is accepted.
+            if (offset + SizeInBytes > buffer.Length)
             {
                 throw new InvalidDataException(
                     $"invalid section offset+{SizeInBytes}" +
