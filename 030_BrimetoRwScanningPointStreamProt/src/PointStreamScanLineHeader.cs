@@ -42,7 +42,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol
             }
 
             // find first occurrence of magicB0
-            for (var i = 65; i < SizeInBytes; i++)
+            for (var i = Math.Max(offset, 65); i < SizeInBytes; i++)
                 if (buffer[i] == MagicB0)
                     return i;
 
