@@ -491,7 +491,10 @@ public class DxfExportHelper : BaseExportHelper, IExportHelper
                     break;
 
                 case DimensionCodeName:
-                    var dimension = entity as LinearDimension;
+                    if (entity is not LinearDimension dimension)
+                    {
+                        break;
+                    }
                     var newDimension = (LinearDimension)dimension.Clone();
                     newDimension.FirstReferencePoint = new Vector2(dimension.FirstReferencePoint.X * scale + _xOffset, dimension.FirstReferencePoint.Y * scale + _yOffset);
                     newDimension.SecondReferencePoint = new Vector2(dimension.SecondReferencePoint.X * scale + _xOffset, dimension.SecondReferencePoint.Y * scale + _yOffset);
@@ -751,7 +754,7 @@ public class DxfExportHelper : BaseExportHelper, IExportHelper
 
             case DrawingUnits.Miles:
             case DrawingUnits.USSurveyMile:
-                scale = 1609;
+                scale = 1609344;
                 break;
 
             case DrawingUnits.Centimeters:
