@@ -93,6 +93,16 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.Tests
             }, lines);
         }
 
+        [Fact]
+        public void ElroNorKeepsADottedEntryNameAndTheTimestampInTheFileName()
+        {
+            SaveGroupWithOutline(new ElroNorSetting { Name = "E", RouteID = 7, Section = 12, TrackNumber = 1, Issuer = "", Code = "ABCD", Date = new DateTime(2024, 3, 5), Comment = "c" }, 3);
+
+            Assert.True(new ElroNorExportHelper(_directory).ExportSingleFile("km 1.05", _section, _entry.ExportEntryID, 0));
+
+            Assert.Matches(@"^km 1\.05_\d{14}\.txt$", Path.GetFileName(Directory.GetFiles(_directory, "*.txt").Single()));
+        }
+
         // The DXF export scales by the distance unit of the settings, which load once per process.
         private static readonly Lazy<bool> SettingsLoaded = new(() =>
         {

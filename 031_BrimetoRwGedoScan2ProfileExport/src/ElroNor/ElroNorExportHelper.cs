@@ -61,7 +61,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ElroNor
 
                 if (exportEntrySetting == null) exportEntrySetting = exportGroup;
 
-                var filePath = Path.ChangeExtension(Path.Combine(_folderPath, exportEntryName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss")), "txt");
+                var filePath = Path.Combine(_folderPath, exportEntryName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
                 var overViewPolyLines = ScanOfficeDatabase.GetPolyLineAnnotations(exportEntryID);
                 // With no annotations nothing is written, yet the method still returns true.
                 if (overViewPolyLines != null)
