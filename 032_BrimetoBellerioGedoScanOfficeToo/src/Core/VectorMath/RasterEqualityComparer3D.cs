@@ -1,6 +1,6 @@
 /*
  * Treats two points as equal when they fall into the same grid cell of edge RasterSize on all
- * three axes. The int cast truncates toward zero, so with raster 1 both -0.5 and 0.5 get index 0.
+ * three axes. The index is floored, so with raster 1 -0.5 gets index -1 and 0.5 gets index 0.
  * The hash uses only X and Y, so points differing only in Z share a hash.
  */
 namespace Brimeto.Bellerio.GedoScanOfficeTool.Core.VectorMath;
@@ -40,6 +40,6 @@ public class RasterEqualityComparer3D : IEqualityComparer<Point3D>
 
     private int RasterIndex(double value)
     {
-        return (int)(value / RasterSize);
+        return (int)Math.Floor(value / RasterSize);
     }
 }
