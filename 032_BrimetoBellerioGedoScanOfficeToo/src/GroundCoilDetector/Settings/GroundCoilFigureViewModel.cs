@@ -125,6 +125,7 @@ public class GroundCoilFigureViewModel : ViewModelBase
                 new SolidColorBrush(Colors.SlateGray), 10);
             Origin = new PointMarker2D(Point2D.Undefined, 
                 new SolidColorBrush(Colors.SlateGray), 10);
+            MeasurementPoints = new List<PointMarker2D>();
             return null;
         }
         
