@@ -152,6 +152,7 @@ public class GroundCoilToolSettings : ValidatableViewModelBase<GroundCoilToolSet
     internal ValueTask OnProjectLoadedAsync()
     {
         GroundCoilFigures.Clear();
+        SelectedGroundCoil = null;
         foreach (var figure in GroundCoilProfileService.EnumerateGroundCoilFigures())
         {
             GroundCoilFigures.Add(figure);
