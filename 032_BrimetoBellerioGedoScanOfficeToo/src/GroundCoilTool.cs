@@ -218,6 +218,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
                     // Cleared before the await, so the old fit cannot be added to the list while
                     // the new one runs.
                     _currentResult = null;
+                    AddToListCommand.RaiseCanExecuteChanged();
 
                     Logger.InfoFormat("Fit Ground coil with Geometry {0} and pickining result {1}", Settings.SelectedGroundCoil.Name, pickingResult.Point);
                     await DetectGroundCoilAsync(pickingResult.Point);
@@ -409,6 +410,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
             {
                 _currentResult = null;
                 PointsDisplay.Clear();
+                AddToListCommand.RaiseCanExecuteChanged();
             }
 
             // A Display change, which keeps the fit, passes the chosen measurement mode on to the
