@@ -16,7 +16,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.Tests
 
         public void Dispose() => Directory.Delete(_dir, true);
 
-        private string Save()
+        private string Save(double closingX = 0)
         {
             var doc = new DxfDocument();
             doc.DrawingVariables.InsUnits = DrawingUnits.Meters;
@@ -24,7 +24,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.Tests
             doc.Entities.Add(new Polyline2D(new[]
             {
                 new Polyline2DVertex(0, 0), new Polyline2DVertex(0.5, 0), new Polyline2DVertex(0.5, 0.3),
-                new Polyline2DVertex(0, 0.3), new Polyline2DVertex(0, 0)
+                new Polyline2DVertex(0, 0.3), new Polyline2DVertex(closingX, 0)
             }));
             doc.Entities.Add(new Point(0.25, 0.15, 0));
             var file = Path.Combine(_dir, "coil.dxf");
@@ -49,6 +49,14 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.Tests
             var measured = Assert.Single(geometry.MeasurementPoints).point;
             Assert.Equal(0.25, measured.X, 6);
             Assert.Equal(0.15, measured.Y, 6);
+        }
+
+        [Fact]
+        public void CoilShape_WhoseClosingVertexMissesTheStartByATenthOfAMillimetre_IsStillRasterised()
+        {
+            var geometry = GroundCoilGeometryReader.Read(Save(closingX: 0.0001), 0.01);
+
+            Assert.True(geometry.RasterPoints().Count() >= 150);
         }
     }
 }

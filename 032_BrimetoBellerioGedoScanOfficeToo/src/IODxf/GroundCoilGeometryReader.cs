@@ -134,7 +134,7 @@ public class GroundCoilGeometryReader
         var points = polyline.Vertexes.Select(s => new Point3D(s.Position.X, s.Position.Y, elevation)).ToList();
         // Point entities take the polyline elevation as Z instead of their own Z.
         Func<Point, double, Point3D> point2Point3D = (p, f) =>
-            new Point3D(p.Position.X / f, p.Position.Y / f, elevation);
+            new Point3D(p.Position.X / f, p.Position.Y / f, elevation / f);
         var rasterizedPoints = Rasterize(points, resolution);
         return
             new GroundCoilGeometry(name, rasterizedPoints, pts.Select(x => point2Point3D(x, unit.ConversionFactor())));
@@ -176,8 +176,9 @@ public class GroundCoilGeometryReader
             // The modulo wraps the last vertex to the first, closing the path.
             var v2 = vertices[(i + 1) % n];
             var length = getLength2D(v1, v2);
-            // ignore vertices without effect
-            if (!length.Equals(0.0)) {
+            // ignore vertices without effect; a segment shorter than the spacing would leave the
+            // others a single sample each
+            if (length >= proximityDistance) {
                 // determine minimal distance
                 minVerticesLength = Math.Min(minVerticesLength, length);
             }
@@ -186,7 +187,7 @@ public class GroundCoilGeometryReader
         // Worked example: with resolution 0.001 and a shortest segment of 0.5, rasterCount is 0.5
         // / 0.0005 = 1000. A segment of 1.0 is then sampled every 0.001, and a segment of 0.5
         // every 0.0005.
-        var rasterCount = (int) (minVerticesLength / proximityDistance);
+        var rasterCount = minVerticesLength < double.MaxValue ? (int) (minVerticesLength / proximityDistance) : 1;
 
         for (var i = 0; i < n; i++) {
             // Select two adjacent vertices
