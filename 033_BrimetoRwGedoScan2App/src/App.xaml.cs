@@ -272,11 +272,11 @@ namespace Brimeto.Rw.GedoScan2.App
             // logs its type and value instead.
             if (exception is Exception exc)
             {
-                _logger.LogCritical(exc, "Unhandled AppDomain Exception");
+                _logger?.LogCritical(exc, "Unhandled AppDomain Exception");
             }
             else
             {
-                _logger.LogCritical("Unhandled AppDomain Exception of type {type}: {obj}", exception.GetType(), exception);
+                _logger?.LogCritical("Unhandled AppDomain Exception of type {type}: {obj}", exception.GetType(), exception);
             }
         }
 
