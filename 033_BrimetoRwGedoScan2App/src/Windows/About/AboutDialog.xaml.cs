@@ -192,6 +192,7 @@ namespace Brimeto.Rw.GedoScan2.App.Windows.About
 		        string version = !string.IsNullOrWhiteSpace(gl.Version) ? gl.Version : "?";
 
 		        GraphicCardInformation = new GraphicCardInfo(vendor, renderer, version);
+		        gl.RenderContextProvider?.Destroy();
 	        }
         }
     }
