@@ -154,10 +154,14 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
                 var originalThread = LazyDispatcher;
                 if (originalThread.IsValueCreated)
                 {
+                    if (_activationContext != null)
+                    {
+                        originalThread.Value.DispatchAndWait(_activationContext.Dispose);
+                    }
                     originalThread.Value.Dispose();
                 }
 
-                _activationContext?.Dispose();
+                _activationContext = null;
 
                 LazyDispatcher = new Lazy<DispatcherThread.DispatcherThread>(CreateVelnonorStaThread, true);
             }
