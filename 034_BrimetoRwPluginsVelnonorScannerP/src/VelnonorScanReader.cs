@@ -130,6 +130,9 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 			var dispatcher = LazyDispatcher.Value;
 			_context = dispatcher.DispatchAndWait(() => new VelnonorOpenContext(dispatcher, scan.FileName, hiResReflection));
 			_hiResReflection = hiResReflection;
+			_serialNoAttribute = null;
+			_scannerTypeAttribute = null;
+			_scannerRevisionAttribute = null;
 			return _context;
 		}
 
@@ -336,7 +339,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 			if (tFirst < 0 || tLast < 0 || tFirst == tLast)
 			{
 				Logger.Warning("ScanLine[{0}] has invalid timestamps {1} -> {2} in 2nd half ({3} valid / {4} points)",
-					part, tFirst, tLast, result.Count(c => c.IsValid), numRows);
+					part, tFirst, tLast, result.Skip(numRows).Count(c => c.IsValid), numRows);
 			}
 
 			return result;
