@@ -22,7 +22,7 @@ namespace Brimeto.Rw.GedoScan2.IO.ClearanceProfiles.NorraviaWagon
     public static class NorraviaWagonParameterService
     {
         #region Constants
-        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(Wagon3DParameterService));
+        private static readonly log4net.ILog Logger = log4net.LogManager.GetLogger(typeof(NorraviaWagonParameterService));
 
         /// <summary>
         /// The file extension for the ini file.
