@@ -107,5 +107,37 @@ namespace Brimeto.Rw.GedoScan2.IO.Tests
                 project.Close();
             }
         }
+
+        [Fact]
+        public void AnAsciiImportCancelledAfterItsFirstScanLeavesNoScanBehind()
+        {
+            _ = SdeInitialized.Value;
+            var project = GedoScan2Project.CreateNew(Path.Combine(_dir, "pts.gs2"));
+            try
+            {
+                string file = Path.Combine(_dir, "run1.pts");
+                File.WriteAllLines(file, new[] { "4", "1 2 3 0", "2 2 3 0", "3 2 3 0", "4 2 3 0" });
+                using var cts = new CancellationTokenSource();
+
+                // two points a scan: the user cancels once the first scan is stored
+                var imported = new ImportScanService(MeasurementSource.ImportedFromAscii, project.Database, false, 2)
+                    .ImportFiles(new[] { file }, "run1", new CancelAt(50, cts), cts.Token);
+
+                Assert.Null(imported);
+                Assert.Empty(project.Database.GetScanIdList());
+            }
+            finally
+            {
+                project.Close();
+            }
+        }
+
+        private sealed class CancelAt(int percent, CancellationTokenSource cts) : IProgress<int>
+        {
+            public void Report(int value)
+            {
+                if (value >= percent) cts.Cancel();
+            }
+        }
     }
 }

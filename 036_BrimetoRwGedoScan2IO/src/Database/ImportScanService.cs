@@ -145,9 +145,14 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
             Int64 nPoints = 0;
             scans = new List<ScanId>();
             ScanPointReader[] readers = new ScanPointReader[nScans];
-            for (int i = 0; i < nScans; i++) {
-                readers[i] = new ScanPointReader(File.OpenRead(filenames[i]));
-                nPoints += readers[i].Count;
+            try {
+                for (int i = 0; i < nScans; i++) {
+                    readers[i] = new ScanPointReader(File.OpenRead(filenames[i]));
+                    nPoints += readers[i].Count;
+                }
+            } catch {
+                DisposeReaders(readers);
+                throw;
             }
             Logger.InfoFormat("Importing {0} scn files with {1} scan points total.", nScans, nPoints);
             EnumeratorProgress progress = new EnumeratorProgress(progressCallback, nPoints);
@@ -158,6 +163,9 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
                     scans.Add(scan);
                 }
                 if (ct.IsCancellationRequested) {
+                    // A reader whose import was skipped on cancellation is still open; disposing
+                    // a reader twice is harmless.
+                    DisposeReaders(readers.Skip(i));
                     break;
                 }
             }
@@ -272,11 +280,11 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
             for (int i = 0; i < nScans; i++) {
                 Logger.InfoFormat("Importing '{0}'...", filenames[i]);
                 foreach (TdxImportItem item in ImportSingleTdx(filenames[i], i, nScans, SdeDatabase, progressCallback, ct)) {
+                    namesList.Add(item.Name);
+                    scans.Add(item.ScanId);
                     if (ct.IsCancellationRequested) {
                         break;
                     }
-                    namesList.Add(item.Name);
-                    scans.Add(item.ScanId);
                 }
                 if (ct.IsCancellationRequested) {
                     break;
@@ -293,7 +301,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
         /// </summary>
         private static IEnumerable<TdxImportItem> ImportSingleTdx(String filename, Int32 index, Int32 numberOfScans, Database sdeDatabase, IProgress<Int32> progressCallback, CancellationToken ct) {
             if (ct.IsCancellationRequested) {
-                return null;
+                return Enumerable.Empty<TdxImportItem>();
             }
             IProgress<Int32> progress = new Progress<Int32>(percent =>
                 progressCallback.Report((Int32)(100.0 * index / numberOfScans + 
@@ -330,11 +338,11 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
 
         /// <summary>
         /// Uses the same progress slicing and cancel callback as the LAS import, and returns the
-        /// scan IDs the database importer produced, or null if cancelled before the start.
+        /// scan IDs the database importer produced, or none if cancelled before the start.
         /// </summary>
         private static IEnumerable<ScanId> ImportSingleE57(String filename, Int32 index, Int32 numberOfScans, Database database, IProgress<Int32> progressCallback, CancellationToken ct) {
             if (ct.IsCancellationRequested) {
-                return null;
+                return Enumerable.Empty<ScanId>();
             }
             Double progressOffset = 100.0 * index / numberOfScans;
             return database.ImportE57(filename,
@@ -356,15 +364,20 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
             Int64 nPoints = 0;
             PtsReader[] readers = new PtsReader[nScans];
             IDictionary<UInt16, Single>[] cdfs = new IDictionary<UInt16, Single>[nScans];
-            for (int i = 0; i < nScans; i++) {
-                readers[i] = new PtsReader(filenames[i]);
-                nPoints += readers[i].TotalCount;
-                // Building the lookup reads the whole file and disposes the reader, so a fresh
-                // reader is opened for the import pass.
-                if (HistogramEqualization) {
-                    cdfs[i] = ComputeHistogramEqualization(readers[i]);
+            try {
+                for (int i = 0; i < nScans; i++) {
                     readers[i] = new PtsReader(filenames[i]);
+                    nPoints += readers[i].TotalCount;
+                    // Building the lookup reads the whole file and disposes the reader, so a fresh
+                    // reader is opened for the import pass.
+                    if (HistogramEqualization) {
+                        cdfs[i] = ComputeHistogramEqualization(readers[i]);
+                        readers[i] = new PtsReader(filenames[i]);
+                    }
                 }
+            } catch {
+                DisposeReaders(readers);
+                throw;
             }
             Logger.InfoFormat("Importing {0} pts files with {1} scan points total.", nScans, nPoints);
             EnumeratorProgress progress = new EnumeratorProgress(progressCallback, nPoints);
@@ -375,7 +388,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
                 using (PtsReader reader = readers[i]) {
                     Int32 pos = 0;
                     var imported = ImportSinglePts(reader, cdfs[i], SdeDatabase, progress, ct, _maxNumberOfPoints);
-                    // A cancelled import returns null, which is treated here as no scans.
+                    // An import cancelled before it starts returns null, which is treated here as no scans.
                     foreach (var scan in imported ?? Enumerable.Empty<ScanId>()) {
                         scans.Add(scan);
                         String name = pos > 0 ? scanName + "_" + pos : scanName;
@@ -383,6 +396,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
                         pos++;
                     }
                     if (ct.IsCancellationRequested) {
+                        DisposeReaders(readers.Skip(i + 1));
                         break;
                     }
                 }
@@ -392,8 +406,8 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
 
         /// <summary>
         /// Streams points into SDE scans and starts a new scan every maxNumberOfPoints points, each
-        /// with its own origin at its first point. Returns the finished scans, or null on
-        /// cancellation.
+        /// with its own origin at its first point. Returns the finished scans, which after a
+        /// cancellation are those stored so far, or null if cancelled before the start.
         /// </summary>
         private static List<ScanId> ImportSinglePts(PtsReader reader, IDictionary<UInt16, Single> cdf, Database database, EnumeratorProgress progress, CancellationToken ct, Int32 maxNumberOfPoints) {
             if (ct.IsCancellationRequested) {
@@ -420,7 +434,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
                 try {
                     foreach (var point in reader.EnumerateAllScanPoints()) {
                         if (ct.IsCancellationRequested) {
-                            return null;
+                            return scans;
                         }
                         if (newStream) {
                             scanStream = new ScanStream2(database, 1024);
@@ -499,6 +513,15 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
                 Logger.InfoFormat("Histogram Equalization ({0} bins over {1} values) computed in {2}", hist.BinCount,
                     hist.AddedItemsCount, stopwatch.Elapsed);
                 return cdf;
+            }
+        }
+
+        /// <summary>
+        /// Disposes every reader that is not null.
+        /// </summary>
+        private static void DisposeReaders(IEnumerable<IDisposable> readers) {
+            foreach (IDisposable reader in readers) {
+                reader?.Dispose();
             }
         }
 
