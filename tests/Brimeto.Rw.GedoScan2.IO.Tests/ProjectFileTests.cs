@@ -63,6 +63,19 @@ namespace Brimeto.Rw.GedoScan2.IO.Tests
         }
 
         [Fact]
+        public void CustomProfileCollisionExportRowsGiveTheMidChainageAndTheLength()
+        {
+            string file = Path.Combine(_dir, "collisions.csv");
+            File.WriteAllText(file, "1000;250;40;1100;250;40\n");
+            using var reader = new CustomProfileCsvStreamReader(file, new UnitDisplayStyle(Unit.Millimeter, 0));
+
+            var row = Assert.Single(reader.ReadCsvItems());
+
+            Assert.Equal(1.05, row.ToGlobalStation(null).Value, 9);
+            Assert.Equal(0.1, row.Thickness, 9);
+        }
+
+        [Fact]
         public void WagonParametersAreReadFromKeyValueLines()
         {
             string file = Path.Combine(_dir, "coach.wagon3D");

@@ -82,7 +82,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Profiles {
 
         private CustomProfileParameters ParseCollisionTestExport(IList<string> fields) {
             // 6 tokens pk_von [m], bild_von_mm, dl_von_mm, pk_bis [m], bild_bis_mm, dl_bis_mm
-            double dmmVon = Double.Parse(fields[1], NumberFormatInfo);
+            double dmmVon = Double.Parse(fields[0], NumberFormatInfo);
             double dmmBis = Double.Parse(fields[3], NumberFormatInfo);
             double dmm = (dmmBis + dmmVon) / 2;
             double sta = dmmBis - dmmVon;
