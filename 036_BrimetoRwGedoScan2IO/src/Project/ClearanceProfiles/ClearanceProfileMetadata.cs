@@ -98,7 +98,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.ClearanceProfiles
 
         public override string ToString()
         {
-            return WagonCompositionBase64;
+            return Name;
         }
     }
 }
