@@ -102,6 +102,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
                     {
                         Points = measurementLine.Points.Select(s => s.ImuPoint).ToArray()
                     };
+                    var lineStart = ms.Length;
                     try
                     {
                         using (var binaryReader = context.ReadImuRawDataBlob(measurementLine))
@@ -138,6 +139,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
                     catch (Exception exception)
                     {
                         status = ImuContentStatus.PartiallyLoaded;
+                        ms.SetLength(lineStart);
                         Logger.Error($"Caught an exception while reading raw data of measurement {measurementLine.MeasurementName} line {measurementLine.Id}. Message: {exception.Message}");
                         break;
                     }
@@ -513,12 +515,12 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
         public bool IsDisabled { get; set; }
 
         /// <summary>
-        /// Returns the last point's TimestampMs, or 0 when Points is null; ImuData divides it by
+        /// Returns the last point's TimestampMs, or 0 when Points is null or empty; ImuData divides it by
         /// 1000.
         /// </summary>
         public int GetLastTimeStampSeconds()
         {
-            if (Points == null)
+            if (Points == null || Points.Length == 0)
             {
                 return 0;
             }
