@@ -30,7 +30,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
         }
 
         /// <summary>
-        /// Only the single character after the last '#' is read: Trolley-preprocessed#3.csv gives
+        /// The run of digits after the last '#' is read: Trolley-preprocessed#3.csv gives
         /// 3. A name ending in '#', or with a non-digit after it, returns false with deviceId -1.
         /// </summary>
         public static bool TryGetDeviceIdFromTrolleyCsvFilename(string filename, out int deviceId)
@@ -53,7 +53,12 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
                 return false;
             }
 
-            deviceId = (int)char.GetNumericValue(c);
+            deviceId = 0;
+            for (var i = idx + 1; i < filename.Length && char.IsNumber(filename[i]); i++)
+            {
+                deviceId = deviceId * 10 + (int)char.GetNumericValue(filename[i]);
+            }
+
             return true;
         }
 
