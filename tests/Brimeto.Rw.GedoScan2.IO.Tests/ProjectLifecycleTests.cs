@@ -69,6 +69,18 @@ namespace Brimeto.Rw.GedoScan2.IO.Tests
         }
 
         [Fact]
+        public void AProjectFileThatFailsToLoadLeavesTheProjectUnlocked()
+        {
+            string file = Path.Combine(_dir, "broken.gs2");
+            File.WriteAllText(file, "not a project");
+
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => GedoScan2Project.OpenExisting(file));
+
+            Assert.False(File.Exists(Path.Combine(_dir, "broken", "project.lock")));
+            Assert.Null(GedoScan2Project.Current);
+        }
+
+        [Fact]
         public void AScanExportedAsLasComesBackThroughTheLasImportWithItsColours()
         {
             _ = SdeInitialized.Value;

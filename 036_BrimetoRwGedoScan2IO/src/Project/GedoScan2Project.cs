@@ -129,14 +129,24 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
             // and this lock is kept until Close.
             var lockFile = GetLockFileAndThrowIfNotLocked(projectDirectory);
 
-            var project = new GedoScan2Project(filename, lockFile);
-            // Points the export location at the project's 8_Export folder so the first saved file
-            // already holds a value.
-            project.ExportCurrentDirectory = project.ExportDirectory;
-            // LockProjectFile in Initialize has already created an empty .gs2, so this first save
-            // takes the temp-and-replace path and leaves a hidden .bck of that empty file.
-            project.Save();
-            Current = project;
+            GedoScan2Project project = null;
+            try
+            {
+                project = new GedoScan2Project(filename, lockFile);
+                // Points the export location at the project's 8_Export folder so the first saved file
+                // already holds a value.
+                project.ExportCurrentDirectory = project.ExportDirectory;
+                // LockProjectFile in Initialize has already created an empty .gs2, so this first save
+                // takes the temp-and-replace path and leaves a hidden .bck of that empty file.
+                project.Save();
+                Current = project;
+            }
+            catch
+            {
+                project?.ReleaseOpenHandles();
+                lockFile.Dispose();
+                throw;
+            }
             return project;
         }
 
@@ -162,9 +172,19 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
             var lockFile = GetLockFileAndThrowIfNotLocked(GetProjectDirectory(filename));
             // Deserialization neither sets paths nor opens the database; Initialize completes the
             // loaded instance the same way the constructor completes a new one.
-            var project = LoadProjectAndMigrate(filename);
-            project.Initialize(filename, lockFile);
-            Current = project;
+            GedoScan2Project project = null;
+            try
+            {
+                project = LoadProjectAndMigrate(filename);
+                project.Initialize(filename, lockFile);
+                Current = project;
+            }
+            catch
+            {
+                project?.ReleaseOpenHandles();
+                lockFile.Dispose();
+                throw;
+            }
             return project;
         }
 
@@ -470,6 +490,12 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
             _fileLock = null;
         }
 
+        private void ReleaseOpenHandles()
+        {
+            _sdeContext?.Dispose();
+            UnlockProjectFile();
+        }
+
         public void Save()
         {
             // Validate runs first so a corrupted dictionary is never written, then the XML, then
@@ -486,10 +512,10 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
             try
             {
                 Save();
-                _sdeContext.Dispose();
             }
             finally
             {
+                _sdeContext?.Dispose();
                 LockFile.Dispose();
                 _fileLock?.Dispose();
                 Current = null;
