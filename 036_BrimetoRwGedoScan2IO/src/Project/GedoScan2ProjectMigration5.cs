@@ -4,8 +4,8 @@
  * visits every CollisionMetadata element in the tree. For each element that has content, it reads
  * the analysis name and cloud id from the surrounding XML, deserializes the element into an
  * Analysis3DCollisionMetadataEntry and saves it under those keys. Afterwards it passes the element
- * to ClearElementAndSetNilTrue. A failure while saving one entry is swallowed, so clearing still
- * runs for that element.
+ * to ClearElementAndSetNilTrue. A failure while saving one entry is swallowed, and that element
+ * is left in place instead of being cleared.
  */
 using System;
 using System.IO;
@@ -38,6 +38,11 @@ internal sealed class GedoScan2ProjectMigration5
     private readonly DataContractSerializer _ser =
         new DataContractSerializer(typeof(Analysis3DCollisionMetadataEntry));
 
+    /// <summary>
+    /// Set when the last call to SaveCollisionMetadataToDedicatedFile threw while saving.
+    /// </summary>
+    private bool _lastSaveFailed;
+
     private static readonly XName ParentAnalysisName = NameSpaceGs2 + "Name";
     private static readonly XName ParentAnalysisGuid = NameSpaceGs2 + "CloudId";
     private static readonly XName CollisionMetadata = NameSpaceGs2 + "CollisionMetadata";
@@ -55,14 +60,18 @@ internal sealed class GedoScan2ProjectMigration5
                 // save to 9_Objects folder
                 SaveCollisionMetadataToDedicatedFile(element, objectsDir.FullName);
 
-                // clear xml element just to be sure
-                ClearElementAndSetNilTrue(element);
+                // clear xml element just to be sure, unless saving it failed
+                if (!_lastSaveFailed)
+                {
+                    ClearElementAndSetNilTrue(element);
+                }
             }
         }
     }
 
     private void SaveCollisionMetadataToDedicatedFile(XElement element, string objectsDir)
     {
+        _lastSaveFailed = false;
         try
         {
             // The cloud id is a sibling of the metadata element. The analysis name is a child of
@@ -90,6 +99,7 @@ internal sealed class GedoScan2ProjectMigration5
         }
         catch
         {
+            _lastSaveFailed = true;
             // can not do much here, this migration is not required going forward, only opening a project migrates for backwards compatibility
         }
     }
