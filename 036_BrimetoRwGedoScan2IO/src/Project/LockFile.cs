@@ -350,18 +350,28 @@ public class LockFile : IDisposable
         }
 
         Process[] processes = Process.GetProcessesByName(pname);
-        foreach (var existing in processes)
+        try
         {
-            if (existing.Id == pid)
+            foreach (var existing in processes)
             {
-                if (Process.GetCurrentProcess().Id == pid)
+                if (existing.Id == pid)
                 {
-                    Logger.Warn("disconnected lock file left from this process?");
-                    return true;
-                }
+                    if (Environment.ProcessId == pid)
+                    {
+                        Logger.Warn("disconnected lock file left from this process?");
+                        return true;
+                    }
 
-                Logger.Warn($"Process {pid} is still running on this machine (same user)");
-                return false;
+                    Logger.Warn($"Process {pid} is still running on this machine (same user)");
+                    return false;
+                }
+            }
+        }
+        finally
+        {
+            foreach (var p in processes)
+            {
+                p.Dispose();
             }
         }
         // existing process not found - lock file is invalid
