@@ -317,6 +317,14 @@ public class TemplateHelper
     }
 
     /// <summary>
+    /// Writes a date in the dotted day.month.year form the readers parse; null gives an empty string.
+    /// </summary>
+    private static string FormatTemplateDate(DateTime? date)
+    {
+        return date?.ToString("dd.MM.yyyy", new CultureInfo("de-DE")) ?? string.Empty;
+    }
+
+    /// <summary>
     /// Always appends, even if a child of that name exists. The name is trimmed and each run of
     /// whitespace becomes one underscore, so " Model  Type " is stored as Model_Type. Other
     /// characters not allowed in XML names make the XElement constructor throw.
@@ -488,7 +496,7 @@ public class TemplateHelper
         SetTemplateValue(_xDocument, "Project", dxfSetting.Project);
         SetTemplateValue(_xDocument, "CoordinateSystem", dxfSetting.CoordinateSystem.ToString());
         // A null date is written as an empty string, which the reader turns back into null.
-        SetTemplateValue(_xDocument, "MeasurementDate", dxfSetting.MeasurementDate.ToString());
+        SetTemplateValue(_xDocument, "MeasurementDate", FormatTemplateDate(dxfSetting.MeasurementDate));
         SetTemplateValue(_xDocument, "VerticalDistance", dxfSetting.VerticalDistance.ToString());
         SetTemplateValue(_xDocument, "PerpendicularDistance", dxfSetting.PerpendicularDistance.ToString());
         SetTemplateValue(_xDocument, "HorizontalDistance", dxfSetting.HorizontalDistance.ToString());
@@ -622,7 +630,7 @@ public class TemplateHelper
 
     /// <summary>
     /// Follows the same numbering and saving steps as the DXF writer. The two dates are written
-    /// with the default DateTime formatting.
+    /// in the dotted date form the reader parses.
     /// </summary>
     private void SaveWinLueSettingToTemplateFile(WinLueSetting winLueSetting, string filePath)
     {
@@ -674,8 +682,8 @@ public class TemplateHelper
         SetTemplateValue(_xDocument, "TrackNumber", winLueSetting.TrackNumber);
         SetTemplateValue(_xDocument, "TrackNumberCargo", winLueSetting.TrackNumberCargo);
         SetTemplateValue(_xDocument, "Order", winLueSetting.Order);
-        SetTemplateValue(_xDocument, "CaptureDate", winLueSetting.CaptureDate.ToString());
-        SetTemplateValue(_xDocument, "MeasurementDate", winLueSetting.MeasurementDate.ToString());
+        SetTemplateValue(_xDocument, "CaptureDate", FormatTemplateDate(winLueSetting.CaptureDate));
+        SetTemplateValue(_xDocument, "MeasurementDate", FormatTemplateDate(winLueSetting.MeasurementDate));
 
         if (!string.IsNullOrEmpty(filePath))
         {
@@ -778,7 +786,7 @@ public class TemplateHelper
         SetTemplateValue(_xDocument, "Issuer", baneDanmarkSetting.Issuer);
         SetTemplateValue(_xDocument, "Code", baneDanmarkSetting.Code);
         SetTemplateValue(_xDocument, "Comment", baneDanmarkSetting.Comment);
-        SetTemplateValue(_xDocument, "Date", baneDanmarkSetting.Date.ToString());
+        SetTemplateValue(_xDocument, "Date", FormatTemplateDate(baneDanmarkSetting.Date));
 
         if (!string.IsNullOrEmpty(filePath))
         {
@@ -877,7 +885,7 @@ public class TemplateHelper
         SetTemplateValue(_xDocument, "EngineersLineReference", clearRouteSetting.EngineersLineReference);
         SetTemplateValue(_xDocument, "Keywords", clearRouteSetting.Keywords);
         SetTemplateValue(_xDocument, "FileExtension", clearRouteSetting.FileExtension);
-        SetTemplateValue(_xDocument, "MeasurementDate", clearRouteSetting.MeasurementDate.ToString());
+        SetTemplateValue(_xDocument, "MeasurementDate", FormatTemplateDate(clearRouteSetting.MeasurementDate));
         SetTemplateValue(_xDocument, "TrackStructureID", clearRouteSetting.TrackStructureID);
         SetTemplateValue(_xDocument, "StructureCategory", clearRouteSetting.StructureCategory);
         SetTemplateValue(_xDocument, "StructureSubCategory", clearRouteSetting.StructureSubCategory);

@@ -6,6 +6,7 @@ using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Track;
 using Brimeto.Rw.Core.Units;
 using Brimeto.Rw.Core.VectorMath;
+using Brimeto.Rw.GedoScan2.DB.Models;
 using Brimeto.Rw.GedoScan2.IO.ClearanceProfiles.Wagon3D;
 using Brimeto.Rw.GedoScan2.IO.Exceptions;
 using Brimeto.Rw.GedoScan2.IO.Profiles;
@@ -73,6 +74,19 @@ namespace Brimeto.Rw.GedoScan2.IO.Tests
 
             Assert.Equal(1.05, row.ToGlobalStation(null).Value, 9);
             Assert.Equal(0.1, row.Thickness, 9);
+        }
+
+        [Fact]
+        public void ATemplateKeepsItsMeasurementDate()
+        {
+            string templates = Directory.CreateDirectory(Path.Combine(_dir, "templates")).FullName;
+            string empty = Path.Combine(_dir, "dxf.otpl");
+            File.WriteAllText(empty, "<Template><TemplateID>0</TemplateID><ExportType>Dxf</ExportType><Values /></Template>");
+
+            new TemplateHelper(empty).SaveSettingToTemplateFile(new DxfSetting { Description = "Line 7", MeasurementDate = new DateTime(2024, 3, 5) }, templates);
+
+            var setting = (DxfSetting)new TemplateHelper(TemplateHelper.GetTemplateFile(templates, 1)).GetSetting();
+            Assert.Equal(new DateTime(2024, 3, 5), setting.MeasurementDate);
         }
 
         [Fact]
