@@ -214,7 +214,7 @@ namespace SiGraphic
 				{
 					int x = (int)((p.X - xmin) / gridSize);
 					if (x < 0 || x >= sizex) continue;
-					int y = (int)((p.Y - sy) / gridSize);
+					int y = (int)Math.Floor((p.Y - sy) / gridSize);
 					if (y < 0 || y >= divlen) continue;
 					if (array[x,y] == false)
 					{
@@ -248,7 +248,7 @@ namespace SiGraphic
 			// brightness is a UInt16 at offset 20 cut to its low byte. A length that is not a
 			// multiple of 22 is rejected.
 			int fieldSize = 22;
-			if ((int)fs.Length / fieldSize * fieldSize != fs.Length)
+			if (fs.Length / fieldSize * fieldSize != fs.Length)
 			{
 				errmsg = "Error filelength!";
 				fs.Close();
