@@ -636,6 +636,8 @@ namespace SiGraphic
             // + 1096 = 1826 by 550 + 826 = 1376 pixels.
             int bitmapWidth = Math.Max(2, widthEff + 2 * xExtend);
             int bitmapHeight = Math.Max(2, heightEff + 2 * yExtend);
+            if (gBitmap != null) gBitmap.Dispose();
+            if (bitmap != null) bitmap.Dispose();
             bitmap = new Bitmap(bitmapWidth, bitmapHeight);
             // A new bitmap starts unpanned, and its Graphics replaces the one used by all bitmap
             // drawing.
@@ -973,7 +975,7 @@ namespace SiGraphic
         {
             ///<include file='xmldoc.xml' path='SiGraphic/MouseUp/*' />
             mouseIsDown = false;
-            Boolean ret = !panBorder;
+            Boolean ret = panBorder;
             panBorder = false;
             return ret;
         }
@@ -1141,7 +1143,8 @@ namespace SiGraphic
             double wiY = width / pixelSizeY;
             double wi = Math.Abs((p1.Y - p.Y) * wiX) + Math.Abs((p1.X - p.X) * wiY);
             Pen p2 = new Pen(pen.Color, (float)wi);
-            DrawLine(pen, toPanel, p, p1);
+            DrawLine(p2, toPanel, p, p1);
+            p2.Dispose();
         }
         /// <summary>
         /// Convinience method to make a dashed line in comparision to a full line from a start point to a end point on the bitmap in world coordinates on the bitmap.
@@ -1417,6 +1420,8 @@ namespace SiGraphic
             // Rotating back by the same angle restores the earlier transform for later drawing on
             // this Graphics.
             g.RotateTransform((float)(rad * 180.0 / Math.PI));
+            font.Dispose();
+            br.Dispose();
         }
         /// <summary>
         /// Draws a string in the panel or bitmap (toPanel) using the font and color in and rotated with format and the rotation angle.
@@ -1473,6 +1478,7 @@ namespace SiGraphic
             int textsiz = pixelsize;
             if (textsiz == 0)
                 textsiz = (int)(textsize / pixelSizeY);
+            if (textsiz == 0) return new SizeF(0, 0);
             Font font = new Font("Arial", textsiz, System.Drawing.FontStyle.Regular);
             // Measured on the bitmap Graphics and converted to world units with the pixel sizes:
             // 50 by 12 at 0.02 gives 1.0 by 0.24.
@@ -1662,9 +1668,9 @@ namespace SiGraphic
             // A null list or no hit returns a point with X = NaN, which callers can test with
             // float.IsNaN.
             if (pliste == null) return new PointXYZC(float.NaN, 0, 0, Color.Empty);
-            // Adding xExtend and yExtend gives the bitmap pixel of the same world point when
-            // nothing is panned and the margins are not excluded.
-            Point panelPointBitmap = new Point(panelPoint.X + this.xExtend, panelPoint.Y + this.yExtend);
+            // Adding the distance between the bitmap center and the panel center gives the bitmap
+            // pixel of the same world point.
+            Point panelPointBitmap = new Point(panelPoint.X + (int)(this.bitmapCenterX - this.panelCenterX), panelPoint.Y + (int)(this.bitmapCenterY - this.panelCenterY));
             float left = (float)(this.frameCenX - (this.bitmap.Width / 2.0) * pixelSizeX);
             float lower = (float)(this.frameCenY - (this.bitmap.Height / 2.0) * pixelSizeY);   // ein Bitmap ist weiter als das Panel
             float sclx = (float)this.pixelSizeX;
@@ -1895,6 +1901,7 @@ namespace SiGraphic
             Brush brushAxisTextY1;
             Pen penGridX;
             Pen penGridY;
+            Pen penGridY1;
             string unitX = string.Empty;
             string unitY = string.Empty;
             string unitY1 = string.Empty;
@@ -2047,10 +2054,10 @@ namespace SiGraphic
                 else this.brushAxisTextY1 = null;
                 if (colorGrid != System.Drawing.Color.Empty)
                 {
-                    this.penGridY = new System.Drawing.Pen(colorGrid);
-                    this.penGridY.DashStyle = dashGrid;
+                    this.penGridY1 = new System.Drawing.Pen(colorGrid);
+                    this.penGridY1.DashStyle = dashGrid;
                 }
-                else this.penGridY = null;
+                else this.penGridY1 = null;
                 this.textSizeY1 = textSize;
                 this.markLengthY1 = markLength;
                 this.offAY1 = off;
@@ -2079,6 +2086,12 @@ namespace SiGraphic
                     gax.penGridX = (Pen)(this.penGridX.Clone());
                 if (this.penGridY != null)
                     gax.penGridY = (Pen)(this.penGridY.Clone());
+                if (this.penAxisY1 != null)
+                    gax.penAxisY1 = (Pen)(this.penAxisY1.Clone());
+                if (this.brushAxisTextY1 != null)
+                    gax.brushAxisTextY1 = (Brush)(this.brushAxisTextY1.Clone());
+                if (this.penGridY1 != null)
+                    gax.penGridY1 = (Pen)(this.penGridY1.Clone());
                 gax.textSizeX = this.textSizeX;
                 gax.textSizeY = this.textSizeY;
                 gax.markLengthX = this.markLengthX;
@@ -2094,11 +2107,25 @@ namespace SiGraphic
 
                 gax.conversionX = this.conversionX;
                 gax.conversionY = this.conversionY;
+                gax.textSizeY1 = this.textSizeY1;
+                gax.markLengthY1 = this.markLengthY1;
+                gax.offAY1 = this.offAY1;
+                gax.teileY1 = this.teileY1;
+                gax.unitY1 = this.unitY1;
+                gax.conversionY1 = this.conversionY1;
 
-                gax.drawFontX = (Font)(this.drawFontX.Clone());
-                gax.drawFontY = (Font)(this.drawFontY.Clone());
-                gax.drawFormatX = (StringFormat)(this.drawFormatX.Clone());
-                gax.drawFormatY = (StringFormat)(this.drawFormatY.Clone());
+                if (this.drawFontX != null)
+                    gax.drawFontX = (Font)(this.drawFontX.Clone());
+                if (this.drawFontY != null)
+                    gax.drawFontY = (Font)(this.drawFontY.Clone());
+                if (this.drawFontY1 != null)
+                    gax.drawFontY1 = (Font)(this.drawFontY1.Clone());
+                if (this.drawFormatX != null)
+                    gax.drawFormatX = (StringFormat)(this.drawFormatX.Clone());
+                if (this.drawFormatY != null)
+                    gax.drawFormatY = (StringFormat)(this.drawFormatY.Clone());
+                if (this.drawFormatY1 != null)
+                    gax.drawFormatY1 = (StringFormat)(this.drawFormatY1.Clone());
                 return gax;
             }
 
@@ -2142,12 +2169,15 @@ namespace SiGraphic
                 // color close to the panel color is inverted as in DrawLineToPanel, but through a
                 // new brush, so the stored brush stays unchanged.
                 Color colBrush = ((SolidBrush)brush).Color;
+                Brush tmpBrush = null;
                 if (Math.Abs(colBrush.R - this.parent.panelColor.R) < 20 && Math.Abs(colBrush.G - this.parent.panelColor.G) < 20 && Math.Abs(colBrush.B - this.parent.panelColor.B) < 20)
                 {
                     colBrush = Color.FromArgb(255 - colBrush.R, 255 - colBrush.G, 255 - colBrush.B);
-                    brush = new SolidBrush(colBrush);
+                    tmpBrush = new SolidBrush(colBrush);
+                    brush = tmpBrush;
                 }
                 this.g.DrawString(s, font, brush, f1, f2, sf);
+                if (tmpBrush != null) tmpBrush.Dispose();
             }
 
             public void DrawAxes(Graphics g)
