@@ -16,11 +16,11 @@ namespace SiDraw
                 Color color = (Color)e.SubItem.Tag;
                 // Clipping to the cell keeps the 10-pixel square, placed 16 pixels in and 2 down,
                 // from spilling into the next column.
-                e.Graphics.Clip = new Region(e.Bounds);
+                e.Graphics.SetClip(e.Bounds);
                 e.DrawBackground();
-                Brush br = new SolidBrush(color);
-                e.Graphics.FillRectangle(br, e.Bounds.X + 16, e.Bounds.Y + 2, 10, 10);
-                e.Graphics.DrawRectangle(new Pen(Color.Gray), e.Bounds.X + 16, e.Bounds.Y + 2, 10, 10);
+                using (Brush br = new SolidBrush(color))
+                    e.Graphics.FillRectangle(br, e.Bounds.X + 16, e.Bounds.Y + 2, 10, 10);
+                e.Graphics.DrawRectangle(Pens.Gray, e.Bounds.X + 16, e.Bounds.Y + 2, 10, 10);
             }
             else
             {
