@@ -237,6 +237,7 @@ namespace SiDraw
                                 snapActive = (int)frmSnapCtrl.result;
                             }
 
+                            frmSnapCtrl.Dispose();
                             return;
                         }
                     }
