@@ -82,7 +82,7 @@ namespace SiDraw
                         OperationStateCmd = OperationState.Next;
                         // The cutting edges lose their highlight before the picked object is
                         // changed, so the redraw no longer shows them marked.
-                        selectedObjects.SetHighLight(false);
+                        trimObjects.SetHighLight(false);
                         // Only open polylines and lines are changed here; closed polylines,
                         // circles, arcs and other types are ignored and the prompt is shown again.
                         if ((obj.GeoType == SiGeoObject.ObjType.Polyline && !((SiGeoPolyline)obj).IsClosed) || obj.GeoType == SiGeoObject.ObjType.GeoLine)
