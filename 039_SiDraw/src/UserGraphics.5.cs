@@ -610,6 +610,8 @@ namespace SiDraw
 			// Applying the opposite angle brings the shared Graphics back to its earlier
 			// orientation for the drawing calls that follow.
 			g.RotateTransform((float)((txt.Rotation * 180.0 / Math.PI)));
+			font.Dispose();
+			brush.Dispose();
         }
 		public void DrawGeoDimension(bool toPanel, SiGeoDimension dm)
 		{
@@ -665,7 +667,7 @@ namespace SiDraw
                 List<PointF> plf = new List<PointF>();
                 plf.Add(circ.Center.PointF);
                 Point[] pt = graf.TransformPointFListPArr(plf, toPanel);
-                Rectangle dr = new Rectangle(pt[0].X, pt[0].Y, w, h);
+                Rectangle dr = new Rectangle(pt[0].X - w / 2, pt[0].Y - h / 2, w, h);
                 g.DrawEllipse(dpen, dr);
             }
             else //To bitmap
