@@ -241,7 +241,8 @@ namespace SiDraw
                 else
                     OperationState1 = OperationState.Cancelled;
 
-                EndOfOperation();
+                if (OperationMode1 != OperationMode.None || OperationState1 != OperationState.None)
+                    EndOfOperation();
 
 
             }    // ESC
@@ -447,7 +448,7 @@ namespace SiDraw
             else if (OperationModeCmd == OperationMode.Rectangle)
             {
                 objectsAdded.Clear();
-                OperationMode1 = OperationMode.Arc3P;
+                OperationMode1 = OperationMode.Rectangle;
                 OperationState1 = OperationState.Cancelled;
                 EndOfOperation();
             }
