@@ -193,6 +193,9 @@ public sealed class GroundCoilDetectionResultContainer : ViewModelBase, IEquatab
                 break;
         }
 
+        OnPropertyChanged(nameof(Offset));
+        OnPropertyChanged(nameof(LateralOffset));
+        OnPropertyChanged(nameof(HeightOffset));
         return true;
     }
 }
