@@ -99,12 +99,12 @@ namespace Brimeto.Rw.Core.PatternMatching
                     return false;
                 }
                 // The loop stops when the gain falls to the threshold or below, which includes a
-                // drop in Correspondence, or once IterationCount passes maxIterations.
+                // drop in Correspondence, or once IterationCount reaches maxIterations.
                 // IterationCount is never reset, so steps from earlier calls count toward that
                 // cap. Example with delta 0.02: values 0.40, 0.55 and 0.56 give gains 0.40, 0.15
                 // and 0.01, so the loop stops after the third step.
                 deltaCorrespondence = Correspondence - previousCorrespondence;
-            } while (deltaCorrespondence > correspondenceDelta && IterationCount <= maxIterations);
+            } while (deltaCorrespondence > correspondenceDelta && IterationCount < maxIterations);
             return true;
         }
 

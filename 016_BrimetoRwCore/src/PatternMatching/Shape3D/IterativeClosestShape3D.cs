@@ -73,7 +73,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
                 throw new ArgumentException();
             // Resetting to zero makes the first step's gain its whole Correspondence. The loop
             // then continues while each step raises Correspondence by more than
-            // correspondenceDelta and IterationCount is at most maxIterations.
+            // correspondenceDelta and IterationCount is below maxIterations.
             Correspondence = 0;
             double deltaCorrespondence;
             do
@@ -86,7 +86,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
                     return false;
                 }
                 deltaCorrespondence = Correspondence - previousCorrespondence;
-            } while (deltaCorrespondence > correspondenceDelta && IterationCount <= maxIterations);
+            } while (deltaCorrespondence > correspondenceDelta && IterationCount < maxIterations);
             return true;
         }
 
