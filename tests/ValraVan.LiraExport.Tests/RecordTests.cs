@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading;
 using ValraVan.LiraExport.RecordTypes;
 using Xunit;
 
@@ -19,6 +21,22 @@ namespace ValraVan.LiraExport.Tests
             Assert.Equal("  -0.500", line.Substring(29, 8));
             Assert.Equal(new string(' ', 13), line.Substring(37, 13));
             Assert.Equal("D", line.Substring(50, 1));
+        }
+
+        [Fact]
+        public void Rt2603_MessDatumUnderACultureWithTheBuddhistCalendar_KeepsTheGregorianYear()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                var record = new Rt2603 { MessDatum = new DateTime(2024, 5, 17) };
+                Assert.Equal("17052024", record.StringValue.Substring(21, 8));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

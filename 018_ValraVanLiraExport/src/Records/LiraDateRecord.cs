@@ -30,7 +30,7 @@ namespace ValraVan.LiraExport.Records
 
         protected override string ConvertValueToString(DateTime rawValue)
         {
-            return rawValue.ToString(Format);
+            return rawValue.ToString(Format, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
