@@ -406,8 +406,8 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
                 $"{$"{-((Int32)Math.Round(scanSection.TrackInfo.GetCant() * 1000))}",4}" +
                 $"{"",3}" +
                 $"{"",5}" +
-                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy") ?? "",8}" +
-                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy") ?? "",8}" +
+                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy", CultureInfo.InvariantCulture) ?? "",8}" +
+                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy", CultureInfo.InvariantCulture) ?? "",8}" +
                 $"{winLueSetting.Editor ?? "",-8}" +
                 $"{winLueSetting.Editor ?? "",-8}" +
                 $"{winLueSetting.Order ?? "",-8}" +
@@ -415,7 +415,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
                 $"{"Sample Survey Ltd",-20}" +
                 $"{"81",2}" +
                 $"{"",8}" +
-                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy") ?? "",8}" +
+                $"{winLueSetting.CaptureDate?.ToString("ddMMyyyy", CultureInfo.InvariantCulture) ?? "",8}" +
                 $"{winLueSetting.StartNodeShort ?? "",5}" +
                 $"{winLueSetting.EndNodeShort ?? "",5}" +
                 $"{winLueSetting.TrackNumberCargo ?? "",25}" +
@@ -455,7 +455,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
                 $"{$"{winLueSetting.Database}",3}" +
                 $"{"0",10}" +
                 $"{"1",4}" +
-                $"{winLueSetting.MeasurementDate?.ToString("ddMMyyyy") ?? "",8}" +
+                $"{winLueSetting.MeasurementDate?.ToString("ddMMyyyy", CultureInfo.InvariantCulture) ?? "",8}" +
                 $"{"3-D Multisensor",-24}" +
                 $"{station ?? "",13}" +
                 $"{startNodeDistance ?? "",13}" +
