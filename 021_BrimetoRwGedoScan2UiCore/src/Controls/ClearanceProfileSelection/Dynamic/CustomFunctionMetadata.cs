@@ -31,10 +31,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Controls.ClearanceProfileSelection.Dynami
     public bool IsDesignTrackRequired { get; }
 
     /// <summary>
-    /// The extension check is case-sensitive and the name check is not: "Pantograph_A.nouvlr" gives
-    /// true, while "A_pantograph.NOUVLR" gives false.
+    /// Neither the extension check nor the name check heeds case: "Pantograph_A.nouvlr" and
+    /// "A_pantograph.NOUVLR" both give true.
     /// </summary>
-    public bool IsNouvlrPantographHeightRequired => FileExtension == ".nouvlr" && Name.ToLowerInvariant().Contains("pantograph");
+    public bool IsNouvlrPantographHeightRequired => string.Equals(FileExtension, ".nouvlr", StringComparison.OrdinalIgnoreCase) && Name.ToLowerInvariant().Contains("pantograph");
 
     /// <summary>
     /// Only a non-null result is kept; if CustomFunctionReader throws or returns null, _func stays
