@@ -41,10 +41,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.Dxf
                 fileName = customParameters.FileName;
                 // The method name is the file extension without its first character, with its
                 // first letter capitalised for Enum.Parse: ".cis" gives "cis", then "Cis", then
-                // ClearanceType.Cis. Enum.Parse throws when no member matches, and a one-character
-                // extension makes methodName[0] throw.
+                // ClearanceType.Cis; the match ignores case, so ".CIS" gives ClearanceType.Cis too.
+                // Enum.Parse throws when no member matches, and a one-character extension makes
+                // methodName[0] throw.
                 string methodName = customParameters.FileExtension[1..];
-                ClearanceType clearanceType = (ClearanceType)System.Enum.Parse(typeof(ClearanceType), methodName[0].ToString().ToUpper() + methodName[1..]);
+                ClearanceType clearanceType = (ClearanceType)System.Enum.Parse(typeof(ClearanceType), methodName[0].ToString().ToUpper() + methodName[1..], true);
                 // The switch keeps the five listed members as they are and maps any other parsed
                 // member to None.
                 _dxfSettingsViewModel.ClearanceType = clearanceType switch
