@@ -25,11 +25,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
         /// </exception>
         public static void RegisterAnalysis3DServices(this IServiceCollection services, HostBuilderContext ctx)
         {
-            // The host context is only checked here; when either argument is null, the exception
-            // names services as the parameter.
+            // The host context is only checked here; the exception names the argument that is null,
+            // services when both are.
             if (services == null || ctx == null)
             {
-                throw new ArgumentNullException(nameof(services));
+                throw new ArgumentNullException(services == null ? nameof(services) : nameof(ctx));
             }
 
             services.AddSingleton<ChainageLineTool>();

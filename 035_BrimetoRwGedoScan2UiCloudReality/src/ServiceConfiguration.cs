@@ -25,7 +25,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Cloud.RealityCapture
         {
             if (services == null || ctx == null)
             {
-                throw new ArgumentNullException(nameof(services));
+                throw new ArgumentNullException(services == null ? nameof(services) : nameof(ctx));
             }
 
             services.AddSingleton<ICallarelActivitiesService, CallarelActivitiesService>();

@@ -20,7 +20,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Cloud.TID
 		{
 			if (services == null || ctx == null)
 			{
-				throw new ArgumentNullException(nameof(services));
+				throw new ArgumentNullException(services == null ? nameof(services) : nameof(ctx));
 			}
 			
 			services.AddSingleton<IApplicationInfo>(
