@@ -223,7 +223,7 @@ public class GroundCoilReport : PdfExportBase
 
         // The footer texts sit 4 points below the margin line, at the image's bottom edge.
         AddText("Created by " + this.Creator, Margin, 47.0236220472441, HorizontalAlignment.Left, VerticalAlignment.Bottom, FontFooter);
-        AddText($"Page {pageNumber}/{pagesTotal}", PageWidth - Margin - 91.84251968503938, 47.0236220472441, HorizontalAlignment.Right, VerticalAlignment.Bottom);
+        AddText($"Page {pageNumber}/{pagesTotal}", PageWidth - Margin - 91.84251968503938, 47.0236220472441, HorizontalAlignment.Right, VerticalAlignment.Bottom, FontFooter);
     }
 
     #endregion
