@@ -695,7 +695,7 @@ namespace SiDraw
                 List<PointF> plf = new List<PointF>();
                 plf.Add(arc.Center.PointF);
                 Point[] pt = graf.TransformPointFListPArr(plf, toPanel);
-                Rectangle dr = new Rectangle(pt[0].X, pt[0].Y, w, h);
+                Rectangle dr = new Rectangle(pt[0].X - w / 2, pt[0].Y - h / 2, w, h);
                 // World angles run counter-clockwise in radians, while GDI+ uses degrees clockwise
                 // on a Y-down screen. Starting at −(Start+Sweep) and sweeping the same amount
                 // traces the same arc. Example: start 0 and sweep π/2 give −90° and 90°, the
