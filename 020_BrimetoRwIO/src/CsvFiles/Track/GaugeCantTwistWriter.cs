@@ -67,7 +67,16 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
             _roundToNextMultiple = roundToNextMultiple;
             _globalStationFormat = globalStationFormat;
 
-            Initialize(columnSeparator, nf);
+            try
+            {
+                Initialize(columnSeparator, nf);
+            }
+            catch
+            {
+                // The base has already opened the file, and the caller never gets the writer to close it.
+                Dispose();
+                throw;
+            }
         }
 
         #region TRACK & TWIST

@@ -145,7 +145,16 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
         public TrackWriter(TrackCoordinateProvider provider, string filename, DistanceUnitSystem system, UnitDisplayStyle large, UnitDisplayStyle small, string columnSeparator, NumberFormatInfo nf, GlobalStationFormat globalStationFormat)
             : base(filename, CreateColumns(large, small, nf, provider, globalStationFormat))
         {
-            Initialize(system, columnSeparator, nf);
+            try
+            {
+                Initialize(system, columnSeparator, nf);
+            }
+            catch
+            {
+                // The base has already opened the file, and the caller never gets the writer to close it.
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>

@@ -66,7 +66,16 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
         {
             _exportHeaders = exportHeaders;
             _comments = comments;
-            Initialize(columnSeparator);
+            try
+            {
+                Initialize(columnSeparator);
+            }
+            catch
+            {
+                // The base has already opened the file, and the caller never gets the writer to close it.
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
