@@ -96,7 +96,7 @@ namespace Brimeto.Rw.IO.Track.Lines
 
             // read the byte count of all aggregated data
             var buffer = new byte[sizeof(int)];
-            if (stream.Read(buffer, 0, sizeof(int)) != sizeof(int))
+            if (ReadFully(stream, buffer, sizeof(int)) != sizeof(int))
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -109,7 +109,7 @@ namespace Brimeto.Rw.IO.Track.Lines
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
             var buffer2 = new byte[completeSize];
-            if (stream.Read(buffer2, 0, completeSize) != completeSize)
+            if (ReadFully(stream, buffer2, completeSize) != completeSize)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -154,6 +154,21 @@ namespace Brimeto.Rw.IO.Track.Lines
             // read order.
             var line = new ShapeTracingLine(points, featureCode, trackName);
             return line;
+        }
+
+        private static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            var total = 0;
+            while (total < count)
+            {
+                var read = stream.Read(buffer, total, count - total);
+                if (read == 0)
+                {
+                    break;
+                }
+                total += read;
+            }
+            return total;
         }
 
         /// <summary>
