@@ -40,7 +40,7 @@ internal abstract class ApiBase(IDatasetsApiClient datasetsApiClient)
 
     protected async Task<T> GetAsync<T>(string url, CancellationToken cancellationToken)
     {
-        var response = await _datasetsApiClient.HttpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
+        using var response = await _datasetsApiClient.HttpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
         await response.ThrowIfResponseIsErrorAsync();
         return await ReadFromJsonAsync<T>(response.Content, cancellationToken);
     }
