@@ -378,7 +378,7 @@ namespace ValraVan
 			{
 				SaveClassAnalysis save;
 				
-				using (FileStream file = new FileStream(this.saveFileName, FileMode.Open))
+				using (FileStream file = new FileStream(this.saveFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
 					BinaryFormatter bin = new BinaryFormatter();
 					save = (SaveClassAnalysis)bin.Deserialize(file);					

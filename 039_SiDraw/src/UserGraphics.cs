@@ -393,7 +393,7 @@ namespace SiDraw
             try
             {
                 SaveClassDrawing drawing;
-                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
                     drawing = (SaveClassDrawing)formatter.Deserialize(fileStream);
