@@ -104,6 +104,7 @@ namespace Brimeto.Rw.Core.Tests
             Assert.Equal(new[] { 5 }, dbscan.EnumerateClusters().Select(c => c.Length).ToArray());
             Assert.Empty(dbscan.EnumerateClusterAt(10.0));
             Assert.Equal(new[] { 5 }, dbscan.EnumerateClusters().Select(c => c.Length).ToArray());
+            Assert.Equal(5, dbscan.EnumerateClusterAt(2.0).Count());
         }
 
         [Fact]

@@ -124,8 +124,8 @@ namespace Brimeto.Rw.Core.Clustering
             _status = ClusterStatus.SingleTarget;
 
             // The queue may hold a point more than once, and the visited mark yields each point
-            // only once. A point adds its unvisited neighbors only when it has more than MinPoints
-            // of them.
+            // only once. A point adds its unvisited neighbors only when it has at least MinPoints
+            // of them, as the start does.
             while (cluster.Count > 0)
             {
                 var q = cluster.Dequeue();
@@ -144,7 +144,7 @@ namespace Brimeto.Rw.Core.Clustering
 
                 var neighbors = GetNeighbors(q.Point);
 
-                if (neighbors.Count > MinPoints)
+                if (neighbors.Count >= MinPoints)
                 {
                     EnqueueAll(cluster, neighbors.Where(w => w.ClusterId != VisitedClusterId));
                 }
