@@ -55,6 +55,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
                     _activeTrack   = value;
                     _currentResult = null;
                     Results.CurrentTrack = _activeTrack;
+                    AddToListCommand.RaiseCanExecuteChanged();
                 }
 
                 _activeTrack = value;
@@ -135,6 +136,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
                 Results.ActiveAnalysisNode = value;
                 Settings.LineName = GenerateLineName();
                 _currentResult = null;
+                AddToListCommand.RaiseCanExecuteChanged();
             }
         }
 
@@ -432,6 +434,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool
             {
                 Results.GroundCoilShape = null;
                 _currentResult = null;
+                AddToListCommand.RaiseCanExecuteChanged();
             }
 
             if (!Results.AllPointsExported)
