@@ -1,6 +1,6 @@
 /*
  * Treats two points as equal when they fall in the same grid cell. Each coordinate is divided by
- * the raster size and truncated to an integer index; equality compares both indices, and the hash
+ * the raster size and floored to an integer index; equality compares both indices, and the hash
  * is built from the same indices, so equal points always hash alike, as hash sets and dictionaries
  * require.
  */
@@ -47,9 +47,9 @@ namespace Brimeto.Rw.Core.VectorMath.Comparer
         
         private int RasterIndex(double value)
         {
-            // The cast truncates toward zero, so with raster size 1 both 0.9 and -0.9 map to index
-            // 0.
-            return (int) (value / RasterSize);
+            // Flooring keeps every cell one raster wide, so with raster size 1, 0.9 maps to index 0
+            // and -0.9 to index -1.
+            return (int) Math.Floor(value / RasterSize);
         }
     }
 }
