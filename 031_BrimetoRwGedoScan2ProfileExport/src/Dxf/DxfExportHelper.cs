@@ -153,7 +153,7 @@ public class DxfExportHelper : BaseExportHelper, IExportHelper
 
         // A yyyyMMddHHmmss timestamp is added to the entry name, so files are only distinct when
         // they are saved in different seconds.
-        var exportedFileName = Path.ChangeExtension(Path.Combine(_folderPath, exportEntryName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss")), "dxf");
+        var exportedFileName = Path.Combine(_folderPath, exportEntryName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".dxf");
 
         return _dxfDocument.Save(exportedFileName);
     }
@@ -179,7 +179,7 @@ public class DxfExportHelper : BaseExportHelper, IExportHelper
         {
             return true;
         }
-        var exportedFileName = Path.ChangeExtension(Path.Combine(_folderPath, groupName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_ALL"), "dxf");
+        var exportedFileName = Path.Combine(_folderPath, groupName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_ALL.dxf");
 
         return _dxfDocument.Save(exportedFileName);
     }
