@@ -385,6 +385,10 @@ namespace Brimeto.Rw.GedoScan2.App
             var vendor = string.IsNullOrWhiteSpace(gl.Vendor) ? "?" : gl.Vendor;
             var renderer = string.IsNullOrWhiteSpace(gl.Renderer) ? "?" : gl.Renderer;
             var version = string.IsNullOrWhiteSpace(gl.Version) ? "?" : gl.Version;
+            if (contextCreated)
+            {
+                gl.RenderContextProvider?.Destroy();
+            }
 
             // An SDE start-up error takes precedence: the dialog then shows both the OpenGL
             // failure reason, which may be null, and the SDE message, even if the 4.0 context was
