@@ -253,7 +253,7 @@ namespace Brimeto.Rw.Core.PatternMatching
             // The increment is applied after the current transform: RR premultiplies Rotation and
             // rotates Translation before dT is added.
             Rotation = RR * Rotation;
-            Translation = (Vector2D)(RR * (new Point2D() + Translation) - new Point2D()) + dT;
+            Translation = RR * Translation + dT;
 
             IterationCount++;
             // Mean weight per source point; for example 100 points with weights summing to 85 give

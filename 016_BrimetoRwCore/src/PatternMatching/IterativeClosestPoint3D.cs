@@ -220,7 +220,7 @@ namespace Brimeto.Rw.Core.PatternMatching
             // The step translation moves the rotated source centroid onto the reference centroid.
             var translationDelta = (Vector3D)(centroidReference - dr * centroidSrc);
             Rotation = dr * oldR;
-            Translation = (Vector3D)(dr * (default(Point3D) + Translation) - default(Point3D)) + translationDelta;
+            Translation = dr * Translation + translationDelta;
             IterationCount++;
             // This is recorded after the update but measured on the pairs from before it, so it
             // describes how well the previous estimate fitted.

@@ -101,14 +101,9 @@ public sealed class GedoCameraCalculator {
 
         // The same fixed rotation, applied in the track's local frame, turns the track's forward
         // and up axes into the camera's axes.
-        var localDir = rotation * new Vector3D(0, 1, 0);
-        var localUp = rotation * new Vector3D(0, 0, 1);
-        camDir = localDir.X * track.DirectionRight
-            + localDir.Y * track.DirectionForward
-            + localDir.Z * track.DirectionUpwards;
-        camUp = localUp.X * track.DirectionRight
-            + localUp.Y * track.DirectionForward
-            + localUp.Z * track.DirectionUpwards;
+        var trackFrame = new Matrix3D(track.DirectionRight, track.DirectionForward, track.DirectionUpwards);
+        camDir = trackFrame * (rotation * Vector3D.YAxis);
+        camUp = trackFrame * (rotation * Vector3D.ZAxis);
 
         return true;
     }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using Brimeto.Rw.Plugins.ScannerPlugins;
 
 namespace Brimeto.Rw.Plugins.Models
@@ -99,9 +98,9 @@ namespace Brimeto.Rw.Plugins.Models
                     $"Primary scan file '{fileName}' not found in given root path '{scanDirectory}'");
             }
 
-            // Distinct keeps the first-seen order, so the order of allScanFiles is preserved with
+            // The list keeps the first-seen order, so the order of allScanFiles is preserved with
             // repeats dropped.
-            RelativeFilePaths = relativeFilePaths.Distinct().ToArray();
+            RelativeFilePaths = relativeFilePaths.ToArray();
             SizeInBytes = totalBytes;
             ScanFileIndex = scanFileIndex;
         }

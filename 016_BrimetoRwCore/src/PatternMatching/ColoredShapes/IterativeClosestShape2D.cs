@@ -212,7 +212,7 @@ namespace Brimeto.Rw.Core.PatternMatching.ColoredShapes
 			// translation is rotated by the step, and the offset from the rotated source centroid
 			// to the reference centroid is added to it.
 			Rotation = Rotation * rotation;
-			Translation = new Vector2D(new Point2D(), rotation * (new Point2D() + Translation)) + translation;
+			Translation = rotation * Translation + translation;
 			#endregion
 
 			IterationCount++;

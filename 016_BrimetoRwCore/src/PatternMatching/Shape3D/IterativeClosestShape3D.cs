@@ -196,7 +196,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
             }
             var translationDelta = (Vector3D)(centroidReference - dr * centroidSrc);
             Rotation = dr * oldR;
-            Translation = (Vector3D)(dr * (default(Point3D) + Translation) - default(Point3D)) + translationDelta;
+            Translation = dr * Translation + translationDelta;
             IterationCount++;
             // This is computed from the pairs found before this step's update.
             Correspondence = sumOfWeights / count;

@@ -192,7 +192,7 @@ namespace Brimeto.Rw.Core.Track.Averaging
             for (int i = 1; i < nbTracks; i++) {
                 // first project the point
                 LocalTrackPlaneProjection tp = ltp[i];
-                if (!tp.TryIntersectAbsolutePlane(absPlane, out ILocalTrackPlaneProjectionResult projResp1) || projResp1 == null) {
+                if (!tp.TryIntersectAbsolutePlane(absPlane, out ILocalTrackPlaneProjectionResult projResp1)) {
                     data = null;
                     return false;
                 }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
+using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Interpolation.Parametric;
 using Brimeto.Rw.Core.Track.Lines;
 
@@ -56,7 +57,11 @@ namespace Brimeto.Rw.IO.Track.Lines
         {
             // read bytes for the axis
             var buffer = new byte[sizeof(int)];
-            if (ReadFully(buffer, sizeof(int)) != sizeof(int))
+            try
+            {
+                _stream.ReadFully(buffer, 0, sizeof(int));
+            }
+            catch (EndOfStreamException)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -69,7 +74,11 @@ namespace Brimeto.Rw.IO.Track.Lines
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
             var buffer2 = new byte[sizeaxis];
-            if (ReadFully(buffer2, sizeaxis) != sizeaxis)
+            try
+            {
+                _stream.ReadFully(buffer2, 0, sizeaxis);
+            }
+            catch (EndOfStreamException)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -125,21 +134,6 @@ namespace Brimeto.Rw.IO.Track.Lines
                 line.ReferenceTrackName = Encoding.UTF8.GetString(name);
             }
             return line;
-        }
-
-        private int ReadFully(byte[] buffer, int count)
-        {
-            var total = 0;
-            while (total < count)
-            {
-                var read = _stream.Read(buffer, total, count - total);
-                if (read == 0)
-                {
-                    break;
-                }
-                total += read;
-            }
-            return total;
         }
 
         public void Dispose()

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Text;
+using Brimeto.Rw.Core;
 using Brimeto.Rw.Core.Track.Lines;
 using Brimeto.Rw.Core.VectorMath;
 
@@ -96,7 +97,11 @@ namespace Brimeto.Rw.IO.Track.Lines
 
             // read the byte count of all aggregated data
             var buffer = new byte[sizeof(int)];
-            if (ReadFully(stream, buffer, sizeof(int)) != sizeof(int))
+            try
+            {
+                stream.ReadFully(buffer, 0, sizeof(int));
+            }
+            catch (EndOfStreamException)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -109,7 +114,11 @@ namespace Brimeto.Rw.IO.Track.Lines
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
             var buffer2 = new byte[completeSize];
-            if (ReadFully(stream, buffer2, completeSize) != completeSize)
+            try
+            {
+                stream.ReadFully(buffer2, 0, completeSize);
+            }
+            catch (EndOfStreamException)
             {
                 throw new InvalidDataException("The file format seems to be corrupted");
             }
@@ -154,21 +163,6 @@ namespace Brimeto.Rw.IO.Track.Lines
             // read order.
             var line = new ShapeTracingLine(points, featureCode, trackName);
             return line;
-        }
-
-        private static int ReadFully(Stream stream, byte[] buffer, int count)
-        {
-            var total = 0;
-            while (total < count)
-            {
-                var read = stream.Read(buffer, total, count - total);
-                if (read == 0)
-                {
-                    break;
-                }
-                total += read;
-            }
-            return total;
         }
 
         /// <summary>

@@ -406,8 +406,8 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
             for (int i = 0; i < n; i++)
             {
                 var match = matches[i];
-                var rp = new Vector3D(match.MeasPoint.X - centroidMeas_Po.X, match.MeasPoint.Y - centroidMeas_Po.Y, match.MeasPoint.Z - centroidMeas_Po.Z);
-                var rr = new Vector3D(match.RefPoint.X - centroidRef_Pn.X, match.RefPoint.Y - centroidRef_Pn.Y, match.RefPoint.Z - centroidRef_Pn.Z);
+                var rp = match.MeasPoint - centroidMeas_Po;
+                var rr = match.RefPoint - centroidRef_Pn;
 
                 // Entry (i, j) averages centred measured coordinate i times centred reference
                 // coordinate j over all matches. TryCalibrate only calls this with at least six matches (three ids

@@ -199,11 +199,8 @@ namespace Brimeto.Rw.Core.IMU.Models.Config
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                // Equality is tolerance-based, so angles cannot be hashed consistently with it.
-                return 0;
-            }
+            // Equality is tolerance-based, so angles cannot be hashed consistently with it.
+            return 0;
         }
 
         public override string ToString()

@@ -354,7 +354,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Legacy.Internal {
             //take the calibration of the first measurement line
             Rw.Core.IMU.Models.Config.CalibrationData lastFoundCalibration = lines[0].CalibrationData;
             //we should not have different calibration files for one leveled measurement!
-            if (lastFoundCalibration == null || lines.Any(l => l.CalibrationData == null))
+            if (lines.Any(l => l.CalibrationData == null))
                 throw new ArgumentException("invalid calibration data");
             foreach (IMUMeasurementLineInfo i in lines)
                 if (Math.Abs(i.CalibrationData.Side1.Roll - lastFoundCalibration.Side1.Roll) > 10E-6)
