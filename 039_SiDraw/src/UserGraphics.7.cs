@@ -374,8 +374,8 @@ namespace SiDraw
 
 							if ((r > 1) && SiAngle.AngleEqual(seg.StartDirection + SiAngle.Rad180, seg.StartPoint.AngleTo(isect2), 0.1))
 							{
-								CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect2, ref tmpminDist);
-								isEndP = false;
+								if (CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect2, ref tmpminDist))
+									isEndP = false;
 							}
 						}
 
@@ -387,13 +387,13 @@ namespace SiDraw
 							int r = seg.IntersectWithSegment(lineobj.Segment(), SiGeoObject.ConstIntersect.intersect_all, ref isect1, ref isect2);
 							if ((r > 0) && SiAngle.AngleEqual(seg.EndDirection, seg.EndPoint.AngleTo(isect1), 0.1))
 							{
-								CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect1, ref tmpminDist);
-								isEndP = true;
+								if (CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect1, ref tmpminDist))
+									isEndP = true;
 							}
 							if ((r > 1) && SiAngle.AngleEqual(seg.EndDirection, seg.EndPoint.AngleTo(isect2), 0.1))
 							{
-								CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect2, ref tmpminDist);
-								isEndP = true;
+								if (CheckDehnNear(polyobj, lineobj, pickPoint, ref tmpNearest, isect2, ref tmpminDist))
+									isEndP = true;
 							}
 						}
 					}

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using SiGraphic;
 using Xunit;
@@ -15,6 +16,27 @@ namespace SiDraw.Tests
             var control = new UserGraphics { Size = new Size(400, 300) };
             control.Init(new PointXYZCList());
             return control;
+        }
+
+        [Fact(Timeout = 120000)]
+        public async Task ExtendPolyline_PickedNearItsStart_MovesTheFirstVertexEvenWithABoundaryBeyondTheEnd()
+        {
+            Display.Ensure();
+            await Task.Run(() =>
+            {
+                var control = CreateControl();
+                control.Graf.PixelSizeX = 0.1;
+                var poly = new SiGeoPolyline();
+                poly.VertexList.Add(new SiVertex(new SiPoint(0, 0)));
+                poly.VertexList.Add(new SiVertex(new SiPoint(10, 0)));
+                var boundaries = new SiGeoObjectList { new SiGeoLine(-2, -5, -2, 5), new SiGeoLine(20, -5, 20, 5) };
+
+                typeof(UserGraphics).GetMethod("ExecuteDehn", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(control, new object[] { boundaries, poly, new SiPoint(1, 0) });
+
+                Assert.Equal(-2.0, poly.Point(0).X, 9);
+                Assert.Equal(10.0, poly.Point(1).X, 9);
+            });
         }
 
         [Fact(Timeout = 120000)]
