@@ -330,6 +330,7 @@ namespace SiDraw
                         SnapOnPolyline(p, e, pixdist, ref snapPoint, ref mode, ref selectedObject); // will check 2d or 3d.
                         if (!double.IsNaN(snapPoint.X))
                         {
+                            selectedObject = go;
                             distList.Add(snapPoint.Clone());
                             selectGeoDatabase.Add(selectedObject);
                             typeList.Add((int)mode);
@@ -447,6 +448,7 @@ namespace SiDraw
             }
 
 
+            snapPoint = new SiPoint3d(double.NaN, 0, 0);
             mode = ClassSnapControl.SnapMode.None;
         }
         /// <summary>
