@@ -266,10 +266,10 @@ namespace SiDraw
         /// </summary>
         private void SaveDrawingAs()
         {
-            saveFileName = SelectSaveFile();
-            if (saveFileName.Length == 0)
+            string fileName = SelectSaveFile();
+            if (fileName.Length == 0)
                 return;
-            SaveDrawing(saveFileName);
+            SaveDrawing(fileName);
             GraphicsDrawingNameChanged(saveFileName);
         }
         /// <summary>
@@ -331,6 +331,7 @@ namespace SiDraw
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return;
             }
             if (saveFileName != fileName)
             {
@@ -389,7 +390,6 @@ namespace SiDraw
             }
             else if (!File.Exists(fileName))
                 return;
-            saveFileName = fileName;
             try
             {
                 SaveClassDrawing drawing;
@@ -399,11 +399,14 @@ namespace SiDraw
                     drawing = (SaveClassDrawing)formatter.Deserialize(fileStream);
                 }
                 drawing.Deserialize(this);
+                saveFileName = fileName;
                 graf.OrgPliste = new PointXYZCList();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Unvalid Database " + ex.Message);
+                RegenerateGraphic();
+                return;
             }
             RegenerateGraphic();
             geoDatabase.Modified = false;
