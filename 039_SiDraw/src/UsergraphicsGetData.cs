@@ -89,7 +89,7 @@ namespace SiDraw
                 translater.Translate(ref txtCmdCopy, "txtCmdCopy");
                 translater.Translate(ref txtCmdRotate, "txtCmdRotate");
                 translater.Translate(ref txtCmdAlign, "txtCmdAlign");
-                translater.Translate(ref txtCmdTrim, "txtCmdAlign");
+                translater.Translate(ref txtCmdTrim, "txtCmdTrim");
                 translater.Translate(ref txtCmdStretch, "txtCmdStretch");
                 translater.Translate(ref txtCmdMerge, "txtCmdMerge");
                 translater.Translate(ref txtCmdProperties, "txtCmdProperties");
@@ -349,7 +349,7 @@ namespace SiDraw
                 // whose X is -1.
                 Point pp = new Point(-1, -1);
 
-                if (mode != SnapMode.None)
+                if (mod != SnapMode.None)
                 {
                     // In the normal view X and Y map straight to a panel pixel; otherwise the
                     // point goes through the 3D transform with Z included.
@@ -389,9 +389,16 @@ namespace SiDraw
                     return;
                 }
 
-                // A non-None mode different from the current one leaves frame, p and mode as they
-                // are; only pOrg has changed.
-                if (mode != mod) return;
+                // A non-None mode different from the current one: the old frame is removed and the
+                // new mode's frame is drawn at the new pixel.
+                if (mode != mod)
+                {
+                    DrawReversibleSnapPoint(mode, p);
+                    mode = mod;
+                    p = pp;
+                    DrawReversibleSnapPoint(mode, p);
+                    return;
+                }
 
                 // Same mode and same pixel: drawing again would erase the frame, so nothing is
                 // done.
