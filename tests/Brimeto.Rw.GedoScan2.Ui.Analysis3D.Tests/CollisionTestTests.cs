@@ -76,6 +76,67 @@ public sealed class CollisionTestTests : IDisposable
         Assert.NotEmpty(test.CollisionClusters);
     }
 
+    [Fact]
+    public async Task PointsAtTheBorderOfTwoSectionsInACurveCollideOnce()
+    {
+        // a curve of radius 100 m
+        var data = Enumerable.Range(0, 41)
+            .Select(i => new TrackDataPoint(100 - 100 * Math.Cos(0.05 * i), 100 * Math.Sin(0.05 * i), 0, 0, 1.435, Side.Left, Side.Left))
+            .ToList();
+        var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+        var track = new BSplineTrack(local, new ChainageLine(data.Select(d => d.GetPoint()), 1000, 1200));
+        IClearanceProfile profile = StraightLinesClearanceProfile.Create("box", new List<double[]>
+        {
+            new[] { -2.0, 0.0 }, new[] { -2.0, 5.0 }, new[] { 2.0, 5.0 }, new[] { 2.0, 0.0 },
+        });
+        // the sections are 40-50, 50-60 and 60-70; points on both sides of the track around 50
+        var points = new List<(double X, double Y, double Z)>();
+        for (double s = 49.75; s <= 50.25; s += 0.05)
+        {
+            var info = track.EvaluateAtLocalStation(track.LocalTrack.LocalBeginStation + s);
+            foreach (double lateral in new[] { -1.8, 1.8 })
+            {
+                Point3D p = info.TrackCenter + info.DirectionRight * lateral + info.DirectionUpwards * 1.0;
+                points.Add((p.X, p.Y, p.Z));
+            }
+        }
+        ScanId scan = SdeFixture.WriteScan(_context.Database, points.ToArray());
+        double start = track.InternalBeginStation + 40;
+        double end = track.InternalBeginStation + 70;
+
+        var test = new CollisionTest(new IMergeablePointSet[] { scan }, track, start, end, profile, true, new Progress<int>(), CancellationToken.None);
+        double[] parts = await test.PrepareTrackPartitionsAsync(10.0);
+        long found = 0;
+        for (int i = 1; i < parts.Length; i++)
+        {
+            using Cloud? cloud = await test.RunPartialCollisionTestAsync(parts[i - 1], parts[i]);
+            found += cloud?.PointCount ?? 0;
+        }
+
+        Assert.Equal(points.Count, found);
+        Assert.Equal(points.Count, test.AllCollisionItems.Sum(item => item.NumberCollisions));
+    }
+
+    [Fact]
+    public async Task ARangeShorterThanOneMetreIsTested()
+    {
+        BSplineTrack track = StraightTrack();
+        IClearanceProfile profile = StraightLinesClearanceProfile.Create("box", new List<double[]>
+        {
+            new[] { -2.0, 0.0 }, new[] { -2.0, 5.0 }, new[] { 2.0, 5.0 }, new[] { 2.0, 0.0 },
+        });
+        ScanId scan = SdeFixture.WriteScan(_context.Database, (0.5, 40.2, 1.0));
+        double start = track.InternalBeginStation + 40;
+        double end = track.InternalBeginStation + 40.5;
+
+        var test = new CollisionTest(new IMergeablePointSet[] { scan }, track, start, end, profile, true, new Progress<int>(), CancellationToken.None);
+        double[] parts = await test.PrepareTrackPartitionsAsync(10.0);
+
+        Assert.Equal(2, parts.Length);
+        using Cloud? cloud = await test.RunPartialCollisionTestAsync(parts[0], parts[1]);
+        Assert.Equal(1, cloud?.PointCount);
+    }
+
     private static IEnumerable<Point3D> Points(Cloud cloud)
     {
         var points = new List<Point3D>();

@@ -104,7 +104,7 @@ public class CollisionTest
         // Continuing the example: the tail 25.5 − 20 = 5.5 is at least 1, so 25.5 is appended (0,
         // 10, 20, 25.5). With an end of 20.5, the tail of 0.5 replaces 20, giving 0, 10, 20.5 so
         // no part is shorter than 1.
-        if (_localEndChainage - lastPartitionEnd < 1.0)
+        if (_localEndChainage - lastPartitionEnd < 1.0 && trackPartitions.Count > 1)
         {
             trackPartitions[^1] = _localEndChainage;  // Adjust the last value to be exactly endChainage
         }
@@ -160,7 +160,9 @@ public class CollisionTest
         // The box filter runs first as a coarse spatial cut, so the custom filter only transforms
         // and tests points near this partition.
         using var filterByBox = SdeFactory.CreateFilterByBox(orientedBoundingBox3D.Origin.ToArray(), orientedBoundingBox3D.Axis1.ToArray(), orientedBoundingBox3D.Axis2.ToArray(), orientedBoundingBox3D.Axis3.ToArray());
-        using var collisionFilter = new SdeCustomFilter(TransformPoint, FilterPredicate, _postProcessor.Callback, _cancellationToken);
+        using var collisionFilter = new SdeCustomFilter(TransformPoint,
+            p => FilterPredicate(p) && p.LocalChainage >= localStartChainage && (p.LocalChainage < localEndChainage || localEndChainage >= _localEndChainage),
+            _postProcessor.Callback, _cancellationToken);
         var collisionFilters = new Filter[] { filterByBox, collisionFilter };
 
         var collisionCloud = await ComputeCollisionCloudAsync(collisionFilters, filterSource).ConfigureAwait(false);
@@ -189,8 +191,8 @@ public class CollisionTest
     private bool FilterPredicate(Point2DWithLocalChainage p)
     {
         var chainage = p.LocalChainage;
-        // The chainage check uses the whole section's range, not the partition's; only the
-        // oriented box limits points to the current partition.
+        // The chainage check uses the whole section's range, not the partition's; the caller's
+        // predicate limits points to the current partition.
         if (chainage < _localStartChainage || chainage > _localEndChainage)
         {
             return false;
