@@ -19,6 +19,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Logging
         readonly StreamWriter _logFileWriter;
         readonly Stopwatch _stopwatch;
         private readonly object _lock = new object();
+        private bool _disposed;
 
         public FileLogger(Type type, string filename)
         {
@@ -43,7 +44,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Logging
         {
             lock (_lock)
             {
-                _logger.InfoFormat(message);
+                _logger.Info(message);
                 WriteMessageToLogFile(null, message);
             }
         }
@@ -90,6 +91,9 @@ namespace Brimeto.Rw.GedoScan2.Core.Logging
 
         public void Dispose()
         {
+            if (_disposed)
+                return;
+            _disposed = true;
             _stopwatch.Stop();
             _logFileWriter.Flush();
             _logFileWriter.Dispose();
