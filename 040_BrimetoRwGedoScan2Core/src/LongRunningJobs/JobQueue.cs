@@ -100,6 +100,11 @@ namespace Brimeto.Rw.GedoScan2.Core.LongRunningJobs
                 var job = ThreadsafeDequeue();
                 if (job != null)
                     SafeRunJob(job);
+                else if (ActiveJob != null)
+                {
+                    ActiveJob = null;
+                    JobQueues.FireJobsChangedEvent();
+                }
 
                 Thread.Sleep(100); // instead of busy waiting for new jobs
             }
