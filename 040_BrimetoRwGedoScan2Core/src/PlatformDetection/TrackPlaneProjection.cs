@@ -61,7 +61,12 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
 		{
 			// Only the angle by which the rotation turns the X axis is kept, and both in-plane
 			// axes turn by it about Axis2, which stays unchanged.
-			double angle = (rotation * Vector2D.XAxis).InnerAngle(Vector2D.XAxis);
+			Vector2D rotatedX = rotation * Vector2D.XAxis;
+			double angle = rotatedX.InnerAngle(Vector2D.XAxis);
+			if (rotatedX.Y < 0)
+			{
+				angle = -angle;
+			}
 			Vector3D axis1 = System.Axis1.RotateAbout(System.Axis2, angle);
 			Vector3D axis3 = System.Axis3.RotateAbout(System.Axis2, angle);
 			System = new CoordinateSystem3D(axis1, System.Axis2, axis3);
