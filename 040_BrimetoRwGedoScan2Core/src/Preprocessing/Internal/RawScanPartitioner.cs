@@ -320,9 +320,8 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing.Internal
             {
                 if (rawScanPoint.ScanLine != lastLine)
                 {
-                    // A group holding only one point is neither emitted nor cleared, so that point
-                    // is carried into the next line's group.
-                    if (rawScanLine.Count > 1)
+                    // Any non-empty group is emitted and cleared, so each line keeps its own points.
+                    if (rawScanLine.Count > 0)
                     {
                         yield return new RawScanLine(_uniqueScanLineId++ | bitMask, rawScanLine);
                         rawScanLine.Clear();
@@ -336,7 +335,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing.Internal
 
             // Emits the trailing group, which the loop above never reaches because no further line
             // change follows it.
-            if (rawScanLine.Count > 1)
+            if (rawScanLine.Count > 0)
             {
                 yield return new RawScanLine(
                     _uniqueScanLineId++ | bitMask,
