@@ -50,7 +50,10 @@ public class RailDetector : IDisposable
     // throws here, so detection never runs on an empty cloud.
     _sourceCloud = new Cloud(pointClouds);
     if (_sourceCloud.PointCount <= 0)
+    {
+      _sourceCloud.Dispose();
       throw new ArgumentException("source cloud is empty");
+    }
     Settings = settings;
     _existingTrackData = existingTrackData;
   }
@@ -317,7 +320,7 @@ public class RailDetector : IDisposable
     // excessive twist.
     if (!allowedTwist.IsWithinRange(localTrackData.InclinationCw))
     {
-      newConfidence = Math.Max(newConfidence, confidenceThreshold - 0.01);
+      newConfidence = Math.Min(newConfidence, confidenceThreshold - 0.01);
       Logger.Warn($"Detected inclination {localTrackData.InclinationCw * 180 / Math.PI:F}° is invalid" +
         $" {allowedTwist} (n={points2D.Count})");
       return new DetectionResult(localTrackData, TrackDetectionIssue.UnknownError, newConfidence);
