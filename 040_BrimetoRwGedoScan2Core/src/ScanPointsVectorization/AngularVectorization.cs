@@ -115,6 +115,11 @@ public sealed class AngularVectorization : IScanPointVectorization
                 }
             }
         }
+
+        if (minPointInAngularSection != null)
+        {
+            yield return minPointInAngularSection;
+        }
     }
 
     /// <summary>
