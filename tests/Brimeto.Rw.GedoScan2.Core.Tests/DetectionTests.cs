@@ -82,6 +82,18 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
         }
     
         [Fact]
+        public void ASphereIsFittedToFourPoints()
+        {
+            var points = new[] { new Point3D(1.1, 2, 3), new Point3D(1, 2.1, 3), new Point3D(1, 2, 3.1), new Point3D(0.9, 2, 3) };
+
+            var fit = System.Threading.Tasks.Task.Run(() => new SphereFitter.SphereFitting(points).AdjustByRansac(0.005, out var result) ? result : null);
+
+            Assert.True(fit.Wait(TimeSpan.FromSeconds(10)), "the fit does not end");
+            Assert.True(fit.Result.Center.Distance(new Point3D(1, 2, 3)) < 1e-6, fit.Result.ToString());
+            Assert.Equal(0.1, fit.Result.Radius, 6);
+        }
+    
+        [Fact]
         public void CheckerboardIsFoundAtThePick()
         {
             using var scene = new SyntheticScene();

@@ -348,7 +348,7 @@ namespace Brimeto.Rw.GedoScan2.Core.SphereFitter
 					for (j = k; j < nUnkowns; j++)
 						if (Math.Abs(nMat[i, j]) > max)
 						{
-							max = nMat[i, j];
+							max = Math.Abs(nMat[i, j]);
 							maxr = i;
 							maxc = j;
 						}
@@ -411,6 +411,9 @@ namespace Brimeto.Rw.GedoScan2.Core.SphereFitter
 						nMat[i, j] = nMat[i, j] - dbuf * nMat[k, j];
 				}
 			} // for k
+
+			if (Math.Abs(nMat[nUnkowns - 1, nUnkowns - 1]) < 1e-20)
+				return -1; // Singular matrix
 
 			// back insertion
 			for (k = 0; k < nUnkowns; k++)
@@ -589,7 +592,7 @@ namespace Brimeto.Rw.GedoScan2.Core.SphereFitter
 		/// </summary>
 		private void SelectFourPoints()
 		{
-			var nRange = _pEast.Length - 1;
+			var nRange = _pEast.Length;
 			var n1 = (int) (_rand.NextDouble() * nRange);
 			_indiceesFourPoints[0] = n1;
 			var bCont = false;
