@@ -589,7 +589,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
             int linearizedKnotsCount = linearizedKnots.Length;
             double[] travelDistance = new double[linearizedKnotsCount];
 
-            Point3D xiMinusOne = EvaluateAtParametric(0, odometerRail);
+            Point3D xiMinusOne = EvaluateAtParametric(linearizedKnots[0], odometerRail);
             double totalLength = 0;
             travelDistance[0] = 0;
             for (int i = 1; i < linearizedKnotsCount; i++)
