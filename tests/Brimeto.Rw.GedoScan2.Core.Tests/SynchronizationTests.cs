@@ -44,5 +44,28 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
             Assert.False(service.IsTrackReversed);
             Assert.Equal(new[] { 20.0, 35.5 }, world.Select(p => System.Math.Round(p.Y, 2)));
         }
+
+        /// <summary>
+        /// The same run as above; the sync points reach the correction latest first, as a list of
+        /// matched items may hold them. Odometer 15 lies 25 m along the track.
+        /// </summary>
+        [Fact]
+        public void SyncPointsInAnyOrderGiveTheSameTravelDistance()
+        {
+            using var scene = new SyntheticScene();
+            var items = new List<ITrolleyItem>
+            {
+                new TrolleySynchronizationPoint("P1", 0, 0),
+                new TrolleySynchronizationPoint("P2", 30_000, 30)
+            };
+            items.AddRange(Enumerable.Range(0, 51).Select(i => new TrolleyMeasurement(i * 1000L, i, 0, 1.435)));
+            var references = new Dictionary<string, Point3D> { ["P1"] = new Point3D(0, 10, 0), ["P2"] = new Point3D(0, 40, 0) };
+            var track = SynchronizationTrackService.CreateDesignDataTrack(scene.Track, new TrolleyData(items), references, null);
+
+            var correction = new OdometerCorrection(track.SynchronizationPoints.OrderByDescending(p => p.Odometer).ToArray(), track);
+
+            Assert.False(correction.IsTrackReversed);
+            Assert.Equal(25.0, System.Math.Round(correction.Trolley2Spline(15), 2));
+        }
     }
 }

@@ -66,7 +66,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
 
             // On a reversed track the odometer is taken from the left rail, otherwise from the
             // right, and that rail is used for every travel distance below.
-            if (CheckIsTrackReversed(track, syncPoints))
+            if (CheckIsTrackReversed(track, _syncPoints))
             {
                 IsTrackReversed = true;
                 OdometerRail = Side.Left;
@@ -80,7 +80,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
             SplineTravelDistances = new double[_count];
             for (int i = 0; i < syncPoints.Length; i++)
             {
-                SplineTravelDistances[i] = track.ComputeTravelDistance(syncPoints[i], OdometerRail);
+                SplineTravelDistances[i] = track.ComputeTravelDistance(_syncPoints[i], OdometerRail);
             }
 
             double[] parametricSegmentValues = track.ComputeLinearizedKnotValues();
@@ -230,6 +230,11 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
         /// </summary>
         internal double Spline2Trolley(double realOdometer)
         {
+            if (IsTrackReversed)
+            {
+                return Interpolate(realOdometer, SplineTravelDistances.Reverse().ToArray(), TrolleyOdometers.Reverse().ToArray(), IsTrackReversed);
+            }
+
             return Interpolate(realOdometer, SplineTravelDistances, TrolleyOdometers, IsTrackReversed);
         }
 
