@@ -290,9 +290,9 @@ namespace Brimeto.Rw.GedoScan2.Core.TrainCollisionTest
                 int figureLength = figure.Length;
                 Point2D previousPoint = figure[0];
                 // Walks consecutive vertex pairs of each intersection polygon.
-                for (int index = 1; index < figureLength; index++)
+                for (int index = 1; index <= figureLength; index++)
                 {
-                    Point2D currentPoint = figure[index];
+                    Point2D currentPoint = figure[index % figureLength];
                     var vector = new Vector2D(previousPoint, currentPoint);
                     double vectorLength = vector.Length();
                     if (vectorLength <= 0)
