@@ -150,6 +150,18 @@ namespace Veldemex.Tests
         }
 
         [Fact]
+        public void ClothoidParameterGivesEndRadius()
+        {
+            char code = ' ';
+            double r1 = 0, r2 = 0;
+
+            MathFunc.KParamToRadius2(200, 100, 50, ref code, ref r1, ref r2);
+
+            Assert.Equal(100, r2, 9);
+            Assert.Equal('K', code);
+        }
+
+        [Fact]
         public void TraLineWithMissingValuesIsAFormatError()
         {
             string f = Path.GetTempFileName();

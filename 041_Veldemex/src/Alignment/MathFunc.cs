@@ -57,13 +57,12 @@ namespace Alignment
 					else
 						dR2 = Math.Pow(dA,2)*Sgn(dR)/(0+Sgn(dA)*dL);
 				}
-				else if (Math.Abs(Math.Pow(dA,2)/dR)+Sgn(dA)*dL < 1e-3 || Math.Abs(Math.Pow(dA,2)/dR)-Sgn(dA)*dL < 1e-3)
+				else if (Math.Abs(Math.Pow(dA,2)/dR)+Sgn(dA)*dL < 1e-3)
 					dR2 = 0;
 				else		
 				{
 					// The end lies A²/|R| + sgn(A)·L from the zero-curvature point; the branch
-					// before sets R2 to zero when that distance, or the one with the other sign,
-					// falls under 1e-3.
+					// before sets R2 to zero when that distance falls under 1e-3.
 					dR2 = Math.Pow(dA,2)*Sgn(dR)/(Math.Abs(Math.Pow(dA,2)/dR)+Sgn(dA)*dL);
 					// End radii above 100000 are treated as zero curvature.
 					if(Math.Abs(dR2) > 100000)
@@ -656,7 +655,8 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				StreamReader fileIn = new StreamReader(fileStreamIn);
+				using (StreamReader fileIn = new StreamReader(fileStreamIn))
+				{
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -675,6 +675,7 @@ namespace Alignment
 				}
 				
 				fileIn.Close();
+				}
 				
 	
 			}
@@ -1333,11 +1334,11 @@ namespace Alignment
 						switch (szC)
 						{
 							case 'G':
-								radius = 0;
 								// Offsets are positive toward the +100 gon side of travel.
 								quer = (y - E[item].Y)*Math.Cos(E[item].PHI) - (x-E[item].X)*Math.Sin(E[item].PHI);
 								if (Math.Abs(quer) < Math.Abs(minquer))
 								{
+									radius = 0;
 									minquer = quer;
 									km = E[item].Stat + dl;
 									riwi = E[item].PHI*RHO;
