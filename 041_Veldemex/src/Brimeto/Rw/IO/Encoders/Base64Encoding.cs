@@ -114,9 +114,11 @@ namespace Brimeto.Rw.IO.Encoders
 				byte[] imageBytes = System.Convert.FromBase64String(data);
 				// FileMode.Create overwrites an existing file, and FileShare.None blocks other
 				// openers until Close.
-				var stream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None);
-				stream.Write(imageBytes, 0, imageBytes.Length);
-				stream.Close();
+				using (var stream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None))
+				{
+					stream.Write(imageBytes, 0, imageBytes.Length);
+					stream.Close();
+				}
 				toBeReturned = true;
 			}
 			return toBeReturned;
