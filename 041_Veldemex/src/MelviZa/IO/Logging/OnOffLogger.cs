@@ -60,8 +60,8 @@ namespace MelviZa.IO.Logging
 		{
 			if (m_LoggingEnabled)
 			{
-				// hh is the 12-hour clock, so an entry made at 14:05 is stamped 02:05.
-				string LogTimeStamp = System.DateTime.Now.ToString("[yyyy.MM.dd hh:mm:ss] ");
+				// HH is the 24-hour clock, so an entry made at 14:05 is stamped 14:05.
+				string LogTimeStamp = System.DateTime.Now.ToString("[yyyy.MM.dd HH:mm:ss] ");
 				m_StreamWriter.WriteLine(LogTimeStamp + logString );
 			}
 		}
@@ -74,7 +74,7 @@ namespace MelviZa.IO.Logging
 		{
 			if (m_LoggingEnabled)
 			{
-				string logTimeStamp = DateTime.Now.ToString("[yyyy.MM.dd hh:mm:ss] ");
+				string logTimeStamp = DateTime.Now.ToString("[yyyy.MM.dd HH:mm:ss] ");
 				string s = ex.ToString();
 				if (ex.InnerException != null)
 				{
