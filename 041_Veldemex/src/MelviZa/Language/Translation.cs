@@ -156,7 +156,7 @@ namespace MelviZa.Language
 				if (m_LangDoc != null)
 				{
 					var xPath = CreateXPath("DataSet", mainNode, subNode);
-					return m_LangDoc.SelectSingleNode(xPath)?.InnerText;
+					return m_LangDoc.SelectSingleNode(xPath)?.InnerText ?? defaultString;
 				}
 			}
 			catch (Exception)
