@@ -13,6 +13,10 @@ namespace MelviZa.WinHelp
 		public static bool CheckCreateDirectory(string filename)
 		{
 			var path = Path.GetDirectoryName(filename);
+			if (path == string.Empty)
+			{
+				return true;
+			}
 			return CheckCreateDirectoryPath(path);
 		}
 
