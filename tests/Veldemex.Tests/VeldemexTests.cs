@@ -39,6 +39,21 @@ namespace Veldemex.Tests
         }
 
         [Fact]
+        public void SecondFitOnTheSameListsGivesTheSameOffset()
+        {
+            var alt = Old();
+            var neu = new List<Point>();
+            foreach (var p in alt)
+                neu.Add(new Point(p.ID, p.Y + 100, p.X + 200, 0, ""));
+
+            new HelmertTrafo(alt, neu);
+            var t = new HelmertTrafo(alt, neu);
+
+            Assert.Equal(100, t.Y0, 6);
+            Assert.Equal(100, alt[1].Y);
+        }
+
+        [Fact]
         public void PointsWithoutCommonIdsGiveNoParameters()
         {
             var neu = new List<Point> { new Point("9", 1, 2, 0, ""), new Point("8", 3, 4, 0, "") };

@@ -212,8 +212,10 @@ namespace RenlaRex.Trafo
                {
                   if (sysAlt[i].ID.Equals(sysNeu[j].ID))
                   {
-                     sysAltIdent.Add(sysAlt[i]);
-                     sysNeuIdent.Add(sysNeu[j]);
+                     sysAltIdent.Add(new Point(sysAlt[i].ID, sysAlt[i].Y,
+                           sysAlt[i].X, sysAlt[i].Z, sysAlt[i].Code));
+                     sysNeuIdent.Add(new Point(sysNeu[j].ID, sysNeu[j].Y,
+                           sysNeu[j].X, sysNeu[j].Z, sysNeu[j].Code));
                      numOfIdent++;
                      found = true;
                      break;
