@@ -382,7 +382,7 @@ namespace RenlaRex.TrolleyList
          int ix2 = 0;
          for (int i = 0; i < tlrnew.Count; i++)
          {
-            TrolleyItem it = tlrnew[i];
+            TrolleyItem it = tlrnew[i] = new TrolleyItem(tlrnew[i]);
             for (int j = ix1; j < ftkl.Count; j++)
             {
                if (ftkl[j].Ixorg == i)
