@@ -38,6 +38,7 @@ namespace System.IO.Ports
         /// </summary>
         private readonly SerialPort sp;
         private Thread thread;
+        private Thread scanThread;
         /// <summary>
         /// Marked volatile because a receiver thread clears it while threadStart polls it; in
         /// UseCPP mode it also keeps scanPort looping until close clears it.
@@ -198,6 +199,7 @@ namespace System.IO.Ports
                     closing = false;
                     Thread t = new Thread(scanPort);
                     t.IsBackground = true;
+                    scanThread = t;
                     run=true;
                     t.Start();
                 }
@@ -498,6 +500,8 @@ namespace System.IO.Ports
                 try
                 {
                     Thread.Sleep(sleepTime); // call scan in every 10ms.
+                    if (scanThread != Thread.CurrentThread)
+                        break;
                     if (isOpened())
                     {
                         byte[] cache = new byte[cacheSize];
@@ -609,6 +613,8 @@ namespace System.IO.Ports
 
         public void Dispose()
         {
+            if (useCPP)
+                close();
             this.locked = false;
             // After this sp cannot be used; logging still works because write opens the file for
             // each entry.
@@ -747,7 +753,7 @@ namespace System.IO.Ports
         }
         public String getDelimiter()
         {
-            return this.sp.NewLine;
+            return this.delim.ToString();
         }
         public bool isRunning()
         {
@@ -798,20 +804,22 @@ namespace System.IO.Ports
                                 Format.lockRight(time.Day, 2).Replace(" ", "0");
 
                     // The file is opened and closed for every entry.
-                    StreamWriter sw = new StreamWriter(new FileStream(this.fName, FileMode.Append, FileAccess.Write));
-                    char[] tmp = s.ToCharArray();
-                    // Adds CRLF unless the entry already ends with a line feed (code 10). An empty
-                    // entry, or a last character above 255, throws, and the catch below drops that
-                    // entry.
-                    if (Convert.ToByte(tmp[tmp.Length - 1]) != 10)
-                        s += "\r\n";
-                    // Each line starts with DateTime.ToString in the current culture, then the
-                    // milliseconds padded to three digits with spaces replaced by zeros.
-                    s = "[" + time.ToString() +
-                        "." + Format.lockRight(time.Millisecond, 3).Replace(" ", "0") +
-                        "]  -  " + s;
-                    sw.Write(s);
-                    sw.Close();
+                    using (StreamWriter sw = new StreamWriter(new FileStream(this.fName, FileMode.Append, FileAccess.Write)))
+                    {
+                        char[] tmp = s.ToCharArray();
+                        // Adds CRLF unless the entry already ends with a line feed (code 10). An empty
+                        // entry, or a last character above 255, throws, and the catch below drops that
+                        // entry.
+                        if (Convert.ToByte(tmp[tmp.Length - 1]) != 10)
+                            s += "\r\n";
+                        // Each line starts with DateTime.ToString in the current culture, then the
+                        // milliseconds padded to three digits with spaces replaced by zeros.
+                        s = "[" + time.ToString() +
+                            "." + Format.lockRight(time.Millisecond, 3).Replace(" ", "0") +
+                            "]  -  " + s;
+                        sw.Write(s);
+                        sw.Close();
+                    }
                 }
             }
             catch (Exception) //while building cs in no server machine, get FileStream access error. disable for now!
