@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text;
 using Alignment;
 using RenlaRex.Trafo;
 using RenlaRex.TrolleyList;
+using Veldemex.Hash;
 using Veldemex.Units;
 using Xunit;
 
@@ -61,6 +63,21 @@ namespace Veldemex.Tests
             var t = new HelmertTrafo(Old(), neu);
 
             Assert.True(double.IsNaN(t.Y0));
+        }
+    }
+
+    public class HashTests
+    {
+        [Fact]
+        public void Crc32OfTwoBlocksEqualsCrc32OfTheWhole()
+        {
+            var crc = new CRC32();
+            byte[] data = Encoding.ASCII.GetBytes("123456789");
+
+            crc.TransformBlock(data, 0, 4, null, 0);
+            crc.TransformFinalBlock(data, 4, 5);
+
+            Assert.Equal(new byte[] { 0xCB, 0xF4, 0x39, 0x26 }, crc.Hash);
         }
     }
 

@@ -90,7 +90,7 @@ namespace Veldemex.Hash
 		/// <returns>The computed hash code.</returns>
 		protected override byte[] HashFinal()
 		{
-			var buffer = UInt32ToBigEndianBytes(m_Hash);
+			var buffer = UInt32ToBigEndianBytes(~m_Hash);
 			HashValue = buffer;
 			return buffer;
 		}
@@ -106,7 +106,7 @@ namespace Veldemex.Hash
 		/// <exception cref="CryptographicException">Occurs when the object state is invalid.</exception>
 		protected override void HashCore(byte[] buffer, int start, int length)
 		{
-			m_Hash = CalculateHash(m_Table, m_Hash, buffer, start, length);
+			m_Hash = ~CalculateHash(m_Table, m_Hash, buffer, start, length);
 		}
 
 		/// <summary>
