@@ -4,6 +4,7 @@
  * so the shorter constructors leave those parts out of the output.
  */
 using System;
+using System.Globalization;
 
 namespace Veldemex.IO.Logging
 {
@@ -64,7 +65,7 @@ namespace Veldemex.IO.Logging
       // Timestamp
       if (m_Timestamp != DateTime.MaxValue)
       {
-        timeString = formatProvider.DateBegin + m_Timestamp.ToString(formatProvider.DateFormat) + formatProvider.DateEnd;
+        timeString = formatProvider.DateBegin + m_Timestamp.ToString(formatProvider.DateFormat, CultureInfo.InvariantCulture) + formatProvider.DateEnd;
         // pos is the prefix width; with the default format it is 1 + 19 + 4 = 24.
         pos = timeString.Length;
       }
