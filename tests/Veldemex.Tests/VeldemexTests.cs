@@ -7,6 +7,7 @@ using Alignment;
 using RenlaRex.Trafo;
 using RenlaRex.TrolleyList;
 using Veldemex.Hash;
+using Veldemex.IO.Logging;
 using Veldemex.Units;
 using Xunit;
 
@@ -78,6 +79,22 @@ namespace Veldemex.Tests
             crc.TransformFinalBlock(data, 4, 5);
 
             Assert.Equal(new byte[] { 0xCB, 0xF4, 0x39, 0x26 }, crc.Hash);
+        }
+    }
+
+    public class LogReaderTests
+    {
+        [Fact]
+        public void TimestampLogGivesEachEntryWithAllItsLines()
+        {
+            string f = Path.GetTempFileName();
+            File.WriteAllLines(f, new[] { "//****", "//   Feat:1   Version:1-1   Name:Log", "//****",
+                "[05/03/2024 14:05:06]   first entry", "[05/03/2024 14:05:07]   second a", "                        second b" });
+            var reader = new LogReader(f);
+
+            Assert.Equal(new[] { "first entry" }, reader.NextEntry().Lines);
+            Assert.Equal(new[] { "second a", "second b" }, reader.NextEntry().Lines);
+            Assert.Null(reader.NextEntry());
         }
     }
 

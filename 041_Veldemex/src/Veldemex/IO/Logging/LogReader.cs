@@ -66,7 +66,7 @@ namespace Veldemex.IO.Logging
 				var lines = File.ReadAllLines(filename);
 
 				//first test the second line, there is the information
-				m_IsOk = ParseHeader(lines[1]);
+				m_IsOk = lines.Length > 1 && ParseHeader(lines[1]);
 
 				//then save the content
 				ParseLines(lines);
@@ -112,7 +112,7 @@ namespace Veldemex.IO.Logging
 		{
 			if (m_CurrentLogEntry < m_LogEntrys.Count)
 			{
-				return m_LogEntrys[m_CurrentLogEntry];
+				return m_LogEntrys[m_CurrentLogEntry++];
 			}
 
 			return null;
@@ -237,7 +237,7 @@ namespace Veldemex.IO.Logging
 				ok = true;
 			}
 
-			re += @".*?$";
+			re += HashesEnabled ? @".*?$" : @"(?=\n\[|\z)";
 			if (ok) //do this only with any anything
 			{
 				var reOptions = RegexOptions.Multiline | RegexOptions.Singleline;
