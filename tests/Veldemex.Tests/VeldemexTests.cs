@@ -113,6 +113,15 @@ namespace Veldemex.Tests
         }
 
         [Fact]
+        public void NegativeDmsAngleKeepsItsSignInMinutesAndSeconds()
+        {
+            var dms = new DmsUnit();
+
+            Assert.Equal(-9.0524, dms.GetValue(-10.1), 9);
+            Assert.Equal(-10.1, dms.GetAngleInGons(dms.GetValueAsString(-10.1, 4, true)), 9);
+        }
+
+        [Fact]
         public void ConfigStringRestoresUnits()
         {
             var nfi = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();

@@ -164,7 +164,7 @@ namespace Veldemex.Units
 		}
 		public override AngleUnit Clone()
 		{
-			return new GonUnit{extension=this.extension, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
+			return new GonUnit{extension=this.extension, conversionFactor=this.conversionFactor, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
 		}
 	}
 
@@ -243,7 +243,7 @@ namespace Veldemex.Units
 			double d = (gra - (int)gra) * 60;
 			double m = Math.Round((d - (int)d) * 60, 0);
 
-			return vz * (int)gra + (int)d / 100.0 + (int)m / 10000.0;
+			return vz * ((int)gra + (int)d / 100.0 + (int)m / 10000.0);
 		}
 		/// <summary>
 		/// Inverse of GetValue: 9.0524 splits into 9 degrees, 5 minutes and 24 seconds, which is
@@ -267,7 +267,8 @@ namespace Veldemex.Units
                 int d = Convert.ToInt32(value.Substring(0, value.IndexOf('°')));
                 int m = Convert.ToInt32(value.Substring(value.IndexOf('°')+1, value.IndexOf('\'') - value.IndexOf('°') - 1));
                 double s = Convert.ToDouble(value.Substring(value.IndexOf('\'')+1, value.IndexOf('\"') - value.IndexOf('\'') - 1));
-                return ((d + m / 60.0 + s / 3600.0) / conversionFactor) % 400;
+                double vz = value.TrimStart().StartsWith("-") ? -1 : 1;
+                return ((vz * (Math.Abs(d) + m / 60.0 + s / 3600.0)) / conversionFactor) % 400;
             }
             return GetAngleInGons(Format.ToDouble(value));
         }
@@ -285,6 +286,7 @@ namespace Veldemex.Units
 				if(y < 0) {v = "-"; y = -y;}
 				double m = (y - (int)y) * 60;
 				double s = (m - (int)m) * 60;
+				if(s >= 59.5) { s = 0; m = (int)m + 1; if(m >= 60) { m = 0; y = (int)y + 1; } }
 				return v + (int) y + "° " + ((int)m).ToString().PadLeft(2, '0') + "' " + Format.decPlaces(s, 0).PadLeft(2, '0') + "\"";
 			}
 			else
@@ -295,6 +297,7 @@ namespace Veldemex.Units
 				if(y < 0) {v = "-"; y = -y;}
 				double m = (y - (int)y) * 60;
 				double s = (m - (int)m) * 60;
+				if(s >= 59.5) { s = 0; m = (int)m + 1; if(m >= 60) { m = 0; y = (int)y + 1; } }
 				return v + (int) y + DecimalSeparator + ((int)m).ToString().PadLeft(2, '0') + Format.decPlaces(s, 0).PadLeft(2, '0');
 			}
 		}
