@@ -113,6 +113,14 @@ namespace Veldemex.Tests
         }
 
         [Fact]
+        public void DistanceFormatsWithAReadOnlyNumberFormat()
+        {
+            var unit = new MeterUnit { NumberFormatInfo = CultureInfo.InvariantCulture.NumberFormat };
+
+            Assert.Equal("1.50m", unit.GetValueAsString(1.5, 2, true));
+        }
+
+        [Fact]
         public void NegativeDmsAngleKeepsItsSignInMinutesAndSeconds()
         {
             var dms = new DmsUnit();

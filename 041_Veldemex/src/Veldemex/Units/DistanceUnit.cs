@@ -133,16 +133,15 @@ namespace Veldemex.Units
         }
 
         /// <summary>
-        /// The setter keeps the given instance, not a copy, and takes its separator, so later
-        /// changes to that instance affect this unit. A read-only instance makes the next format
-        /// call throw when the separator is written.
+        /// The setter keeps a writable copy of the given instance and takes its separator, so
+        /// later changes to that instance do not affect this unit.
         /// </summary>
         public NumberFormatInfo NumberFormatInfo
         {
             get { return m_Nfi; }
             set
             {
-                m_Nfi = value;
+                m_Nfi = (NumberFormatInfo)value?.Clone();
                 if (m_Nfi != null) { decSeparator = m_Nfi.NumberDecimalSeparator; }
             }
         }
