@@ -80,10 +80,7 @@ namespace Brimeto.Rw.IO.Scripting
 		{
 			for (string line = await reader.ReadLineAsync().ConfigureAwait(false); line != null; line = await reader.ReadLineAsync().ConfigureAwait(false))
 			{
-				if (ct.IsCancellationRequested)
-				{
-					return false;
-				}
+				ct.ThrowIfCancellationRequested();
 
 				line = line.Trim();
 				if (line.Length == 0)
@@ -169,6 +166,13 @@ namespace Brimeto.Rw.IO.Scripting
 
 		protected CustomFunctionReaderException(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
+			Diagnostics = (string[])info.GetValue(nameof(Diagnostics), typeof(string[])) ?? Array.Empty<string>();
+		}
+
+		public override void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			base.GetObjectData(info, context);
+			info.AddValue(nameof(Diagnostics), Diagnostics, typeof(string[]));
 		}
 
 		public string[] Diagnostics { get; }

@@ -34,6 +34,13 @@ namespace Brimeto.Rw.IO.Scripting.Tests
         }
 
         [Fact]
+        public async Task CancelledLoadOfAValidFileReportsCancellation()
+        {
+            var text = ScriptFile("return new Point2D[0];");
+            await Assert.ThrowsAnyAsync<System.OperationCanceledException>(() => CustomFunctionReader.LoadAsync(new StringReader(text), new CancellationToken(true)));
+        }
+
+        [Fact]
         public async Task FileWithoutSectionMarkOrWithBrokenBodyIsRejected()
         {
             await Assert.ThrowsAsync<CustomFunctionReaderException>(() => CustomFunctionReader.LoadAsync(new StringReader("a = 1\n"), CancellationToken.None));
