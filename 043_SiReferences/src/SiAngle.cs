@@ -121,9 +121,11 @@ namespace SiReferences
 			} else if(unit == UnitType.Rad) {
 				return string.Format("{0:F" + decprec + "}",Rad()).Replace(',','.') + unitstr;
 			} else if(unit == UnitType.Dms) {
-				// deg is the truncated whole part with its sign kept, min holds the whole minutes
-				// and sec the rest in seconds.
+				// deg is the truncated whole part of the magnitude, with the sign written in front,
+				// min holds the whole minutes and sec the rest in seconds.
 				double dWinkel = Deg();
+				string ssign = (dWinkel < 0) ? "-" : "";
+				dWinkel = Math.Abs(dWinkel);
 				int deg = (int)Math.Abs(dWinkel);
 				if(dWinkel < 0)
 					deg = -deg;
@@ -144,7 +146,7 @@ namespace SiReferences
 				if(sec < 10)
 					ssec  = string.Concat("0",ssec);
 				ssec  = string.Concat(ssec,"\"");
-				return sdeg + smin + ssec + unitstr;
+				return ssign + sdeg + smin + ssec + unitstr;
 			}
 			return "";
 		}
