@@ -42,7 +42,7 @@ namespace SiReferences
 				d1 = d2;
 				d2 = temp;
 			}
-			if(val > (d1-tol) && val < (d2+tol))
+			if(val >= (d1-tol) && val <= (d2+tol))
 				return true;
 			return false;
 		}
