@@ -139,6 +139,7 @@ namespace SiReferences {
 			int minf = -1;
 			int mint = -1;
 			StringPairList pl = new StringPairList();
+			List<int> plLines = new List<int>();
 			mainkey = "[" + mainkey + "]";
 			for(int i=0;i < lines.Length;i++) {
 				string str =lines[i];
@@ -167,19 +168,20 @@ namespace SiReferences {
 						if(eqStr.Length > 1)
 							sp.val = eqStr[1].Trim();
 						pl.Add(sp);
+						plLines.Add(i);
 						i++;
 						mint = i;
 					}
 					break;
 				}
 			}
-			// An existing key is overwritten at line minf + idx + 1, the header position plus the
-			// key's place in pl. A missing key is inserted at mint, or a new section is appended
+			// An existing key is overwritten at the line it was read from, recorded in plLines at
+			// the key's place in pl. A missing key is inserted at mint, or a new section is appended
 			// when the header was not found.
 			string stoadd = key + "=" + val;
 			int idx = pl.FindKey(key);
 			if(idx >= 0) { // key was found
-				lines[minf + idx+1] = stoadd;
+				lines[plLines[idx]] = stoadd;
 				File.WriteAllLines(fileName, lines);
 			} else {
 				List<string> lstr = new List<string>();
