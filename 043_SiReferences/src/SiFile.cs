@@ -60,18 +60,19 @@ namespace SiReferences {
 			return SelectFileToSave(title,fileDescr,ext,initialPathName,false);
 		}
 		public static string SelectFileToSave(string title,string fileDescr,string ext,string initialPathName,bool overwriteprompt) {
-			SaveFileDialog fd = new SaveFileDialog();
-			fd.Title = title;
-			fd.DefaultExt = ext;
-			fd.Filter = fileDescr + "|*." + ext;
-			// With overwriteprompt false, an existing file is accepted without a question.
-			fd.OverwritePrompt = overwriteprompt;
-			try {
-				fd.InitialDirectory = Path.GetDirectoryName(initialPathName);
-				fd.FileName = Path.GetFileName(initialPathName);
-			} catch {}
-			if(fd.ShowDialog() != DialogResult.OK) return "";
-			return fd.FileName;
+			using(SaveFileDialog fd = new SaveFileDialog()) {
+				fd.Title = title;
+				fd.DefaultExt = ext;
+				fd.Filter = fileDescr + "|*." + ext;
+				// With overwriteprompt false, an existing file is accepted without a question.
+				fd.OverwritePrompt = overwriteprompt;
+				try {
+					fd.InitialDirectory = Path.GetDirectoryName(initialPathName);
+					fd.FileName = Path.GetFileName(initialPathName);
+				} catch {}
+				if(fd.ShowDialog() != DialogResult.OK) return "";
+				return fd.FileName;
+			}
 		}
 		/// <summary>
 		/// The helpers with a fixed filter differ only in extension, filter text and title; setting
