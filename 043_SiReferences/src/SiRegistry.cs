@@ -61,7 +61,7 @@ namespace SiReferences {
 			string appkey = ApplicationName;
 			if(subkey.Length > 0) appkey = ApplicationName + "\\" + subkey;
 			RegKeyAppBase = RegKeyVeldemex.OpenSubKey(appkey);
-			if(RegKeyAppBase == null) return false;
+			if(RegKeyAppBase == null) { RegClose(); return false; }
 			return true;
 		}
 		/// <summary>
