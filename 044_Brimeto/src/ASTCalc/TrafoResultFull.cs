@@ -201,6 +201,7 @@ namespace ASTCalc
                 SlopeCrossDistanceMP = this.SlopeCrossDistanceMP,
                 SlopeHeightOverCrossRaillineMP = this.SlopeHeightOverCrossRaillineMP,
                 SlopeLateral = this.SlopeLateral,
+                RefSlopeLateral = this.RefSlopeLateral,
                 Station = this.Station,
                 StationOnChainage = this.StationOnChainage
             };
