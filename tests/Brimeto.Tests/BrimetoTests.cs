@@ -172,5 +172,13 @@ namespace Brimeto.Tests
             Assert.Equal(0.5, measured.Lateral, 4);
             Assert.Equal(0.2, measured.DeltaH, 4);
         }
+
+        [Fact]
+        public void GaugeWithRoundingErrorIsAcceptedOnTheTrack()
+        {
+            var onTrack = Straight().Align2Cart(1060, 0, 0, 1.4 + 0.035, 1.5);
+
+            Assert.Equal(60, onTrack.RefLinePoint.North, 4);
+        }
     }
 }

@@ -149,9 +149,8 @@ namespace Brimeto.Rw.JalneLin.Alignments {
             // earlier call in place.
             this.SolutionIsSingular = true;
 
-            // Exact equality: a refGauge that differs from the track's value in the last digit
-            // already throws here, unlike the tolerant comparison in Cart2Align.
-            if (!this._track.ReferenceGauge.Equals(refGauge) || !this._track.BaseCant.Equals(incBase)) {
+            // Compared with DoubleValue.IsEqual, the same tolerant comparison as in Cart2Align.
+            if (!DoubleValue.IsEqual(this._track.ReferenceGauge, refGauge) || !DoubleValue.IsEqual(this._track.BaseCant, incBase)) {
                 throw new ArgumentException("ReferenceGauge or CantBase missmatch");
             }
 
