@@ -64,7 +64,7 @@ namespace Brimeto.Rw.JalneLin.Alignments.ReferenceRails
                             return "< . _";
 
                         case Side.RIGHT:
-                            return "  .__";
+                            return "  ._>";
                     }
                     return "? . _";
                 }
