@@ -542,7 +542,7 @@ namespace Brimeto.Rw.JalneLin.Alignments.ReferenceRails
                 return nearest.station;
             }
             //search using slow curvature hunt
-            double miStation = u0.station + 1.0, maxStation = u1.station - 1.0;
+            double miStation = localU0 + 1.0, maxStation = localU1 - 1.0;
             if (TryEstimateXRampCrossOverPoint(align.Axis, miStation, maxStation, out double xRampCrossStation))
             {
                 return xRampCrossStation;
