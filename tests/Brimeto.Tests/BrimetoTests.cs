@@ -120,6 +120,17 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void FailedWriteIsReported()
+        {
+            string blocker = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            System.IO.File.WriteAllText(blocker, "");
+            var writer = new PrecamberWriter();
+
+            Assert.False(writer.Write(new List<IPrecamberRecord> { new PrecamberRecord(100, 0.02, 30) }, Path.Combine(blocker, "p.csv")));
+            Assert.Single(writer.Errors);
+        }
+
+        [Fact]
         public void BadLinesAreReportedAndSkipped()
         {
             string f = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");

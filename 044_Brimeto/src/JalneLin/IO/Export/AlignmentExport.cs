@@ -394,9 +394,11 @@ namespace JalneLin.IO.Export
                 return;
 
             // The prc layout is left entirely to PrecamberWriter; the sequence is turned into a
-            // list before it is passed on.
+            // list before it is passed on. The writer records a failure instead of throwing, so it
+            // is raised here like a failure of the other writers.
             var precamberWriter = new PrecamberWriter();
-            precamberWriter.Write(elements.ToList(), filename);
+            if (!precamberWriter.Write(elements.ToList(), filename))
+                throw new System.IO.IOException(string.Join(Environment.NewLine, precamberWriter.Errors));
         }
     }
 }

@@ -41,6 +41,8 @@ namespace Brimeto.Rw.JalneLin.IO.Export
 				// sees the new order afterwards.
 				recordList.Sort(new IPrecamberRecordComparer());
 
+				try
+				{
 				// Create directory if not exists
 				string dir = Path.GetDirectoryName(filename);
 				if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
@@ -70,6 +72,11 @@ namespace Brimeto.Rw.JalneLin.IO.Export
 							}
 						}
 					}
+				}
+				}
+				catch (Exception ex)
+				{
+					AddError(ex);
 				}
 			}
 
