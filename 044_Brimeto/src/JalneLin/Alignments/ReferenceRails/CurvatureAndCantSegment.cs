@@ -45,9 +45,9 @@ namespace JalneLin.Alignments.ReferenceRails {
 			if (alignment.CantRef2Chainage)
 				throw new NotSupportedException("cant refers to chainage; not supported!");
 			int k = 0, u = 0;
-			while (k < curves.Count && curves[k].LocalStationEnd <= cantSides[u].LocalStationStart)
+			while (k < curves.Count && u < cantSides.Count && curves[k].LocalStationEnd <= cantSides[u].LocalStationStart)
 				k++;// hop over curve elements that are entirely before the first cant segment
-			while (u < cantSides.Count && cantSides[u].LocalStationEnd <= curves[k].LocalStationStart)
+			while (u < cantSides.Count && k < curves.Count && cantSides[u].LocalStationEnd <= curves[k].LocalStationStart)
 				u++;// hop over cant segments that are entirely before the first curve element
 			// Each output runs from the later of the two current starts to the earlier of the two
 			// ends, and whichever side ended advances. Example: curves [0,100 Right], [100,300
