@@ -90,6 +90,19 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void TrimPastTheGradesKeepsNone()
+        {
+            var grades = new List<SurvComCE.CAlignmStruct.VertAlignment>
+            {
+                new SurvComCE.CAlignmStruct.VertAlignment(0, 100, 0),
+                new SurvComCE.CAlignmStruct.VertAlignment(100, 101, 0),
+                new SurvComCE.CAlignmStruct.VertAlignment(200, 102, 0)
+            };
+
+            Assert.Empty(global::JalneLin.Calculations.AlignmentTrim.GetTrimmedList(grades, 300, 400));
+        }
+
+        [Fact]
         public void StationEquationOnTheAxisIsRefused()
         {
             string tdt = File(".tdt", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 11 90 0 0");

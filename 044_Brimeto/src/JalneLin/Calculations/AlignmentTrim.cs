@@ -186,7 +186,7 @@ namespace JalneLin.Calculations {
       }
 
       // do the next singularity
-      if (lastUsed + 1 < count) {
+      if (lastUsed + 1 < count && !frstHit) {
         // Up to two elements after the last overlapping one are appended, whatever their type.
         var nextElem = fullVaElementList[lastUsed + 1];
         elementList.Add(nextElem);
@@ -246,7 +246,7 @@ namespace JalneLin.Calculations {
       }
 
       // add the subsequent singularity
-      if (lastUsed + 1 < count) {
+      if (lastUsed + 1 < count && !isFirstHit) {
         // Two followers are appended. A third follows only when both of them are transition or
         // Helmert elements, so a run of spirals after the range reaches up to three elements.
         var nextCaElem = fullCaElementList[lastUsed + 1];
