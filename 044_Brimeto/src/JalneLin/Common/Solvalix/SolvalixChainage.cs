@@ -299,9 +299,9 @@ namespace JalneLin.Common.Solvalix
             switch (item.PositionReferenceRail)
             {
                 case Side.Left:
-                    // Left uses the middle of the rail head and right uses the inner edge of the
-                    // rail, both as returned by the track info.
-                    return ti => ti.LeftRailAtMidOfRailHead;
+                    // Left and right both use the inner edge of the rail, as returned by the
+                    // track info.
+                    return ti => ti.LeftRailAtInnerEdge;
                 case Side.Right:
                     return ti => ti.RightRailAtInnerEdge;
                 case Side.Unknown:
