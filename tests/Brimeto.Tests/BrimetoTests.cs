@@ -90,6 +90,19 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void VerticalRoundingReachesFollowTheCurveShape()
+        {
+            var prev = new global::JalneLin.Mainpoints.Internal.CTrasseVerticalItem(0, 0, false, 0, 0);
+            var mid = new global::JalneLin.Mainpoints.Internal.CTrasseVerticalItem(100, 100, false, 10, 1000);
+            var next = new global::JalneLin.Mainpoints.Internal.CTrasseVerticalItem(200, 200, false, 0, 0);
+
+            Assert.True(mid.TryGetVerticalRoundingStationOffsets(prev, next, VerticalCurveType.CIRCLE, out double circleL, out _));
+            Assert.True(mid.TryGetVerticalRoundingStationOffsets(prev, next, VerticalCurveType.PARABOLA, out double parabolaL, out _));
+            Assert.Equal(100 * Math.Cos(Math.Atan(0.1)), circleL, 6);
+            Assert.Equal(100, parabolaL, 6);
+        }
+
+        [Fact]
         public void TrimPastTheGradesKeepsNone()
         {
             var grades = new List<SurvComCE.CAlignmStruct.VertAlignment>

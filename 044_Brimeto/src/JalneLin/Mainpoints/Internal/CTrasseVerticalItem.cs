@@ -71,11 +71,11 @@ internal struct CTrasseVerticalItem
         }
         double num3 = VirtualElevation - prev.VirtualElevation;
         double num4 = next.VirtualElevation - VirtualElevation;
-        if (curveType != VerticalCurveType.Kreisbogen)
+        if (curveType != VerticalCurveType.Parabel)
         {
-            if (curveType == VerticalCurveType.Parabel)
+            if (curveType == VerticalCurveType.Kreisbogen)
             {
-                // Parabel branch: it turns both grades into angles, takes the tangent length
+                // Kreisbogen branch: it turns both grades into angles, takes the tangent length
                 // |R·tan(Δ/2)|, and projects it onto the station axis with each side's cosine, so
                 // offsetL and offsetR may differ.
                 double num5 = Math.Atan2(num3, num);
@@ -88,7 +88,7 @@ internal struct CTrasseVerticalItem
             }
             throw new ArgumentException(curveType.ToString());
         }
-        // Kreisbogen branch: offset = |R/2 · grade change| on both sides. Example: grades +0.01
+        // Parabel branch: offset = |R/2 · grade change| on both sides. Example: grades +0.01
         // then −0.02 with R=10000 give |5000·(−0.03)| = 150 each side.
         double num9 = num3 / num;
         double num10 = num4 / num2 - num9;
