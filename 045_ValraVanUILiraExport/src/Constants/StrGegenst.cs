@@ -219,7 +219,8 @@ namespace ValraVan.UI.LiraExport.Constants
         };
 
         /// <summary>
-        /// Returns the index of str in DisplayValues, else its index in AsciiValues, else -1.
+        /// Returns the index of str in DisplayValues, else its index in AsciiValues, else the index
+        /// of the DisplayValues entry whose ToAscii form equals str, else -1.
         /// Matching is exact and case-sensitive, so "brücke" or a name with extra spaces gives -1.
         /// A null str matches no element in either array and also yields -1.
         /// </summary>
@@ -235,6 +236,8 @@ namespace ValraVan.UI.LiraExport.Constants
             // Fallback for simplified input such as "B-Tafel", which is found only in this array,
             // at index 15.
             result = Array.IndexOf(StrGegenst.AsciiValues, str);
+            if (result < 0)
+                result = Array.FindIndex(StrGegenst.DisplayValues, d => ToAscii(d) == str);
             return (result >= 0)
                 ? result
                 : -1;
