@@ -45,7 +45,7 @@ namespace ValraVan.UI.LiraExport
         private List<PointXYZC> _allPoints;
         /// <summary>
         /// Set when a new render is wanted while one is still running; the completion handler reads
-        /// it after the cancelled run to start the render again.
+        /// it when that run ends, whatever its result, to start the render again.
         /// </summary>
         private volatile bool _restartRequested;
         private System.ComponentModel.IContainer components;
@@ -492,9 +492,9 @@ namespace ValraVan.UI.LiraExport
 
             headerExtended.MessDatum = ls.MessDatum;
             headerExtended.KmBis = stationBis;
-            // The end distance follows the same rule as the end station: start distance plus half
-            // thickness, e.g. 120 + 0.5 = 120.5.
-            headerExtended.KnEntfBis = ls.KnEntfern + halfThickness;
+            // The end distance follows the same rule as the end station: start distance plus the full
+            // thickness, e.g. 120 + 2 * 0.5 = 121.
+            headerExtended.KnEntfBis = ls.KnEntfern + 2 * halfThickness;
         }
 
         private double GetHalfThicknessSafe()
@@ -591,6 +591,15 @@ namespace ValraVan.UI.LiraExport
             // The worker is no longer busy here, so the OK button can be enabled again if the
             // panels are complete.
             UpdateCompleteStatus();
+
+            // A pending restart wins over any result, since that result may come from an outdated
+            // clearance file.
+            if (_restartRequested)
+            {
+                _restartRequested = false;
+                UpdateHybridImage();
+                return;
+            }
 
             // On failure the previous image stays in the picture box and on the export object.
             if (e.Error != null)

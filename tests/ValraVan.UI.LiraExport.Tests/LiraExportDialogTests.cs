@@ -107,6 +107,31 @@ namespace ValraVan.UI.LiraExport.Tests
             Assert.True(new FileInfo(image).Length > 0);
         }
 
+        [Fact]
+        public void The_end_distance_advances_by_the_full_section_thickness_as_the_end_station_does()
+        {
+            UiThread.Run(() =>
+            {
+                using (var dialog = new LiraExportDialog())
+                {
+                    dialog.InitializeData(new List<SiGeoPolyline>(), new List<PointXYZC>(), 500, 0.5, 0, 1.435, null);
+                    var settings = dialog.LiraExportSettingsPanel;
+                    settings.DbNr = DbNr.Hamburg;
+                    settings.Strecke = "6100";
+                    settings.GleisNr = "1";
+                    settings.KnaObjBz = "Hbf";
+                    settings.KneObjBz = "Nord";
+                    settings.BearbErst = "ab";
+                    settings.BearbAkt = "cd";
+                    settings.KnEntfern = 120;
+                    typeof(LiraExportDialog).GetMethod("UpdateHeader", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog, null);
+
+                    var export = (ValraVan.LiraExport.LueExport)typeof(LiraExportDialog).GetField("_export", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
+                    Assert.Equal(121.0, export.HeaderExtended.KnEntfBis, 6);
+                }
+            });
+        }
+
         /// <summary>
         /// As the WinLUE menu handler feeds the dialog for a .clr section (thickness unknown)
         /// before it shows it: the validation marks the empty required header fields, the
