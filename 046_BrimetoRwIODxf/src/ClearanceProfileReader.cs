@@ -57,9 +57,9 @@ namespace Brimeto.Rw.IO.Dxf
         {
             string extension = Path.GetExtension(filename);
             // Path.GetExtension includes the leading dot, and the string comparison is ordinal and
-            // case-sensitive, so "x.CSV" finds no reader. It returns null when nothing matches,
+            // ignores case, so "x.CSV" finds the CSV reader. It returns null when nothing matches,
             // including a file with no extension.
-            return Readers.FirstOrDefault(w => w.Extension == extension);
+            return Readers.FirstOrDefault(w => string.Equals(w.Extension, extension, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>

@@ -84,7 +84,10 @@ namespace Brimeto.Rw.IO.Dxf.Tests
             File.WriteAllLines(csv, new[] { "# x;y", "-1,5;0", "1,5;0", "0;4,25" });
 
             Assert.Equal(new[] { new[] { -1.5, 0 }, new[] { 1.5, 0 }, new[] { 0, 4.25 } }, ClearanceProfileReader.Read(csv).Points);
-            Assert.Throws<NotSupportedException>(() => ClearanceProfileReader.Read(Path.Combine(_dir, "profile.CSV")));
+            var upper = Path.Combine(_dir, "upper.CSV");
+            File.Copy(csv, upper);
+            Assert.Equal(3, ClearanceProfileReader.Read(upper).Points.Length);
+            Assert.Throws<NotSupportedException>(() => ClearanceProfileReader.Read(Path.Combine(_dir, "profile.txt")));
             Assert.Equal("DXF File|*.dxf|Comma Separated File|*.csv", ClearanceProfileReader.GetFilterString());
         }
 
