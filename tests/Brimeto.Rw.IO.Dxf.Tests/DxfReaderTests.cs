@@ -62,6 +62,17 @@ namespace Brimeto.Rw.IO.Dxf.Tests
         }
 
         [Fact]
+        public void ClearanceProfile_3DPolylineAtAnElevationGivesStraightSides()
+        {
+            var file = Save("profile3d.dxf", DrawingUnits.Millimeters, DxfVersion.AutoCad2000, new Polyline3D(new[]
+            {
+                new Vector3(-1000, 0, 500), new Vector3(1000, 0, 500), new Vector3(1000, 3000, 500), new Vector3(-1000, 3000, 500)
+            }));
+
+            Assert.Equal(new[] { new[] { -1.0, 0 }, new[] { 1.0, 0 }, new[] { 1.0, 3 }, new[] { -1.0, 3 } }, ClearanceProfileReader.Read(file).Points);
+        }
+
+        [Fact]
         public void ClearanceProfile_LooseLinesAreChainedInEitherDirection()
         {
             var file = Save("lines.dxf", DrawingUnits.Meters, DxfVersion.AutoCad2000,

@@ -81,7 +81,7 @@ namespace Brimeto.Rw.IO.Dxf.Internal.ClearanceProfiles
 
 		private static IClearanceProfile CreateProfile(string filename, Polyline3D polyline, Unit unit)
 		{
-			var vertices = ClosePolylineAndConvert(polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, s.Z, unit)).ToList(), out var hasArcs);
+			var vertices = ClosePolylineAndConvert(polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, 0, unit)).ToList(), out var hasArcs);
 			if (hasArcs)
 			{
 				return PolyLineClearanceProfile.Create(filename, vertices);
@@ -107,6 +107,7 @@ namespace Brimeto.Rw.IO.Dxf.Internal.ClearanceProfiles
 				if (v1.Distance(v2) < 1e-6)
 				{
 					vertices.RemoveAt(v1.IsArc ? n : i);
+					i--;
 				}
 			}
 
