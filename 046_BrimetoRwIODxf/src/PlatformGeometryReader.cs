@@ -135,7 +135,7 @@ namespace Brimeto.Rw.IO.Dxf
         private static PlatformGeometry CreateProfile(string name, Polyline3D polyline, netDxf.Entities.Point point,
             Unit unit, double resolution)
         {
-            var vertices = polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, s.Z, unit)).ToList();
+            var vertices = polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, 0, unit)).ToList();
             double unitScale = unit.ConversionFactor();
             // The offset is divided by the same factor the Vertex constructor uses, so it lands on
             // the outline's scale. If the millimetre factor is 1000, an X of 1500 becomes 1.5.
