@@ -120,7 +120,7 @@ namespace Brimeto.Rw.IO.Dxf
 
         private static RailGeometry CreateProfile(string name, Polyline3D polyline, Unit unit, double resolution)
         {
-            var vertices = polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, s.Z, unit)).ToList();
+            var vertices = polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, 0.0, unit)).ToList();
             // The outline must be open. The closed flag is checked first, and then the end points
             // must lie more than one resolution apart: ends 0.0008 apart at resolution 0.001 are
             // rejected. An empty vertex list throws when vertices[0] is indexed.

@@ -117,6 +117,15 @@ namespace Brimeto.Rw.IO.Dxf.Tests
         }
 
         [Fact]
+        public void RailGeometry_3DPolylineAtAnElevationKeepsItsHeight()
+        {
+            var outline = new[] { new Vector3(0, 0, 100), new Vector3(0, 20, 100), new Vector3(70, 20, 100) };
+            var rail = RailGeometryReader.Read(Save("rail3d.dxf", DrawingUnits.Millimeters, DxfVersion.AutoCad2004, new Polyline3D(outline)));
+
+            Assert.InRange(rail.BoundsLeft.MaxY - rail.BoundsLeft.MinY, 0.019, 0.0201);
+        }
+
+        [Fact]
         public void PlatformGeometry_TakesTheOutlineAndTheOffsetPoint()
         {
             var file = Save("platform.dxf", DrawingUnits.Millimeters, DxfVersion.AutoCad2004,
