@@ -58,26 +58,8 @@ public class FileLastModifiedComparer : IEqualityComparer<IFile>
 
   public int GetHashCode(IFile obj)
   {
-    if (obj == null)
-    {
-      return 0;
-    }
-
-    // When file system service is available, get current file metadata for consistency
-    if (_fileSystemService != null)
-    {
-      var fileInfo = new FileInfo(obj.FullPath);
-      var modifiedUtc = fileInfo.GetLastWriteTimeUtcWithConsistency();
-      // Use only date and time components (no fractional seconds)
-      var dateTime = new DateTime(modifiedUtc.Year, modifiedUtc.Month, modifiedUtc.Day,
-                                modifiedUtc.Hour, modifiedUtc.Minute, modifiedUtc.Second, DateTimeKind.Utc);
-      return dateTime.GetHashCode();
-    }
-
-    // Fallback to original IFile properties
-    var offsetDateTime = obj.LastModifiedUtc;
-    var origDateTime = new DateTimeOffset(offsetDateTime.Year, offsetDateTime.Month, offsetDateTime.Day,
-                              offsetDateTime.Hour, offsetDateTime.Minute, offsetDateTime.Second, offsetDateTime.Offset);
-    return origDateTime.GetHashCode();
+    // Equality allows drift across second boundaries, so hashes cannot depend on the time. The
+    // write time is not read here either: each read sleeps at least 333 ms.
+    return 0;
   }
 }
