@@ -39,5 +39,5 @@ internal class LogicalDriveInfo : ILogicalDriveInfo
   /// Uses the same formula after subtracting spaceToReserve from the free space: 50 GB free, 10 GB
   /// reserved and 200 GB total gives 20.
   /// </summary>
-  public byte CalculateFreeSpacePercentage(long spaceToReserve) => (byte)((double)((double)(_driveInfo.AvailableFreeSpace - spaceToReserve) / (double)_driveInfo.TotalSize) * 100);
+  public byte CalculateFreeSpacePercentage(long spaceToReserve) => _driveInfo.AvailableFreeSpace < spaceToReserve ? (byte)0 : (byte)((double)((double)(_driveInfo.AvailableFreeSpace - spaceToReserve) / (double)_driveInfo.TotalSize) * 100);
 }
