@@ -85,5 +85,18 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Tests
                 () => transfer.MoveDirectory(_source, Path.Combine(_dest, "moved"), settings, null));
             Assert.True(File.Exists(Path.Combine(_source, "sub", "b.txt")));
         }
+
+        [Fact]
+        public async Task A_refused_move_leaves_an_existing_destination()
+        {
+            var settings = _provider.GetRequiredService<IWorkspaceSettingsServiceFactory>()
+                .Create(new PrimaryAppSettings(_source, Path.Combine(_source, "settings.json"), "Primary"));
+            var transfer = _provider.GetRequiredService<IDirectoryTransferService>();
+            Write(_dest, "keep.txt", "kept");
+
+            await Assert.ThrowsAsync<IdenticalSourceAndDestinationDataPathsException>(
+                () => transfer.MoveDirectory(_source, _dest, settings, null));
+            Assert.True(File.Exists(Path.Combine(_dest, "keep.txt")));
+        }
     }
 }

@@ -47,6 +47,7 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
         )
         {
             long totalSize = 0;
+            var destinationPrepared = false;
             try
             {
                 // The stage is reported before the argument guards run, so a listener sees
@@ -62,6 +63,7 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
                 // The destination is emptied first so the copy starts from nothing; if this fails,
                 // the exception bypasses the general handler below, so no second cleanup is
                 // attempted.
+                destinationPrepared = true;
                 if (!CleanupDirectory(destPath))
                 {
                     throw new CleanupDestinationDirectoryFailedException();
@@ -201,9 +203,9 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
             }
             catch (Exception ex) when (ex is not CleanupDestinationDirectoryFailedException)
             {
-                // Any other failure also removes the partial destination, and if that removal
-                // fails the original exception is kept as the inner exception.
-                if (!CleanupDirectory(destPath))
+                // Any other failure after validation also removes the partial destination, and if
+                // that removal fails the original exception is kept as the inner exception.
+                if (destinationPrepared && !CleanupDirectory(destPath))
                 {
                     throw new CleanupDestinationDirectoryFailedException(ex);
                 }
