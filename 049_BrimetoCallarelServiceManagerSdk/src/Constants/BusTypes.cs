@@ -13,7 +13,8 @@ public static class BusTypes
     public const int Scsi = 1;
     public const int Ata = 3;
     /// <summary>
-    /// USB appears twice: as Usb (7) here and as UsbAttachedScsi (15) below.
+    /// USB disks report Usb (7). Despite its name, UsbAttachedScsi (15) is the file-backed
+    /// virtual disk code, which DriveDetectorService classifies as Virtual.
     /// </summary>
     public const int Usb = 7;
     public const int Sas = 10;

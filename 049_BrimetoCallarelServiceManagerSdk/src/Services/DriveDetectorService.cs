@@ -226,9 +226,9 @@ public sealed class DriveDetectorService(IFileSystemService fileSystemService, I
             // these lists give Unknown, even if the drive type is Removable or Network.
             return msftDisk.BusType switch
             {
-                7 or 15 => DriveConnectionType.USB,
+                7 => DriveConnectionType.USB,
                 1 or 3 or 10 or 11 or 17 => DriveConnectionType.Internal,
-                14 => DriveConnectionType.Virtual,
+                14 or 15 => DriveConnectionType.Virtual,
                 _ => DriveConnectionType.Unknown
             };
         }
