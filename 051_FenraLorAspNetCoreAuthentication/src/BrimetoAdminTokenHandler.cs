@@ -97,8 +97,8 @@ namespace FenraLor.AspNetCore.Authentication
 
         private async Task IncludeAdditionalClaimFromToken(string securityToken, ClaimsPrincipal claimsPrincipal)
         {
-            // A cache hit skips validation; entries are sub values kept for one hour per header
-            // token.
+            // A cache hit skips validation; entries are sub values kept for up to one hour per
+            // header token, and never past that token's own expiry.
             if (!authTicketCache.TryGetValue(securityToken, out string? userTidUuid))
             {
                 foreach (ITokenValidator validator in validators)
@@ -121,7 +121,17 @@ namespace FenraLor.AspNetCore.Authentication
                                 userTidUuid = tid;
                                 // Only successful user lookups are cached, so non-user or failing
                                 // tokens are validated again on every request.
-                                authTicketCache.Set(securityToken, userTidUuid, DateTimeOffset.UtcNow.AddHours(1));
+                                DateTimeOffset cacheUntil = DateTimeOffset.UtcNow.AddHours(1);
+                                string? exp = validatedPrincipal?.Claims?.FirstOrDefault((e) => e.Type == "exp")?.Value;
+                                if (long.TryParse(exp, out long expSeconds))
+                                {
+                                    DateTimeOffset tokenExpiry = DateTimeOffset.FromUnixTimeSeconds(expSeconds);
+                                    if (tokenExpiry < cacheUntil)
+                                    {
+                                        cacheUntil = tokenExpiry;
+                                    }
+                                }
+                                authTicketCache.Set(securityToken, userTidUuid, cacheUntil);
                                 break;
                             }
                             else
