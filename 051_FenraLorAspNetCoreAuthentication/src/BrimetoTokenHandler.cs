@@ -73,6 +73,7 @@ namespace FenraLor.AspNetCore.Authentication
                 using var httpClient = new HttpClient();
                 await httpClient.SendAsync(requestMessage, Context.RequestAborted);
                 authTicketCache.Remove(currentAccessToken);
+                authTicketCache.Remove(ReadSecurityToken());
             }
         }
 
