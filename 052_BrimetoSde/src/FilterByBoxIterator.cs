@@ -32,6 +32,7 @@ public sealed class FilterByBoxIterator<T> : IDisposable
     private readonly Func<CustomFilterPoint, T> _selector;
     private readonly ManualResetEventSlim _sdeCompletedEvent;
     private volatile bool _isCancellationRequested;
+    private volatile bool _isStarted;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="FilterByBoxIterator{T}"/> class.
@@ -68,6 +69,7 @@ public sealed class FilterByBoxIterator<T> : IDisposable
 
         // Filtering runs on a pool thread. Each step of the returned consuming enumerable blocks
         // until a chunk arrives or adding is completed.
+        _isStarted = true;
         ThreadPool.QueueUserWorkItem(ThreadPoolAction);
         return _queue.GetConsumingEnumerable();
     }
@@ -113,7 +115,15 @@ public sealed class FilterByBoxIterator<T> : IDisposable
         _isCancellationRequested = true;
         // Waits for the worker's finally block, so the queue is not disposed while the callback or
         // CompleteAdding may still be using it.
-        _sdeCompletedEvent.Wait();
+        if (_isStarted)
+        {
+            // Drains the remaining chunks so a callback blocked in Add can return and see the flag.
+            foreach (var _ in _queue.GetConsumingEnumerable())
+            {
+            }
+
+            _sdeCompletedEvent.Wait();
+        }
         _queue.Dispose();
         _sdeCompletedEvent.Dispose();
         _filterCustom.Dispose();

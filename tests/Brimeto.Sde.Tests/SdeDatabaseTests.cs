@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Brimeto.Sde;
 using Brimeto.Sde.Exceptions;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -80,6 +81,41 @@ public sealed class SdeDatabaseTests : IDisposable
         double[] xs = iterator.EnumerateChunks().SelectMany(c => c).OrderBy(x => x).ToArray();
 
         Assert.Equal([1.0, 1.5], xs);
+    }
+
+    [Fact]
+    public void StoppingTheEnumerationEarlyDoesNotHangDispose()
+    {
+        using var context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+        ScanId scan;
+        using (var stream = new ScanStream2(context.Database))
+        {
+            // 20 engine chunks of 4096 points, more than the queue of 16 chunks holds
+            for (int i = 0; i < 20 * 4096; ++i)
+            {
+                stream.AddPoint(i, 0.5, 0.5, 0.5f);
+            }
+            scan = stream.Close();
+        }
+        using var cloud = new Cloud(scan);
+        using var box = new FilterByBox(new Ext.Point3D(-1, 0, 0), new Ext.Vector3D(100000, 0, 0),
+                                        new Ext.Vector3D(0, 1, 0), new Ext.Vector3D(0, 0, 1));
+        int selected = 0;
+        using var inChunk18 = new ManualResetEventSlim();
+        var iterator = new FilterByBoxIterator<double>(box, cloud, p =>
+        {
+            if (Interlocked.Increment(ref selected) == 17 * 4096 + 1)
+            {
+                inChunk18.Set();
+            }
+            return p.X;
+        });
+
+        Assert.Equal(4096, iterator.EnumerateChunks().First().Length);
+        // the queue now holds chunks 2 to 17 and the engine waits to add chunk 18
+        Assert.True(inChunk18.Wait(TimeSpan.FromSeconds(30)));
+
+        Assert.True(Task.Run(iterator.Dispose).Wait(TimeSpan.FromSeconds(30)));
     }
 
     [Fact]
