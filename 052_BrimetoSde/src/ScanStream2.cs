@@ -134,6 +134,10 @@ public sealed class ScanStream2 : IDisposable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private SdeOpaquePtr AdvanceBuffer()
     {
+        if (IsOpen == false)
+        {
+            throw new InvalidOperationException("the stream has been closed already");
+        }
         int index = _bufferIndex;
         // The flush waits until one more point arrives, so a pool filled exactly to the end is
         // submitted by Close instead of here.
@@ -197,6 +201,7 @@ public sealed class ScanStream2 : IDisposable
             //  (upper layer test expects success)
             // #INC00004940
             // “SDE API error num#406" excetion thrown 
+            IsOpen = false;
             return null;
         }
         if (result != SdeResult.Success)
@@ -204,7 +209,7 @@ public sealed class ScanStream2 : IDisposable
             throw new SdeException(result, "failed to close scan stream");
         }
 
-        // Only a successful close of a non-empty scan marks the stream as closed.
+        // A successful close of a non-empty scan, like any close of an empty one, marks the stream as closed.
         IsOpen = false;
 
         // The scan pointer returned through ref is wrapped as a database object and then as the
@@ -235,19 +240,29 @@ public sealed class ScanStream2 : IDisposable
         //
         // non-managed objects
         //
-        if (IsOpen)
+        try
         {
-            var scanId = Close();
-            if (scanId is not null)
+            if (IsOpen)
             {
-                Database.RemoveId(scanId);
+                var scanId = Close();
+                if (scanId is not null)
+                {
+                    Database.RemoveId(scanId);
+                }
             }
         }
-        // Every handle created in the constructor is deleted, whether or not the stream was
-        // closed. The delete results are discarded.
-        for (int i = 0; i < BufferSize; ++i)
+        catch (SdeException) when (!disposing)
         {
-            _ = Sde_scanpoint_Delete(ref _scanPointsBuffer[i]);
+            // The finalizer thread must not let an engine error escape.
+        }
+        finally
+        {
+            // Every handle created in the constructor is deleted, whether or not the stream was
+            // closed. The delete results are discarded.
+            for (int i = 0; i < BufferSize; ++i)
+            {
+                _ = Sde_scanpoint_Delete(ref _scanPointsBuffer[i]);
+            }
         }
     }
 
