@@ -71,8 +71,10 @@ internal class RecentlyUsedCoordinateSystems
             _recentlyUsed.RemoveAt(currentIndex);
 
         // For example, [A, B, C] with C chosen becomes [C, A, B], and a new D gives [D, A, B, C].
-        // The list is not trimmed here, so MaxCount only limits loading.
+        // The list is trimmed to MaxCount after the insert, dropping the oldest entries.
         _recentlyUsed.Insert(0, csib);
+        while (_recentlyUsed.Count > MaxCount)
+            _recentlyUsed.RemoveAt(_recentlyUsed.Count - 1);
         SaveAllItems();
     }
 
