@@ -106,7 +106,7 @@ public class DesktopApiSettings : DesktopAppSettings, IDesktopApiSettings
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 
-                        using (var fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read))
+                        using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read))
                         using (var writer = new StreamWriter(fileStream))
                         {
                             await writer.WriteAsync(json);

@@ -106,6 +106,18 @@ public class DesktopSettingsTests : IDisposable
     }
 
     [Fact]
+    public async Task ApiSettings_InitializeReplacesALongerUnreadableConfigJson()
+    {
+        var settings = Configuration(new() { [App + ":PreferredPort"] = "5000" }).CreateDesktopAppSettings<DesktopApiSettings>(App);
+        Directory.CreateDirectory(settings.ProgramDataPath);
+        File.WriteAllText(Path.Combine(settings.ProgramDataPath, "config.json"), "{\"address\":\"http://localhost:5000/an/address/longer/than/the/new/one\"}");
+
+        await settings.InitializeEnvironmentAsync();
+
+        Assert.Equal("localhost", (await settings.GetUrlAsync()).Host);
+    }
+
+    [Fact]
     public async Task ApiClient_BeforeTheApiIsInitialized_IsNotInstalledAndHasNoUrl()
     {
         var client = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
