@@ -45,7 +45,7 @@ namespace Brimeto.Callarel.DesktopApps.Core
             
             // Example: with a preferred port of 5000 and ports 5000 and 5001 in use, the loop
             // skips both and returns 5002.
-            for (var port = preferredPort; port < MaxPort; port++)
+            for (var port = preferredPort; port <= MaxPort; port++)
             {
                 if (!activePorts.Contains(port))
                 {
