@@ -247,7 +247,7 @@ public class SiGeoArc : SiGeoObject
     }
     public override SiGeoObject Scale(SiPoint p, double xfact, double yfact)
     {
-        radius *= Math.Sqrt(xfact * xfact + yfact * yfact);
+        radius *= Math.Sqrt(Math.Abs(xfact * yfact));
         center.Scale(p, xfact, yfact);
         return this;
     }
@@ -261,7 +261,10 @@ public class SiGeoArc : SiGeoObject
 
         p1.Mirror(p, rad);
         p2.Mirror(p, rad);
-        Set(new SiGeoArc(p1, -Bulge, p2));
+        SiGeoArc mirrored = new SiGeoArc(p1, -Bulge, p2);
+        mirrored.Layer = this.Layer;
+        mirrored.ColorAcad = this.ColorAcad;
+        Set(mirrored);
         return this;
     }
     /// <summary>p1, p2 = Punkte der Spiegelachse.</summary>
