@@ -86,7 +86,7 @@ public class SiGeoCircle : SiGeoObject
     public override SiGeoObject Scale(SiPoint p, double xfact, double yfact)
     {
         center.Scale(p, xfact, yfact);
-        radius *= Math.Sqrt(xfact * xfact + yfact * yfact);
+        radius *= Math.Sqrt((xfact * xfact + yfact * yfact) / 2);
         return this;
     }
     /// <summary>center = Zentrum des Spiegelns, rad = Winkel der senkrechten am Spiegel. </summary>
