@@ -179,7 +179,7 @@ namespace ZalvaVia
         private SiGeoImage(SiGeoImage im) : base(SiGeoObject.ObjType.IMAGE)
         {
             name = im.name;
-            insertionPoint = im.insertionPoint;
+            insertionPoint = new SiPoint(im.insertionPoint);
             width = im.width;
             height = im.height;
             scaleFactor = im.scaleFactor;
