@@ -162,6 +162,7 @@ namespace ZalvaVia
             SiPoint3d spab = Skalarprodukt(pa, pb);
             // Parameter
             double t = (spab.X + spab.Y + spab.Z) / (Length * Length);
+            t = Math.Max(0.0, Math.Min(1.0, t));
             // Lotfußpunkt = Anfangspunkt + Betrag(pb) * Parameter
             SiPoint3d pLot = new SiPoint3d(p1.X + t * (p2.X - p1.X), p1.Y + t*(p2.Y-p1.Y), p1.Z + t*(p2.Z-p1.Z));
             double dLot = pLot.DistanceTo(pFrom);       // Distance pLot - pFrom
