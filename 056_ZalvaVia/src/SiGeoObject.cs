@@ -234,8 +234,8 @@ namespace ZalvaVia {
                 case 5: return Color.Blue;
                 case 6: return Color.Magenta;
                 case 7: return Color.White;
-                case 8: return Color.LightGray;
-                case 9: return Color.Gray;
+                case 8: return Color.Gray;
+                case 9: return Color.LightGray;
                 default : return Color.Black;
             }
         }
