@@ -266,9 +266,9 @@ namespace ZalvaVia
 		
 		public override SiGeoObject Scale(SiPoint p, double xfact, double yfact)
 		{
-			// A non-uniform scale changes the width by the length of the factor vector; for
-			// example, xfact = yfact = 2 gives about 2.83, not 2.
-			penwidth *= Math.Sqrt(xfact*xfact+yfact*yfact);
+			// A non-uniform scale changes the width by the geometric mean of the factors; for
+			// example, xfact = yfact = 2 gives 2.
+			penwidth *= Math.Sqrt(Math.Abs(xfact*yfact));
 			VertexList.Scale(p,xfact,yfact);
 			return this;
 		}
@@ -1299,7 +1299,7 @@ namespace ZalvaVia
 			poly1.vertexList.RemoveRange(n,NumVerts-n);
 			if(seg1!=null)
 			{
-				poly1.vertexList.Add(new SiVertex(seg1.P1,seg.Bulge));
+				poly1.vertexList.Add(new SiVertex(seg1.P1,seg1.Bulge));
 				poly1.vertexList.Add(new SiVertex(seg1.P2));
 			}
 
