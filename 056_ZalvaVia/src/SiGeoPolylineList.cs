@@ -227,6 +227,7 @@ namespace ZalvaVia
                     {
                         notJoined.Add(firstOrg);
                     }
+                    mixed.RemoveObjectList(used);
                 }
 
                 arcs.RemoveObjectList(used);
@@ -249,6 +250,7 @@ namespace ZalvaVia
                     {
                         notJoined.Add(firstOrg);
                     }
+                    arcs.RemoveObjectList(used);
                 }
             }
 
