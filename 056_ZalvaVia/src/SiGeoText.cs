@@ -1,7 +1,8 @@
 /*
  * Models a single line of text by insertion point, size, rotation, style and justification, with a
  * second alignment point for aligned or fitted text. Transforms change the insertion point and the
- * size or rotation in place, and carry the alignment point along only for fitted text. Rectangle
+ * size or rotation in place, and carry the alignment point along for fitted text, and on Move also
+ * for aligned text. Rectangle
  * estimates the text outline from character count and size. DxfStringList appends the text's DXF
  * group codes after those from the base class.
  */
@@ -20,7 +21,8 @@ namespace ZalvaVia
         private string text = "";
         private SiPoint inspoint = new SiPoint();
         /// <summary>
-        /// This point is moved, rotated and scaled only for TextHorFitted. DxfStringList writes it
+        /// This point is carried along by Move for TextHorFitted and TextHorAligned, and by the
+        /// other transforms only for TextHorFitted. DxfStringList writes it
         /// for fitted or aligned text on the baseline, and otherwise repeats the insertion point.
         /// </summary>
         private SiPoint alignmentpoint = new SiPoint();
@@ -160,9 +162,9 @@ namespace ZalvaVia
         {
             InsertionPoint.Move(dx, dy);
 
-            // Only fitted text carries the alignment point along; for other justifications it
-            // stays where it was.
-            if (HorJustified == HorJustify.TextHorFitted)
+            // Only fitted and aligned text carry the alignment point along; for other
+            // justifications it stays where it was.
+            if (HorJustified == HorJustify.TextHorFitted || HorJustified == HorJustify.TextHorAligned)
             {
                 AlignmentPoint.Move(dx, dy);
             }
