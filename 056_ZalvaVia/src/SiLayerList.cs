@@ -88,12 +88,12 @@ namespace ZalvaVia
             {
                 ll[0] = this[0].Clone();        // First layer has always the name "0" and exists
             }
-            // The clone's current layer is the source's own layer object, not one of the copies.
-            ll.currentLayer = currentLayer;        // Names must be the same!
             foreach (SiLayer l in this)
             {
                 ll.Add(new SiLayer(l));
             }
+            // The clone's current layer is the copy that carries the source's current layer name.
+            ll.currentLayer = currentLayer == null ? null : ll.GetByName(currentLayer.Name);        // Names must be the same!
             return ll;
         }
 
