@@ -718,6 +718,8 @@ namespace ZalvaVia
                         // An optional Z value of code 30 is skipped without being stored.
                         if (dxf[i].key == "30")
                             i++;
+                        while (i < dxf.Count && (dxf[i].key == "40" || dxf[i].key == "41"))
+                            i++;
                         if (i >= dxf.Count)
                         {
                             poly.Add(sv);

@@ -63,6 +63,26 @@ namespace ZalvaVia.Tests
         }
 
         [Fact]
+        public void ReadFromDxf_LwPolylineVertexWithWidths_KeepsItsArc()
+        {
+            // A half circle from (0,0) to (2,0): the first vertex has widths 40/41 before bulge 1.
+            var entities = new[]
+            {
+                "0", "SECTION", "2", "ENTITIES",
+                "0", "LWPOLYLINE", "8", "Rail", "90", "2", "70", "0",
+                "10", "0.0", "20", "0.0", "40", "0.1", "41", "0.1", "42", "1.0", "10", "2.0", "20", "0.0",
+                "0", "ENDSEC", "0", "EOF",
+            };
+            var file = Write(Tables.Concat(entities).ToArray());
+
+            var dxf = new AllDxfLists();
+            Assert.True(dxf.ReadFromDxf(file));
+
+            var polyline = Assert.Single(dxf.GeoObjects.Polylines);
+            Assert.Equal(Math.PI, polyline.Length, 6);
+        }
+
+        [Fact]
         public void ReadFromDxf_MissingFile_ReturnsFalseAndLeavesTheModelEmpty()
         {
             var dxf = new AllDxfLists();
