@@ -289,7 +289,7 @@ namespace ZalvaVia
             p1.Mirror(p, rad);
             p2.Mirror(p, rad);
             this.bulge = -this.bulge;
-            return this.Rotate(p, rad);
+            return this;
         }
         public SiSegment Mirror(SiPoint p1, SiPoint p2)
         {
@@ -423,9 +423,8 @@ namespace ZalvaVia
 				seg1 = this.Clone();
 				seg1.P2 = this.PointAtDistance(dist);
 				seg2 = this.Clone();
-				// seg2 takes the same SiPoint object as seg1's end, so the two halves share one
-				// point and moving it affects both.
-				seg2.P1 = seg1.p2;
+				// seg2 takes a copy of seg1's end, so each half owns its own split point.
+				seg2.P1 = new SiPoint(seg1.p2);
 			}
 			else
 			{
