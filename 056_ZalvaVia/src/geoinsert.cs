@@ -173,7 +173,7 @@ namespace ZalvaVia
             public override SiGeoObject Scale(SiPoint psc, double xfact, double yfact)
             {
                 insertionpoint.Scale(psc, xfact, yfact);
-                factor *= Math.Sqrt(xfact*xfact + yfact*yfact);
+                factor *= Math.Sqrt((xfact*xfact + yfact*yfact) / 2);
                 return this;
             }
             /// <summary>
