@@ -138,8 +138,8 @@ public class NonLinearChainageAxis : Axis, IUnitSystemAware, IGlobalStationForma
 
     protected override string FormatValueOverride(double internalStation)
     {
-        var cl = Track.ChainageLine;
-        if (internalStation < cl.InternalBeginStation || cl.InternalEndStation < internalStation)
+        var cl = Track?.ChainageLine;
+        if (cl == null || internalStation < cl.InternalBeginStation || cl.InternalEndStation < internalStation)
         {
             // Values outside the chainage line get no label, for example margins beyond the track
             // ends.
