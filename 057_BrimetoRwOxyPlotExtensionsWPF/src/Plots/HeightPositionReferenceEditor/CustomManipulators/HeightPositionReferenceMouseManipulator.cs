@@ -52,7 +52,7 @@ internal class HeightPositionReferenceMouseManipulator : MouseManipulator
         _otherPoints = otherPoints ?? throw new ArgumentNullException(nameof(activeReferenceChangeAnnotation));
         _index = index;
         var minIndex = Math.Max(index - 2, 0);
-        var flipIndex = Math.Min(index - 1, points.Count - 1);
+        var flipIndex = Math.Max(Math.Min(index - 1, points.Count - 1), 0);
         var maxIndex = Math.Min(index + 1, points.Count - 1);
         _flipIndex = flipIndex;
         _minY = points[minIndex].Y;
