@@ -42,8 +42,8 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
         {
             lock (_lock)
             {
-                // Same as HandleMouseEnter because HandleMouseState does the enter / leave switching.
-                return _plot.HandleMouseLeave(view, args) || base.HandleMouseEnter(view, args);
+                // Same pattern as HandleMouseEnter: the plot gets the event first, then the default handling.
+                return _plot.HandleMouseLeave(view, args) || base.HandleMouseLeave(view, args);
             }
         }
 
