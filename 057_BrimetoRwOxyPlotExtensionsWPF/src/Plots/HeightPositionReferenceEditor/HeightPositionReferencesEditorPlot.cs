@@ -190,7 +190,10 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
         {
             await Task.Run(() =>
             {
-                UpdatePlotData(track);
+                lock (SyncRoot)
+                {
+                    UpdatePlotData(track);
+                }
             });
 
             InvalidatePlot(true);
@@ -712,7 +715,7 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
             var hitP = series.GetNearestPoint(screenPos, false);
             var n = series.Points.Count;
 
-            if (hitP.Index <= 0 || hitP.Index >= n - 1)
+            if (hitP is null || hitP.Index <= 0 || hitP.Index >= n - 1)
             {
                 return null;
             }
@@ -738,6 +741,11 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
                 : _positionRefSeries.GetNearestPoint(args.Position, true);
 
             var station = _chainageAxis.InverseTransform(args.Position.Y);
+            if (hitTest is null)
+            {
+                return DataPoint.Undefined;
+            }
+
             return new DataPoint(SideToValue(ValueToSide(hitTest.DataPoint.X).Opposite()), station);
         }
 
@@ -758,6 +766,11 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
 
             var points = series.Points;
             var hit = series.GetNearestPoint(args.Position, true);
+            if (hit is null)
+            {
+                return;
+            }
+
             var idx0 = (int)Math.Floor(hit.Index);
             var idx1 = Math.Min(idx0 + 1, points.Count - 1);
 
