@@ -761,7 +761,8 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				StreamReader fileIn = new StreamReader(fileStreamIn);
+				using (StreamReader fileIn = new StreamReader(fileStreamIn))
+				{
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -779,6 +780,7 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
+				}
 			}
 			catch(System.IO.IOException)
 			{
@@ -844,7 +846,8 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				StreamReader fileIn = new StreamReader(fileStreamIn);
+				using (StreamReader fileIn = new StreamReader(fileStreamIn))
+				{
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -862,6 +865,7 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
+				}
 			}
 			catch(System.IO.IOException)
 			{
@@ -922,7 +926,8 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn= new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				StreamReader fileIn = new StreamReader(fileStreamIn);
+				using (StreamReader fileIn = new StreamReader(fileStreamIn))
+				{
 				string zeile = "";
 				while( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -940,6 +945,7 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
+				}
 			}
 			catch(System.IO.IOException)
 			{
