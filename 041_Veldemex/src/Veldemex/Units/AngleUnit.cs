@@ -209,7 +209,7 @@ namespace Veldemex.Units
 		}
 		public override AngleUnit Clone()
 		{
-			return new DegUnit{extension=this.extension, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
+			return new DegUnit{extension=this.extension, conversionFactor=this.conversionFactor, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
 		}
 	}
 
@@ -303,7 +303,7 @@ namespace Veldemex.Units
 		}
         public override AngleUnit Clone()
         {
-            return new DmsUnit{extension=this.extension, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
+            return new DmsUnit{extension=this.extension, conversionFactor=this.conversionFactor, decRedCount=this.decRedCount, DecimalSeparator=this.DecimalSeparator};
         }
 	}
 }
