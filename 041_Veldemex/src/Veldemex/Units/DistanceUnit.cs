@@ -225,9 +225,9 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            // The new unit gets its own copy of the format info and copies the extension,
-            // decRedCount and separator; the factor comes from the constructor.
-            return new FootUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            // The new unit gets its own copy of the format info and copies the extension, factor,
+            // decRedCount and separator.
+            return new FootUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
@@ -253,7 +253,7 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            return new InchUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            return new InchUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
@@ -279,7 +279,7 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            return new MeterUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            return new MeterUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
@@ -307,7 +307,7 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            return new MilliMeterUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            return new MilliMeterUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
@@ -333,7 +333,7 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            return new SurveyFootUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            return new SurveyFootUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
@@ -360,7 +360,7 @@ namespace Veldemex.Units
 
         public override DistanceUnit Clone()
         {
-            return new SurveyInchUnit(m_Nfi) { extension = this.extension, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
+            return new SurveyInchUnit(m_Nfi) { extension = this.extension, conversionFactor = this.conversionFactor, decRedCount = this.decRedCount, DecimalSeparator = this.DecimalSeparator };
         }
 
     };
