@@ -271,10 +271,11 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
         progress?.Report(new DirectoryMoveProgress(new StartServicesStage()));
         try
         {
-          // Any failure here, including cancellation through the caller's token, becomes a
-          // ServiceOperationFailedException, because the data path has already been switched and
-          // no rollback is attempted.
-          await _executionService.StartServicesAsync(serviceSettings, cancellationToken);
+          // Any failure here becomes a ServiceOperationFailedException, because the data path has
+          // already been switched and no rollback is attempted. The restart uses
+          // CancellationToken.None, as the rollback does, so a late cancellation cannot leave the
+          // services stopped.
+          await _executionService.StartServicesAsync(serviceSettings, CancellationToken.None);
         }
         catch (Exception ex)
         {
