@@ -429,9 +429,9 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
         /// side at the pointer station, followed by a point with the original side at the station
         /// one pixel away. The second point becomes the active hit, so the drag manipulator added
         /// by the caller moves it. Example: points (0,0),(0,500) with hit index 0.4 become
-        /// (0,0),(1,s),(0,s'),(0,500).
+        /// (0,0),(1,s),(0,s'),(0,500). An empty series gives no hit, and nothing is inserted.
         /// </summary>
-        private void InsertRefChangeIntervalAndUpdateAnnotation(OxyMouseDownEventArgs args, Axis xAxis)
+        private bool InsertRefChangeIntervalAndUpdateAnnotation(OxyMouseDownEventArgs args, Axis xAxis)
         {
             var screenPos = args.Position;
             var station = _chainageAxis.InverseTransform(screenPos.Y);
@@ -445,6 +445,11 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
             };
 
             var hitTestResult = series.GetNearestPoint(screenPos, true);
+            if (hitTestResult is null)
+            {
+                return false;
+            }
+
             var xCenter = hitTestResult.DataPoint.X;
             var xSide = ValueToSide(xCenter);
             var xOpposite = xSide.Opposite();
@@ -468,6 +473,8 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
             {
                 _activeReferenceChangeAnnotation.UpdateOnMouseMove(null, hitTestResult);
             }
+
+            return true;
         }
 
         /// <summary>
@@ -599,9 +606,8 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
                 // annotations switch to the drag state before the first move event.
                 HandleMouseMove(view, args, isManipulatorActive: true);
             }
-            else if (IsMouseInsideHeightOrPositionRefPlot(args, out var xAxis))
+            else if (IsMouseInsideHeightOrPositionRefPlot(args, out var xAxis) && InsertRefChangeIntervalAndUpdateAnnotation(args, xAxis))
             {
-                InsertRefChangeIntervalAndUpdateAnnotation(args, xAxis);
                 var manip2 = new HeightPositionReferenceMouseManipulator(PlotView, _activeReferenceChangeAnnotation);
                 view.ActualController.AddMouseManipulator(view, manip2, args);
                 _addIntervalAnnotation.Disable();
