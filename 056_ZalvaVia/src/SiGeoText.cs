@@ -1,10 +1,9 @@
 /*
  * Models a single line of text by insertion point, size, rotation, style and justification, with a
  * second alignment point for aligned or fitted text. Transforms change the insertion point and the
- * size or rotation in place, and carry the alignment point along for fitted text, and on Move also
- * for aligned text. Rectangle
- * estimates the text outline from character count and size. DxfStringList appends the text's DXF
- * group codes after those from the base class.
+ * size or rotation in place, and carry the alignment point along for fitted and aligned text.
+ * Rectangle estimates the text outline from character count and size. DxfStringList appends the
+ * text's DXF group codes after those from the base class.
  */
 using System;
 using System.Collections.Generic;
@@ -21,9 +20,9 @@ namespace ZalvaVia
         private string text = "";
         private SiPoint inspoint = new SiPoint();
         /// <summary>
-        /// This point is carried along by Move for TextHorFitted and TextHorAligned, and by the
-        /// other transforms only for TextHorFitted. DxfStringList writes it
-        /// for fitted or aligned text on the baseline, and otherwise repeats the insertion point.
+        /// This point is moved, rotated and scaled for TextHorFitted and TextHorAligned.
+        /// DxfStringList writes it for fitted or aligned text on the baseline, and otherwise repeats
+        /// the insertion point.
         /// </summary>
         private SiPoint alignmentpoint = new SiPoint();
         private double textsize;
@@ -180,7 +179,7 @@ namespace ZalvaVia
         public override SiGeoObject Polar(double rad, double dist)
         {
             InsertionPoint.Polar(rad, dist);
-            if (HorJustified == HorJustify.TextHorFitted)
+            if (HorJustified == HorJustify.TextHorFitted || HorJustified == HorJustify.TextHorAligned)
             {
                 AlignmentPoint.Polar(rad, dist);
             }
@@ -191,7 +190,7 @@ namespace ZalvaVia
         {
             InsertionPoint.Rotate(prot, rad);
             rotation = SiAngle.AddAngle(rotation, rad);
-            if (HorJustified == HorJustify.TextHorFitted)
+            if (HorJustified == HorJustify.TextHorFitted || HorJustified == HorJustify.TextHorAligned)
             {
                 AlignmentPoint.Rotate(prot, rad);
             }
@@ -202,7 +201,7 @@ namespace ZalvaVia
         {
             InsertionPoint.Scale(psc, fact);
             TextSize *= fact;
-            if (HorJustified == HorJustify.TextHorFitted)
+            if (HorJustified == HorJustify.TextHorFitted || HorJustified == HorJustify.TextHorAligned)
             {
                 AlignmentPoint.Scale(psc, fact);
             }
@@ -215,7 +214,7 @@ namespace ZalvaVia
             // Text height follows the vertical factor only: xfact 2 and yfact 3 turn size 1 into
             // size 3.
             TextSize *= yfact;
-            if (HorJustified == HorJustify.TextHorFitted)
+            if (HorJustified == HorJustify.TextHorFitted || HorJustified == HorJustify.TextHorAligned)
             {
                 AlignmentPoint.Scale(psc, xfact, yfact);
             }
