@@ -161,9 +161,8 @@ namespace ZalvaVia
             p2.Scale(p, xfact, yfact);
             line.Scale(p, xfact, yfact);
             text.Scale(p, xfact, yfact);
-            // Here arrowFact is replaced rather than multiplied. For example, xfact 3 and yfact 4
-            // give 5, whatever the previous value was.
-            arrowFact = Math.Sqrt(xfact * xfact + yfact * yfact);
+            // Arrowheads grow by the geometric mean of the factors: xfact = yfact = 2 doubles them.
+            arrowFact *= Math.Sqrt(Math.Abs(xfact * yfact));
             return this;
         }
 
