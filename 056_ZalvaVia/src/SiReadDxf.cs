@@ -802,14 +802,12 @@ namespace ZalvaVia
                             {
                                 if (j < vx.Count - 1)
                                     j++;
-                                // A bulge is read only directly after 20 or directly after 30; a
-                                // 42 placed later in the record is not read.
-                                if (String.Compare(vx[j].key, "42") == 0)
-                                { // bulge
-                                    sv.Bulge = SiBase.StringToDouble(vx[j].val);
-                                }
                             }
-                            else if (String.Compare(vx[j].key, "42") == 0)
+                            // Start and end width 40 and 41 may stand between the coordinates and
+                            // the bulge.
+                            while (j < vx.Count - 1 && (String.Compare(vx[j].key, "40") == 0 || String.Compare(vx[j].key, "41") == 0))
+                                j++;
+                            if (String.Compare(vx[j].key, "42") == 0)
                             { // bulge
                                 sv.Bulge = SiBase.StringToDouble(vx[j].val);
                             }
