@@ -434,7 +434,7 @@ namespace SiDraw
                     }
                 }
                 // If no intersection was taken, the nearest candidate is used, provided its mode
-                // is enabled in snapActive. Otherwise the final line clears the mode to None.
+                // is enabled in snapActive. Otherwise the final lines clear the point and the mode.
                 if (((int)(typeList[n]) & snapActive) > 0)  // no intersections, take previuos nearest choice.
                 {
                     mode = (ClassSnapControl.SnapMode)typeList[n];

@@ -126,9 +126,7 @@ namespace SiReferences
 				double dWinkel = Deg();
 				string ssign = (dWinkel < 0) ? "-" : "";
 				dWinkel = Math.Abs(dWinkel);
-				int deg = (int)Math.Abs(dWinkel);
-				if(dWinkel < 0)
-					deg = -deg;
+				int deg = (int)dWinkel;
 				// MPrec is added before truncation so that a value meant to be a whole minute but
 				// landing just below it, such as 29.9999999999, still counts as 30.
 				int min = (int)((dWinkel - deg) * 60 + SiBase.MPrec);

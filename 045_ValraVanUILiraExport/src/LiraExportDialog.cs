@@ -609,16 +609,9 @@ namespace ValraVan.UI.LiraExport
                 return;
             }
 
+            // A cancelled run carries no result.
             if (e.Cancelled)
             {
-                // The restart happens here rather than in UpdateHybridImage because only now is
-                // the worker idle and able to run again.
-                if (_restartRequested)
-                {
-                    _restartRequested = false;
-                    UpdateHybridImage();
-                }
-
                 return;
             }
 

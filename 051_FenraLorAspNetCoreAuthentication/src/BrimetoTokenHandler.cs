@@ -4,7 +4,8 @@
  * turn, adds a role claim and caches the new ticket until the token's exp. The token is stored in
  * the ticket under id_token or access_token, depending on the option, and HttpContextTokenProvider
  * and sign-out read it back from there. Sign-out revokes that token at the identity service's
- * revocation endpoint and evicts it from the shared memory cache.
+ * revocation endpoint and evicts it, and the request token that keys the cached ticket, from the
+ * shared memory cache.
  */
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.Caching.Memory;

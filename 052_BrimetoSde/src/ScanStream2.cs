@@ -138,6 +138,7 @@ public sealed class ScanStream2 : IDisposable
         {
             throw new InvalidOperationException("the stream has been closed already");
         }
+
         int index = _bufferIndex;
         // The flush waits until one more point arrives, so a pool filled exactly to the end is
         // submitted by Close instead of here.
@@ -158,12 +159,8 @@ public sealed class ScanStream2 : IDisposable
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private void FlushBuffer(int numPoints)
     {
-        // This check guards AddPoint after a successful Close. Points are always taken from the
-        // start of the pool, so numPoints means slots 0 to numPoints-1.
-        if (IsOpen == false)
-        {
-            throw new InvalidOperationException("the stream has been closed already");
-        }
+        // Points are always taken from the start of the pool, so numPoints means slots 0 to
+        // numPoints-1.
         // Any non-zero return is reported as APIFunctionFailed, so the engine's own code is not
         // passed on.
         if (Sde_scanstream_AddPoints(_streamHandle, _scanPointsBuffer, numPoints) != 0)

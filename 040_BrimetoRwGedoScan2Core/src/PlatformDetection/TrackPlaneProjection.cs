@@ -61,12 +61,7 @@ namespace Brimeto.Rw.GedoScan2.Core.PlatformDetection
 		{
 			// Only the angle by which the rotation turns the X axis is kept, and both in-plane
 			// axes turn by it about Axis2, which stays unchanged.
-			Vector2D rotatedX = rotation * Vector2D.XAxis;
-			double angle = rotatedX.InnerAngle(Vector2D.XAxis);
-			if (rotatedX.Y < 0)
-			{
-				angle = -angle;
-			}
+			double angle = Vector2D.SignedAngle(Vector2D.XAxis, rotation * Vector2D.XAxis);
 			Vector3D axis1 = System.Axis1.RotateAbout(System.Axis2, angle);
 			Vector3D axis3 = System.Axis3.RotateAbout(System.Axis2, angle);
 			System = new CoordinateSystem3D(axis1, System.Axis2, axis3);

@@ -172,7 +172,7 @@ namespace Brimeto.Rw.GedoScan2.Core.SleeperDetection
 			foreach (var pointArr in pointCollector.EnumeratePoints3D(_sourceCloud))
 			foreach (var p in pointArr)
 			{
-				var i = System.Math.Max(0, System.Math.Min(chunks.Length - 1, (int) System.Math.Floor((p.DotProduct(system.Axis1) - offset) / 0.05)));
+				var i = System.Math.Clamp((int) System.Math.Floor((p.DotProduct(system.Axis1) - offset) / 0.05), 0, chunks.Length - 1);
 				chunks[i].Add(p);
 			}
 

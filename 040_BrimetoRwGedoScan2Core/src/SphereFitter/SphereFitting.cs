@@ -353,7 +353,7 @@ namespace Brimeto.Rw.GedoScan2.Core.SphereFitter
 							maxc = j;
 						}
 
-				if (Math.Abs(max) < 1e-20)
+				if (max < 1e-20)
 					return -1; // Singular matrix
 
 				// exchange rows?

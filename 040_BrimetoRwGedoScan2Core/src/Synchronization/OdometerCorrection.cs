@@ -226,7 +226,8 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
         }
 
         /// <summary>
-        /// Inverse of Trolley2Spline: the same interpolation with the two tables swapped.
+        /// Inverse of Trolley2Spline: the same interpolation with the two tables swapped. On a
+        /// reversed track both tables are also reversed, so the travel distances searched ascend.
         /// </summary>
         internal double Spline2Trolley(double realOdometer)
         {

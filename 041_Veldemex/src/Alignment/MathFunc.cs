@@ -655,8 +655,7 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				using (StreamReader fileIn = new StreamReader(fileStreamIn))
-				{
+				using StreamReader fileIn = new StreamReader(fileStreamIn);
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -675,7 +674,6 @@ namespace Alignment
 				}
 				
 				fileIn.Close();
-				}
 				
 	
 			}
@@ -761,8 +759,7 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				using (StreamReader fileIn = new StreamReader(fileStreamIn))
-				{
+				using StreamReader fileIn = new StreamReader(fileStreamIn);
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -780,7 +777,6 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
-				}
 			}
 			catch(System.IO.IOException)
 			{
@@ -846,8 +842,7 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn = new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				using (StreamReader fileIn = new StreamReader(fileStreamIn))
-				{
+				using StreamReader fileIn = new StreamReader(fileStreamIn);
 				string zeile = "";
 				while ( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -865,7 +860,6 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
-				}
 			}
 			catch(System.IO.IOException)
 			{
@@ -926,8 +920,7 @@ namespace Alignment
 			try
 			{
 				FileStream fileStreamIn= new FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-				using (StreamReader fileIn = new StreamReader(fileStreamIn))
-				{
+				using StreamReader fileIn = new StreamReader(fileStreamIn);
 				string zeile = "";
 				while( (zeile = fileIn.ReadLine()) != null)
 				{
@@ -945,7 +938,6 @@ namespace Alignment
 					}
 				}
 				fileIn.Close();
-				}
 			}
 			catch(System.IO.IOException)
 			{

@@ -3,10 +3,10 @@
  * through the optional progress sink. MoveDirectory validates the paths and the source files, then
  * empties and rebuilds the destination's folder structure. It copies the files through a dataflow
  * block that runs at most four copies at once, then verifies the copy, points the settings at the
- * destination and deletes the source. Any failure or cancellation before the source is deleted
- * removes the destination again, and a failure of that removal surfaces as its own exception. The
- * public helpers are also usable on their own, but MoveDirectory calls them in the order the
- * stages need.
+ * destination and deletes the source. Any failure or cancellation after validation and before the
+ * source is deleted removes the destination again, and a failure of that removal surfaces as its
+ * own exception. The public helpers are also usable on their own, but MoveDirectory calls them in
+ * the order the stages need.
  */
 using Brimeto.Callarel.ServiceManager.Sdk.Exceptions.DirectoryTransferExceptions;
 using Brimeto.Callarel.ServiceManager.Sdk.Exceptions.DirectoryTransferExceptions.WorkspaceVerificationExceptions;
@@ -60,10 +60,10 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
                 ValidateDirectoryPaths(sourcePath, destPath);
                 var workspaceData = ValidateWorkspaceStorage(sourcePath, destPath);
 
+                destinationPrepared = true;
                 // The destination is emptied first so the copy starts from nothing; if this fails,
                 // the exception bypasses the general handler below, so no second cleanup is
                 // attempted.
-                destinationPrepared = true;
                 if (!CleanupDirectory(destPath))
                 {
                     throw new CleanupDestinationDirectoryFailedException();

@@ -250,9 +250,9 @@ internal class ExecutionService : IExecutionService
         {
             // When the primary fails to stop, the runner is started again so that the pair is not
             // left with only the runner down. Only a FailedToStartServiceException from that
-            // restart is wrapped. Any other exception from it propagates
-            // in place of the original. If the restart succeeds, the bare throw rethrows the stop
-            // failure with its stack trace.
+            // restart is wrapped. Any other exception from it propagates in place of the original.
+            // If the restart succeeds, the bare throw rethrows the stop failure with its stack
+            // trace.
             try
             {
                 await StartServiceAsync(runnerServiceName, CancellationToken.None);

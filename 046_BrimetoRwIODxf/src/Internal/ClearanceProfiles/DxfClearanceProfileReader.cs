@@ -81,12 +81,8 @@ namespace Brimeto.Rw.IO.Dxf.Internal.ClearanceProfiles
 
 		private static IClearanceProfile CreateProfile(string filename, Polyline3D polyline, Unit unit)
 		{
-			var vertices = ClosePolylineAndConvert(polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, 0, unit)).ToList(), out var hasArcs);
-			if (hasArcs)
-			{
-				return PolyLineClearanceProfile.Create(filename, vertices);
-			}
-
+			// 3D polyline vertices carry no bulge, so the outline is always straight.
+			var vertices = ClosePolylineAndConvert(polyline.Vertexes.Select(s => new Vertex(s.X, s.Y, 0, unit)).ToList(), out _);
 			return StraightLinesClearanceProfile.Create(filename, vertices);
 		}
 

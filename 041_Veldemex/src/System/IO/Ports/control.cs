@@ -491,7 +491,7 @@ namespace System.IO.Ports
         /// <summary>
         /// Each pass sleeps sleepTime ms and then either reads up to cacheSize bytes or tries
         /// openScanPort again. Any exception in a pass is swallowed and the loop goes on until
-        /// close clears run.
+        /// close clears run or a later open has started another scan thread.
         /// </summary>
         private void scanPort()
         {

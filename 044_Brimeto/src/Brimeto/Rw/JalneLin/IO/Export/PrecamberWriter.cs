@@ -43,36 +43,36 @@ namespace Brimeto.Rw.JalneLin.IO.Export
 
 				try
 				{
-				// Create directory if not exists
-				string dir = Path.GetDirectoryName(filename);
-				if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
-				{
-					Directory.CreateDirectory(dir);
-				}
-				
-				// FileMode.Create replaces any existing file of that name.
-				using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
-				{
-                    using (StreamWriter sw = new StreamWriter(fs, Encoding.UTF8))
+					// Create directory if not exists
+					string dir = Path.GetDirectoryName(filename);
+					if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
 					{
-						// Every header line starts with '#', which the reader skips.
-						sw.WriteLine("#-----------------------------------------------------");
-						sw.WriteLine("# Precamber GEDO");
-						sw.WriteLine("# Format: Chainage[m],Midspan[mm],Length[m]");
-						sw.WriteLine(string.Format("# Seperator: {0}", SEPERATOR));
-						sw.WriteLine("# Version: 1");
-						sw.WriteLine("#-----------------------------------------------------");
-
-						foreach (IPrecamberRecord record in recordList)
+						Directory.CreateDirectory(dir);
+					}
+				
+					// FileMode.Create replaces any existing file of that name.
+					using (FileStream fs = new FileStream(filename, FileMode.Create, FileAccess.Write))
+					{
+                        using (StreamWriter sw = new StreamWriter(fs, Encoding.UTF8))
 						{
-							string line = this.FormatLine(record);
-							if (!string.IsNullOrEmpty(line))
+							// Every header line starts with '#', which the reader skips.
+							sw.WriteLine("#-----------------------------------------------------");
+							sw.WriteLine("# Precamber GEDO");
+							sw.WriteLine("# Format: Chainage[m],Midspan[mm],Length[m]");
+							sw.WriteLine(string.Format("# Seperator: {0}", SEPERATOR));
+							sw.WriteLine("# Version: 1");
+							sw.WriteLine("#-----------------------------------------------------");
+
+							foreach (IPrecamberRecord record in recordList)
 							{
-								sw.WriteLine(line);
+								string line = this.FormatLine(record);
+								if (!string.IsNullOrEmpty(line))
+								{
+									sw.WriteLine(line);
+								}
 							}
 						}
 					}
-				}
 				}
 				catch (Exception ex)
 				{
