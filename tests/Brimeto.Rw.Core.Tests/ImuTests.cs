@@ -24,13 +24,15 @@ namespace Brimeto.Rw.Core.Tests
                 new CalibrationDataOneSide(1000, time.AddSeconds(1), -0.01, -0.02, yaw2));
         }
 
+        // 20 s at 1 m/s, 100 samples per second, level and heading north (yaw 0)
+        private static List<TrolleyIMUDataPoint> StraightRun() => Enumerable.Range(0, 2001)
+            .Select(i => new TrolleyIMUDataPoint(i / 100.0, i / 100.0, i / 100.0, 1.435, 0, 0, 0))
+            .ToList();
+
         [Fact]
         public void Preview_trajectory_of_a_straight_run_heads_north()
         {
-            // 20 s at 1 m/s, 100 samples per second, level and heading north (yaw 0)
-            var raw = Enumerable.Range(0, 2001)
-                .Select(i => new TrolleyIMUDataPoint(i / 100.0, i / 100.0, i / 100.0, 1.435, 0, 0, 0))
-                .ToList();
+            var raw = StraightRun();
             var points = new List<IMUPointInfo>
             {
                 new IMUPointInfo("1", MeasurementPointType.StartPoint, 1000, null, 0, 0),
@@ -50,9 +52,7 @@ namespace Brimeto.Rw.Core.Tests
         [Fact]
         public void Global_trajectory_runs_through_its_reference_points()
         {
-            var raw = Enumerable.Range(0, 2001)
-                .Select(i => new TrolleyIMUDataPoint(i / 100.0, i / 100.0, i / 100.0, 1.435, 0, 0, 0))
-                .ToList();
+            var raw = StraightRun();
             var points = new List<IMUPointInfo>
             {
                 new IMUPointInfo("1", MeasurementPointType.StartPoint, 1000, null, 0, 0),

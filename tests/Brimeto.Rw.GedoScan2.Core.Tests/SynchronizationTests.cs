@@ -14,6 +14,23 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
     [Collection("SDE")]
     public class SynchronizationTests
     {
+        private static TrolleyData Run()
+        {
+            var items = new List<ITrolleyItem>
+            {
+                new TrolleySynchronizationPoint("P1", 0, 0),
+                new TrolleySynchronizationPoint("P2", 30_000, 30)
+            };
+            items.AddRange(Enumerable.Range(0, 51).Select(i => new TrolleyMeasurement(i * 1000L, i, 0, 1.435)));
+            return new TrolleyData(items);
+        }
+
+        private static BSplineTrackWithSyncPoints DesignTrack(SyntheticScene scene, TrolleyData trolley)
+        {
+            var references = new Dictionary<string, Point3D> { ["P1"] = new Point3D(0, 10, 0), ["P2"] = new Point3D(0, 40, 0) };
+            return SynchronizationTrackService.CreateDesignDataTrack(scene.Track, trolley, references, null);
+        }
+
         /// <summary>
         /// The trolley runs 50 m at 1 m per 1000 ticks along a straight design track (Y axis,
         /// chainage 1000 at Y 0). Its two sync points are surveyed at Y 10 and Y 40, which it passed
@@ -23,15 +40,8 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
         public void ScanLinesArePlacedOnTheDesignTrackBetweenTheSyncPoints()
         {
             using var scene = new SyntheticScene();
-            var items = new List<ITrolleyItem>
-            {
-                new TrolleySynchronizationPoint("P1", 0, 0),
-                new TrolleySynchronizationPoint("P2", 30_000, 30)
-            };
-            items.AddRange(Enumerable.Range(0, 51).Select(i => new TrolleyMeasurement(i * 1000L, i, 0, 1.435)));
-            var trolley = new TrolleyData(items);
-            var references = new Dictionary<string, Point3D> { ["P1"] = new Point3D(0, 10, 0), ["P2"] = new Point3D(0, 40, 0) };
-            var track = SynchronizationTrackService.CreateDesignDataTrack(scene.Track, trolley, references, null);
+            var trolley = Run();
+            var track = DesignTrack(scene, trolley);
             var geometry = new ScanGeometry(new ScanGeometryDevice { DeviceId = 0 }) { TowerPositionOnTrolley = ScanGeometry.TowerPosition.FixedSide };
             var service = new SynchronizationService(geometry, SynchronizationMode.AbsoluteStations, new Dictionary<int, TrolleyData> { [0] = trolley }, track, 10, false);
 
@@ -53,14 +63,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Tests
         public void SyncPointsInAnyOrderGiveTheSameTravelDistance()
         {
             using var scene = new SyntheticScene();
-            var items = new List<ITrolleyItem>
-            {
-                new TrolleySynchronizationPoint("P1", 0, 0),
-                new TrolleySynchronizationPoint("P2", 30_000, 30)
-            };
-            items.AddRange(Enumerable.Range(0, 51).Select(i => new TrolleyMeasurement(i * 1000L, i, 0, 1.435)));
-            var references = new Dictionary<string, Point3D> { ["P1"] = new Point3D(0, 10, 0), ["P2"] = new Point3D(0, 40, 0) };
-            var track = SynchronizationTrackService.CreateDesignDataTrack(scene.Track, new TrolleyData(items), references, null);
+            var track = DesignTrack(scene, Run());
 
             var correction = new OdometerCorrection(track.SynchronizationPoints.OrderByDescending(p => p.Odometer).ToArray(), track);
 
