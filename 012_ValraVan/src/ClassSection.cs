@@ -687,40 +687,40 @@ namespace ValraVan
 
 		public void AddSchienen()
 		{
-			SiGeoObjectList obj = new SiGeoObjectList();
+			SiGeoObjectList railFigure = new SiGeoObjectList();
 			// A missing rail figure file gives an empty list, and a null result from the reader is
 			// replaced by one. The cross at the origin is added in any case.
 			if (System.IO.File.Exists(parameters.Common.RailFigure))
-				obj = Core.RailFigureDxfReader.ReadObjListRailFigure(parameters.Common.RailFigure);
-			if (obj == null)
-				obj = new SiGeoObjectList();
+				railFigure = Core.RailFigureDxfReader.ReadObjListRailFigure(parameters.Common.RailFigure);
+			if (railFigure == null)
+				railFigure = new SiGeoObjectList();
 			//Rote Linien
-			obj.SetLayerProperties(parameters.Common.LayerRailFigures);
+			railFigure.SetLayerProperties(parameters.Common.LayerRailFigures);
 			// The Id lets RemoveSchienen find these objects even if their layer changes.
-			foreach (SiGeoObject o in obj)
+			foreach (SiGeoObject o in railFigure)
 				o.Id = "RailFigure";
-			SiGeoObjectList obj1 = obj.Clone();
-			SiGeoObjectList obj2 = obj.Clone();
+			SiGeoObjectList leftRail = railFigure.Clone();
+			SiGeoObjectList rightRail = railFigure.Clone();
 			// Mirroring about the vertical axis through the origin turns the left rail figure into
 			// the right one.
-			obj2.Mirror(new SiPoint(0,0), SiAngle.Rad90);
+			rightRail.Mirror(new SiPoint(0,0), SiAngle.Rad90);
 			double an = 0;
 			// The cant angle is used only in coordinate system 0, matching how the points were
 			// rotated when read.
 			if (parameters.Common.CoordSystem == 0)
 				an = CantAngle(0);
-			obj1.Rotate(new SiPoint(0, 0), an);
-			obj2.Rotate(new SiPoint(0, 0), an);
+			leftRail.Rotate(new SiPoint(0, 0), an);
+			rightRail.Rotate(new SiPoint(0, 0), an);
 			// Both copies get the same angle an as their rotation, and their offsets are the main
 			// track's LeftRail and RightRail.
-			obj1.Polar(an, trackSet[0].LeftRail);
-			obj2.Polar(an, trackSet[0].RightRail);
-			objectList.AddRange(obj1).AddRange(obj2);
+			leftRail.Polar(an, trackSet[0].LeftRail);
+			rightRail.Polar(an, trackSet[0].RightRail);
+			objectList.AddRange(leftRail).AddRange(rightRail);
 			//Gleisunterteil
-			SiGeoObjectList obj3 = CreateTrackBase();
-			obj3.Rotate(new SiPoint(0, 0), an);
-			obj3.SetLayerProperties(parameters.Common.LayerRailFigures);
-			objectList.AddRange(obj3);
+			SiGeoObjectList trackBase = CreateTrackBase();
+			trackBase.Rotate(new SiPoint(0, 0), an);
+			trackBase.SetLayerProperties(parameters.Common.LayerRailFigures);
+			objectList.AddRange(trackBase);
 		}
 		/// <summary>
 		/// Entferne die Schienen
