@@ -835,7 +835,7 @@ namespace ValraVan
 			int maxi = org.Count;
 			// Each wedge covers 360 degrees divided by wteile. Because the points are sorted, one
 			// pass with a moving index i fills all wedges.
-			double dw = SiAngle.Rad360 / (double)wteile;
+			double dw = SiAngle.Rad360 / wteile;
 			//Nach dem Winkel sortiert
 			for (int w = 0; w < wteile; w++)
 			{
