@@ -173,10 +173,10 @@ namespace SiGraphic
 			if (Count == 0) return plist;
 			CalcMinMax();
 
-			double xmin = Math.Max((double)Pmin.X, - maxdist) - 2 * gridSize;
-			double ymin = Math.Max((double)Pmin.Y, - maxdist) - 2 * gridSize;
-			double xmax = Math.Min((double)Pmax.X, maxdist) + 2 * gridSize;
-			double ymax = Math.Min((double)Pmax.Y, maxdist) + 2 * gridSize;
+			double xmin = Math.Max(Pmin.X, - maxdist) - 2 * gridSize;
+			double ymin = Math.Max(Pmin.Y, - maxdist) - 2 * gridSize;
+			double xmax = Math.Min(Pmax.X, maxdist) + 2 * gridSize;
+			double ymax = Math.Min(Pmax.Y, maxdist) + 2 * gridSize;
 			int sizex = 0;
 			int sizey = 0;
 			try
@@ -270,9 +270,9 @@ namespace SiGraphic
 				{
 					PointXYZC pC = new PointXYZC();
 					int j = i * fieldSize;
-					pC.X = (float)BitConverter.ToSingle(buf, j + 8);
-					pC.Y = (float)BitConverter.ToSingle(buf, j + 12);
-					pC.Z = (float)BitConverter.ToSingle(buf, j + 16);
+					pC.X = BitConverter.ToSingle(buf, j + 8);
+					pC.Y = BitConverter.ToSingle(buf, j + 12);
+					pC.Z = BitConverter.ToSingle(buf, j + 16);
 					int bright =(byte) BitConverter.ToUInt16(buf, j + 20);
 					pC.C = Color.FromArgb(bright, bright, bright);
 					this.Add(pC);

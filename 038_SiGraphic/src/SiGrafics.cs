@@ -2306,7 +2306,7 @@ namespace SiGraphic
                     j++;
                 }
                 int anzNachkomma = Math.Max(0, j);
-                stepy = (int)abs / (float)Math.Pow(10.0, (double)j) / this.conversionY;
+                stepy = (int)abs / (float)Math.Pow(10.0, j) / this.conversionY;
                 PointF pl = new PointF(), ps;
                 int rmin = (int)((this.parent.OrgValueY(this.parent.panelHeight - this.parent.Randu) - this.offAY) / stepy) - 1;
                 // The range ends 30 pixels below the top frame edge, leaving room for the unit
@@ -2377,7 +2377,7 @@ namespace SiGraphic
                     j++;
                 }
                 int anzNachkomma = Math.Max(0, j);
-                stepy = (int)abs / (float)Math.Pow(10.0, (double)j) / this.conversionY1;
+                stepy = (int)abs / (float)Math.Pow(10.0, j) / this.conversionY1;
                 PointF pl = new PointF(), ps;
                 int rmin = (int)((this.parent.OrgValueY(this.parent.panelHeight - this.parent.Randu) - this.offAY1) / stepy) - 1;
                 int rmax = (int)((this.parent.OrgValueY(this.parent.Rando + 30) - this.offAY1) / stepy) + 1;
