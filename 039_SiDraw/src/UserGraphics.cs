@@ -783,11 +783,11 @@ namespace SiDraw
                 plist.CalcMinMax();
                 if (plist.Pmin != null && !Single.IsNaN(plist.Pmin.X) && plist.Pmax != null && !Single.IsNaN(plist.Pmax.X))
                 {
-                    xSize = (float)(plist.Pmax.X - plist.Pmin.X); 
-                    ySize = (float)(plist.Pmax.Y - plist.Pmin.Y);
+                    xSize = plist.Pmax.X - plist.Pmin.X; 
+                    ySize = plist.Pmax.Y - plist.Pmin.Y;
                     xSize = (float)Math.Max(xSize, 1.0);           // ggf. auf mindestens 1 Einheit einstellen
                     ySize = (float)Math.Max(ySize, 1.0);
-                    x0 = (float)plist.Pmin.X; y0 = (float)plist.Pmin.Y; z0= plist.Pmin.Z;
+                    x0 = plist.Pmin.X; y0 = plist.Pmin.Y; z0= plist.Pmin.Z;
                 }
             }
             ToolTip tooltip = null;
@@ -897,7 +897,7 @@ namespace SiDraw
                     skip = graf.OrgPliste.Count / 100000;   // Die Zeichnungsgroesse wird jedem Kundenwunsch angepasst;fuer den Test 1
                 }
                 if (layerPointsXYZC != null && layerPointsXYZC.IsOn) // only if points on
-                    graf.PointGraphics((int)skip, true, ref eq);    // Zuerst an ein Buffer mit der Groesse der Grafik, dann auf bitmap
+                    graf.PointGraphics(skip, true, ref eq);    // Zuerst an ein Buffer mit der Groesse der Grafik, dann auf bitmap
                 graf.PointGraphics(1, false, ref abortDrawingFlag);
                 panelGraf.Invalidate();     // Fehlermeldung bei controls, die durch ein anderes thread erzeugt wurden?
             }
