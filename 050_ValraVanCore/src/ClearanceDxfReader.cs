@@ -126,8 +126,7 @@ namespace ValraVan.Core
             // bulge of -0.5, for example, gives {sx, sy, cx, cy, -r}.
             if (Math.Abs(bulge) < zero)
             {
-                double[] data = new double[] { vertex.X, vertex.Y };
-                return data;
+                return new double[] { vertex.X, vertex.Y };
             }
             else
             {
@@ -136,8 +135,7 @@ namespace ValraVan.Core
                 Brimeto.Rw.Core.VectorMath.Geometry.Arc2D arc = new Brimeto.Rw.Core.VectorMath.Geometry.Arc2D(start, end, bulge); // bulge is tan(deg / 4.0)
 
                 Brimeto.Rw.Core.VectorMath.Point2D center = arc.Center;
-                double[] data = new double[] { start.X, start.Y, center.X, center.Y, Math.Sign(bulge) * arc.Radius };
-                return data;
+                return new double[] { start.X, start.Y, center.X, center.Y, Math.Sign(bulge) * arc.Radius };
             }
         }
     }

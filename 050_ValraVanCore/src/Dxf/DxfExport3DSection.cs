@@ -44,8 +44,7 @@ namespace ValraVan.Core.Dxf
         /// </summary>
         public IEnumerable<SiGeoPolyline> EnumerateCollisions()
         {
-            var lines = this.ObjectList.Where(w => w.Layer == _layerCollisionName).OfType<SiGeoPolyline>();
-            return lines;
+            return this.ObjectList.Where(w => w.Layer == _layerCollisionName).OfType<SiGeoPolyline>();
         }
 
         /// <summary>
