@@ -89,11 +89,11 @@ namespace ValraVan
 
             // WindowState falls back to the current state; the stored size and location are
             // applied only when the window does not start maximized.
-            FormWindowState test = (FormWindowState)Registry.ReadKeyDWord("Main", "WindowState", (int)WindowState);
+            FormWindowState storedWindowState = (FormWindowState)Registry.ReadKeyDWord("Main", "WindowState", (int)WindowState);
 
-            WindowState = test;
+            WindowState = storedWindowState;
 
-            if (test != FormWindowState.Maximized)
+            if (storedWindowState != FormWindowState.Maximized)
             {
                 this.Width = registry.ReadKeyDWord("Main", "WindowWidth", this.Width);
                 this.Height = registry.ReadKeyDWord("Main", "WindowHeight", this.Height);
