@@ -920,7 +920,7 @@ namespace ValraVan
                 if (str.Substring(0, 1) == "F")
                 {
                     str = str.Substring(2, str.Length - 2);
-                    if (((string)str).Split(new char[] { ';' }).Length > 1)
+                    if (str.Split(new char[] { ';' }).Length > 1)
                     {
                         e.Effect = DragDropEffects.None;
                         return;
