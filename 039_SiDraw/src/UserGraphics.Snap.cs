@@ -400,12 +400,12 @@ namespace SiDraw
                     {
                         for (int s2 = s1 + 1; s2 < segl.Count; s2++)
                         {
-                            int n1 = segl[s1].IntersectWithSegment(segl[s2], ZalvaVia.SiGeoObject.ConstIntersect.ExtendNone, ref ip1, ref ip2);
-                            if (n1 > 0)
+                            int intersectionCount = segl[s1].IntersectWithSegment(segl[s2], ZalvaVia.SiGeoObject.ConstIntersect.ExtendNone, ref ip1, ref ip2);
+                            if (intersectionCount > 0)
                             {
                                 interP.Add(ip1.Clone());
                             }
-                            if (n1 > 1)
+                            if (intersectionCount > 1)
                             {
                                 interP.Add(ip2.Clone());
                             }
@@ -420,14 +420,14 @@ namespace SiDraw
                         PointF mouse = graf.OrgPointF(e);
                         SiPoint mousePt = new SiPoint(mouse.X, mouse.Y);
                         mode = ClassSnapControl.SnapMode.Intersection;
-                        SiPoint sn5 = interP[interP.NearestPointIx(mousePt)].Clone();
+                        SiPoint nearestIntersection = interP[interP.NearestPointIx(mousePt)].Clone();
                         // An intersection is accepted within four times the pick tolerance, which
                         // makes it easier to catch than the pick itself. For example, pixdist 5
                         // and PixelSizeX 0.02 give 0.4 units. The result is flat, with Z = 0.
                         double realPixel = 4 * pixdist * graf.PixelSizeX;
-                        if (mousePt.DistanceTo(sn5) < realPixel)
+                        if (mousePt.DistanceTo(nearestIntersection) < realPixel)
                         {
-                            snapPoint = new SiPoint3d(sn5.X, sn5.Y, 0);
+                            snapPoint = new SiPoint3d(nearestIntersection.X, nearestIntersection.Y, 0);
                             return;
                         }
 
