@@ -52,8 +52,7 @@ namespace SiReferences
 			/// one is found.
 			/// </summary>
 			public virtual void Add(string key,string val) {
-				SiTranslate.StringPair d = new StringPair(key,val);
-				base.Add(d);
+				base.Add(new StringPair(key,val));
 			}
 			public int FoundAt(string key) {
 				for(int i=0;i < Count;i++) {
