@@ -198,10 +198,10 @@ namespace Brimeto.Rw.Core.Utils
                 var percent = count / totalFrequency;
                 // Bars are scaled so that the most frequent bin gets 30 marks; count 2 against a
                 // maximum of 4 gives 15.
-                var int30 = (int)Math.Round(30 * count / maxFrequency);
+                var markCount = (int)Math.Round(30 * count / maxFrequency);
                 // Value and count are right aligned in ten columns; longer text widens its row
                 // instead of being cut.
-                var bar = string.Format(nfi, "{0,10} │ {1,10} │ {2,8:P2} │ {3,-30}", value, count, percent, new string('#', int30));
+                var bar = string.Format(nfi, "{0,10} │ {1,10} │ {2,8:P2} │ {3,-30}", value, count, percent, new string('#', markCount));
                 sb.AppendLine(bar);
             }
 

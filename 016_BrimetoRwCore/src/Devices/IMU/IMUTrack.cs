@@ -216,19 +216,19 @@ namespace Brimeto.Rw.Core.Devices.IMU
 			// the signed overshoot: with a range of [100, 500], a mark at 98 gives err=-2.
 			for (var i = 0; i < points.Length; i++)
 			{
-				var test = points[i];
-				var odoTest = test.Odometer;
-				if (odoTest < this.OdometerMin || odoTest > this.OdometerMax)
+				var point = points[i];
+				var odometer = point.Odometer;
+				if (odometer < this.OdometerMin || odometer > this.OdometerMax)
 				{
-					var err = odoTest < this.OdometerMin
-						? odoTest - this.OdometerMin
-						: odoTest - this.OdometerMax;
+					var err = odometer < this.OdometerMin
+						? odometer - this.OdometerMin
+						: odometer - this.OdometerMax;
 
 					throw new ArgumentOutOfRangeException(
 						"points[" + i + "]",
 						string.Format(NumberFormatInfo.InvariantInfo,
 						"{0} is out of track's odometer range [ {1} : {2} ] err={3}m",
-						test, this.OdometerMin, this.OdometerMax, err));
+						point, this.OdometerMin, this.OdometerMax, err));
 				}
 			}
 		}

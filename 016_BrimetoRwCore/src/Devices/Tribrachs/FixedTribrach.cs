@@ -81,13 +81,13 @@ namespace Brimeto.Rw.Core.Devices.Tribrachs
                 // down and rebuilt.
                 if (this._pup != value)
                 {
-                    PickUpPoint tmp = this._pup;
+                    PickUpPoint previous = this._pup;
 
                     // _pup is cleared before the old point's PickUpee is reset. Anything that
                     // reads this tribrach's PickUpPoint during that reset therefore already sees
                     // null.
                     this._pup = null;
-                    if (tmp != null) tmp.PickUpee = null;
+                    if (previous != null) previous.PickUpee = null;
                     this._pup = value;
                     if (this._pup != null) this._pup.PickUpee = this;
                 }

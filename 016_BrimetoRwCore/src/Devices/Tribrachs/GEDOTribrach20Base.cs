@@ -54,10 +54,10 @@ namespace Brimeto.Rw.Core.Devices.Tribrachs
                 // tribrach.
                 if (this._pup != value)
                 {
-                    PickUpPoint tmp = this._pup;
+                    PickUpPoint previous = this._pup;
 
                     this._pup = null;
-                    if (tmp != null) tmp.PickUpee = null;
+                    if (previous != null) previous.PickUpee = null;
                     this._pup = value;
                     if (this._pup != null) this._pup.PickUpee = this;
                 }

@@ -75,10 +75,10 @@ namespace Brimeto.Rw.Core.IMU.BinaryHeaders
                 return; // nothing to be done...the Leveling block is zeros
             }
 
-            ImuBinaryLevelingHeader hlp = new ImuBinaryLevelingHeader(side.Leveling);
+            ImuBinaryLevelingHeader levelingHeader = new ImuBinaryLevelingHeader(side.Leveling);
 
             // copy the leveling data without its 4-byte tag into the underlying buffer
-            Array.Copy(hlp.GetBytes(), 4, Buffer, offset, ImuBinaryLevelingHeader.Size);
+            Array.Copy(levelingHeader.GetBytes(), 4, Buffer, offset, ImuBinaryLevelingHeader.Size);
 
             // The status follows directly after this side's 232 leveling bytes, at offset 232 for
             // side one or 468 for side two.
@@ -89,10 +89,10 @@ namespace Brimeto.Rw.Core.IMU.BinaryHeaders
         {
             // Skip and Take cut this side's 232 leveling bytes into a new array for
             // ImuBinaryLevelingHeader, which reads it without a tag.
-            ImuBinaryLevelingHeader hlp = new ImuBinaryLevelingHeader(buffer.Skip(offset).Take(ImuBinaryLevelingHeader.Size).ToArray());
-            CalibrationHpOneSideStatus side = (CalibrationHpOneSideStatus)BigEndian.Int32(buffer, offset + ImuBinaryLevelingHeader.Size);
+            ImuBinaryLevelingHeader levelingHeader = new ImuBinaryLevelingHeader(buffer.Skip(offset).Take(ImuBinaryLevelingHeader.Size).ToArray());
+            CalibrationHpOneSideStatus status = (CalibrationHpOneSideStatus)BigEndian.Int32(buffer, offset + ImuBinaryLevelingHeader.Size);
 
-            return new CalibrationDataOneSideHp(hlp.LevelingData, side);
+            return new CalibrationDataOneSideHp(levelingHeader.LevelingData, status);
         }
     }
 }

@@ -48,12 +48,12 @@ namespace Brimeto.Rw.Core.IMU.BinaryHeaders
             // NaN, so the device receives NaN doubles rather than zeros.
             if (settings == null)
             {
-                FrequencyFilterSettings hlp = FrequencyFilterSettings.None;
-                Buffer[0] = (byte)hlp.Type;
-                BigEndian.WriteDouble64(Buffer, 1, hlp.FilterFrequency);
-                BigEndian.WriteDouble64(Buffer, 9, hlp.Quality);
+                FrequencyFilterSettings noneSettings = FrequencyFilterSettings.None;
+                Buffer[0] = (byte)noneSettings.Type;
+                BigEndian.WriteDouble64(Buffer, 1, noneSettings.FilterFrequency);
+                BigEndian.WriteDouble64(Buffer, 9, noneSettings.Quality);
 
-                Settings = hlp;
+                Settings = noneSettings;
             }
             else
             {

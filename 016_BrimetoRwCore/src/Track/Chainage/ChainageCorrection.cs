@@ -247,8 +247,8 @@ namespace Brimeto.Rw.Core.Track.Chainage
 					}
 					// A point whose step is zero on either rail or in station adds no row. Its
 					// distance is still added to the totals and lands in the next row.
-					var flag = !leftDistance.Equals(0.0) && !rightDistance.Equals(0.0) && !stationDelta.Equals(0.0);
-					if ((previousTrackInfo == null) | flag)
+					var allStepsNonZero = !leftDistance.Equals(0.0) && !rightDistance.Equals(0.0) && !stationDelta.Equals(0.0);
+					if ((previousTrackInfo == null) | allStepsNonZero)
 						allLinearizeSplineLocationGreater.Add(new [] { trackInfo.InternalStation, leftTotal, rightTotal });
 					previousTrackInfo = trackInfo;
 				}

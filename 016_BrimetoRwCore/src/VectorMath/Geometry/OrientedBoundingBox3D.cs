@@ -266,13 +266,13 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
         /// </summary>
         private static void CreateCoordinateSystem(Vector3D axis, out Vector3D v1, out Vector3D v2, out Vector3D v3)
         {
-            var tmp = Vector3D.CrossProduct(axis, -Vector3D.ZAxis);
-            if (tmp.SquaredLength() <= 0.0000000001)
-                tmp = Vector3D.CrossProduct(axis, Vector3D.YAxis);
-            var tmp2 = Vector3D.CrossProduct(axis, tmp);
+            var secondAxis = Vector3D.CrossProduct(axis, -Vector3D.ZAxis);
+            if (secondAxis.SquaredLength() <= 0.0000000001)
+                secondAxis = Vector3D.CrossProduct(axis, Vector3D.YAxis);
+            var thirdAxis = Vector3D.CrossProduct(axis, secondAxis);
             v1 = axis.Normalize();
-            v2 = tmp.Normalize();
-            v3 = tmp2.Normalize();
+            v2 = secondAxis.Normalize();
+            v3 = thirdAxis.Normalize();
         }
 
         /// <summary>
