@@ -292,7 +292,7 @@ namespace Brimeto.Rw.Core.Regression.RigidBody
             foreach (RigidBodyRotationPointDoublet p in points)
             {
                 double length = Math.Sqrt(p.SourcePoint.X * p.SourcePoint.X + p.SourcePoint.Y * p.SourcePoint.Y);
-                double weight = minLength / (double)Math.Pow(length, (double)weightExponent);
+                double weight = minLength / Math.Pow(length, weightExponent);
                 // The cap gives weight 1 to every point within distance minLength when the
                 // exponent is 1. Example: with minLength 10 and exponent 1, a point at distance 20
                 // gets 0.5 and one at distance 5 gets 1. A source point at the origin gives an
