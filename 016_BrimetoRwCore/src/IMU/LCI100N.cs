@@ -130,8 +130,7 @@ namespace Brimeto.Rw.Core.IMU {
 			// Complements the register, then swaps its bytes: the ushort cast drops the upper byte
 			// of crc << 8 and the old high byte moves down, e.g. 0x1234 becomes 0x3412.
 			crc = (ushort) ~crc;
-			var tmp = crc;
-			crc = (ushort) ((crc << 8) ^ ((tmp >> 8) & 0xff));
+			crc = (ushort) ((crc << 8) ^ ((crc >> 8) & 0xff));
 			return crc;
 		}
 

@@ -39,8 +39,7 @@ namespace Brimeto.Rw.Core.Track
                 seB *= sideB;
                 gradient1 = Math.Abs(stationB - stationA);
                 gradient2 = Math.Abs(stationC - stationA);
-                var twist = seC - (seA + ((seB - seA)/gradient1)*(gradient2 - twistBase));
-                return twist;
+                return seC - (seA + ((seB - seA)/gradient1)*(gradient2 - twistBase));
             }
             else
             {
@@ -50,8 +49,7 @@ namespace Brimeto.Rw.Core.Track
                 var sideA = heightReferenceA == heightReferenceC ? 1 : -1;
                 seA *= sideA;
                 gradient2 = Math.Abs(stationC - stationA);
-                var twist = seC - (seA + ((seC - seA)/gradient2)*(gradient2 - twistBase));
-                return twist;
+                return seC - (seA + ((seC - seA)/gradient2)*(gradient2 - twistBase));
             }
         }
 

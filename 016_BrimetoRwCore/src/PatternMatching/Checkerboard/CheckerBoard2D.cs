@@ -133,8 +133,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Checkerboard
 				dominant = Math.Max(smallDp, d);
 			}
 
-			var weight = Math.Exp(-dominant * dominant / (sigma * sigma));
-			return weight;
+			return Math.Exp(-dominant * dominant / (sigma * sigma));
 		}
 
 		public override string ToString()

@@ -49,8 +49,7 @@ namespace Brimeto.Rw.Core.Track.Geometry
             // Curvature is the negated signed angle between the two forward directions divided by
             // the window length. For example, a heading change of 0.01 rad over 10 m gives a
             // magnitude of 0.001 per metre, which is a radius of 1000 m.
-            var curv = -Vector3D.SignedAngle2D(directionBegin, directionEnd) / (localStationEnd - localStationBegin);
-            return curv;
+            return -Vector3D.SignedAngle2D(directionBegin, directionEnd) / (localStationEnd - localStationBegin);
         }
 
         /// <summary>

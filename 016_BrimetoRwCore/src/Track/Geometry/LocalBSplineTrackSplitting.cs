@@ -42,8 +42,7 @@ namespace Brimeto.Rw.Core.Track.Geometry
             var rrinfos = track.EnumerateReferenceRailData();
             var referenceRailInfos = Filter<LocalReferenceRailInfo>(rrinfos, SelectParametricLocation, CreateRefRailInfo, refSplineLength, ti1, ti2).Select(s => Rescale(s, parametricFrom, parametricTo)).ToList();
 
-            var section = new LocalBSplineTrack(refSpline, inclinationAndGaugeValues, referenceRailInfos, track.Source, track.ReferenceGauge, track.BaseCant, ti1.LocalStation, ti2.LocalStation);
-            return section;
+            return new LocalBSplineTrack(refSpline, inclinationAndGaugeValues, referenceRailInfos, track.Source, track.ReferenceGauge, track.BaseCant, ti1.LocalStation, ti2.LocalStation);
         }
 
         /// <summary>

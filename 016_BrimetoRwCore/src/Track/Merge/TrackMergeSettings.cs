@@ -85,8 +85,7 @@ namespace Brimeto.Rw.Core.Track.Merge
             // The fixed offset is widened by the radius of an arc through the gap times (1 − cos
             // angle). Example: 7 m and 3° give a radius of about 133.7 and a factor of about
             // 0.00137, so the limit is about 0.005 + 0.183 = 0.188 m.
-            var maxOffset = MaximumLateralHeightOffset + (missingLateralOffset * missingRadiusOfCurvature);
-            return maxOffset;
+            return MaximumLateralHeightOffset + (missingLateralOffset * missingRadiusOfCurvature);
         }
 
         /// <summary>

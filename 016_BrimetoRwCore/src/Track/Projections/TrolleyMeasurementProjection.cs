@@ -126,8 +126,7 @@ namespace Brimeto.Rw.Core.Track.Projections
                 ext.GaugeWithoutExtension, ti.GetCantOffset(),
                 ext.Left, ext.Right,
                 hRef, pRef, ti.ReferenceGauge, ti.CantBase);
-            var gi = new TrackInfoBase(ti.InternalStation, ti.GlobalStation, li);
-            return gi;
+            return new TrackInfoBase(ti.InternalStation, ti.GlobalStation, li);
         }
 
         #endregion Methods to change points of references.

@@ -417,8 +417,7 @@ namespace Brimeto.Rw.Core.Track.TrackComparison
             // dq and dh are the center's lateral and height offsets, dc is the signed-cant
             // difference and dg the gauge difference, all in millimetres. The section format
             // prints zero as ±0; for example a lateral offset of 0.004 prints dq+4.
-            var resultString = string.Format(NumberFormatInfo.InvariantInfo, "{0:F3}m {1} dq{2:+0;-0;±0}mm dh{3:+0;-0;±0}mm dc{4:+0;-0;±0}mm dg{5:+0;-0;±0}", LocalChainage, dir, cO.Lateral * 1000d, cO.Height * 1000d, this.DeltaSignedCant * 1000d, this.DeltaGauge * 1000d);
-            return resultString;
+            return string.Format(NumberFormatInfo.InvariantInfo, "{0:F3}m {1} dq{2:+0;-0;±0}mm dh{3:+0;-0;±0}mm dc{4:+0;-0;±0}mm dg{5:+0;-0;±0}", LocalChainage, dir, cO.Lateral * 1000d, cO.Height * 1000d, this.DeltaSignedCant * 1000d, this.DeltaGauge * 1000d);
         }
 
         /// <summary>

@@ -287,8 +287,7 @@ namespace Brimeto.Rw.Core.IMU.Models.Measurements
             // In M1*M2 applied to the Y axis, the pitch rotation about X acts first and the
             // rotation about Z second. The result is therefore the Y axis tilted by the calibrated
             // pitch and then turned by the old direction's horizontal angle.
-            var corrected = (M1*M2)* Vector3D.YAxis;
-            return corrected;
+            return (M1*M2)* Vector3D.YAxis;
         }
 
         public LevelingData Clone()

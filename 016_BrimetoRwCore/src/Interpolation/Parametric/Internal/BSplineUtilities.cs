@@ -165,8 +165,7 @@ namespace Brimeto.Rw.Core.Interpolation.Parametric.Internal
 			var newU = (prev.T + curr.T) / 2.0;
 			// The value returned through the out argument is stored as the new point's tangent.
 			var p = spline.EvaluateAtParametric(newU, out var linU);
-			var newLin = new LinearizationPoint(newU, p, linU);
-			return newLin;
+			return new LinearizationPoint(newU, p, linU);
 		}
 	}
 }

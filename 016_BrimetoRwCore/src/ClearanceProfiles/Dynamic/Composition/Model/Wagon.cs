@@ -400,8 +400,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Composition.Model
 
 			// RJB has same definition as LJB s.t. XYZ and ZYX are treated different
 			// => do NOT check for head/tail position compliance, as they are to be checked only for isLeft/isRight agreement
-			bool isCompliant = previous.FrontIsSharedJacobsBogie == this.RearIsSharedJacobsBogie;
-			return isCompliant;
+			return previous.FrontIsSharedJacobsBogie == this.RearIsSharedJacobsBogie;
 		}
 
 		public bool IsValidPredecessorFor(Wagon next)
@@ -430,8 +429,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.Composition.Model
 
 			// RJB has same definition as LJB s.t. XYZ and ZYX are treated different
 			// => do NOT check for head/tail position compliance, as they are to be checked only for isLeft/isRight agreement
-			bool isCompliant = this.FrontIsSharedJacobsBogie == next.RearIsSharedJacobsBogie;
-			return isCompliant;
+			return this.FrontIsSharedJacobsBogie == next.RearIsSharedJacobsBogie;
 		}
 
 		// internal stuff
