@@ -163,73 +163,73 @@ namespace Brimeto.Rw.Core.Serialization
         {
             // Booleans take one byte, matching BoolSize.
             value = BitConverter.ToBoolean(buffer, offset);
-            return offset + 1;
+            return offset + BoolSize;
         }
 
         public static int Write(this byte[] buffer, int offset, bool value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 1);
-            return offset + 1;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, BoolSize);
+            return offset + BoolSize;
         }
 
         public static int Read(this byte[] buffer, int offset, out short value)
         {
             value = BitConverter.ToInt16(buffer, offset);
-            return offset + 2;
+            return offset + Int16Size;
         }
 
         public static int Write(this byte[] buffer, int offset, short value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 2);
-            return offset + 2;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, Int16Size);
+            return offset + Int16Size;
         }
 
         public static int Read(this byte[] buffer, int offset, out ushort value)
         {
             value = BitConverter.ToUInt16(buffer, offset);
-            return offset + 2;
+            return offset + Int16Size;
         }
 
         public static int Write(this byte[] buffer, int offset, ushort value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 2);
-            return offset + 2;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, Int16Size);
+            return offset + Int16Size;
         }
 
         public static int Read(this byte[] buffer, int offset, out int value)
         {
             value = BitConverter.ToInt32(buffer, offset);
-            return offset + 4;
+            return offset + Int32Size;
         }
 
         public static int Write(this byte[] buffer, int offset, int value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
-            return offset + 4;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, Int32Size);
+            return offset + Int32Size;
         }
 
         public static int Read(this byte[] buffer, int offset, out uint value)
         {
             value = BitConverter.ToUInt32(buffer, offset);
-            return offset + 4;
+            return offset + Int32Size;
         }
 
         public static int Write(this byte[] buffer, int offset, uint value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
-            return offset + 4;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, Int32Size);
+            return offset + Int32Size;
         }
 
         public static int Read(this byte[] buffer, int offset, out float value)
         {
             value = BitConverter.ToSingle(buffer, offset);
-            return offset + 4;
+            return offset + FloatSize;
         }
 
         public static int Write(this byte[] buffer, int offset, float value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 4);
-            return offset + 4;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, FloatSize);
+            return offset + FloatSize;
         }
 
         /// <summary>
@@ -254,13 +254,13 @@ namespace Brimeto.Rw.Core.Serialization
         public static int Read(this byte[] buffer, int offset, out double value)
         {
             value = BitConverter.ToDouble(buffer, offset);
-            return offset + 8;
+            return offset + DoubleSize;
         }
 
         public static int Write(this byte[] buffer, int offset, double value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 8);
-            return offset + 8;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, DoubleSize);
+            return offset + DoubleSize;
         }
 
         public static int Read(this byte[] buffer, int offset, out double[] values)
@@ -291,13 +291,13 @@ namespace Brimeto.Rw.Core.Serialization
         public static int Read(this byte[] buffer, int offset, out long value)
         {
             value = BitConverter.ToInt64(buffer, offset);
-            return offset + 8;
+            return offset + LongSize;
         }
 
         public static int Write(this byte[] buffer, int offset, long value)
         {
-            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, 8);
-            return offset + 8;
+            Array.Copy(BitConverter.GetBytes(value), 0, buffer, offset, LongSize);
+            return offset + LongSize;
         }
 
         public static int SizeOf(string value)
