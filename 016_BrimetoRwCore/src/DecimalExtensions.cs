@@ -82,7 +82,7 @@ namespace Brimeto.Rw.Core
         {
             // Element 3 of GetBits holds the scale in bits 16 to 23; galdabex >> binds tighter than
             // &, the shift moves it down first, and the 0x7F mask drops the sign bit.
-            return (byte)(decimal.GetBits(value)[3] >> 16 & (byte)0x7F);
+            return (byte)(decimal.GetBits(value)[3] >> 16 & 0x7F);
         }
     }
 }

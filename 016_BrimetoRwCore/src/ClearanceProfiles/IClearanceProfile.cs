@@ -148,7 +148,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles
                     var bulgeOrRadius = start[4];
 
                     yield return bulgeOrRadius > 0
-                        ? (ISegment2D)new Arc2D(center, startPoint, endPoint, RotationDirection.Counterclockwise)
+                        ? new Arc2D(center, startPoint, endPoint, RotationDirection.Counterclockwise)
                         : new Arc2D(center, startPoint, endPoint, RotationDirection.Clockwise);
                 }
                 else

@@ -37,13 +37,13 @@ namespace Brimeto.Rw.Core.Devices
         {
           // Linked objects are cast to IDevice, so a link to an object that does not implement it
           // throws InvalidCastException.
-          if ((pickUpee.PickUpPoint.PickUpee != null) && !relatedDevices.Contains((IDevice)pickUpee.PickUpPoint.PickUpee))
+          if ((pickUpee.PickUpPoint.PickUpee != null) && !relatedDevices.Contains(pickUpee.PickUpPoint.PickUpee))
           {
-            relatedDevices.Add((IDevice)pickUpee.PickUpPoint.PickUpee);
+            relatedDevices.Add(pickUpee.PickUpPoint.PickUpee);
           }
-          if ((pickUpee.PickUpPoint.PickUper != null) && !relatedDevices.Contains((IDevice)pickUpee.PickUpPoint.PickUper))
+          if ((pickUpee.PickUpPoint.PickUper != null) && !relatedDevices.Contains(pickUpee.PickUpPoint.PickUper))
           {
-            relatedDevices.Add((IDevice)pickUpee.PickUpPoint.PickUper);
+            relatedDevices.Add(pickUpee.PickUpPoint.PickUper);
           }
         }
 
@@ -51,13 +51,13 @@ namespace Brimeto.Rw.Core.Devices
         {
           foreach (PickUpPoint pickUpPoint in pickUper.Connectors)
           {
-            if ((pickUpPoint.PickUpee != null) && !relatedDevices.Contains((IDevice)pickUpPoint.PickUpee))
+            if ((pickUpPoint.PickUpee != null) && !relatedDevices.Contains(pickUpPoint.PickUpee))
             {
-              relatedDevices.Add((IDevice)pickUpPoint.PickUpee);
+              relatedDevices.Add(pickUpPoint.PickUpee);
             }
-            if ((pickUpPoint.PickUper != null) && !relatedDevices.Contains((IDevice)pickUpPoint.PickUper))
+            if ((pickUpPoint.PickUper != null) && !relatedDevices.Contains(pickUpPoint.PickUper))
             {
-              relatedDevices.Add((IDevice)pickUpPoint.PickUper);
+              relatedDevices.Add(pickUpPoint.PickUper);
             }
           }
         }

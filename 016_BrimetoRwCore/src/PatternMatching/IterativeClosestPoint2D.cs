@@ -248,7 +248,7 @@ namespace Brimeto.Rw.Core.PatternMatching
                 RR = R*InvertLastCol*RT;
             }
             // The translation that moves the rotated source centroid onto the reference centroid.
-            var dT = (Vector2D)(refCenterOfMass - RR*srcCenterOfMass);
+            var dT = refCenterOfMass - RR*srcCenterOfMass;
 
             // The increment is applied after the current transform: RR premultiplies Rotation and
             // rotates Translation before dT is added.
@@ -282,7 +282,7 @@ namespace Brimeto.Rw.Core.PatternMatching
             }
 
             // Moves the weighted source centroid onto the weighted reference centroid.
-            var dT = (Vector2D)(refCenterOfMass - srcCenterOfMass);
+            var dT = refCenterOfMass - srcCenterOfMass;
             this.Translation += dT;
 
             IterationCount++;

@@ -218,7 +218,7 @@ namespace Brimeto.Rw.Core.PatternMatching
                 dr = matV * InvertLastCol * matUT;
             }
             // The step translation moves the rotated source centroid onto the reference centroid.
-            var translationDelta = (Vector3D)(centroidReference - dr * centroidSrc);
+            var translationDelta = centroidReference - dr * centroidSrc;
             Rotation = dr * oldR;
             Translation = dr * Translation + translationDelta;
             IterationCount++;
@@ -244,7 +244,7 @@ namespace Brimeto.Rw.Core.PatternMatching
             // With rotation held, the correction is just the shift between the two weighted
             // centroids; for example, centroids (1,0,0) and (1.2,0,0) add (0.2,0,0) to
             // Translation.
-            var translationDelta = (Vector3D)(centroidReference - centroidSrc);
+            var translationDelta = centroidReference - centroidSrc;
             Translation += translationDelta;
             IterationCount++;
             Correspondence = sumOfWeights / count;

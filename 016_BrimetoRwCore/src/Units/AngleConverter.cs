@@ -62,7 +62,7 @@ namespace Brimeto.Rw.Core.Units {
                     // argument, so generated code rebuilds the angle through that factory.
                     var ci = typeof( Angle ).GetMethod( "FromRad", BindingFlags.Static | BindingFlags.Public );
                     var parameterItems = new object[] { descriptorAngle.Rad };
-                    return new InstanceDescriptor( ci, (ICollection)parameterItems );
+                    return new InstanceDescriptor( ci, parameterItems );
                 }
             }
 

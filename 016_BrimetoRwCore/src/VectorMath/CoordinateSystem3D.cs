@@ -144,7 +144,7 @@ public readonly struct CoordinateSystem3D : IEquatable<CoordinateSystem3D>
         // normal is dropped. The result matches true plane coordinates only when axisX and axisY
         // are orthonormal. For example, origin (0,0,0), the X and Y axes and p = (3,4,5) give
         // (3,4).
-        Vector3D delta = (Vector3D)(p - origin);
+        Vector3D delta = p - origin;
         double x = Vector3D.DotProduct(axisX, delta);
         double y = Vector3D.DotProduct(axisY, delta);
         return new Point2D(x, y);

@@ -40,7 +40,7 @@ namespace Brimeto.Rw.Core.Devices.Totalstations
         if (inclination.IsUndefined)
           throw new InvalidOperationException("Inclination sensor is not set!");
         if (inclination.Deg < -30.0 || inclination.Deg > 30.0)
-          throw new ArgumentOutOfRangeException(string.Format((IFormatProvider) System.Globalization.NumberFormatInfo.InvariantInfo, "invalid inclination {0:F3}°", (object) inclination.Deg));
+          throw new ArgumentOutOfRangeException(string.Format(System.Globalization.NumberFormatInfo.InvariantInfo, "invalid inclination {0:F3}°", inclination.Deg));
         gradient = trolley.GradientValue;
       }
       double length = ((Vector3D) point).Length();

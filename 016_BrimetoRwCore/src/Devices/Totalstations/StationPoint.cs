@@ -41,9 +41,9 @@ namespace Brimeto.Rw.Core.Devices.Totalstations
     {
       // A new list is built on every read, so adding to it changes nothing; it always holds the
       // one shared pickup point.
-      get => (ICollection<PickUpPoint>) new List<PickUpPoint>()
+      get => new List<PickUpPoint>()
       {
-        (PickUpPoint) this.PickUpPoint
+        this.PickUpPoint
       };
     }
 

@@ -46,7 +46,7 @@ namespace Brimeto.Rw.Core.Devices.Totalstations
       this._trolley.PositionReferenceChainage = Side.Left;
       // The trolley's position must be updated before the second overload converts points through
       // it.
-      this._trolley.CalculateTotalPosition((Prism) null, currentPosition, direction);
+      this._trolley.CalculateTotalPosition(null, currentPosition, direction);
       return this.GetPoint(referencePoint, Slope, Slew, Hz);
     }
 
@@ -68,9 +68,9 @@ namespace Brimeto.Rw.Core.Devices.Totalstations
     public EstimationError GetAngularOffsets(Matrix3D rotation, double scale, Vector3D offset)
     {
       // The known similarity transform is scale * rotation * p + offset.
-      Func<Point3D, Point3D> transform = (Func<Point3D, Point3D>) (p => scale * rotation * p + offset);
+      Func<Point3D, Point3D> transform = p => scale * rotation * p + offset;
       Point3D cts = this._totalStation.CalculateFromOrigin(new Point3D(0.0, 0.0, 0.0));
-      this._trolley.CalculateTotalPosition((Prism) null, transform(cts), this._trolley.DirectionVector);
+      this._trolley.CalculateTotalPosition(null, transform(cts), this._trolley.DirectionVector);
       // Three points 10 units along each axis give the regression non-collinear pairs.
       Point3D[] referenceElements = new Point3D[3]
       {

@@ -260,7 +260,7 @@ namespace Brimeto.Rw.Core.Devices.Totalstations
       string str;
       // A missing code falls back to a formatted text, e.g. code 42 gives "Unknown error (42)!",
       // so this method never returns null.
-      return !TotalstationException.ErrorMessages.TryGetValue(errorCode, out str) ? string.Format("Unknown error ({0})!", (object) errorCode) : str;
+      return !TotalstationException.ErrorMessages.TryGetValue(errorCode, out str) ? string.Format("Unknown error ({0})!", errorCode) : str;
     }
 
     /// <summary>

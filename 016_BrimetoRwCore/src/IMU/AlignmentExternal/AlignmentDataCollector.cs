@@ -142,7 +142,7 @@ namespace Brimeto.Rw.Core.IMU.AlignmentExternal
 
             // Duration counts both sides' messages but not the turn, and the start time comes from
             // side one.
-            var meta = new AlignmentMetaData((int)((float) (_side1Collector.MsgCount + _side2Collector.MsgCount) / _side1Collector.DeviceFrequency), this._side1Collector.StartTime, _side1Collector.Latitude, false);
+            var meta = new AlignmentMetaData((int)((_side1Collector.MsgCount + _side2Collector.MsgCount) / _side1Collector.DeviceFrequency), this._side1Collector.StartTime, _side1Collector.Latitude, false);
             return AlignmentEx.GetAlignment2Sided2(Acceleration, Rotation, Acceleration2, Rotation2, _intermediateData, meta);
 
         }

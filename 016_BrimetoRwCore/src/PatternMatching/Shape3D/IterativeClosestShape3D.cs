@@ -194,7 +194,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
             {
                 dr = matV * InvertLastCol * matUT;
             }
-            var translationDelta = (Vector3D)(centroidReference - dr * centroidSrc);
+            var translationDelta = centroidReference - dr * centroidSrc;
             Rotation = dr * oldR;
             Translation = dr * Translation + translationDelta;
             IterationCount++;
@@ -218,7 +218,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
             }
             // Only the centroid shift is applied; for example, a shape-point centroid of (0,0,1)
             // and a source centroid of (0,0,0.9) add (0,0,0.1) to Translation.
-            var translationDelta = (Vector3D)(centroidReference - centroidSrc);
+            var translationDelta = centroidReference - centroidSrc;
             Translation += translationDelta;
             IterationCount++;
             Correspondence = sumOfWeights / count;

@@ -183,7 +183,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             var vp = v.Normalize();
             var sign = Math.Sign(bulge);
             // sign defines the direction
-            var normalVector = new Vector2D(-vp.Y, vp.X) * (double)sign;
+            var normalVector = new Vector2D(-vp.Y, vp.X) * sign;
 
             // center: from mid point go for r*cos(theta/2) in the direction of the normalVector
             var center = (startPoint + endPoint) * 0.5 + normalVector * Math.Cos(theta * 0.5) * r;

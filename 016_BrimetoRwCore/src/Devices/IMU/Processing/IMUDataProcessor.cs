@@ -527,7 +527,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
         {
             // A gap is any step longer than two sample periods: 0.02 s at 100 Hz. A DataFrequency
             // of 0 gives an infinite threshold, so no intervals are found.
-            var thresholdSeconds = 2.0 / (double) _preprocessingInfo.DataFrequency;
+            var thresholdSeconds = 2.0 / _preprocessingInfo.DataFrequency;
 
             var fromTimestamp = -1L;
             var previousTimestampSeconds = Data[0].TimeStamp;

@@ -411,7 +411,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
             // The matching end marker is taken to be the enum value directly after the start type.
             // Two starts and two ends give 2. Two starts and one end throw InvalidDataException,
             // which also aborts the constructor.
-            int endCount = relevantPoints.Count(p => p.Type == (MeasurementPointType)(type + 1));
+            int endCount = relevantPoints.Count(p => p.Type == type + 1);
             if (startCount == endCount)
             {
                 return startCount;

@@ -389,8 +389,8 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
             for (int i = 0; i < n; i++)
             {
                 var match = matches[i];
-                centroidMeas_Po += match.MeasPoint/(double)n;
-                centroidRef_Pn += match.RefPoint/(double)n;
+                centroidMeas_Po += match.MeasPoint/n;
+                centroidRef_Pn += match.RefPoint/n;
             }
 
             // compute the cross-correlation matrix of measured and reference points
@@ -445,7 +445,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
             // Maps the rotated measured centroid onto the reference centroid. With an identity
             // rotation, a reference centroid (0.5, 0, 0) and a measured centroid (0.2, 0, 0) give
             // a translation of (0.3, 0, 0).
-            translation = (Vector3D)(centroidRef_Pn - rigid*centroidMeas_Po);
+            translation = centroidRef_Pn - rigid*centroidMeas_Po;
             
             return rigid;
         }

@@ -35,7 +35,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Extensions
         double[] values = extensionInterpolator.Evaluate(parametricSplineLocation);
         double firstExtension = values[0];
         double secondExtension = values[1];
-        ti = (ILocalTrackInfo) new LocalTrackInfoCenterWithGaugeExtension(parametricSplineLocation, ti.LocalStation, ti.TrackCenter, ti.DirectionForward, ti.Inclination, ti.Gauge, ti.GetCantOffset(), firstExtension, secondExtension, ti.HeightReferenceRail, ti.PositionReferenceRail, ti.ReferenceGauge, ti.CantBase);
+        ti = new LocalTrackInfoCenterWithGaugeExtension(parametricSplineLocation, ti.LocalStation, ti.TrackCenter, ti.DirectionForward, ti.Inclination, ti.Gauge, ti.GetCantOffset(), firstExtension, secondExtension, ti.HeightReferenceRail, ti.PositionReferenceRail, ti.ReferenceGauge, ti.CantBase);
       }
       // Runs even when no extension was applied, so every chained extension sees each point.
       if (this._nextExtension != null)

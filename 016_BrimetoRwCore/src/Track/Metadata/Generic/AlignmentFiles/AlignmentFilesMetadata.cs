@@ -50,34 +50,34 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       this.EnsureSingleEntry(AlignmentFilesMetadata.FileType.Cant);
       // Catches repeats among the optional types: for example, two GaugeExtension entries give
       // "multiple: GaugeExtension". Optional types may also be absent entirely.
-      IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry> grouping = ((IEnumerable<IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry>>) this._files.GroupBy<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>((Func<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>) (g => g.Type))).FirstOrDefault<IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry>>((Func<IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry>, bool>) (w => w.Count<AlignmentFilesMetadataEntry>() > 1));
+      IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry> grouping = this._files.GroupBy<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>(g => g.Type).FirstOrDefault<IGrouping<AlignmentFilesMetadata.FileType, AlignmentFilesMetadataEntry>>(w => w.Count<AlignmentFilesMetadataEntry>() > 1);
       if (grouping != null)
         throw new ArgumentException("multiple: " + grouping.Key.ToString());
     }
 
     public DesignTrackType TrackType { get; }
 
-    public bool HasChainageLine => Enumerable.Any<AlignmentFilesMetadataEntry>((IEnumerable<AlignmentFilesMetadataEntry>) this._files, (Func<AlignmentFilesMetadataEntry, bool>) (a => a.Type == AlignmentFilesMetadata.FileType.Chainage));
+    public bool HasChainageLine => Enumerable.Any<AlignmentFilesMetadataEntry>(this._files, a => a.Type == AlignmentFilesMetadata.FileType.Chainage);
 
     /// <summary>
     /// Single always finds one match because the constructor requires exactly one Gradient entry;
     /// the entry's flag is ignored while no Chainage entry exists.
     /// </summary>
-    public bool GradientRefersToChainage => this.HasChainageLine && ((IEnumerable<AlignmentFilesMetadataEntry>) this._files).Single<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, bool>) (s => s.Type == AlignmentFilesMetadata.FileType.Gradient)).RefersToChainage;
+    public bool GradientRefersToChainage => this.HasChainageLine && this._files.Single<AlignmentFilesMetadataEntry>(s => s.Type == AlignmentFilesMetadata.FileType.Gradient).RefersToChainage;
 
-    public bool CantRefersToChainage => this.HasChainageLine && ((IEnumerable<AlignmentFilesMetadataEntry>) this._files).Single<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, bool>) (s => s.Type == AlignmentFilesMetadata.FileType.Cant)).RefersToChainage;
+    public bool CantRefersToChainage => this.HasChainageLine && this._files.Single<AlignmentFilesMetadataEntry>(s => s.Type == AlignmentFilesMetadata.FileType.Cant).RefersToChainage;
 
     public bool GaugeExtensionRefersToChainage
     {
       get
       {
         // GaugeExtension is optional, so a missing entry yields false instead of an exception.
-        AlignmentFilesMetadataEntry filesMetadataEntry = ((IEnumerable<AlignmentFilesMetadataEntry>) this._files).FirstOrDefault<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, bool>) (s => s.Type == AlignmentFilesMetadata.FileType.GaugeExtension));
+        AlignmentFilesMetadataEntry filesMetadataEntry = this._files.FirstOrDefault<AlignmentFilesMetadataEntry>(s => s.Type == AlignmentFilesMetadata.FileType.GaugeExtension);
         return this.HasChainageLine && filesMetadataEntry != null && filesMetadataEntry.RefersToChainage;
       }
     }
 
-    public IEnumerable<AlignmentFilesMetadata.FileType> AvailableFiles => Enumerable.Select<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>((IEnumerable<AlignmentFilesMetadataEntry>) this._files, (Func<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>) (s => s.Type));
+    public IEnumerable<AlignmentFilesMetadata.FileType> AvailableFiles => Enumerable.Select<AlignmentFilesMetadataEntry, AlignmentFilesMetadata.FileType>(this._files, s => s.Type);
 
     public bool TryGetFile(
       AlignmentFilesMetadata.FileType type,
@@ -94,11 +94,11 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       out byte[] content,
       out bool refersToChainage)
     {
-      AlignmentFilesMetadataEntry filesMetadataEntry = ((IEnumerable<AlignmentFilesMetadataEntry>) this._files).FirstOrDefault<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, bool>) (f => f.Type == type));
+      AlignmentFilesMetadataEntry filesMetadataEntry = this._files.FirstOrDefault<AlignmentFilesMetadataEntry>(f => f.Type == type);
       if (filesMetadataEntry == null)
       {
-        fileName = (string) null;
-        content = (byte[]) null;
+        fileName = null;
+        content = null;
         refersToChainage = false;
         return false;
       }
@@ -131,7 +131,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
     /// Builds through the validating constructor, which copies the array but not the entries, so
     /// the result shares entry objects and their byte arrays with this instance.
     /// </summary>
-    public AlignmentFilesMetadata CloneWithNewTrackType(DesignTrackType newType) => new AlignmentFilesMetadata(newType, (IList<AlignmentFilesMetadataEntry>) this._files);
+    public AlignmentFilesMetadata CloneWithNewTrackType(DesignTrackType newType) => new AlignmentFilesMetadata(newType, this._files);
 
     internal override bool SupportsLocalChainageTransform => false;
 
@@ -144,7 +144,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
     /// <summary>
     /// Unlike CloneWithNewTrackType, this clones each entry, so the content bytes are copied.
     /// </summary>
-    internal override GenericMetadata Clone() => (GenericMetadata) new AlignmentFilesMetadata(this.TrackType, (IList<AlignmentFilesMetadataEntry>) ((IEnumerable<AlignmentFilesMetadataEntry>) this._files).Select<AlignmentFilesMetadataEntry, AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, AlignmentFilesMetadataEntry>) (s => s.Clone())).ToArray<AlignmentFilesMetadataEntry>());
+    internal override GenericMetadata Clone() => new AlignmentFilesMetadata(this.TrackType, this._files.Select<AlignmentFilesMetadataEntry, AlignmentFilesMetadataEntry>(s => s.Clone()).ToArray<AlignmentFilesMetadataEntry>());
 
     protected override int WriteCustomData(byte[] buffer, int offset)
     {
@@ -176,7 +176,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
         offset = AlignmentFilesMetadataEntry.Read(buffer, offset, out files[index]);
       // The constructor validates again, so a buffer that lacks an Axis entry or repeats a type
       // fails here after all entries have been read.
-      item = (GenericMetadata) new AlignmentFilesMetadata((DesignTrackType) trackType, (IList<AlignmentFilesMetadataEntry>) files);
+      item = new AlignmentFilesMetadata((DesignTrackType) trackType, files);
       return offset;
     }
 
@@ -184,7 +184,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
     {
       // Passes only when exactly one entry has the type; no match throws ArgumentException
       // "missing: ...", and more than one makes SingleOrDefault throw.
-      if (((IEnumerable<AlignmentFilesMetadataEntry>) this._files).SingleOrDefault<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, bool>) (s => s.Type == type)) != null)
+      if (this._files.SingleOrDefault<AlignmentFilesMetadataEntry>(s => s.Type == type) != null)
         return;
       throw new ArgumentException("missing: " + type.ToString());
     }
@@ -192,6 +192,6 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
     /// <summary>
     /// A fixed 20 bytes plus each entry's own size; this total is handed to the base constructor.
     /// </summary>
-    private static int GetSizeInBytes(IEnumerable<AlignmentFilesMetadataEntry> files) => 20 + files.Sum<AlignmentFilesMetadataEntry>((Func<AlignmentFilesMetadataEntry, int>) (s => s.GetSizeInBytes()));
+    private static int GetSizeInBytes(IEnumerable<AlignmentFilesMetadataEntry> files) => 20 + files.Sum<AlignmentFilesMetadataEntry>(s => s.GetSizeInBytes());
   }
 }

@@ -32,7 +32,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       // File.ReadAllBytes.
       if (!File.Exists(fileName))
       {
-        entry = (AlignmentFilesMetadataEntry) null;
+        entry = null;
         return false;
       }
       byte[] content = File.ReadAllBytes(fileName);
@@ -68,7 +68,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       // Deep copy of the bytes, so the clone's content does not change when this instance's array
       // does.
       byte[] destinationArray = new byte[this.Content.Length];
-      Array.Copy((Array) this.Content, (Array) destinationArray, this.Content.Length);
+      Array.Copy(this.Content, destinationArray, this.Content.Length);
       return new AlignmentFilesMetadataEntry(this.Type, this.FileName, this.RefersToChainage, destinationArray);
     }
 
@@ -96,7 +96,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       offset = ByteConverter.Write(buffer, offset, this.Content.Length);
       offset = ByteConverter.Write(buffer, offset, this.FileName);
       int length = this.Content.Length;
-      Array.Copy((Array) this.Content, 0, (Array) buffer, offset, length);
+      Array.Copy(this.Content, 0, buffer, offset, length);
       return offset + length;
     }
 
@@ -115,7 +115,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.AlignmentFiles
       if (contentLength < 0 || offset < 0 || offset > buffer.Length || contentLength > buffer.Length - offset)
         throw new ArgumentException("content length: " + contentLength.ToString());
       byte[] content = new byte[contentLength];
-      Array.Copy((Array) buffer, offset, (Array) content, 0, contentLength);
+      Array.Copy(buffer, offset, content, 0, contentLength);
       int endOffset = offset + contentLength;
       entry = new AlignmentFilesMetadataEntry((AlignmentFilesMetadata.FileType) type, fileName, refersToChainage, content);
       // Returns the offset just past the content, where the next entry starts.
