@@ -472,11 +472,11 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             // Always includes the intrinsic rotation, so the plane uses the full horizontal Z
             // angle from GetHorizontalScannerRotationAngle.
             var iwt = InverseTransform(true, deviceId);
-            var nn = new Point3D(0d, 0d, 0d);
+            var origin = new Point3D(0d, 0d, 0d);
             // The scanner origin mapped through the full transform gives a point on the plane,
             // while the normal comes from the local Y axis mapped through the linear part alone,
             // without the translation.
-            var pp = iwt * nn;
+            var pp = iwt * origin;
             var vv = iwt.Transformation * Vector3D.YAxis;
             return new Plane3D(pp, vv);
         }

@@ -306,32 +306,32 @@ namespace Brimeto.Rw.Core.IMU.Models.Config
 
         private void OnDetectorReset(object sender, MotionDetectorResetEventArgs e)
         {
-            var sndr = sender as MotionDetector;
+            var detector = sender as MotionDetector;
             // Events raised by anything other than a MotionDetector are ignored.
-            if (sndr == null)
+            if (detector == null)
                 return;
             // Multiplying by 1.0 forces floating-point division: MaxDataCount 250 at IMUFreqency
             // 100 gives 2.5 rather than 2.
-            double estimatedSecond = 1.0 * sndr.MaxDataCount / sndr.IMUFreqency;
+            double estimatedSecond = 1.0 * detector.MaxDataCount / detector.IMUFreqency;
             TimeRemaning = estimatedSecond;
         }
 
-        private void OnIntervalElapsed(object sender, TimeElapsedEventArgs timeRemaining)
+        private void OnIntervalElapsed(object sender, TimeElapsedEventArgs args)
         {
             // Stores the event's SecondsElapsed value directly as TimeRemaning.
-            TimeRemaning = timeRemaining.SecondsElapsed;
+            TimeRemaning = args.SecondsElapsed;
         }
 
         private void OnLevelingAvailable(object sender, LevelingAvailableEventArgs args)
         {
-            var sndr = sender as MotionDetector;
-            if (sndr == null)
+            var detector = sender as MotionDetector;
+            if (detector == null)
                 return;
             // All three handlers are detached first, so a later leveling from the same detector
             // cannot overwrite this side. The result is then recorded and the side marked Done.
-            sndr.LevelingAvailable -= OnLevelingAvailable;
-            sndr.Reset -= OnDetectorReset;
-            sndr.SecondElapsed -= OnIntervalElapsed;
+            detector.LevelingAvailable -= OnLevelingAvailable;
+            detector.Reset -= OnDetectorReset;
+            detector.SecondElapsed -= OnIntervalElapsed;
             Leveling = args.Leveling;
             Status = CalibrationHpOneSideStatus.Done;
             TimeRemaning = 0;
