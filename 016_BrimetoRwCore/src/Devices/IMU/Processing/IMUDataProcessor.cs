@@ -314,7 +314,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing
             }
         }
 
-        [Obsolete("https://issues.example/browse/GSO2-794")]
+        [Obsolete]
         public Func<Point3D, Point3D> GetLinearTransformation(bool reverse)
         {
             Matrix3D rotation = Matrix3D.Identity;
