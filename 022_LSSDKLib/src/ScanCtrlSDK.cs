@@ -1,7 +1,7 @@
 /*
  * The coclass interface and the event interface of the scanner-control SDK that the interop here
  * names and the vendor type library would supply, written by hand from their users (the
- * coclass in Interop.LSSDKLib.3.cs and 034).
+ * coclass in Interop.LSSDKLib.SdkClassAndEvents.cs and 034).
  */
 namespace LSSDKLib
 {
