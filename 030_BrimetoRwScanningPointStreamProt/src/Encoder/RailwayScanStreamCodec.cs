@@ -189,26 +189,26 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
 
             // claim for data mutations
             var raw = ArrayPool<byte>.Shared.Rent(size);
-            // b is the write cursor in the scratch buffer. After the five columns it equals size.
-            var b = 0;
+            // writePos is the write cursor in the scratch buffer. After the five columns it equals size.
+            var writePos = 0;
 
             // encode 1st section as a list of 32-bit distances
-            b = EncodeDistances(raw, b, points);
+            writePos = EncodeDistances(raw, writePos, points);
 
             // encode 2nd section as a list of 32-bit vertical angles
-            b = EncodeAngles(raw, b, points, s => s.VerAngle);
+            writePos = EncodeAngles(raw, writePos, points, s => s.VerAngle);
 
             // encode 3rd section as a list of 32-bit horizontal angles
-            b = EncodeAngles(raw, b, points, s => s.HorAngle);
+            writePos = EncodeAngles(raw, writePos, points, s => s.HorAngle);
 
             // encode 4th section as a list of 16-bit reflections
-            b = EncodeReflections(raw, b, points);
+            writePos = EncodeReflections(raw, writePos, points);
 
             // encode 5th section as a list of 8-bit filter tags
             foreach (var s in points)
             {
                 // Filter tags are copied as they are, one byte per point, with no delta coding.
-                raw[b++] = s.FilterTag;
+                raw[writePos++] = s.FilterTag;
             }
 
             // compress section 1-5 through snappy (note: must be a lightning-fast algorithm)
