@@ -81,13 +81,13 @@ public sealed class BrimetoSeuratUploadRequest
             throw new ArgumentException(schema.Id);
         }
 
-        var x = schema.InputParameters.ToDictionary(k => k.Name);
-        var y = Input.All.ToDictionary(k => k.Name, v => v);
-        ValidateSchemaParameters(x, y);
+        var schemaInputs = schema.InputParameters.ToDictionary(k => k.Name);
+        var expectedInputs = Input.All.ToDictionary(k => k.Name, v => v);
+        ValidateSchemaParameters(schemaInputs, expectedInputs);
 
-        var x2 = schema.OutputParameters.ToDictionary(k => k.Name);
-        var y2 = Output.All.ToDictionary(k => k.Name);
-        ValidateSchemaParameters(x2, y2);
+        var schemaOutputs = schema.OutputParameters.ToDictionary(k => k.Name);
+        var expectedOutputs = Output.All.ToDictionary(k => k.Name);
+        ValidateSchemaParameters(schemaOutputs, expectedOutputs);
 
         return;
 
