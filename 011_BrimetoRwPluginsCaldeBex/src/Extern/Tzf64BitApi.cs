@@ -382,12 +382,12 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
         private static byte[] StringToUtf8Bytes(string s)
         {
             // The name goes to native code as a byte array, so it is encoded as UTF-8 first.
-            var b = Encoding.UTF8.GetBytes(s);
-            var size = b.Length;
+            var bytes = Encoding.UTF8.GetBytes(s);
+            var size = bytes.Length;
             // Growing the array by one adds a zero byte, galdabex new elements are zeroed; "a.tzf"
             // becomes 6 bytes ending in 0.
-            Array.Resize(ref b, size + 1);
-            return b;
+            Array.Resize(ref bytes, size + 1);
+            return bytes;
         }
 
         #endregion
