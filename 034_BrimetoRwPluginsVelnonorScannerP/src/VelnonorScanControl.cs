@@ -97,11 +97,11 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
                 Logger.Debug("VelnonorScanControl: Create VelnonorControlContext via dispatcher...");
                 var dispatcher = LazyDispatcher.Value;
                 Logger.Debug("VelnonorScanControl: Dispatch CTOR...");
-                var res = dispatcher.DispatchAndWait(() => {
+                var context = dispatcher.DispatchAndWait(() => {
                     return new VelnonorControlContext();
                 });
                 Logger.Debug("VelnonorScanControl: context created");
-                return res;
+                return context;
             }, true);
         }
 
@@ -445,10 +445,10 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
                             // Fewer than three values throw IndexOutOfRangeException, and
                             // non-numeric text throws FormatException; both fall back to the
                             // defaults. int.Parse tolerates spaces around each number.
-                            var tmp = part.ToString().Split(',');
-                            var resolution = (VelnonorScanResolution)int.Parse(tmp[0]);
-                            var scanrate = (VelnonorScanRate)int.Parse(tmp[1]);
-                            var noisecompression = (VelnonorNoiseCompression)int.Parse(tmp[2]);
+                            var values = part.ToString().Split(',');
+                            var resolution = (VelnonorScanResolution)int.Parse(values[0]);
+                            var scanrate = (VelnonorScanRate)int.Parse(values[1]);
+                            var noisecompression = (VelnonorNoiseCompression)int.Parse(values[2]);
                             // Combinations not in PossibleQualities are skipped silently rather
                             // than rejected.
                             if (PossibleQualities.Where(q => q.Resolution == resolution)
