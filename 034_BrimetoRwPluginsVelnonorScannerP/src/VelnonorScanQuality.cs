@@ -75,28 +75,28 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 		{
 			// With resolution 4 and compression 1 this is 10240, so at distance 5 the result is
 			// 5·tan(2π/10240) ≈ 0.0031.
-			double num = 40960.0 / ((int) resolution*(int) noiseCompression);
-			return distance*Math.Tan(2.0*Math.PI/num);
+			double pointsPerTurn = 40960.0 / ((int) resolution*(int) noiseCompression);
+			return distance*Math.Tan(2.0*Math.PI/pointsPerTurn);
 		}
 
 		private static double CalcMirrorFrequency(VelnonorScanResolution resolution, VelnonorScanRate scanRate)
 		{
 			// With rate 1 and resolution 4 the result is 122000 / (40960/4) ≈ 11.9.
-			double num = (int) scanRate*122000;
-			double num2 = 40960.0/(int) resolution;
-			return num/num2;
+			double pointRate = (int) scanRate*122000;
+			double pointsPerTurn = 40960.0/(int) resolution;
+			return pointRate/pointsPerTurn;
 		}
 
 		private static double CalcMovementSpeedForSpacing(
 			VelnonorScanResolution resolution, VelnonorScanRate scanRate, VelnonorNoiseCompression noiseCompression, double spacing)
 		{
-			double num = (int) scanRate*122000;
-			double num2 = 40960.0/((int) resolution*(int) noiseCompression);
+			double pointRate = (int) scanRate*122000;
+			double pointsPerTurn = 40960.0/((int) resolution*(int) noiseCompression);
 			// This also divides by the compression value squared: rate 1, resolution 4 and
 			// compression 2 give 122000 / 5120 / 4 ≈ 5.96, and times a spacing of 0.01 that is
 			// about 0.06.
-			double num3 = num/num2/Math.Pow((int) noiseCompression, 2.0);
-			return spacing*num3;
+			double lineRate = pointRate/pointsPerTurn/Math.Pow((int) noiseCompression, 2.0);
+			return spacing*lineRate;
 		}
 	}
 }
