@@ -35,28 +35,28 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 
 			PointStreamScanLineSection distance = sections[0];
 			PointStreamScanLineSection intensity = sections[1];
-			PointStreamScanLineSection hz = sections[2];
-			PointStreamScanLineSection vt = sections[3];
+			PointStreamScanLineSection vtAngleSection = sections[2];
+			PointStreamScanLineSection hzAngleSection = sections[3];
 
-			bool c1 = distance.Nature == PointStreamDataNature.DistanceFloat
+			bool canHandle = distance.Nature == PointStreamDataNature.DistanceFloat
 				&& distance.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Absolute);
-			c1 &= intensity.Nature == PointStreamDataNature.IntensityUshort
+			canHandle &= intensity.Nature == PointStreamDataNature.IntensityUshort
 				&& intensity.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Absolute);
-			c1 &= hz.Nature == PointStreamDataNature.VerticalAngleFloat
-				&& hz.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Cumulative);
-			c1 &= vt.Nature == PointStreamDataNature.HorizontalAngleFloat
-				&& vt.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Cumulative);
+			canHandle &= vtAngleSection.Nature == PointStreamDataNature.VerticalAngleFloat
+				&& vtAngleSection.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Cumulative);
+			canHandle &= hzAngleSection.Nature == PointStreamDataNature.HorizontalAngleFloat
+				&& hzAngleSection.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Cumulative);
 
 			// With exactly four sections the filter-tag section is simply absent and is not
 			// checked.
 			if (count <= 4)
-				return c1;
+				return canHandle;
 
 			PointStreamScanLineSection fieldFlags = sections[4];
-			c1 &= fieldFlags.Nature == PointStreamDataNature.FilterTag
+			canHandle &= fieldFlags.Nature == PointStreamDataNature.FilterTag
 				&& fieldFlags.HasCompressionStrategy(PointStreamDataCompression.Snappy, PointStreamDataStrategy.Absolute);
 
-			return c1;
+			return canHandle;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -112,19 +112,19 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 				// Angles are stored as increments and summed in double before the cast to float,
 				// which keeps rounding from building up along the line; increments 0.5, 0.25, 0.25
 				// give 0.5, 0.75, 1.0.
-				double hz = default;
-				double vt = default;
+				double verAngle = default;
+				double horAngle = default;
 				for (int i = 0; i < nbPoints; i++)
 				{
 					float distance = BitConverter.ToSingle(distanceRaw, i * 4);
 					ushort reflectance = BitConverter.ToUInt16(intensityRaw, i * 2);
-					// The third section's increments accumulate into hz and the fourth's into vt,
-					// which are passed in that order to RawStreamPoint.
-					hz += BitConverter.ToSingle(vtAngleRaw, i * 4);
-					vt += BitConverter.ToSingle(hzAngleRaw, i * 4);
+					// The third section's increments accumulate into verAngle and the fourth's into
+					// horAngle, which are passed in that order to RawStreamPoint.
+					verAngle += BitConverter.ToSingle(vtAngleRaw, i * 4);
+					horAngle += BitConverter.ToSingle(hzAngleRaw, i * 4);
 					byte filterFlags = hasFieldFlags ? fieldFlagRaw[i] : (byte)0;
 
-					yield return new RawStreamPoint(distance, reflectance, (float)hz, (float)vt, filterFlags);
+					yield return new RawStreamPoint(distance, reflectance, (float)verAngle, (float)horAngle, filterFlags);
 				}
 			}
 			finally
