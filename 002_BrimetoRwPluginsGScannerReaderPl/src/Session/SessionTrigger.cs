@@ -49,13 +49,13 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin.Session
 		/// </summary>
 		private static SessionTrigger ParseTrigger(string substring, bool isStartTrigger)
 		{
-			var torandoId = (byte) char.GetNumericValue(substring[0]);
+			var tornadoId = (byte) char.GetNumericValue(substring[0]);
 
 			var numberFormat = NumberFormatInfo.InvariantInfo;
 			var seconds = double.Parse(substring.Substring(2), NumberStyles.Float, numberFormat);
 			var micros = (long) Math.Round(seconds * 1000d * 1000d);
 
-			return new SessionTrigger(torandoId, isStartTrigger, micros);
+			return new SessionTrigger(tornadoId, isStartTrigger, micros);
 		}
 
 		public SessionTrigger(byte tornadoId, bool isStartTrigger, long timestamp)
