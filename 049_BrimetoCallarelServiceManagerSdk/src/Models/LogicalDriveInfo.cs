@@ -31,7 +31,7 @@ internal class LogicalDriveInfo : ILogicalDriveInfo
   /// The result is a whole percent, truncated by the byte cast: 50 GB free of 200 GB gives 0.25 ×
   /// 100 = 25.
   /// </summary>
-  public byte FreeSpaceAsPercentage => (byte)((double)((double)_driveInfo.AvailableFreeSpace / (double)_driveInfo.TotalSize) * 100);
+  public byte FreeSpaceAsPercentage => (byte)(((double)_driveInfo.AvailableFreeSpace / _driveInfo.TotalSize) * 100);
 
   public string DriveFormat => _driveInfo.DriveFormat;
 
@@ -39,5 +39,5 @@ internal class LogicalDriveInfo : ILogicalDriveInfo
   /// Uses the same formula after subtracting spaceToReserve from the free space: 50 GB free, 10 GB
   /// reserved and 200 GB total gives 20.
   /// </summary>
-  public byte CalculateFreeSpacePercentage(long spaceToReserve) => _driveInfo.AvailableFreeSpace < spaceToReserve ? (byte)0 : (byte)((double)((double)(_driveInfo.AvailableFreeSpace - spaceToReserve) / (double)_driveInfo.TotalSize) * 100);
+  public byte CalculateFreeSpacePercentage(long spaceToReserve) => _driveInfo.AvailableFreeSpace < spaceToReserve ? (byte)0 : (byte)(((double)(_driveInfo.AvailableFreeSpace - spaceToReserve) / _driveInfo.TotalSize) * 100);
 }
