@@ -165,7 +165,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
             get
             {
                 // Queries the native library on every call; only the DLL file version is cached.
-                var apiVersion = (long)TZF_GetAPIVersion();
+                var apiVersion = TZF_GetAPIVersion();
                 if (string.IsNullOrEmpty(_tzfDllVersion))
                 {
                     _tzfDllVersion = GetTzfDllVersion();

@@ -64,7 +64,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         /// <returns>estimated timestamp in seconds</returns>
         double GetTimestampInSeconds(int i)
         {
-            var secondsGaldabexFirstScanPoint = (double)i * _timeBetweenPoints;
+            var secondsGaldabexFirstScanPoint = i * _timeBetweenPoints;
             var approximateTimestamp = _firstPointTimestamp + secondsGaldabexFirstScanPoint;
             return approximateTimestamp;
         }
