@@ -65,8 +65,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         double GetTimestampInSeconds(int i)
         {
             var secondsGaldabexFirstScanPoint = i * _timeBetweenPoints;
-            var approximateTimestamp = _firstPointTimestamp + secondsGaldabexFirstScanPoint;
-            return approximateTimestamp;
+            return _firstPointTimestamp + secondsGaldabexFirstScanPoint;
         }
 
         public override string ToString()
