@@ -37,13 +37,13 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 
 			GetSections ( PointStreamScanLine.EnumerateSections ( line.Buffer, header ), out var sectionD, out var sectionI, out var sectionV, out var sectionH, out var sectionT );
 
-			var rawLenghtD = count * 4;
-			var rawLenghtI = count * 2;
+			var rawLengthD = count * 4;
+			var rawLengthI = count * 2;
 
-			var rawD = ArrayPool.Rent ( rawLenghtD );
-			var rawI = ArrayPool.Rent ( rawLenghtI );
-			var rawV = ArrayPool.Rent ( rawLenghtD );
-			var rawH = ArrayPool.Rent ( rawLenghtD );
+			var rawD = ArrayPool.Rent ( rawLengthD );
+			var rawI = ArrayPool.Rent ( rawLengthI );
+			var rawV = ArrayPool.Rent ( rawLengthD );
+			var rawH = ArrayPool.Rent ( rawLengthD );
 			var rawF = ArrayPool.Rent ( count );
 
 			try
@@ -55,19 +55,19 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 				Snappy.Uncompress ( sectionT.Buffer, rawF );
 
 				var distance = 0d;
-				var reflectancee = 0;
+				var reflectance = 0;
 				var verAngle = 0d;
 				var horAngle = 0d;
 
 				for ( var i = 0 ; i < count ; i++ )
 				{
 					distance += BitConverter.ToSingle ( rawD, i * 4 ) * DistancePrecision;
-					reflectancee += BitConverter.ToInt16 ( rawI, i * 2 ) << 8;
+					reflectance += BitConverter.ToInt16 ( rawI, i * 2 ) << 8;
 					verAngle += BitConverter.ToSingle ( rawV, i * 4 ) * AnglePrecision;
 					horAngle += BitConverter.ToSingle ( rawH, i * 4 ) * AnglePrecision;
 					var fff = rawF[i];
 
-					yield return new RawStreamPoint ( ( float ) distance, ( ushort ) reflectancee, ( float ) verAngle, ( float ) horAngle, fff );
+					yield return new RawStreamPoint ( ( float ) distance, ( ushort ) reflectance, ( float ) verAngle, ( float ) horAngle, fff );
 				}
 			}
 			finally
