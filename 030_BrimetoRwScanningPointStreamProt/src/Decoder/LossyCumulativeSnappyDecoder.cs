@@ -65,9 +65,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 					reflectance += BitConverter.ToInt16 ( rawI, i * 2 ) << 8;
 					verAngle += BitConverter.ToSingle ( rawV, i * 4 ) * AnglePrecision;
 					horAngle += BitConverter.ToSingle ( rawH, i * 4 ) * AnglePrecision;
-					var fff = rawF[i];
 
-					yield return new RawStreamPoint ( ( float ) distance, ( ushort ) reflectance, ( float ) verAngle, ( float ) horAngle, fff );
+					yield return new RawStreamPoint ( ( float ) distance, ( ushort ) reflectance, ( float ) verAngle, ( float ) horAngle, rawF[i] );
 				}
 			}
 			finally
