@@ -289,9 +289,9 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             foreach (var s in points)
             {
                 var v = s.Reflection;
-                var e16 = EncodeReflection(v, r);
-                offset = ByteConverter.Write(buffer, offset, e16);
-                r = DecodeReflection(e16, r);
+                var encoded = EncodeReflection(v, r);
+                offset = ByteConverter.Write(buffer, offset, encoded);
+                r = DecodeReflection(encoded, r);
             }
 
             return offset;
@@ -334,10 +334,10 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             var header = line.Header;
             // Single throws when the line holds no section or more than one.
             var section = PointStreamScanLine.EnumerateSections(line.Buffer, line.Header).Single(); // only 1
-            var raw1 = section.Buffer;
+            var compressed = section.Buffer;
             // The uncompressed length is read from the Snappy preamble without decompressing
             // anything.
-            var length = Snappy.GetUncompressedLength(raw1);
+            var length = Snappy.GetUncompressedLength(compressed);
 
             var numPoints = header.NbPoints;
             // The decompressed size must be exactly 15 bytes per point. For example, 10 points
@@ -349,14 +349,14 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             }
 
             // claim for byte decoding
-            var raw2 = ArrayPool<byte>.Shared.Rent(length);
+            var uncompressed = ArrayPool<byte>.Shared.Rent(length);
 
             // The finally block returns the pooled buffer when the loop finishes or when the
             // caller disposes the enumerator early, for example by breaking out of a foreach.
             try
             { 
                 // decompress the snappy sections (snake header is not compressed)
-                Snappy.Uncompress(raw1, raw2);
+                Snappy.Uncompress(compressed, uncompressed);
 
                 // offsets in the byte buffers
                 var offsetDi = 0;
@@ -375,11 +375,11 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 {
                     // Each running sum repeats the encoder's own float additions, so it reproduces
                     // exactly the previous value that was used when encoding.
-                    distance += DecodeLossyDistanceDelta(BitConverter.ToInt32(raw2, offsetDi));
-                    va += DecodeLossyAngleDelta(BitConverter.ToInt32(raw2, offsetVa));
-                    ha += DecodeLossyAngleDelta(BitConverter.ToInt32(raw2, offsetHa));
-                    reflection = DecodeReflection(BitConverter.ToInt16(raw2, offsetRe), reflection);
-                    var filterTag = raw2[offsetFi];
+                    distance += DecodeLossyDistanceDelta(BitConverter.ToInt32(uncompressed, offsetDi));
+                    va += DecodeLossyAngleDelta(BitConverter.ToInt32(uncompressed, offsetVa));
+                    ha += DecodeLossyAngleDelta(BitConverter.ToInt32(uncompressed, offsetHa));
+                    reflection = DecodeReflection(BitConverter.ToInt16(uncompressed, offsetRe), reflection);
+                    var filterTag = uncompressed[offsetFi];
 
                     // yield the decoded point
                     yield return new RawStreamPoint(
@@ -401,7 +401,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             }
             finally
             {
-                ArrayPool<byte>.Shared.Return(raw2);
+                ArrayPool<byte>.Shared.Return(uncompressed);
             }
         }
     }
