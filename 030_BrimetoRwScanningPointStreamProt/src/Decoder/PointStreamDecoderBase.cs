@@ -61,15 +61,15 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Decoder
 			var filter = this.Filter;
 
 			var i = 0;
-			foreach ( var pp in this.EnumerateRawData ( line ) )
+			foreach ( var rawPoint in this.EnumerateRawData ( line ) )
 			{
 				var ts = ( ( long ) ( ( t0 + ( i * dt ) ) * 1000d * 1000d ) );
 
-				var reflectance = pp.Reflection;
-				var distance = pp.Distance;
-				var horAngle = pp.HorAngle;
-				var vertAngle = pp.VerAngle;
-				var valid = filter.Invoke ( pp.FilterTag );
+				var reflectance = rawPoint.Reflection;
+				var distance = rawPoint.Distance;
+				var horAngle = rawPoint.HorAngle;
+				var vertAngle = rawPoint.VerAngle;
+				var valid = filter.Invoke ( rawPoint.FilterTag );
 
 				if ( onlyValid && ( !valid || reflectance == 0 || distance <= 0 ) )
 				{
