@@ -13,21 +13,21 @@ static class CallarelActivitiesConfig
 
     internal static Uri ReadServiceUrl()
     {
-        var cp = ConfigFilePath;
-        if (!File.Exists(cp))
+        var configFilePath = ConfigFilePath;
+        if (!File.Exists(configFilePath))
         {
-            throw new FileNotFoundException(cp, cp);
+            throw new FileNotFoundException(configFilePath, configFilePath);
         }
 
-        var t = File.ReadAllText(cp);
-        var c = JsonSerializer.Deserialize<Dictionary<string, string>>(t) ??
-                throw new InvalidDataException(t);
-        if (!c.TryGetValue("url", out var u))
+        var json = File.ReadAllText(configFilePath);
+        var settings = JsonSerializer.Deserialize<Dictionary<string, string>>(json) ??
+                throw new InvalidDataException(json);
+        if (!settings.TryGetValue("url", out var urlText))
         {
-            throw new InvalidDataException(t);
+            throw new InvalidDataException(json);
         }
 
-        var url = new Uri(u);
+        var url = new Uri(urlText);
         return url;
     }
 }

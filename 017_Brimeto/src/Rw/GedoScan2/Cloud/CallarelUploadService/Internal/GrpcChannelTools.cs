@@ -14,8 +14,8 @@ internal static class GrpcChannelTools
     {
         var jwt = CallCredentials.FromInterceptor(async (context, metadata) =>
         {
-            var at = await tokenProvider.RetrieveTokenAsync(CancellationToken.None);
-            metadata.Add("Authorization", "Bearer " + at.Token);
+            var accessToken = await tokenProvider.RetrieveTokenAsync(CancellationToken.None);
+            metadata.Add("Authorization", "Bearer " + accessToken.Token);
             metadata.Add("x-windows-user-key", CallarelWindowsUserKey);
             return;
         });
