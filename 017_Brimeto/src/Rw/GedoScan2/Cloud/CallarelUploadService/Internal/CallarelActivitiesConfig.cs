@@ -27,7 +27,6 @@ static class CallarelActivitiesConfig
             throw new InvalidDataException(json);
         }
 
-        var url = new Uri(urlText);
-        return url;
+        return new Uri(urlText);
     }
 }

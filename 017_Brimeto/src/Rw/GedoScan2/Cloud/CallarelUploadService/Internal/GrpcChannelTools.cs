@@ -32,8 +32,7 @@ internal static class GrpcChannelTools
             HttpVersion = HttpVersion.Version11
         };
 
-        var channel = GrpcChannel.ForAddress(address, options);
-        return channel;
+        return GrpcChannel.ForAddress(address, options);
     }
 
 
