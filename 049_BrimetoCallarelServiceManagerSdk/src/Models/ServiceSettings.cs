@@ -59,8 +59,7 @@ internal class ServiceSettings : IServiceSettings, IRefreshableSettings
     // The returned path goes through the same Guard and unchanged-path check as a direct update.
     var userConfiguredServiceDataPath = await _workspaceSettingsService.GetOverrideDataPathAsync();
 
-    var result = await UpdateDataPathAsync(userConfiguredServiceDataPath);
-    return result;
+    return await UpdateDataPathAsync(userConfiguredServiceDataPath);
   }
 
   /// <summary>
