@@ -191,8 +191,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex
             // and it is empty when the scan is neither the first nor the last file of an interval.
             var tzfFilename = SafeGetApi().Filename;
             var sessionFile = new Session(Path.GetDirectoryName(tzfFilename));
-            var triggerTimesForScan = sessionFile.GetTriggerForScan(tzfFilename);
-            return triggerTimesForScan;
+            return sessionFile.GetTriggerForScan(tzfFilename);
         }
 
         public long GetNumberScanPoints()
