@@ -444,8 +444,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 		static ushort GetReflectionFrom8Bit(int velnonor8BitReflection)
 		{
 			// Puts the value in the high byte, so 255 becomes 65280.
-			var reflection = (ushort)(velnonor8BitReflection << 8);
-			return reflection;
+			return (ushort)(velnonor8BitReflection << 8);
 		}
 		/// <summary>
 		/// Converts an 11 bit integer into a 16 bit reflection value
@@ -458,8 +457,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 			}
 			// Moves the 11 bits to the top of 16, so 1024 becomes 32768.
 			velnonor11BitReflection <<= 5;
-			var reflection = (ushort)velnonor11BitReflection;
-			return reflection;
+			return (ushort)velnonor11BitReflection;
 		}
 
 		/// <summary>
