@@ -370,7 +370,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 			}
 			else
 			{
-				getPointFunc = CreatePointFromRawData2;
+				getPointFunc = CreatePointFromRawDataWithInvalidHorizontalAngles;
 			}
 
 			if (tFirst < tLast)
@@ -425,7 +425,7 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 		/// <summary>
 		/// Keeps the axis order but negates x and y.
 		/// </summary>
-		static RawScanPoint CreatePointFromRawData2(long timestamp, int scanLine, ushort reflection, double[] coords, int i)
+		static RawScanPoint CreatePointFromRawDataWithInvalidHorizontalAngles(long timestamp, int scanLine, ushort reflection, double[] coords, int i)
 		{
 			// Horizontal angle values are invalid. Only x and y are negated here.
 
