@@ -196,7 +196,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex
 
         public long GetNumberScanPoints()
         {
-            return SafeGetApi().NumPointsTotoal;
+            return SafeGetApi().NumPointsTotal;
         }
 
         public int GetNumberScanLines()

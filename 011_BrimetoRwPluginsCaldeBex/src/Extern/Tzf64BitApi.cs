@@ -89,7 +89,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
         /// Multiplies in long so that large scans do not overflow int; for example, 20000 lines of
         /// 50000 points gives 1,000,000,000.
         /// </summary>
-        public long NumPointsTotoal => (long)NumberScanPointsPerLine * NumberScanLines;
+        public long NumPointsTotal => (long)NumberScanPointsPerLine * NumberScanLines;
 
         /// <summary>Access to TzfHandler. Setup the file and handler when required, initialize only first time.</summary>
         private TzfHandler Tzf

@@ -16,7 +16,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         string Filename { get; }
 
         /// <summary>The total points.</summary>
-        long NumPointsTotoal { get; }
+        long NumPointsTotal { get; }
         int NumberScanPointsPerLine { get; }
         int NumberScanLines { get; }
         TzfScanInformation Metadata { get; }
