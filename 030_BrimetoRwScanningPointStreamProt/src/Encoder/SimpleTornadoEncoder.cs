@@ -110,8 +110,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             var vertEnd = (int)(0.75 * numPoints);
 
             // Each timestamp is stored as two 4-byte fields: whole seconds, then microseconds.
-            SplitTimeStamp(firstPointTimestamp, out var timeSec1Sec2, out var timeUsec1Sec2);
-            SplitTimeStamp(lastSeenTrigger, out var timeSec1Usec2, out var timeUsec1Usec2);
+            SplitTimeStamp(firstPointTimestamp, out var firstPointSeconds, out var firstPointMicroseconds);
+            SplitTimeStamp(lastSeenTrigger, out var lastTriggerSeconds, out var lastTriggerMicroseconds);
 
             var offset = 0;
             offset = ByteConverter.Write(buffer, offset,
@@ -129,11 +129,11 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             offset = ByteConverter.Write(buffer, offset, vertEnd); // 4 bytes - index of where verts end
 
             offset = ByteConverter.Write(buffer, offset,
-                timeSec1Sec2); // 4 bytes - first pt time (time galdabex the UNIX_UTC_EPOCH)
-            offset = ByteConverter.Write(buffer, offset, timeUsec1Sec2);
+                firstPointSeconds); // 4 bytes - first pt time (time galdabex the UNIX_UTC_EPOCH)
+            offset = ByteConverter.Write(buffer, offset, firstPointMicroseconds);
             offset = ByteConverter.Write(buffer, offset,
-                timeSec1Usec2); // 4 bytes - last available trigger for this chunk (time galdabex UNIX_UTC_EPOCH)
-            offset = ByteConverter.Write(buffer, offset, timeUsec1Usec2);
+                lastTriggerSeconds); // 4 bytes - last available trigger for this chunk (time galdabex UNIX_UTC_EPOCH)
+            offset = ByteConverter.Write(buffer, offset, lastTriggerMicroseconds);
 
             offset = ByteConverter.Write(buffer, offset, timeBetweenPoints); // 8 bytes, time between scan points
             offset = ByteConverter.Write(buffer, offset,
