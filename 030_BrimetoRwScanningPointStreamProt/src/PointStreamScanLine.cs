@@ -22,7 +22,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol
             var nextSectionOffset = header.HeaderSize;
             foreach (var sec in EnumerateSections(buffer, header))
                 nextSectionOffset = sec.Offset +
-                                    7 +
+                                    PointStreamScanLineSection.SizeInBytes +
                                     sec.BufferSize;
         }
 
@@ -77,7 +77,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol
                 var section = new PointStreamScanLineSection(buffer, offset);
                 yield return section;
                 if (section.BufferSize == 0) throw new InvalidDataException(section.ToString());
-                offset += 7 + section.BufferSize;
+                offset += PointStreamScanLineSection.SizeInBytes + section.BufferSize;
             }
         }
     }

@@ -140,7 +140,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             var baseBuffer = header.HeaderSize;
 
             // ...and some space for headers and compression
-            return baseBuffer + 7 + Snappy.GetMaxCompressedLength(rawDataSize);
+            return baseBuffer + PointStreamScanLineSection.SizeInBytes + Snappy.GetMaxCompressedLength(rawDataSize);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             var catalogOffset = offset;
 
             // reserve 7 bytes for the section header
-            offset += 7;
+            offset += PointStreamScanLineSection.SizeInBytes;
 
             // Compression writes straight into the output just past the reserved header and
             // returns the compressed byte count. The caller's buffer must have the room computed

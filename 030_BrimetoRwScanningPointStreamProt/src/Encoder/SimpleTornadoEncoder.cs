@@ -10,6 +10,7 @@
  */
 using System;
 using Brimeto.Rw.Core.Serialization;
+using Brimeto.Rw.Scanning.PointStreamProtocol.Internal;
 
 namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
 {
@@ -23,11 +24,11 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
         {
             return
                 PointStreamScanLineHeader.SizeInBytes // header
-                + 4 * numScanPoints + 7 // distance
-                + 2 * numScanPoints + 7 // reflection
-                + 4 * numScanPoints + 7 // vertical angle
-                + 4 * numScanPoints + 7 // horizontal angle
-                + 1 * numScanPoints + 7 // filter tag
+                + 4 * numScanPoints + PointStreamScanLineSection.SizeInBytes // distance
+                + 2 * numScanPoints + PointStreamScanLineSection.SizeInBytes // reflection
+                + 4 * numScanPoints + PointStreamScanLineSection.SizeInBytes // vertical angle
+                + 4 * numScanPoints + PointStreamScanLineSection.SizeInBytes // horizontal angle
+                + 1 * numScanPoints + PointStreamScanLineSection.SizeInBytes // filter tag
                 + noteSize // scan note
                 ;
         }
@@ -137,7 +138,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
 
             offset = ByteConverter.Write(buffer, offset, timeBetweenPoints); // 8 bytes, time between scan points
             offset = ByteConverter.Write(buffer, offset,
-                68); // 4 bytes, length of header
+                PointStreamScanLineHeader.SizeInBytes); // 4 bytes, length of header
             offset = ByteConverter.Write(buffer, offset, 0); // 4 bytes, scan type, 0, normal scan
             offset = ByteConverter.Write(buffer, offset,
                 0xDEADBEEF); // 4 bytes to identify end of header

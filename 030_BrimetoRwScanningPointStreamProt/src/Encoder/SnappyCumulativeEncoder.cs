@@ -63,11 +63,11 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             // The worst case is the header, five 7-byte section headers and Snappy's maximum
             // output per column. The distance bound is reused for both angle columns because they
             // also take 4 bytes per point.
-            var buffer = new byte[header.HeaderSize + 7 + szCompressD + 7 + szCompressI + 7 + szCompressD + 7 + szCompressD + 7 + szCompressT];
+            var buffer = new byte[header.HeaderSize + PointStreamScanLineSection.SizeInBytes + szCompressD + PointStreamScanLineSection.SizeInBytes + szCompressI + PointStreamScanLineSection.SizeInBytes + szCompressD + PointStreamScanLineSection.SizeInBytes + szCompressD + PointStreamScanLineSection.SizeInBytes + szCompressT];
             var offset = header.Write(buffer, 0);
             // The payload goes to offset + 7, and the header is written afterward at offset with
             // the actual compressed length.
-            var lengthD = Snappy.Compress(rawD, 0, szRawD, buffer, offset + 7);
+            var lengthD = Snappy.Compress(rawD, 0, szRawD, buffer, offset + PointStreamScanLineSection.SizeInBytes);
             PointStreamScanLineSection.WriteSectionHeader(
                 buffer,
                 offset,
@@ -78,8 +78,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
 
             // The cursor skips the header and the compressed payload to reach the start of the
             // next section.
-            offset += 7 + lengthD;
-            var lengthI = Snappy.Compress(rawI, 0, szRawI, buffer, offset + 7);
+            offset += PointStreamScanLineSection.SizeInBytes + lengthD;
+            var lengthI = Snappy.Compress(rawI, 0, szRawI, buffer, offset + PointStreamScanLineSection.SizeInBytes);
             PointStreamScanLineSection.WriteSectionHeader(
                 buffer,
                 offset,
@@ -88,8 +88,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 PointStreamDataStrategy.Absolute,
                 lengthI);
 
-            offset += 7 + lengthI;
-            var lengthV = Snappy.Compress(rawV, 0, szRawD, buffer, offset + 7);
+            offset += PointStreamScanLineSection.SizeInBytes + lengthI;
+            var lengthV = Snappy.Compress(rawV, 0, szRawD, buffer, offset + PointStreamScanLineSection.SizeInBytes);
             PointStreamScanLineSection.WriteSectionHeader(
                 buffer,
                 offset,
@@ -98,8 +98,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 PointStreamDataStrategy.Cumulative,
                 lengthV);
 
-            offset += 7 + lengthV;
-            var lengthH = Snappy.Compress(rawH, 0, szRawD, buffer, offset + 7);
+            offset += PointStreamScanLineSection.SizeInBytes + lengthV;
+            var lengthH = Snappy.Compress(rawH, 0, szRawD, buffer, offset + PointStreamScanLineSection.SizeInBytes);
             PointStreamScanLineSection.WriteSectionHeader(
                 buffer,
                 offset,
@@ -108,8 +108,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 PointStreamDataStrategy.Cumulative,
                 lengthH);
 
-            offset += 7 + lengthH;
-            var lengthT = Snappy.Compress(rawT, 0, numPoints, buffer, offset + 7);
+            offset += PointStreamScanLineSection.SizeInBytes + lengthH;
+            var lengthT = Snappy.Compress(rawT, 0, numPoints, buffer, offset + PointStreamScanLineSection.SizeInBytes);
             PointStreamScanLineSection.WriteSectionHeader(
                 buffer,
                 offset,
@@ -118,7 +118,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 PointStreamDataStrategy.Absolute,
                 lengthT);
 
-            offset += 7 + lengthT;
+            offset += PointStreamScanLineSection.SizeInBytes + lengthT;
             // The total length is stored at bytes 8 to 11 in the machine's byte order, as
             // BitConverter produces it.
             Array.Copy(BitConverter.GetBytes(offset), 0, buffer, 8, 4);
