@@ -104,23 +104,23 @@ internal class MissionsApi : ApiBase, IMissionsApi
         ArgumentException.ThrowIfNullOrEmpty(tenantTrn);
         ArgumentNullException.ThrowIfNull(createMissionTree);
 
-        var cmission = new CreateMission
+        var createMission = new CreateMission
         {
             Name = createMissionTree.Name,
             CsibBase64 = createMissionTree.CsibBase64
         };
-        var cMissionResult = await CreateMissionAsync(tenantTrn, cmission, cancellationToken);
+        var createdMission = await CreateMissionAsync(tenantTrn, createMission, cancellationToken);
 
         var result = new MissionTree
         {
-            Id = cMissionResult.Id,
-            MissionTrn = cMissionResult.MissionTrn,
-            Name = cMissionResult.Name,
-            AlignmentUploadUrl = cMissionResult.AlignmentUploadUrl
+            Id = createdMission.Id,
+            MissionTrn = createdMission.MissionTrn,
+            Name = createdMission.Name,
+            AlignmentUploadUrl = createdMission.AlignmentUploadUrl
         };
         if (createMissionTree.Runs.Count > 0)
         {
-            var crunsHolder = createMissionTree.Runs.Select(r => new CreateRun
+            var createRuns = createMissionTree.Runs.Select(r => new CreateRun
             {
                 Name = r.Name,
                 Length = r.Length,
@@ -130,30 +130,30 @@ internal class MissionsApi : ApiBase, IMissionsApi
                 EndStation = r.EndStation,
                 Crs = new Crs { Format = "CsibBase64", Text = createMissionTree.CsibBase64 }
             })!.ToArray();
-            var cRunResults = await _runsApi.CreateRunsAsync(tenantTrn, result.MissionTrn, crunsHolder, cancellationToken);
-            for (var i = 0; i < cRunResults.Length; i++)
+            var createdRuns = await _runsApi.CreateRunsAsync(tenantTrn, result.MissionTrn, createRuns, cancellationToken);
+            for (var i = 0; i < createdRuns.Length; i++)
             {
-                var inputRun = cRunResults[i];
+                var createdRun = createdRuns[i];
                 var inputCreateRun = createMissionTree.Runs[i];
                 var runResult = new MtRunNode
                 {
-                    Id = inputRun.Id,
-                    MissionTrn = inputRun.MissionTrn,
-                    PointCloudTrn = inputRun.PointCloudTrn,
-                    Name = inputRun.Name,
-                    Length = inputRun.Length,
-                    StartAt = inputRun.StartAt,
-                    EndAt = inputRun.EndAt,
-                    StartStation = inputRun.StartStation,
-                    EndStation = inputRun.EndStation,
-                    Status = inputRun.Status!.Value,
+                    Id = createdRun.Id,
+                    MissionTrn = createdRun.MissionTrn,
+                    PointCloudTrn = createdRun.PointCloudTrn,
+                    Name = createdRun.Name,
+                    Length = createdRun.Length,
+                    StartAt = createdRun.StartAt,
+                    EndAt = createdRun.EndAt,
+                    StartStation = createdRun.StartStation,
+                    EndStation = createdRun.EndStation,
+                    Status = createdRun.Status!.Value,
                     Crs =  new Crs { Format = "CsibBase64", Text = createMissionTree.CsibBase64 }
                 };
 
                 // add cameras if any
                 if (inputCreateRun.Cameras.Count > 0)
                 {
-                    var cCameras = inputCreateRun.Cameras.Select(c => new CreateCamera()
+                    var createCameras = inputCreateRun.Cameras.Select(c => new CreateCamera()
                     {
                         Name = c.Name,
                         IsPanorama = c.IsPanorama,
@@ -161,18 +161,18 @@ internal class MissionsApi : ApiBase, IMissionsApi
                         CoordinateSystem = new CoordinateSystem { TglCRSID = createMissionTree.CsibBase64 },
                         OrientationSystem = c.OrientationSystem
                     }).ToArray();
-                    var cCameraResults = await _camerasApi.CreateCamerasAsync(tenantTrn, result.MissionTrn, runResult.Id, cCameras, cancellationToken);
-                    for (int cIndex=0; cIndex<cCameraResults.Length; cIndex++)
+                    var createdCameras = await _camerasApi.CreateCamerasAsync(tenantTrn, result.MissionTrn, runResult.Id, createCameras, cancellationToken);
+                    for (int cIndex=0; cIndex<createdCameras.Length; cIndex++)
                     {
-                        var inputCamera = cCameraResults[cIndex];
+                        var createdCamera = createdCameras[cIndex];
                         var inputCreateCamera = inputCreateRun.Cameras[cIndex];
                         runResult.Cameras.Add(new MtCameraNode
                         {
-                            Id = inputCamera.Id,
-                            DatasetTrn = inputCamera.DatasetTrn,
-                            Name = inputCamera.Name,
-                            IsPanorama = inputCamera.IsPanorama,
-                            OffsetFromGround = inputCamera.OffsetFromGround,
+                            Id = createdCamera.Id,
+                            DatasetTrn = createdCamera.DatasetTrn,
+                            Name = createdCamera.Name,
+                            IsPanorama = createdCamera.IsPanorama,
+                            OffsetFromGround = createdCamera.OffsetFromGround,
                             CoordinateSystem = new CoordinateSystem { TglCRSID = createMissionTree.CsibBase64 },
                             OrientationSystem = inputCreateCamera.OrientationSystem
                         });
