@@ -18,7 +18,7 @@ namespace Brimeto.Rw.Plugins.Models
         public readonly double Z;
         public readonly ushort ReflectionHiRes;
 
-        private const ushort MinRefeflection = 4096; // corresponds to byte min reflection of one
+        private const ushort MinReflection = 4096; // corresponds to byte min reflection of one
 
         /// <summary>
         /// The byte goes into the high byte: 20 becomes 5120, and Reflection later returns 20.
@@ -37,7 +37,7 @@ namespace Brimeto.Rw.Plugins.Models
             Z = z;
             // Anything below 4096 is raised to 4096, so byte inputs under 16 read back as 16 and
             // Intensity never drops below about 0.0625.
-            ReflectionHiRes = reflection < MinRefeflection ? MinRefeflection : reflection; // paranoia check
+            ReflectionHiRes = reflection < MinReflection ? MinReflection : reflection; // paranoia check
         }
 
         public byte Reflection => (byte) (ReflectionHiRes >> 8);
