@@ -151,7 +151,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             // Worked example: 12.345678 gives 12 seconds and about 345678 microseconds. The cast
             // truncates, so floating-point error can drop one microsecond.
             seconds = (uint)Math.Floor(timestampSec);
-            subseconds = (uint)((timestampSec - seconds) / 0.000001);
+            subseconds = (uint)((timestampSec - seconds) / PointStreamScanLineHeader.SubSecondResolution);
         }
 
         // natures:
