@@ -9,6 +9,7 @@
 using System.Diagnostics;
 using System.ServiceProcess;
 using Microsoft.Extensions.Logging;
+using Brimeto.Callarel.ServiceManager.Sdk.Constants;
 using Brimeto.Callarel.ServiceManager.Sdk.Enumerations;
 using Brimeto.Callarel.ServiceManager.Sdk.Exceptions.ServiceExecutionExceptions;
 using Brimeto.Callarel.ServiceManager.Sdk.Extensions;
@@ -220,7 +221,7 @@ internal class ExecutionService : IExecutionService
 
         _logger?.LogInformation("Stopping service {ServiceName}", serviceName);
         // Stopping gives the helper 60 seconds, whereas starting passes the 10-second default.
-        var result = await ExecuteServiceCommand(serviceName, "Stop", 60);
+        var result = await ExecuteServiceCommand(serviceName, ServiceActions.Stop, 60);
 
         if (!result.Success)
         {
@@ -282,7 +283,7 @@ internal class ExecutionService : IExecutionService
 
         _logger?.LogInformation("Starting service {ServiceName}", serviceName);
         // No timeout is passed, so the helper receives the 10-second default.
-        var result = await ExecuteServiceCommand(serviceName, "Start");
+        var result = await ExecuteServiceCommand(serviceName, ServiceActions.Start);
 
         if (!result.Success)
         {
