@@ -51,7 +51,7 @@ namespace Brimeto.ID.Desktop
         public bool Start(int port = ANY_PORT)
         {
             var start = (port == ANY_PORT) ? 49152 : port;
-            var end = (port == ANY_PORT) ? 65535 : port;
+            var end = (port == ANY_PORT) ? IPEndPoint.MaxPort : port;
             for (var i = start; i <= end; i++)
             {
                 if (TryOpenPort(i, out _listener))
