@@ -13,13 +13,13 @@ public static class BusTypes
     public const int Scsi = 1;
     public const int Ata = 3;
     /// <summary>
-    /// USB disks report Usb (7). Despite its name, UsbAttachedScsi (15) is the file-backed
-    /// virtual disk code, which DriveDetectorService classifies as Virtual.
+    /// USB disks report Usb (7). FileBackedVirtual (15) is the file-backed virtual disk code,
+    /// which DriveDetectorService classifies as Virtual.
     /// </summary>
     public const int Usb = 7;
     public const int Sas = 10;
     public const int Sata = 11;
     public const int Virtual = 14;
-    public const int UsbAttachedScsi = 15;
+    public const int FileBackedVirtual = 15;
     public const int NvMe = 17;
 }
