@@ -12,6 +12,7 @@ using Brimeto.Callarel.Validation;
 
 using Microsoft.Extensions.Logging;
 
+using Brimeto.Callarel.ServiceManager.Sdk.Constants;
 using Brimeto.Callarel.ServiceManager.Sdk.Enumerations;
 using Brimeto.Callarel.ServiceManager.Sdk.Interfaces;
 using Brimeto.Callarel.ServiceManager.Sdk.Models;
@@ -226,9 +227,9 @@ public sealed class DriveDetectorService(IFileSystemService fileSystemService, I
             // these lists give Unknown, even if the drive type is Removable or Network.
             return msftDisk.BusType switch
             {
-                7 => DriveConnectionType.USB,
-                1 or 3 or 10 or 11 or 17 => DriveConnectionType.Internal,
-                14 or 15 => DriveConnectionType.Virtual,
+                BusTypes.Usb => DriveConnectionType.USB,
+                BusTypes.Scsi or BusTypes.Ata or BusTypes.Sas or BusTypes.Sata or BusTypes.NvMe => DriveConnectionType.Internal,
+                BusTypes.Virtual or BusTypes.FileBackedVirtual => DriveConnectionType.Virtual,
                 _ => DriveConnectionType.Unknown
             };
         }
