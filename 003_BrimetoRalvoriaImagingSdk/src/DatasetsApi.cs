@@ -62,10 +62,10 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
 
         // pageIndex and pageSize are not checked here and are sent as given. For example, tenant
         // "t1", page 0 and size 50 give "tenants/t1/datasets?pageIndex=0&pageSize=50".
-        var p = $"tenants/{tenantTrn}/datasets?pageIndex={pageIndex}&pageSize={pageSize}";
+        var path = $"tenants/{tenantTrn}/datasets?pageIndex={pageIndex}&pageSize={pageSize}";
 
         // The response body is read as a single page of datasets.
-        return await GetAsync<PagedList<Dataset>>(p, cancellationToken);
+        return await GetAsync<PagedList<Dataset>>(path, cancellationToken);
     }
 
     /// <summary>
@@ -87,9 +87,9 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
 
         // For example, tenant "t1" and dataset "d7" give "tenants/t1/datasets/d7".
         // DeleteDatasetAsync builds the same path and uses a different verb.
-        var p = $"tenants/{tenantTrn}/datasets/{datasetId}";
+        var path = $"tenants/{tenantTrn}/datasets/{datasetId}";
 
-        return await GetAsync<Dataset>(p, cancellationToken);
+        return await GetAsync<Dataset>(path, cancellationToken);
     }
 
     /// <summary>
@@ -114,11 +114,11 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
         // made.
         ArgumentNullException.ThrowIfNull(createDataset);
 
-        var p = $"tenants/{tenantTrn}/datasets";
+        var path = $"tenants/{tenantTrn}/datasets";
 
         // The POST goes to the collection path, and the response is read as the newly created
         // Dataset.
-        return await PostAsync<Dataset>(p, createDataset, cancellationToken);
+        return await PostAsync<Dataset>(path, createDataset, cancellationToken);
     }
 
     /// <summary>
@@ -140,11 +140,11 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
 
         // This is the same path GetDatasetAsync uses. Only the DELETE verb separates removal from
         // retrieval.
-        var p = $"tenants/{tenantTrn}/datasets/{datasetId}";
+        var path = $"tenants/{tenantTrn}/datasets/{datasetId}";
 
         // No response body is read. The task completes when DeleteAsync completes and faults if it
         // throws.
-        await DeleteAsync(p, cancellationToken);
+        await DeleteAsync(path, cancellationToken);
     }
 
     /// <summary>
@@ -165,12 +165,12 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
         ArgumentException.ThrowIfNullOrEmpty(datasetId);
 
         // For example, tenant "t1" and dataset "d7" give "tenants/t1/datasets/d7/ingest".
-        var p = $"tenants/{tenantTrn}/datasets/{datasetId}/ingest";
+        var path = $"tenants/{tenantTrn}/datasets/{datasetId}/ingest";
 
         // The endpoint is identified by its path alone. An empty anonymous object is posted as the
         // body, and System.Text.Json serializes it as {}. The response is read as the Job that
         // performs the ingestion.
-        return await PostAsync<Job>(p, new { }, cancellationToken);
+        return await PostAsync<Job>(path, new { }, cancellationToken);
     }
 
     /// <summary>
@@ -219,7 +219,7 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
 
         // Unlike listing, this path has no query string. Paging travels in the request body
         // instead.
-        var p = $"tenants/{tenantTrn}/datasets/query";
+        var path = $"tenants/{tenantTrn}/datasets/query";
 
         // The filter and paging values are wrapped in one DatasetQuery body. When query is null,
         // the Query property is null and only the paging values carry data.
@@ -232,6 +232,6 @@ internal class DatasetsApi(IDatasetsApiClient datasetsApiClient) : ApiBase(datas
 
         // The request is a POST because it sends a body. The response is read as one page of
         // matching datasets, the same shape that listing returns.
-        return await PostAsync<PagedList<Dataset>>(p, datasetQuery, cancellationToken);
+        return await PostAsync<PagedList<Dataset>>(path, datasetQuery, cancellationToken);
     }
 }
