@@ -24,8 +24,8 @@ public sealed class BrimetoConnectProject
     {
         try
         {
-            var q = await _client.GetQuotaAsync(Id).ConfigureAwait(false);
-            return new BrimetoConnectProjectQuota(q);
+            var quota = await _client.GetQuotaAsync(Id).ConfigureAwait(false);
+            return new BrimetoConnectProjectQuota(quota);
         }
         catch (Exception e)
         {

@@ -17,7 +17,7 @@ public sealed class ScanDataSdkClient : IScanDataSdkClient
         ArgumentNullException.ThrowIfNull(authProvider);
 
 #pragma warning disable CS0618 // Type or member is obsolete
-        var c = new ClientOptions
+        var options = new ClientOptions
         {
             BaseUri = new Uri(Environment.GetEnvironmentVariable(ServiceUrlVariable) ??
                     "https://cloud.api.brimeto.com/scan-data-services/1.0/"),
@@ -26,7 +26,7 @@ public sealed class ScanDataSdkClient : IScanDataSdkClient
         };
 #pragma warning restore CS0618 // Type or member is obsolete
 
-        _client = new FenraLor.ScandataServices.Sdk.Client(new OptionsWrapper<ClientOptions>(c), authProvider);
+        _client = new FenraLor.ScandataServices.Sdk.Client(new OptionsWrapper<ClientOptions>(options), authProvider);
     }
 
 
