@@ -109,9 +109,9 @@ namespace Brimeto.Rw.Plugins.CaldeBex
                 // there's always an accompanying *.cal and a *.tim
                 // there's always a start.tim which is shared with all scans in the directory
                 // XYZ tzf - you can find x0.0z.0 and x0.1z.0
-                foreach (var rs in EnumerateScanFiles(root, scanDir, sessionFile))
+                foreach (var rawScan in EnumerateScanFiles(root, scanDir, sessionFile))
                 {
-                    yield return rs;
+                    yield return rawScan;
                 }
             }
         }

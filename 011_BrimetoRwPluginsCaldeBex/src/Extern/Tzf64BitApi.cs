@@ -406,14 +406,14 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
                 var timestampIterator = _timeStamps != null ? _timeStamps.GetTimestampIterator(scanLine) : new ScanLineTimeStampIterator(0d, 0d);
                 // Coordinates and intensities for the same line come from two separate native
                 // calls, both through the lazily opened handle.
-                var scans = ReadScanLineCoords(Tzf, pointsPerLine, scanLine);
+                var coords = ReadScanLineCoords(Tzf, pointsPerLine, scanLine);
                 var intensities = ReadScanLineIntensity(Tzf, pointsPerLine, scanLine);
 
-                var rsp = new RawScanPoint[pointsPerLine];
+                var scanLinePoints = new RawScanPoint[pointsPerLine];
                 for (var pointIndex = 0; pointIndex < pointsPerLine; pointIndex++)
                 {
                     var timestamp = timestampIterator[pointIndex];
-                    var xyz = scans[pointIndex];
+                    var xyz = coords[pointIndex];
                     // Swaps the axes into the exchange system: a TZF point at (1, 2, 3) m becomes
                     // (2, -1, 3).
                     var x = xyz.Y;  // convert from tzf CS to Exchange CS
@@ -421,11 +421,11 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
                     var z = xyz.Z;
                     var intensity = intensities[pointIndex];
                     var rawScanPoint = new RawScanPoint(timestamp, (int)scanLine, x, y, z, intensity);
-                    rsp[pointIndex] = rawScanPoint;
+                    scanLinePoints[pointIndex] = rawScanPoint;
                 }
                 // Each line gets a new array, so the caller may keep earlier lines while
                 // enumerating.
-                yield return rsp;
+                yield return scanLinePoints;
             }
         }
     }
