@@ -420,8 +420,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
                     var y = -xyz.X; // convert from tzf CS to Exchange CS
                     var z = xyz.Z;
                     var intensity = intensities[pointIndex];
-                    var rawScanPoint = new RawScanPoint(timestamp, (int)scanLine, x, y, z, intensity);
-                    scanLinePoints[pointIndex] = rawScanPoint;
+                    scanLinePoints[pointIndex] = new RawScanPoint(timestamp, (int)scanLine, x, y, z, intensity);
                 }
                 // Each line gets a new array, so the caller may keep earlier lines while
                 // enumerating.
