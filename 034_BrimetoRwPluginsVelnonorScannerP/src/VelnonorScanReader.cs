@@ -279,11 +279,11 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 		{
 			if (disposing)
 			{
-				var tmpContext = _context;
-				if (tmpContext != null && !tmpContext.IsDisposed)
+				var context = _context;
+				if (context != null && !context.IsDisposed)
 				{
 					Logger.Info("Disposing the VELNONOR scan reader");
-					LazyDispatcher.Value.DispatchAndWait(tmpContext.Dispose);
+					LazyDispatcher.Value.DispatchAndWait(context.Dispose);
 				}
 			}
 			base.Dispose(disposing);
