@@ -256,10 +256,10 @@ namespace Brimeto.Rw.Plugins.VelnonorScannerPlugin
 					}
 
 					count += scanLine.Length;
-					var x = (int) (100.0*count/total);
-					if (x >= progress + 10)
+					var percent = (int) (100.0*count/total);
+					if (percent >= progress + 10)
 					{
-						progress = x;
+						progress = percent;
 						Logger.Debug("loaded {0}% ({1}/{2})", progress, count, total);
 					}
 				}
