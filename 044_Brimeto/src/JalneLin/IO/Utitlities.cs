@@ -155,23 +155,23 @@ public static class Utitlities
             {
                 throw new System.ArgumentException("file too large");
             }
-            byte[] array = new byte[fileStream.Length];
-            int num = (int)fileStream.Length;
-            int num2 = 0;
-            while (num > 0)
+            byte[] bytes = new byte[fileStream.Length];
+            int remaining = (int)fileStream.Length;
+            int offset = 0;
+            while (remaining > 0)
             {
                 // Read may return fewer bytes than asked, so the loop advances the offset and
                 // shrinks the remainder until everything is read. A zero-byte read before that
                 // ends the loop with an exception.
-                int num3 = fileStream.Read(array, num2, num);
-                num2 += num3;
-                num -= num3;
-                if (num3 <= 0)
+                int bytesRead = fileStream.Read(bytes, offset, remaining);
+                offset += bytesRead;
+                remaining -= bytesRead;
+                if (bytesRead <= 0)
                 {
                     throw new EndOfStreamException("unexpected enf of stream");
                 }
             }
-            result = System.Convert.ToBase64String(array);
+            result = System.Convert.ToBase64String(bytes);
             fileStream.Close();
         }
         return result;
@@ -193,9 +193,9 @@ public static class Utitlities
             }
             // Decoded before the file is opened, so invalid base64 throws without creating or
             // truncating the target file (the directory may already exist).
-            byte[] array = System.Convert.FromBase64String(data);
+            byte[] bytes = System.Convert.FromBase64String(data);
             using FileStream fileStream = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None);
-            fileStream.Write(array, 0, array.Length);
+            fileStream.Write(bytes, 0, bytes.Length);
             fileStream.Close();
             result = true;
         }

@@ -20,26 +20,26 @@ public class XmlNode2Alignment
     {
         if (!string.IsNullOrEmpty(outputFolder))
         {
-            XmlNode xmlNode = alignmentNode["Name"];
-            if (xmlNode != null)
+            XmlNode nameNode = alignmentNode["Name"];
+            if (nameNode != null)
             {
-                string text = xmlNode.InnerText;
-                XmlNode xmlNode2 = alignmentNode["Id"];
-                string text2 = ((xmlNode2 == null) ? "" : xmlNode2.InnerText);
-                XmlNode xmlNode3 = alignmentNode["Hash"];
-                string text3 = ((xmlNode3 == null) ? "" : xmlNode3.InnerText);
-                string text4 = ReadAlignmentSubNode("Horizontal", outputFolder, xDoc, alignmentNode);
-                string text5 = ReadAlignmentSubNode("HorizontalKm", outputFolder, xDoc, alignmentNode);
-                string text6 = ReadAlignmentSubNode("Vertical", outputFolder, xDoc, alignmentNode);
-                string text7 = ReadAlignmentSubNode("Cant", outputFolder, xDoc, alignmentNode);
-                string text8 = ReadAlignmentSubNode("GaugeExt", outputFolder, xDoc, alignmentNode);
-                string text9 = ReadAlignmentSubNode("Precamber", outputFolder, xDoc, alignmentNode);
+                string alignmentName = nameNode.InnerText;
+                XmlNode idNode = alignmentNode["Id"];
+                string id = ((idNode == null) ? "" : idNode.InnerText);
+                XmlNode hashNode = alignmentNode["Hash"];
+                string hash = ((hashNode == null) ? "" : hashNode.InnerText);
+                string horizontalFile = ReadAlignmentSubNode("Horizontal", outputFolder, xDoc, alignmentNode);
+                string horizontalKmFile = ReadAlignmentSubNode("HorizontalKm", outputFolder, xDoc, alignmentNode);
+                string verticalFile = ReadAlignmentSubNode("Vertical", outputFolder, xDoc, alignmentNode);
+                string cantFile = ReadAlignmentSubNode("Cant", outputFolder, xDoc, alignmentNode);
+                string gaugeExtFile = ReadAlignmentSubNode("GaugeExt", outputFolder, xDoc, alignmentNode);
+                string precamberFile = ReadAlignmentSubNode("Precamber", outputFolder, xDoc, alignmentNode);
                 bool indirectCalculation = ReadBoolNode("IndirectCalculation", xDoc, alignmentNode);
                 bool vertRefToKm = ReadBoolNode("VertRefToKm", xDoc, alignmentNode);
                 bool cantRefToKm = ReadBoolNode("CantRefToKm", xDoc, alignmentNode);
                 bool gaugeExtRefToKm = ReadBoolNode("GaugeExtRefToKm", xDoc, alignmentNode);
                 bool precamberRefToKm = ReadBoolNode("PrecamberRefToKm", xDoc, alignmentNode);
-                return new AlignmentFileInfo(text2, text, text3, text4, text5, text6, text7, text8, text9, indirectCalculation, vertRefToKm, cantRefToKm, gaugeExtRefToKm, precamberRefToKm);
+                return new AlignmentFileInfo(id, alignmentName, hash, horizontalFile, horizontalKmFile, verticalFile, cantFile, gaugeExtFile, precamberFile, indirectCalculation, vertRefToKm, cantRefToKm, gaugeExtRefToKm, precamberRefToKm);
             }
         }
         return null;
@@ -53,17 +53,17 @@ public class XmlNode2Alignment
     private string ReadAlignmentSubNode(string name, string pathName, XmlDocument xDoc, XmlNode parent)
     {
         string result = "";
-        XmlNode xmlNode = parent[name];
-        if (xmlNode != null)
+        XmlNode subNode = parent[name];
+        if (subNode != null)
         {
-            XmlNode xmlNode2 = xmlNode["Name"];
-            XmlNode xmlNode3 = xmlNode["Blob"];
-            if (xmlNode2 != null && xmlNode3 != null)
+            XmlNode nameNode = subNode["Name"];
+            XmlNode blobNode = subNode["Blob"];
+            if (nameNode != null && blobNode != null)
             {
-                string innerText = xmlNode2.InnerText;
-                string path = Path.Combine(pathName, innerText);
-                string innerText2 = xmlNode3.InnerText;
-                if (!string.IsNullOrEmpty(innerText2) && IsInsideFolder(pathName, path) && Utitlities.DecodeBase64String2File(innerText2, path))
+                string fileName = nameNode.InnerText;
+                string path = Path.Combine(pathName, fileName);
+                string blob = blobNode.InnerText;
+                if (!string.IsNullOrEmpty(blob) && IsInsideFolder(pathName, path) && Utitlities.DecodeBase64String2File(blob, path))
                 {
                     result = path;
                 }

@@ -96,19 +96,19 @@ internal struct CTrasseHorizontalItem
 
     private MainpointType GetHorizontalMainPoint(bool elementStart)
     {
-        double num = Math.Abs(GetCurvature(Radius1));
-        double num2 = Math.Abs(GetCurvature(Radius2));
-        // flag is forced false when the radii have opposite signs. Otherwise it is true when
+        double curvature1 = Math.Abs(GetCurvature(Radius1));
+        double curvature2 = Math.Abs(GetCurvature(Radius2));
+        // curvatureRisesInward is forced false when the radii have opposite signs. Otherwise it is true when
         // absolute curvature rises along the element (at the start) or falls (at the end).
         // Example: R1=0, R2=500 gives curvatures 0 and 0.002; at the start 0<0.002 is true, so a
         // Klothoide yields UA, and at the end 0>0.002 is false, giving UE. Equal curvatures always
         // give false.
-        bool flag = (!(Radius1 < 0.0) || !(Radius2 > 0.0)) && ((!(Radius1 > 0.0) || !(Radius2 < 0.0)) ? (elementStart ? (num < num2) : (num > num2)) : false);
+        bool curvatureRisesInward = (!(Radius1 < 0.0) || !(Radius2 > 0.0)) && ((!(Radius1 > 0.0) || !(Radius2 < 0.0)) ? (elementStart ? (curvature1 < curvature2) : (curvature1 > curvature2)) : false);
         switch (ElementType)
         {
             case HET.Gerade:
                 return MainpointType.NONE;
-            // Arcs ignore flag; only the side picks BA or BE.
+            // Arcs ignore curvatureRisesInward; only the side picks BA or BE.
             case HET.Kreisbogen:
                 if (!elementStart)
                 {
@@ -116,49 +116,49 @@ internal struct CTrasseHorizontalItem
                 }
                 return MainpointType.BA;
             case HET.Klothoide:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UE;
                 }
                 return MainpointType.UA;
             case HET.InverseKlothoide:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEB;
                 }
                 return MainpointType.UAB;
             case HET.HeringKlothoide:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEbs;
                 }
                 return MainpointType.UAbs;
             case HET.S_Klothoide:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEs;
                 }
                 return MainpointType.UAs;
             case HET.WienerBogen:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEss;
                 }
                 return MainpointType.UAss;
             case HET.KosinusBogen:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEwb;
                 }
                 return MainpointType.UAwb;
             case HET.Cosinusbogen_like_DIN:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEC;
                 }
                 return MainpointType.UAC;
             case HET.Sinoide:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UES;
                 }
@@ -184,13 +184,13 @@ internal struct CTrasseHorizontalItem
             case HET.KubischeParabelNachSchramm:
             case HET.BiquadratischeParabel:
             case HET.Polynomkurve:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEcp;
                 }
                 return MainpointType.UAcp;
             case HET.KlothoidischerUebergangsbogen:
-                if (!flag)
+                if (!curvatureRisesInward)
                 {
                     return MainpointType.UEwc;
                 }

@@ -63,14 +63,14 @@ internal struct CTrasseVerticalItem
         }
         // Both distances must use the same station kind as this point, so the neighbours are read
         // with the same RefersToChainage choice.
-        double num = (RefersToChainage ? (StationInternal - prev.StationInternal) : (StationLocal - prev.StationLocal));
-        double num2 = (RefersToChainage ? (next.StationInternal - StationInternal) : (next.StationLocal - StationLocal));
-        if (num <= 0.0 || num2 <= 0.0)
+        double runBefore = (RefersToChainage ? (StationInternal - prev.StationInternal) : (StationLocal - prev.StationLocal));
+        double runAfter = (RefersToChainage ? (next.StationInternal - StationInternal) : (next.StationLocal - StationLocal));
+        if (runBefore <= 0.0 || runAfter <= 0.0)
         {
             return false;
         }
-        double num3 = VirtualElevation - prev.VirtualElevation;
-        double num4 = next.VirtualElevation - VirtualElevation;
+        double riseBefore = VirtualElevation - prev.VirtualElevation;
+        double riseAfter = next.VirtualElevation - VirtualElevation;
         if (curveType != VerticalCurveType.Parabel)
         {
             if (curveType == VerticalCurveType.Kreisbogen)
@@ -78,22 +78,22 @@ internal struct CTrasseVerticalItem
                 // Kreisbogen branch: it turns both grades into angles, takes the tangent length
                 // |R·tan(Δ/2)|, and projects it onto the station axis with each side's cosine, so
                 // offsetL and offsetR may differ.
-                double num5 = Math.Atan2(num3, num);
-                double num6 = Math.Atan2(num4, num2);
-                double num7 = num6 - num5;
-                double num8 = Math.Abs(Radius * Math.Tan(num7 / 2.0));
-                offsetL = num8 * Math.Cos(num5);
-                offsetR = num8 * Math.Cos(num6);
-                return !num7.Equals(0.0);
+                double angleBefore = Math.Atan2(riseBefore, runBefore);
+                double angleAfter = Math.Atan2(riseAfter, runAfter);
+                double angleChange = angleAfter - angleBefore;
+                double tangentLength = Math.Abs(Radius * Math.Tan(angleChange / 2.0));
+                offsetL = tangentLength * Math.Cos(angleBefore);
+                offsetR = tangentLength * Math.Cos(angleAfter);
+                return !angleChange.Equals(0.0);
             }
             throw new ArgumentException(curveType.ToString());
         }
         // Parabel branch: offset = |R/2 · grade change| on both sides. Example: grades +0.01
         // then −0.02 with R=10000 give |5000·(−0.03)| = 150 each side.
-        double num9 = num3 / num;
-        double num10 = num4 / num2 - num9;
-        offsetL = Math.Abs(Radius / 2.0 * num10);
+        double gradeBefore = riseBefore / runBefore;
+        double gradeChange = riseAfter / runAfter - gradeBefore;
+        offsetL = Math.Abs(Radius / 2.0 * gradeChange);
         offsetR = offsetL;
-        return !num10.Equals(0.0);
+        return !gradeChange.Equals(0.0);
     }
 }

@@ -86,32 +86,32 @@ namespace Brimeto.Rw.JalneLin.Alignments
 
         public override double GetCant(double chainageOnAxis, ASTCalc.Direction direction)
         {
-            double num = base.GetCant(chainageOnAxis, direction);
+            double baseCant = base.GetCant(chainageOnAxis, direction);
             // When disabled, the base cant is returned unchanged, including for the direction
             // combinations that return zero below.
             if (!this.IsCantOffsetEnabled)
             {
-                return num;
+                return baseCant;
             }
-            // flag is true for any direction other than LEFT.
-            bool flag = direction != ASTCalc.Direction.LEFT;
+            // isRequestedNotLeft is true for any direction other than LEFT.
+            bool isRequestedNotLeft = direction != ASTCalc.Direction.LEFT;
             bool isLeft = base.HeightReferenceRail(chainageOnAxis) == ASTCalc.Direction.LEFT;
             // Zero is returned when the requested direction and the height reference rail are both
             // LEFT or both not LEFT. A delta is added only in the mixed case, for example RIGHT
             // requested with a LEFT height reference rail.
-            if (isLeft != flag)
+            if (isLeft != isRequestedNotLeft)
             {
                 return 0.0;
             }
             // With no offset item for the station, the plain base cant is kept.
             if (!this.TryGetOffsets(chainageOnAxis, out TrackHeightOffsetMetadataItem offsets))
             {
-                return num;
+                return baseCant;
             }
             // The delta is chosen by which rail is the height reference, matching the choice made
             // in CantOffsetTransform.Apply.
-            double num2 = offsets.GetDeltaCant(isLeft);
-            return (num + num2);
+            double deltaCant = offsets.GetDeltaCant(isLeft);
+            return (baseCant + deltaCant);
         }
 
         /// <summary>
@@ -122,22 +122,22 @@ namespace Brimeto.Rw.JalneLin.Alignments
         {
             Point3D endPoint;
             SurvComCE.CCommon.Coo3D result = new SurvComCE.CCommon.Coo3D();
-            double num = double.NaN;
+            double bearing = double.NaN;
             // A nonzero return code from berechnePunkt means the point could not be computed;
             // failing at the station itself is reported with the station in invariant format.
-            if (Axis.berechnePunkt(localStation, result, ref num) != 0)
+            if (Axis.berechnePunkt(localStation, result, ref bearing) != 0)
             {
                 throw new ArgumentException(localStation.ToString(global::System.Globalization.NumberFormatInfo.InvariantInfo));
             }
             Point3D begPoint = new Point3D(result.dEast, result.dNorth, result.dHeight);
-            if (Axis.berechnePunkt(localStation + 0.1, result, ref num) == 0)
+            if (Axis.berechnePunkt(localStation + 0.1, result, ref bearing) == 0)
             {
                 endPoint = new Point3D(result.dEast, result.dNorth, result.dHeight);
                 return new Vector3D(begPoint, endPoint).Normalize();
             }
             // Near the end of the axis the forward point can fail. The vector then runs from
             // station minus 0.1 to the station, so it still points forward.
-            if (Axis.berechnePunkt(localStation - 0.1, result, ref num) == 0)
+            if (Axis.berechnePunkt(localStation - 0.1, result, ref bearing) == 0)
             {
                 endPoint = new Point3D(result.dEast, result.dNorth, result.dHeight);
                 return new Vector3D(endPoint, begPoint).Normalize();
@@ -220,8 +220,8 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 // The shift is minus the mean of both rail offsets along Axis3. For example,
                 // OffsetLeft 0.004 and OffsetRight 0.002 give a mean of 0.003 and a translation of
                 // -0.003·Axis3.
-                double num = (0.5 * offsets.OffsetLeft) + (0.5 * offsets.OffsetRight);
-                this._translation = -num * axis;
+                double meanOffset = (0.5 * offsets.OffsetLeft) + (0.5 * offsets.OffsetRight);
+                this._translation = -meanOffset * axis;
             }
 
             internal void Apply(ASTCalc.TrafoResult tr)
@@ -246,9 +246,9 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 {
                     return null;
                 }
-                Point3D point2 = new Point3D(point.East, point.North, point.Elevation);
-                point2 += this._translation;
-                return new ASTCalc.AIPoint(point.Name, point2.X, point2.Y, point.Elevation, point.TH);
+                Point3D shiftedPoint = new Point3D(point.East, point.North, point.Elevation);
+                shiftedPoint += this._translation;
+                return new ASTCalc.AIPoint(point.Name, shiftedPoint.X, shiftedPoint.Y, point.Elevation, point.TH);
             }
         }
     }

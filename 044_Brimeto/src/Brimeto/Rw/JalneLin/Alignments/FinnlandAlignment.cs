@@ -37,11 +37,11 @@ namespace Brimeto.Rw.JalneLin.Alignments
             // A NaN cant leaves the elevation uncorrected.
             if (!double.IsNaN(result.RefCant))
             {
-                double num = Math.Asin(result.RefCant / incBase);
+                double cantAngle = Math.Asin(result.RefCant / incBase);
                 // For example, offset 0.1 with cant 0.15 on a base of 1.5 gives 0.1·cos(asin(0.1))
                 // ≈ 0.0995. Zero cant adds the full offset.
-                double num2 = this._railHeightOffset * Math.Cos(num);
-                result.RefLinePoint.Elevation += num2;
+                double elevationOffset = this._railHeightOffset * Math.Cos(cantAngle);
+                result.RefLinePoint.Elevation += elevationOffset;
             }
             return result;
         }

@@ -33,37 +33,37 @@ namespace Brimeto.Rw.JalneLin.Alignments
             // also leave the point unchanged.
             if (!(start.RefCant.Equals(double.NaN) || (start.RefCant <= 1E-05)))
             {
-                double num = Math.Asin(start.RefCant / incBase);
-                double num3 = base.Bearing(start.Station);
+                double cantAngle = Math.Asin(start.RefCant / incBase);
+                double trackBearing = base.Bearing(start.Station);
                 // sin(asin(c)) is c, so the shift is 1.6·RefCant/incBase. For example, cant 0.15
                 // on base 1.5 gives 0.16.
-                double num4 = 1.6 * Math.Sin(num);
-                double num5 = num3;
+                double shiftLength = 1.6 * Math.Sin(cantAngle);
+                double shiftBearing = trackBearing;
                 // A quarter circle, 100 on the 400 scale, is added for a LEFT height reference
                 // rail and subtracted otherwise. Either way the direction is turned perpendicular
                 // to the track, and the result is wrapped back into range.
                 if (start.HeightRefLine == Direction.LEFT)
                 {
-                    num5 += 100.0;
-                    if (num5 > 400.0)
+                    shiftBearing += 100.0;
+                    if (shiftBearing > 400.0)
                     {
-                        num5 -= 400.0;
+                        shiftBearing -= 400.0;
                     }
                 }
                 else
                 {
-                    num5 -= 100.0;
-                    if (num5 < 0.0)
+                    shiftBearing -= 100.0;
+                    if (shiftBearing < 0.0)
                     {
-                        num5 += 400.0;
+                        shiftBearing += 400.0;
                     }
                 }
                 // East takes the sine and North the cosine, so the bearing is measured from North.
                 // It is divided by RHO before the trigonometric calls.
-                double num6 = num4 * Math.Sin(num5 / RHO);
-                double num7 = num4 * Math.Cos(num5 / RHO);
-                start.RefLinePoint.East += num6;
-                start.RefLinePoint.North += num7;
+                double shiftEast = shiftLength * Math.Sin(shiftBearing / RHO);
+                double shiftNorth = shiftLength * Math.Cos(shiftBearing / RHO);
+                start.RefLinePoint.East += shiftEast;
+                start.RefLinePoint.North += shiftNorth;
             }
             return start;
         }

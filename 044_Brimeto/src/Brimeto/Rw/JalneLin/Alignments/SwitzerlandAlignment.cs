@@ -61,9 +61,9 @@ namespace Brimeto.Rw.JalneLin.Alignments
                         if (((element_kurve.art == 14) && (Math.Abs(element_kurve.radius1) > 0.0001)) && ((Math.Abs(element_kurve.radius2) > 0.0001) && (Math.Sign(element_kurve.radius1) != Math.Sign(element_kurve.radius2))))
                         {
                             // The curve's end station is its start plus its length.
-                            double num3 = element_kurve.station + element_kurve.laenge;
-                            int num4 = this._Alignment.Achse.U.Count;
-                            for (int j = 1; j < num4; j++)
+                            double curveEndStation = element_kurve.station + element_kurve.laenge;
+                            int cantElementCount = this._Alignment.Achse.U.Count;
+                            for (int j = 1; j < cantElementCount; j++)
                             {
                                 CTrasse.ELEMENT_UEBER eleUeber0 = this._Alignment.Achse.U[j - 1];
                                 CTrasse.ELEMENT_UEBER eleUeber = this._Alignment.Achse.U[j];
@@ -71,7 +71,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                                 // example, ueber1 > 0 with ueber2 ≈ 0 at the start, followed by
                                 // ueber1 ≈ 0 with ueber2 > 0 at the end, qualifies, as does the
                                 // mirrored pattern. Zero tests use a tolerance of 0.0001.
-                                if (((Math.Abs((double) (eleUeber0.station - element_kurve.station)) < 0.001) && (Math.Abs((double) (eleUeber.station - num3)) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
+                                if (((Math.Abs((double) (eleUeber0.station - element_kurve.station)) < 0.001) && (Math.Abs((double) (eleUeber.station - curveEndStation)) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
                                 {
                                     this._WithXramps = true;
                                     this._XrampsStartChainage.Add(eleUeber0.station);
@@ -111,14 +111,14 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     // untouched. Only the first matching ramp is applied.
                     if ((start.Station > this._XrampsStartChainage[i]) && (start.Station < this._XrampsEndChainage[i]))
                     {
-                        double num6 = ue;
+                        double cantCorrection = ue;
                         // ue is subtracted by default, and uvues when the height reference rail is
                         // LEFT.
                         if (start.HeightRefLine == Direction.LEFT)
                         {
-                            num6 = uvues;
+                            cantCorrection = uvues;
                         }
-                        start.RefLinePoint.Elevation -= num6;
+                        start.RefLinePoint.Elevation -= cantCorrection;
                         break;
                     }
                 }
