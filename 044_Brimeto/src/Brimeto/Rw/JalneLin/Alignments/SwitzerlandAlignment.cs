@@ -71,7 +71,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                                 // example, ueber1 > 0 with ueber2 ≈ 0 at the start, followed by
                                 // ueber1 ≈ 0 with ueber2 > 0 at the end, qualifies, as does the
                                 // mirrored pattern. Zero tests use a tolerance of 0.0001.
-                                if (((Math.Abs((double) (eleUeber0.station - element_kurve.station)) < 0.001) && (Math.Abs((double) (eleUeber.station - curveEndStation)) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
+                                if (((Math.Abs(eleUeber0.station - element_kurve.station) < 0.001) && (Math.Abs(eleUeber.station - curveEndStation) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
                                 {
                                     this._WithXramps = true;
                                     this._XrampsStartChainage.Add(eleUeber0.station);
