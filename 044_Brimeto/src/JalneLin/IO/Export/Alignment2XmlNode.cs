@@ -60,31 +60,31 @@ public class Alignment2XmlNode
     {
         if (fileInfo != null && fileInfo.IsDefined)
         {
-            XmlNode xmlNode = xDoc.CreateNode(XmlNodeType.Element, Alignment, null);
-            XmlNode xmlNode2 = xDoc.CreateNode(XmlNodeType.Element, "Name", null);
-            xmlNode2.InnerText = fileInfo.AlignmentName;
-            xmlNode.AppendChild(xmlNode2);
-            XmlNode xmlNode3 = xDoc.CreateNode(XmlNodeType.Element, "Id", null);
-            xmlNode3.InnerText = fileInfo.Id;
-            xmlNode.AppendChild(xmlNode3);
-            XmlNode xmlNode4 = xDoc.CreateNode(XmlNodeType.Element, "Hash", null);
-            xmlNode4.InnerText = fileInfo.Hash;
-            xmlNode.AppendChild(xmlNode4);
+            XmlNode alignmentNode = xDoc.CreateNode(XmlNodeType.Element, Alignment, null);
+            XmlNode nameNode = xDoc.CreateNode(XmlNodeType.Element, "Name", null);
+            nameNode.InnerText = fileInfo.AlignmentName;
+            alignmentNode.AppendChild(nameNode);
+            XmlNode idNode = xDoc.CreateNode(XmlNodeType.Element, "Id", null);
+            idNode.InnerText = fileInfo.Id;
+            alignmentNode.AppendChild(idNode);
+            XmlNode hashNode = xDoc.CreateNode(XmlNodeType.Element, "Hash", null);
+            hashNode.InnerText = fileInfo.Hash;
+            alignmentNode.AppendChild(hashNode);
             // Empty or missing file paths produce no child element, and the importer then returns
             // an empty path for that slot.
-            CreateSubNode("Horizontal", fileInfo.HorizontalFile, xDoc, xmlNode);
-            CreateSubNode("HorizontalKm", fileInfo.HorizontalKmFile, xDoc, xmlNode);
-            CreateSubNode("Vertical", fileInfo.VerticalFile, xDoc, xmlNode);
-            CreateSubNode("Cant", fileInfo.CantFile, xDoc, xmlNode);
-            CreateSubNode("GaugeExt", fileInfo.GaugeExtFile, xDoc, xmlNode);
-            CreateSubNode("Precamber", fileInfo.PrecamberFile, xDoc, xmlNode);
-            CreateBoolNode("IndirectCalculation", fileInfo.IndirectCalculation, xDoc, xmlNode);
-            CreateBoolNode("VertRefToKm", fileInfo.VertRefToKm, xDoc, xmlNode);
-            CreateBoolNode("CantRefToKm", fileInfo.CantRefToKm, xDoc, xmlNode);
-            CreateBoolNode("GaugeExtRefToKm", fileInfo.GaugeExtRefToKm, xDoc, xmlNode);
-            CreateBoolNode("PrecamberRefToKm", fileInfo.PrecamberRefToKm, xDoc, xmlNode);
-            parent.AppendChild(xmlNode);
-            return xmlNode;
+            CreateSubNode("Horizontal", fileInfo.HorizontalFile, xDoc, alignmentNode);
+            CreateSubNode("HorizontalKm", fileInfo.HorizontalKmFile, xDoc, alignmentNode);
+            CreateSubNode("Vertical", fileInfo.VerticalFile, xDoc, alignmentNode);
+            CreateSubNode("Cant", fileInfo.CantFile, xDoc, alignmentNode);
+            CreateSubNode("GaugeExt", fileInfo.GaugeExtFile, xDoc, alignmentNode);
+            CreateSubNode("Precamber", fileInfo.PrecamberFile, xDoc, alignmentNode);
+            CreateBoolNode("IndirectCalculation", fileInfo.IndirectCalculation, xDoc, alignmentNode);
+            CreateBoolNode("VertRefToKm", fileInfo.VertRefToKm, xDoc, alignmentNode);
+            CreateBoolNode("CantRefToKm", fileInfo.CantRefToKm, xDoc, alignmentNode);
+            CreateBoolNode("GaugeExtRefToKm", fileInfo.GaugeExtRefToKm, xDoc, alignmentNode);
+            CreateBoolNode("PrecamberRefToKm", fileInfo.PrecamberRefToKm, xDoc, alignmentNode);
+            parent.AppendChild(alignmentNode);
+            return alignmentNode;
         }
         return null;
     }
@@ -97,14 +97,14 @@ public class Alignment2XmlNode
     {
         if (!string.IsNullOrEmpty(filename) && File.Exists(filename))
         {
-            XmlNode xmlNode = xDoc.CreateNode(XmlNodeType.Element, name, null);
-            XmlNode xmlNode2 = xDoc.CreateNode(XmlNodeType.Element, "Name", null);
-            xmlNode2.InnerText = Path.GetFileName(filename);
-            XmlNode xmlNode3 = xDoc.CreateNode(XmlNodeType.Element, "Blob", null);
-            xmlNode3.InnerText = Utitlities.EncodeFile2Base64String(filename);
-            xmlNode.AppendChild(xmlNode2);
-            xmlNode.AppendChild(xmlNode3);
-            parent.AppendChild(xmlNode);
+            XmlNode subNode = xDoc.CreateNode(XmlNodeType.Element, name, null);
+            XmlNode nameNode = xDoc.CreateNode(XmlNodeType.Element, "Name", null);
+            nameNode.InnerText = Path.GetFileName(filename);
+            XmlNode blobNode = xDoc.CreateNode(XmlNodeType.Element, "Blob", null);
+            blobNode.InnerText = Utitlities.EncodeFile2Base64String(filename);
+            subNode.AppendChild(nameNode);
+            subNode.AppendChild(blobNode);
+            parent.AppendChild(subNode);
         }
     }
 
