@@ -366,10 +366,8 @@ namespace Brimeto.Rw.JalneLin.Alignments {
             }
 
             // estimate the curvature and return the inverse
-            var c = chainageOnAxis;
-            var k = lbst.EstimateCurvatureAtLocalChainage(c, 0.1);
-            var res = 1D / k;
-            return res;
+            var k = lbst.EstimateCurvatureAtLocalChainage(chainageOnAxis, 0.1);
+            return 1D / k;
         }
 
         /// <summary>

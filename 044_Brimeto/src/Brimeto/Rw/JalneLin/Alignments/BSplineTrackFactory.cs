@@ -450,8 +450,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
             // only its own start.
             buffer.Add(startPoint);
 
-            var stationValuesForSplineKnots = buffer.ToArray();
-            return stationValuesForSplineKnots;
+            return buffer.ToArray();
         }
 
         /// <returns>NULL if failed, or new, valid track data point</returns>
@@ -742,8 +741,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 deltas = new double[2];
             }
 
-            var chainageLine = new ChainageLine(chainagePoints, localChainages, globalStations, deltas, horElements);
-            return chainageLine;
+            return new ChainageLine(chainagePoints, localChainages, globalStations, deltas, horElements);
 	    }
 
         /// <summary>
