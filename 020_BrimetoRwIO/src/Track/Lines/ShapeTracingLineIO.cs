@@ -161,8 +161,7 @@ namespace Brimeto.Rw.IO.Track.Lines
 
             // The constructor takes the feature code before the track name, the reverse of the
             // read order.
-            var line = new ShapeTracingLine(points, featureCode, trackName);
-            return line;
+            return new ShapeTracingLine(points, featureCode, trackName);
         }
 
         /// <summary>
