@@ -416,8 +416,7 @@ ORDER BY d ASC";
             var bytes = ReadIMUBinaryRawData(line);
             // Any DataException from the raw read propagates; no reader is built for a line
             // without valid raw data.
-            var binaryReader = new IMUBinaryReader2(bytes, line.OdometerSensor, line.GaugeSensor);
-            return binaryReader;
+            return new IMUBinaryReader2(bytes, line.OdometerSensor, line.GaugeSensor);
         }
 
         /// <summary>
