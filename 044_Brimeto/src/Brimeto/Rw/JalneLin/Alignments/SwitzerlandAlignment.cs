@@ -54,14 +54,14 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        CTrasse.ELEMENT_KURVE element_kurve = this._Alignment.Achse.K[i];
+                        CTrasse.ELEMENT_KURVE curve = this._Alignment.Achse.K[i];
                         // Radii within 0.0001 of zero are treated as zero, so a curve with a
                         // straight end never qualifies. Opposite signs of radius1 and radius2 are
                         // required.
-                        if (((element_kurve.art == 14) && (Math.Abs(element_kurve.radius1) > 0.0001)) && ((Math.Abs(element_kurve.radius2) > 0.0001) && (Math.Sign(element_kurve.radius1) != Math.Sign(element_kurve.radius2))))
+                        if (((curve.art == 14) && (Math.Abs(curve.radius1) > 0.0001)) && ((Math.Abs(curve.radius2) > 0.0001) && (Math.Sign(curve.radius1) != Math.Sign(curve.radius2))))
                         {
                             // The curve's end station is its start plus its length.
-                            double curveEndStation = element_kurve.station + element_kurve.laenge;
+                            double curveEndStation = curve.station + curve.laenge;
                             int cantElementCount = this._Alignment.Achse.U.Count;
                             for (int j = 1; j < cantElementCount; j++)
                             {
@@ -71,7 +71,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                                 // example, ueber1 > 0 with ueber2 ≈ 0 at the start, followed by
                                 // ueber1 ≈ 0 with ueber2 > 0 at the end, qualifies, as does the
                                 // mirrored pattern. Zero tests use a tolerance of 0.0001.
-                                if (((Math.Abs(eleUeber0.station - element_kurve.station) < 0.001) && (Math.Abs(eleUeber.station - curveEndStation) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
+                                if (((Math.Abs(eleUeber0.station - curve.station) < 0.001) && (Math.Abs(eleUeber.station - curveEndStation) < 0.001)) && ((((eleUeber0.ueber1 > 0.0001) && (Math.Abs(eleUeber0.ueber2) < 0.0001)) && ((Math.Abs(eleUeber.ueber1) < 0.0001) && (eleUeber.ueber2 > 0.0001))) || (((Math.Abs(eleUeber0.ueber1) < 0.0001) && (eleUeber0.ueber2 > 0.0001)) && ((eleUeber.ueber1 > 0.0001) && (Math.Abs(eleUeber.ueber2) < 0.0001)))))
                                 {
                                     this._WithXramps = true;
                                     this._XrampsStartChainage.Add(eleUeber0.station);
