@@ -101,9 +101,9 @@ namespace JalneLin.Mainpoints
                     // next.StationLocal, so a jump exactly on an element boundary belongs to the
                     // interval ending there. Example: elements at local 1000 and 1500 take a jump
                     // at 1500 but not one at 1000.
-                    StationEquationElem jump1 = jump.Key;
+                    StationEquationElem stationEquation = jump.Key;
                     double position = jump.Value;
-                    yield return new MainpointElement(jump1.InternalChainage, position, MainpointType.KS, MainpointClass.HorizontalAlignment);
+                    yield return new MainpointElement(stationEquation.InternalChainage, position, MainpointType.KS, MainpointClass.HorizontalAlignment);
                 }
 
                 // calculate main points

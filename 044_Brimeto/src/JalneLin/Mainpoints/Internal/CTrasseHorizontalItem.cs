@@ -56,8 +56,8 @@ internal struct CTrasseHorizontalItem
     private bool TrySelectSinglePriorityMainPoint(CTrasseHorizontalItem next, out MainpointType type)
     {
         HET elementType = ElementType;
-        HET elementType2 = next.ElementType;
-        if (elementType == HET.Gerade && elementType2 == HET.Gerade)
+        HET nextElementType = next.ElementType;
+        if (elementType == HET.Gerade && nextElementType == HET.Gerade)
         {
             type = MainpointType.RP;
             return true;
@@ -68,12 +68,12 @@ internal struct CTrasseHorizontalItem
             type = next.GetHorizontalMainPoint(elementStart: true);
             return true;
         }
-        if (elementType2 == HET.Gerade)
+        if (nextElementType == HET.Gerade)
         {
             type = GetHorizontalMainPoint(elementStart: false);
             return true;
         }
-        if (elementType == HET.Kreisbogen && elementType2 == HET.Kreisbogen)
+        if (elementType == HET.Kreisbogen && nextElementType == HET.Kreisbogen)
         {
             type = MainpointType.BW;
             return true;
@@ -83,7 +83,7 @@ internal struct CTrasseHorizontalItem
             type = next.GetHorizontalMainPoint(elementStart: true);
             return true;
         }
-        if (elementType2 == HET.Kreisbogen)
+        if (nextElementType == HET.Kreisbogen)
         {
             type = GetHorizontalMainPoint(elementStart: false);
             return true;
@@ -232,12 +232,12 @@ internal struct CTrasseHorizontalItem
         }
         else
         {
-            MainpointType horizontalMainPoint = GetHorizontalMainPoint(elementStart: false);
-            MainpointType horizontalMainPoint2 = next.GetHorizontalMainPoint(elementStart: true);
-            yield return horizontalMainPoint;
-            if (horizontalMainPoint2 != 0)
+            MainpointType endMainPoint = GetHorizontalMainPoint(elementStart: false);
+            MainpointType nextStartMainPoint = next.GetHorizontalMainPoint(elementStart: true);
+            yield return endMainPoint;
+            if (nextStartMainPoint != 0)
             {
-                yield return horizontalMainPoint2;
+                yield return nextStartMainPoint;
             }
         }
     }
