@@ -224,7 +224,7 @@ internal struct CTrasseHorizontalItem
         MainpointType type;
         if (TrySelectSinglePriorityMainPoint(next, out type))
         {
-            if (type != 0)
+            if (type != MainpointType.NONE)
             {
                 yield return type;
                 yield break;
@@ -235,7 +235,7 @@ internal struct CTrasseHorizontalItem
             MainpointType endMainPoint = GetHorizontalMainPoint(elementStart: false);
             MainpointType nextStartMainPoint = next.GetHorizontalMainPoint(elementStart: true);
             yield return endMainPoint;
-            if (nextStartMainPoint != 0)
+            if (nextStartMainPoint != MainpointType.NONE)
             {
                 yield return nextStartMainPoint;
             }
