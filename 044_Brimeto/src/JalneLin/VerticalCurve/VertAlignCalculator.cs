@@ -73,7 +73,7 @@ namespace JalneLin.VerticalCurve
                 VertAlignElement vaeCurr = _vertAlignElelmList[j];
                 VertAlignElement vaeNext = _vertAlignElelmList[j + 1];
 
-                double currentSlopeRight, currentSlopeLeft, deltaElev;
+                double incomingSlope, outgoingSlope, deltaElev;
 
                 // The slope of the first segment is computed once and stored on both of its ends.
                 // Later iterations reuse the previous point's SlopeRight, so each segment is
@@ -82,28 +82,28 @@ namespace JalneLin.VerticalCurve
                 if (j == 1)
                 {
                     double deltaCIS1 = vaeCurr.ChainagePVI - vaePrev.ChainagePVI;
-                    currentSlopeRight = (vaeCurr.ElevationPVI - vaePrev.ElevationPVI) / deltaCIS1 * 1000.0;// in ‰
-                    vaeCurr.SlopeLeft = currentSlopeRight;
-                    vaePrev.SlopeRight = currentSlopeRight;
+                    incomingSlope = (vaeCurr.ElevationPVI - vaePrev.ElevationPVI) / deltaCIS1 * 1000.0;// in ‰
+                    vaeCurr.SlopeLeft = incomingSlope;
+                    vaePrev.SlopeRight = incomingSlope;
                 }
                 else
                 {
-                    currentSlopeRight = vaePrev.SlopeRight;
-                    vaeCurr.SlopeLeft = currentSlopeRight;
+                    incomingSlope = vaePrev.SlopeRight;
+                    vaeCurr.SlopeLeft = incomingSlope;
                 }
                 
-                // Here currentSlopeRight holds the incoming grade and currentSlopeLeft the
+                // Here incomingSlope holds the incoming grade and outgoingSlope the
                 // outgoing one. Two points at the same chainage would divide by zero and yield
                 // infinity or NaN.
                 double deltaChain = vaeNext.ChainagePVI - vaeCurr.ChainagePVI;
                 deltaElev = vaeNext.ElevationPVI - vaeCurr.ElevationPVI;
-                currentSlopeLeft = deltaElev / deltaChain * 1000.0;// in ‰
-                vaeCurr.SlopeRight = currentSlopeLeft;
+                outgoingSlope = deltaElev / deltaChain * 1000.0;// in ‰
+                vaeCurr.SlopeRight = outgoingSlope;
                 // The last point gets its incoming slope here. The first point's SlopeLeft and the
                 // last point's SlopeRight stay NaN.
                 if (j == lenH - 2)
                 {
-                    vaeNext.SlopeLeft = currentSlopeLeft;
+                    vaeNext.SlopeLeft = outgoingSlope;
                 }
 
                 //Falls das Element gerundet ist Werte für die Rundung berechnen
@@ -114,15 +114,15 @@ namespace JalneLin.VerticalCurve
                         // Both angles are tangent inclinations in radians. Atan2 on the raw
                         // differences gives the same angle as Atan of the per mille slope as long
                         // as the chainage increases.
-                        double alphaLeft = Math.Atan(currentSlopeRight / 1000);
+                        double alphaLeft = Math.Atan(incomingSlope / 1000);
                         double alphaRight = Math.Atan2(deltaElev, deltaChain);
-                        CalculateCircularRounding(vaeCurr, currentSlopeRight, currentSlopeLeft, alphaLeft, alphaRight);
+                        CalculateCircularRounding(vaeCurr, incomingSlope, outgoingSlope, alphaLeft, alphaRight);
                     }
                     else
                     {
                         // The outgoing grade is passed first, matching the parameter order
                         // slopeRight, slopeLeft.
-                        CalculateParabolaRounding(vaeCurr, currentSlopeLeft, currentSlopeRight);
+                        CalculateParabolaRounding(vaeCurr, outgoingSlope, incomingSlope);
                     }
                 }
                 
@@ -135,43 +135,43 @@ namespace JalneLin.VerticalCurve
         /// <summary>
         /// Berechnet die Parabelparameter
         /// </summary>
-        /// <param name="vae2">Vertikalachsen Element mit Ausrundung</param>
+        /// <param name="roundedElement">Vertikalachsen Element mit Ausrundung</param>
         /// <param name="slopeRight">Neigung des Tangentenelement rechts</param>
         /// <param name="slopeLeft">Neigung des Tangentenelement links</param>
-        private static void CalculateParabolaRounding(VertAlignElement vae2, double slopeRight, double slopeLeft)
+        private static void CalculateParabolaRounding(VertAlignElement roundedElement, double slopeRight, double slopeLeft)
         {
             // The tangent length is half the radius times the change of grade. Example: radius
             // 10000 with 10 ‰ in and -5 ‰ out gives |5000 * -0.015| = 75 m, so the curve runs from
             // PVI - 75 to PVI + 75. Its start lies 0.75 m below the PVI height and its end 0.375 m
             // below.
-            double distance = Math.Abs(vae2.Radius / 2.0 * ((slopeRight - slopeLeft) / 1000.0));// als Abstand zum PVI
-            vae2.ChainageCurveStart = vae2.ChainagePVI - distance;
-            vae2.ChainageCurveEnd = vae2.ChainagePVI + distance;
-            double deltaH = (vae2.ChainagePVI - vae2.ChainageCurveStart) * slopeLeft / 1000.0;// deltaH on left tangent
-            vae2.ElevationCurveStart = vae2.ElevationPVI - deltaH;
+            double distance = Math.Abs(roundedElement.Radius / 2.0 * ((slopeRight - slopeLeft) / 1000.0));// als Abstand zum PVI
+            roundedElement.ChainageCurveStart = roundedElement.ChainagePVI - distance;
+            roundedElement.ChainageCurveEnd = roundedElement.ChainagePVI + distance;
+            double deltaH = (roundedElement.ChainagePVI - roundedElement.ChainageCurveStart) * slopeLeft / 1000.0;// deltaH on left tangent
+            roundedElement.ElevationCurveStart = roundedElement.ElevationPVI - deltaH;
 
-            deltaH = (vae2.ChainageCurveEnd - vae2.ChainagePVI) * slopeRight / 1000.0;// deltaH on right tangent
-            vae2.ElevationCurveEnd = vae2.ElevationPVI + deltaH;
+            deltaH = (roundedElement.ChainageCurveEnd - roundedElement.ChainagePVI) * slopeRight / 1000.0;// deltaH on right tangent
+            roundedElement.ElevationCurveEnd = roundedElement.ElevationPVI + deltaH;
         }
         /// <summary>
         /// Places a circular arc of the element's radius tangent to both grade lines and stores its
         /// end points and its centre.
         /// </summary>
-        private static void CalculateCircularRounding(VertAlignElement vae2, double slopeLeft, double slopeRight, double alphaLeft, double alphaRight)
+        private static void CalculateCircularRounding(VertAlignElement roundedElement, double slopeLeft, double slopeRight, double alphaLeft, double alphaRight)
         {
             double alpha = alphaRight - alphaLeft;
             // The tangent length along each grade line is |R·tan(Δα/2)|, and multiplying by the
             // cosine of each inclination projects it onto the chainage axis. With R = -10000 and
             // grades of 10 ‰ and -5 ‰ this gives about 75 m, close to the parabola value.
-            double distance = Math.Abs(vae2.Radius * Math.Tan(alpha / 2.0));
-            vae2.ChainageCurveStart = vae2.ChainagePVI - distance * Math.Cos(alphaLeft);
-            vae2.ChainageCurveEnd = vae2.ChainagePVI + distance * Math.Cos(alphaRight);
+            double distance = Math.Abs(roundedElement.Radius * Math.Tan(alpha / 2.0));
+            roundedElement.ChainageCurveStart = roundedElement.ChainagePVI - distance * Math.Cos(alphaLeft);
+            roundedElement.ChainageCurveEnd = roundedElement.ChainagePVI + distance * Math.Cos(alphaRight);
 
-            double deltaH = (vae2.ChainagePVI - vae2.ChainageCurveStart) * slopeLeft / 1000.0;// deltaH on left tangent
-            vae2.ElevationCurveStart = vae2.ElevationPVI - deltaH;
+            double deltaH = (roundedElement.ChainagePVI - roundedElement.ChainageCurveStart) * slopeLeft / 1000.0;// deltaH on left tangent
+            roundedElement.ElevationCurveStart = roundedElement.ElevationPVI - deltaH;
 
-            deltaH = (vae2.ChainageCurveEnd - vae2.ChainagePVI) * slopeRight / 1000.0;// deltaH on right tangent
-            vae2.ElevationCurveEnd = vae2.ElevationPVI + deltaH;
+            deltaH = (roundedElement.ChainageCurveEnd - roundedElement.ChainagePVI) * slopeRight / 1000.0;// deltaH on right tangent
+            roundedElement.ElevationCurveEnd = roundedElement.ElevationPVI + deltaH;
 
             double alphaHelper = Math.PI / 2 - alphaLeft;
             double alphaCenter;
@@ -179,7 +179,7 @@ namespace JalneLin.VerticalCurve
             // The centre lies |R| away on the normal to the incoming tangent at the curve start. A
             // negative radius gives alphaCenter = π - alphaLeft and puts the centre below the
             // tangent; a positive radius gives -alphaLeft and puts it above.
-            if (vae2.Radius < 0.0)
+            if (roundedElement.Radius < 0.0)
             {
                 alphaCenter = alphaHelper + Math.PI / 2.0;
 
@@ -189,8 +189,8 @@ namespace JalneLin.VerticalCurve
                 alphaCenter = alphaHelper - Math.PI / 2.0;
             }
 
-            vae2.ChainageCircleCenter = vae2.ChainageCurveStart + Math.Sin(alphaCenter)*Math.Abs(vae2.Radius);
-            vae2.ElevationCircleCenter = vae2.ElevationCurveStart + Math.Cos(alphaCenter)*Math.Abs(vae2.Radius);
+            roundedElement.ChainageCircleCenter = roundedElement.ChainageCurveStart + Math.Sin(alphaCenter)*Math.Abs(roundedElement.Radius);
+            roundedElement.ElevationCircleCenter = roundedElement.ElevationCurveStart + Math.Cos(alphaCenter)*Math.Abs(roundedElement.Radius);
         }
 
         /// <summary>
@@ -205,33 +205,33 @@ namespace JalneLin.VerticalCurve
             }
 
             // The first element whose curve span contains the chainage decides the result.
-            foreach (var vae2 in _vertAlignElelmList)
+            foreach (var roundedElement in _vertAlignElelmList)
             {
-                if (!vae2.Contains(chainage))
+                if (!roundedElement.Contains(chainage))
                 {
                     continue;
                 }
 
                 // Within 1 mm of either end, the stored end heights are returned directly instead
                 // of solving the circle.
-                if ((chainage - vae2.ChainageCurveStart) < 0.001)
+                if ((chainage - roundedElement.ChainageCurveStart) < 0.001)
                 {
                     //Anfang der vertikalen Rundungskurve
-                    return vae2.ElevationCurveStart;
+                    return roundedElement.ElevationCurveStart;
                 }
 
-                if ((vae2.ChainageCurveEnd - chainage) < 0.001)
+                if ((roundedElement.ChainageCurveEnd - chainage) < 0.001)
                 {
                     //Ende der vertikalen Rundungskurve
-                    return vae2.ElevationCurveEnd;
+                    return roundedElement.ElevationCurveEnd;
                 }
 
                 // Solves (z - zc)² + (x - xc)² = R² for z in the form z² + q·z + r = 0. A negative
                 // discriminant means the chainage lies more than |R| from the centre horizontally.
-                double p = chainage - vae2.ChainageCircleCenter;
-                double q = -2 * vae2.ElevationCircleCenter;
-                double r = (vae2.ElevationCircleCenter * vae2.ElevationCircleCenter) +
-                           (p * p) - (vae2.Radius * vae2.Radius);
+                double p = chainage - roundedElement.ChainageCircleCenter;
+                double q = -2 * roundedElement.ElevationCircleCenter;
+                double r = (roundedElement.ElevationCircleCenter * roundedElement.ElevationCircleCenter) +
+                           (p * p) - (roundedElement.Radius * roundedElement.Radius);
 
                 double discriminante = q * q - 4 * r;
                 if (discriminante < 0.0)
@@ -253,7 +253,7 @@ namespace JalneLin.VerticalCurve
                 // With a positive radius the centre lies above the arc, so the lower root is the
                 // curve height; with a negative radius the upper root is used. Elements built as
                 // parabolas have a NaN centre, so between their ends the result is NaN.
-                return vae2.Radius > 0.0 ? min : max;
+                return roundedElement.Radius > 0.0 ? min : max;
             }
 
             return double.NaN;
