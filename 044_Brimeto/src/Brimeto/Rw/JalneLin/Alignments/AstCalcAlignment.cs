@@ -1047,13 +1047,13 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     // formatted from a fresh HorAlignment before the elements.
                     if (_SeqList.Count > 0)
                     {
-                        StreamWriter sr2 = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
-                        sr2.WriteLine(toString(new HorAlignment()));
+                        StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
+                        writer.WriteLine(toString(new HorAlignment()));
                         foreach (var m in elemList)
                         {
-                            sr2.WriteLine(toString(m));
+                            writer.WriteLine(toString(m));
                         }
-                        sr2.Close();
+                        writer.Close();
                     }
                 }
                 catch (IOException)
@@ -1398,11 +1398,11 @@ namespace Brimeto.Rw.JalneLin.Alignments
                         }
                     }
                     double delta = 0;
-                    StreamWriter sr2 = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
+                    StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     // count tallies the matched jump pairs; the header is the record count minus
                     // one, minus one per pair, so two records without jumps give the same "1" that
                     // writeDefaultVA writes.
-                    sr2.WriteLine(elemList.Count - 1 - count);
+                    writer.WriteLine(elemList.Count - 1 - count);
                     // A record at a jump's end station sets delta to that jump's Delta, which then
                     // shifts it and every later record. A shifted station equal to the last
                     // written one is skipped, which is how a jump's start and end pair becomes one
@@ -1422,7 +1422,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                             velem.Station -= delta;
                             if (double.IsNaN(lastSta) || !isEqual(velem.Station, lastSta))
                             {
-                                sr2.WriteLine(toString(velem));
+                                writer.WriteLine(toString(velem));
                                 lastSta = velem.Station;
                             }
                         }
@@ -1432,10 +1432,10 @@ namespace Brimeto.Rw.JalneLin.Alignments
 
                         foreach (var velem in elemList)
                         {
-                            sr2.WriteLine(toString(velem));
+                            writer.WriteLine(toString(velem));
                         }
                     }
-                    sr2.Close();
+                    writer.Close();
                 }
                 catch (IOException)
                 {
@@ -1451,11 +1451,11 @@ namespace Brimeto.Rw.JalneLin.Alignments
             _Alignment.GradBezugZuKmtr = false;
             try
             {
-                StreamWriter sr2 = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
-                sr2.WriteLine("1");
-                sr2.WriteLine(toString(new VertAlignment(_AxisStart, 100, 0)));
-                sr2.WriteLine(toString(new VertAlignment(_AxisEnd, 100, 0)));
-                sr2.Close();
+                StreamWriter writer = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
+                writer.WriteLine("1");
+                writer.WriteLine(toString(new VertAlignment(_AxisStart, 100, 0)));
+                writer.WriteLine(toString(new VertAlignment(_AxisEnd, 100, 0)));
+                writer.Close();
             }
             catch (IOException)
             {
@@ -1546,7 +1546,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     }
                     double delta = 0;
 
-                    StreamWriter sr2 = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
+                    StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     if (_SeqList.Count > 0)
                     {
                         double lastSta = double.NaN;
@@ -1562,7 +1562,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                             celem.Station -= delta;
                             if (double.IsNaN(lastSta) || !isEqual(celem.Station, lastSta))
                             {
-                                sr2.WriteLine(toString(celem));
+                                writer.WriteLine(toString(celem));
                                 lastSta = celem.Station;
                             }
                         }
@@ -1571,10 +1571,10 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     {
                         foreach (CantAlignment celem in elemList)
                         {
-                            sr2.WriteLine(toString(celem));
+                            writer.WriteLine(toString(celem));
                         }
                     }
-                    sr2.Close();
+                    writer.Close();
                 }
                 catch (IOException)
                 {
@@ -1590,10 +1590,10 @@ namespace Brimeto.Rw.JalneLin.Alignments
             _Alignment.UeBezugZuKmtr = false;
             try
             {
-                StreamWriter sr2 = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
-                sr2.WriteLine(toString(new CantAlignment(_AxisStart, 0, -0.75, 0, 0.75, AlignmentElement.LINE)));
-                sr2.WriteLine(toString(new CantAlignment(_AxisEnd, 0, -0.75, 0, 0.75, AlignmentElement.LINE)));
-                sr2.Close();
+                StreamWriter writer = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
+                writer.WriteLine(toString(new CantAlignment(_AxisStart, 0, -0.75, 0, 0.75, AlignmentElement.LINE)));
+                writer.WriteLine(toString(new CantAlignment(_AxisEnd, 0, -0.75, 0, 0.75, AlignmentElement.LINE)));
+                writer.Close();
             }
             catch (IOException)
             {
@@ -1682,7 +1682,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     }
                     double delta = 0;
 
-                    StreamWriter sr2 = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
+                    StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     if (_SeqList.Count > 0)
                     {
                         double lastSta = double.NaN;
@@ -1698,7 +1698,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
                             gelem.Station -= delta;
                             if (double.IsNaN(lastSta) || !isEqual(gelem.Station, lastSta))
                             {
-                                sr2.WriteLine(toString(gelem));
+                                writer.WriteLine(toString(gelem));
                                 lastSta = gelem.Station;
                             }
                         }
@@ -1707,10 +1707,10 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     {
                         foreach (GaugeExpansion gelem in elemList)
                         {
-                            sr2.WriteLine(toString(gelem));
+                            writer.WriteLine(toString(gelem));
                         }
                     }
-                    sr2.Close();
+                    writer.Close();
                 }
                 catch (IOException)
                 {
