@@ -33,7 +33,7 @@ namespace Brimeto.Rw.OrthoPhoto
             // Sensor extent in the same unit as PixelSize, for example 0.005 × 4000 px = 20 wide.
             SensorSize = new Vector2D(
                 meta.PixelSize * meta.ImageDimensions.Width,
-                meta.PixelSize * (double)meta.ImageDimensions.Height
+                meta.PixelSize * meta.ImageDimensions.Height
             );
 
             // Full opening angle: with a sensor width of 20 and a focal length of 10, 2·atan2(10,
