@@ -21,17 +21,17 @@ public static class Utitlities
     /// </summary>
     public static byte[] CreateFileHash(string filename)
     {
-        using MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+        using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         using FileStream inputStream = new FileStream(filename, FileMode.Open, FileAccess.Read);
-        mD5CryptoServiceProvider.Initialize();
-        return mD5CryptoServiceProvider.ComputeHash(inputStream);
+        md5.Initialize();
+        return md5.ComputeHash(inputStream);
     }
 
     public static byte[] CreateFilesHash(IEnumerable<string> filenames)
     {
-        using MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+        using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         using MemoryStream memoryStream = new MemoryStream();
-        mD5CryptoServiceProvider.Initialize();
+        md5.Initialize();
         // Digests are concatenated in enumeration order, so the order and any duplicates change
         // the result; an empty sequence hashes an empty stream.
         foreach (string filename in filenames)
@@ -40,7 +40,7 @@ public static class Utitlities
             memoryStream.Write(value, 0, value.Length);
         }
         memoryStream.Position = 0L;
-        return mD5CryptoServiceProvider.ComputeHash(memoryStream);
+        return md5.ComputeHash(memoryStream);
     }
 
     /// <summary>
@@ -49,16 +49,16 @@ public static class Utitlities
     /// </summary>
     public static byte[] CreateAlignmentHash(string horAlignmentFile, string horAlignmentKmFile, string vertAlignmentFile, string cantAlignmentFile, string gaugeExtFile, string precamberFile)
     {
-        using MD5CryptoServiceProvider mD5CryptoServiceProvider = new MD5CryptoServiceProvider();
+        using MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
         using MemoryStream memoryStream = new MemoryStream();
         // Fixed 16-byte block written in place of an absent file's digest, so every slot keeps its
         // 16-byte width and position in the combined stream.
-        byte[] buffer = new byte[16]
+        byte[] absentFileDigest = new byte[16]
         {
             212, 29, 140, 217, 143, 0, 178, 4, 233, 128,
             9, 152, 236, 248, 66, 126
         };
-        mD5CryptoServiceProvider.Initialize();
+        md5.Initialize();
         if (horAlignmentFile != string.Empty)
         {
             byte[] value = CreateFileHash(horAlignmentFile);
@@ -66,7 +66,7 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         if (horAlignmentKmFile != string.Empty)
         {
@@ -75,7 +75,7 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         if (vertAlignmentFile != string.Empty)
         {
@@ -84,7 +84,7 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         if (cantAlignmentFile != string.Empty)
         {
@@ -93,7 +93,7 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         if (gaugeExtFile != string.Empty)
         {
@@ -102,7 +102,7 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         if (precamberFile != string.Empty)
         {
@@ -111,12 +111,12 @@ public static class Utitlities
         }
         else
         {
-            memoryStream.Write(buffer, 0, buffer.Length);
+            memoryStream.Write(absentFileDigest, 0, absentFileDigest.Length);
         }
         // Rewinds after writing; without it ComputeHash would start reading at the end and hash no
         // data.
         memoryStream.Position = 0L;
-        return mD5CryptoServiceProvider.ComputeHash(memoryStream);
+        return md5.ComputeHash(memoryStream);
     }
 
     /// <summary>
