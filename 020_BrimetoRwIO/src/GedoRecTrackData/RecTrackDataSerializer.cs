@@ -92,8 +92,7 @@ namespace Brimeto.Rw.IO.GedoRecTrackData
 
         private static void WriteKeyValuePair(TextWriter w, string key, string value)
         {
-            string text = string.Format(Culture, "{0} = {1}", key, value);
-            w.WriteLine(text);
+            w.WriteLine(string.Format(Culture, "{0} = {1}", key, value));
         }
 
         private static void WriteKeyValuePair(TextWriter w, string key, double value)
