@@ -197,7 +197,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
             // Chainage columns use the large unit and all offsets use the small unit. The order
             // follows TrackDistanceObject: reference station, then axis offsets, then nearest-rail
             // offsets.
-            string[] str = new string[]
+            string[] headers = new string[]
 			{
 				"Reference Track Chainage" + large, "Reference Track ChainageFormat", "Reference Track FormattedChainage" + large, 
 				"Axis-To-Axis Lateral(Canted)" + small, "Axis-To-Axis Height(Canted)" + small, 
@@ -207,7 +207,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
 			};
 
             this.WriteLine(new string('-', 64));
-            this.WriteFields(str);
+            this.WriteFields(headers);
             this.WriteLine(new string('-', 64));
         }
     }
