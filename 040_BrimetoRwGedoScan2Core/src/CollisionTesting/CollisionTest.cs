@@ -198,9 +198,7 @@ public class CollisionTest
             return false;
         }
 
-        // ReSharper disable once InconsistentNaming
-        var isInsideProfileBox = _sharedClearanceProfile.IsPointInside(p.Lateral, p.Height, chainage);
-        return isInsideProfileBox;
+        return _sharedClearanceProfile.IsPointInside(p.Lateral, p.Height, chainage);
     }
 
     /// <summary>

@@ -156,8 +156,7 @@ public class PreprocessingChunkOutputWriter : IPreprocessingOutputWriter
         fileNameBuilder.Append(Extension);
 
         string filenamePart = fileNameBuilder.ToString();
-        string fullName = Path.Combine(TargetDirectory.FullName, filenamePart);
-        return fullName;
+        return Path.Combine(TargetDirectory.FullName, filenamePart);
     }
 
     /// <summary>

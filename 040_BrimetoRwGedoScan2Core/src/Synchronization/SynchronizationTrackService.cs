@@ -207,8 +207,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
                                                            fullTrack.ReferenceGauge, fullTrack.BaseCant, stationOffset,
                                                            double.NaN);
             // The chainage line and metadata are reused unchanged from the full track.
-            var trackInSection = new BSplineTrack(modifiedLocalTrack, fullTrack.ChainageLine, fullTrack.Metadata);
-            return trackInSection;
+            return new BSplineTrack(modifiedLocalTrack, fullTrack.ChainageLine, fullTrack.Metadata);
         }
 
         /// <summary>

@@ -68,8 +68,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing.Internal
         {
             double x = Math.Abs(p.X);
             double y = Math.Sign(p.X) * p.Y;
-            double angle = Math.Atan2(x, y) * 180 / Math.PI;
-            return angle;
+            return Math.Atan2(x, y) * 180 / Math.PI;
         }
         #endregion
 

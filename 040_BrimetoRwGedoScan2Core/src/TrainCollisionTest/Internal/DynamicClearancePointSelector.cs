@@ -62,8 +62,7 @@ namespace Brimeto.Rw.GedoScan2.Core.TrainCollisionTest.Internal
             double p1 = point[1];
             // For point (0.8, 2.5) the result lies 0.8 along the right direction and 2.5 along the
             // up direction from the track centre.
-            var pointSelected = ti.TrackCenter + p0 * ti.DirectionRight + p1 * ti.DirectionUpwards;
-            return pointSelected;
+            return ti.TrackCenter + p0 * ti.DirectionRight + p1 * ti.DirectionUpwards;
         }
     }
 }

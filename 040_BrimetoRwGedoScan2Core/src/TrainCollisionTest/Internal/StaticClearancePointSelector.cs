@@ -42,8 +42,7 @@ namespace Brimeto.Rw.GedoScan2.Core.TrainCollisionTest.Internal
 
             double p0 = point[0];
             double p1 = point[1];
-            var pointSelected = ti.TrackCenter + p0 * ti.DirectionRight + p1 * ti.DirectionUpwards;
-            return pointSelected;
+            return ti.TrackCenter + p0 * ti.DirectionRight + p1 * ti.DirectionUpwards;
         }
     }
 }
