@@ -239,23 +239,23 @@ public class CollisionTest
         var outerCloud = default(Cloud);
         // Only the filtered cloud is kept; the second cloud from the out parameter is disposed
         // straight away.
-        var ret = await Task.Factory.StartNew(() => new Cloud(sourceCloud, filters, filterSource, out outerCloud), TaskCreationOptions.LongRunning)
+        var filteredCloud = await Task.Factory.StartNew(() => new Cloud(sourceCloud, filters, filterSource, out outerCloud), TaskCreationOptions.LongRunning)
             .ConfigureAwait(false);
         outerCloud?.Dispose();
 
-        if (ret == null)
+        if (filteredCloud == null)
         {
             return null;
         }
 
         // An empty result is disposed and reported as null, the same as when no cloud was
         // produced.
-        if (ret.PointCount == 0)
+        if (filteredCloud.PointCount == 0)
         {
-            ret.Dispose();
+            filteredCloud.Dispose();
             return null;
         }
 
-        return ret;
+        return filteredCloud;
     }
 }

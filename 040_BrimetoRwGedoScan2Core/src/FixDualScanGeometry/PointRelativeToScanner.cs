@@ -148,10 +148,10 @@ namespace Brimeto.Rw.GedoScan2.Core.FixDualScanGeometry
             #pragma warning restore S4487
             // On a failed projection no instance is created, and the caller gets false with a null
             // result.
-            if (projection.TryProject(pickedPoint, out var result2))
+            if (projection.TryProject(pickedPoint, out var projectionResult))
             {
                 // Create the result object if the projection is successful
-                result = new PointRelativeToScanner(deviceId, scanGeo, track, pickedPoint, result2);
+                result = new PointRelativeToScanner(deviceId, scanGeo, track, pickedPoint, projectionResult);
                 return true;
             }
 

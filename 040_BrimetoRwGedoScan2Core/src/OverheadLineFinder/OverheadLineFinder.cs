@@ -230,13 +230,13 @@ namespace Brimeto.Rw.GedoScan2.Core.OverheadLineFinder
 			int count = 0;
 			foreach (var p in pointList)
 			{
-				var tmp = new Vector3D(lastCenter, p);
-				double windowHeight = 0.02 + 0.039 * tmp.DotProduct(directionForward);
-				if (Math.Abs(tmp.DotProduct(directionRight)) > windowHeight + Math.Abs(previousDirection.DotProduct(directionRight)))
+				var offset = new Vector3D(lastCenter, p);
+				double windowHeight = 0.02 + 0.039 * offset.DotProduct(directionForward);
+				if (Math.Abs(offset.DotProduct(directionRight)) > windowHeight + Math.Abs(previousDirection.DotProduct(directionRight)))
 					continue;
-				if (Math.Abs(tmp.DotProduct(Vector3D.ZAxis)) > windowHeight + Math.Abs(previousDirection.DotProduct(Vector3D.ZAxis)))
+				if (Math.Abs(offset.DotProduct(Vector3D.ZAxis)) > windowHeight + Math.Abs(previousDirection.DotProduct(Vector3D.ZAxis)))
 					continue;
-				double q = (tmp - tmp.DotProduct(previousDirection) * previousDirection).Length();
+				double q = (offset - offset.DotProduct(previousDirection) * previousDirection).Length();
 				double dZ = lastCenter.Z - p.Z;
 				double weight = Math.Exp(-q * q * 100);
 				// dZ is positive for points below lastCenter, so this extra weight strongly
