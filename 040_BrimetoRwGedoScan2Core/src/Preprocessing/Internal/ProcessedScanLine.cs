@@ -31,7 +31,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing.Internal
 
             // Kept fraction; e.g. 450 of 600 points gives 0.75. A raw line with no points gives
             // 0.0/0.0, which is NaN.
-            FillFactor = (double)ScanPoints.Length / (double)RawScanPointsCount;
+            FillFactor = (double)ScanPoints.Length / RawScanPointsCount;
         }
         #endregion
 
