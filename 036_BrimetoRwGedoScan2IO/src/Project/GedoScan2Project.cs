@@ -158,8 +158,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
             // Uses the same directory and name outputs as Initialize, so the folder returned here
             // is the one that becomes WorkingDirectory and holds project.lock.
             FileUtils.SplitFilename(filename, out var basedir, out var fullname, out _);
-            var projectDirectory = new DirectoryInfo(Path.Combine(basedir, fullname));
-            return projectDirectory;
+            return new DirectoryInfo(Path.Combine(basedir, fullname));
         }
 
         /// <summary>

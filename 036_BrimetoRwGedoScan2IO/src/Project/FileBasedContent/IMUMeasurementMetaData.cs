@@ -304,8 +304,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
             get
             {
                 var imuData = _imuData.Value;
-                var data = new IMUMeasurementLineInfo(GetImuPoints(), imuData.Levelings, imuData.Calibration);
-                return data;
+                return new IMUMeasurementLineInfo(GetImuPoints(), imuData.Levelings, imuData.Calibration);
             }
         }
 
@@ -488,8 +487,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.FileBasedContent
             // empty and Path.Combine returns just the new name, so run1.json maps to run1.imu.
             var directoryName = Path.GetDirectoryName(jsonFileName);
             var fileName = Path.GetFileNameWithoutExtension(jsonFileName) + ".imu";
-            var fullPath = Path.Combine(directoryName, fileName);
-            return fullPath;
+            return Path.Combine(directoryName, fileName);
         }
 
         public void UpdateMeasurementPauseOffset(IMUPointInfo clone, double newOffset)
