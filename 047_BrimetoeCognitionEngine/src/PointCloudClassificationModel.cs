@@ -46,8 +46,7 @@ namespace Brimeto.eCognition.Engine
         {
             // There is no ErrorHandler check here, because the native call returns the state
             // itself rather than a status code.
-            PointCloudModelState result = eCog_GetPointCloudModelState(_modelPath);
-            return result;
+            return eCog_GetPointCloudModelState(_modelPath);
         }
 
         public List<(string, int)> GetClassList()
