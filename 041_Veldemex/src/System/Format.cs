@@ -33,7 +33,7 @@ namespace System
 
 		public static string lockRight(int val, int width)
 		{
-			return lockRight((double)val, 0, width);
+			return lockRight(val, 0, width);
 		}
 
 		public static double ToDouble(this string s)
