@@ -448,15 +448,15 @@ namespace System.IO.Ports
         {          
             // Read to end to flush all data present at notification.
 
-            string tmp = this.sp.ReadExisting();
+            string chunk = this.sp.ReadExisting();
             int position;
 
             // With '\0' the whole chunk is taken as the reply; an empty chunk gives -1 and is only
             // appended.
             if (this.delim == '\0') 
-                position = tmp.Length - 1;
+                position = chunk.Length - 1;
             else
-                position = tmp.LastIndexOf(this.delim);
+                position = chunk.LastIndexOf(this.delim);
 
             // Example with delim '\r': receivedBytes "AB" and chunk "C\rDE" give position 2,
             // buffer "ABC\r" and receivedBytes "DE". If one chunk holds two delimiters, both
@@ -464,7 +464,7 @@ namespace System.IO.Ports
             if (position >= 0)
             {
                 position += 1;
-                buffer = receivedBytes + tmp.Substring(0, position);
+                buffer = receivedBytes + chunk.Substring(0, position);
                 // While closing, buffer, receivedBytes and run are still updated, but no event is
                 // raised and nothing is logged.
                 if (!closing) 
@@ -480,12 +480,12 @@ namespace System.IO.Ports
                         this.logView.RemoveAt(0);
                     logView.Add(buffer);  //Save to View log
                 }
-                this.receivedBytes = tmp.Substring(position);  //save extra bytes.
+                this.receivedBytes = chunk.Substring(position);  //save extra bytes.
                 // Ends the wait in threadStart for the pending send.
                 this.run = false;
             }
             else
-                this.receivedBytes += tmp;
+                this.receivedBytes += chunk;
         }
 
         /// <summary>
@@ -511,20 +511,20 @@ namespace System.IO.Ports
 
                         // ASCII decoding turns bytes above 127 into '?'. An out-of-range n makes
                         // ByteArrayToString return an empty chunk.
-                        string tmp = ByteArrayToString(cache, n);
+                        string chunk = ByteArrayToString(cache, n);
                         int position;
 
                         if (delim == '\0')
                         {
-                            position = tmp.Length - 1;
+                            position = chunk.Length - 1;
                         }
                         else
-                            position = tmp.LastIndexOf(delim);
+                            position = chunk.LastIndexOf(delim);
 
                         if (position >= 0)
                         {
                             position += 1;
-                            buffer = receivedBytes + tmp.Substring(0, position);
+                            buffer = receivedBytes + chunk.Substring(0, position);
                             if (!closing)
                             {
                                 if (portEvent != null)
@@ -542,11 +542,11 @@ namespace System.IO.Ports
                             }
                             // run is not cleared here because it also keeps this loop alive; in
                             // UseCPP mode send does not wait, so nothing depends on it.
-                            receivedBytes = tmp.Substring(position);  //save extra bytes.
+                            receivedBytes = chunk.Substring(position);  //save extra bytes.
 
                         }
                         else
-                            receivedBytes += tmp;
+                            receivedBytes += chunk;
                     }
                     else
                         openScanPort();
