@@ -209,9 +209,9 @@ namespace ZalvaVia
                     // resulting image height. For example, a 200x100 px bitmap with pixel size 1
                     // in a frame 50 wide gives fak 0.25 and sh 25. sh may exceed the frame height;
                     // that is only clipped in DestRect.
-                    double sx = pixelSizeX * (double)bitmap.Width;
+                    double sx = pixelSizeX * bitmap.Width;
                     double fak = width / sx;
-                    double sy = pixelSizeY * (double)bitmap.Height;
+                    double sy = pixelSizeY * bitmap.Height;
                     double sh = fak * sy;
                     if (alignment == AlignmentType.WidthBottom)
                     {
@@ -239,9 +239,9 @@ namespace ZalvaVia
                     // Height modes mirror the width case. For example, a 200x100 px bitmap with
                     // pixel size 1 and a frame 40 high gives fak 0.4 and an image width sw of 80,
                     // which can be wider than the frame.
-                    double sy = pixelSizeY * (double)bitmap.Height;
+                    double sy = pixelSizeY * bitmap.Height;
                     double fak = height / sy;
-                    double sx = pixelSizeX * (double)bitmap.Width;
+                    double sx = pixelSizeX * bitmap.Width;
                     double sw = fak * sx;
                     if (alignment == AlignmentType.HeightLeft)
                     {
@@ -267,9 +267,9 @@ namespace ZalvaVia
                     // frame, anchored at the lower left. For example, a 50x40 frame and a 200x100
                     // px bitmap give fakx 0.25 and faky 0.4, so fakx wins and the image becomes
                     // 50x25.
-                    double sx = pixelSizeX * (double)bitmap.Width;
+                    double sx = pixelSizeX * bitmap.Width;
                     double fakx = width / sx;
-                    double sy = pixelSizeY * (double)bitmap.Height;
+                    double sy = pixelSizeY * bitmap.Height;
                     double faky = height / sy;
                     if (fakx < faky)
                     {
@@ -292,8 +292,8 @@ namespace ZalvaVia
                     // times pixel size times scaleFactor. For example, 200x100 px at pixel size
                     // 0.5 and scale 2 gives 200x100 units. The image is then anchored at the frame
                     // centre or at the named frame corner.
-                    double sx = pixelSizeX * (double)bitmap.Width * scaleFactor;
-                    double sy = pixelSizeY * (double)bitmap.Height * scaleFactor;
+                    double sx = pixelSizeX * bitmap.Width * scaleFactor;
+                    double sy = pixelSizeY * bitmap.Height * scaleFactor;
 
                     if (alignment == AlignmentType.Centered)
                     {
