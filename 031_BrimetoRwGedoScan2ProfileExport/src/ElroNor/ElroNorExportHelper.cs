@@ -126,20 +126,20 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ElroNor
         private static void WritePreAmble(StreamWriter outputFile)
         {
             // Each of the two lines is "0" right-aligned in two six-character columns.
-            string s5 = $"{"0",6}" +
-                        " " +
-                        $"{"0",6}";
-            outputFile.WriteLine(s5);
-            outputFile.WriteLine(s5);
+            string preambleLine = $"{"0",6}" +
+                                  " " +
+                                  $"{"0",6}";
+            outputFile.WriteLine(preambleLine);
+            outputFile.WriteLine(preambleLine);
         }
 
         private static void WritePostAmble(StreamWriter outputFile)
         {
             // Both values are six characters wide, so the line is always "-99999 -99999".
-            var outputStr3 = $"{"-99999",5}" +
-                             " " +
-                             $"{"-99999",6}";
-            outputFile.WriteLine(outputStr3);
+            var postambleLine = $"{"-99999",5}" +
+                                " " +
+                                $"{"-99999",6}";
+            outputFile.WriteLine(postambleLine);
         }
 
         private static void WritePolyLinePoints(StreamWriter outputFile, PolyLineAnnotation polyLineAnnotation)
@@ -150,10 +150,10 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ElroNor
                 // Coordinates are multiplied by 1000 and truncated toward zero by the int cast,
                 // then right-aligned in six characters, e.g. 1.2345 becomes "  1234" and -0.0005
                 // becomes "0".
-                var outputStr2 = $"{$"{(int)(polyLineAnnotationPoint.Coordinate.X * 1000d)}",6}" +
-                                 " " +
-                                 $"{$"{(int)(polyLineAnnotationPoint.Coordinate.Y * 1000d)}",6}";
-                outputFile.WriteLine(outputStr2);
+                var pointLine = $"{$"{(int)(polyLineAnnotationPoint.Coordinate.X * 1000d)}",6}" +
+                                " " +
+                                $"{$"{(int)(polyLineAnnotationPoint.Coordinate.Y * 1000d)}",6}";
+                outputFile.WriteLine(pointLine);
             }
         }
     }
