@@ -59,7 +59,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ClearRoute
         {
             // Numbers the per-track blocks. It advances for every track, including ignored ones,
             // so an ignored second track leaves a gap (ID1, ID3).
-            var orf = 1;
+            var trackBlockNumber = 1;
             // Dates use dd/MM/yyyy with the invariant culture, and DIST uses six decimals with
             // en-GB formatting. NTK counts all tracks, ignored ones included.
             var headerString = $"VER={HeaderVersion}" + Environment.NewLine +
@@ -92,14 +92,14 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ClearRoute
                     // The cast writes the enum member name (a single letter), not its Description
                     // text.
                     headerString += Environment.NewLine +
-                                    $"ID{orf}={(ClearRouteTrackID)track.TrackID}" + Environment.NewLine +
-                                    $"TTT{orf}={track.Tolerance}" + Environment.NewLine +
-                                    $"LSP{orf}={track.LineSpeed}" + Environment.NewLine +
-                                    $"RAD{orf}={track.CurveRadius * scaleFactor}";
+                                    $"ID{trackBlockNumber}={(ClearRouteTrackID)track.TrackID}" + Environment.NewLine +
+                                    $"TTT{trackBlockNumber}={track.Tolerance}" + Environment.NewLine +
+                                    $"LSP{trackBlockNumber}={track.LineSpeed}" + Environment.NewLine +
+                                    $"RAD{trackBlockNumber}={track.CurveRadius * scaleFactor}";
                     // The GPS lines appear once, inside the block numbered 1. If the first track
-                    // is ignored, orf is already 2 at the next written block and no GPS lines are
-                    // written.
-                    if (orf == 1)
+                    // is ignored, trackBlockNumber is already 2 at the next written block and no GPS
+                    // lines are written.
+                    if (trackBlockNumber == 1)
                     {
                         headerString += Environment.NewLine +
                                         "GPSLAT=" + clearRouteSetting.Latitude.ToString("F6", CultureInfo.GetCultureInfo("en-GB")) + Environment.NewLine +
@@ -111,15 +111,15 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ClearRoute
                     if (!clearRouteSetting.FileExtension.Equals("SCP"))
                     {
                         headerString += Environment.NewLine +
-                                        $"R-J{orf}=" + track.RadiusMinusTen * scaleFactor + Environment.NewLine +
-                                        $"R+J{orf}=" + track.RadiusPlusTen * scaleFactor + Environment.NewLine +
-                                        $"C-J{orf}=" + track.CantMinusTen * scaleFactor + Environment.NewLine +
-                                        $"C+J{orf}=" + track.CantPlusTen * scaleFactor + Environment.NewLine +
-                                        $"VRA{orf}={track.VerticalRadius}";
+                                        $"R-J{trackBlockNumber}=" + track.RadiusMinusTen * scaleFactor + Environment.NewLine +
+                                        $"R+J{trackBlockNumber}=" + track.RadiusPlusTen * scaleFactor + Environment.NewLine +
+                                        $"C-J{trackBlockNumber}=" + track.CantMinusTen * scaleFactor + Environment.NewLine +
+                                        $"C+J{trackBlockNumber}=" + track.CantPlusTen * scaleFactor + Environment.NewLine +
+                                        $"VRA{trackBlockNumber}={track.VerticalRadius}";
                     }
                 }
 
-                orf++;
+                trackBlockNumber++;
             }
 
             headerString += Environment.NewLine +
