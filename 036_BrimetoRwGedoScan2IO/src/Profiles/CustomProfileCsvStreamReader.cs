@@ -75,9 +75,9 @@ namespace Brimeto.Rw.GedoScan2.IO.Profiles {
         /// </summary>
         private CustomProfileParameters ParseSimple(IList<string> fields) {
             // 2 tokens: global station in [distance unit], thickness in [mm]
-            double a = Double.Parse(fields[0], NumberFormatInfo);
-            double b = Double.Parse(fields[1], NumberFormatInfo);
-            return CreateUnitlessParameters(assumeGlobalStation: true, a, b);
+            double globalStation = Double.Parse(fields[0], NumberFormatInfo);
+            double thickness = Double.Parse(fields[1], NumberFormatInfo);
+            return CreateUnitlessParameters(assumeGlobalStation: true, globalStation, thickness);
         }
 
         private CustomProfileParameters ParseCollisionTestExport(IList<string> fields) {
@@ -97,13 +97,13 @@ namespace Brimeto.Rw.GedoScan2.IO.Profiles {
         /// </summary>
         private CustomProfileParameters ParseCollisionTestExportExtended(IList<string> fields) {
             // 12 tokens: Profilart, globales StationsLayout, ProjektMetaZeile, StationsMetaZeile, ProfilKennung, profil_von_station, ...
-            var g = (GlobalStationFormat)int.Parse(fields[1]);
-            var u = _largeStyle.Unit;
-            if (!Station.TryParse(fields[6], g, u, out var von)) {
+            var stationFormat = (GlobalStationFormat)int.Parse(fields[1]);
+            var unit = _largeStyle.Unit;
+            if (!Station.TryParse(fields[6], stationFormat, unit, out var von)) {
                 throw new InvalidDataException();
             }
             double bild_von_mm = Double.Parse(fields[9], NumberFormatInfo);
-            double c = u.ConversionFactor();
+            double c = unit.ConversionFactor();
             bild_von_mm /= c;
             return new CustomProfileParameters(von, bild_von_mm);
         }
