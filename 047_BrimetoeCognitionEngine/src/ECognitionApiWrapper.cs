@@ -464,25 +464,25 @@ namespace Brimeto.eCognition.Engine
 
             // Copies the 16 opaque bytes out of native memory into a managed array that the SDE
             // wrapper types can hold.
-            byte[] ptr = new byte[16];
-            Marshal.Copy(opaquePtr, ptr, 0, 16);
+            byte[] handleBytes = new byte[16];
+            Marshal.Copy(opaquePtr, handleBytes, 0, 16);
 
-            SdeOpaquePtr cloudOpaquePtr = new SdeOpaquePtr { _ = ptr };
+            SdeOpaquePtr cloudOpaquePtr = new SdeOpaquePtr { _ = handleBytes };
 
             // SdeObject and Cloud offer only non-public constructors for wrapping a raw handle, so
             // they are found and called by reflection: first SdeObject from the opaque pointer,
             // then Cloud from the SdeObject.
-            ConstructorInfo ctor1 = typeof(SdeObject).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance,
+            ConstructorInfo sdeObjectCtor = typeof(SdeObject).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance,
                 null, new[] { typeof(SdeOpaquePtr) }, null);
-            ConstructorInfo ctor2 = typeof(Cloud).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
+            ConstructorInfo cloudCtor = typeof(Cloud).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
                 new[] { typeof(SdeObject) }, null);
             // If either constructor signature is not found, the method throws instead of returning
             // a partly built cloud.
-            if (ctor1 == null || ctor2 == null)
+            if (sdeObjectCtor == null || cloudCtor == null)
                 throw new ECognitionException("SDE Cloud.CTOR reflection failed");
 
-            SdeObject cld = (SdeObject)ctor1.Invoke(new object[] { cloudOpaquePtr });
-            return (Cloud)ctor2.Invoke(new object[] { cld });
+            SdeObject sdeObject = (SdeObject)sdeObjectCtor.Invoke(new object[] { cloudOpaquePtr });
+            return (Cloud)cloudCtor.Invoke(new object[] { sdeObject });
         }
 
         public void CreateProject()
@@ -660,8 +660,7 @@ namespace Brimeto.eCognition.Engine
             {
                 ErrorHandler.ValidateResult(eCog_GetArrayValueText(variableName, i, out IntPtr val));
                 // Each element is copied out of its native pointer as an ANSI string.
-                string str = Marshal.PtrToStringAnsi(val);
-                arrayValues[i] = str;
+                arrayValues[i] = Marshal.PtrToStringAnsi(val);
             }
             return arrayValues;
         }
