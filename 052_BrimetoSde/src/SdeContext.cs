@@ -57,7 +57,7 @@ public sealed class SdeContext : IDisposable
 
         // Null when no matching temp folder exists. TempDirectory then stays null and SdeLogFiles
         // yields nothing.
-        var tempDir = GetLatestTempDirAndEventuallyCleanup()?.FullName;
+        var tempDir = GetLatestTempDir()?.FullName;
         _logger.LogInformation("temp storage: {path}", tempDir);
 
         TempDirectory = tempDir;
@@ -182,16 +182,16 @@ public sealed class SdeContext : IDisposable
         Dispose(disposing: false);
     }
 
-    private static DirectoryInfo? GetLatestTempDirAndEventuallyCleanup()
+    private static DirectoryInfo? GetLatestTempDir()
     {
         var tempDir = new DirectoryInfo(Path.GetTempPath());
         // Folders matching ~RWTMP* in the system temp path are ordered newest first by creation
         // time, and only the first is returned.
-        var wut = tempDir.EnumerateDirectories("~RWTMP*").OrderByDescending(m => m.CreationTimeUtc).ToArray();
+        var rwTempDirectories = tempDir.EnumerateDirectories("~RWTMP*").OrderByDescending(m => m.CreationTimeUtc).ToArray();
 
-        if (wut.Length == 0) return null;
+        if (rwTempDirectories.Length == 0) return null;
 
-        return wut[0];
+        return rwTempDirectories[0];
     }
     private static void SdeLoggingCallback(string message, SdeErrorLevel errorType)
     {

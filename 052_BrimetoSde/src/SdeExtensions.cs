@@ -130,15 +130,15 @@ namespace Brimeto.Sde
             if (obj == null)
                 throw new NullReferenceException();
 
-            Ext.Rect3D ab = obj.BoundingBox;
+            Ext.Rect3D bounds = obj.BoundingBox;
 
             // The rectangle becomes a box whose axes are the unit axes scaled by the sizes, e.g.
             // sizes 1, 2, 3 give axes (1,0,0), (0,2,0), (0,0,3).
             return new OrientedBoundingBox3D(
-                origin: new Point3D(ab.X, ab.Y, ab.Z),
-                axis1: ab.SizeX * Vector3D.XAxis,
-                axis2: ab.SizeY * Vector3D.YAxis,
-                axis3: ab.SizeZ * Vector3D.ZAxis
+                origin: new Point3D(bounds.X, bounds.Y, bounds.Z),
+                axis1: bounds.SizeX * Vector3D.XAxis,
+                axis2: bounds.SizeY * Vector3D.YAxis,
+                axis3: bounds.SizeZ * Vector3D.ZAxis
             );
         }
 
