@@ -806,11 +806,11 @@ namespace System.IO.Ports
                     // The file is opened and closed for every entry.
                     using (StreamWriter sw = new StreamWriter(new FileStream(this.fName, FileMode.Append, FileAccess.Write)))
                     {
-                        char[] tmp = s.ToCharArray();
+                        char[] chars = s.ToCharArray();
                         // Adds CRLF unless the entry already ends with a line feed (code 10). An empty
                         // entry, or a last character above 255, throws, and the catch below drops that
                         // entry.
-                        if (Convert.ToByte(tmp[tmp.Length - 1]) != 10)
+                        if (Convert.ToByte(chars[chars.Length - 1]) != 10)
                             s += "\r\n";
                         // Each line starts with DateTime.ToString in the current culture, then the
                         // milliseconds padded to three digits with spaces replaced by zeros.
