@@ -171,8 +171,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
             List<SynchronizationPoint> commonSp = new List<SynchronizationPoint>();
             foreach (SynchronizationPoint o in trolleySp)
             {
-                var test = commonSp.Contains(o);
-                if (test)
+                if (commonSp.Contains(o))
                 {
                     throw new ArgumentException("Duplicate sync points: " + o);
                 }
@@ -189,8 +188,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Synchronization
             {
                 var trolleyIds = String.Join(" ", trolleySp.Select(s => s.Identifier));
                 var trackIds = String.Join(" ", sp.Select(s => s.Identifier));
-                var iae = new ArgumentException($"Found {trackSpLen} matching synchronization points in trolley / geometric file.\n" + $"Trolley[{trolleyIds}]\n" + $"Track[{trackIds}]");
-                throw iae;
+                throw new ArgumentException($"Found {trackSpLen} matching synchronization points in trolley / geometric file.\n" + $"Trolley[{trolleyIds}]\n" + $"Track[{trackIds}]");
             }
 
             return commonSp.ToArray();
