@@ -125,7 +125,7 @@ public class CheckerBoardFinder
         Logger.DebugFormat("Use initial plane (n={0} q={1:F1}) to ignore {2}/{3} points", pointCloud.Count, q, r, points.Count);
 
         // start point at the user selection
-        var startPoint1 = new ScanPoint3D(pickedPoint, ushort.MaxValue);
+        var startPoint = new ScanPoint3D(pickedPoint, ushort.MaxValue);
 
         double SquareMetric(ScanPoint3D s, ScanPoint3D t)
         {
@@ -136,7 +136,7 @@ public class CheckerBoardFinder
         const double eps = 1e-4; // squared neighborhood radius (10mm)
 
         // count neighborhood points
-        var nMax = Dbscan<ScanPoint3D>.CountNeighborsAt(startPoint1, eps, SquareMetric, points);
+        var nMax = Dbscan<ScanPoint3D>.CountNeighborsAt(startPoint, eps, SquareMetric, points);
 
         // adjust cluster parameters to the neighborhood density
         var minPts = nMax * 3 / 5; // 60%
@@ -161,7 +161,7 @@ public class CheckerBoardFinder
         var clusters = new Dbscan<ScanPoint3D>(eps, SquareMetric, minPts, points);
 
         // take the cluster containing the user selection
-        var newpoints = clusters.EnumerateClusterAt(startPoint1).ToList();
+        var newpoints = clusters.EnumerateClusterAt(startPoint).ToList();
         // The pick's cluster must hold at least as many points as the 30 mm plane-fit set;
         // otherwise the plane-filtered points are kept and the method still succeeds.
         if (newpoints.Count < pointCloud.Count)

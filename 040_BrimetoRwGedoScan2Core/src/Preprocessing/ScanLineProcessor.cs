@@ -137,9 +137,9 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing
             // Both range limits are scaled by 1/cos unless |cos| is 0.1 or less, where the factor
             // stays 1. For example, cos 0.5 turns limits 1 and 30 into 2 and 60. A negative cosine
             // gives a negative factor, which the squaring below cancels.
-            double ppcf = Math.Abs(cosAngle) > 0.1 ? 1.0 / cosAngle : 1.0;
-            minPointDistance *= ppcf;
-            maxPointDistance *= ppcf;
+            double rangeLimitFactor = Math.Abs(cosAngle) > 0.1 ? 1.0 / cosAngle : 1.0;
+            minPointDistance *= rangeLimitFactor;
+            maxPointDistance *= rangeLimitFactor;
 
             DeviceId = deviceId;
             MinInterPointDistance = minInterPointDistance;
@@ -198,11 +198,11 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing
             // Sorting lets duplicate timestamps be removed by comparing neighbours; for equal
             // stamps the sort does not fix which item survives.
             data.Sort((a, b) => a.TimeStamp.CompareTo(b.TimeStamp));
-            long tt = data[0].TimeStamp;
+            long previousTimeStamp = data[0].TimeStamp;
             for (int i = 1; i < data.Count; i++)
             {
                 long t = data[i].TimeStamp;
-                if (t == tt)
+                if (t == previousTimeStamp)
                 {
                     // Stepping i back re-tests the item that moved into slot i; e.g. stamps
                     // 1,1,1,2 leave 1,2.
@@ -211,7 +211,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing
                 }
                 else
                 {
-                    tt = t;
+                    previousTimeStamp = t;
                 }
             }
 

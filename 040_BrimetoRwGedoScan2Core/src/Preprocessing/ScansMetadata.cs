@@ -65,9 +65,9 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing
         public override string ToString()
         {
             // Trigger counts joined with '+', e.g. "120+98" for two devices.
-            string tinfo = string.Join<int>('+', _triggers.Select(s => s.Value.Length));
-            int nd = _triggers.Count;
-            return $"{NumScans} scans with {PointCount} points and {tinfo} tiggers from {nd} device(s)";
+            string triggerCounts = string.Join<int>('+', _triggers.Select(s => s.Value.Length));
+            int deviceCount = _triggers.Count;
+            return $"{NumScans} scans with {PointCount} points and {triggerCounts} tiggers from {deviceCount} device(s)";
         }
 
         /// <summary>
