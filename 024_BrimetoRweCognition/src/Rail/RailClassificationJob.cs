@@ -105,8 +105,8 @@ public sealed class RailClassificationJob : ClassificationJobBase
 
         // Captured before analysis, this becomes OriginalCloudPointCount, the denominator of the
         // result percentages.
-        long sw_LogNumPointsInSdeCloud = InputCloud.PointCount;
-        logAction($"Prepare rail classification job on {sw_LogNumPointsInSdeCloud} points...");
+        long originalCloudPointCount = InputCloud.PointCount;
+        logAction($"Prepare rail classification job on {originalCloudPointCount} points...");
         // The cloud goes onto ClassificationLayer, the same layer that GetClassificationResults
         // reads back.
         ECogApi.AddPointCloud(SdeDb, new List<Cloud>(1) { InputCloud }, ClassificationLayer);
@@ -155,7 +155,7 @@ public sealed class RailClassificationJob : ClassificationJobBase
 
         logAction("Rail classification completed.");
 
-        return new RailClassificationResult(sw_LogNumPointsInSdeCloud, classificationResults, sleeperGroups);
+        return new RailClassificationResult(originalCloudPointCount, classificationResults, sleeperGroups);
     }
 
     /// <summary>
