@@ -843,7 +843,7 @@ namespace ZalvaVia
 				vn--;
 			SiPoint pNearest = new SiPoint();
 			double d = Segment(0).NearestPoint(pt,ref pNearest);
-			int sncl = 0;
+			int nearestIx = 0;
 
 			for(int i=1;i<vn;i++)
 			{
@@ -851,11 +851,11 @@ namespace ZalvaVia
 				if(dnew < d)
 				{
 					d = dnew;
-					sncl = i;
+					nearestIx = i;
 				}
 			}
-			seg = new SiSegment(Segment(sncl));
-			return sncl;
+			seg = new SiSegment(Segment(nearestIx));
+			return nearestIx;
 		}
 
 		public double OrientAngle
@@ -989,35 +989,35 @@ namespace ZalvaVia
 			// Joins at most one open polyline, line or arc, tried in that order, by reversing this
 			// polyline and/or the candidate so that this end meets the candidate's start; the
 			// candidate is a copy, so reversing it leaves the listed object unchanged.
-			SiGeoObjectList circleList = list.SelectObjectsOfType(ObjType.POLYLINE);
-			for(int i=0;i<circleList.Count;i++)
+			SiGeoObjectList polylineList = list.SelectObjectsOfType(ObjType.POLYLINE);
+			for(int i=0;i<polylineList.Count;i++)
 			{
-				SiGeoPolyline cpl = new SiGeoPolyline((SiGeoPolyline)circleList[i]);
+				SiGeoPolyline cpl = new SiGeoPolyline((SiGeoPolyline)polylineList[i]);
 				if(cpl.IsClosed)
 					continue;
-				bool jo = false;
+				bool joined = false;
 				if(pend.DistanceTo(cpl.PStart) < prec)
 				{
-					jo = true;
+					joined = true;
 				}
 				else if(pend.DistanceTo(cpl.PEnd) < prec)
 				{
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PStart) < prec)
 				{
 					this.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PEnd) < prec)
 				{
 					this.Reverse();
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 
-				if(jo)
+				if(joined)
 				{
 					// The last vertex duplicates the candidate's first point, so it is dropped and
 					// the candidate's first vertex, with the bulge of its first segment, takes its
@@ -1026,9 +1026,9 @@ namespace ZalvaVia
 					this.VertexList.AddRange(cpl.VertexList);
 					// The joined object moves from list to used and is removed from the working
 					// selection as well.
-					used.Add(circleList[i]);
-					list.RemoveObject(circleList[i]);
-					circleList.RemoveAt(i);
+					used.Add(polylineList[i]);
+					list.RemoveObject(polylineList[i]);
+					polylineList.RemoveAt(i);
 					// If the result now meets itself, the repeated end vertex is removed and the
 					// outline is marked closed.
 					if(this.PStart.DistanceTo(this.PEnd) < prec)
@@ -1044,29 +1044,29 @@ namespace ZalvaVia
 			for(int i=0;i<lineList.Count;i++)
 			{
 				SiGeoPolyline cpl = new SiGeoPolyline((SiGeoLine)lineList[i]);
-				bool jo = false;
+				bool joined = false;
 				if(pend.DistanceTo(cpl.PStart) < prec)
 				{
-					jo = true;
+					joined = true;
 				}
 				else if(pend.DistanceTo(cpl.PEnd) < prec)
 				{
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PStart) < prec)
 				{
 					this.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PEnd) < prec)
 				{
 					this.Reverse();
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 
-				if(jo)
+				if(joined)
 				{
 					this.VertexList.RemoveAt(NumVerts-1);
 					this.VertexList.AddRange(cpl.VertexList);
@@ -1086,29 +1086,29 @@ namespace ZalvaVia
 			for(int i=0;i<arcList.Count;i++)
 			{
 				SiGeoPolyline cpl = new SiGeoPolyline((SiGeoArc)arcList[i]);
-				bool jo = false;
+				bool joined = false;
 				if(pend.DistanceTo(cpl.PStart) < prec)
 				{
-					jo = true;
+					joined = true;
 				}
 				else if(pend.DistanceTo(cpl.PEnd) < prec)
 				{
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PStart) < prec)
 				{
 					this.Reverse();
-					jo = true;
+					joined = true;
 				}
 				else if(pstart.DistanceTo(cpl.PEnd) < prec)
 				{
 					this.Reverse();
 					cpl.Reverse();
-					jo = true;
+					joined = true;
 				}
 
-				if(jo)
+				if(joined)
 				{
 					this.VertexList.RemoveAt(NumVerts-1);
 					this.VertexList.AddRange(cpl.VertexList);
