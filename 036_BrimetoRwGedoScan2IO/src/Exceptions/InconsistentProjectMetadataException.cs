@@ -19,14 +19,14 @@ namespace Brimeto.Rw.GedoScan2.IO.Exceptions {
         public List<Guid> Ids { get; private set; }
 
         private static String CreateMessage(IList<Guid> ids) {
-            var b = new StringBuilder();
-            b.Append(ids.Count);
-            b.Append(" invalid IDs:");
+            var message = new StringBuilder();
+            message.Append(ids.Count);
+            message.Append(" invalid IDs:");
             foreach (var id in ids) {
-                b.Append(' ');
-                b.Append(id.ToString("N"));
+                message.Append(' ');
+                message.Append(id.ToString("N"));
             }
-            return b.ToString();
+            return message.ToString();
         }
 
     }
