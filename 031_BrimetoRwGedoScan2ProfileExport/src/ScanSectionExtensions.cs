@@ -43,7 +43,7 @@ public static class ScanSectionExtensions
         ITrackInfo? trackInfo = scanSection?.TrackInfo;
 
         // get overhead lines array
-        var ols = scanSection.LoadOverheadLines()
+        var overheadLines = scanSection.LoadOverheadLines()
             .ToArray();
 
         // check if exactly one overhead line found
@@ -51,14 +51,14 @@ public static class ScanSectionExtensions
         // The default error covers two cases: no candidate lines, and a single line that fails to
         // project. The null check comes before the cast, which expects the track info to be an
         // ILocalTrackInfo.
-        if (ols.Length == 1 && trackInfo is not null
-            && ols[0].TryGetHeightAndStagger((ILocalTrackInfo)trackInfo, out heightAndStagger))
+        if (overheadLines.Length == 1 && trackInfo is not null
+            && overheadLines[0].TryGetHeightAndStagger((ILocalTrackInfo)trackInfo, out heightAndStagger))
         {
             // On success the error holds the literal text Success rather than null.
             error = "Success";
             return true;
         }
-        else if (ols.Length > 1)
+        else if (overheadLines.Length > 1)
         {
             // Two or more candidates are ambiguous, so no offset is returned and the error text is
             // switched to the multiple-lines message.
