@@ -117,8 +117,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.WinLue
             var localMax = ti.LocalStation + StationOffset;
 
             // find relevant track intervals, compare with localMin and localMax but take horz. alignment element if Track center is between
-            var hes = track.Metadata.HorizontalElements;
-            var horzElements = hes.Where(
+            var horzElements = track.Metadata.HorizontalElements.Where(
                     w => (w.LocalEndChainage >= localMin && w.LocalStartChainage <= localMax) ||
                          w.Contains(ti.LocalStation)
                 )
