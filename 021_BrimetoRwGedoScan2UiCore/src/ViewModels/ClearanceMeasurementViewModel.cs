@@ -33,8 +33,8 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 		UnitDisplayStyle displayStyle = UnitsManager.GetDisplayStyle(UnitsManager.DistanceUnitSystem, UnitType.Distance);
 		// The distance is the straight 3D distance between the scanned point and the profile
 		// point, formatted in the current distance unit system.
-		double num = TrackProjectionResult.OriginalPoint.Distance(ReferencePoint);
-		return displayStyle.FormatWithUnit(num);
+		double distance = TrackProjectionResult.OriginalPoint.Distance(ReferencePoint);
+		return displayStyle.FormatWithUnit(distance);
 	}
 
 	public ClearanceMeasurementViewModel(ITrackProjectionResult trackProjectionResult, IClearanceProfile clearanceProfile)
@@ -47,66 +47,66 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 	{
 		Point3D originalPoint = TrackProjectionResult.OriginalPoint;
 		Point3D referencePoint = ReferencePoint;
-		Point3D p = referencePoint - cameraOffset;
-		Point3D point3D = originalPoint - cameraOffset;
+		Point3D reference = referencePoint - cameraOffset;
+		Point3D scanned = originalPoint - cameraOffset;
 		// This corner point has the scanned point's X and Y and the reference point's Z. With the
 		// line, it forms a right triangle with a horizontal leg, a, and a vertical leg, v2.
-		Point3D point3D2 = new Point3D(point3D.X, point3D.Y, p.Z);
+		Point3D corner = new Point3D(scanned.X, scanned.Y, reference.Z);
 		gl.LineWidth(1f);
 		gl.Color(byte.MaxValue, (byte)127, (byte)0, byte.MaxValue);
 		gl.PolygonMode(FaceMode.FrontAndBack, PolygonMode.Lines);
 		gl.Begin(BeginMode.Lines);
-		gl.Vertex(point3D.X, point3D.Y, point3D.Z);
-		gl.Vertex(p.X, p.Y, p.Z);
+		gl.Vertex(scanned.X, scanned.Y, scanned.Z);
+		gl.Vertex(reference.X, reference.Y, reference.Z);
 		gl.End();
-		Vector3D a = new Vector3D(p, point3D2);
-		Vector3D v = new Vector3D(point3D, p);
-		Vector3D v2 = ((point3D.Z < point3D2.Z) ? new Vector3D(point3D, point3D2) : new Vector3D(point3D2, point3D));
+		Vector3D a = new Vector3D(reference, corner);
+		Vector3D v = new Vector3D(scanned, reference);
+		Vector3D v2 = ((scanned.Z < corner.Z) ? new Vector3D(scanned, corner) : new Vector3D(corner, scanned));
 		// The label is skipped when the line or either leg has zero length, for example when the
 		// scanned point lies directly above the profile point.
 		if (!(v.SquaredLength() * v2.SquaredLength() * a.SquaredLength() <= 0.0))
 		{
-			// a2 is horizontal and perpendicular to the horizontal leg; it is compared below with
+			// labelNormal is horizontal and perpendicular to the horizontal leg; it is compared below with
 			// the view direction taken from the model-view matrix.
-			Vector3D a2 = Vector3D.CrossProduct(-a, Vector3D.ZAxis);
+			Vector3D labelNormal = Vector3D.CrossProduct(-a, Vector3D.ZAxis);
 			SharpGL.SceneGraph.Matrix modelViewMatrix = gl.GetModelViewMatrix();
-			Vector3D vector3D = new Vector3D(0f - modelViewMatrix[0, 2], 0f - modelViewMatrix[1, 2], 0f - modelViewMatrix[2, 2]);
-			double num = Vector3D.DotProductNormalized(vector3D, a2);
+			Vector3D viewDirection = new Vector3D(0f - modelViewMatrix[0, 2], 0f - modelViewMatrix[1, 2], 0f - modelViewMatrix[2, 2]);
+			double facing = Vector3D.DotProductNormalized(viewDirection, labelNormal);
 			// When the normalized dot product lies between -0.5 and 0.5, the view is nearly
 			// edge-on to the label's plane and no text is drawn.
-			if (num > -0.5 && num < 0.5)
+			if (facing > -0.5 && facing < 0.5)
 			{
 				return;
 			}
 			// Viewed from the other side, both vectors are reversed and the label is anchored at
 			// the reference point, so the text does not appear mirrored.
-			if (num < 0.0)
+			if (facing < 0.0)
 			{
-				a = new Vector3D(point3D2, p);
-				v = new Vector3D(p, point3D);
+				a = new Vector3D(corner, reference);
+				v = new Vector3D(reference, scanned);
 			}
-			Point3D point3D3 = ((num > 0.0) ? point3D : p);
-			double num3 = a.HorizontalAngle() * 180.0 / Math.PI;
-			double num4 = v.VerticalAngle() * 180.0 / Math.PI;
+			Point3D labelAnchor = ((facing > 0.0) ? scanned : reference);
+			double horizontalAngle = a.HorizontalAngle() * 180.0 / Math.PI;
+			double verticalAngle = v.VerticalAngle() * 180.0 / Math.PI;
 			gl.PushMatrix();
 			string distance = GetDistance();
 			double fontHeight = GetFontHeight(v);
-			double num5 = fontHeight * 0.55;
+			double charWidth = fontHeight * 0.55;
 			// Each character is assumed to be 0.55 font heights wide. For example, "1.234 m" at
 			// height 0.25 is 7 × 0.1375 = 0.9625 wide.
-			double num6 = (double)distance.Length * num5;
+			double textWidth = (double)distance.Length * charWidth;
 			// The label starts at the middle of the line and is shifted forward along it by half
 			// the text width.
-			Point3D point3D4 = point3D3 + 0.5 * v + v.ScaleToLength(num6 / 2.0);
-			gl.Translate(point3D4.X, point3D4.Y, point3D4.Z);
+			Point3D labelPosition = labelAnchor + 0.5 * v + v.ScaleToLength(textWidth / 2.0);
+			gl.Translate(labelPosition.X, labelPosition.Y, labelPosition.Z);
 			// The rotations turn the text to the horizontal direction, stand it upright, and tilt
 			// it by the line's vertical angle so that it follows the line.
-			gl.Rotate(90.0 - num3, 0.0, 0.0, 1.0);
+			gl.Rotate(90.0 - horizontalAngle, 0.0, 0.0, 1.0);
 			gl.Rotate(90f, 1f, 0f, 0f);
-			gl.Rotate(0.0 - num4, 0.0, 0.0, 1.0);
+			gl.Rotate(0.0 - verticalAngle, 0.0, 0.0, 1.0);
 			// The text is moved off the line, 0.25 font heights one way or 0.8 the other,
 			// depending on which point is higher.
-			if (point3D.Z > p.Z)
+			if (scanned.Z > reference.Z)
 			{
 				gl.Translate(0.0, 0.25 * fontHeight, 0.0);
 			}
@@ -125,12 +125,12 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 	{
 		// The font height is one fifth of the line length, limited to between 0.25 and 1. For
 		// example, lengths 2, 10 and 0.5 give 0.4, 1.0 and 0.25.
-		double num = line.Length() / 5.0;
-		if (!(num < 0.25))
+		double height = line.Length() / 5.0;
+		if (!(height < 0.25))
 		{
-			if (!(num > 1.0))
+			if (!(height > 1.0))
 			{
-				return num;
+				return height;
 			}
 			return 1.0;
 		}
@@ -150,21 +150,21 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 		{
 			segments = clearanceProfile.GetStaticSegments().ToArray();
 		}
-		Point2D project3DPointToPlane = CoordinateSystem3D.Project3DPointToPlane(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, projectionResult.OriginalPoint);
-		double num = double.MaxValue;
-		Point2D undefined = Point2D.Undefined;
-		foreach (ISegment2D item in segments)
+		Point2D planePoint = CoordinateSystem3D.Project3DPointToPlane(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, projectionResult.OriginalPoint);
+		double minDistance = double.MaxValue;
+		Point2D closest = Point2D.Undefined;
+		foreach (ISegment2D segment in segments)
 		{
-			Point2D closestPoint = item.GetClosestPoint(project3DPointToPlane);
-			double num2 = Point2D.Distance(project3DPointToPlane, closestPoint);
+			Point2D closestPoint = segment.GetClosestPoint(planePoint);
+			double distance = Point2D.Distance(planePoint, closestPoint);
 			// The comparison is strict, so among segments at equal distance the first one found is
 			// kept.
-			if (num2 < num)
+			if (distance < minDistance)
 			{
-				num = num2;
-				undefined = closestPoint;
+				minDistance = distance;
+				closest = closestPoint;
 			}
 		}
-		return CoordinateSystem3D.ProjectPlanePointTo3D(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, undefined);
+		return CoordinateSystem3D.ProjectPlanePointTo3D(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, closest);
 	}
 }

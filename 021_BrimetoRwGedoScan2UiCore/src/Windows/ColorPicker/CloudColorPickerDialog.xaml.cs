@@ -72,7 +72,7 @@ public partial class CloudColorPickerDialog : Window
 	private static void UseDynamicCollisionColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 	{
 		CloudColorPickerDialog cloudColorPickerDialog = (CloudColorPickerDialog)d;
-		bool flag = (bool)e.NewValue;
-		cloudColorPickerDialog.ColorPickerVisibility = (flag ? Visibility.Collapsed : Visibility.Visible);
+		bool useDynamicCollisionColor = (bool)e.NewValue;
+		cloudColorPickerDialog.ColorPickerVisibility = (useDynamicCollisionColor ? Visibility.Collapsed : Visibility.Visible);
 	}
 }

@@ -41,7 +41,7 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 	{
 		_progressCallback = progressCallback;
 		_cancellationToken = ct;
-		string[] array = FileNames;
+		string[] fileNames = FileNames;
 		for (int i = 0; i < base.ExportItems.Length; i++)
 		{
 			// Cancellation is checked before each file starts; a file already in progress is
@@ -52,7 +52,7 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 			}
 			_index = i;
 			// FileNames is assumed to have one entry per export item, at the same position.
-			string filename = array[i];
+			string filename = fileNames[i];
 			ExportItem item = base.ExportItems[i];
 			Logger.InfoFormat("Exporting {0} scan points to {1} ...", item.PointCount, filename);
 			DoExportSingleItem(item, filename, _spatialSamplingOption);
@@ -79,10 +79,10 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 
 	private int ComputeProgress(double percentage)
 	{
-		int num = base.ExportItems.Length;
+		int itemCount = base.ExportItems.Length;
 		// Each item gets an equal share of the range 0 to 100. For example, with 4 items, index 1
 		// and 50 percent, the result is 100/4 + 50/4 = 37.5, which Math.Round rounds to the even
 		// value 38.
-		return (int)Math.Round((double)(_index * 100) / (double)num + percentage / (double)num);
+		return (int)Math.Round((double)(_index * 100) / (double)itemCount + percentage / (double)itemCount);
 	}
 }

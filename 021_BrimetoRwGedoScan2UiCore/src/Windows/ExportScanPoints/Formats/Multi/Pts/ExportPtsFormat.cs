@@ -41,8 +41,8 @@ public sealed class ExportPtsFormat : ExportScansMultiFileFormatBase
 			return;
 		}
 		SpatialSamplingParameters sdeParameters = spatialSampling.GetSdeParameters();
-		using Cloud cloud2 = new Cloud(cloud, sdeParameters, (ProgressionDelegate)null, 0);
-		WriteCloudToFile(cloud2, filename);
+		using Cloud sampledCloud = new Cloud(cloud, sdeParameters, (ProgressionDelegate)null, 0);
+		WriteCloudToFile(sampledCloud, filename);
 	}
 
 	private void WriteCloudToFile(Cloud cloud, string filename)
@@ -86,8 +86,8 @@ public sealed class ExportPtsFormat : ExportScansMultiFileFormatBase
 		// colour map to a reflection value.
 		if (r + g + b > 0)
 		{
-			ushort num = IntensityColorMap.Default.RgbToReflection(r, g, b);
-			w.WriteScanPoint(p.X, p.Y, p.Z, num);
+			ushort reflection = IntensityColorMap.Default.RgbToReflection(r, g, b);
+			w.WriteScanPoint(p.X, p.Y, p.Z, reflection);
 		}
 		else
 		{
