@@ -452,8 +452,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D
         /// </summary>
         public static IEnumerable<string> EnumerateCustomClearanceProfiles(string fileExtension)
         {
-            var files = Directory.EnumerateFiles(CommonClearanceDirectory, "*" + fileExtension);
-            return files;
+            return Directory.EnumerateFiles(CommonClearanceDirectory, "*" + fileExtension);
         }
 
         /// <summary>

@@ -33,8 +33,7 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 		UnitDisplayStyle displayStyle = UnitsManager.GetDisplayStyle(UnitsManager.DistanceUnitSystem, UnitType.Distance);
 		// The distance is the straight 3D distance between the scanned point and the profile
 		// point, formatted in the current distance unit system.
-		double distance = TrackProjectionResult.OriginalPoint.Distance(ReferencePoint);
-		return displayStyle.FormatWithUnit(distance);
+		return displayStyle.FormatWithUnit(TrackProjectionResult.OriginalPoint.Distance(ReferencePoint));
 	}
 
 	public ClearanceMeasurementViewModel(ITrackProjectionResult trackProjectionResult, IClearanceProfile clearanceProfile)
@@ -46,8 +45,7 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 	public void Draw(OpenGL gl, Point3D cameraOffset)
 	{
 		Point3D originalPoint = TrackProjectionResult.OriginalPoint;
-		Point3D referencePoint = ReferencePoint;
-		Point3D reference = referencePoint - cameraOffset;
+		Point3D reference = ReferencePoint - cameraOffset;
 		Point3D scanned = originalPoint - cameraOffset;
 		// This corner point has the scanned point's X and Y and the reference point's Z. With the
 		// line, it forms a right triangle with a horizontal leg, a, and a vertical leg, v2.
@@ -94,7 +92,7 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 			double charWidth = fontHeight * 0.55;
 			// Each character is assumed to be 0.55 font heights wide. For example, "1.234 m" at
 			// height 0.25 is 7 × 0.1375 = 0.9625 wide.
-			double textWidth = (double)distance.Length * charWidth;
+			double textWidth = distance.Length * charWidth;
 			// The label starts at the middle of the line and is shifted forward along it by half
 			// the text width.
 			Point3D labelPosition = labelAnchor + 0.5 * v + v.ScaleToLength(textWidth / 2.0);
@@ -144,13 +142,13 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 		// always use the same segments.
 		if (clearanceProfile is IDynamicClearanceProfile dynamicClearanceProfile)
 		{
-			segments = dynamicClearanceProfile.GetDynamicSegments(((ILocalTrackInfo)projectionResult).LocalStation).ToArray();
+			segments = dynamicClearanceProfile.GetDynamicSegments(projectionResult.LocalStation).ToArray();
 		}
 		else
 		{
 			segments = clearanceProfile.GetStaticSegments().ToArray();
 		}
-		Point2D planePoint = CoordinateSystem3D.Project3DPointToPlane(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, projectionResult.OriginalPoint);
+		Point2D planePoint = CoordinateSystem3D.Project3DPointToPlane(projectionResult.TrackCenter, projectionResult.DirectionRight, projectionResult.DirectionUpwards, projectionResult.OriginalPoint);
 		double minDistance = double.MaxValue;
 		Point2D closest = Point2D.Undefined;
 		foreach (ISegment2D segment in segments)
@@ -165,6 +163,6 @@ public class ClearanceMeasurementViewModel : IOpenGlObject
 				closest = closestPoint;
 			}
 		}
-		return CoordinateSystem3D.ProjectPlanePointTo3D(((ILocalTrackInfo)projectionResult).TrackCenter, ((ILocalTrackInfo)projectionResult).DirectionRight, ((ILocalTrackInfo)projectionResult).DirectionUpwards, closest);
+		return CoordinateSystem3D.ProjectPlanePointTo3D(projectionResult.TrackCenter, projectionResult.DirectionRight, projectionResult.DirectionUpwards, closest);
 	}
 }

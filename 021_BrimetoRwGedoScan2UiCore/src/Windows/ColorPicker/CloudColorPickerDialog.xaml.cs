@@ -5,7 +5,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Windows.ColorPicker;
 
 public partial class CloudColorPickerDialog : Window
 {
-	public static readonly DependencyProperty CanUseDynamicCollisionColorProperty = DependencyProperty.Register("CanUseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata((object)false));
+	public static readonly DependencyProperty CanUseDynamicCollisionColorProperty = DependencyProperty.Register("CanUseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata(false));
 
 	public static readonly DependencyProperty UseDynamicCollisionColorProperty = DependencyProperty.Register("UseDynamicCollisionColor", typeof(bool), typeof(CloudColorPickerDialog), new PropertyMetadata(UseDynamicCollisionColorChanged));
 

@@ -57,7 +57,7 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 			Logger.InfoFormat("Exporting {0} scan points to {1} ...", item.PointCount, filename);
 			DoExportSingleItem(item, filename, _spatialSamplingOption);
 		}
-		Logger.Info((object)"done");
+		Logger.Info("done");
 	}
 
 	protected abstract void DoExportSingleItem(ExportItem item, string filename, SpatialSamplingOption spatialSampling);
@@ -71,7 +71,7 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 		_progressCallback.Report(new ProgressInfo(name, percentageInt));
 		if (_cancellationToken.IsCancellationRequested)
 		{
-			Logger.Info((object)"Cancellation Request sent to SDE");
+			Logger.Info("Cancellation Request sent to SDE");
 			return SdeCallbackResult.Stop;
 		}
 		return SdeCallbackResult.Resume;
@@ -83,6 +83,6 @@ public abstract class ExportScansMultiFileFormatBase : ExportScansFormatBase
 		// Each item gets an equal share of the range 0 to 100. For example, with 4 items, index 1
 		// and 50 percent, the result is 100/4 + 50/4 = 37.5, which Math.Round rounds to the even
 		// value 38.
-		return (int)Math.Round((double)(_index * 100) / (double)itemCount + percentage / (double)itemCount);
+		return (int)Math.Round((double)(_index * 100) / itemCount + percentage / itemCount);
 	}
 }

@@ -68,7 +68,7 @@ public sealed class ExportTdxFormat : ExportScansFormatBase
 			else
 			{
 				// Items that are not scans are skipped with a warning and do not abort the export.
-				Logger.Warn((object)("'" + item.Name + "' is not a scan, cannot export to TDX"));
+				Logger.Warn("'" + item.Name + "' is not a scan, cannot export to TDX");
 			}
 		}
 	}
@@ -80,7 +80,7 @@ public sealed class ExportTdxFormat : ExportScansFormatBase
 		// an error is logged.
 		if (tdxItems == null || tdxItems.Length == 0)
 		{
-			Logger.Error((object)"TDX Items empty! Export aborted.");
+			Logger.Error("TDX Items empty! Export aborted.");
 			return;
 		}
 		TdxExport tdxExport = new TdxExport(base.Filename0, tdxItems, CopyScans);

@@ -56,6 +56,6 @@ public sealed class ExportE57Format : ExportScansMultiFileFormatBase
 			Logger.InfoFormat("Start export to '{0}'", filename);
 			Database.ExportE57(temporarySamplingCloudId.SampledCloud, filename, Settings, ProgressCallback, 0);
 		}
-		Logger.Info((object)"export finished");
+		Logger.Info("export finished");
 	}
 }

@@ -63,6 +63,6 @@ public abstract class ExportLasFormatBase : ExportScansMultiFileFormatBase
 			// disposed.
 			Database.ExportLas((IEnumerable<DbObject>)new DbObject[1] { temporarySamplingCloudId.SampledCloud }, filename, Settings, ProgressCallback, 0);
 		}
-		Logger.Info((object)"export finished");
+		Logger.Info("export finished");
 	}
 }
