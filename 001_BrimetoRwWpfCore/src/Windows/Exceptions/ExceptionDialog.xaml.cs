@@ -167,8 +167,8 @@ namespace Brimeto.Rw.Wpf.Core.Windows.Exceptions
                         // FileShare.ReadWrite lets a file be read while another process still has it
                         // open for writing.
                         await using var source = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                        await using var destination2 = entry.Open();
-                        await source.CopyToAsync(destination2);
+                        await using var entryStream = entry.Open();
+                        await source.CopyToAsync(entryStream);
                     }
 
                     // The folder holding the ZIP is opened in the shell; a failure to open it is

@@ -55,12 +55,12 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         {
             var templates = new List<GenericCsvExportTemplate>();
 
-            string[] files = Directory.GetFiles(_commonTemplatePath, "*" + FileExtension);
-            string[] files2 = Directory.GetFiles(_userTemplatePath, "*" + FileExtension);
+            string[] commonFiles = Directory.GetFiles(_commonTemplatePath, "*" + FileExtension);
+            string[] userFiles = Directory.GetFiles(_userTemplatePath, "*" + FileExtension);
 
             // A file with the same name in both folders gives two entries, and both are loaded
             // from the shared copy.
-            foreach (var file in files.Concat(files2).ToArray().Where(File.Exists))
+            foreach (var file in commonFiles.Concat(userFiles).ToArray().Where(File.Exists))
             {
                 templates.Add(GetTemplate(Path.GetFileNameWithoutExtension(file)));
             }
@@ -74,12 +74,12 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         /// </summary>
         public GenericCsvExportTemplate GetTemplate(string template)
         {
-            var files = Directory.GetFiles(_commonTemplatePath, "*" + FileExtension);
-            var files2 = Directory.GetFiles(_userTemplatePath, "*" + FileExtension);
+            var commonFiles = Directory.GetFiles(_commonTemplatePath, "*" + FileExtension);
+            var userFiles = Directory.GetFiles(_userTemplatePath, "*" + FileExtension);
 
             // The match is an ordinal, case-sensitive comparison with the file name without
             // extension. The first hit in shared-then-personal order is taken.
-            var file = files.Concat(files2).ToArray().FirstOrDefault(f =>
+            var file = commonFiles.Concat(userFiles).ToArray().FirstOrDefault(f =>
                                                                          Path.GetFileNameWithoutExtension(f).Equals(
                                                                              template));
 
@@ -270,71 +270,71 @@ namespace Brimeto.Rw.Wpf.Core.Windows.ExportGenericCsv
         public static IGenericCsvColumn GetExportColumn(ExportHeaderType columnType)
         {
             DistanceUnitSystem distanceUnitSystem = UnitsManager.DistanceUnitSystem;
-            UnitDisplayStyle unitDisplayStyle = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.Length);
-            UnitDisplayStyle unitDisplayStyle2 = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.SmallDistance);
+            UnitDisplayStyle lengthStyle = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.Length);
+            UnitDisplayStyle smallDistanceStyle = UnitsManager.GetAsciiExportStyle(distanceUnitSystem, UnitType.SmallDistance);
 
             IGenericCsvColumn column = null;
 
             switch (columnType)
             {
                 case ExportHeaderType.LeftEasting:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.LeftNorthing:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.LeftElevation:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.RightEasting:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.RightNorthing:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.RightElevation:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.CenterEasting:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.CenterNorthing:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.CenterElevation:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle, null);
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle, null);
                     break;
 
                 case ExportHeaderType.ElevationGradient:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle,
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle,
                                                         null);
                     break;
 
                 case ExportHeaderType.SignedCant:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle2,
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, smallDistanceStyle,
                                                         null);
                     break;
 
                 case ExportHeaderType.Cant:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle2,
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, smallDistanceStyle,
                                                         null);
                     break;
 
                 case ExportHeaderType.Gauge:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle2,
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, smallDistanceStyle,
                                                         null);
                     break;
 
                 case ExportHeaderType.Chainage:
-                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, unitDisplayStyle,
+                    column = new GenericCsvExportColumn(GetTranslation(columnType), columnType, lengthStyle,
                                                         null);
                     break;
                 case ExportHeaderType.HeightReferenceRail:
