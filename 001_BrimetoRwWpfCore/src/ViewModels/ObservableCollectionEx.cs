@@ -76,7 +76,7 @@ public class ObservableCollectionEx<T> : ObservableCollection<T>
 		// index of 3; adding more than one item raises a reset instead.
 		// single event for sender and count and individual items
 		if (addedItems.Count == 1)
-			RaiseBulkChangedEvent(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, (object)addedItems[0], oldCount));
+			RaiseBulkChangedEvent(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, addedItems[0], oldCount));
 		else
 			RaiseBulkResetEvent();
 	}
