@@ -54,7 +54,7 @@ namespace Brimeto.Rw.Wpf.SdeViewer.Objects
             {
                 // lambda runs from 1 down to 1/segments, so alpha fades from 255 and the strip
                 // stops one segment short of closing.
-                var lambda = (float)(segments - c) / (float)segments;
+                var lambda = (float)(segments - c) / segments;
                 
                 var x = radius * Math.Sin(lambda * 2 * Math.PI);
                 var z = radius * Math.Cos(lambda * 2 * Math.PI);
