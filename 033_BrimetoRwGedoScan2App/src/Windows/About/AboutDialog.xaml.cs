@@ -58,11 +58,11 @@ namespace Brimeto.Rw.GedoScan2.App.Windows.About
         /// </summary>
         private static void OpenNativeProcess(string fileOrUri)
         {
-            var process = new ProcessStartInfo(fileOrUri)
+            var startInfo = new ProcessStartInfo(fileOrUri)
             {
                 UseShellExecute = true
             };
-            Process.Start(process);
+            Process.Start(startInfo);
         }
     }
 
