@@ -401,8 +401,8 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.GroundCoilDetector.ResultsList
       if (!allPointsExported)
       {
         var dialogViewModel = new ExportQuestionViewModel(ExportCommand, SaveCommand);
-        var ret = new ExportQuestion() { DataContext = dialogViewModel };
-        ret.ShowDialog();
+        var dialog = new ExportQuestion() { DataContext = dialogViewModel };
+        dialog.ShowDialog();
       }
       AllPointsExported = true;
     }
