@@ -96,7 +96,7 @@ public class GroundCoilDetectionProcessor
             // wider than the angle limit is rejected.
             var vector1 = new Vector3D(orderedResults[^2].Result, orderedResults[^1].Result);
             var vector2 = new Vector3D(orderedResults[^1].Result, result.Coordinates);
-            if (vector1.Angle(vector2) > 0.7853981633974483)
+            if (vector1.Angle(vector2) > System.Math.PI / 4)
                 return false;
             
             return true;
