@@ -55,8 +55,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             CalibrationImportDialog dialog = new CalibrationImportDialog();
             // A closed or cancelled dialog yields null or false, and the command ends before
             // anything is touched on disk.
-            bool result2 = dialog.ShowDialog() ?? false;
-            if (!result2)
+            bool result = dialog.ShowDialog() ?? false;
+            if (!result)
             {
                 return;
             }

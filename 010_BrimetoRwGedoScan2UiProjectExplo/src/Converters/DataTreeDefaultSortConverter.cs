@@ -23,9 +23,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Converters
             {
                 ITreeViewItemViewModel viewModel1 = x as ITreeViewItemViewModel;
                 ITreeViewItemViewModel viewModel2 = y as ITreeViewItemViewModel;
-                string header2 = viewModel1?.Header;
-                string header1 = viewModel2?.Header;
-                return AlphanumericStringComparer.CompareStrings(header2, header1);
+                string header1 = viewModel1?.Header;
+                string header2 = viewModel2?.Header;
+                return AlphanumericStringComparer.CompareStrings(header1, header2);
             }
         }
     }

@@ -532,17 +532,17 @@ public class ExportTrackCommand : CommandBase
                 ti.RightRailAtInnerEdge.Z));
         }
 
-        var line0 = new Polyline3D(left);
-        var line1 = new Polyline3D(mid);
-        var line2 = new Polyline3D(right);
+        var lineLeft = new Polyline3D(left);
+        var lineMid = new Polyline3D(mid);
+        var lineRight = new Polyline3D(right);
 
-        line0.Layer = layerLeft;
-        line1.Layer = layerMid;
-        line2.Layer = layerRight;
+        lineLeft.Layer = layerLeft;
+        lineMid.Layer = layerMid;
+        lineRight.Layer = layerRight;
 
-        dxf.Entities.Add(line0);
-        dxf.Entities.Add(line1);
-        dxf.Entities.Add(line2);
+        dxf.Entities.Add(lineLeft);
+        dxf.Entities.Add(lineMid);
+        dxf.Entities.Add(lineRight);
 
         // The view is centred on the first centre point, so at least one sample must have been
         // generated.

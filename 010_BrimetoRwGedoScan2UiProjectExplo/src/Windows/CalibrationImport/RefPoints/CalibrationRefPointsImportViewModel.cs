@@ -148,8 +148,8 @@ public class CalibrationRefPointsImportViewModel : ValidatableViewModelBase<Cali
         try
         {
             Logger.Info($"Loading CSV '{filename}'...");
-            using var cp3 = new ReferencePointsReader(filename);
-            foreach (var item in cp3.ReadCsvItems())
+            using var reader = new ReferencePointsReader(filename);
+            foreach (var item in reader.ReadCsvItems())
             {
                 AddOrReplace(new CalibrationRefPointViewModel(item));
             }

@@ -81,13 +81,13 @@ public abstract class CalibrationTrackViewModel : ValidatableViewModelBase<Calib
 		{
 			return double.NaN;
 		}
-		LineSegment2D lineSegment = LineSegment;
-		LineSegment2D lineSegment2 = other.LineSegment;
-		double val = lineSegment2.Distance(lineSegment.StartPoint);
-		double val2 = lineSegment2.Distance(lineSegment.EndPoint);
-		double val3 = lineSegment.Distance(lineSegment2.StartPoint);
-		double val4 = lineSegment.Distance(lineSegment2.EndPoint);
-		return Math.Min(val, Math.Min(val2, Math.Min(val3, val4)));
+		LineSegment2D segment = LineSegment;
+		LineSegment2D otherSegment = other.LineSegment;
+		double startToOther = otherSegment.Distance(segment.StartPoint);
+		double endToOther = otherSegment.Distance(segment.EndPoint);
+		double otherStartToThis = segment.Distance(otherSegment.StartPoint);
+		double otherEndToThis = segment.Distance(otherSegment.EndPoint);
+		return Math.Min(startToOther, Math.Min(endToOther, Math.Min(otherStartToThis, otherEndToThis)));
 	}
 
 	public RecTrackData GetFinalData(IEnumerable<ITrolleySynchronizationItem> syncItems)
@@ -98,18 +98,18 @@ public abstract class CalibrationTrackViewModel : ValidatableViewModelBase<Calib
 		}
 		// Gathers point numbers from synchronization points and chainage point numbers; other item
 		// types are ignored.
-		List<string> list = new List<string>();
+		List<string> pointNumbers = new List<string>();
 		foreach (ITrolleySynchronizationItem syncItem in syncItems)
 		{
 			TrolleySynchronizationPoint trolleySynchronizationPoint = syncItem as TrolleySynchronizationPoint;
 			if (trolleySynchronizationPoint != null)
 			{
-				list.Add(trolleySynchronizationPoint.PointNumber);
+				pointNumbers.Add(trolleySynchronizationPoint.PointNumber);
 				continue;
 			}
 			if (syncItem is TrolleyChainagePointNumber trolleyChainagePointNumber)
 			{
-				list.Add(trolleyChainagePointNumber.PointNumber);
+				pointNumbers.Add(trolleyChainagePointNumber.PointNumber);
 			}
 		}
 		RecTrackData data = Data;
@@ -117,12 +117,12 @@ public abstract class CalibrationTrackViewModel : ValidatableViewModelBase<Calib
 		foreach (RecTrackDataRow datum in data.Data)
 		{
 			// Matching ignores case; when several entries differ only in case, the first one wins.
-			string text = list.FirstOrDefault((string f) => string.Equals(f, datum.PointNumber, StringComparison.OrdinalIgnoreCase));
-			if (text == null)
+			string syncPointNumber = pointNumbers.FirstOrDefault((string f) => string.Equals(f, datum.PointNumber, StringComparison.OrdinalIgnoreCase));
+			if (syncPointNumber == null)
 			{
 				recTrackData.Add(datum);
 			}
-			else if (string.Equals(text, datum.PointNumber, StringComparison.Ordinal))
+			else if (string.Equals(syncPointNumber, datum.PointNumber, StringComparison.Ordinal))
 			{
 				recTrackData.Add(datum);
 			}
@@ -130,7 +130,7 @@ public abstract class CalibrationTrackViewModel : ValidatableViewModelBase<Calib
 			{
 				// A case-only difference rebuilds the row with the synchronization spelling, e.g.
 				// row 'p12' and item 'P12' give a row 'P12' with all other values carried over.
-				RecTrackDataRow row = new RecTrackDataRow(text, datum.Code, datum.TrackCenterEasting, datum.TrackCenterNorthing, datum.TrackCenterElevation, datum.Gauge, datum.InclinationCcw, datum.Chainage, datum.HeightReferenceRail, datum.PositionReferenceRail);
+				RecTrackDataRow row = new RecTrackDataRow(syncPointNumber, datum.Code, datum.TrackCenterEasting, datum.TrackCenterNorthing, datum.TrackCenterElevation, datum.Gauge, datum.InclinationCcw, datum.Chainage, datum.HeightReferenceRail, datum.PositionReferenceRail);
 				recTrackData.Add(row);
 			}
 		}

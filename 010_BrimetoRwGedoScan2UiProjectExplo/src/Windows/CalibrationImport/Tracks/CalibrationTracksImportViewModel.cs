@@ -137,11 +137,11 @@ public class CalibrationTracksImportViewModel : ViewModelBase
 			Measurements[index].PropertyChanged -= MeasurementOnPropertyChanged;
 			Measurements.RemoveAt(index);
 		}
-		foreach (RawDataImportEntryViewModel rawDatum in rawData)
+		foreach (RawDataImportEntryViewModel entry in rawData)
 		{
 			// Every measurement gets the same Tracks collection, so tracks loaded later are
 			// offered to all of them.
-			ImportCalibrationMeasurementViewModel importCalibrationMeasurementViewModel = new ImportCalibrationMeasurementViewModel(rawDatum, Tracks);
+			ImportCalibrationMeasurementViewModel importCalibrationMeasurementViewModel = new ImportCalibrationMeasurementViewModel(entry, Tracks);
 			importCalibrationMeasurementViewModel.PropertyChanged += MeasurementOnPropertyChanged;
 			Measurements.Add(importCalibrationMeasurementViewModel);
 		}
@@ -184,17 +184,17 @@ public class CalibrationTracksImportViewModel : ViewModelBase
 					// points, is logged and skipped while the other lines still load.
 					Tracks.Add(new CalibrationJobTrackViewModel(fn, line));
 				}
-				catch (Exception exception2)
+				catch (Exception exception)
 				{
-					Logger.Error($"Failed to create line '{line.LineName}' from '{fn}'", exception2);
+					Logger.Error($"Failed to create line '{line.LineName}' from '{fn}'", exception);
 				}
 			}
 			Logger.Debug(" INotifyPropertyChanged AreTracksAvailable");
 			OnPropertyChanged("AreTracksAvailable");
 			// Reference points are appended, so loading several files accumulates them.
-			foreach (TotalStationPoint value in jobFile.ReferencePoints.Values)
+			foreach (TotalStationPoint point in jobFile.ReferencePoints.Values)
 			{
-				ReferencePoints.Add(new CalibrationRefPointViewModel(value));
+				ReferencePoints.Add(new CalibrationRefPointViewModel(point));
 			}
 		}
 		finally
@@ -279,58 +279,58 @@ public class CalibrationTracksImportViewModel : ViewModelBase
 	/// </summary>
 	private string ValidateAssignedTracks()
 	{
-		CalibrationTrackViewModel[] array = (from w in Measurements.Select((ImportCalibrationMeasurementViewModel s) => s.AssignedTrack)
+		CalibrationTrackViewModel[] assignedTracks = (from w in Measurements.Select((ImportCalibrationMeasurementViewModel s) => s.AssignedTrack)
 			where w != null
 			select w).ToArray();
-		int num = array.Length;
+		int trackCount = assignedTracks.Length;
 		// With no assigned track or only one there is nothing to compare.
-		if (num < 2)
+		if (trackCount < 2)
 		{
 			return null;
 		}
 		// Gauges are compared in whole millimetres. An adapter value of 0.435 gives 1435 and a
 		// reference gauge of 1.435 gives 1435, so both collapse to one entry. Measurements without
 		// an assigned track still contribute their adapter gauge.
-		List<int> list = Measurements.Select((ImportCalibrationMeasurementViewModel s) => (int)Math.Round(s.ScanGeometry.TrolleyGaugeAdapterDq * 1000.0 + 1000.0)).Concat(array.Select((CalibrationTrackViewModel s) => (int)Math.Round(s.Data.ReferenceGauge * 1000.0))).Distinct().ToList();
-		if (list.Count > 1)
+		List<int> gauges = Measurements.Select((ImportCalibrationMeasurementViewModel s) => (int)Math.Round(s.ScanGeometry.TrolleyGaugeAdapterDq * 1000.0 + 1000.0)).Concat(assignedTracks.Select((CalibrationTrackViewModel s) => (int)Math.Round(s.Data.ReferenceGauge * 1000.0))).Distinct().ToList();
+		if (gauges.Count > 1)
 		{
-			string text = string.Join(", ", list.Select((int s) => $"{s}mm"));
-			return Localizer.Get("ImportScanCalibrationDialog/ErrorGaugeConfigurationMismatch", text);
+			string gaugeText = string.Join(", ", gauges.Select((int s) => $"{s}mm"));
+			return Localizer.Get("ImportScanCalibrationDialog/ErrorGaugeConfigurationMismatch", gaugeText);
 		}
 		// All tracks are compared against the first one, which itself counts as one same-direction
-		// track; that is why num2 starts at 1.
-		CalibrationTrackViewModel calibrationTrackViewModel = array[0];
-		int num2 = 1;
-		int num3 = 0;
-		for (int i = 1; i < num; i++)
+		// track; that is why sameDirectionCount starts at 1.
+		CalibrationTrackViewModel firstTrack = assignedTracks[0];
+		int sameDirectionCount = 1;
+		int oppositeDirectionCount = 0;
+		for (int i = 1; i < trackCount; i++)
 		{
-			CalibrationTrackViewModel t = array[i];
-			double num4 = Brimeto.Rw.Core.VectorMath.Vector3D.DotProductNormalized(calibrationTrackViewModel.Direction, t.Direction);
+			CalibrationTrackViewModel track = assignedTracks[i];
+			double directionDot = Brimeto.Rw.Core.VectorMath.Vector3D.DotProductNormalized(firstTrack.Direction, track.Direction);
 			// A normalized dot product of at least 0.99 (within about 8 degrees) counts as same
 			// direction, and at most -0.99 counts as opposite; anything in between is an error.
-			if (num4 >= 0.99)
+			if (directionDot >= 0.99)
 			{
-				num2++;
+				sameDirectionCount++;
 			}
 			else
 			{
-				if (!(num4 <= -0.99))
+				if (!(directionDot <= -0.99))
 				{
 					return Localizer.Get("ImportScanCalibrationDialog/ErrorTrackDirectionMissmatch");
 				}
-				num3++;
+				oppositeDirectionCount++;
 			}
 			// The nearest endpoint-to-segment gap in plan view must not exceed 0.1.
-			if (calibrationTrackViewModel.Distance(array[i]) > 0.1)
+			if (firstTrack.Distance(assignedTracks[i]) > 0.1)
 			{
 				return Localizer.Get("ImportScanCalibrationDialog/ErrorTracksTooFarApart");
 			}
 		}
 		// The counts must balance: two same-direction plus two opposite tracks pass, while any odd
 		// number of assigned tracks always fails here.
-		if (num2 != num3)
+		if (sameDirectionCount != oppositeDirectionCount)
 		{
-			return Localizer.Get("ImportScanCalibrationDialog/ErrorDifferentNumberOfUpDownTracks", num2, num3);
+			return Localizer.Get("ImportScanCalibrationDialog/ErrorDifferentNumberOfUpDownTracks", sameDirectionCount, oppositeDirectionCount);
 		}
 		return null;
 	}

@@ -165,9 +165,9 @@ public class ExternalTrackLoaderViewModel : ValidatableViewModelBase<ExternalTra
         }
 
         var unicIds = new HashSet<string>();
-        using var cp3 = new ReferencePointsReader(CsvFileName);
+        using var reader = new ReferencePointsReader(CsvFileName);
 
-        foreach (var item in cp3.ReadCsvItems())
+        foreach (var item in reader.ReadCsvItems())
         {
             if (!unicIds.Add(item.Id))
             {
