@@ -16,8 +16,7 @@ public class NullableToDoubleConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        var valueCase = value as double? ?? 0;
-        return valueCase;
+        return value as double? ?? 0;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

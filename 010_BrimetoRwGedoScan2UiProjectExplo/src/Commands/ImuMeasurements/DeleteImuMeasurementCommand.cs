@@ -99,8 +99,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.ImuMeasurements
         {
             var caption = Localizer.Get("ConfirmDeleteMeasurementDialog/Title");
             var message = Localizer.Get("ConfirmDeleteMeasurementDialog/Message");
-            var result = Dialogs.Show(message, caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
-            return result;
+            return Dialogs.Show(message, caption, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
     }
 

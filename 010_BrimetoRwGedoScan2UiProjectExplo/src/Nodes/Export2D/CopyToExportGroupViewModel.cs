@@ -874,7 +874,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
                 horRight = Math.Round(railRight.Lateral,4);
             }
 
-            var clearRouteTrack = new ClearRouteTrack
+            return new ClearRouteTrack
             {
                 IgnoreTrack = false,
                 OrderNumber = orderNumber,
@@ -888,7 +888,6 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
                 LeftRail = new DBCoordinate2D(horLeft, vertLeft),
                 RightRail = new DBCoordinate2D(horRight, vertRight)
             };
-            return clearRouteTrack;
         }
 
         /// <summary>

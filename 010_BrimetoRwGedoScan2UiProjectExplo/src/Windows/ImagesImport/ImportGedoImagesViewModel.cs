@@ -234,8 +234,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImagesImport
         internal BSplineTrack GetSelectedTrack()
         {
             // Throws when no measurement is selected or it has no track.
-            BSplineTrack track = SelectedMeasurement?.TrackNode?.Track ?? throw new ApplicationException();
-            return track;
+            return SelectedMeasurement?.TrackNode?.Track ?? throw new ApplicationException();
         }
 
         internal ScanGeometry GetSelectedScanGeometry()

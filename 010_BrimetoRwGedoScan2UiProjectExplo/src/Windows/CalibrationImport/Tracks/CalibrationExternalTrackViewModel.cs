@@ -100,8 +100,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Trac
             // TrolleyFixedDh 0.2 and target height 0.15 give 0.35; the horizontal offset is the
             // fixed trolley offset unchanged.
             double y = scanGeo.TrolleyFixedDh + targetHeight;
-            var position = new Vector2D(x, y);
-            return position;
+            return new Vector2D(x, y);
         }
 
         private static void FillRecTrackData(RecTrackData data, TrolleySynchronizationPoint[] syncPoints, Dictionary<string, ReferencePoint> syncCoordinates, PrismReduction pr)

@@ -26,9 +26,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.CalibrationImport.Trac
         public int Compare(object? x, object? y)
         {
             // Objects that are not tracks throw InvalidCastException here.
-            var xx = (CalibrationTrackViewModel?)x;
-            var yy = (CalibrationTrackViewModel?)y;
-            return Compare(xx, yy);
+            return Compare((CalibrationTrackViewModel?)x, (CalibrationTrackViewModel?)y);
         }
         #endregion Methods
     }

@@ -62,10 +62,8 @@ public abstract class CalibrationTrackViewModel : ValidatableViewModelBase<Calib
 		Filename = Path.GetFileName(fullPath);
 		TrackName = data.Name;
 		Length = data.EstimateLength();
-		Point3D trackCenter = data.Data[0].TrackCenter;
-		Point3D trackCenter2 = data.Data[count - 1].TrackCenter;
-		StartPoint = trackCenter;
-		EndPoint = trackCenter2;
+		StartPoint = data.Data[0].TrackCenter;
+		EndPoint = data.Data[count - 1].TrackCenter;
 		// Direction points from the first row's track centre to the last; its length is the
 		// straight-line distance, not Length.
 		Direction = new Vector3D(StartPoint, EndPoint);

@@ -215,8 +215,7 @@ public class CalibrationTracksImportViewModel : ViewModelBase
 		try
 		{
 			RecTrackData recTrackData = RecTrackData.Load(fn);
-			CalibrationGtdTrackViewModel item = new CalibrationGtdTrackViewModel(fn, recTrackData);
-			Tracks.Add(item);
+			Tracks.Add(new CalibrationGtdTrackViewModel(fn, recTrackData));
 		}
 		catch (Exception exception)
 		{
