@@ -88,7 +88,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Calibrations
         {
             // The sync folder sits inside the calibration's own folder:
             // <CalibrationDirectory>/<CalibrationName>/sync.
-            string syncDir = Path.Combine(GedoScan2Project.Current.CalibrationDirectory, CalibrationNode.CalibrationName, "sync");
+            string syncDir = Path.Combine(GedoScan2Project.Current.CalibrationDirectory, CalibrationNode.CalibrationName, CalibrationPreprocessAndSyncJob.SyncSubDirectoryName);
             ClearDirectoryTask clearDirTask = new ClearDirectoryTask(syncDir);
             ProgressDialog progressDlg = 
                 new ProgressDialog(Localizer.Get("ScanCalibrationDialog/WarningSyncDataWillBeDeletedTitle"), 

@@ -14,6 +14,7 @@ using Brimeto.Rw.GedoScan2.Core.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Core.LongRunningJobs.Messages;
 using Brimeto.Rw.GedoScan2.IO.Project;
 using Brimeto.Rw.GedoScan2.Ui.Core;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements;
 using Brimeto.Rw.Wpf.Core.Commands;
 using Brimeto.Rw.Wpf.Core.Windows.Exceptions;
@@ -66,10 +67,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
             switch (jobType)
             {
                 case BackgroundJobType.Preprocessing:
-                    filename = Path.Combine(preprocessedDirectory, header, "preprocessing.log");
+                    filename = Path.Combine(preprocessedDirectory, header, PreprocessingJob.PreprocessingLogFile);
                     break;
                 case BackgroundJobType.Synchronization:
-                    filename = Path.Combine(preprocessedDirectory, header, "synchronization.log");
+                    filename = Path.Combine(preprocessedDirectory, header, SynchronizationJob.SynchronizationLogFile);
                     break;
                 default:
                    filename = null;

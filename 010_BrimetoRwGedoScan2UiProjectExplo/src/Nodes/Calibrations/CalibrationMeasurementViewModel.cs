@@ -267,7 +267,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
 
             // load the sync data, there should be a track file and
             // guid files for every device
-            var trackFile = Path.Combine(syncDir, measurementName + ".track");
+            var trackFile = Path.Combine(syncDir, measurementName + CalibrationPreprocessAndSyncJob.TrackFileExtension);
             if (!File.Exists(trackFile))
             {
                 return false;

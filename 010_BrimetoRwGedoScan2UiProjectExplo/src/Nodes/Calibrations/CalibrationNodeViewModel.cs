@@ -16,6 +16,7 @@ using Brimeto.Rw.GedoScan2.Core.LongRunningJobs.Messages;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree;
 using Brimeto.Rw.GedoScan2.Ui.Core.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Calibrations;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Utils;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Calibration;
 using Brimeto.Rw.IO.CsvFiles.ReferencePoints;
@@ -361,13 +362,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
         {
             databaseFile = null;
 
-            var syncDir = Path.Combine(Directory.FullName, "sync");
+            var syncDir = Path.Combine(Directory.FullName, CalibrationPreprocessAndSyncJob.SyncSubDirectoryName);
             if (!System.IO.Directory.Exists(syncDir))
             {
                 return false;
             }
 
-            databaseFile = Path.Combine(syncDir, "sde.sdb");
+            databaseFile = Path.Combine(syncDir, CalibrationPreprocessAndSyncJob.SdeDbFilename);
             if (!File.Exists(databaseFile))
             {
                 return false;
@@ -394,7 +395,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
 
         public void DeleteExistingSynchronizedData()
         {
-            var syncDir = Path.Combine(Directory.FullName, "sync");
+            var syncDir = Path.Combine(Directory.FullName, CalibrationPreprocessAndSyncJob.SyncSubDirectoryName);
             if (System.IO.Directory.Exists(syncDir))
             {
                 // The sync folder is emptied through a modal progress dialog, so this call blocks

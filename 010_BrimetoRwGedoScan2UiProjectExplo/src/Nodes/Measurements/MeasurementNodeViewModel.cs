@@ -29,6 +29,7 @@ using Brimeto.Rw.GedoScan2.Ui.Core.Messaging;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.ImuMeasurements;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Shared;
+using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.LongRunningJobs;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.FixPoints;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements.Scans;
 using Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Tracks;
@@ -233,7 +234,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Measurements
                 {
                     return false;
                 }
-                if (Header == "Local")
+                if (Header == ImuDataIntegrationJob.LocalNodeName)
                 {
                     return true;
                 }
