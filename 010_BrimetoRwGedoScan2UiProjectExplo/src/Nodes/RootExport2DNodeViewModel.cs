@@ -100,8 +100,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes
             }
 
             // Subscribers receive the complete current list, not just the added or removed items.
-            var list = Nodes.OfType<IExport2DGroup>().ToArray();
-            MessageBus.RaiseExportGroupsCollectionChanged(this, list);
+            var groups = Nodes.OfType<IExport2DGroup>().ToArray();
+            MessageBus.RaiseExportGroupsCollectionChanged(this, groups);
         }
 
         /// <summary>

@@ -336,10 +336,10 @@ public class PreprocessingCommand : CommandBase {
 	/// </summary>
 	private static MeasurementNodeViewModel? SelectNewMeasurementWithUser() {
 		var validator = new NameInputValidator(MeasurementsService.GetExistingNames());
-		var text = new TextInputDialog(Application.Current.MainWindow, "RenameDialog/Title", "RenameDialog/Message", validator);
-		if (text.ShowDialog() != true)
+		var dialog = new TextInputDialog(Application.Current.MainWindow, "RenameDialog/Title", "RenameDialog/Message", validator);
+		if (dialog.ShowDialog() != true)
 			return null;
-		var name = text.Text;
+		var name = dialog.Text;
 		if (string.IsNullOrWhiteSpace(name))
 			return null;
 		return MeasurementsService.GetOrAdd(name);

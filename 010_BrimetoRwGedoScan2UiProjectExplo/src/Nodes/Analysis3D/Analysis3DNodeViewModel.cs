@@ -191,9 +191,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Analysis3D
     /// </summary>
     internal void EnsurePrimaryTrack()
     {
-      var array = LinkedTracks.ToArray();
-      if (array.Length == 0 || array.Any(a => a.IsPrimaryTrack)) return;
-      array[0].IsPrimaryTrack = true;
+      var tracks = LinkedTracks.ToArray();
+      if (tracks.Length == 0 || tracks.Any(a => a.IsPrimaryTrack)) return;
+      tracks[0].IsPrimaryTrack = true;
     }
 
     #region Model Properties
