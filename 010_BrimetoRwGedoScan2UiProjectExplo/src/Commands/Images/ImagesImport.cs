@@ -52,9 +52,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Images
         {
           try
           {
-            object res = s.Deserialize<CameraGeometry>(jsonReader);
-
-            return (CameraGeometry)res;
+            return s.Deserialize<CameraGeometry>(jsonReader);
           }
           catch (Exception e)
           {
