@@ -226,13 +226,13 @@ public class CalibrationRefPointsImportViewModel : ValidatableViewModelBase<Cali
         var p = new Point2D(rpp.X, rpp.Y);
 
         double minSquaredDist = double.MaxValue;
-        foreach (var grouped in tracks)
+        foreach (var track in tracks)
         {
-            var lst = grouped.Data;
-            for (int i = 1; i < lst.Count; i++)
+            var rows = track.Data;
+            for (int i = 1; i < rows.Count; i++)
             {
-                var prev = lst[i - 1];
-                var next = lst[i];
+                var prev = rows[i - 1];
+                var next = rows[i];
 
                 var prevPoint = new Point2D(prev.TrackCenterEasting, prev.TrackCenterNorthing);
                 var nextPoint = new Point2D(next.TrackCenterEasting, next.TrackCenterNorthing);

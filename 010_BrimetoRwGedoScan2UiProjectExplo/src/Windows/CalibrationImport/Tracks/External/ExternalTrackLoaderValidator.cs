@@ -23,6 +23,6 @@ public class ExternalTrackLoaderValidator : AbstractValidator<ExternalTrackLoade
 			.WithMessage("Base cant must be greater than reference gauge.");
 		// The lower bound 0.1 is exclusive and the upper bound 0.5 is inclusive.
 		RuleFor((ExternalTrackLoaderViewModel vm) => vm.TrolleyPrismTargetHeight).GreaterThan(0.1).LessThanOrEqualTo(0.5);
-		RuleFor((ExternalTrackLoaderViewModel vm) => vm.Measurements).Must((MeasurementSyncPointsViewModel[] vm) => vm.Any((MeasurementSyncPointsViewModel a) => a.HasCoordinates));
+		RuleFor((ExternalTrackLoaderViewModel vm) => vm.Measurements).Must((MeasurementSyncPointsViewModel[] measurements) => measurements.Any((MeasurementSyncPointsViewModel a) => a.HasCoordinates));
 	}
 }
