@@ -264,7 +264,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
 
         var imudo = GetImuOdometer(rawData.IMUData, imuPoint) - imudoStart;
         var scando = scanPoint.Odometer - tldoStart;
-        if (Math.Abs(imudo - scando) < 0.015)
+        if (Math.Abs(imudo - scando) < ImuService.MaxImuTrolleyOdometerDifference)
         {
           Logger.DebugFormat("'{0}' ok at relative distance [{1:F3} | {2:F3}]", ptNo, imudo, scando);
         }
@@ -333,7 +333,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
 
         double imudo = imuPoint.Odometer - imudoStart;
         double scando = scanPoint.Odometer - tldoStart;
-        if (Math.Abs(imudo - scando) < 0.015)
+        if (Math.Abs(imudo - scando) < ImuService.MaxImuTrolleyOdometerDifference)
         {
           Logger.DebugFormat("'{0}' ok at relative distance [{1:F3} | {2:F3}]", ptNo, imudo, scando);
         }
