@@ -109,13 +109,13 @@ public class TemplateHelper
     /// passed in. With ExportType.None every type is returned; otherwise only templates of that
     /// type are returned.
     /// </summary>
-    public static List<Template> GetTemplates(string templateFilePath, ICommand showEditExportTemplateCommand,
+    public static List<Template> GetTemplates(string templatePath, ICommand showEditExportTemplateCommand,
         ICommand deleteExportTemplateCommand, ExportType exportType = ExportType.None)
     {
         Logger.Info($"Get all {exportType} templates");
 
         var templates = new List<Template>();
-        var templateFilePaths = IODirectory.GetFiles(templateFilePath, $"*{FileExtension}").Where(IOFile.Exists);
+        var templateFilePaths = IODirectory.GetFiles(templatePath, $"*{FileExtension}").Where(IOFile.Exists);
         foreach (var template in templateFilePaths)
         {
             var xDocument = XDocument.Load(template);
