@@ -399,14 +399,14 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
             if (pointsHRef.Count == 0)
             {
                 var paramInfo = track.EvaluateAtInternalStation(minStation);
-                var side = SideToValue(paramInfo.HeightReferenceRail);
-                var side2 = SideToValue(paramInfo.PositionReferenceRail);
+                var heightSide = SideToValue(paramInfo.HeightReferenceRail);
+                var positionSide = SideToValue(paramInfo.PositionReferenceRail);
 
-                pointsHRef.Add(new DataPoint(side, minStation));
-                pointsHRef.Add(new DataPoint(side, maxStation));
+                pointsHRef.Add(new DataPoint(heightSide, minStation));
+                pointsHRef.Add(new DataPoint(heightSide, maxStation));
 
-                pointsPRef.Add(new DataPoint(side2, minStation));
-                pointsPRef.Add(new DataPoint(side2, maxStation));
+                pointsPRef.Add(new DataPoint(positionSide, minStation));
+                pointsPRef.Add(new DataPoint(positionSide, maxStation));
             }
             else
             {
@@ -517,9 +517,9 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
                     if ((i - 1) == 0)
                     {
                         //special case: keep the first entry, but change the Y value of the second one to the value of the first entry
-                        var p2 = points[0];
-                        var p3 = points[1];
-                        points[0] = new DataPoint(p3.X, p2.Y);
+                        var keptPoint = points[0];
+                        var removedPoint = points[1];
+                        points[0] = new DataPoint(removedPoint.X, keptPoint.Y);
                         points.RemoveAt(1);
                         ++count;
                         --n;
@@ -527,9 +527,9 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
                     else if (i == n)
                     {
                         //special case, keep the last entry, but change the Y value of the second one to the value of the last entry
-                        var p2 = points[n];
-                        var p3 = points[n - 1];
-                        points[n] = new DataPoint(p3.X, p2.Y);
+                        var keptPoint = points[n];
+                        var removedPoint = points[n - 1];
+                        points[n] = new DataPoint(removedPoint.X, keptPoint.Y);
                         points.RemoveAt(n - 1);
                         ++count;
                         --n;

@@ -73,10 +73,10 @@ internal class AddIntervalHintAnnotation : ShapeAnnotation
         else
         {
             var center = _screenPosition = this.Transform(chainage);
-            var point2 = TransformToOppositeSide(chainage);
+            var oppositePoint = TransformToOppositeSide(chainage);
             // The dashed line is drawn first, so the circle and the plus drawn afterwards cover
             // its start.
-            rc.DrawLine([center, point2], Stroke, StrokeThickness, EdgeRenderingMode, _dashArray, LineJoin.Round);
+            rc.DrawLine([center, oppositePoint], Stroke, StrokeThickness, EdgeRenderingMode, _dashArray, LineJoin.Round);
             rc.DrawMarker(center, MarkerType.Circle, null, Size, Fill, Stroke, 1, EdgeRenderingMode);
             // The plus is 60% of the circle size, using the full stroke thickness, while the
             // circle outline uses thickness 1.
