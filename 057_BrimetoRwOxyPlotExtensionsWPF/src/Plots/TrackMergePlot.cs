@@ -318,13 +318,12 @@ public class TrackMergePlot
             SlaveDcSeries.Points, ref maxC,
             SlaveDgSeries.Points, ref maxG);
 
-        const double minimumX = 5.0; // This is the minimum visible range on left and right side (in mm or inches, depending on display unit)
         // Worked example: a largest deviation of 3.2 becomes 5 and one of 7.3 becomes 8. The axes
         // are then set symmetric, so zero deviation is always centred in its band.
-        maxQ = Math.Ceiling(Math.Max(minimumX, maxQ));
-        maxH = Math.Ceiling(Math.Max(minimumX, maxH));
-        maxC = Math.Ceiling(Math.Max(minimumX, maxC));
-        maxG = Math.Ceiling(Math.Max(minimumX, maxG));
+        maxQ = Math.Ceiling(Math.Max(MinumimVisibleXValue, maxQ));
+        maxH = Math.Ceiling(Math.Max(MinumimVisibleXValue, maxH));
+        maxC = Math.Ceiling(Math.Max(MinumimVisibleXValue, maxC));
+        maxG = Math.Ceiling(Math.Max(MinumimVisibleXValue, maxG));
 
         AxisX1.Minimum = -maxQ;
         AxisX1.Maximum = maxQ;
