@@ -1284,8 +1284,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                     }
 
                     DimensioningDataPoints.AddRange(result3);
-                    var test = Line2D.GetMiddlePoint(new Point2D(result3[0].X, result3[0].Y), new Point2D(result3[1].X, result3[1].Y));
-                    DimensioningDataPoints.Add(new DataPoint(test.X, test.Y));
+                    var textPosition = Line2D.GetMiddlePoint(new Point2D(result3[0].X, result3[0].Y), new Point2D(result3[1].X, result3[1].Y));
+                    DimensioningDataPoints.Add(new DataPoint(textPosition.X, textPosition.Y));
 
                     //Call Add Dimensioning
                     AddDimensioning(false, true);
@@ -2185,15 +2185,15 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                 return;
             }
 
-            var arr = Plot.Model.Annotations.Where(a =>
+            var additionalPolyLines = Plot.Model.Annotations.Where(a =>
                 a is GedoScanOfficePolyLineAnnotation { EntityLayer: "Additional Poly Lines" }).ToArray();
 
-            var annotations = new Point2D[arr.Length][];
+            var annotations = new Point2D[additionalPolyLines.Length][];
 
-            for (var i = 0; i < arr.Length; i++)
+            for (var i = 0; i < additionalPolyLines.Length; i++)
             {
-                var test = (GedoScanOfficePolyLineAnnotation)arr[i];
-                annotations[i] = test.Points.ConvertAll(DataPointConverter).ToArray();
+                var polyLine = (GedoScanOfficePolyLineAnnotation)additionalPolyLines[i];
+                annotations[i] = polyLine.Points.ConvertAll(DataPointConverter).ToArray();
             }
             
             var collisions = PolyLineHelper.GetCollisionPoints(clearanceProfile.Points.ConvertAll(DataPointConverter).ToArray(), annotations);

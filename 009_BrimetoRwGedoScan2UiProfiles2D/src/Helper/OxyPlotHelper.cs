@@ -238,13 +238,13 @@ public class OxyPlotHelper
 
                     var firstPoint = DataManipulationHelper.Scale(c1, factor);
                     var secondPoint = DataManipulationHelper.Scale(c2, factor);
-                    var text = DataManipulationHelper.Scale(c3, factor);
+                    var textPoint = DataManipulationHelper.Scale(c3, factor);
 
                     _profilePlot.AddDimensioningToPlot(annotation.DimensioningAnnotationID,
                         annotation.Layer,
                         new DataPoint(firstPoint.X, firstPoint.Y),
                         new DataPoint(secondPoint.X, secondPoint.Y),
-                        new DataPoint(text.X, text.Y),
+                        new DataPoint(textPoint.X, textPoint.Y),
                         annotation.IsOrthogonal,
                         (DimensioningDirection)annotation.DimensioningDirection,
                         _profilePlot.GetUnitForDimensioning(),
