@@ -327,29 +327,29 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		}
 		// Delta 120 gives factor 1.12 (zoom in) and -120 gives 0.88 (zoom out); -1000 or less
 		// would give zero or below and is clamped to 0.1.
-		double num = (double)args.Delta * 0.001;
-		num = 1.0 + num;
-		if (num < 0.1)
+		double zoomFactor = (double)args.Delta * 0.001;
+		zoomFactor = 1.0 + zoomFactor;
+		if (zoomFactor < 0.1)
 		{
-			num = 0.1;
+			zoomFactor = 0.1;
 		}
-		bool flag = true;
+		bool canZoom = true;
 		// Zooming out is refused once either axis already shows its full absolute range within
 		// 0.01 degrees.
-		if (num < 1.0 && ((Math.Abs(_xAxis.ActualMinimum - _xAxis.AbsoluteMinimum) < 0.01 && Math.Abs(_xAxis.ActualMaximum - _xAxis.AbsoluteMaximum) < 0.01) || (Math.Abs(_yAxis.ActualMinimum - _yAxis.AbsoluteMinimum) < 0.01 && Math.Abs(_yAxis.ActualMaximum - _yAxis.AbsoluteMaximum) < 0.01)))
+		if (zoomFactor < 1.0 && ((Math.Abs(_xAxis.ActualMinimum - _xAxis.AbsoluteMinimum) < 0.01 && Math.Abs(_xAxis.ActualMaximum - _xAxis.AbsoluteMaximum) < 0.01) || (Math.Abs(_yAxis.ActualMinimum - _yAxis.AbsoluteMinimum) < 0.01 && Math.Abs(_yAxis.ActualMaximum - _yAxis.AbsoluteMaximum) < 0.01)))
 		{
-			flag = false;
+			canZoom = false;
 		}
-		if (flag)
+		if (canZoom)
 		{
-			_xAxis.ZoomAt(num, _xAxis.InverseTransform(args.Position.X));
-			_yAxis.ZoomAt(num, _yAxis.InverseTransform(args.Position.Y));
+			_xAxis.ZoomAt(zoomFactor, _xAxis.InverseTransform(args.Position.X));
+			_yAxis.ZoomAt(zoomFactor, _yAxis.InverseTransform(args.Position.Y));
 			foreach (GedoScanOfficePointAnnotation item in PlotModel.Annotations.OfType<GedoScanOfficePointAnnotation>())
 			{
 				// Photo markers use size 10, registered points 7; at tile zoom level 15 or below
 				// all point markers and their labels are hidden.
-				int num2 = ((item.EntityLayer == "Photo") ? 10 : 7);
-				item.Size = ((_mapTileAnnotation.CurrentZoomLevel <= 15) ? 0 : num2);
+				int markerSize = ((item.EntityLayer == "Photo") ? 10 : 7);
+				item.Size = ((_mapTileAnnotation.CurrentZoomLevel <= 15) ? 0 : markerSize);
 				item.TextColor = ((_mapTileAnnotation.CurrentZoomLevel <= 15) ? OxyColors.Transparent : OxyColors.Black);
 			}
 		}
@@ -387,12 +387,12 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	/// </summary>
 	public void CenterLayout()
 	{
-		double num = _xAxis.ActualMaximum - _xAxis.ActualMinimum;
-		double num2 = _yAxis.ActualMaximum - _yAxis.ActualMinimum;
-		_xAxis.Minimum = _textAnnotation.TextPosition.X - num / 2.0;
-		_xAxis.Maximum = _textAnnotation.TextPosition.X + num / 2.0;
-		_yAxis.Minimum = _textAnnotation.TextPosition.Y - num2 / 2.0;
-		_yAxis.Maximum = _textAnnotation.TextPosition.Y + num2 / 2.0;
+		double xSpan = _xAxis.ActualMaximum - _xAxis.ActualMinimum;
+		double ySpan = _yAxis.ActualMaximum - _yAxis.ActualMinimum;
+		_xAxis.Minimum = _textAnnotation.TextPosition.X - xSpan / 2.0;
+		_xAxis.Maximum = _textAnnotation.TextPosition.X + xSpan / 2.0;
+		_yAxis.Minimum = _textAnnotation.TextPosition.Y - ySpan / 2.0;
+		_yAxis.Maximum = _textAnnotation.TextPosition.Y + ySpan / 2.0;
 		PlotModel.ResetAllAxes();
 		PlotModel.InvalidatePlot(updateData: false);
 	}
@@ -413,11 +413,11 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			await Task.Run(delegate
 			{
 				Stopwatch stopwatch = Stopwatch.StartNew();
-				int num = 0;
-				int num2 = 0;
+				int tileCount = 0;
+				int deletedCount = 0;
 				foreach (FileInfo item in mapTilesDir.EnumerateFiles("*.png", SearchOption.AllDirectories))
 				{
-					num++;
+					tileCount++;
 					// Each cached .png has a sibling .txt whose first line is the expiry as a
 					// Windows file time.
 					FileInfo fileInfo = new FileInfo(Path.ChangeExtension(item.FullName, "txt"));
@@ -426,13 +426,13 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 					// removed.
 					if (!fileInfo.Exists || fileInfo.Length <= 0 || item.Length <= 0 || !long.TryParse(File.ReadLines(fileInfo.FullName).First(), out var result) || !(DateTime.FromFileTimeUtc(result) >= DateTime.UtcNow))
 					{
-						num2++;
+						deletedCount++;
 						File.Delete(item.FullName);
 						File.Delete(fileInfo.FullName);
 					}
 				}
 				stopwatch.Stop();
-				Logger.DebugFormat("Deleted {0}/{1} expired map tiles in {2:F1}s.", num2, num, stopwatch.Elapsed.TotalSeconds);
+				Logger.DebugFormat("Deleted {0}/{1} expired map tiles in {2:F1}s.", deletedCount, tileCount, stopwatch.Elapsed.TotalSeconds);
 			});
 		}
 		catch (Exception ex)
@@ -525,12 +525,12 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	{
 		// Finds the track line whose EntityLayer matches the track name; tracks without a line are
 		// ignored.
-		if (!(PlotModel.Annotations.FirstOrDefault((Annotation a) => a is GedoScanOfficePolyLineAnnotation { EntityLayer: not null } polyLine && polyLine.EntityLayer.Equals(e.Track.Name)) is GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation))
+		if (!(PlotModel.Annotations.FirstOrDefault((Annotation a) => a is GedoScanOfficePolyLineAnnotation { EntityLayer: not null } polyLine && polyLine.EntityLayer.Equals(e.Track.Name)) is GedoScanOfficePolyLineAnnotation trackLine))
 		{
 			return;
 		}
 		// Hidden tracks become Transparent, shown tracks get the primary or normal color.
-		gedoScanOfficePolyLineAnnotation.Color = ((!e.Track.IsDisplayed) ? OxyColors.Transparent : ((!e.Track.IsPrimaryTrack) ? TrackColor : PrimaryTrackColor));
+		trackLine.Color = ((!e.Track.IsDisplayed) ? OxyColors.Transparent : ((!e.Track.IsPrimaryTrack) ? TrackColor : PrimaryTrackColor));
 		foreach (GedoScanOfficePointAnnotation item in from a in PlotModel.Annotations.OfType<GedoScanOfficePointAnnotation>()
 			where a.EntityLayer == "Photo"
 			select a)
@@ -594,7 +594,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		// A hit needs the primary track line within a quarter of the x axis minor step of the
 		// click point; the closest matching line is chosen.
 		if ((from a in PlotModel.Annotations
-			where a is GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation && gedoScanOfficePolyLineAnnotation.EntityLayer == primaryTrack.Name && gedoScanOfficePolyLineAnnotation.GetDistance(dataPoint) < PlotModel.Axes[0].ActualMinorStep / 4.0
+			where a is GedoScanOfficePolyLineAnnotation line && line.EntityLayer == primaryTrack.Name && line.GetDistance(dataPoint) < PlotModel.Axes[0].ActualMinorStep / 4.0
 			select a).MinBy((Annotation a) => ((GedoScanOfficePolyLineAnnotation)a).GetDistance(dataPoint)) != null)
 		{
 			if (_coordinateSystem?.ActiveCoordinateSystem == null)
@@ -636,7 +636,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			// Points whose coordinates cannot be converted are skipped without a message.
 			if (GetCoordinates(registeredPoint.Point, out var longitude, out var latitude))
 			{
-				GedoScanOfficePointAnnotation item2 = new GedoScanOfficePointAnnotation
+				GedoScanOfficePointAnnotation pointAnnotation = new GedoScanOfficePointAnnotation
 				{
 					EntityLayer = "RegisteredPoint",
 					Shape = MarkerType.Square,
@@ -646,7 +646,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 					X = longitude,
 					Y = latitude
 				};
-				PlotModel.Annotations.Add(item2);
+				PlotModel.Annotations.Add(pointAnnotation);
 			}
 		}
 	}
@@ -678,7 +678,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			{
 				if (GetCoordinates(image.CameraPosition, out var longitude, out var latitude))
 				{
-					GedoScanOfficePointAnnotation item2 = new GedoScanOfficePointAnnotation
+					GedoScanOfficePointAnnotation photoAnnotation = new GedoScanOfficePointAnnotation
 					{
 						EntityLayer = "Photo",
 						Shape = shape,
@@ -688,7 +688,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 						Y = latitude,
 						Tag = (image.IsAutomaticImageDuringMovement ? ColorAutomatic : ColorManual)
 					};
-					PlotModel.Annotations.Add(item2);
+					PlotModel.Annotations.Add(photoAnnotation);
 				}
 			}
 		}
@@ -748,7 +748,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	/// </summary>
 	private bool CreateTracks()
 	{
-		GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation = null;
+		GedoScanOfficePolyLineAnnotation primaryTrackLine = null;
 		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks.ToArray();
 		foreach (ILinkedTrack linkedTrack in linkedTracks)
 		{
@@ -757,7 +757,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			{
 				continue;
 			}
-			GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation2 = new GedoScanOfficePolyLineAnnotation
+			GedoScanOfficePolyLineAnnotation trackLine = new GedoScanOfficePolyLineAnnotation
 			{
 				Color = (linkedTrack.IsDisplayed ? (linkedTrack.IsPrimaryTrack ? PrimaryTrackColor : TrackColor) : OxyColors.Transparent),
 				EntityLayer = linkedTrack.Name,
@@ -773,30 +773,30 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 				{
 					CanUseMapTiles = false;
 					string caption = Localizer.Get("MapViewTool/CoordinateSystemError/Header");
-					string text = Localizer.Get("MapViewTool/CoordinateSystemError/Message", linkedTrack.Name);
+					string message = Localizer.Get("MapViewTool/CoordinateSystemError/Message", linkedTrack.Name);
 					if (_coordinateSystem?.ActiveCoordinateSystem == null)
 					{
 						caption = Localizer.Get("MapViewTool/NoCoordinateSystemError/Header");
-						text = Localizer.Get("MapViewTool/NoCoordinateSystemError/Message");
+						message = Localizer.Get("MapViewTool/NoCoordinateSystemError/Message");
 					}
-					Logger.Error(text);
-					Dialogs.Show(text, caption);
+					Logger.Error(message);
+					Dialogs.Show(message, caption);
 					return false;
 				}
-				gedoScanOfficePolyLineAnnotation2.Points.Add(new DataPoint(longitude, latitude));
+				trackLine.Points.Add(new DataPoint(longitude, latitude));
 			}
 			if (linkedTrack.IsPrimaryTrack)
 			{
-				gedoScanOfficePolyLineAnnotation = gedoScanOfficePolyLineAnnotation2;
+				primaryTrackLine = trackLine;
 			}
 			else
 			{
-				PlotModel.Annotations.Add(gedoScanOfficePolyLineAnnotation2);
+				PlotModel.Annotations.Add(trackLine);
 			}
 		}
-		if (gedoScanOfficePolyLineAnnotation != null)
+		if (primaryTrackLine != null)
 		{
-			PlotModel.Annotations.Add(gedoScanOfficePolyLineAnnotation);
+			PlotModel.Annotations.Add(primaryTrackLine);
 		}
 		return true;
 	}
@@ -827,8 +827,8 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			// The heading is converted to degrees and shifted by -45; the glyph is offset 16
 			// pixels along that angle, so at 90 degrees the rotation is 45 and the offset is about
 			// (11.3, -11.3).
-			double num = lookingDirection.HorizontalAngle() * 180.0 / Math.PI;
-			_textAnnotation.TextRotation = num - 45.0;
+			double headingDegrees = lookingDirection.HorizontalAngle() * 180.0 / Math.PI;
+			_textAnnotation.TextRotation = headingDegrees - 45.0;
 			Angle angle = Angle.FromDeg(_textAnnotation.TextRotation);
 			_textAnnotation.Offset = new ScreenVector(16.0 * Math.Sin(angle.Rad), -16.0 * Math.Cos(angle.Rad));
 		}
@@ -863,10 +863,10 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	/// </summary>
 	private void CalculateLongitudeLatitudeAxes()
 	{
-		double num = double.MaxValue;
-		double num2 = double.MinValue;
-		double num3 = double.MaxValue;
-		double num4 = double.MinValue;
+		double minLatitude = double.MaxValue;
+		double maxLatitude = double.MinValue;
+		double minLongitude = double.MaxValue;
+		double maxLongitude = double.MinValue;
 		ILinkedTrack[] linkedTracks = ActiveAnalysis.LinkedTracks.ToArray();
 		foreach (ILinkedTrack linkedTrack in linkedTracks)
 		{
@@ -877,25 +877,25 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			foreach (Point3D item in linkedTrack.Track.LocalTrack.ReferenceSpline.ComputeLinearization())
 			{
 				GetCoordinates(item, out var longitude, out var latitude);
-				num = Math.Min(num, Math.Min(num, latitude));
-				num2 = Math.Max(num2, Math.Max(num2, latitude));
-				num3 = Math.Min(num3, Math.Min(num3, longitude));
-				num4 = Math.Max(num4, Math.Max(num4, longitude));
+				minLatitude = Math.Min(minLatitude, Math.Min(minLatitude, latitude));
+				maxLatitude = Math.Max(maxLatitude, Math.Max(maxLatitude, latitude));
+				minLongitude = Math.Min(minLongitude, Math.Min(minLongitude, longitude));
+				maxLongitude = Math.Max(maxLongitude, Math.Max(maxLongitude, longitude));
 			}
 		}
 		// For an extent of 0.3 degrees the scale is 3, giving absolute limits 0.15 degrees and
 		// default view padding 0.0006 degrees beyond the tracks; a 0.02 degree extent gives scale
 		// 1, limits 0.05 and padding 0.0002.
-		double num5 = Math.Max(num2 - num, num4 - num3) * 10.0;
-		num5 = ((num5 >= 1.0) ? num5 : 1.0);
-		_xAxis.AbsoluteMinimum = num3 - 0.05 * num5;
-		_xAxis.AbsoluteMaximum = num4 + 0.05 * num5;
-		_xAxis.Minimum = (_xAxisDefaultMinimum = num3 - 0.0002 * num5);
-		_xAxis.Maximum = (_xAxisDefaultMaximum = num4 + 0.0002 * num5);
-		_yAxis.AbsoluteMinimum = num - 0.05 * num5;
-		_yAxis.AbsoluteMaximum = num2 + 0.05 * num5;
-		_yAxis.Minimum = (_yAxisDefaultMinimum = num - 0.0002 * num5);
-		_yAxis.Maximum = (_yAxisDefaultMaximum = num2 + 0.0002 * num5);
+		double scale = Math.Max(maxLatitude - minLatitude, maxLongitude - minLongitude) * 10.0;
+		scale = ((scale >= 1.0) ? scale : 1.0);
+		_xAxis.AbsoluteMinimum = minLongitude - 0.05 * scale;
+		_xAxis.AbsoluteMaximum = maxLongitude + 0.05 * scale;
+		_xAxis.Minimum = (_xAxisDefaultMinimum = minLongitude - 0.0002 * scale);
+		_xAxis.Maximum = (_xAxisDefaultMaximum = maxLongitude + 0.0002 * scale);
+		_yAxis.AbsoluteMinimum = minLatitude - 0.05 * scale;
+		_yAxis.AbsoluteMaximum = maxLatitude + 0.05 * scale;
+		_yAxis.Minimum = (_yAxisDefaultMinimum = minLatitude - 0.0002 * scale);
+		_yAxis.Maximum = (_yAxisDefaultMaximum = maxLatitude + 0.0002 * scale);
 		PlotModel.ResetAllAxes();
 	}
 

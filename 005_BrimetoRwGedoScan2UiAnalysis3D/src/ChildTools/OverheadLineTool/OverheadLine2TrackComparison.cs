@@ -252,7 +252,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
     public static int GetCurrentPointNumber(OverheadLinePointType type, OverheadLine line)
     {
       ArgumentNullException.ThrowIfNull(line, nameof(line));
-      var prefix = line.Points.Where(p => p.Type == type).Select(p => p.PointNumber);
+      var pointNumbers = line.Points.Where(p => p.Type == type).Select(p => p.PointNumber);
       var startChar = type switch
       {
         OverheadLinePointType.Inserted => 'I',
@@ -261,8 +261,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
         _ => 'C'
       };
 
-      var num = 0;
-      foreach (var number in prefix)
+      var highestNumber = 0;
+      foreach (var number in pointNumbers)
       {
         // Points of the right type whose number starts with another letter are ignored.
         if (number[0] != startChar)
@@ -272,12 +272,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
 
         // The text after the letter is parsed with the invariant culture, and unparsable entries
         // are skipped; for example, I2, I10 and Ix give 11, and no matching points give 1.
-        if (int.TryParse(number[1..], NumberStyles.Any, CultureInfo.InvariantCulture, out var val))
+        if (int.TryParse(number[1..], NumberStyles.Any, CultureInfo.InvariantCulture, out var parsedNumber))
         {
-          num = num < val ? val : num;
+          highestNumber = highestNumber < parsedNumber ? parsedNumber : highestNumber;
         }
       }
 
-      return num + 1;
+      return highestNumber + 1;
     }
   }
