@@ -327,7 +327,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		}
 		// Delta 120 gives factor 1.12 (zoom in) and -120 gives 0.88 (zoom out); -1000 or less
 		// would give zero or below and is clamped to 0.1.
-		double zoomFactor = (double)args.Delta * 0.001;
+		double zoomFactor = args.Delta * 0.001;
 		zoomFactor = 1.0 + zoomFactor;
 		if (zoomFactor < 0.1)
 		{
@@ -437,10 +437,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		}
 		catch (Exception ex)
 		{
-			ILog logger = Logger;
-			string message = "Failed to delete files: ";
-			Exception ex2 = ex;
-			logger.Error(message + ((ex2 != null) ? ex2.ToString() : null));
+			Logger.Error("Failed to delete files: " + ex);
 		}
 	}
 
@@ -480,12 +477,11 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 					if (item.EntityLayer != null && item.EntityLayer.Equals(primaryTrack?.Name))
 					{
 						item.Color = PrimaryTrackColor;
-						GedoScanOfficePolyLineAnnotation gedoScanOfficePolyLineAnnotation = item;
 						CreatePhotoAnnotations();
 						// Removing and re-adding puts the primary line last, so it is drawn above
 						// the others, and the camera marker is then re-added above it.
-						PlotModel.Annotations.Remove(gedoScanOfficePolyLineAnnotation);
-						PlotModel.Annotations.Add(gedoScanOfficePolyLineAnnotation);
+						PlotModel.Annotations.Remove(item);
+						PlotModel.Annotations.Add(item);
 						PlotModel.Annotations.Remove(_textAnnotation);
 						PlotModel.Annotations.Add(_textAnnotation);
 						ITrackInfo currentPosition = primaryTrack?.Track.EvaluateAtInternalStation(primaryTrack.Track.InternalBeginStation);
