@@ -254,7 +254,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	public ICommand CenterLayoutCommand => _centerLayoutCommand ?? (_centerLayoutCommand = new CenterLayoutCommand(this));
 
 	public MapViewTool(IGeodeticCoordinateSystem coordinateSystem)
-		: base("MapViewTool")
+		: base(AvalonContentId)
 	{
 		_xAxis = new LongitudeAxis
 		{
@@ -348,7 +348,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			{
 				// Photo markers use size 10, registered points 7; at tile zoom level 15 or below
 				// all point markers and their labels are hidden.
-				int markerSize = ((item.EntityLayer == "Photo") ? 10 : 7);
+				int markerSize = ((item.EntityLayer == PhotoLayer) ? PhotoSize : RegisteredPointSize);
 				item.Size = ((_mapTileAnnotation.CurrentZoomLevel <= 15) ? 0 : markerSize);
 				item.TextColor = ((_mapTileAnnotation.CurrentZoomLevel <= 15) ? OxyColors.Transparent : OxyColors.Black);
 			}
@@ -528,7 +528,7 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		// Hidden tracks become Transparent, shown tracks get the primary or normal color.
 		trackLine.Color = ((!e.Track.IsDisplayed) ? OxyColors.Transparent : ((!e.Track.IsPrimaryTrack) ? TrackColor : PrimaryTrackColor));
 		foreach (GedoScanOfficePointAnnotation item in from a in PlotModel.Annotations.OfType<GedoScanOfficePointAnnotation>()
-			where a.EntityLayer == "Photo"
+			where a.EntityLayer == PhotoLayer
 			select a)
 		{
 			if (e.Track.IsPrimaryTrack)
@@ -622,9 +622,9 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 	/// </summary>
 	private void CreateRegisteredPointAnnotations()
 	{
-		while (PlotModel.Annotations.Any((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: "RegisteredPoint" }))
+		while (PlotModel.Annotations.Any((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: RegisteredPointsLayer }))
 		{
-			Annotation item = PlotModel.Annotations.First((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: "RegisteredPoint" });
+			Annotation item = PlotModel.Annotations.First((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: RegisteredPointsLayer });
 			PlotModel.Annotations.Remove(item);
 		}
 		foreach (RegisteredPoint registeredPoint in ActiveAnalysis.RegisteredPointList.RegisteredPoints)
@@ -634,10 +634,10 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 			{
 				GedoScanOfficePointAnnotation pointAnnotation = new GedoScanOfficePointAnnotation
 				{
-					EntityLayer = "RegisteredPoint",
+					EntityLayer = RegisteredPointsLayer,
 					Shape = MarkerType.Square,
 					Fill = RegisteredPointsColor,
-					Size = 7.0,
+					Size = RegisteredPointSize,
 					Text = registeredPoint.PointNumber,
 					X = longitude,
 					Y = latitude
@@ -657,9 +657,9 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		{
 			return;
 		}
-		while (PlotModel.Annotations.Any((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: "Photo" }))
+		while (PlotModel.Annotations.Any((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: PhotoLayer }))
 		{
-			Annotation item = PlotModel.Annotations.First((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: "Photo" });
+			Annotation item = PlotModel.Annotations.First((Annotation a) => a is GedoScanOfficePointAnnotation { EntityLayer: PhotoLayer });
 			PlotModel.Annotations.Remove(item);
 		}
 		foreach (IImageCollection imageCollection in ActiveAnalysis.ImageCollections)
@@ -676,9 +676,9 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 				{
 					GedoScanOfficePointAnnotation photoAnnotation = new GedoScanOfficePointAnnotation
 					{
-						EntityLayer = "Photo",
+						EntityLayer = PhotoLayer,
 						Shape = shape,
-						Size = 10.0,
+						Size = PhotoSize,
 						Fill = (image.IsAutomaticImageDuringMovement ? ColorAutomatic : ColorManual),
 						X = longitude,
 						Y = latitude,
@@ -884,14 +884,14 @@ public class MapViewTool : AvalonToolBase, IAnalysisAvalonTool
 		// 1, limits 0.05 and padding 0.0002.
 		double scale = Math.Max(maxLatitude - minLatitude, maxLongitude - minLongitude) * 10.0;
 		scale = ((scale >= 1.0) ? scale : 1.0);
-		_xAxis.AbsoluteMinimum = minLongitude - 0.05 * scale;
-		_xAxis.AbsoluteMaximum = maxLongitude + 0.05 * scale;
-		_xAxis.Minimum = (_xAxisDefaultMinimum = minLongitude - 0.0002 * scale);
-		_xAxis.Maximum = (_xAxisDefaultMaximum = maxLongitude + 0.0002 * scale);
-		_yAxis.AbsoluteMinimum = minLatitude - 0.05 * scale;
-		_yAxis.AbsoluteMaximum = maxLatitude + 0.05 * scale;
-		_yAxis.Minimum = (_yAxisDefaultMinimum = minLatitude - 0.0002 * scale);
-		_yAxis.Maximum = (_yAxisDefaultMaximum = maxLatitude + 0.0002 * scale);
+		_xAxis.AbsoluteMinimum = minLongitude - LongitudeAbsoluteOffset * scale;
+		_xAxis.AbsoluteMaximum = maxLongitude + LongitudeAbsoluteOffset * scale;
+		_xAxis.Minimum = (_xAxisDefaultMinimum = minLongitude - LongitudeOffset * scale);
+		_xAxis.Maximum = (_xAxisDefaultMaximum = maxLongitude + LongitudeOffset * scale);
+		_yAxis.AbsoluteMinimum = minLatitude - LatitudeAbsoluteOffset * scale;
+		_yAxis.AbsoluteMaximum = maxLatitude + LatitudeAbsoluteOffset * scale;
+		_yAxis.Minimum = (_yAxisDefaultMinimum = minLatitude - LatitudeOffset * scale);
+		_yAxis.Maximum = (_yAxisDefaultMaximum = maxLatitude + LatitudeOffset * scale);
 		PlotModel.ResetAllAxes();
 	}
 
