@@ -807,7 +807,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
         /// track and markers, release the database, let each tool close, then save the toolbar
         /// flags. A failure skips the remaining tools and the toolbar save, and is only logged.
         /// </summary>
-        private async ValueTask MessageBusOnProjectClosingAsync(object arg1, ProjectChangedEventArgs arg2)
+        private async ValueTask MessageBusOnProjectClosingAsync(object sender, ProjectChangedEventArgs args)
         {
             try
             {
