@@ -381,11 +381,11 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
     private async Task SaveExecuteAsync(object parameter, CancellationToken cancel)
     {
         if (ActiveAnalysis == null) return;
-        var f = new SelectNameDialog();
+        var dialog = new SelectNameDialog();
         var dialogVm = new SelectNameDialogViewModel(ActiveAnalysis);
-        f.DataContext = dialogVm;
+        dialog.DataContext = dialogVm;
 
-        var res = f.ShowDialog();
+        var res = dialog.ShowDialog();
         if (!res.GetValueOrDefault()) return;
 
         IsBusy = true;

@@ -362,17 +362,17 @@ public class TrackDetailsTool : AvalonToolBase, IAnalysisAvalonTool
             return false;
         }
 
-        double my = internalStation.Value;
+        double station = internalStation.Value;
 
         // Deal with the case that generally gets emitted in WPF when
         // there is a switch between categorial and fractional axes
-        if (Double.IsNaN(my))
+        if (Double.IsNaN(station))
         {
             return false;
         }
 
-        return track.InternalBeginStation <= my &&
-               my <= track.InternalEndStation;
+        return track.InternalBeginStation <= station &&
+               station <= track.InternalEndStation;
     }
 
     /// <summary>

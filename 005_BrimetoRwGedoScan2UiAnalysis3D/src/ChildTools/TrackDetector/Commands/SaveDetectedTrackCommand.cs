@@ -102,14 +102,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.Commands
             double referenceGauge = TrackDetectorTool.Settings.ReferenceGauge;
             double baseCant = TrackDetectorTool.Settings.BaseCant;
             var trackData = TrackData.Select(ToTrackDataPoint).ToList();
-            var l = new LocalBSplineTrack(trackData, stepSize, BSplineTrackSource.AutomaticRailDetection, referenceGauge, baseCant, 0);
+            var localTrack = new LocalBSplineTrack(trackData, stepSize, BSplineTrackSource.AutomaticRailDetection, referenceGauge, baseCant, 0);
 
-            var t = TrackData.Select(s => s.LocalTrackData.TrackCenter);
+            var trackCenters = TrackData.Select(s => s.LocalTrackData.TrackCenter);
             // The chainage line runs from 0 to the 2D length of the fitted reference spline and
             // follows the raw track centres.
-            double length = l.ReferenceSpline.Length2D();
-            var chainageLine = new ChainageLine(t, stepSize, 0, length);
-            var track = new BSplineTrack(l, chainageLine);
+            double length = localTrack.ReferenceSpline.Length2D();
+            var chainageLine = new ChainageLine(trackCenters, stepSize, 0, length);
+            var track = new BSplineTrack(localTrack, chainageLine);
             return track;
         }
 
