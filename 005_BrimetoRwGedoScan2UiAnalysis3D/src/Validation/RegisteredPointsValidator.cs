@@ -27,8 +27,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Validation
             var possibleExistingPtNoCandidates = vm?.AnalysisNode?.RegisteredPointList?.RegisteredPoints;
             // Only the input is trimmed, so "12 " collides with an existing "12"; a missing list
             // of points counts as no collision.
-            var notBeInUse = ptNo == null || possibleExistingPtNoCandidates == null || possibleExistingPtNoCandidates.All(a => a.PointNumber != ptNo.Trim());
-            return notBeInUse;
+            return ptNo == null || possibleExistingPtNoCandidates == null || possibleExistingPtNoCandidates.All(a => a.PointNumber != ptNo.Trim());
         }
     }
 }

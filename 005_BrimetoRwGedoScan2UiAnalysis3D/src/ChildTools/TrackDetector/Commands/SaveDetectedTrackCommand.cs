@@ -109,8 +109,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.Commands
             // follows the raw track centres.
             double length = localTrack.ReferenceSpline.Length2D();
             var chainageLine = new ChainageLine(trackCenters, stepSize, 0, length);
-            var track = new BSplineTrack(localTrack, chainageLine);
-            return track;
+            return new BSplineTrack(localTrack, chainageLine);
         }
 
         /// <summary>
