@@ -38,7 +38,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.CuttingTool;
 
 public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAvalonDocument, IInteractiveOpenGlObject, IOpenGlObject
 {
-    private const string AvalonPlatformDetectorContentId = "CuttingTool";
+    private const string AvalonContentId = "CuttingTool";
     private readonly PointCloud3DViewModel _pointCloud;
 
     /// <summary>

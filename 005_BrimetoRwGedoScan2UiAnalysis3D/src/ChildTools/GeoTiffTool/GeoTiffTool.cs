@@ -29,7 +29,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
     {
         private static readonly ILog Logger = LogManager.GetLogger(nameof(GeoTiffTool));
 
-        private const string AvalonPlatformDetectorContentId = "GeoTiffTool";
+        private const string AvalonContentId = "GeoTiffTool";
         private bool _isBusy;
         private AsyncCommandBase _exportGeoTiffCommand;
         private readonly PointCloud3DViewModel _viewModel;
@@ -89,7 +89,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
 
         public StationRangeSelectionViewModel StationRange { get; }
 
-        public GeoTiffTool(PointCloud3DViewModel pointCloud3D) : base(AvalonPlatformDetectorContentId)
+        public GeoTiffTool(PointCloud3DViewModel pointCloud3D) : base(AvalonContentId)
         {
             _viewModel = pointCloud3D;
             // Obtained through GetOrCreate rather than constructed here.

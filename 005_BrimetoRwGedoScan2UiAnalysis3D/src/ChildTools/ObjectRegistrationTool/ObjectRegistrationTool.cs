@@ -46,7 +46,7 @@ public class ObjectRegistrationTool : AvalonToolBase, IAnalysisAvalonTool, IOpen
     /// <summary>
     /// The content id passed to the base tool.
     /// </summary>
-    private const string AvalonPlatformDetectorContentId = "ObjectRegistrationTool";
+    private const string AvalonContentId = "ObjectRegistrationTool";
     private static readonly log4net.ILog Logger = LogManager.GetLogger("PlatformDetectorTool");
     private IAnalysis3D _activeAnalysis;
     private CommandBase _deleteCommand;
@@ -60,7 +60,7 @@ public class ObjectRegistrationTool : AvalonToolBase, IAnalysisAvalonTool, IOpen
     public DataGridColumnsSettings ColumnsSettings { get; } = new(9, () => AppSettings.Default.ObjectRegistrationListViewConfig, cfg => AppSettings.Default.ObjectRegistrationListViewConfig = cfg);
     
     public ObjectRegistrationTool(PointCloud3DViewModel pointCloud3DViewModel)
-        :base(AvalonPlatformDetectorContentId)
+        :base(AvalonContentId)
     {
         // The view model is kept so that Draw and CenterOnSelectedShape can reach the point cloud
         // view.

@@ -55,7 +55,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool
         /// </summary>
         private static readonly ILog Logger = LogManager.GetLogger(nameof(OverheadLineTool));
 
-        private const string AvalonPlatformDetectorContentId = nameof(OverheadLineTool);
+        private const string AvalonContentId = nameof(OverheadLineTool);
         
         /// <summary>
         /// Colour of the line being edited, drawn over the stored line while the edit panel is
@@ -107,7 +107,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool
         /// <param name="pointCloudViewModel"><see cref="PointCloud3DViewModel"/>.</param>
         /// <param name="helperPointCloud"><see cref="PointCloud3DViewModel"/> of second point cloud.</param>
         public OverheadLineTool(PointCloud3DViewModel pointCloudViewModel, PointCloud3DViewModel helperPointCloud)
-            : base(AvalonPlatformDetectorContentId)
+            : base(AvalonContentId)
         {
             Detection = new OverheadLineDetectionViewModel();
             // Detection, DetectAscending and DetectDescending share one handler, which always acts

@@ -33,7 +33,7 @@ public class OverheadLineTrackDeviationViewModel : AvalonToolBase, IAnalysisAval
     /// <summary>
     /// Content id handed to the base class to identify this tool pane.
     /// </summary>
-    private const string AvalonPlatformDetectorContentId = "OverheadLineTrackDeviation";
+    private const string AvalonContentId = "OverheadLineTrackDeviation";
 
     #region fields
 
@@ -67,7 +67,7 @@ public class OverheadLineTrackDeviationViewModel : AvalonToolBase, IAnalysisAval
 
 
     #region construction
-    public OverheadLineTrackDeviationViewModel(PointCloud3DViewModel view3D) : base(AvalonPlatformDetectorContentId)
+    public OverheadLineTrackDeviationViewModel(PointCloud3DViewModel view3D) : base(AvalonContentId)
     {
         DeviationPlot = new PlotModel();
         _view3D = view3D;
