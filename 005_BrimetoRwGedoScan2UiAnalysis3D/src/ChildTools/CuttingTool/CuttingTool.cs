@@ -73,7 +73,7 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
     /// change of IsSelected ends origin selection.
     /// </summary>
     public CuttingTool(PointCloud3DViewModel pointCloud3D)
-        : base("CuttingTool")
+        : base(AvalonContentId)
     {
         _pointCloud = pointCloud3D;
         _selectOrigin = false;
