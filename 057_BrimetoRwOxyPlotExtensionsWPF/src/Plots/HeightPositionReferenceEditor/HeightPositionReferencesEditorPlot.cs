@@ -785,9 +785,9 @@ namespace Brimeto.Rw.OxyPlotExtensions.WPF.Plots.HeightPositionReferenceEditor
                 return;
             }
 
-            var temperature = 0.5 * Math.Max(points[idx0].Y, _chainageAxis.ActualMinimum) + 0.5 * Math.Min(points[idx1].Y, _chainageAxis.ActualMaximum);
+            var station = 0.5 * Math.Max(points[idx0].Y, _chainageAxis.ActualMinimum) + 0.5 * Math.Min(points[idx1].Y, _chainageAxis.ActualMaximum);
             var side = ValueToSide(hit.DataPoint.X);
-            _flipReferenceAnnotation.Position = new DataPoint(SideToValue(side), temperature);
+            _flipReferenceAnnotation.Position = new DataPoint(SideToValue(side), station);
             _flipReferenceAnnotation.TrackerHit = hit;
         }
 
