@@ -222,7 +222,7 @@ internal class TrackDetectorOpenGlObject : IOpenGlObject
         gl.LineWidth(1);
         gl.PolygonMode(OpenGL.GL_FRONT_AND_BACK, OpenGL.GL_LINE);
 
-        var qualitiy = Math.Max(0, dr.Confidence); // BAZ-839: Confidence can be negative, which shouldn't stop drawing
+        var qualitiy = Math.Max(0, dr.Confidence); // Confidence can be negative, which shouldn't stop drawing
         // With the colour (1 - q, q, 0), a quality of 1 is pure green, 0.5 is (0.5, 0.5, 0) and 0
         // is red.
         gl.Color(1 - qualitiy, qualitiy, 0, 0.75); // Rot wenn ungültiges Ergebnis
