@@ -252,8 +252,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.GeoTiffTool
                         // Brighter points give darker pixels, and Math.Min keeps the darkest value
                         // when several points share a pixel; e.g. a converted 200 stores 55, and a
                         // later point converting to 100 (155) leaves 55.
-                        var temp = ConvertLuminance(point.Luminance, AppSettings.Default.RenderingContrast, AppSettings.Default.RenderingBrightness);
-                        result[row][column] = Math.Min(result[row][column], (byte)(byte.MaxValue - temp));
+                        var luminance = ConvertLuminance(point.Luminance, AppSettings.Default.RenderingContrast, AppSettings.Default.RenderingBrightness);
+                        result[row][column] = Math.Min(result[row][column], (byte)(byte.MaxValue - luminance));
                     }
                 }
             }
