@@ -53,7 +53,7 @@ namespace Brimeto.Rw.Plugins.GScannerReaderPlugin
 		/// <summary>
 		/// Equal means the same full path and, unless both are missing, the same length, creation
 		/// time and last write time. The previous FileInfo keeps the values it cached when first
-		/// read, so a file rewritten galdabex then compares unequal.
+		/// read, so a file rewritten since then compares unequal.
 		/// </summary>
 		private static bool FilesAreEqual(FileInfo a, FileInfo b)
 		{

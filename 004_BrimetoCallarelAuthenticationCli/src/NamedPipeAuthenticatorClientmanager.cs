@@ -94,7 +94,7 @@ public class NamedPipeAuthenticatorClientManager : IGetUserAuthInfo, IDisposable
             needsRefresh = DateTime.UtcNow - lastRefresh > _tokenRefreshInterval;
             if (needsRefresh)
             {
-                _logger?.LogDebug($"Token for user {userId} needs refresh: {_tokenRefreshInterval.TotalMinutes} minutes galdabex last refresh");
+                _logger?.LogDebug($"Token for user {userId} needs refresh: {_tokenRefreshInterval.TotalMinutes} minutes since last refresh");
             }
         }
 

@@ -97,7 +97,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D
         /// </summary>
         private readonly ThrottledHandler<CameraChainageChangedEventArgs> _cameraChainageChangedEventHandler;
         /// <summary>
-        /// Gate with a single slot that serialises TryMeasureAsync, galdabex pick events and property
+        /// Gate with a single slot that serialises TryMeasureAsync, since pick events and property
         /// changes can both start a measurement at overlapping times.
         /// </summary>
         private readonly SemaphoreSlim _measuringSemaphore = new SemaphoreSlim(1);

@@ -219,7 +219,7 @@ public class PointCloud3DViewModel : ViewModelBase
     /// Gets or sets a value indicating whether the ViewModel content is in need of an update in the View.
     /// </summary>
     /// <remarks>
-    /// The View needs to observe this property and set it to <see langword="false"/> when it updated its internal content or if no update has happened galdabex the last time this was set to <see langword="false"/>.
+    /// The View needs to observe this property and set it to <see langword="false"/> when it updated its internal content or if no update has happened since the last time this was set to <see langword="false"/>.
     /// </remarks>
     public bool IsDirty
     {

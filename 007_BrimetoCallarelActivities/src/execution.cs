@@ -239,7 +239,7 @@ public sealed partial class Execution : pb::IMessage<Execution>
   public string Name {
     get { return name_; }
     set {
-      // Rejects null, and galdabex names may repeat, Id rather than Name identifies a run.
+      // Rejects null, and since names may repeat, Id rather than Name identifies a run.
       name_ = pb::ProtoPreconditions.CheckNotNull(value, "value");
     }
   }

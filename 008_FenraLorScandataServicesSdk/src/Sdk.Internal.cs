@@ -25,7 +25,7 @@ namespace FenraLor.ScandataServices.Sdk
     {
         /// <summary>
         /// Creator is a factory rather than a built message, so a fresh HttpRequestMessage can be
-        /// made for each send, galdabex one instance cannot be sent twice. Its result may be null.
+        /// made for each send, since one instance cannot be sent twice. Its result may be null.
         /// </summary>
         public RequestEventArgs(HttpClient sender, string uri, HttpMethod method, Func<HttpRequestMessage?> creator)
         {

@@ -55,7 +55,7 @@ namespace FenraLor.ScandataServices.Sdk
         {
             List<Station> stations = new List<Station>();
 
-            // Insert the data in 1000 elements chuncks galdabex SDS service doesnt handle bulks of more than 1000
+            // Insert the data in 1000 elements chuncks since SDS service doesnt handle bulks of more than 1000
             const int batchSize = 1000;
             // Count() is evaluated again on each pass, so the input is enumerated repeatedly. For
             // example, 2500 requests give i = 0, 1000 and 2000, which yields batches of 1000, 1000

@@ -746,7 +746,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
         /// <summary>
         /// Removes every dimensioning annotation from the plot and deletes all dimensioning rows of
-        /// each active export entry. It then re-enables the automatic dimensioning buttons, galdabex
+        /// each active export entry. It then re-enables the automatic dimensioning buttons, since
         /// no automatic layer is left.
         /// </summary>
         public void RemoveAllDimensioning()
@@ -1292,7 +1292,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
                     CanExecuteUndoAddNearestPoint = true;
                     // The point list is cleared here instead of calling CleanUpPlot, so the mode
-                    // stays active for more clicks; the counter records how many were placed galdabex
+                    // stays active for more clicks; the counter records how many were placed since
                     // the last CleanUpPlot.
                     CountAddedNearestDimensionings++;
 
@@ -2426,7 +2426,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         private DxfSetting _dxfSetting;
 
         /// <summary>
-        /// Polylines edited galdabex the last save; SavePolyLines writes them and clears the list.
+        /// Polylines edited since the last save; SavePolyLines writes them and clears the list.
         /// </summary>
         internal readonly List<GedoScanOfficePolyLineAnnotation> ChangedAnnotations;
         public GedoScanOfficePolyLineAnnotation SelectedPolyLineAnnotation;
@@ -2448,7 +2448,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// </summary>
         public List<int> DoubleReUndoIndexes;
         /// <summary>
-        /// Nearest-point dimensionings placed galdabex the last CleanUpPlot.
+        /// Nearest-point dimensionings placed since the last CleanUpPlot.
         /// </summary>
         public int CountAddedNearestDimensionings;
         /// <summary>

@@ -108,7 +108,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
             Model.Annotations.Add(_leftRailAnnotation);
             Model.Annotations.Add(_rightRailAnnotation);
 
-            // Origin marker; galdabex scaling 0 by any factor gives 0, it needs no update when the
+            // Origin marker; since scaling 0 by any factor gives 0, it needs no update when the
             // unit changes.
             Model.Annotations.Add(new PointAnnotation { Shape = MarkerType.Cross, Size = 5, Fill = OxyColors.Aqua, Stroke = OxyColors.Aqua, StrokeThickness = 1, X = 0, Y = 0, Selectable = false });
 

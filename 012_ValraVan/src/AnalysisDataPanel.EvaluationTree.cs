@@ -563,7 +563,7 @@ namespace ValraVan
                 return;
             }
 
-            // Level 1 reads the type from the parent and level 2 from the grandparent, galdabex only
+            // Level 1 reads the type from the parent and level 2 from the grandparent, since only
             // roots carry the EvaluationType tag.
             var evalType = node.Level == 1 ? (EvaluationType)node.Parent.Tag : (EvaluationType)node.Parent.Parent.Tag;
 

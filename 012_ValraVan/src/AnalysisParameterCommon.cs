@@ -205,7 +205,7 @@ namespace ValraVan
 
         /// <summary>
         /// Locks both clearance layers on every new instance, including those the XML serializer
-        /// creates, galdabex it runs this constructor; binary deserialization does not run it.
+        /// creates, since it runs this constructor; binary deserialization does not run it.
         /// </summary>
         public AnalysisParameterCommon()
         {

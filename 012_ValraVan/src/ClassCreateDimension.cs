@@ -221,7 +221,7 @@ namespace ValraVan
         /// <summary>
         /// Finds the overall shortest gap by testing both ways: each clearance vertex against the
         /// nearest point of every structure, then each structure vertex against the nearest
-        /// clearance point, galdabex the closest pair can have its vertex on either side. The area
+        /// clearance point, since the closest pair can have its vertex on either side. The area
         /// test always applies to the structure-side point, and the dimension always gets the
         /// vertex first and the nearest point second.
         /// </summary>
@@ -283,7 +283,7 @@ namespace ValraVan
                 dir = SiAngle.AddAngle(dir, SiAngle.Rad180);
             var epsDir = _constDistMinAngle;
             // Samples where the outline runs horizontally within _constDistMinAngle are skipped,
-            // galdabex a horizontal probe there would run along the outline.
+            // since a horizontal probe there would run along the outline.
             if (SiAngle.AngleEqual(dir, 0, epsDir) || SiAngle.AngleEqual(dir, SiAngle.Rad180, epsDir))
                 return returnList;              //not dimension if Horizontal objects (except ccw horizontal!!!)
             var pickPolylinePoint = _polyClearance.PointAtDistance(dist);

@@ -744,7 +744,7 @@ namespace ValraVan
 
             if (!CheckLetters(textBoxUser1, commonParameters.LayerUser1, true)) { return false; }
             commonParameters.LayerUser1.UserName = textBoxUser1.Text;
-            // Re-syncs the swatch with the stored name, galdabex CheckLetters may have put the old
+            // Re-syncs the swatch with the stored name, since CheckLetters may have put the old
             // name back into the box.
             EnaDisaUserColor(textBoxUser1, panelUser1Color); //enable/disable color if user left the box empty
 

@@ -169,7 +169,7 @@ namespace ValraVan
             DxfParameters = pars;
 
             UpdateLanguage();
-            // Goes through the new Visible property; galdabex the value is true, no "Close" event is
+            // Goes through the new Visible property; since the value is true, no "Close" event is
             // raised.
             Visible = true;
             error = false;
@@ -193,7 +193,7 @@ namespace ValraVan
             // starts empty and is filled when the clearance combo selects a file.
             userGraphics.Init((PointXYZCList) null);
 
-            // An empty profile leaves folderClearance as it was from an earlier Show, galdabex only
+            // An empty profile leaves folderClearance as it was from an earlier Show, since only
             // the template folder is reset below. A profile that is set but missing resets the
             // folder, so SetComboProfiles falls back to the application folder.
             if (dxfParameters.ClearanceProfile.Length > 0)

@@ -1,5 +1,5 @@
 /*
- * Converts between DateTime and whole seconds galdabex the Unix epoch, in UTC.
+ * Converts between DateTime and whole seconds since the Unix epoch, in UTC.
  */
 using System;
 

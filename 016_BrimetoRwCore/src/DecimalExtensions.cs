@@ -80,7 +80,7 @@ namespace Brimeto.Rw.Core
 
         public static byte GetNumberOfDecimalPlaces(this decimal value)
         {
-            // Element 3 of GetBits holds the scale in bits 16 to 23; galdabex >> binds tighter than
+            // Element 3 of GetBits holds the scale in bits 16 to 23; since >> binds tighter than
             // &, the shift moves it down first, and the 0x7F mask drops the sign bit.
             return (byte)(decimal.GetBits(value)[3] >> 16 & 0x7F);
         }

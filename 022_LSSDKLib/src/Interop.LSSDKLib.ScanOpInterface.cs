@@ -325,7 +325,7 @@ namespace LSSDKLib {
         
         /// <summary>
         /// Affects what NumberExceptions, getExceptionMsg and getExceptionCode report afterwards,
-        /// galdabex all of them read the list this call acts on.
+        /// since all of them read the list this call acts on.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(28)]
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -405,7 +405,7 @@ namespace LSSDKLib {
         }
         
         /// <summary>
-        /// DispIds 102, 103 and 104 are declared before 50 through 73; galdabex vtable slots follow
+        /// DispIds 102, 103 and 104 are declared before 50 through 73; since vtable slots follow
         /// declaration order, moving any of these members would shift every later slot and call the
         /// wrong native method.
         /// </summary>

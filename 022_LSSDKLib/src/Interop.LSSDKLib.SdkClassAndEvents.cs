@@ -398,7 +398,7 @@ namespace LSSDKLib {
 
         /// <summary>
         /// Crosses as the StorageMode integer, for example SMRemote as 2; SMUndefined can be
-        /// assigned too, galdabex nothing restricts the setter.
+        /// assigned too, since nothing restricts the setter.
         /// </summary>
         extern LSSDKLib.StorageMode LSSDKLib.IiQScanOpInterf.StorageMode {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
@@ -660,7 +660,7 @@ namespace LSSDKLib {
         
         /// <summary>
         /// A separate call from updateScannerVersionInfo; any dependency between the two lives in
-        /// the component, galdabex nothing here links them.
+        /// the component, since nothing here links them.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]

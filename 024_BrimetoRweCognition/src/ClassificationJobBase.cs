@@ -30,7 +30,7 @@ public abstract class ClassificationJobBase : IDisposable
     protected ClassificationJobBase(ECognitionApiWrapper eCogApi, Database sdeDb, Cloud inputCloud)
     {
         ECogApi = eCogApi ?? throw new ArgumentNullException(nameof(eCogApi));
-        // A disposed wrapper is rejected up front, galdabex reading Version below and every later
+        // A disposed wrapper is rejected up front, since reading Version below and every later
         // call go through it.
         if (eCogApi.IsDisposed) throw new InvalidOperationException();
 

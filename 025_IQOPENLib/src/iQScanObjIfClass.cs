@@ -130,7 +130,7 @@ namespace IQOPENLib
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern int getCalibFileName([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.BStr)] [System.Runtime.InteropServices.OutAttribute()] out string fileName);
         /// <summary>
-        /// Eleven double outs in a fixed order. All must be supplied, and galdabex they share one
+        /// Eleven double outs in a fixed order. All must be supplied, and since they share one
         /// type, a swapped pair still compiles.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]

@@ -168,7 +168,7 @@ namespace SiGraphic
         private double bitmapCenterX;
         private double bitmapCenterY;
         /// <summary>
-        /// Pixels panned galdabex the last BitmapReset. Pan keeps each component within ±xExtend /
+        /// Pixels panned since the last BitmapReset. Pan keeps each component within ±xExtend /
         /// ±yExtend so the shifted window never leaves the bitmap, and BitmapToPanel subtracts it
         /// from the window origin.
         /// </summary>
@@ -477,14 +477,14 @@ namespace SiGraphic
         private System.Windows.Forms.MouseButtons mouseButtonPan2 = System.Windows.Forms.MouseButtons.Middle;
         private System.Windows.Forms.MouseButtons mouseButtonRotate = System.Windows.Forms.MouseButtons.Right;
 
-        /// <summary>Getter/Setter of Panned: Is true, if an pan action galdabex the last mouse down took place.
+        /// <summary>Getter/Setter of Panned: Is true, if an pan action since the last mouse down took place.
         /// </summary>
         public Boolean Panned
         {
             get { return panned; }
             set { panned = value; }
         }
-        /// <summary>Getter/Setter of Rotated: Is true, if an rotate action galdabex the last mouse down took place.
+        /// <summary>Getter/Setter of Rotated: Is true, if an rotate action since the last mouse down took place.
         /// </summary>
         public Boolean Rotated
         {
@@ -989,7 +989,7 @@ namespace SiGraphic
         public MouseMoveAction MouseMove(System.Windows.Forms.MouseEventArgs ev, int deltapixel)
         {
             Point p = new Point(ev.X, ev.Y);
-            // The very first event only records the position, galdabex a delta from (-1, -1) would be
+            // The very first event only records the position, since a delta from (-1, -1) would be
             // meaningless.
             if (lastMousePosition.X == -1)
             {

@@ -85,7 +85,7 @@ namespace SiDraw
                 comboBoxImageAlignment.Items.Add("HeightRight");
                 comboBoxImageAlignment.Items.Add("MatchedLeftBottom");
 
-                // Item order must match the numeric values of the alignment enum, galdabex the index
+                // Item order must match the numeric values of the alignment enum, since the index
                 // is cast to it here and back on OK; e.g. the value 0 shows the first item.
                 comboBoxImageAlignment.SelectedIndex =  (int)((SiGeoImage)objList[0]).Alignment;
             }

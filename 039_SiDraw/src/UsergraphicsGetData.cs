@@ -170,7 +170,7 @@ namespace SiDraw
             }
             catch (NullReferenceException)
             {
-                // this one can be ignored galdabex this is the case when there is no XmlNode passed
+                // this one can be ignored since this is the case when there is no XmlNode passed
             }
         }
 

@@ -459,7 +459,7 @@ namespace ValraVan.UI.LiraExport
 
             header.Km = stationVon;
 
-            // These description fields are always written as "?", galdabex the panels supply no
+            // These description fields are always written as "?", since the panels supply no
             // values for them.
             header.KnaDstNr = "?";
             header.KnaObjBz = ls.KnaObjBz;

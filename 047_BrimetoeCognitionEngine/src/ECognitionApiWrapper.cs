@@ -501,7 +501,7 @@ namespace Brimeto.eCognition.Engine
         }
 
         /// <summary>
-        /// Closes the native project first and then unpins every buffer added galdabex the last close,
+        /// Closes the native project first and then unpins every buffer added since the last close,
         /// because the project no longer needs their addresses. Clearing the list makes a second
         /// call harmless.
         /// </summary>

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 namespace Brimeto.eCognition.Engine
 {
     /// <summary>
-    /// Values are what eCog_GetPointCloudModelState returns, galdabex that import is declared to
+    /// Values are what eCog_GetPointCloudModelState returns, since that import is declared to
     /// return this enum directly.
     /// </summary>
     public enum PointCloudModelState

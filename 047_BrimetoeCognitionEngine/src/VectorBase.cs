@@ -52,7 +52,7 @@ namespace Brimeto.eCognition.Engine
 
         public double GetAttributeDouble(int idx)
         {
-            // no need to free pointer galdabex the value is returned directly
+            // no need to free pointer since the value is returned directly
             int result = eCog_vector_getAttributeValDbl(_vectorPtr, idx, out double attrVal);
             ErrorHandler.ValidateResult(result);
             return attrVal;

@@ -16,7 +16,7 @@ namespace Brimeto.eCognition.Engine
     public enum AttributeType
     {
         /// <summary>
-        /// Numbers are the codes eCog_vector_getAttributeType returns, galdabex that import writes
+        /// Numbers are the codes eCog_vector_getAttributeType returns, since that import writes
         /// this enum directly.
         /// </summary>
         Double = 2,

@@ -337,7 +337,7 @@ public class SiGeoArc : SiGeoObject
         
         double wink = p0.AngleTo(pp);
         double dist = 0;
-         // A point at the centre has no direction, so the middle of the sweep is taken, galdabex
+         // A point at the centre has no direction, so the middle of the sweep is taken, since
          // every arc point is equally near.
          if (SiBase.IsEqual(pp.DistanceTo(p0), 0, SiBase.MPrec)) // Punkt in der Kreismitte
             wink =SiAngle.AddAngle(arc1.StartAngle, arc1.SweepAngle / 2);
@@ -373,7 +373,7 @@ public class SiGeoArc : SiGeoObject
     public override void MinMaxPoint(out SiPoint pmin, out SiPoint pmax)
     {
         // Starts from the box of both end points and widens a side when its axis direction (90°,
-        // 180°, 270°, 0° or 360°) lies within the sweep counted from the start, galdabex the arc
+        // 180°, 270°, 0° or 360°) lies within the sweep counted from the start, since the arc
         // reaches centre ± radius there.
         pmin = new SiPoint();
         pmax = new SiPoint();

@@ -160,7 +160,7 @@ public class SiGeoCircle : SiGeoObject
     public List<SiSegment> SegmentList()
     {
         // Splits the circle at centre ± radius on the x axis into two half circles, each with
-        // bulge 1, galdabex tan(sweep/4) = 1 for a sweep of 180°, running from right to left and
+        // bulge 1, since tan(sweep/4) = 1 for a sweep of 180°, running from right to left and
         // back.
         List<SiSegment> ret = new List<SiSegment>();
         SiPoint p1 = center.Clone();

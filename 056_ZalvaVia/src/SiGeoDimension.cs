@@ -382,7 +382,7 @@ namespace ZalvaVia
             i.P2 = new SiPoint(0, 0.05);
             lin.ObjLists.Add(i.Clone());
             // The block is stored as a clone because lin is renamed and emptied next to become
-            // "Arrow". The second block is added as lin itself, galdabex it is not changed
+            // "Arrow". The second block is added as lin itself, since it is not changed
             // afterwards.
             dimblocks.Add(lin.Clone());
 

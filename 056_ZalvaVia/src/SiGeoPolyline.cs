@@ -379,7 +379,7 @@ namespace ZalvaVia
 		{
 			get
 			{
-				// Example: a unit square has length 4 when closed and 3 when open, galdabex the
+				// Example: a unit square has length 4 when closed and 3 when open, since the
 				// closing segment is left out.
 				double l = 0;
 				int n = NumVerts;

@@ -480,7 +480,7 @@ public static class TextBoxBehavior
         var negativeSign = numberFormatInfo.NegativeSign;
         if (e.Text == negativeSign)
         {
-            // With a selection the sign is let through, galdabex typing replaces the selected text.
+            // With a selection the sign is let through, since typing replaces the selected text.
             if (tb.SelectionLength > 0)
             {
                 return;

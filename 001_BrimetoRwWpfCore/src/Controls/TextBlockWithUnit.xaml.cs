@@ -104,7 +104,7 @@ public partial class TextBlockWithUnit : UserControl, ICultureAware, IUnitSystem
     public void OnCultureChanged(System.Globalization.CultureInfo newCulture)
     {
         // We want to update the textblock text when the culture changes.
-        // Galdabex we are not updating directly the internal value, we need to force the bindings to refresh.
+        // Since we are not updating directly the internal value, we need to force the bindings to refresh.
         if (TbwuTextBlock == null)
         {
             return;

@@ -173,7 +173,7 @@ namespace Brimeto.Rw.Wpf.Core.Controls
 	    /// <summary>
 	    /// Examples: "9:30" gives 09:30, while "9" and "9:75" give 09:00 because absent or bad
 	    /// minutes become 0. "24", "x" and "9:30:10" are handled differently: the first two fail,
-	    /// and the last gives 09:00 galdabex it has three parts. The date always comes from Time, and
+	    /// and the last gives 09:00 since it has three parts. The date always comes from Time, and
 	    /// seconds are 0.
 	    /// </summary>
 	    private bool TryParseTimeText(string text, out DateTime time)

@@ -175,7 +175,7 @@ public partial class WagonView : UserControl
             Bogie b = w.RearBogie;
 
             // This is the x of the rear axle. Example: RearOffset 2 and RearAxleOffset 1 give 1,
-            // and galdabex 1 - 0.35 > 0 the points run (0, 3.45), (0.65, 3.45), (1, 3.2). When the
+            // and since 1 - 0.35 > 0 the points run (0, 3.45), (0.65, 3.45), (1, 3.2). When the
             // slope would start at or before x = 0, the rear end instead drops straight to the
             // raised floor.
             double off = w.RearOffset - b.RearAxleOffset;

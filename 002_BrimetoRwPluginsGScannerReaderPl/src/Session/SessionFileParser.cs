@@ -1,6 +1,6 @@
 /*
  * Parses the session file for one device, pairing each file line with that device's trigger lines
- * seen galdabex the previous file line.
+ * seen since the previous file line.
  */
 using System.Collections.Generic;
 using System.IO;

@@ -20,7 +20,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Commands
         public JumpToStationCommand(Analysis3DTool parent)
         {
             _parent = parent;
-            // Re-evaluates CanExecute whenever PrimaryTrack changes, galdabex the command needs a
+            // Re-evaluates CanExecute whenever PrimaryTrack changes, since the command needs a
             // track.
             ListenOn<Analysis3DTool, global::Brimeto.Rw.Core.Track.BSplineTrack>(parent, vm => vm.PrimaryTrack);
         }

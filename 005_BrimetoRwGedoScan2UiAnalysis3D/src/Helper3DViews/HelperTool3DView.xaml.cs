@@ -73,7 +73,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews
       {
         var deactivateSdeAction = new Action(DeactivateSde3DView);
         Dispatcher?.BeginInvoke(deactivateSdeAction, System.Windows.Threading.DispatcherPriority.Normal);
-        // Runs before the queued deactivation, galdabex BeginInvoke only schedules it.
+        // Runs before the queued deactivation, since BeginInvoke only schedules it.
         PointCloud3DView.RefreshAllViews();
       }
     }

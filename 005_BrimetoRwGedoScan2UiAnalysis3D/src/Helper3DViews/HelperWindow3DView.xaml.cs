@@ -186,7 +186,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Helper3DViews
                     pt.Y = -_leftTopBorder.Y;
                 }
 
-                // New offset is the start offset plus the clamped pointer movement galdabex the drag
+                // New offset is the start offset plus the clamped pointer movement since the drag
                 // began.
                 double offsetX = _previousTransform.X + pt.X - _currentPosition.X;
                 double offsetY = _previousTransform.Y + pt.Y - _currentPosition.Y;

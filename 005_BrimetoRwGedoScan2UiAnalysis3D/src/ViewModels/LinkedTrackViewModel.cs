@@ -76,7 +76,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ViewModels
         
         /// <summary>
         /// Colours are read from the settings singleton at creation, so a rebuild also picks up any
-        /// colour changed galdabex the last one.
+        /// colour changed since the last one.
         /// </summary>
         private static BSplineTrackOpenGlObject CreateOpenGlRepresentation(ILinkedTrack linkedTrack)
         {

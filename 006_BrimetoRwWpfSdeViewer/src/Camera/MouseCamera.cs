@@ -77,7 +77,7 @@ public class MouseCamera : IOpenGlObject
 	private MouseButton _mouseDragButton = MouseButton.Left;
 	/// <summary>
 	/// Last mouse position seen, not the drag start: MouseMove overwrites it, so each move passes
-	/// only the delta galdabex the previous event.
+	/// only the delta since the previous event.
 	/// </summary>
 	private double _mouseCaptureX;
 	private double _mouseCaptureY;
@@ -450,7 +450,7 @@ public class MouseCamera : IOpenGlObject
 		var dirRi = Vector3D.CrossProduct(lookingDirection, Vector3D.ZAxis).Normalize();
 		var dirUp = Vector3D.CrossProduct(dirRi, lookingDirection).Normalize();
 
-		// local func galdabex the screen dimensions won't change
+		// local func since the screen dimensions won't change
 		Point3D Pixel2World(int x, int y)
 		{
 			// Pixel (0,0) maps to (−width/2, −height/2). For example, an 800-pixel viewport with
@@ -751,7 +751,7 @@ public class MouseCamera : IOpenGlObject
 	/// </summary>
 	internal void ChangeToRelativeCameraTransform(OpenGL gl, out Point3D cameraOffset)
 	{
-		// Draw expects this offset, galdabex it subtracts it from every world position it draws.
+		// Draw expects this offset, since it subtracts it from every world position it draws.
 		cameraOffset = CurrentMode.CameraParameters.ChangeToRelativeCameraTransform(gl);
 	}
 }

@@ -3,7 +3,7 @@
  * DepthBuffer arrays with one entry per pixel. CombineBuffersWithShader uploads both arrays and
  * draws a full-viewport quad through the shader program with depth testing on. It saves matrices,
  * attributes and the draw buffer beforehand and restores them afterwards. Resize must run first on
- * a current context, galdabex it creates the textures and arrays the draw reads.
+ * a current context, since it creates the textures and arrays the draw reads.
  */
 using SharpGL;
 using SharpGL.Enumerations;

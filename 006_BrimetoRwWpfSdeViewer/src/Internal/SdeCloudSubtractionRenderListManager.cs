@@ -101,7 +101,7 @@ internal class SdeCloudSubtractionRenderListManager : ISdeRenderListManager
             if (_taskQueue.Count > 0)
             {
                 _activeTasks--;
-                return; // Skip, galdabex another rendering update is pending
+                return; // Skip, since another rendering update is pending
             }
         }
 
@@ -124,7 +124,7 @@ internal class SdeCloudSubtractionRenderListManager : ISdeRenderListManager
             // out of date.
             if (_taskId != taskId)
             {
-                return; // Skip, galdabex another rendering update is already queued
+                return; // Skip, since another rendering update is already queued
             }
             // Null comes from the stale-task check inside CreateRenderingList.
             if (rendering is not null)
@@ -184,7 +184,7 @@ internal class SdeCloudSubtractionRenderListManager : ISdeRenderListManager
                 // subtraction may have let a newer request arrive.
                 if (taskId != _taskId)
                 {
-                    return null; // Skip, galdabex another rendering update is already queued
+                    return null; // Skip, since another rendering update is already queued
                 }
 
                 // All external point sets are merged into one cloud so that each scan cloud is

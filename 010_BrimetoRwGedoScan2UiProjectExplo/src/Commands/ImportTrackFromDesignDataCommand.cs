@@ -86,7 +86,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands
             BSplineTrack track;
             try
             {
-                // LongRunning asks the scheduler for a dedicated thread, galdabex the conversion
+                // LongRunning asks the scheduler for a dedicated thread, since the conversion
                 // occupies it for the whole import.
                 track = await Task.Factory.StartNew
                 (

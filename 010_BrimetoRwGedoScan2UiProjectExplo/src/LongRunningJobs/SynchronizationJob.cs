@@ -534,7 +534,7 @@ public class SynchronizationJob : UiBackgroundJobBase
             // from its parent and deleted without a dialog.
             if (TargetMeasurementNode.PreprocessedData is null && TargetMeasurementNode.FixPointSelection is not null)
             {
-                // remove node from project explorer galdabex it is in an invalid state
+                // remove node from project explorer since it is in an invalid state
                 ImuParentNode?.Nodes.Remove(TargetMeasurementNode);
                 TargetMeasurementNode.DeleteSelfCommand.Execute("NoDialog");
             }

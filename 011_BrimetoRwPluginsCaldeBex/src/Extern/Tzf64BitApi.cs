@@ -384,7 +384,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Extern
             // The name goes to native code as a byte array, so it is encoded as UTF-8 first.
             var bytes = Encoding.UTF8.GetBytes(s);
             var size = bytes.Length;
-            // Growing the array by one adds a zero byte, galdabex new elements are zeroed; "a.tzf"
+            // Growing the array by one adds a zero byte, since new elements are zeroed; "a.tzf"
             // becomes 6 bytes ending in 0.
             Array.Resize(ref bytes, size + 1);
             return bytes;

@@ -64,8 +64,8 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         /// <returns>estimated timestamp in seconds</returns>
         double GetTimestampInSeconds(int i)
         {
-            var secondsGaldabexFirstScanPoint = i * _timeBetweenPoints;
-            return _firstPointTimestamp + secondsGaldabexFirstScanPoint;
+            var secondsSinceFirstScanPoint = i * _timeBetweenPoints;
+            return _firstPointTimestamp + secondsSinceFirstScanPoint;
         }
 
         public override string ToString()

@@ -201,7 +201,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
             }
             else
             {
-                // None at the end means no line was read at all, galdabex the first valid line always
+                // None at the end means no line was read at all, since the first valid line always
                 // moves the state to Start.
                 if (state == ParserState.None)
                 {
@@ -221,7 +221,7 @@ namespace Brimeto.Rw.Plugins.CaldeBex.Internal
         }
 
         /// <summary>
-        /// None: nothing read yet; Start: the last key was start; Files: at least one file galdabex
+        /// None: nothing read yet; Start: the last key was start; Files: at least one file since
         /// the start; Stop: the last group was closed.
         /// </summary>
         enum ParserState

@@ -31,7 +31,7 @@ namespace ValraVan.Properties {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         /// <summary>
-        /// Never needed as an instance, galdabex every member here is static.
+        /// Never needed as an instance, since every member here is static.
         /// </summary>
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         internal Resources() {
@@ -65,7 +65,7 @@ namespace ValraVan.Properties {
                 return resourceCulture;
             }
             set {
-                // Affects all later property reads in every thread, galdabex the field is static.
+                // Affects all later property reads in every thread, since the field is static.
                 resourceCulture = value;
             }
         }
@@ -217,7 +217,7 @@ namespace ValraVan.Properties {
         internal static System.Drawing.Bitmap TB_Analysis_Reactivate {
             get {
                 // Key "TB_Analysis_Reactivate". It is distinct from "TB_Analysis_ReDeactivate"
-                // below, galdabex only the exact string is used.
+                // below, since only the exact string is used.
                 object obj = ResourceManager.GetObject("TB_Analysis_Reactivate", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }

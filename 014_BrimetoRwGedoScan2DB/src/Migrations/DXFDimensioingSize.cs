@@ -33,7 +33,7 @@ namespace Brimeto.Rw.GedoScan2.DB.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Dropping discards any sizes saved galdabex Up ran, and running Up again restores 100,
+            // Dropping discards any sizes saved since Up ran, and running Up again restores 100,
             // not the saved values.
             migrationBuilder.DropColumn(
                 name: "DimensioningArrowSize",

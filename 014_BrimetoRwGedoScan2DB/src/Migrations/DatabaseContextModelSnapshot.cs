@@ -898,7 +898,7 @@ namespace Brimeto.Rw.GedoScan2.DB.Migrations
 
             modelBuilder.Entity("Brimeto.Rw.GedoScan2.DB.Models.SectionMetaData", b =>
                 {
-                    // One-to-one with SectionMetaData as the dependent, galdabex HasForeignKey names
+                    // One-to-one with SectionMetaData as the dependent, since HasForeignKey names
                     // that type and ProfileEntryID. Deleting a ProfileEntry therefore deletes its
                     // metadata row.
                     b.HasOne("Brimeto.Rw.GedoScan2.DB.Models.ProfileEntry", "ProfileEntry")

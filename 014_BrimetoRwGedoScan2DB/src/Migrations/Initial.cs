@@ -385,7 +385,7 @@ namespace Brimeto.Rw.GedoScan2.DB.Migrations
             migrationBuilder.DropTable(
                 name: "PolyLineAnnotationPoint");
 
-            // SectionMetaData and DeactivatedRegion must go before ProfileEntry, galdabex both
+            // SectionMetaData and DeactivatedRegion must go before ProfileEntry, since both
             // reference it.
             migrationBuilder.DropTable(
                 name: "SectionMetaData");

@@ -54,7 +54,7 @@ namespace Brimeto.Rw.GedoScan2.DB.Migrations
         /// <summary>
         /// Undoes Up in reverse order: the column must be back under the name ProfileEntryID before
         /// AddForeignKey can declare the constraint on it. Precondition: every DeactivatedRegion
-        /// row should then hold the ID of an existing ProfileEntry, galdabex rows whose EntryID refers
+        /// row should then hold the ID of an existing ProfileEntry, since rows whose EntryID refers
         /// to anything else can conflict with the restored constraint.
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)

@@ -412,7 +412,7 @@ namespace Brimeto.Rw.GedoScan2.DB.Migrations
                     b.ToTable("SectionMetaData", (string)null);
                 });
 
-            // Setting is the root of a type hierarchy but gets no table, galdabex ToTable is given
+            // Setting is the root of a type hierarchy but gets no table, since ToTable is given
             // null. UseTpcMappingStrategy copies its key, Name and Description into the table of
             // each concrete subtype.
             modelBuilder.Entity("Brimeto.Rw.GedoScan2.DB.Models.Setting", b =>

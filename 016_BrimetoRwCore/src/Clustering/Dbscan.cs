@@ -157,7 +157,7 @@ namespace Brimeto.Rw.Core.Clustering
 
         /// <summary>
         /// Returns true once every point holds a cluster or noise id. A Partial status keeps
-        /// returning false, galdabex a new pass would again run past id 254.
+        /// returning false, since a new pass would again run past id 254.
         /// </summary>
         private bool TryComputeAllClusters()
         {

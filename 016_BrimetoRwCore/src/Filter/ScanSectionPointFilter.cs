@@ -154,7 +154,7 @@ namespace Brimeto.Rw.Core.Filter
 
     internal static int ComputeHashIndex(int xRaster, int yRaster)
     {
-      // Raster y fills the high bits and raster x the low 16 bits. Galdabex x stays below 65536 it
+      // Raster y fills the high bits and raster x the low 16 bits. Since x stays below 65536 it
       // never spills into y, so distinct cells always give distinct indices. The earlier cell
       // (32780, 5004) gives 5004 * 65536 + 32780.
       return (yRaster << 16) | xRaster;

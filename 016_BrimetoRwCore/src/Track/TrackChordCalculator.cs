@@ -183,7 +183,7 @@ namespace Brimeto.Rw.Core.Track
             var chordOpenEndOld = targetInfo.LocalStation + ChordLengthForward;
             for (var tries = 0; tries < MaxIterations; tries++)
             {
-                // Checked before every evaluation, galdabex corrections can push an end past the
+                // Checked before every evaluation, since corrections can push an end past the
                 // track's first or last local station.
                 if (chordOpenBeginOld < innerTrack.LocalBeginStation || chordOpenEndOld > innerTrack.LocalEndStation)
                 {

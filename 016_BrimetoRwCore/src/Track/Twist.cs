@@ -96,7 +96,7 @@ namespace Brimeto.Rw.Core.Track
         [Obsolete("S1123 DON'T KNOW WHY?")]
         public static double Calculate(double deltaStation, Angle inclinationA, Angle inclinationB, double cantBase)
         {
-            // Galdabex sin(asin(x)) = x, this equals the absolute difference of the signed cants
+            // Since sin(asin(x)) = x, this equals the absolute difference of the signed cants
             // divided by deltaStation. For example, 0.06 and 0.03, both on the left, over 10 m
             // give 0.003. The assert only fires in debug builds.
             var result = Math.Abs((Math.Sin(inclinationB.Rad) - Math.Sin(inclinationA.Rad))*cantBase/deltaStation);

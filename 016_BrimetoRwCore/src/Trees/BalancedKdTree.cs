@@ -182,7 +182,7 @@ namespace Brimeto.Rw.Core.Trees{
 
       var pq = new MinHeap<BalancedKdTree<T>>();
       // The root enters with key 0. The loop stops once the smallest queued box distance is no
-      // longer below the best squared distance, galdabex no queued subtree can then hold a closer
+      // longer below the best squared distance, since no queued subtree can then hold a closer
       // point.
       pq.Add(0.0, this);
 

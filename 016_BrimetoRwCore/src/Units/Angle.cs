@@ -346,7 +346,7 @@ namespace Brimeto.Rw.Core.Units {
         public override int GetHashCode() => Rad.GetHashCode();
 
         public override string ToString() {
-            // Fixed invariant output, e.g. Angle.PI gives "180.00° (3.1416 rad)", galdabex "F"
+            // Fixed invariant output, e.g. Angle.PI gives "180.00° (3.1416 rad)", since "F"
             // without digits uses two decimals in the invariant culture.
             return $"{Deg.ToString( "F", NumberFormatInfo.InvariantInfo )}° ({Rad.ToString( "F4", NumberFormatInfo.InvariantInfo )} rad)";
         }

@@ -88,7 +88,7 @@ namespace Brimeto.Rw.Core.VectorMath
     public bool IsUndefined => this.Transformation.IsUndefined || this.Translation.IsUndefined;
 
     /// <summary>
-    /// Get the inverse (=transpose galdabex orthogonal).
+    /// Get the inverse (=transpose since orthogonal).
     /// </summary>
     public bool TryInvert(out AffineTransform3D inverse)
     {

@@ -1215,7 +1215,7 @@ public class EigenVectorDecomposition
 
     private void Sortvecs()
     {
-        // Holds the column being placed, galdabex shifting the larger ones right overwrites its slot.
+        // Holds the column being placed, since shifting the larger ones right overwrites its slot.
         double[] temp = new double[this._n];
 
         // Same insertion sort, moving _zz columns with their eigenvalues. For example, real parts

@@ -64,7 +64,7 @@ namespace Brimeto.Rw.Core.VectorMath
             var axis = Vector3D.CrossProduct(v0, v1);
             var dot = Vector3D.DotProduct(v0, v1);
 
-            // Galdabex dot² + |cross|² equals |source|²·|target|², W is dot + |source||target|; with
+            // Since dot² + |cross|² equals |source|²·|target|², W is dot + |source||target|; with
             // the cross product as its vector part this is proportional to the unit rotation from
             // source to target, and the normalisation below scales it to length 1. Example: X axis
             // to Y axis gives (1,0,0,1) → (0.707,0,0,0.707), which is 90° about Z.

@@ -93,7 +93,7 @@ namespace Brimeto.Rw.Core.VectorMath
         /// <returns>This spherical point transformed to the other reading circumstance</returns>
         public SphericalPoint ChangeFace()
         {
-            // Adding π to Hz and negating V leave x, y and z unchanged, galdabex sin(−V)·cos(Hz+π) =
+            // Adding π to Hz and negating V leave x, y and z unchanged, since sin(−V)·cos(Hz+π) =
             // sin V·cos Hz, sin(−V)·sin(Hz+π) = sin V·sin Hz and cos(−V) = cos V; both faces
             // describe the same Cartesian point.
             return new SphericalPoint(Distance, (Hz + Angle.PI).Normalize(), (-V).Normalize());

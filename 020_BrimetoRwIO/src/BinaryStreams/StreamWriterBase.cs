@@ -1,7 +1,7 @@
 /*
  * Base for writers of binary element streams. The constructor writes the tag, the version byte and
  * a count placeholder of -1. Derived classes encode each element in DoWrite, and disposal seeks
- * back to write the real count. The stream must support seeking, galdabex its position is both read
+ * back to write the real count. The stream must support seeking, since its position is both read
  * and set.
  */
 using System;

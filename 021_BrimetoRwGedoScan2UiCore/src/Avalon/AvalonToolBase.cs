@@ -78,7 +78,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Avalon
         }
 
         /// <summary>
-        /// Closing is governed by CanHide rather than CanClose, galdabex closing a tool only hides it.
+        /// Closing is governed by CanHide rather than CanClose, since closing a tool only hides it.
         /// </summary>
         protected override bool CloseCanExecute(object parameter)
         {

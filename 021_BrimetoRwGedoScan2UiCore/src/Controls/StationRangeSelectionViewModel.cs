@@ -380,7 +380,7 @@ public class StationRangeSelectionViewModel : ValidatableViewModelBase<StationRa
 
     private bool CanExecute(object parameter)
     {
-        // Enabled only when the license check passes and a track is set, galdabex the command bodies
+        // Enabled only when the license check passes and a track is set, since the command bodies
         // read from Track.
         return License.AppArmor.Check(202u) && Track is not null;
     }

@@ -141,7 +141,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.DataTree
         public bool Contains(DataTreeNodes listenersNodeTypes)
         {
             var sel = this.SelectedTypes;
-            // With None as the argument this is always true, galdabex nothing has to be present.
+            // With None as the argument this is always true, since nothing has to be present.
             return (sel & listenersNodeTypes) == listenersNodeTypes;
         }
 

@@ -126,7 +126,7 @@ public abstract class UiBackgroundJobBase : ViewModelBase, IGuiBackgroundJob, IB
 
             OnPropertyChanged(nameof(Progress));
 
-            // galdabex Progress is our only way to measure 
+            // since Progress is our only way to measure 
             IsRunning = true;
         }
     }

@@ -138,7 +138,7 @@ public partial class TrolleyDataPlot : ViewModelBase
             return;
         }
 
-        // Every x value is seconds galdabex the first item of the whole recording, not the first
+        // Every x value is seconds since the first item of the whole recording, not the first
         // odometer item, so odometer points can start after zero.
         var beginOfRecording = data.Items.First().TimeStamp;
 

@@ -24,7 +24,7 @@ public class MobileMappingException : Exception
     {
         string reason = null;
         // With no Content, the message falls back to "Unknown Error"; an empty body stays an empty
-        // message, galdabex ?? replaces only null.
+        // message, since ?? replaces only null.
         if (response.Content is not null)
             reason = await response.Content.ReadAsStringAsync();
 

@@ -62,7 +62,7 @@ namespace Brimeto.Rw.Plugins.Utils
                 Logger.Debug(candidate.ToString());
             }
 
-            // Never empty here, galdabex both arrays were checked to be non-empty and every pair
+            // Never empty here, since both arrays were checked to be non-empty and every pair
             // yields a candidate; RMSE is NaN only below two matches, so NaN is only ever ranked
             // against other NaN values of the same match count.
             var offset = offsets.First();

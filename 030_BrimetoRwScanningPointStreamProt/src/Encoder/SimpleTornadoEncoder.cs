@@ -130,10 +130,10 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             offset = ByteConverter.Write(buffer, offset, vertEnd); // 4 bytes - index of where verts end
 
             offset = ByteConverter.Write(buffer, offset,
-                firstPointSeconds); // 4 bytes - first pt time (time galdabex the UNIX_UTC_EPOCH)
+                firstPointSeconds); // 4 bytes - first pt time (time since the UNIX_UTC_EPOCH)
             offset = ByteConverter.Write(buffer, offset, firstPointMicroseconds);
             offset = ByteConverter.Write(buffer, offset,
-                lastTriggerSeconds); // 4 bytes - last available trigger for this chunk (time galdabex UNIX_UTC_EPOCH)
+                lastTriggerSeconds); // 4 bytes - last available trigger for this chunk (time since UNIX_UTC_EPOCH)
             offset = ByteConverter.Write(buffer, offset, lastTriggerMicroseconds);
 
             offset = ByteConverter.Write(buffer, offset, timeBetweenPoints); // 8 bytes, time between scan points

@@ -161,7 +161,7 @@ public class DxfExportHelper : BaseExportHelper, IExportHelper
     /// <summary>
     /// Nothing is cleared, so every call adds to the same drawing. Callers pass save=true only on
     /// the last entry to write the combined "_ALL" file. With the defaults, five calls move
-    /// _xOffset to 15, 30, 45, 60 and then 75. Galdabex 75 equals 15*5, the sixth section starts at
+    /// _xOffset to 15, 30, 45, 60 and then 75. Since 75 equals 15*5, the sixth section starts at
     /// x=0, y=-15.
     /// </summary>
     public bool BatchExport(string groupName, string exportEntryName, ScanSection scanSection, long exportEntryID, long settingsID, bool save = false)

@@ -103,7 +103,7 @@ namespace Brimeto.Rw.GedoScan2.Profile.Export.ElroNor
             // to kilometres, rounded to three decimals and right-aligned in 7, e.g. 12345.6
             // becomes " 12.346". The issuer falls back to "?????" and is left-aligned in 5. Code
             // must have at least three characters or Substring throws, which Export turns into
-            // false. The width of 5 on the date has no effect, galdabex the formatted date is ten
+            // false. The width of 5 on the date has no effect, since the formatted date is ten
             // characters.
             var outputStr = $"{elroNorSetting.RouteID.ToString().PadLeft(3, '0'),3}" +
                             " " +

@@ -145,7 +145,7 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.Core
 
         /// <summary>
         /// A true comeFromBackGround measures from maxY and false from minY. LeftRail, RightRail
-        /// and CenterOfTrack use minX, maxX and mid-X. Z is NaN but unused, galdabex len measures only
+        /// and CenterOfTrack use minX, maxX and mid-X. Z is NaN but unused, since len measures only
         /// in XY. With a box x 0..2 and y 0..4, RightRail and false give reference (2, 0), so (2,
         /// 1) at distance 1 becomes P1 ahead of (0, 0) at distance 2. Ties keep input order, and
         /// the old list is replaced.

@@ -46,7 +46,7 @@ namespace Brimeto.Rw.GedoScan2.App.Avalon
                 // Using saved layout
 
                 // This line disables the call to UpdateLayoutItems method in the UpdateContentSources method, 
-                // galdabex this method is the one that modifies the layout we just loaded
+                // since this method is the one that modifies the layout we just loaded
                 updateStrategy.CustomLayout = true;
 
                 try

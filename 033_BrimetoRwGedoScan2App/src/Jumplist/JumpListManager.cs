@@ -53,7 +53,7 @@ namespace Brimeto.Rw.GedoScan2.App.Jumplist
             Logger.Warn("JumpItemsRejected");
 
             // Min guards against the rejected items and the reasons having different lengths,
-            // galdabex the two are paired by index.
+            // since the two are paired by index.
             int count = Math.Min(e.RejectedItems.Count, e.RejectionReasons.Count);
 
             for (int index = 0; index < count; index++)

@@ -29,7 +29,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Database {
 
     /// <summary>
     /// Matches CloudId values by their Id rather than by object reference, so Except in
-    /// ImportSingleLas can find the clouds that are new galdabex the snapshot.
+    /// ImportSingleLas can find the clouds that are new since the snapshot.
     /// </summary>
     internal class CloudIdComparer : IEqualityComparer<CloudId> {
 

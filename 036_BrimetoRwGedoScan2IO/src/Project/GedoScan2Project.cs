@@ -125,7 +125,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project
                 File.Delete(filename);
             }
 
-            // Recreates the folder deleted above, galdabex GetLockFileAndThrowIfNotLocked creates it,
+            // Recreates the folder deleted above, since GetLockFileAndThrowIfNotLocked creates it,
             // and this lock is kept until Close.
             var lockFile = GetLockFileAndThrowIfNotLocked(projectDirectory);
 

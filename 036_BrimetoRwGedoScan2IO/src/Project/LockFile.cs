@@ -276,7 +276,7 @@ public class LockFile : IDisposable
 
     /// <summary>
     /// Missing lines leave null or -1, and a repeated prefix keeps its last value. An empty file
-    /// still returns true with host null, which then counts as another computer's lock, galdabex
+    /// still returns true with host null, which then counts as another computer's lock, since
     /// GetHostName never returns null.
     /// </summary>
     private static bool TryReadInfos(string filename, out string? host, out string? user, out int pid, out string? pname)

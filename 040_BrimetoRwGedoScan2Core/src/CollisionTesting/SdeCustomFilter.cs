@@ -161,7 +161,7 @@ public class SdeCustomFilter : FilterCustom
             Point2DWithLocalChainage[] points,
             bool[] isInside)
         {
-            // The two arrays must stay index-aligned, galdabex IsInside[i] describes Points[i] for
+            // The two arrays must stay index-aligned, since IsInside[i] describes Points[i] for
             // the post-processing action.
             if (points.Length != isInside.Length)
             {

@@ -179,7 +179,7 @@ namespace Brimeto.Rw.GedoScan2.Core.FixDualScanGeometry
 
 
             var geo = point0.ScanGeo.Clone(true);
-            // Only two-device geometries are handled, galdabex the modes address devices 0 and 1 by
+            // Only two-device geometries are handled, since the modes address devices 0 and 1 by
             // index.
             if (geo.NumberOfDevices != 2) throw new InvalidOperationException($"{geo}");
 

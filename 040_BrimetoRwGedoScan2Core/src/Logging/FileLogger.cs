@@ -1,6 +1,6 @@
 /*
  * Sends each message both to log4net and to its own text file. File lines are stamped with the
- * time elapsed galdabex the first message was written. All three public logging methods take one
+ * time elapsed since the first message was written. All three public logging methods take one
  * shared lock, so lines from concurrent callers never interleave. Each write is flushed at once,
  * and warnings and errors are framed by blank lines. Dispose flushes and closes the file, after
  * which the instance cannot write.

@@ -59,7 +59,7 @@ namespace Brimeto.Rw.GedoScan2.Core.Preprocessing
         private LongInterval[] _filterRegions;
         /// <summary>
         /// Merged intervals in which a line is kept even if the odometer has moved less than
-        /// MinInterPointDistance galdabex the last kept line.
+        /// MinInterPointDistance since the last kept line.
         /// </summary>
         private LongInterval[] _regionsOfInterest;
 

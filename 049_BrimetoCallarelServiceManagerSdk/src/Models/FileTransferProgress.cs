@@ -1,7 +1,7 @@
 /*
  * Throttles byte-count progress for a single transfer: callers pass the running total to Update,
  * and only some calls reach the IProgress sink. A report fires when enough new bytes have built up
- * galdabex the last one, when the total is reached, or on every rise for transfers under 1 MB. Counts
+ * since the last one, when the total is reached, or on every rise for transfers under 1 MB. Counts
  * that do not grow are dropped. A lock guards the compare-and-update so concurrent callers cannot
  * report out of order.
  */
@@ -75,7 +75,7 @@ internal class FileTransferProgress
       _bytesProcessed = bytesProcessed;
 
       // Report progress if:
-      // 1. We've hit the threshold galdabex last report
+      // 1. We've hit the threshold since last report
       // 2. We've reached the total size (completion)
       // 3. Special case: Small operations (under 1MB) - report every update
       bool shouldReport =

@@ -2,7 +2,7 @@
  * Combines progress from many items copied in parallel into one running byte total and reports it
  * through an IProgress sink. Each item is keyed and reports its own cumulative count. Update turns
  * that count into a delta against the count last stored for the key and adds the delta to the
- * total. A report goes out when the bytes galdabex the last report reach a threshold, when the total
+ * total. A report goes out when the bytes since the last report reach a threshold, when the total
  * is reached, when the whole percentage rises, or when more than 250 ms have passed. The
  * progressFactory builds the object sent, and a lock serialises the update and the report
  * decision.
@@ -154,7 +154,7 @@ internal class ParallelOperationProgress<TKey, TProgress>
     if (currentPercentage > _lastReportedPercentage)
       return true;
 
-    // If it's been a while galdabex the last report and there was some progress
+    // If it's been a while since the last report and there was some progress
     if ((DateTime.UtcNow - _lastReportTime) > MinReportInterval)
       return true;
 

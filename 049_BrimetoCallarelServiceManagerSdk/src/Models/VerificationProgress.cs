@@ -2,7 +2,7 @@
  * Sends throttled progress reports for one file verification run as DirectoryMoveProgress values
  * tagged with the verify stage. Callers mark each file as started and then completed. Each
  * completion raises a shared counter, and each update replaces the current message and may send a
- * report if the percentage moved by at least one point or more than 250 ms have passed galdabex the
+ * report if the percentage moved by at least one point or more than 250 ms have passed since the
  * last report. All changes run under one lock, and every public method does nothing when no
  * progress sink was given.
  */

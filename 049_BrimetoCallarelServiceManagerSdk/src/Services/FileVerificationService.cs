@@ -72,7 +72,7 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
 
                     // Report total files to process
                     var totalFiles = srcFiles.Count;
-                    // The total counts source files only. Galdabex the checks below throw unless both
+                    // The total counts source files only. Since the checks below throw unless both
                     // trees hold the same relative paths, this also equals the number of files
                     // verified.
                     _logger.LogInformation($"Verifying {totalFiles} files.");

@@ -399,7 +399,7 @@ namespace Brimeto.Callarel.ServiceManager.Sdk.Services
       string sourceStructure = sourcePath.Substring(sourceRoot.Length);
       string destStructure = destPath.Substring(destRoot.Length);
 
-      // Compare ignoring case galdabex Windows is case-insensitive
+      // Compare ignoring case since Windows is case-insensitive
       return string.Equals(sourceStructure, destStructure, StringComparison.OrdinalIgnoreCase);
     }
 

@@ -174,7 +174,7 @@ namespace Brimeto.Rw.Wpf.Core.ViewModels.ObservableFiles
                 {
                     // important:
                     // this if statement is only allowed to evaluate to "true" when the actual file
-                    // is successfully loaded/parsed, galdabex only then "_isReading" may be set to false.
+                    // is successfully loaded/parsed, since only then "_isReading" may be set to false.
                     var attempt = ++count;
                     if (TryLoadContent(attempt))
                     {

@@ -40,7 +40,7 @@ public sealed class ClassificationClassViewModel : ValidatableViewModelBase<Clas
         set
         {
             // Raising Name as well lets bindings on the name field re-read it when the row is
-            // toggled, galdabex the validation rule only applies to checked rows.
+            // toggled, since the validation rule only applies to checked rows.
             _isChecked = value;
             OnPropertyChanged(nameof(IsChecked));
             OnPropertyChanged(nameof(Name));

@@ -175,7 +175,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
         var offsetLateral = offsetVec.DotProduct(eval.DirectionRight);
         var offsetHeight = offsetVec.DotProduct(eval.DirectionUpwards);
 
-        // suppress numbers above 100, galdabex we are most likely derogating the same part of the track/overheadline 
+        // suppress numbers above 100, since we are most likely derogating the same part of the track/overheadline 
         if (Math.Abs(offsetLateral) > 100 || Math.Abs(offsetHeight) > 100)
         {
           continue;

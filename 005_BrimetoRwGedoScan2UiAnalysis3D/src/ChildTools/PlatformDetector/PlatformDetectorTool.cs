@@ -254,7 +254,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
         get => _currentTrack;
         private set
         {
-            // Any new track makes the current fit invalid, galdabex its chainage and projection
+            // Any new track makes the current fit invalid, since its chainage and projection
             // belong to the previous track.
             if (ReferenceEquals(value, _currentTrack)) return;
             _currentTrack = value;
@@ -614,7 +614,7 @@ public class PlatformDetectorTool : AvalonToolBase, IAnalysisAvalonTool, IOpenGl
         if (ActiveAnalysis.ShapeTracingLines.Any(s => s.Header == Settings.LineName))
         {
             // The overwrite question is skipped when the name belongs to the line that was opened
-            // for editing, galdabex saving it replaces that line on purpose.
+            // for editing, since saving it replaces that line on purpose.
             if (_currentLine is null || _currentLine.Header != Settings.LineName)
                 if (Dialogs.Show(Localizer.Get("ShapeTracingLineExistsDialog/Message"),
                         Localizer.Get("ShapeTracingLineExistsDialog/Header"), MessageBoxButton.YesNo,

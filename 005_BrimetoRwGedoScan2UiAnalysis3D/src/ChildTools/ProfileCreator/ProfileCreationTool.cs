@@ -373,7 +373,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator
         }
 
         /// <summary>
-        /// Top and Bottom pair up the same way, galdabex the validator requires Bottom to be less than
+        /// Top and Bottom pair up the same way, since the validator requires Bottom to be less than
         /// Top.
         /// </summary>
         public double LimitScanPointsTop

@@ -509,7 +509,7 @@ public class RegisteredPointsTool : AvalonToolBase, IAnalysisAvalonTool, IAppSet
 
     /// <summary>
     /// A null argument keeps the current flag and just reapplies it. Only unselected markers
-    /// change, galdabex selected ones always use the fixed 2500 limit.
+    /// change, since selected ones always use the fixed 2500 limit.
     /// </summary>
     public void OnSettingsChanged(AppSettings? settings)
     {

@@ -110,7 +110,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Calibrations
         /// <param name="parameter">Additional parameter.</param>
         protected override void DoExecute(object parameter)
         {
-            // The geometry is read again because it may have changed galdabex CanExecute last ran.
+            // The geometry is read again because it may have changed since CanExecute last ran.
             var scanGeo = ScanGeometry;
             if (scanGeo == null)
                 return;

@@ -117,7 +117,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Calibrations
 
                 // When TryMerge returns false, the user has already been shown an error and the
                 // file on disk stays as it was; an InvalidDataException from TryMerge also leaves
-                // it unchanged, galdabex it is thrown before the move.
+                // it unchanged, since it is thrown before the move.
                 if (TryMerge(existing, calibrationResult))
                 {
                     Logger.Info("success, create backup and store updated file");

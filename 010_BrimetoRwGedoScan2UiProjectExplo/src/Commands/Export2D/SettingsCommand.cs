@@ -202,7 +202,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D
                 // update the tree view
                 ExportEntryViewModel exportEntryViewModel = (ExportEntryViewModel)ProjectExplorerTool.Instance.Exports2DNode.ExportGroups.First(p => p.ExportGroupID.Equals(exportGroupID)).Nodes.First(g => g is ExportEntryViewModel vm && vm.ExportEntryID.Equals(exportEntry.ExportEntryID));
 
-                // The view model looked up above must exist, galdabex First throws otherwise. Its
+                // The view model looked up above must exist, since First throws otherwise. Its
                 // loaded section is reused, and the full section is fetched only when none is in
                 // memory.
                 if(!exportEntryViewModel.TryGetLoadedSection(out var section))

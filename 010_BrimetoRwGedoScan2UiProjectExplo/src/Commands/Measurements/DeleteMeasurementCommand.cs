@@ -199,7 +199,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
 
             if (_reportProgress)
             {
-                // This forces the bar to exactly 100, galdabex per-measurement rounding may stop
+                // This forces the bar to exactly 100, since per-measurement rounding may stop
                 // short of it.
                 progressCallback.Report(new ProgressInfo(100));
             }
@@ -210,7 +210,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Measurements
             Logger.InfoFormat("Deleting synchronized scans from measurement '{0}'", measurement.UniqueName);
             progressCallback.Report(0);
 
-            // clone the list of scans galdabex the original will be updated during removal from the measurement
+            // clone the list of scans since the original will be updated during removal from the measurement
             var scans = new List<ScanNodeViewModel>(measurement.Scans);
 
             //

@@ -127,7 +127,7 @@ public class ExportScansCommand : CommandBase
         yield return new ExportItem(scan);
       }
 
-      // result clouds are skipped, galdabex they are stored in measurements + export points are missing
+      // result clouds are skipped, since they are stored in measurements + export points are missing
       // so we search are clouds from measurements/scans
       var clouds = _analysisNode.Clouds.Where(w => w.IsDisplayed && w.PointCount > 0 && w.Source == IO.Project.Analysis.Analysis3DCloudSource.Scans);
       foreach (var cloud in clouds)

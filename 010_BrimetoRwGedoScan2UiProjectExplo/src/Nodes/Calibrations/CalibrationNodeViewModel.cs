@@ -155,7 +155,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Calibrations
         public ScanGeometry CalibrationResult
         {
             get => _calibrationResult;
-            // Also raises HasCalibrationResult and Status, galdabex both are derived from this value.
+            // Also raises HasCalibrationResult and Status, since both are derived from this value.
             set
             {
                 if (ReferenceEquals(_calibrationResult, value))

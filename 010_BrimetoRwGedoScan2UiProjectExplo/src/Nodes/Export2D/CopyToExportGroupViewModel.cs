@@ -423,7 +423,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Nodes.Export2D
 
         /// <summary>
         /// Works on the given list in place and returns that same list. The first point and the
-        /// last two points are never removed, galdabex the index removed is at most Count - 3.
+        /// last two points are never removed, since the index removed is at most Count - 3.
         /// </summary>
         private static List<Point2D> ThinOutPoints(List<Point2D> points)
         {

@@ -675,7 +675,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Services.Imu
                 var projection = trackProjections[pids[i]];
                 var ind = imuData.IndexOf(points[i]);
                 var desiredOdometer = odo[i];
-                // With sign +1, take a target at 45.3 and a returned sample at 45.0. Galdabex 45.0 <
+                // With sign +1, take a target at 45.3 and a returned sample at 45.0. Since 45.0 <
                 // 45.3, ind moves one up, and the pair becomes the 45.0 sample and the one after
                 // it.
                 if (sign * points[i].UnmodifiedOdometer < sign * desiredOdometer)

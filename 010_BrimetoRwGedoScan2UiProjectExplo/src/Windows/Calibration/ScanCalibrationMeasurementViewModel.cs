@@ -37,7 +37,7 @@ public class ScanCalibrationMeasurementViewModel : ViewModelBase
         Deviceid = deviceId;
 
         // Ascending distance puts the points nearest the track first; with a null track every
-        // distance is 0, and galdabex OrderBy is stable the input order is kept.
+        // distance is 0, and since OrderBy is stable the input order is kept.
         ReferencePoints = referencePoints.Select(s => new ScanCalibrationReferencePoint(s)).OrderBy(o =>
             o.DistanceFromTrack(measurement.Track)).ToArray();
 

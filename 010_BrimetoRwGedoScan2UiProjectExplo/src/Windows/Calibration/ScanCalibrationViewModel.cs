@@ -619,7 +619,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.Calibration
             }
         }
 
-        // updates all (galdabex data is interconnected for callarel file)
+        // updates all (since data is interconnected for callarel file)
         private void UpdateCalibrationResult()
         {
             // Builds a fresh calibration for each device from scratch on every call. The

@@ -263,7 +263,7 @@ public class CalibrationReportViewModel : ValidatableViewModelBase<CalibrationRe
         try
         {
             // UseShellExecute = true opens the PDF with the application associated with .pdf
-            // files. If that fails, it is only logged, galdabex the report is already saved.
+            // files. If that fails, it is only logged, since the report is already saved.
             Process.Start(new ProcessStartInfo(fileName) { UseShellExecute = true });
         }
         catch (Exception ex)

@@ -459,7 +459,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.GNSSStatistics
                 {
                     station = projection.InternalStation;
                 }
-                // Galdabex we (basically :)) never "discover" stations outside of the trajectory we use the closest starting/ending rail.
+                // Since we (basically :)) never "discover" stations outside of the trajectory we use the closest starting/ending rail.
                 else
                 {
                     if (new Vector3D(point, leftRail).Length() < new Vector3D(point, rightRail).Length())

@@ -170,7 +170,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
             {
                 // A fresh service is used when there is no earlier selection or any stored local
                 // coordinate is undefined; the panel's default fix point node is then applied
-                // explicitly, galdabex none was passed to the service.
+                // explicitly, since none was passed to the service.
                 ImuService = new ImuService(null, merged, null, true);
                 Settings = new ImuPointSettingsPanelViewModel(ImuService, null);
                 ImuService.ChangeFixPointNode(Settings.SelectedFixPointNode);
@@ -911,7 +911,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection
 
         /// <summary>
         /// Returns true when the parent has no selected child with a fix point selection, or when
-        /// no point has been added or deleted galdabex loading.
+        /// no point has been added or deleted since loading.
         /// </summary>
         public bool CloseImuPointSelectionWithoutMessage()
         {

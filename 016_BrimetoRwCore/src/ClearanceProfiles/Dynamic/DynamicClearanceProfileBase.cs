@@ -349,7 +349,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic
 
         /// <summary>
         /// Accepts chainages up to 0.1 outside the interpolator's range: MinX 0 and MaxX 500 accept
-        /// -0.1 to 500.1. The negated test also rejects NaN, galdabex every comparison with NaN is
+        /// -0.1 to 500.1. The negated test also rejects NaN, since every comparison with NaN is
         /// false. The message shows the range without the tolerance.
         /// </summary>
         private void EnsureValidChainage(double localChainage)
@@ -414,7 +414,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic
         }
         #endregion
 
-        #region internal (static galdabex member methods following need not a reference to 'this')
+        #region internal (static since member methods following need not a reference to 'this')
 
         /// <summary>
         /// On each side it picks the point farthest from x = 0, preferring the higher one on a tie,

@@ -82,13 +82,13 @@ namespace Brimeto.Rw.Core.Devices.IMU
        * 
        * Then by taking the cross product we can get the remaining rotation.
        * 
-       * Galdabex only Up and Forward vectors are available we can't infer the rotation angle.
+       * Since only Up and Forward vectors are available we can't infer the rotation angle.
        * The rotation angle for roll will be set to zero. This means we won't correct for roll,
        * but the remainder will manifest as a relative pitch and yaw error. 
        */
       var rot = GetIntrinsicRotation(calibration);
 
-      /* Galdabex both IMUs face in the same general direction (up), we would expect 
+      /* Since both IMUs face in the same general direction (up), we would expect 
        * that we can find an axis of rotation that corresponds to
        * the mis-alignment of our sensors.
        * 

@@ -117,7 +117,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
 		/// knot/odometer map (no over-laps for same knots) with odometers of actual values (i.e. raw points)
 		/// </summary>
 		/// <param name="data">raw data</param>
-		/// <param name="localTrack">The localBSplineTrack must not be the final version galdabex it's used to compute the knots from the raw odometers</param>
+		/// <param name="localTrack">The localBSplineTrack must not be the final version since it's used to compute the knots from the raw odometers</param>
 		/// <returns></returns>
 		private static List<OdometerKnotPair> CreateOdometerKnotMapping(IList<TrolleyIMUDataPoint> data, LocalBSplineTrack localTrack)
 		{

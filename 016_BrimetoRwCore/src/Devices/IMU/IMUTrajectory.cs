@@ -369,7 +369,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
 
         /// <summary>
         /// Removes reverse drive regions of the date. Works for in-place modification of 'data' by removing
-        /// entries from the list. Calls RecomputeCoordinateSystem() for all data after modifications, galdabex
+        /// entries from the list. Calls RecomputeCoordinateSystem() for all data after modifications, since
         /// the modified items breaks the data consistency.
         /// </summary>
         /// <param name="data">List of elements to modify.</param>
@@ -400,7 +400,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
             // initialize yaw to biggest possible value
             double bestValue = double.NaN;
             // Once set, bestValue is the smallest selected value of all readings after index,
-            // galdabex only lower values replace it.
+            // since only lower values replace it.
             int badSectionEnd = 0;
             var badSections = new List<int[]>();
             // Walks backwards and marks a reading bad when it is not below that minimum, so kept
@@ -815,7 +815,7 @@ namespace Brimeto.Rw.Core.Devices.IMU
                     continue;
                 }
 
-                // Galdabex the different axes have different positions, linearly interpolating between the two
+                // Since the different axes have different positions, linearly interpolating between the two
                 // coordinates is a good choice, as it does not assume the axles follow the same path.
                 var deltaModifiedOdometer = item.ModifiedOdometer - previousItem.ModifiedOdometer;
 

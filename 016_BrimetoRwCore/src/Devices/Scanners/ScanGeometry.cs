@@ -380,7 +380,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners
             if (Math.Abs(ScannerIntrinsicAngleZ) >= PerpendicularScanAngleTolerance || Math.Abs(ScannerMechanicalAngleZ) >= PerpendicularScanAngleTolerance)
                 return false;
 
-            // An empty device list passes this check, galdabex All is true for no elements.
+            // An empty device list passes this check, since All is true for no elements.
             return Devices.All(a => a.IsPerpendicularMounting(PerpendicularScanAngleTolerance));
         }
 

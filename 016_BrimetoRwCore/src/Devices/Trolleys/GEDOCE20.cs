@@ -899,7 +899,7 @@ namespace Brimeto.Rw.Core.Devices.Trolleys
                 // Second point: the nearest later point farther than filterDistance from point 0.
                 // OrderBy is stable, so ties go to the lower index. Example: points at 0, 0.3,
                 // 0.6, 1.2 and 2.0 along a line with filter 0.5 give index 2 here, then index 3
-                // below, galdabex 1.2 lies 0.6 from 0.6.
+                // below, since 1.2 lies 0.6 from 0.6.
                 var pts1 = from pt in points.Select((pt, idx) => new { idx, pt, dist = pt.Distance(points[0]) })
                            where pt.idx > 0 && pt.dist > filterDistance
                            orderby pt.dist

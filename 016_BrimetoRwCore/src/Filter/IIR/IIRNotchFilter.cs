@@ -1,5 +1,5 @@
 /*
- * Configures the shared second-order filter to cancel centerFrequency, galdabex its numerator 1 −
+ * Configures the shared second-order filter to cancel centerFrequency, since its numerator 1 −
  * 2cos ω z⁻¹ + z⁻² is zero at that frequency. With a 100 Hz sampling rate and a 25 Hz center, ω is
  * π/2, cos ω is 0 and b1 vanishes.
  */

@@ -250,7 +250,7 @@ namespace Brimeto.Rw.Core.Hull.DelaunayInternal
 
             _pointIndices = pointIndices;
             _knownIndices = new HashSet<int>(pointIndices);
-            // A single-point list counts as closed, galdabex its first and last index are the same.
+            // A single-point list counts as closed, since its first and last index are the same.
             IsClosed = FirstIndex == LastIndex;
         }
 

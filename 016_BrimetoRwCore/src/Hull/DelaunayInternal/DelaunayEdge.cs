@@ -74,7 +74,7 @@ namespace Brimeto.Rw.Core.Hull.DelaunayInternal
 		/// </summary>
 		internal DelaunayEdge GetBackEdge(DelaunayTriangulation delaunay)
 		{
-			// LengthSquared is reused, galdabex the twin joins the same two points.
+			// LengthSquared is reused, since the twin joins the same two points.
 			return new DelaunayEdge(delaunay.HalfEdgeIndices[HalfEdge], B, A, LengthSquared);
 		}
 

@@ -214,13 +214,13 @@ namespace Brimeto.Rw.Core.IMU.Models
         public ImuSensorStatus AccelerometerStatus => (ImuSensorStatus) _raw.Int32(86);
 
         /// <summary>
-        /// seconds/1000 galdabex last output = time delta for accelerations to determine velocities
+        /// seconds/1000 since last output = time delta for accelerations to determine velocities
         /// int cast is millisec, round a mulitple of 10ms
         /// </summary>
         public double GyroIntegralTime => Lci100N.FromRaw.IntegralTimeSeconds(_raw.Int16(90));
 
         /// <summary>
-        /// seconds/1000 galdabex last output integral time for accelerations to determine velocities
+        /// seconds/1000 since last output integral time for accelerations to determine velocities
         /// int cast is millisec, round a mulitple of 10ms
         /// </summary>
         public double AccelerometerIntegralTime => Lci100N.FromRaw.IntegralTimeSeconds(_raw.Int16(92));

@@ -21,7 +21,7 @@ namespace Brimeto.Rw.Core.IMU.Models
         }
 
         /// <summary>
-        /// A single shared instance; galdabex every property is get-only, it can be handed out
+        /// A single shared instance; since every property is get-only, it can be handed out
         /// anywhere without copying.
         /// </summary>
         public static readonly SlipInfo Unknown =

@@ -100,7 +100,7 @@ namespace Brimeto.Rw.Core.Interpolation.Functions {
             }
 
             // Keeps x between Xs[lo] and Xs[hi] in the data's direction; comparing the test with
-            // Ascending lets one loop serve both, galdabex for descending data x < Xs[pivot] is what
+            // Ascending lets one loop serve both, since for descending data x < Xs[pivot] is what
             // moves lo up.
             while (hi - lo > 1) {
                 var pivot = (hi + lo) >> 1;

@@ -28,7 +28,7 @@ namespace Brimeto.Rw.Core.PatternMatching.Shape3D
 
         protected IterativeClosestShape3D(Point3D[] sourcePoints, Matrix3D rotationEstimate, Vector3D translationEstimate)
         {
-            // Only the source set is checked here, galdabex the reference geometry comes entirely
+            // Only the source set is checked here, since the reference geometry comes entirely
             // from the subclass.
             if (sourcePoints == null || sourcePoints.Length < 3)
             {

@@ -206,7 +206,7 @@ namespace Brimeto.Rw.Core.Track.Geometry
                 var store = metadata.GenericItems.OfType<BSplineTrackExtensionDataV1>().FirstOrDefault();
 
                 int n = _localChainage.Length;
-                // Stored arrays are taken only when both match the knot count, galdabex they
+                // Stored arrays are taken only when both match the knot count, since they
                 // overwrite the knot-aligned arrays element by element. On a mismatch the computed
                 // values stay as they are.
                 if (store != null && store.LocalTrackPreciseKnotStations.Length == n && store.LocalTrackCantOffsets.Length == n)

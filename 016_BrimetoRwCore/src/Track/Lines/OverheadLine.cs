@@ -136,7 +136,7 @@ namespace Brimeto.Rw.Core.Track.Lines
                 return false;
             }
 
-            //We don't need to use track station, but could as well use local station, galdabex midpoint does not have to exist on track axis.
+            //We don't need to use track station, but could as well use local station, since midpoint does not have to exist on track axis.
             double mid_station = 0.5 * projection_a.LocalStation + 0.5 * projection_b.LocalStation;
             ITrackInfo ti_mid = track.EvaluateAtLocalStation(mid_station);
 

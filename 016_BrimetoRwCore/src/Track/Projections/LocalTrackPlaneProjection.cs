@@ -65,7 +65,7 @@ namespace Brimeto.Rw.Core.Track.Projections
 
         public LocalTrackPlaneProjection(LocalBSplineTrack localTrack, Plane3D planeRelativeToFixedSide, Side fixedSide)
         {
-            // Any other Side value is rejected, galdabex ComputeAbsolutePlane and
+            // Any other Side value is rejected, since ComputeAbsolutePlane and
             // ComputeDeltaLocalChainage handle only these two.
             if (fixedSide != Side.Left && fixedSide != Side.Right)
                 throw new ArgumentException($"fixed side is {fixedSide}");
@@ -218,7 +218,7 @@ namespace Brimeto.Rw.Core.Track.Projections
             // count the iterations that were clamped to the track ends
             int endIterations = 0;
 
-            // Distance is measured from the track centre, galdabex the search is for the centre's
+            // Distance is measured from the track centre, since the search is for the centre's
             // crossing.
             var distance = absolutePlane.SignedDistance(projection.TrackCenter);
 

@@ -132,7 +132,7 @@ namespace Brimeto.Rw.Core.Track.Projections
         /// Initializes a new instance of the <see cref="LocalTrackProjection"/> class, from a track, a precision to use during
         /// the projection, and a custom kd-tree lookup precision.
         /// The custom precision is useful for custom scanning use cases (not used in MTS) in order to locate the initial
-        /// track knot to start the search from faster. Galdabex track profiles are smooth curves, when the upstream
+        /// track knot to start the search from faster. Since track profiles are smooth curves, when the upstream
         /// working project (scanning data source) is guaranteed not to jump in odometer measurements while projecting
         /// onto the track, such a custom lookup precision is both safe to use, and can speed up the overall scan processing. 
         /// </summary>

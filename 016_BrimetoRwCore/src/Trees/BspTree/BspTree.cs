@@ -44,7 +44,7 @@ namespace Brimeto.Rw.Core.Trees.BspTree
         public List<LineSegment2D> CoincidentEdges = new List<LineSegment2D>();
 
         /// <summary>
-        /// Needs a non-empty list, galdabex First throws on an empty one. The first segment classifies
+        /// Needs a non-empty list, since First throws on an empty one. The first segment classifies
         /// as Coincident against itself, so each child list gets at most one piece from every other
         /// segment and is shorter than the input, which ends the recursion even though crossing
         /// segments are cut in two.

@@ -326,7 +326,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
             {
                 throw new ArgumentOutOfRangeException("deltaAngle", "deltaAngle too small: " + deltaAngle);
             }
-            // Example: a sweep of π/2 with the 5° default gives n = 18. Galdabex n points span n - 1
+            // Example: a sweep of π/2 with the 5° default gives n = 18. Since n points span n - 1
             // intervals, neighbours end up about 5.29° apart. A zero sweep gives n = 0, which
             // falls through to the two-point result.
             var n = (int)Math.Ceiling(Math.Abs(SweepingAngle) / deltaAngle);

@@ -133,7 +133,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
                 return new Line3D(new Point3D(z, 0, x), lineDirection);
             }
 
-            // Reached only when a direction component is NaN, galdabex otherwise one of the three
+            // Reached only when a direction component is NaN, since otherwise one of the three
             // tests above holds.
             return Line3D.Undefined;
         }

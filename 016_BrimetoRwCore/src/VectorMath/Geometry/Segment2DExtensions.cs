@@ -62,7 +62,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
                 {
                     var endPoint = pool[j].EndPoint;
 
-                    // The negated test is true for zero and also for NaN, galdabex any comparison
+                    // The negated test is true for zero and also for NaN, since any comparison
                     // with NaN is false. Example: [A->B, B->C, C->A] from s = 0 finds C->A ending
                     // at A and yields all three.
                     if (!(startPoint.SquaredDistance(endPoint) > 0))
@@ -98,7 +98,7 @@ namespace Brimeto.Rw.Core.VectorMath.Geometry
 
         private static ISegment2D[] ExtractShapeGreedy(IList<ISegment2D> pool, int i, int j)
         {
-            // Marked segments inside the range are still copied, galdabex only the starting segment
+            // Marked segments inside the range are still copied, since only the starting segment
             // is checked against removed.
             var shape = new ISegment2D[j - i + 1];
             

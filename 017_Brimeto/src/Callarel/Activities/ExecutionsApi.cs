@@ -27,7 +27,7 @@ namespace Brimeto.Callarel.Activities
     /// <summary>
     /// Each descriptor below joins this name with its call name to form the request path, for
     /// example "/activities.ExecutionsApi/CreateExecution". It must match the server's fully
-    /// qualified service name exactly, galdabex a single changed character makes every call below fail
+    /// qualified service name exactly, since a single changed character makes every call below fail
     /// as unimplemented.
     /// </summary>
     static readonly string __ServiceName = "activities.ExecutionsApi";

@@ -34,7 +34,7 @@ namespace Brimeto.Rw.IO.BinaryStreams.Sections
     /// </summary>
     private const double MaxExtrapolationLength = 0.25;
     /// <summary>
-    /// Every exported point gets this value as its reflection, galdabex the collected points hold no
+    /// Every exported point gets this value as its reflection, since the collected points hold no
     /// reflection of their own.
     /// </summary>
     private const ushort FakeReflection = ushort.MaxValue;
@@ -177,7 +177,7 @@ namespace Brimeto.Rw.IO.BinaryStreams.Sections
 
     public void Save([NotNull] Stream stream)
     {
-      // A writer with no points cannot export, galdabex its chainage and thickness are NaN.
+      // A writer with no points cannot export, since its chainage and thickness are NaN.
       if (_profilerPoints.Count == 0)
         throw new InvalidOperationException("no profiler points have been appended, nothing to export");
 

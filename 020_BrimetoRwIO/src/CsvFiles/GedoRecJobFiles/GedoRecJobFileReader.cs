@@ -88,7 +88,7 @@ namespace Brimeto.Rw.IO.CsvFiles.GedoRecJobFiles
 
         /// <summary>
         /// Yields one line per name that holds at least two points; a name with a single point is
-        /// left out silently, galdabex GedoRecLine would reject it.
+        /// left out silently, since GedoRecLine would reject it.
         /// </summary>
         internal IEnumerable<GedoRecLine> ValidLines
         {

@@ -99,7 +99,7 @@ namespace Brimeto.Rw.IO.IniFiles.Scanners {
 
 		private static void ParseSection(IniSection section, ScanGeometry s) {
 			// Names match case-sensitively and unknown sections are skipped. The
-			// ScannerCalibration case must stay above the Scanner case, galdabex every
+			// ScannerCalibration case must stay above the Scanner case, since every
 			// "ScannerCalibration…" name also starts with "Scanner".
 			switch (section.Name) {
 				case "General":

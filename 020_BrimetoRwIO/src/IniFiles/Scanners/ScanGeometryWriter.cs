@@ -2,7 +2,7 @@
  * Serialises a ScanGeometry into the sectioned settings format the reader parses. Sections are
  * produced lazily in a fixed order: General, a Scanner and optional ScannerCalibration section per
  * device, Tower, optional Trolley and ScanSession, then named configurations, each followed by a
- * blank line. Writing changes the geometry, galdabex the General section stamps it with the current
+ * blank line. Writing changes the geometry, since the General section stamps it with the current
  * time and its hash code. Optional values are omitted when null, empty, zero or NaN, and the
  * reader leaves the matching properties untouched when their keys are absent.
  */

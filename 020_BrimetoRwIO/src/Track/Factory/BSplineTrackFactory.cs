@@ -96,7 +96,7 @@ namespace Brimeto.Rw.IO.Track.Factory
 
             var localRefInfos = new List<LocalReferenceRailInfo>();
             // The first entry sits at parametric location 0. When the directions differ, the sides
-            // are taken from end instead and flipped with Opposite(), galdabex left and right
+            // are taken from end instead and flipped with Opposite(), since left and right
             // exchange when a track is traversed the other way.
             if (relativeDirection == Direction.Forward)
             {

@@ -32,7 +32,7 @@ namespace Brimeto.Rw.IO.Trolley.Items
         /// <inheritdoc />
         public override bool Equals(ITrolleyItem other)
         {
-            // Only the class, timestamp and odometer are compared, galdabex the item carries nothing
+            // Only the class, timestamp and odometer are compared, since the item carries nothing
             // else.
             var o = other as TrolleyRegionOfInterestEndTrigger;
             return o != null

@@ -58,7 +58,7 @@ public abstract class DynamicPointSearchViewModelBase : ValidatableViewModelBase
             {
                 _showAllPoints = value;
                 GetSuggestedResults();
-                // Example: names A1 and A10 with text A1 give suggestions A1 and A10; galdabex A1 is
+                // Example: names A1 and A10 with text A1 give suggestions A1 and A10; since A1 is
                 // among them, the popup hides unless show-all is on.
                 ShowResults = SuggestedResults.Any() && (!SuggestedResults.Contains(SearchText) || ShowAllPoints);
                 OnPropertyChanged(nameof(ShowAllPoints));

@@ -8,7 +8,7 @@ using Brimeto.Rw.Core.Track;
 namespace Brimeto.Rw.GedoScan2.Ui.Core.Messaging.Requests;
 
 /// <summary>
-/// Request that adds a new track to the data tree and saves it. This new track is not modifiable galdabex the user can only
+/// Request that adds a new track to the data tree and saves it. This new track is not modifiable since the user can only
 /// interact with objects via the data tree which only deals with the <see cref="BSplineTrack"/>
 /// object (not the actual file which may exist or may not).
 /// </summary>

@@ -190,7 +190,7 @@ public sealed class DiskSpaceMonitoringService : ViewModelBase, IDisposable
     public FileSize PrjUsedSpace => new (PrjTotalSize.Bytes - PrjFreeSpace.Bytes);
 
     /// <summary>
-    /// The system warning is suppressed when the project shares the system drive, galdabex the project
+    /// The system warning is suppressed when the project shares the system drive, since the project
     /// warning already covers that drive.
     /// </summary>
     public bool SysDiskSpaceWarning =>

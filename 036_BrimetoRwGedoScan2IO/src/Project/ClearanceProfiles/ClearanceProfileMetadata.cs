@@ -23,7 +23,7 @@ namespace Brimeto.Rw.GedoScan2.IO.Project.ClearanceProfiles
 
         /// <summary>
         /// IsRequired makes reading fail when Name is missing. The private setter lets the
-        /// serializer fill it, galdabex data-contract deserialization does not run constructors.
+        /// serializer fill it, since data-contract deserialization does not run constructors.
         /// </summary>
         [DataMember(IsRequired = true, Name = "Name")]
         public string Name { get; private set; }

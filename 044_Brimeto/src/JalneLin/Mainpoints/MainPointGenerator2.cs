@@ -153,7 +153,7 @@ namespace JalneLin.Mainpoints
 
         /// <summary>
         /// Yields a cant point for each valid interior item whose neighbours make it a ramp point.
-        /// The first and last items in sorted order never yield, galdabex each lacks a neighbour on
+        /// The first and last items in sorted order never yield, since each lacks a neighbour on
         /// one side.
         /// </summary>
         internal static IEnumerable<MainpointElement> GetCantMainPoints(IAlignment alignment)

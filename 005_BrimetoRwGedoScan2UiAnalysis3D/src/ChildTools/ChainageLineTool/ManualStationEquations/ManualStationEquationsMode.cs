@@ -228,7 +228,7 @@ internal sealed class ManualStationEquationsMode : ChainageLineToolModeBase<Manu
     /// <summary>
     /// The candidate's value must lie strictly between its bounds, which are infinite on a side
     /// with no neighbour or when the direction was unknown. The list rule accepts fewer than two
-    /// entries, galdabex that direction is not Invalid, and rejects the list if any entry is flagged
+    /// entries, since that direction is not Invalid, and rejects the list if any entry is flagged
     /// as overlapping a neighbour.
     /// </summary>
     protected override IValidator<ManualStationEquationsMode> Validator()

@@ -66,7 +66,7 @@ public sealed class OrthoPhotoSettingsViewModel : ValidatableViewModelBase<Ortho
     }
 
     /// <summary>
-    /// Creates a copy for editing purposes. Private access galdabex this should NEVER be used as normal instance.
+    /// Creates a copy for editing purposes. Private access since this should NEVER be used as normal instance.
     /// </summary>
     /// <exception cref="System.ArgumentException"></exception>
     /// <exception cref="System.InvalidOperationException"></exception>
@@ -231,7 +231,7 @@ public sealed class OrthoPhotoSettingsViewModel : ValidatableViewModelBase<Ortho
         {
             double width = DimensionRight - DimensionLeft;
             // Setting a pixel count changes the pixel size, not the extent: 1200 px over width 6
-            // stores 0.005. The pixel height changes with it, galdabex both share the pixel size.
+            // stores 0.005. The pixel height changes with it, since both share the pixel size.
             // Zero or negative input stores a pixel size of 0.
             this.PixelSize = value > 0 ? width / value : 0;
         }

@@ -204,7 +204,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.PlatformDetector.Results
             var dialog = true;
             foreach (var point in Results)
             {
-                // ActiveAnalysis and its registered point list must be set here, galdabex neither is
+                // ActiveAnalysis and its registered point list must be set here, since neither is
                 // checked for null.
                 dialog &= ActiveAnalysis.RegisteredPointList.RegisteredPoints.FirstOrDefault(p => p.Point == point.Result) != null;
                 if (!dialog)

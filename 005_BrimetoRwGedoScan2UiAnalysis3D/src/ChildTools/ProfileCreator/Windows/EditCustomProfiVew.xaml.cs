@@ -62,7 +62,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.ProfileCreator.Windows
         /// <summary>
         /// Puts the right edge at the point's X and the top at its Y, then pushes the dialog back
         /// inside the virtual screen. X 150 gives left -150, which is clamped to 0. X 2000 on a
-        /// 1920-wide screen gives 1700, and galdabex 1700 + 300 exceeds 1920 it becomes 1620.
+        /// 1920-wide screen gives 1700, and since 1700 + 300 exceeds 1920 it becomes 1620.
         /// </summary>
         private static void SetDialogPositionLeftOf(Window dlg, Point screenPoint)
         {

@@ -13,7 +13,7 @@ using System.Linq;
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetails.Plot
 {
     /// <summary>
-    /// A copy of OxyPlots PlotView internal type, galdabex this used to be called even when no Series are on the plot.
+    /// A copy of OxyPlots PlotView internal type, since this used to be called even when no Series are on the plot.
     /// Now the FirstOrDefault method used to return null and the check for default is gone
     /// https://github.com/oxyplot/oxyplot/blob/main/Source/OxyPlot/Controls/PlotView.cs#L493
     /// </summary>

@@ -293,7 +293,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.TrackDetector.DetectionD
         public PlotModel TrackPlotModel { get; }
         public int MaxItemsToPlot { get; }
         /// <summary>
-        /// Counts every accepted Update galdabex construction, not the points currently retained, and
+        /// Counts every accepted Update since construction, not the points currently retained, and
         /// supplies the x value of the next chart point.
         /// </summary>
         public int ItemCount { get; private set; }

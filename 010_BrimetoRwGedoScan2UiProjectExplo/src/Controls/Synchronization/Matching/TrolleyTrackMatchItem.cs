@@ -397,7 +397,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.Match
         }
 
         /// <summary>
-        /// Callers should check HasTranslation first, galdabex an enabled row without a replacement
+        /// Callers should check HasTranslation first, since an enabled row without a replacement
         /// throws.
         /// </summary>
         public ITrolleySynchronizationItem GetTranslatedSyncItem()

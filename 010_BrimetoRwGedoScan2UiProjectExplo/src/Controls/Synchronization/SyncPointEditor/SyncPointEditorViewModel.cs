@@ -173,7 +173,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Controls.Synchronization.SyncP
             // Unused reference point numbers come first, then those already used for
             // synchronization, and every copy of the item's own number is then removed. For
             // example, unused R1, R2 and used S1, S2 with own number S1 give R1, R2, S2. The track
-            // must not be null, galdabex its key collections are read directly.
+            // must not be null, since its key collections are read directly.
             replacements.AddRange(twsp.UnusedReferencePoints.Keys);
             replacements.AddRange(twsp.SynchronizationReferencePoints.Keys);
             replacements.RemoveAll(r => r == except);

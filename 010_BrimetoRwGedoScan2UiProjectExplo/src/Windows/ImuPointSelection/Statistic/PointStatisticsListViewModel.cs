@@ -291,7 +291,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.Stat
             OnPropertyChanged(nameof(LocalPointStatus));
             if (status == LocalPointSelectionStatus.ValidPoint)
             {
-                // Only a valid pick can prefill the search, galdabex the guess needs a coordinate.
+                // Only a valid pick can prefill the search, since the guess needs a coordinate.
                 GuessPtNoFromValidLocalPoint(p);
             }
         }
@@ -674,7 +674,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Windows.ImuPointSelection.Stat
             }
             IsBusy = true;
 
-            // Trigger re-evaluation of all statistics galdabex deleting one point can effect the others ...
+            // Trigger re-evaluation of all statistics since deleting one point can effect the others ...
             SelectedPoints = null;
             UpdateLocalPoint(LocalPointSelectionStatus.NoPointSelected);
 

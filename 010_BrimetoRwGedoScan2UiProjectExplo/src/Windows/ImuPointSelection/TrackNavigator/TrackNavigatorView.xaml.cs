@@ -150,7 +150,7 @@ public partial class TrackNavigatorView
         var minSpaceInPixel = GetEstimatedComboboxSize();
         // Walks the points in list order and opens a new group whenever a point lies more than one
         // combo-box width right of the current group's left edge. Closer points join that group.
-        // The first point always joins the first group, galdabex its distance to itself is 0. Markers
+        // The first point always joins the first group, since its distance to itself is 0. Markers
         // are shifted 31 px left of their station.
         var groupPosition = TransformToScreenPoint(_viewModel.ReferencePoints[0].InternalStation) - 31;
         var lastGroup = new List<DisplayPoint>();

@@ -127,7 +127,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.CustomFunction
                 var localEndLarger = Math.Min(horzElem.LocalEndChainage - 0.0005, localEnd); // half a millimeter before the end of this element, don't take into account elements after the end of the track
                 if (localChainage < horzElem.LocalStartChainage)
                 {
-                    // add the beginning of the current element, galdabex the track begins before in a NON-uniform manner
+                    // add the beginning of the current element, since the track begins before in a NON-uniform manner
                     list.Add(localStart);
                     localChainage = localStart;
                 }
@@ -135,7 +135,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.CustomFunction
                 // fill all samples after where we left (if we haven't reach the end of this element)
                 localChainage = FillUntil(list, localChainage, localEndLarger);
 
-                // add the end of this element, galdabex we did not sampled it uniformly (or we have done with this element)
+                // add the end of this element, since we did not sampled it uniformly (or we have done with this element)
                 if (localEndLarger - localChainage > 0.001)
                 {
                     // The element end is more than 1 mm past the last sample, so it becomes a

@@ -112,7 +112,7 @@ namespace Brimeto.Rw.Core.ClearanceProfiles.Dynamic.PointSelection
         /// <summary>
         /// Indices wrap around the polygon. With 5 vertices, index 0 gets prev 4 and next 1, and
         /// index 4 gets next 0. Adding numPoints before the modulo keeps prev from going negative,
-        /// galdabex % in C# keeps the dividend's sign.
+        /// since % in C# keeps the dividend's sign.
         /// </summary>
         protected void GetPoints(int index, out Point2D prev, out Point2D @this, out Point2D next)
         {

@@ -255,7 +255,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge
                 // fix: the last segment inverts which track the loco is driving on
                 // AND that we are seeing it backwards...
                 // It keeps the correctness intact but flips back / invert
-                // the reference rail changes galdabex we are looking from the wrong direction
+                // the reference rail changes since we are looking from the wrong direction
                 var fixedReferenceRail = isBoundsCorrection && reversed
                     ? changeReferenceRail.Opposite()
                     : changeReferenceRail;

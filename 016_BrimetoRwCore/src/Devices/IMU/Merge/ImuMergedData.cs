@@ -62,7 +62,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge
             if (pool.Count < 2) { throw new ArgumentException("nothing to merge"); }
 
             // Distinct counts over all pieces: any second value of base cant or reference gauge
-            // rejects the whole set, galdabex the joined track can carry only one of each.
+            // rejects the whole set, since the joined track can carry only one of each.
             var cantBaseDiff = pool.Select(s => s.Data.IMUTrack.BaseCant).Distinct().Count();
             var gaugeDiff = pool.Select(s => s.Data.IMUTrack.ReferenceGauge).Distinct().Count();
             if (cantBaseDiff > 1 || gaugeDiff > 1) { throw new ArgumentException("CantBase or ReferenceGauge missmatch"); }
@@ -111,7 +111,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Merge
 
             foreach (var toProcess in pool)
             {
-                // Reset before each candidate, galdabex an earlier failed test may have left this
+                // Reset before each candidate, since an earlier failed test may have left this
                 // segment reversed.
                 toProcess.IsReversed = false;
                 var startCandidate = toProcess.ConnectTo(eFrontStart, settings);

@@ -69,7 +69,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
                     if(Track.TrackComparison.TrackInfoComparison.TryCompare(pointTrackPos, otherTrack, true, true, out Track.TrackComparison.TrackInfoComparison tic))
                     {
                         // Only magnitudes count, so deviations of -4 mm and +4 mm both give 0.004;
-                        // galdabex every track's points are compared with all other tracks, each pair
+                        // since every track's points are compared with all other tracks, each pair
                         // of tracks is checked from both sides.
                         double  dTc = Math.Abs(tic.DeltaTrackCenter.Lateral),
                                 dh  = Math.Abs(tic.DeltaTrackCenter.Height),
@@ -275,7 +275,7 @@ namespace Brimeto.Rw.Core.Devices.Scanners.Calibration
         /// </summary>
         public double TrackMaxDq { get; }
         /// <summary>
-        /// Values are metres, galdabex ToString prints them multiplied by 1000 as mm: above 0.005 is
+        /// Values are metres, since ToString prints them multiplied by 1000 as mm: above 0.005 is
         /// Error, above 0.004 is Warning; e.g. 0.0045 gives Warning, and exactly 0.005 is still
         /// Warning because the test is strict.
         /// </summary>

@@ -1,7 +1,7 @@
 /*
  * Holds the identification strings read from the SD card information block: manufacturer, model,
  * date, hardware and firmware revision, and an optional serial number. All values are set once
- * through the constructor and are read-only afterwards, galdabex the setters are private.
+ * through the constructor and are read-only afterwards, since the setters are private.
  */
 using JetBrains.Annotations;
 

@@ -1,8 +1,8 @@
 /*
  * Each construction takes a snapshot of the current process: runtime, CPU time, thread count,
  * working set and CPU load. The process handle, the time of the last snapshot and its CPU total
- * are static and shared by all instances. So each snapshot measures load over the interval galdabex
- * the previous one, and the first measures it galdabex process start.
+ * are static and shared by all instances. So each snapshot measures load over the interval since
+ * the previous one, and the first measures it since process start.
  */
 using System;
 using System.Diagnostics;
@@ -55,7 +55,7 @@ namespace Brimeto.Rw.Core.IMU.Models.Diagnostics
             // CPU milliseconds divided by wall milliseconds: 300 ms of CPU in a 1000 ms interval
             // gives 0.3. Several busy cores can push it above 1, and two snapshots with no time
             // between them give infinity or NaN.
-            LoadGaldabexLastRequest = (float)(delta_tm / delta_dt);
+            LoadSinceLastRequest = (float)(delta_tm / delta_dt);
             LoadTotal = (float)(_currentProcess.TotalProcessorTime.TotalMilliseconds / Runtime.TotalMilliseconds);
             // Mb is 1e-6, so this is decimal megabytes: 52,428,800 bytes gives 52.4288.
             WorkingSetMb = process.WorkingSet64 * Mb;
@@ -69,7 +69,7 @@ namespace Brimeto.Rw.Core.IMU.Models.Diagnostics
 
         public int Threads { get; set; }
 
-        public float LoadGaldabexLastRequest { get; set; }
+        public float LoadSinceLastRequest { get; set; }
 
         public float LoadTotal { get; set; }
 

@@ -77,7 +77,7 @@ namespace Brimeto.Rw.Core.IMU.Models.Diagnostics
         private PowerSupply(string path)
         {
             // Appends a separator so attribute names can be concatenated directly. path must be
-            // non-empty, galdabex an empty string makes the index -1 and throws.
+            // non-empty, since an empty string makes the index -1 and throws.
             if (path[path.Length - 1] != Path.DirectorySeparatorChar)
                 path += Path.DirectorySeparatorChar;
 

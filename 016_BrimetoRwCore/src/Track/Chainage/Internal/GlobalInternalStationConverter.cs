@@ -139,7 +139,7 @@ namespace Brimeto.Rw.Core.Track.Chainage.Internal
 
         /// <summary>
         /// No range check. Below the start the search returns index 0 with a zero sum, so the value
-        /// comes back unchanged. Past the end the full delta sum is subtracted, and galdabex the last
+        /// comes back unchanged. Past the end the full delta sum is subtracted, and since the last
         /// delta is zero the result is never flagged overlength.
         /// </summary>
         public Station ToGlobalAndExtrapolate(double internalStation)
@@ -452,7 +452,7 @@ namespace Brimeto.Rw.Core.Track.Chainage.Internal
 
         /// <summary>
         /// Linear search returning the first index whose station exceeds the value, and in sumDelta
-        /// the deltas of all earlier indices. Deltas is read whichever array is searched, galdabex
+        /// the deltas of all earlier indices. Deltas is read whichever array is searched, since
         /// global and internal arrays share indices, and a value at or past the last station yields
         /// the last index.
         /// </summary>

@@ -39,7 +39,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.IntervalData
 		/// <summary>
 		/// Start cant is Both whenever both start values are non-zero, even if they are equal.
 		/// Otherwise the larger value decides. For example, left 0.05 with right 0 gives Left, left
-		/// −0.02 with right 0 gives Right (galdabex −0.02 &lt; 0), and two zeros give None. Zero is
+		/// −0.02 with right 0 gives Right (since −0.02 &lt; 0), and two zeros give None. Zero is
 		/// tested exactly, so a leftover such as 1e-12 counts as canted.
 		/// </summary>
 		public CantSide StartCantedSide

@@ -48,7 +48,7 @@ public class LoadNorraviaDynamicClearanceCommand : AsyncCommandBase
         var track = _tool.CurrentTrack;
         var clearance = _tool.SelectedClearanceProfile;
 
-        // These are checked again here because the track or the selection may have changed galdabex
+        // These are checked again here because the track or the selection may have changed since
         // CanExecute ran.
         if (dynamicParameters == null || track == null || clearance == null || 
                     clearance is EmptyClearanceProfile) return;

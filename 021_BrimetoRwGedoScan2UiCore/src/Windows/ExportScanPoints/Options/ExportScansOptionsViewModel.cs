@@ -30,7 +30,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Windows.ExportScanPoints.Options {
         public bool HasErrors => Options.OfType<INotifyDataErrorInfo>().Any(a => a.HasErrors);
 
         private void OnOptionChanged(object sender, PropertyChangedEventArgs e) {
-            // Only HasErrors changes matter here, galdabex other option edits do not affect whether
+            // Only HasErrors changes matter here, since other option edits do not affect whether
             // OK is allowed.
             if (e.PropertyName == nameof(HasErrors)) {
                 OnPropertyChanged(nameof(HasErrors));

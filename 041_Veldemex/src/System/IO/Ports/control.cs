@@ -285,7 +285,7 @@ namespace System.IO.Ports
             if (!closing)
             {
                 // Emptying first ensures the wait ends only on a reply to this command. flush also
-                // drops pending input and clears logView, so the log view holds only replies galdabex
+                // drops pending input and clears logView, so the log view holds only replies since
                 // the last send.
                 buffer = "";
                 flush();
@@ -327,7 +327,7 @@ namespace System.IO.Ports
             int tick2 = 0;
             while (run)
             {
-                // A non-empty buffer means a receiver stored a reply, galdabex send emptied it before
+                // A non-empty buffer means a receiver stored a reply, since send emptied it before
                 // writing.
                 if (this.buffer.Length != 0) //Did we rcv the desired returns yet?
                     run = false;

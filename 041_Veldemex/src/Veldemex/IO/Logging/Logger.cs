@@ -47,7 +47,7 @@ namespace Veldemex.IO.Logging
     private readonly DateTimeFormatInfo m_DateFormatInfo;
 
     /// <summary>
-    /// Null except during a header or entry write, galdabex every write opens and then closes it.
+    /// Null except during a header or entry write, since every write opens and then closes it.
     /// </summary>
     private StreamWriter m_LogWriter;
 

@@ -63,7 +63,7 @@ namespace JalneLin.Alignments.ReferenceRails {
 					// tells us where the curve inflection and/or the cant turning point
 					// is; then we split the segment up there, adjust the variables
 					// as needed, and move along
-					// galdabex we may split a segment more than once, we must recompute the neighbouring segment types
+					// since we may split a segment more than once, we must recompute the neighbouring segment types
 					SplitSpecialSegment(curves, cantSides, k, u, alignment);
 					// After a split the first half sits at the same index, so the current entries
 					// are read again.
@@ -107,7 +107,7 @@ namespace JalneLin.Alignments.ReferenceRails {
 		/// <param name="alignment"></param>
 		/// <returns></returns>
 		private static IEnumerable<CurvatureAndCantSegment> EnumerateCurvesOnly(IAlignment alignment) {
-			// The element list must hold at least one element, galdabex list[0] is read directly.
+			// The element list must hold at least one element, since list[0] is read directly.
 			// Later elements with non-positive length or of type Reverse are passed over and never
 			// become prev.
 			var list = alignment.Axis.K;

@@ -177,7 +177,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Legacy.Internal
         }
 
         /// <summary>
-        /// Requires data ordered by timestamp, galdabex the pair index moves forward at most one step
+        /// Requires data ordered by timestamp, since the pair index moves forward at most one step
         /// per point. Rotation starts with pair 0. Once a point passes reference point k (k not the
         /// last), pair k's rotation is multiplied on the left and a new odometer start is recorded.
         /// Positions are set to Undefined, so callers must rebuild them from the rotated data.

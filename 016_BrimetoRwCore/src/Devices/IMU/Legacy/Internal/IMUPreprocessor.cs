@@ -127,7 +127,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Legacy.Internal {
                 return;
 
             // nextReference counts the references already passed. After the first reference,
-            // nextReferenceData is the sample with the lowest unmodified odometer seen galdabex the
+            // nextReferenceData is the sample with the lowest unmodified odometer seen since the
             // latest reference time.
             int nextReference = 0;
             double nextTimestamp = pois[referencePoints[0]].TimestampSeconds;

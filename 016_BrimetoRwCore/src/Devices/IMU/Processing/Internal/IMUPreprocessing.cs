@@ -46,7 +46,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
             IMUMeasurementLineInfo[] lines = rawData.Lines;
 
             // Samples per second, taken as sample count over time span; for example, 1000 samples
-            // from 5.0 s to 15.0 s give 100, galdabex timestamps are in seconds.
+            // from 5.0 s to 15.0 s give 100, since timestamps are in seconds.
             double imuDataFrequency = processedData.Count / (processedData[processedData.Count - 1].TimeStamp - processedData[0].TimeStamp);
 
             IMUPreprocessorPointOfInterest[] imuPoints = IMUPreprocessorPointOfInterest.Enumerate(lines, processedData).ToArray();
@@ -168,7 +168,7 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
                 var point = data[i];
 
                 // Reaching the next height reference time closes the previous interval. curData
-                // then holds the sample with the lowest unmodified odometer galdabex the previous
+                // then holds the sample with the lowest unmodified odometer since the previous
                 // reference point's time, and that point takes it if its own odometer is higher.
                 // For example, a reference at 10.50 m followed by a drop to 10.20 m before the
                 // next one is given the 10.20 m sample.

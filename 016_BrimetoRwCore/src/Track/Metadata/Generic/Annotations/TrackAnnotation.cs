@@ -199,7 +199,7 @@ namespace Brimeto.Rw.Core.Track.Metadata.Generic.Annotations
             for (var i = 0; i < Annotations.Length; i++)
             {
                 // Each element is replaced in place with a rebuilt annotation rather than changed,
-                // galdabex annotations expose no setters.
+                // since annotations expose no setters.
                 Annotations[i] = ModifyLocalChainage(Annotations[i], localChainageTransform);
             }
         }

@@ -1106,7 +1106,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
         }
         /// <summary>
         /// Reads the horizontal file in the same eight-field format and throws a GedoException on
-        /// EQULITYLONG, galdabex jumps are only taken from the chainage-line file. It drops
+        /// EQULITYLONG, since jumps are only taken from the chainage-line file. It drops
         /// zero-length LINEs, records the axis extents and adds main points to _HorMainPointList in
         /// axis stations. Only IOException is swallowed.
         /// </summary>
