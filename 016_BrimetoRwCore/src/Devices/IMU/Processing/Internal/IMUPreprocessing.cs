@@ -126,7 +126,6 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
             if (!isEvacuation)
                 return true;
 
-            //HLU-2340 
             double maxLevelingRoll = IMUDataProcessor.MaxPauseLevelingAngle;
             return Math.Abs(leveling.Roll) < maxLevelingRoll && Math.Abs(leveling.Pitch) < maxLevelingRoll;
         }
@@ -138,8 +137,6 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
         /// prematurely, before the actual start of the line.
         /// Such height reference points get the lowest odometer recorded after them,
         /// and height reference points whose odometer exceeds that of the next one are invalidated.
-        /// 
-        /// HLU-1524 and HLU-1325
         /// </summary>
         /// <param name="data">The IMU records</param>
         /// <param name="points">The points of interest found in the records</param>
@@ -236,8 +233,6 @@ namespace Brimeto.Rw.Core.Devices.IMU.Processing.Internal
         /// <summary>
         /// Remove and interpolate pause regions.
         /// Pause regions occur when the emploee is measuring distant points.
-        /// 
-        /// HLU-1664
         /// </summary>
         private static void RemoveAndInterpolatePauseRegions(List<TrolleyIMUDataPoint> data, IMUEvacuationPause[] evacuationPauses)
         {

@@ -78,7 +78,7 @@ namespace Brimeto.Rw.JalneLin.Mainpoints
                 if (list[i].typ == CTrasse.HAUPTPKTBEZ.HMP_BEGIN_OF_CURVE &&
                     list[i + 1].typ == CTrasse.HAUPTPKTBEZ.HMP_NEIGUNGSWEch &&
                     Math.Abs(list[i + 1].station - list[i].station) < 0.001 &&
-                    list[i + 2].typ == CTrasse.HAUPTPKTBEZ.HMP_END_OF_CURVE && // BUG 5176 #3
+                    list[i + 2].typ == CTrasse.HAUPTPKTBEZ.HMP_END_OF_CURVE &&
                     Math.Abs(list[i + 2].station - list[i + 1].station) < 0.001)
                 {
                     // The triple collapses to one HMP_GRADIENT_START at the first station; the
@@ -105,7 +105,6 @@ namespace Brimeto.Rw.JalneLin.Mainpoints
             {
                 foreach (CTrasse.ELEMENT_HOEHE point in cTrasse.H)
                 {
-                    // BUG 5176 #4
                     if (DoubleValue.IsEqual(point.radius, 0))
                     {
                         // For a height element whose radius DoubleValue.IsEqual finds equal to
