@@ -37,13 +37,13 @@ namespace Brimeto.Rw.Core.Devices
         {
           // Linked objects are cast to IDevice, so a link to an object that does not implement it
           // throws InvalidCastException.
-          if ((pickUpee.PickUpPoint.PickUpee != null) && !relatedDevices.Contains(pickUpee.PickUpPoint.PickUpee))
+          if ((pickUpee.PickUpPoint.PickUpee != null) && !relatedDevices.Contains((IDevice)pickUpee.PickUpPoint.PickUpee))
           {
-            relatedDevices.Add(pickUpee.PickUpPoint.PickUpee);
+            relatedDevices.Add((IDevice)pickUpee.PickUpPoint.PickUpee);
           }
-          if ((pickUpee.PickUpPoint.PickUper != null) && !relatedDevices.Contains(pickUpee.PickUpPoint.PickUper))
+          if ((pickUpee.PickUpPoint.PickUper != null) && !relatedDevices.Contains((IDevice)pickUpee.PickUpPoint.PickUper))
           {
-            relatedDevices.Add(pickUpee.PickUpPoint.PickUper);
+            relatedDevices.Add((IDevice)pickUpee.PickUpPoint.PickUper);
           }
         }
 
