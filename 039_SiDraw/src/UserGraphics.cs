@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Windows.Forms;
@@ -396,6 +397,7 @@ namespace SiDraw
                 using (FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new DrawingBinder();
                     drawing = (SaveClassDrawing)formatter.Deserialize(fileStream);
                 }
                 drawing.Deserialize(this);
@@ -411,6 +413,33 @@ namespace SiDraw
             RegenerateGraphic();
             geoDatabase.Modified = false;
             GraphicsDrawingNameChanged(saveFileName);
+        }
+        /// <summary>
+        /// Admits only the types a drawing file holds: those of SiDraw, ZalvaVia and SiGraphic and
+        /// the framework's lists, enums, colours, points and bitmaps they use; a file that names
+        /// any other type is refused.
+        /// </summary>
+        private sealed class DrawingBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsDrawingType(type))
+                    throw new SerializationException("A drawing holds no type " + type.FullName);
+                return type;
+            }
+
+            private static bool IsDrawingType(Type type)
+            {
+                if (type.HasElementType)
+                    return IsDrawingType(type.GetElementType());
+                if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsDrawingType))
+                    return false;
+                string assembly = type.Assembly.GetName().Name;
+                return assembly == "SiDraw" || assembly == "ZalvaVia" || assembly == "SiGraphic" || type.IsPrimitive || type.IsEnum
+                    || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    || type == typeof(string) || type == typeof(object) || type == typeof(Color) || type == typeof(PointF) || type == typeof(Bitmap);
+            }
         }
         #endregion
         #region register & enable events
