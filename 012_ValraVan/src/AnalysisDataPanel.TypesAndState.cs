@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -381,6 +382,7 @@ namespace ValraVan
 				using (FileStream file = new FileStream(this.saveFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
 					BinaryFormatter bin = new BinaryFormatter();
+					bin.Binder = new SaveFileBinder();
 					save = (SaveClassAnalysis)bin.Deserialize(file);					
 				}
                 
@@ -509,6 +511,34 @@ namespace ValraVan
 
 				MessageBox.Show(e.Message + "\n" + this.txtUnvalidSaveFile);
 				this.labelError.Text = String.Empty;
+			}
+		}
+
+		/// <summary>
+		/// Admits only the types a saved state holds: those of ValraVan, ValraVan.LiraExport,
+		/// ZalvaVia and SiGraphic and the framework's lists, enums, colours, points and bitmaps they
+		/// use; a file that names any other type is refused.
+		/// </summary>
+		private sealed class SaveFileBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type type = Type.GetType(typeName + ", " + assemblyName, true);
+				if (!IsSavedType(type))
+					throw new SerializationException("A saved state holds no type " + type.FullName);
+				return type;
+			}
+
+			private static bool IsSavedType(Type type)
+			{
+				if (type.HasElementType)
+					return IsSavedType(type.GetElementType());
+				if (type.IsGenericType && !Array.TrueForAll(type.GetGenericArguments(), IsSavedType))
+					return false;
+				string assembly = type.Assembly.GetName().Name;
+				return assembly == "ValraVan" || assembly == "ValraVan.LiraExport" || assembly == "ZalvaVia" || assembly == "SiGraphic" || type.IsPrimitive || type.IsEnum
+					|| (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+					|| type == typeof(string) || type == typeof(object) || type == typeof(System.Drawing.Color) || type == typeof(System.Drawing.PointF) || type == typeof(System.Drawing.Bitmap);
 			}
 		}
 		#endregion
