@@ -63,6 +63,33 @@ namespace Brimeto.Rw.IO.Pdf.Tests
             Assert.True(table.RowHeights[1] > 2);
         }
 
+        private sealed class EmptyCellsExport : PdfExportBase
+        {
+            public PdfTable Table;
+
+            public EmptyCellsExport()
+            {
+                AddPage();
+                var font = new PdfFont();
+                Table = AddTable(new[,]
+                {
+                    { new PdfTableCell("Offset X", font), new PdfTableCell("", font) },
+                    { new PdfTableCell(null, font), new PdfTableCell(" ", font) }
+                }, 50, PageHeight - 80);
+            }
+        }
+
+        [Fact]
+        public void Table_LeavesCellsWithoutTextBlank()
+        {
+            var table = new EmptyCellsExport().Table;
+
+            Assert.NotNull(table.Content[0, 0]);
+            Assert.Null(table.Content[0, 1]);
+            Assert.Null(table.Content[1, 0]);
+            Assert.Null(table.Content[1, 1]);
+        }
+
         [Fact]
         public void ReportImages_AreEmbeddedUnderTheNamesTheReportLoads()
         {

@@ -77,7 +77,7 @@ namespace Brimeto.Rw.IO.Pdf.PdfObjects
         {
           double columnWidth = ColumnWidths[c];
           var cell = content[r, c];
-          if (cell != null)
+          if (cell != null && !string.IsNullOrWhiteSpace(cell.Text))
           {
             // Text gets an inner box inset by the padding; rows move down by lowering y, because
             // PDF coordinates grow upward.
