@@ -43,7 +43,7 @@ public static class MobileMappingExtensions
             {
                 httpClient.BaseAddress = baseAddress;
                 var config = sp.GetRequiredService<MobileMappingClientConfig>();
-                httpClient.Timeout = TimeSpan.FromDays(1);
+                httpClient.Timeout = config.HttpTimeout;
             })
             .AddHttpMessageHandler(sp => new TokenHandler(sp.GetRequiredService<TokenProviderType>()))
             .AddHttpMessageHandler(sp => new OnBehalfOfUserHandler(sp.GetService<IOnBehalfOfUserProvider>()));

@@ -1,5 +1,6 @@
 using Brimeto.ID;
 using Brimeto.Ralvoria.MobileMapping.Sdk.Exceptions;
+using Brimeto.Ralvoria.MobileMapping.Sdk.Internal;
 using Brimeto.Ralvoria.MobileMapping.Sdk.Model.Cameras;
 using Brimeto.Ralvoria.MobileMapping.Sdk.Model.Constants;
 using Brimeto.Ralvoria.MobileMapping.Sdk.Model.Missions;
@@ -158,5 +159,16 @@ public sealed class MobileMappingClientTests : IAsyncLifetime
         var created = await provider.GetRequiredService<IMissionsApi>().CreateMissionAsync(Tenant, new CreateMission { Name = "Wired" });
 
         Assert.Equal("Wired", (await _client.Missions.GetMissionAsync(Tenant, created.MissionTrn!)).Name);
+    }
+
+    [Fact]
+    public void TheWiredClientTakesTheTimeoutOfTheConfiguration()
+    {
+        var services = new ServiceCollection();
+        services.AddSingleton(new FixedTokenProvider("token"));
+        services.AddMobileMappingApis<FixedTokenProvider>(_server.BaseUri, new MobileMappingClientConfig { HttpTimeout = TimeSpan.FromSeconds(30) });
+        using var provider = services.BuildServiceProvider();
+
+        Assert.Equal(TimeSpan.FromSeconds(30), provider.GetRequiredService<IMobileMappingApiClient>().HttpClient.Timeout);
     }
 }
