@@ -218,7 +218,7 @@ internal class ImagesApi : ApiBase, IImagesApi
         string path = $"tenants/{tenantTrn}/datasets/{datasetId}/images/{imageId}";
 
         // Only add query string if there are query options to include
-        if (options != null && options.RotationMode != RotationMode.None)
+        if (options != null && (options.RotationMode != RotationMode.None || options.GetImageUrls || options.GetTilesetUrls))
         {
             // The options string starts with '&', so that ampersand is trimmed to make it the
             // first query parameter; for example "&rotationMode={mode}" becomes

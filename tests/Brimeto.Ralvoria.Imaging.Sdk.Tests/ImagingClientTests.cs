@@ -222,6 +222,38 @@ public sealed class ImagingClientTests : IAsyncLifetime
         Assert.Equal("Wired", (await _client.Datasets.GetDatasetAsync(Tenant, created.Id!, CancellationToken.None)).Name);
     }
 
+    [Fact]
+    public async Task TheUrlOptionsOfOneImageAreSentWithoutARotationMode()
+    {
+        var sent = new List<Uri>();
+        var client = new ImagingClient(new RecordingHttpClientProvider(new BearerTokenHttpClientProvider(new FixedTokenProvider("token"), _server.BaseUri), sent), new ImagingClientConfig());
+        var dataset = await NewDatasetAsync();
+        var created = await _client.Images.CreateImageAsync(Tenant, dataset.Id!, new CreateImage { Path = "pano.jpg" });
+
+        var image = await client.Images.GetImageAsync(Tenant, dataset.Id!, created.Id!, new ImageQueryOptions { GetImageUrls = true, GetTilesetUrls = true });
+
+        Assert.Equal(created.Id, image!.Id);
+        Assert.Equal("?getImageUrls=true&getTilesetUrls=true", Assert.Single(sent).Query);
+    }
+
+    /// <summary>Hands the SDK's handler chain on, with a first handler that records each request's address.</summary>
+    private sealed class RecordingHttpClientProvider(IHttpClientProvider inner, List<Uri> sent) : IHttpClientProvider
+    {
+        public void SetHttpMessageHandler(HttpMessageHandler httpMessageHandler) =>
+            inner.SetHttpMessageHandler(new RecordingHandler(sent) { InnerHandler = httpMessageHandler });
+
+        public Task<HttpClient> RetrieveClient() => inner.RetrieveClient();
+    }
+
+    private sealed class RecordingHandler(List<Uri> sent) : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            sent.Add(request.RequestUri!);
+            return base.SendAsync(request, cancellationToken);
+        }
+    }
+
     /// <summary>Records every report at once, unlike Progress, which posts to the thread pool.</summary>
     private sealed class SyncProgress(List<int> reports) : IProgress<int>
     {
