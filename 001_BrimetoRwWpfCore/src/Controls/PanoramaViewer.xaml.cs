@@ -198,13 +198,14 @@ public partial class PanoramaViewer
         try
         {
             BitmapImage image = await Task.Run(() => LoadBitmap(imageFileName));
-            model.Children.Clear();
 
             // If a newer file name was set during the load, the stale image is dropped.
             if (ImageFileName != imageFileName)
             {
                 return;
             }
+
+            model.Children.Clear();
 
             _imageBrush.ImageSource = image;
 
