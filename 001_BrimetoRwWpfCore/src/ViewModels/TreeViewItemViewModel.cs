@@ -80,12 +80,13 @@ public class TreeViewItemViewModel :
 		get => _canBeSelected;
 		protected set
 		{
+			// Deselects while the flag still allows it.
+			if (!value)
+				IsSelected = false;
+
 			// Notifies even when the value is unchanged.
 			_canBeSelected = value;
 			OnPropertyChanged();
-
-			if (!value)
-				IsSelected = false;
 		}
 	}
 
