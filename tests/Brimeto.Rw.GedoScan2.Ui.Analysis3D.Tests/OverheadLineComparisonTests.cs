@@ -49,5 +49,23 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
             comparison.PointDistance = 5;
             Assert.InRange(comparison.Offsets.Count, 19, 21);
         }
+
+        [Theory]
+        [InlineData(0.3)]
+        [InlineData(-0.3)]
+        public void DeviationRangeIsTheRangeOfTheOffsetsOnEitherSide(double side)
+        {
+            var track = ProfileTextOutputTests.StraightTrack();
+            var nodes = Enumerable.Range(-2, 25).Select(i => new Point3D(side, 5.0 * i, 5.5));
+            var wire = new OverheadLine(nodes, Array.Empty<Point3D>(), "Track 1");
+
+            var comparison = new OverheadLine2TrackComparison(wire, new Linked(track), 10);
+
+            Assert.NotEmpty(comparison.Offsets);
+            Assert.Equal(comparison.Offsets.Max(o => o.OffsetLateral), comparison.MaxDeviationLateral, 6);
+            Assert.Equal(comparison.Offsets.Min(o => o.OffsetLateral), comparison.MinDeviationLateral, 6);
+            Assert.Equal(comparison.Offsets.Max(o => o.OffsetHeight), comparison.MaxDeviationHeight, 6);
+            Assert.Equal(comparison.Offsets.Min(o => o.OffsetHeight), comparison.MinDeviationHeight, 6);
+        }
     }
 }

@@ -122,14 +122,13 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool;
 
     private void GetDeviation(BSplineTrack track, OverheadLine line, double pointDistance, IList<double> stationMinMax)
     {
-      // Results are rebuilt from scratch. Minima start at double.MaxValue and maxima at 0, so the
-      // minima stay double.MaxValue when no point is accepted, and the maxima stay 0 when every
-      // offset is negative.
+      // Results are rebuilt from scratch. Minima start at double.MaxValue and maxima at
+      // double.MinValue, so they stay there when no point is accepted.
       Offsets.Clear();
       MinDeviationLateral = double.MaxValue;
-      MaxDeviationLateral = 0;
+      MaxDeviationLateral = double.MinValue;
       MinDeviationHeight = double.MaxValue;
-      MaxDeviationHeight = 0;
+      MaxDeviationHeight = double.MinValue;
 
       var proj = line.Projection;
       // New inserted names continue after the highest existing inserted number; for example, a
