@@ -1,6 +1,6 @@
 /*
- * Requires both the forward and the backward detection distance to be above zero, and reports the
- * same localized invalid-length message for either.
+ * Requires both the forward and the backward detection distance to be zero or above, and reports
+ * the same localized invalid-length message for either.
  */
 using FluentValidation;
 using Brimeto.Rw.Wpf.Core.Localization;
@@ -11,13 +11,14 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.ChildTools.OverheadLineTool.Overhea
     {
         public OverheadLineDetectionValidator()
         {
-            // The bound is strict, so a distance of exactly 0 is reported as invalid.
+            // A distance of exactly 0 is valid: it is what switching a limit off writes, and the
+            // detector reads it as no limit.
             RuleFor(vm => vm.DistanceForward)
-                    .GreaterThan(0)
+                    .GreaterThanOrEqualTo(0)
                     .WithMessage(vm => Localizer.Get("OverheadLineTool/InvalidDetectionLength"));
 
             RuleFor(vm => vm.DistanceBackward)
-                .GreaterThan(0)
+                .GreaterThanOrEqualTo(0)
                 .WithMessage(vm => Localizer.Get("OverheadLineTool/InvalidDetectionLength"));
         }
     }
