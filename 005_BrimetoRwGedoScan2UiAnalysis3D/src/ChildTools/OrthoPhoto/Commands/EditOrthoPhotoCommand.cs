@@ -66,7 +66,8 @@ internal class EditOrthoPhotoCommand : AsyncCommandBase
         }
         finally
         {
-            _tool.IsBusy = false;
+            // A started create run is still projecting here and clears the flag when it ends.
+            _tool.IsBusy = _tool.CreateOrthoPhotoCommand.IsBusy;
 
             Logger.Info("Deleting tmp file after editor is closed");
             try
