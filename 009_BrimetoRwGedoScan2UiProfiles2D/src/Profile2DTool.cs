@@ -855,7 +855,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// synchronisation context rather than returned to a caller. Old profiles, points and
         /// annotation layers are cleared before loading, and stored polylines are added after the
         /// points. Collision lines are drawn once polylines and clearance are in place, and the
-        /// licence check runs last, against the newly active profiles.
+        /// licence check runs last, against the newly active profiles. A newer selection cancels
+        /// this load and waits for it to end before it clears the plot; this handler then stops.
         /// </summary>
         /// <summary>
         /// The items selected in the data tree, or null when the selection is empty.
@@ -868,6 +869,8 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
         private async void MessageBusOnDataTreeSelectionChanged(object sender, DataTreeSelectionChangedEventArgs e)
         {
+            _selectionLoadCancellation.Cancel();
+            var selectionLoadCancellation = _selectionLoadCancellation = new CancellationTokenSource();
 
             ShowMetaData = false;
             CleanUpPlot();
@@ -910,6 +913,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
             try
             {
+                await Task.WhenAny(_selectionLoad);
+                if (selectionLoadCancellation.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 Plot.ActiveProfiles.Clear();
                 Plot.PointCloudSeries.Clear();
                 Plot.RemoveAnnotationLayer("Additional Poly Lines");
@@ -917,7 +926,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
                 Plot.RemoveAnnotationLayer("Clearance");
                 Plot.RemoveDimensioning();
 
-                await LoadScanPointsAsync(selectedItems);
+                await (_selectionLoad = LoadScanPointsAsync(selectedItems, selectionLoadCancellation.Token));
+                if (selectionLoadCancellation.IsCancellationRequested)
+                {
+                    return;
+                }
 
                 // LoadAnnotationsForExport skips items that are not export entries, so profile
                 // entries get no stored polylines either way.
@@ -2104,17 +2117,23 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// <summary>
         /// Each item reports two progress stages, fetching and appending, so the total is twice the
         /// item count: 3 items give 6 stages. The deactivation filter is applied once, after all
-        /// sections are on the plot.
+        /// sections are on the plot. A cancelled load appends nothing more and stops before the next
+        /// item.
         /// </summary>
-        private async Task LoadScanPointsAsync(ITreeViewItemViewModel[] selectedItems)
+        private async Task LoadScanPointsAsync(ITreeViewItemViewModel[] selectedItems, CancellationToken ct)
         {
             Logger.Info("Load scan points...");
 
             var progress = new MultiStageProgress(i => { Progress = i; }, 2 * selectedItems.Length);
             foreach (var item in selectedItems)
             {
+                if (ct.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 var node = (IOxyPlotModel)item;
-                await PlotScanSectionAsync(node, progress);
+                await PlotScanSectionAsync(node, progress, ct);
             }
 
             ApplyFilter();
@@ -2222,7 +2241,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// appended inside Task.Run, which keeps that work off the UI thread. The progress advances
         /// one stage after fetching and one after appending.
         /// </summary>
-        private async Task PlotScanSectionAsync(IOxyPlotModel node, MultiStageProgress progress)
+        private async Task PlotScanSectionAsync(IOxyPlotModel node, MultiStageProgress progress, CancellationToken ct)
         {
             Logger.Info("Plot scan section...");
 
@@ -2250,7 +2269,7 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
 
             var rotatedClearanceProfile = GetRotatedClearanceProfile(node.ClearanceProfile, section.TrackInfo.Inclination);
 
-            await Task.Run(() => Plot.PointCloudSeries.AppendScanSection(section, rotatedPoints, rotatedClearanceProfile, progress, CancellationToken.None));
+            await Task.Run(() => Plot.PointCloudSeries.AppendScanSection(section, rotatedPoints, rotatedClearanceProfile, progress, ct));
 
             progress.BeginNextStage();
         }
@@ -2424,6 +2443,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Profiles2D
         /// </summary>
         private GedoScanOfficePointAnnotation _tempPoint;
         private DxfSetting _dxfSetting;
+        /// <summary>
+        /// The scan point load of the last selection change, and its cancellation, which the next
+        /// selection change triggers.
+        /// </summary>
+        private Task _selectionLoad = Task.CompletedTask;
+        private CancellationTokenSource _selectionLoadCancellation = new CancellationTokenSource();
 
         /// <summary>
         /// Polylines edited since the last save; SavePolyLines writes them and clears the list.
