@@ -99,8 +99,8 @@ internal sealed class CopyImagesTask : IProgressTask
                 using Process? process = Process.Start(startInfo);
                 if (process != null)
                 {
-                    process.WaitForExit();
                     string error = process.StandardError.ReadToEnd();
+                    process.WaitForExit();
                     // Any text on standard error counts as a failure and aborts the run with the
                     // image path.
                     if (!string.IsNullOrEmpty(error))
