@@ -169,13 +169,6 @@ public class ImuPointSelectionCommand : CommandBase
     /// </summary>
     private void CancelAndStorePointSelection(MeasurementNodeViewModel measurement, ImuPointSelectionDialogViewModel vm)
     {
-        // remove old selection if there was one
-        var oldSelection = measurement.Nodes.OfType<LinkedFixPointSelection>().FirstOrDefault();
-        if (oldSelection != null)
-        {
-            measurement.Nodes.Remove(oldSelection);
-        }
-
         // if anything is selected by the user, create a new fix point selection node
         LinkedFixPointSelection fixPointInfo;
         // Stores the picks only if the user chose at least one point and the current selection is
@@ -184,6 +177,13 @@ public class ImuPointSelectionCommand : CommandBase
         if (vm.ImuService.ReferencePoints.Count != 0 &&
             (_fixPointInfo?.MeasurementNodeName == null || _fixPointInfo?.MeasurementNodeName == measurement.UniqueName))
         {
+            // remove old selection if there was one
+            var oldSelection = measurement.Nodes.OfType<LinkedFixPointSelection>().FirstOrDefault();
+            if (oldSelection != null)
+            {
+                measurement.Nodes.Remove(oldSelection);
+            }
+
             fixPointInfo = new LinkedFixPointSelection(vm.ImuService.InputReferencePointList.Header, vm.ImuService.GetRelativeCoordinates(), vm.ImuService.InputReferencePointList.Header, measurement.UniqueName);
 
             measurement.Add(fixPointInfo);
