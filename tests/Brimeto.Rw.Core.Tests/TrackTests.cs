@@ -90,6 +90,30 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Gauge_extension_of_a_track_read_back_uses_its_precise_stations()
+        {
+            // design stations run ahead of the length in the middle: Y + 20 sin(pi Y / 200), 0 to 200
+            var data = Enumerable.Range(0, 41)
+                .Select(i => (TrackDataPoint)new TrackDesignDataPoint(0, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left,
+                    5.0 * i + 20 * System.Math.Sin(System.Math.PI * i / 40), 0))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
+            var metadata = new TrackMetadata(new ChainageMetadataItemBase[0],
+                new IntervalMetadataItemBase[] { new GaugeExtensionElement(130, 170, 0.02, 0.02, 0.02, 0.02) }, new GenericMetadata[0]);
+            var track = new BSplineTrack(local, chainage, metadata);
+
+            var stream = new MemoryStream();
+            BSplineTrack.ToStream(track, stream);
+            stream.Position = 0;
+            var copy = BSplineTrack.FromStream(stream);
+
+            Assert.Equal(0.02, track.LocalTrack.EvaluateAtLocalStation(140).GaugeExtension.Left, 6);
+            Assert.Equal(0.02, copy.LocalTrack.EvaluateAtLocalStation(140).GaugeExtension.Left, 6);
+            Assert.Equal(0, copy.LocalTrack.EvaluateAtLocalStation(175).GaugeExtension.Left, 6);
+        }
+
+        [Fact]
         public void Unknown_generic_metadata_type_is_rejected_when_read()
         {
             var metadata = new TrackMetadata(new ChainageMetadataItemBase[0], new IntervalMetadataItemBase[0],

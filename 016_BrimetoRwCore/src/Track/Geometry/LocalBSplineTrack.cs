@@ -142,6 +142,32 @@ namespace Brimeto.Rw.Core.Track.Geometry
         /// </summary>
         internal void SynchronizeMetadata(TrackMetadata metadata)
         {
+            // Precise values move one way or the other. They are pushed into the metadata when
+            // this track already has them, and otherwise pulled from a stored
+            // BSplineTrackExtensionDataV1, before the gauge extension below converts its stations.
+            if (this.HasPreciseLocalChainageAndCantOffsets)
+            {
+                // ensure that local track metadata is stored
+                metadata.EnsureLocalTrackMetadataIsStored(_localChainage, _cantOffsets);
+            }
+            else
+            {
+                var store = metadata.GenericItems.OfType<BSplineTrackExtensionDataV1>().FirstOrDefault();
+
+                int n = _localChainage.Length;
+                // Stored arrays are taken only when both match the knot count, since they
+                // overwrite the knot-aligned arrays element by element. On a mismatch the computed
+                // values stay as they are.
+                if (store != null && store.LocalTrackPreciseKnotStations.Length == n && store.LocalTrackCantOffsets.Length == n)
+                {
+                    // Copied in place into the existing arrays, so a track sharing them through
+                    // the rail-info constructor sees the new values too.
+                    Array.Copy(store.LocalTrackPreciseKnotStations, _localChainage, n);
+                    Array.Copy(store.LocalTrackCantOffsets, _cantOffsets, n);
+                    this.HasPreciseLocalChainageAndCantOffsets = true;
+                }
+            }
+
             // extension
             this._extension = metadata.GenericItems.OfType<TrackHeightOffsetMetadata>().FirstOrDefault();
 
@@ -174,7 +200,7 @@ namespace Brimeto.Rw.Core.Track.Geometry
                 if (parametricVals.Count >= 2)
                 {
                     // Stations are converted with _localChainage as it stands at this point,
-                    // before any precise stationing is copied in below.
+                    // after any precise stationing was copied in above.
                     IInterpolation gaugeExtension = new LinearInterpolation(parametricVals.ToArray(), extensionVals.ToArray());
 
                     _extension = new GaugeExtension( gaugeExtension, _extension );
@@ -191,32 +217,6 @@ namespace Brimeto.Rw.Core.Track.Geometry
             else
             {
                 this._designProjectionCorrection = null;
-            }
-
-            // Precise values move one way or the other. They are pushed into the metadata when
-            // this track already has them, and otherwise pulled from a stored
-            // BSplineTrackExtensionDataV1.
-            if (this.HasPreciseLocalChainageAndCantOffsets)
-            {
-                // ensure that local track metadata is stored
-                metadata.EnsureLocalTrackMetadataIsStored(_localChainage, _cantOffsets);
-            }
-            else
-            {
-                var store = metadata.GenericItems.OfType<BSplineTrackExtensionDataV1>().FirstOrDefault();
-
-                int n = _localChainage.Length;
-                // Stored arrays are taken only when both match the knot count, since they
-                // overwrite the knot-aligned arrays element by element. On a mismatch the computed
-                // values stay as they are.
-                if (store != null && store.LocalTrackPreciseKnotStations.Length == n && store.LocalTrackCantOffsets.Length == n)
-                {
-                    // Copied in place into the existing arrays, so a track sharing them through
-                    // the rail-info constructor sees the new values too.
-                    Array.Copy(store.LocalTrackPreciseKnotStations, _localChainage, n);
-                    Array.Copy(store.LocalTrackCantOffsets, _cantOffsets, n);
-                    this.HasPreciseLocalChainageAndCantOffsets = true;
-                }
             }
         }
 
