@@ -35,6 +35,15 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Eigenvalues_alone_are_found_for_a_symmetric_matrix()
+        {
+            // symmetric, with the eigenvalues 10, 5, 2 and 1
+            var values = new EigenVectorDecomposition(new double[,] { { 5, 4, 1, 1 }, { 4, 5, 1, 1 }, { 1, 1, 4, 2 }, { 1, 1, 2, 4 } }, false, false);
+
+            Assert.Equal(new[] { 10.0, 5, 2, 1 }, Enumerable.Range(0, 4).Select(i => Math.Round(values.GetRealEigenValue(i), 9)));
+        }
+
+        [Fact]
         public void BSpline_survives_a_binary_round_trip_and_projects_points()
         {
             var points = new Point3D[21];

@@ -423,7 +423,7 @@ public class EigenVectorDecomposition
                         x = anorm;
                     }
 
-                    if (Math.Abs(this._a[l, l - 1]) <= double.Epsilon * x)
+                    if (Math.Abs(this._a[l, l - 1]) <= 2.220446049250313E-16 * x)
                     {
                         this._a[l, l - 1] = 0.0;
                         break;
@@ -531,7 +531,7 @@ public class EigenVectorDecomposition
 
                     double u = Math.Abs(this._a[m, m - 1]) * (Math.Abs(q) + Math.Abs(r));
                     double v = Math.Abs(p) * (Math.Abs(this._a[m - 1, m - 1]) + Math.Abs(z) + Math.Abs(this._a[m + 1, m + 1]));
-                    if (u <= double.Epsilon * v)
+                    if (u <= 2.220446049250313E-16 * v)
                     {
                         break;
                     }
