@@ -44,6 +44,17 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Eigenvectors_of_a_2x2_matrix_are_found()
+        {
+            var decomposition = new EigenVectorDecomposition(new double[,] { { 1, 2 }, { 3, 4 } });
+
+            Assert.Equal((5 + Math.Sqrt(33)) / 2, decomposition.GetRealEigenValue(0), 9);
+            Assert.Equal((5 - Math.Sqrt(33)) / 2, decomposition.GetRealEigenValue(1), 9);
+            var v = decomposition.GetEigenVector(0);
+            Assert.Equal(v[0] * decomposition.GetRealEigenValue(0), v[0] + 2 * v[1], 9);
+        }
+
+        [Fact]
         public void BSpline_survives_a_binary_round_trip_and_projects_points()
         {
             var points = new Point3D[21];

@@ -155,11 +155,10 @@ public class EigenVectorDecomposition
             }
 
             // Rounds the leading 3x3 block of the array that _a refers to, so the rounding reaches
-            // the Hessenberg matrix that Hqr2Cpp works on. It indexes rows and columns 0 to 2, so
-            // this path needs at least a 3x3 matrix.
-            for (int i = 0; i < 3; i++)
+            // the Hessenberg matrix that Hqr2Cpp works on. A smaller matrix is rounded whole.
+            for (int i = 0; i < Math.Min(3, this._n); i++)
             {
-                for (int j = 0; j < 3; j++)
+                for (int j = 0; j < Math.Min(3, this._n); j++)
                 {
                     matrix[i, j] = Math.Round(matrix[i, j], 10);
                 }
