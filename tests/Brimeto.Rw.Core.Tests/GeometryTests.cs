@@ -55,6 +55,17 @@ namespace Brimeto.Rw.Core.Tests
         }
 
         [Fact]
+        public void Eigenvalues_of_a_block_with_equal_diagonal_entries_are_split()
+        {
+            // 2 ± 1, with and without the eigenvectors
+            var withVectors = new EigenVectorDecomposition(new double[,] { { 2, 1 }, { 1, 2 } });
+            var valuesOnly = new EigenVectorDecomposition(new double[,] { { 2, 1 }, { 1, 2 } }, false, false);
+
+            Assert.Equal(new[] { 3.0, 1 }, new[] { Math.Round(withVectors.GetRealEigenValue(0), 9), Math.Round(withVectors.GetRealEigenValue(1), 9) });
+            Assert.Equal(new[] { 3.0, 1 }, new[] { Math.Round(valuesOnly.GetRealEigenValue(0), 9), Math.Round(valuesOnly.GetRealEigenValue(1), 9) });
+        }
+
+        [Fact]
         public void BSpline_survives_a_binary_round_trip_and_projects_points()
         {
             var points = new Point3D[21];

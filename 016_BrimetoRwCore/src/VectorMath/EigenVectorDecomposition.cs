@@ -1253,8 +1253,8 @@ public class EigenVectorDecomposition
     }
 
     /// <summary>
-    /// Returns the magnitude of a with the sign of b. Math.Sign returns 0 for b = 0, so the result
-    /// is then 0. NaN is handled first because Math.Sign throws ArithmeticException on NaN.
+    /// Returns the magnitude of a with the sign of b; b = 0 counts as positive. NaN is handled
+    /// first and returns a unchanged.
     /// </summary>
     private static double Sign(double a, double b)
     {
@@ -1263,7 +1263,7 @@ public class EigenVectorDecomposition
             return a;
         }
 
-        return Math.Sign(b) * Math.Abs(a);
+        return b >= 0 ? Math.Abs(a) : -Math.Abs(a);
     }
 
     private static int Max(int a, int b)
