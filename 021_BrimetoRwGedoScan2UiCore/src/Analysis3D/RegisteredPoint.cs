@@ -121,14 +121,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.Analysis3D
         }
 
         /// <summary>
-        /// Combines number, code and position with the multiply-by-397-and-xor pattern; requires a
-        /// non-null PointNumber.
+        /// Combines number and position, the fields that Equals compares, with the
+        /// multiply-by-397-and-xor pattern; requires a non-null PointNumber.
         /// </summary>
         public override int GetHashCode()
         {
             int result = PointNumber.GetHashCode();
-            if (Code != null)
-                result = (result * 397) ^ Code.GetHashCode();
             result = (result * 397) ^ Point.GetHashCode();
             return result;
         }
