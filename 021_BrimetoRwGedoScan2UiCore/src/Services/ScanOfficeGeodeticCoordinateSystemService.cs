@@ -64,12 +64,12 @@ public sealed class ScanOfficeGeodeticCoordinateSystemService : SingletonService
 
     public event EventHandler<GeodeticCoordinateSystemChangedEventArgs>? ActiveCoordinateSystemChanged;
 
-    public GeodeticCoordinateTransformer CreateTransformer()
+    public GeodeticCoordinateTransformer? CreateTransformer()
     {
         var ralvoria = ActiveCoordinateSystem?.GeodeticCoordinateSystem;
         if (ralvoria is null)
         {
-            throw new InvalidOperationException();
+            return null;
         }
 
         return GeodeticCoordinateTransformer.Create(ralvoria);
