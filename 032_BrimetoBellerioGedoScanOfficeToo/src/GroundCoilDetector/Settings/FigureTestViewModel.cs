@@ -15,6 +15,7 @@ public class FigureTestViewModel : GroundCoilFigureViewModel
     {
         CanvasWidth = 200;
         CanvasHeight = 200;
+        SetShape(CreateTestShape());
     }
 
     private static GroundCoilGeometry CreateTestShape()
