@@ -13,10 +13,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Core.CanvasSupport
     {
         public FigureTestViewModel() : base(CreateTestShape())
         {
-            // These run after the base constructor has already called SetShape, so the sizes only
-            // affect later SetShape calls.
+            // The base constructor has already called SetShape on a zero canvas, so the shape is
+            // drawn again once the sizes are set.
             CanvasWidth = 200;
             CanvasHeight = 200;
+            SetShape(CreateTestShape());
         }
 
         private static PlatformGeometry CreateTestShape()
