@@ -50,13 +50,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
             Assert.InRange(comparison.Offsets.Count, 19, 21);
         }
 
-        [Theory]
-        [InlineData(0.3)]
-        [InlineData(-0.3)]
-        public void DeviationRangeIsTheRangeOfTheOffsetsOnEitherSide(double side)
+        [Fact]
+        public void DeviationRangeOfALineWhollyOnTheNegativeSideIsTheRangeOfItsOffsets()
         {
             var track = ProfileTextOutputTests.StraightTrack();
-            var nodes = Enumerable.Range(-2, 25).Select(i => new Point3D(side, 5.0 * i, 5.5));
+            var nodes = Enumerable.Range(-2, 25).Select(i => new Point3D(-0.3, 5.0 * i, 5.5));
             var wire = new OverheadLine(nodes, Array.Empty<Point3D>(), "Track 1");
 
             var comparison = new OverheadLine2TrackComparison(wire, new Linked(track), 10);

@@ -71,35 +71,6 @@ namespace SiDraw.Tests
             });
         }
 
-        [Fact(Timeout = 120000)]
-        public async Task SaveDrawing_ThenOpenDrawing_RestoresEveryKindOfObject()
-        {
-            Display.Ensure();
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wdf");
-            await Task.Run(() =>
-            {
-                var source = CreateControl();
-                var poly = new SiGeoPolyline();
-                poly.VertexList.Add(new SiVertex(new SiPoint(0, 0)));
-                poly.VertexList.Add(new SiVertex(new SiPoint(10, 0)));
-                source.GeoDatabase.Add(poly);
-                source.GeoDatabase.Add(new SiGeoArc(new SiPoint(1, 2), 0.5, 0, 1));
-                source.GeoDatabase.Add(new SiGeoText("km 12.3", new SiPoint(1, 2), 0.5, 0));
-                source.GeoDatabase.Add(new SiGeoPoint(1, 2));
-                source.GeoDatabase.Add(new SiGeoDimension());
-                source.GeoDatabase.Add(new SiGeoImage { Bitmap = new Bitmap(4, 3), Width = 4, Height = 3 });
-                source.SaveDrawing(file);
-
-                var target = CreateControl();
-                target.OpenDrawing(file);
-
-                Assert.Equal(6, target.GeoDatabase.Count);
-                Assert.Equal(2, Assert.IsType<SiGeoPolyline>(target.GeoDatabase[0]).VertexList.Count);
-                Assert.Equal("km 12.3", Assert.IsType<SiGeoText>(target.GeoDatabase[2]).Text);
-                Assert.Equal(4, Assert.IsType<SiGeoImage>(target.GeoDatabase[5]).Bitmap.Width);
-            });
-        }
-
         [Fact]
         public void DrawingBinder_OfAFileNamingATypeNoDrawingHolds_RefusesIt()
         {

@@ -143,7 +143,7 @@ namespace ValraVan.Tests
                 SaveClassAnalysis read;
                 using (var stream = File.OpenRead(file))
                 {
-                    read = (SaveClassAnalysis)new BinaryFormatter().Deserialize(stream);
+                    read = (SaveClassAnalysis)new BinaryFormatter { Binder = SaveFileBinder() }.Deserialize(stream);
                 }
 
                 using (var panel = new AnalysisDataPanel())
@@ -177,33 +177,6 @@ namespace ValraVan.Tests
         private static SerializationBinder SaveFileBinder()
         {
             return (SerializationBinder)Activator.CreateInstance(typeof(AnalysisDataPanel).GetNestedType("SaveFileBinder", BindingFlags.NonPublic));
-        }
-
-        [Fact]
-        public void A_saved_analysis_state_reads_back_through_the_panels_binder()
-        {
-            UiThread.Run(() =>
-            {
-                var parameters = new AnalysisParameters(1);
-                var section = ReadSection("d", parameters);
-                section.ObjectList.Add(new SiGeoLine(-1.5, 0.25, 0, 4.5) { Layer = "Outline" });
-                section.AddedPliste.Add(new SiGraphic.PointXYZC(1, 2, 0, System.Drawing.Color.Red));
-                var filtered = new TreeView();
-                var filterNode = new TreeNode("Filter") { Tag = parameters };
-                filterNode.Nodes.Add(new TreeNode(section.Name) { Tag = section });
-                filtered.Nodes.Add(filterNode);
-                var evaluation = new TreeView();
-                evaluation.Nodes.Add(new TreeNode("Dxf") { Tag = AnalysisDataPanel.EvaluationType.Dxf });
-                var stream = new MemoryStream();
-                new BinaryFormatter().Serialize(stream, new SaveClassAnalysis(parameters.Common, new ClassSectionList { section }, filtered, evaluation));
-                stream.Position = 0;
-
-                var read = (SaveClassAnalysis)new BinaryFormatter { Binder = SaveFileBinder() }.Deserialize(stream);
-
-                Assert.Single(read.filterNodes);
-                Assert.Equal(AnalysisDataPanel.EvaluationType.Dxf, read.evaluationNodes[0].evType);
-                Assert.Equal(parameters.Common.ColorDeactivated, read.parametersCommon.ColorDeactivated);
-            });
         }
 
         [Fact]
