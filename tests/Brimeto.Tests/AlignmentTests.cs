@@ -42,6 +42,17 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void LoadsWithoutVerticalFile()
+        {
+            string hor = File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0");
+            string cant = File(".udt", "0 -0.75 0 0.75 0 0", "100 -0.75 0 0.75 0 0");
+
+            var a = new global::JalneLin.Alignment(TrackType.DBNorm, false, false, false, false, false, hor, "", "", cant, VerticalCurveType.PARABOLA, 100);
+
+            Assert.Equal(100, a.Align2Cart(50, 0, 0, 1.435, 1.5).RefLinePoint.Elevation, 6);
+        }
+
+        [Fact]
         public void ConvertsToSplineTrackWithMetadata()
         {
             var spline = Load().ConvertToBSplineTrackAlignment(1.435, 1.5, p => false);

@@ -159,10 +159,12 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 }
             }
             // With no vertical or cant file but a horizontal one, a default file is written beside
-            // the horizontal file so the engine still receives all inputs.
+            // the horizontal file so the engine still receives all inputs; its stations are axis
+            // stations, so it is not referenced to the chainage line.
             if (_VertAlignmentFile == "" && _HorAlignmentFile != "")
             {
                 tmpVa = horAlignmentFile + ".hdt.tmp";
+                gradBezugZuKmtr = false;
                 writeDefaultVA(tmpVa);
             }
             if (_CantAlignmentFile == "" && _HorAlignmentFile != "")
@@ -1448,7 +1450,6 @@ namespace Brimeto.Rw.JalneLin.Alignments
         /// </summary>
         private void writeDefaultVA(String fName)
         {
-            _Alignment.GradBezugZuKmtr = false;
             try
             {
                 StreamWriter writer = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
