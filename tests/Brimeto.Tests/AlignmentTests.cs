@@ -53,6 +53,17 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void LoadsWithoutCantFile()
+        {
+            string hor = File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0");
+            string vert = File(".hdt", "1", "0 100 0", "100 101 0");
+
+            var a = new global::JalneLin.Alignment(TrackType.DBNorm, false, false, false, false, false, hor, "", vert, "", VerticalCurveType.PARABOLA, 100);
+
+            Assert.Equal(0, a.Align2Cart(50, 0, 0, 1.435, 1.5).RefCant, 6);
+        }
+
+        [Fact]
         public void ConvertsToSplineTrackWithMetadata()
         {
             var spline = Load().ConvertToBSplineTrackAlignment(1.435, 1.5, p => false);

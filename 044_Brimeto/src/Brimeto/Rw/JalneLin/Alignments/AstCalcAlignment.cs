@@ -159,8 +159,8 @@ namespace Brimeto.Rw.JalneLin.Alignments
                 }
             }
             // With no vertical or cant file but a horizontal one, a default file is written beside
-            // the horizontal file so the engine still receives all inputs; its stations are axis
-            // stations, so it is not referenced to the chainage line.
+            // the horizontal file so the engine still receives all inputs; their stations are axis
+            // stations, so they are not referenced to the chainage line.
             if (_VertAlignmentFile == "" && _HorAlignmentFile != "")
             {
                 tmpVa = horAlignmentFile + ".hdt.tmp";
@@ -170,6 +170,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
             if (_CantAlignmentFile == "" && _HorAlignmentFile != "")
             {
                 tmpCa = horAlignmentFile + ".udt.tmp";
+                ueBezugZuKmtr = false;
                 writeDefaultCA(tmpCa);
             }
             // Without a horizontal file nothing is loaded into the engine.
@@ -1588,7 +1589,6 @@ namespace Brimeto.Rw.JalneLin.Alignments
         /// </summary>
         private void writeDefaultCA(String fName)
         {
-            _Alignment.UeBezugZuKmtr = false;
             try
             {
                 StreamWriter writer = new StreamWriter(new FileStream(fName, FileMode.Create, FileAccess.Write));
