@@ -64,6 +64,22 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void HeightsAndCantAfterChainageJumpAreShifted()
+        {
+            // The chainage line jumps from 100 to 150, so global 270 is internal 220.
+            string hor = File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 300 0 0");
+            string km = File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 11 0 0 0", "150 1100 2000 100 0 200 0 0");
+            string vert = File(".hdt", "1", "200 101 0", "300 102 0");
+            string cant = File(".udt", "200 0 0 0 0 0", "300 0 0 0 0.1 0");
+
+            var a = new global::JalneLin.Alignment(TrackType.DBNorm, false, true, false, true, false, hor, km, vert, cant, VerticalCurveType.PARABOLA, 100);
+            var r = a.Align2Cart(220, 0, 0, 1.435, 1.5);
+
+            Assert.Equal(101.7, r.RefLinePoint.Elevation, 6);
+            Assert.Equal(0.07, r.RefCant, 6);
+        }
+
+        [Fact]
         public void ConvertsToSplineTrackWithMetadata()
         {
             var spline = Load().ConvertToBSplineTrackAlignment(1.435, 1.5, p => false);

@@ -1401,6 +1401,15 @@ namespace Brimeto.Rw.JalneLin.Alignments
                         }
                     }
                     double delta = 0;
+                    // Jumps ending at or before the first record have already moved it, so the
+                    // shift starts at the running Delta of the last of them.
+                    foreach (var sElem in _SeqList)
+                    {
+                        if (sElem.StartChainage < start - 0.001 && sElem.EndChainage < start + 0.001)
+                        {
+                            delta = sElem.Delta;
+                        }
+                    }
                     StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     // count tallies the matched jump pairs; the header is the record count minus
                     // one, minus one per pair, so two records without jumps give the same "1" that
@@ -1409,7 +1418,8 @@ namespace Brimeto.Rw.JalneLin.Alignments
                     // A record at a jump's end station sets delta to that jump's Delta, which then
                     // shifts it and every later record. A shifted station equal to the last
                     // written one is skipped, which is how a jump's start and end pair becomes one
-                    // record. Without matched pairs the records are written unchanged.
+                    // record. Without matched pairs the records are only shifted by the jumps
+                    // before the file.
                     if (count > 0)
                     {
                         double lastSta = double.NaN;
@@ -1435,6 +1445,7 @@ namespace Brimeto.Rw.JalneLin.Alignments
 
                         foreach (var velem in elemList)
                         {
+                            velem.Station -= delta;
                             writer.WriteLine(toString(velem));
                         }
                     }
@@ -1547,6 +1558,15 @@ namespace Brimeto.Rw.JalneLin.Alignments
                         }
                     }
                     double delta = 0;
+                    // Jumps ending at or before the first record have already moved it, so the
+                    // shift starts at the running Delta of the last of them.
+                    foreach (var sElem in _SeqList)
+                    {
+                        if (sElem.StartChainage < start - 0.001 && sElem.EndChainage < start + 0.001)
+                        {
+                            delta = sElem.Delta;
+                        }
+                    }
 
                     StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     if (_SeqList.Count > 0)
@@ -1682,6 +1702,15 @@ namespace Brimeto.Rw.JalneLin.Alignments
                         }
                     }
                     double delta = 0;
+                    // Jumps ending at or before the first record have already moved it, so the
+                    // shift starts at the running Delta of the last of them.
+                    foreach (var sElem in _SeqList)
+                    {
+                        if (sElem.StartChainage < start - 0.001 && sElem.EndChainage < start + 0.001)
+                        {
+                            delta = sElem.Delta;
+                        }
+                    }
 
                     StreamWriter writer = new StreamWriter(new FileStream(fName + ".tmp", FileMode.Create, FileAccess.Write));
                     if (_SeqList.Count > 0)
