@@ -217,5 +217,18 @@ namespace Brimeto.Tests
 
             Assert.Equal(60, onTrack.RefLinePoint.North, 4);
         }
+
+        [Fact]
+        public void ForcedReferenceRailsApplyToPointsOnTheTrack()
+        {
+            var a = Straight();
+            a.DirRefRail = Direction.RIGHT;
+            a.ElevRefRail = Direction.RIGHT;
+
+            var onTrack = a.Align2Cart(1060, 0, 0, 1.435, 1.5);
+
+            Assert.Equal(Direction.RIGHT, onTrack.PositionRefLine);
+            Assert.Equal(Direction.RIGHT, onTrack.HeightRefLine);
+        }
     }
 }

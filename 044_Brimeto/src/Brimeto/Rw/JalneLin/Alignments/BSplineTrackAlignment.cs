@@ -139,10 +139,9 @@ namespace Brimeto.Rw.JalneLin.Alignments {
 
         /// <summary>
         /// Converts the internal chainage to a global station, evaluates the track there and hands
-        /// the evaluation to the shared conversion helper. The reference rails come straight from
-        /// the evaluated track info, so DirRefRail and ElevRefRail do not affect this direction.
-        /// Failures return an all-NaN result rather than throwing; only a gauge or base cant
-        /// mismatch throws.
+        /// the evaluation to the shared conversion helper. The reference rails use the overrides
+        /// first and fall back to the evaluated track info's rails, as in Cart2Align. Failures
+        /// return an all-NaN result rather than throwing; only a gauge or base cant mismatch throws.
         /// </summary>
         public TrafoResult Align2Cart(double internalChainage, double lateral, double height, double refGauge, double incBase) {
             // Reset before any early return, so a failed call never leaves the flag from an
@@ -172,8 +171,8 @@ namespace Brimeto.Rw.JalneLin.Alignments {
 
             bool p2va = CalcPerpendicular2VertAlign;
             bool p2c = CalcPerpendicular2Cant;
-            Core.Side pr = ti.PositionReferenceRail;
-            Core.Side hr = ti.HeightReferenceRail;
+            Core.Side pr = GetPositionRefRail(ti);
+            Core.Side hr = GetHeightRefRail(ti);
             return BSplineTrackAlignmentConversions.Align2Cart(ti, internalChainage, lateral, height, p2va, p2c, pr, hr, this._trackType);
         }
 
