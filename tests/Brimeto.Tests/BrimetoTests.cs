@@ -146,6 +146,14 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void NegativeMidspanGivesNegativeHeightDifference()
+        {
+            var calculator = new PrecamberCalculator(new List<IPrecamberRecord> { new PrecamberRecord(100, -0.02, 30) });
+
+            Assert.Equal(-0.02, calculator.GetHeightDiff(100), 6);
+        }
+
+        [Fact]
         public void FailedWriteIsReported()
         {
             string blocker = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));

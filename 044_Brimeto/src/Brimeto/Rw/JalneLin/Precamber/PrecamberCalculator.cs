@@ -1,7 +1,7 @@
 /*
  * Turns bridge precamber records into height corrections by chainage. Each record becomes one
- * element that covers Chainage ± Length/2 and returns a downward parabola. The parabola equals
- * Midspan at the record's chainage and falls to zero at both ends. GetHeightDiff finds the element
+ * element that covers Chainage ± Length/2 and returns a parabola. The parabola equals Midspan at
+ * the record's chainage and goes to zero at both ends. GetHeightDiff finds the element
  * covering a chainage, reusing the last element found while the chainage stays inside it, and
  * returns 0 where no element applies.
  */
@@ -87,10 +87,10 @@ namespace Brimeto.Rw.JalneLin.Precamber
                     var fs = chainage - recChainage;
                     quadroatisch = (-constant * (fs * fs)) + recMid;
 
-                    // A negative midspan makes every value negative, and this throws
-                    // FormatException instead of returning a negative correction.
-                    if (quadroatisch < 0)
-                        throw new System.FormatException(String.Format("Negative value val:{0}", quadroatisch));
+                    // A negative midspan gives negative values. Rounding at a span end can leave a
+                    // tiny value of the other sign where it is zero; that is returned as zero.
+                    if (quadroatisch * recMid < 0)
+                        quadroatisch = 0;
 
                     return quadroatisch;
                 });
