@@ -106,6 +106,23 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void ExportOfARangeKeepsGaugeWideningAndPrecamberOfThatRange()
+        {
+            var files = new global::JalneLin.AlignmentFiles(
+                File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 2 50 0 200", "150 1149.921875 1997.919 107.957747 15 0 0 0"),
+                File(".hdt", "1", "0 100 0", "150 101.5 0"),
+                File(".udt", "0 -0.75 0 0.75 0 0", "100 -0.75 0 0.75 0 0", "150 -0.75 0 0.75 0.1 0"));
+            files.SetGaugeExtension(File(".spa", "0 0 0", "50 0.01 0", "100 0.01 0", "140 0 0"), false);
+            files.SetPrecamber(File(".prc", "10,5,10", "60,5,20"));
+            string prefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+            new global::JalneLin.IO.Export.AlignmentExport(new global::JalneLin.Alignment(files, new AlignmentSettings(TrackType.DBNorm, VerticalCurveType.PARABOLA))).SaveAll(prefix, 20, 90);
+
+            Assert.Equal(new[] { 0.0, 50, 100 }, System.IO.File.ReadAllLines(prefix + ".spa").Select(l => double.Parse(l.Split(' ', StringSplitOptions.RemoveEmptyEntries)[0], System.Globalization.CultureInfo.InvariantCulture)));
+            Assert.Equal(60, new Brimeto.Rw.JalneLin.IO.Import.PrecamberReader().Read(prefix + ".prc").Single().Chainage, 6);
+        }
+
+        [Fact]
         public void PackagedFilesUnpackUnchanged()
         {
             var a = Load();

@@ -233,8 +233,12 @@ namespace JalneLin.IO.Export
 
             // Writes the elements taken from Alignment.Achse.A rather than rereading
             // GaugeExtensionFile; the existence check above only decides whether anything is
-            // written.
-            SaveSpa(filename, this.Alignment.Achse.A);
+            // written. With both bounds set, the points in the range are kept together with the
+            // one before and the one after it, so the widening is described up to both ends.
+            var all = this.Alignment.Achse.A;
+            SaveSpa(filename, double.IsNaN(minStation) || double.IsNaN(maxStation) ? all : all.Where((a, i) =>
+                (i + 1 < all.Count ? all[i + 1] : a).station >= Math.Min(minStation, maxStation) &&
+                (i > 0 ? all[i - 1] : a).station <= Math.Max(minStation, maxStation)));
         }
 
         /// <summary>
@@ -249,8 +253,12 @@ namespace JalneLin.IO.Export
                 return;
 
             // Likewise writes the alignment's Precamber records, not the contents of
-            // PrecamberFile.
-            SavePrc(filename, this.Alignment.Precamber);
+            // PrecamberFile. With both bounds set, only the records whose span reaches into the
+            // range are written.
+            var all = this.Alignment.Precamber;
+            SavePrc(filename, double.IsNaN(minStation) || double.IsNaN(maxStation) ? all : all.Where(r =>
+                r.Chainage + r.Length / 2 >= Math.Min(minStation, maxStation) &&
+                r.Chainage - r.Length / 2 <= Math.Max(minStation, maxStation)));
         }
 
         /// <summary>
