@@ -123,6 +123,22 @@ namespace Brimeto.Tests
         }
 
         [Fact]
+        public void ExportOfARangeKeepsGradesThatReferToTheChainage()
+        {
+            var files = new global::JalneLin.AlignmentFiles(
+                File(".tdt", "0 0 0 0 0 0 0 0", "0 1000 2000 100 0 100 0 0", "100 1100 2000 100 2 50 0 200", "150 1149.921875 1997.919 107.957747 15 0 0 0"),
+                File(".km.tdt", "0 0 0 0 0 0 0 0", "1000 1000 2000 100 0 100 0 0", "1100 1100 2000 100 2 50 0 200", "1150 1149.921875 1997.919 107.957747 15 0 0 0"),
+                File(".hdt", "1", "1000 100 0", "1150 101.5 0"), true,
+                File(".udt", "1000 -0.75 0 0.75 0 0", "1100 -0.75 0 0.75 0 0", "1150 -0.75 0 0.75 0.1 0"), true);
+            string prefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+            new global::JalneLin.IO.Export.AlignmentExport(new global::JalneLin.Alignment(files, new AlignmentSettings(TrackType.DBNorm, VerticalCurveType.PARABOLA))).SaveAll(prefix, 20, 130);
+
+            Assert.Equal(3, System.IO.File.ReadAllLines(prefix + ".hdt").Length);
+            Assert.Equal(3, System.IO.File.ReadAllLines(prefix + ".udt").Length);
+        }
+
+        [Fact]
         public void PackagedFilesUnpackUnchanged()
         {
             var a = Load();

@@ -126,8 +126,8 @@ namespace JalneLin.IO.Export
             if (this.Alignment.HorAlignmentKmFile == string.Empty || !System.IO.File.Exists(this.Alignment.HorAlignmentKmFile))
                 return;
 
-            // Only this writer maps the bounds through Alignment.LocalToInternalChainage before
-            // trimming; the vertical and cant writers trim with the bounds exactly as passed in.
+            // This writer always maps the bounds through Alignment.LocalToInternalChainage before
+            // trimming; the vertical and cant writers do so when their data refer to the chainage.
             if (!double.IsNaN(minStation) && !double.IsNaN(maxStation))
             {
                 // Convert stations inside to internal
@@ -166,6 +166,12 @@ namespace JalneLin.IO.Export
 
             if (!double.IsNaN(minStation) && !double.IsNaN(maxStation))
             {
+                // Grades that refer to the chainage have internal stations.
+                if (this.Alignment.GradBezugZuKmtr)
+                {
+                    minStation = Alignment.LocalToInternalChainage(minStation);
+                    maxStation = Alignment.LocalToInternalChainage(maxStation);
+                }
                 var adh = new AlignmentdataHandling();
                 adh.GetVerticalAlignmentListFromHDT(this.Alignment.VertAlignmentFile);
                 // Same trimming as the horizontal writer, applied to the vertical elements read
@@ -200,6 +206,12 @@ namespace JalneLin.IO.Export
 
             if (!double.IsNaN(minStation) && !double.IsNaN(maxStation))
             {
+                // Cant that refers to the chainage has internal stations.
+                if (this.Alignment.UeBezugZuKmtr)
+                {
+                    minStation = Alignment.LocalToInternalChainage(minStation);
+                    maxStation = Alignment.LocalToInternalChainage(maxStation);
+                }
                 var adh = new AlignmentdataHandling();
                 adh.GetCantAlignmentListFromUDT(this.Alignment.CantAlignmentFile);
                 // Same trimming again, applied to the cant elements read from the udt file.
