@@ -1,8 +1,9 @@
 /*
  * Keeps an in-memory list of drives from the drive detector and serves it through GetDrivesAsync.
- * The first call loads everything, a change in the number of logical drives triggers a full
- * reload, and otherwise only size and readiness are refreshed from the file-system service. All
- * public methods take one shared semaphore, and the private methods assume it is already held.
+ * The first call loads everything, a change in the number or the letters of the logical drives
+ * triggers a full reload, and otherwise only size and readiness are refreshed from the file-system
+ * service. All public methods take one shared semaphore, and the private methods assume it is
+ * already held.
  * Drives are keyed by their path root without the trailing backslash, compared case-insensitively.
  */
 using Microsoft.Extensions.Logging;
@@ -68,10 +69,9 @@ public class DriveInfoCache : IDriveInfoCache
       {
         // Quick check - first verify drive count
         var currentDriveCount = await Task.Run(() => _fileSystemService.GetLogicalDrives().Count());
-        // Only the count is compared here. If a drive is swapped for one under a different letter,
-        // the count stays the same: the old entry is marked not ready with zero sizes, and the new
-        // drive is absent until a full refresh.
-        if (currentDriveCount != _cachedDrives.Count)
+        // A changed count or, at the same count, a changed set of letters (one drive swapped for
+        // another under a different letter) triggers a full refresh.
+        if (currentDriveCount != _cachedDrives.Count || await IsCacheStaleInternalAsync())
         {
           _logger?.LogInformation("Drive count changed from {Cached} to {Current} - refreshing cache",
               _cachedDrives.Count, currentDriveCount);
