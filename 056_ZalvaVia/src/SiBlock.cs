@@ -58,9 +58,7 @@ namespace ZalvaVia
             SiBlockList bl = new SiBlockList();
             foreach (SiBlock b in this)
             {
-                // The same SiBlock instances are added, so a block edited through either list
-                // changes in both.
-                bl.Add(b);
+                bl.Add(b.Clone());
             }
             return bl;
         }
