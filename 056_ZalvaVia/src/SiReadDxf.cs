@@ -349,13 +349,11 @@ namespace ZalvaVia
             pos = dxf.FindKey("10");// Punkt
             if (pos >= 0)
             {
-                // The float cast keeps about seven significant digits, so 1595.03771212667 from
-                // the sample above is stored as roughly 1595.0377.
-                point.X = (float)SiBase.StringToDouble(dxf[pos].val);
+                point.X = SiBase.StringToDouble(dxf[pos].val);
                 pos = dxf.FindKey("20");
                 if (pos >= 0)
                 {
-                    point.Y = (float)SiBase.StringToDouble(dxf[pos].val);
+                    point.Y = SiBase.StringToDouble(dxf[pos].val);
                     return point;
                 }
             }

@@ -83,6 +83,25 @@ namespace ZalvaVia.Tests
         }
 
         [Fact]
+        public void ReadFromDxf_PointWithSurveyCoordinates_KeepsItsDecimals()
+        {
+            var entities = new[]
+            {
+                "0", "SECTION", "2", "ENTITIES",
+                "0", "POINT", "8", "Rail", "10", "4512345.678", "20", "5412345.321", "30", "0.0",
+                "0", "ENDSEC", "0", "EOF",
+            };
+            var file = Write(Tables.Concat(entities).ToArray());
+
+            var dxf = new AllDxfLists();
+            Assert.True(dxf.ReadFromDxf(file));
+
+            var point = Assert.Single(dxf.GeoObjects.Points);
+            Assert.Equal(4512345.678, point.X, 6);
+            Assert.Equal(5412345.321, point.Y, 6);
+        }
+
+        [Fact]
         public void ReadFromDxf_MissingFile_ReturnsFalseAndLeavesTheModelEmpty()
         {
             var dxf = new AllDxfLists();
