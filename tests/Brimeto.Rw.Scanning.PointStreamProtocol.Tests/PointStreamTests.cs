@@ -76,6 +76,23 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Tests
         }
 
         [Fact]
+        public void Lines_written_one_after_another_into_a_shared_buffer_are_read_back()
+        {
+            var points = Line(10);
+            var size = SimpleTornadoEncoder.CalculateFullMessageSizeWithoutCompression(points.Length);
+            var buffer = new byte[2 * size];
+            var end = SimpleTornadoEncoder.Write(buffer, 0, points, 4, T0, T0 - 1, Dt);
+            Assert.Equal(2 * size, SimpleTornadoEncoder.Write(buffer, end, points, 5, T0, T0 - 1, Dt));
+
+            using (var reader = new PointStreamReader(new MemoryStream(buffer)))
+            {
+                var lines = reader.EnumerateScanLines(n => new byte[n]).ToArray();
+                Assert.Equal(new uint[] { 4, 5 }, lines.Select(l => l.Header.ProfileIndex));
+                AssertRawPoints(points, lines[0].CreateDecoder().EnumerateRawData(lines[0]).ToArray(), 0, 0, 0xFFFF);
+            }
+        }
+
+        [Fact]
         public void Snappy_cumulative_line_decodes_to_the_encoded_points()
         {
             var points = Line();

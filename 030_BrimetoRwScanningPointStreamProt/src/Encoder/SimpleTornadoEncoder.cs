@@ -79,8 +79,8 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
                 throw new ArgumentOutOfRangeException();
             }
 
-            // WriteHeader returns the index where it stopped, and that index is added to offset.
-            offset += WriteHeader(buffer, profileIndex, numPoints, firstPointTimestamp, lastSeenTrigger,
+            // WriteHeader starts at offset and returns the index where it stopped.
+            offset = WriteHeader(buffer, offset, size, profileIndex, numPoints, firstPointTimestamp, lastSeenTrigger,
                 timeBetweenPoints);
 
             // write distance section
@@ -101,7 +101,7 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             return offset;
         }
 
-        private static int WriteHeader(byte[] buffer, int profileIndex, int numPoints, double firstPointTimestamp,
+        private static int WriteHeader(byte[] buffer, int offset, int size, int profileIndex, int numPoints, double firstPointTimestamp,
             double lastSeenTrigger, double timeBetweenPoints)
         {
             // These marks are the point count scaled by 0.25, 0.5 and 0.75 and then truncated. For
@@ -114,13 +114,10 @@ namespace Brimeto.Rw.Scanning.PointStreamProtocol.Encoder
             SplitTimeStamp(firstPointTimestamp, out var firstPointSeconds, out var firstPointMicroseconds);
             SplitTimeStamp(lastSeenTrigger, out var lastTriggerSeconds, out var lastTriggerMicroseconds);
 
-            var offset = 0;
             offset = ByteConverter.Write(buffer, offset,
                 219540062); // 4 bytes - message ID (always 219540062)
             offset = ByteConverter.Write(buffer, offset, 3u); // 4 bytes - message type 3
-            // The whole buffer length is written as the message size. It equals the message size
-            // when the buffer was allocated to fit, as ToBytes does.
-            offset = ByteConverter.Write(buffer, offset, buffer.Length); // 4bytes - size of buffer
+            offset = ByteConverter.Write(buffer, offset, size); // 4bytes - size of message
 
 
             offset = ByteConverter.Write(buffer, offset, profileIndex); // 4 bytes - profile number
