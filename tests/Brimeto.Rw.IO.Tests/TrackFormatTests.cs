@@ -78,6 +78,27 @@ namespace Brimeto.Rw.IO.Tests
         }
 
         [Fact]
+        public void GaugeCantTwistWritesTheTwistInPercent()
+        {
+            // cant rising along the track: the twist over the 3 m base, as a share of the base, in percent
+            var data = Enumerable.Range(0, 41)
+                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0.01 * i, 1.435, Side.Left, Side.Left))
+                .ToList();
+            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
+            var track = new BSplineTrack(local, new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200));
+            var ms = new MemoryStream();
+            using (var writer = new GaugeCantTwistWriter(ms, DistanceUnitSystem.Metric, new UnitDisplayStyle(Unit.Meter, 6), 3.0, 50.0, false, ";", NumberFormatInfo.InvariantInfo, GlobalStationFormat.WithOffset))
+            {
+                writer.WriteTrack(track, "T1");
+            }
+            var row = new StreamReader(new MemoryStream(ms.ToArray())).ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[3].Split(';');
+
+            var twist = double.Parse(row[8], CultureInfo.InvariantCulture);
+            Assert.NotEqual(0, twist);
+            Assert.Equal(twist / 3.0 * 100, double.Parse(row[9], CultureInfo.InvariantCulture), 3);
+        }
+
+        [Fact]
         public void GaugeCantTwistRowWithoutTwistPartnerKeepsAllColumns()
         {
             var ms = new MemoryStream();

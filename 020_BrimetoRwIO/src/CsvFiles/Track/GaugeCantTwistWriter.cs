@@ -162,7 +162,7 @@ namespace Brimeto.Rw.IO.CsvFiles.Track
                 AppendLarge(twistLarge, sb);
 
                 //TwistInPercent
-                AppendPercent(twistPercent, sb);
+                AppendPercent(twistPercent * 100, sb);
             }
             else
             {
