@@ -26,5 +26,20 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.Tests
             vm.PointNumber = "1 ";
             Assert.False(vm.HasErrors);
         }
+
+        [Fact]
+        public void SameNewNumberInTwoRowsIsRejected()
+        {
+            var one = new RegisteredPoint("1", new Point3D(0, 0, 0), DateTime.Now);
+            var two = new RegisteredPoint("2", new Point3D(1, 0, 0), DateTime.Now);
+            var all = new[] { one, two };
+            var first = new PointEditViewModel(one, all, _ => { });
+            var second = new PointEditViewModel(two, all, _ => { });
+            first.Rows = second.Rows = new[] { first, second };
+
+            first.PointNumber = "3";
+            second.PointNumber = "3";
+            Assert.True(second.HasErrors);
+        }
     }
 }

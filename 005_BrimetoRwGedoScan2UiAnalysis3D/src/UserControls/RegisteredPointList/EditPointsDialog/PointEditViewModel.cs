@@ -2,7 +2,7 @@
  * Holds editable copies of one point's number and feature code and writes them back to the point
  * only when WriteChanges is called. The code choices start as the distinct non-empty codes in the
  * full list and grow as new codes are set. The validator keeps a changed number non-empty and
- * unused by any point in the list.
+ * unused by any point in the list and by the new number of any other row of the dialog.
  */
 namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.RegisteredPointList.EditPointsDialog
 {
@@ -60,6 +60,11 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.RegisteredPointList.Ed
         public IList<RegisteredPoint> PointList { get; }
 
         /// <summary>
+        /// The dialog's rows, this one included; null for a row edited on its own.
+        /// </summary>
+        public IEnumerable<PointEditViewModel> Rows { get; set; }
+
+        /// <summary>
         /// Compares the edited values, before trimming, with the point's current ones.
         /// </summary>
         public bool HasChanges => PointNumber != Point.PointNumber || FeatureCode != Point.Code;
@@ -112,10 +117,12 @@ namespace Brimeto.Rw.GedoScan2.Ui.Analysis3D.UserControls.RegisteredPointList.Ed
         {
             // The rule runs only for a changed number. PointList is checked first, so Point is not
             // read while it is unset. Example: with numbers 1 and 2 in the list, changing 1 to 2
-            // fails with the in-use message, and changing it back to 1 skips the rule.
+            // fails with the in-use message, and changing it back to 1 skips the rule. Two rows
+            // given the same new number both fail.
             When(vm => vm.PointList != null && vm.Point.PointNumber != vm.PointNumber, () =>
             {
-                RuleFor(vm => vm.PointNumber).NotEmpty().Must((s, k) => s.PointList.All(p => p == s.Point || p.PointNumber != k?.Trim())).WithMessage("The value is already in use.");
+                RuleFor(vm => vm.PointNumber).NotEmpty().Must((s, k) => s.PointList.All(p => p == s.Point || p.PointNumber != k?.Trim())
+                    && (s.Rows ?? []).All(r => r == s || r.PointNumber?.Trim() != k?.Trim())).WithMessage("The value is already in use.");
             });
         }
     }
