@@ -427,7 +427,7 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
 
     /// <summary>
     /// Adds the cut cloud to the database only to get an id and point count for the export
-    /// container, and removes that id once the export has run.
+    /// container, and removes that id and releases the cut model once the export has run.
     /// </summary>
     private async Task ExportExecuteAsync(object parameter, CancellationToken cancel)
     {
@@ -453,6 +453,7 @@ public class CuttingTool : AvalonToolBase, IAnalysisAvalonTool, IAvalonTool, IAv
 
             Database.RemoveId(cloudId);
 
+            CutoutModel.SdeModel.Dispose();
             CutoutModel = null;
         }
         finally
