@@ -1,10 +1,10 @@
 /*
  * Copies the clear route values a user edited in the settings dialog back into the stored clear
- * route setting, then saves it and closes the dialog. The stored setting holds up to four tracks,
- * found by their OrderNumber of 1 to 4. Tracks 2 to 4 are created from a fallback template when
- * the dialog enables them but the setting has none yet. Every track that now exists is overwritten
- * field by field from the matching dialog track. The whole setting then goes to the base class's
- * SaveSettings.
+ * route setting, then saves it and closes the dialog once the save succeeded. The stored setting
+ * holds up to four tracks, found by their OrderNumber of 1 to 4. Tracks 2 to 4 are created from a
+ * fallback template when the dialog enables them but the setting has none yet. Every track that
+ * now exists is overwritten field by field from the matching dialog track. The whole setting then
+ * goes to the base class's SaveSettings.
  */
 using System;
 using System.Linq;
@@ -99,8 +99,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.ClearRoute
                 SetTrackValues(clearRouteTrack3, _clearRouteSettingsViewModel.ClearRouteTrack3);
                 SetTrackValues(clearRouteTrack4, _clearRouteSettingsViewModel.ClearRouteTrack4);
 
-                // Saves the whole setting, including any tracks appended above.
-                SaveSettings(clearRouteSetting);
+                // Saves the whole setting, including any tracks appended above; a failed save
+                // keeps the dialog open with the user's values.
+                if (!SaveSettings(clearRouteSetting))
+                    return;
             }
 
             (parameter as System.Windows.Window)?.Close();

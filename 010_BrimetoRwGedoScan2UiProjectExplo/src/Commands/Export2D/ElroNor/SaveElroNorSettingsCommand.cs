@@ -1,7 +1,7 @@
 /*
- * Saves the ElroNor export settings from the settings dialog and closes the window passed as the
- * parameter. It works like the clear route command, but passes the view model's setting through
- * unchanged and has no per-track handling.
+ * Saves the ElroNor export settings from the settings dialog and, once the save succeeded, closes
+ * the window passed as the parameter. It works like the clear route command, but passes the view
+ * model's setting through unchanged and has no per-track handling.
  */
 using Brimeto.Rw.GedoScan2.Core;
 using Brimeto.Rw.GedoScan2.Ui.Core.DataTree.Profiles2D;
@@ -46,8 +46,10 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.ElroNor
             if (_elroNorSettingsViewModel != null)
             {
                 var elroNorSetting = _elroNorSettingsViewModel.ElroNorSetting;
-                // The setting object is saved exactly as the dialog's bindings left it.
-                SaveSettings(elroNorSetting);
+                // The setting object is saved exactly as the dialog's bindings left it; a failed
+                // save keeps the dialog open with the user's values.
+                if (!SaveSettings(elroNorSetting))
+                    return;
             }
             
             (parameter as System.Windows.Window)?.Close();

@@ -55,7 +55,9 @@ namespace Brimeto.Rw.GedoScan2.Ui.ProjectExplorer.Commands.Export2D.WinLue
                 if (!File.Exists(winLueSetting.Track))
                     winLueSetting.Track = string.Empty;
                 
-                SaveSettings(winLueSetting);
+                // A failed save keeps the dialog open with the user's values.
+                if (!SaveSettings(winLueSetting))
+                    return;
             }
 
             (parameter as Window)?.Close();
