@@ -1,8 +1,9 @@
 /*
  * Shows a group of reference points at one place as an image with a drop-down of their IDs.
  * Picking an ID rebuilds the tooltip for that point and raises SelectedReferencePointChanged, and
- * right-clicking the image raises it again for the current pick. With _isPointOnLeftSide set, the
- * drop-down opens upward; otherwise the image and list move down the canvas.
+ * right-clicking the image raises it again for the current pick. When the first point, the one the
+ * caller sorted nearest the track centre, lies left of the track, the drop-down opens upward;
+ * otherwise the image and list move down the canvas.
  */
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,7 @@ public partial class ReferencePointMarker
         // also fires for the first point during construction.
         IDList.SelectedIndex = 0;
         ToolTipView.DataContext = new PointMarkerToolTipViewModel(referencePoints.First().PointID, referencePoints.First().Type, referencePoints.First().Code, referencePoints.First().Chainage);
+        _isPointOnLeftSide = referencePoints.First().IsPointLeft;
 
         if (_isPointOnLeftSide)
         {
