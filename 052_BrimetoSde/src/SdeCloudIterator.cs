@@ -119,12 +119,15 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
         {
             using var filteredCloud = new Cloud(_pointCloud, _filterCustom, _pointSource, out Cloud filteredCloudOut);
             filteredCloudOut.Dispose(); 
-            _completed = true;
-            _dataAvailable.Set();
         }
         catch (Exception ex)
         {
             Trace.WriteLine(ex);
+        }
+        finally
+        {
+            _completed = true;
+            _dataAvailable.Set();
         }
     }
 
