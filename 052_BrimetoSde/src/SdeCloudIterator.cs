@@ -22,6 +22,7 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
     private readonly FilterCustom _filterCustom;
     private readonly ManualResetEventSlim _dataAvailable;
     private readonly ManualResetEventSlim _dataConsumed;
+    private readonly ManualResetEventSlim _workerCompleted;
 
     private CustomFilterPoint[]? _currentItems;
     private long _currentCount;
@@ -37,6 +38,7 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
         _dataAvailable = new ManualResetEventSlim(false);
         // Starts set so that the first callback does not wait for a consumer.
         _dataConsumed = new ManualResetEventSlim(true);
+        _workerCompleted = new ManualResetEventSlim(false);
 
         _filterCustom = new FilterCustom(NativeCallback);
         // For an empty cloud no worker is started and the iterator is complete from the start.
@@ -44,6 +46,7 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
         {
             _completed = true;
             _dataConsumed.Set();
+            _workerCompleted.Set();
             return;
         }
         _ = ThreadPool.UnsafeQueueUserWorkItem(ThreadPoolWorkItem, null);
@@ -128,6 +131,7 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
         {
             _completed = true;
             _dataAvailable.Set();
+            _workerCompleted.Set();
         }
     }
 
@@ -136,13 +140,15 @@ public sealed class SdeCloudIterator : IEnumerator<CustomFilterPoint>, IEnumerab
     void IDisposable.Dispose()
     {
         // The cancellation flag makes later callbacks return UserRequest. Setting both events
-        // releases any thread blocked in the handshake before the events are disposed.
+        // releases any thread blocked in the handshake, and the events and the filter are
+        // disposed only once the worker has ended the filtering pass.
         _cancellationRequested = true;
         _completed = true;
         _dataConsumed.Set();
         _dataAvailable.Set();
         _currentItems = null;
 
+        _workerCompleted.Wait();
         _dataAvailable.Dispose();
         _dataConsumed.Dispose();
         _filterCustom.Dispose();

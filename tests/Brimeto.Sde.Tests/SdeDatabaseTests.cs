@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -116,6 +118,51 @@ public sealed class SdeDatabaseTests : IDisposable
         Assert.True(inChunk18.Wait(TimeSpan.FromSeconds(30)));
 
         Assert.True(Task.Run(iterator.Dispose).Wait(TimeSpan.FromSeconds(30)));
+    }
+
+    [Fact]
+    public void LeavingTheCloudEnumerationEarlyLetsTheFilteringPassEndBeforeItsEventsAreDisposed()
+    {
+        using var context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
+        ScanId scan;
+        using (var stream = new ScanStream2(context.Database))
+        {
+            // 3 engine chunks of 4096 points
+            for (int i = 0; i < 3 * 4096; ++i)
+            {
+                stream.AddPoint(i, 0.5, 0.5, 0.5f);
+            }
+            scan = stream.Close();
+        }
+        using var cloud = new Cloud(scan);
+        var listener = new RecordingTraceListener();
+        Trace.Listeners.Add(listener);
+        try
+        {
+            for (int i = 0; i < 10; ++i)
+            {
+                using var iterator = new SdeCloudIterator(cloud);
+                Assert.True(iterator.MoveNext());
+                // the engine now waits in the callback of the second chunk
+                Thread.Sleep(50);
+            }
+            SpinWait.SpinUntil(() => !listener.Messages.IsEmpty, TimeSpan.FromSeconds(1));
+        }
+        finally
+        {
+            Trace.Listeners.Remove(listener);
+        }
+
+        Assert.Empty(listener.Messages);
+    }
+
+    private sealed class RecordingTraceListener : TraceListener
+    {
+        public ConcurrentQueue<string> Messages { get; } = new();
+
+        public override void Write(string message) => Messages.Enqueue(message);
+
+        public override void WriteLine(string message) => Messages.Enqueue(message);
     }
 
     [Fact]
