@@ -52,6 +52,30 @@ namespace Brimeto.Bellerio.GedoScanOfficeTool.Tests
         }
 
         [Fact]
+        public void CoilShape_DrawnInMillimetres_GivesOutlineAndMeasurementPointInMetres()
+        {
+            var doc = new DxfDocument();
+            doc.DrawingVariables.InsUnits = DrawingUnits.Millimeters;
+            doc.DrawingVariables.AcadVer = DxfVersion.AutoCad2000;
+            doc.Entities.Add(new Polyline2D(new[]
+            {
+                new Polyline2DVertex(0, 0), new Polyline2DVertex(500, 0), new Polyline2DVertex(500, 300), new Polyline2DVertex(0, 300)
+            }));
+            doc.Entities.Add(new Point(250, 150, 0));
+            var file = Path.Combine(_dir, "coil-mm.dxf");
+            Assert.True(doc.Save(file));
+
+            var geometry = GroundCoilGeometryReader.Read(file, 0.01);
+
+            var size = geometry.GetSize();
+            Assert.Equal(0.5, size[0], 6);
+            Assert.Equal(0.3, size[2], 6);
+            var measured = Assert.Single(geometry.MeasurementPoints).point;
+            Assert.Equal(0.25, measured.X, 6);
+            Assert.Equal(0.15, measured.Y, 6);
+        }
+
+        [Fact]
         public void CoilShape_WhoseClosingVertexMissesTheStartByATenthOfAMillimetre_IsStillRasterised()
         {
             var geometry = GroundCoilGeometryReader.Read(Save(closingX: 0.0001), 0.01);

@@ -98,8 +98,8 @@ public class GroundCoilGeometryReader
     }
     
     /// <summary>
-    /// Polyline vertices are used as stored, while each point entity is divided by the unit's
-    /// conversion factor on every axis.
+    /// Polyline vertices and point entities are both divided by the unit's conversion factor on
+    /// every axis, so the outline and its points are in meters.
     /// </summary>
     static GroundCoilGeometry CreateProfile(
         string name,
@@ -109,7 +109,8 @@ public class GroundCoilGeometryReader
         Point[] pts)
     {
         // Convert polyline vertices to Brimeto Points 
-        var points = polyline.Vertexes.Select(s => new Point3D(s.X, s.Y, s.Z)).ToList();
+        var factor = unit.ConversionFactor();
+        var points = polyline.Vertexes.Select(s => new Point3D(s.X / factor, s.Y / factor, s.Z / factor)).ToList();
         Func<Point, double, Point3D> point2Point3D = (p, f) =>
             new Point3D(p.Position.X / f, p.Position.Y / f, p.Position.Z / f);
         var rasterizedPoints = Rasterize(points, resolution);
@@ -131,7 +132,8 @@ public class GroundCoilGeometryReader
             elevation = 0;
         }
 
-        var points = polyline.Vertexes.Select(s => new Point3D(s.Position.X, s.Position.Y, elevation)).ToList();
+        var factor = unit.ConversionFactor();
+        var points = polyline.Vertexes.Select(s => new Point3D(s.Position.X / factor, s.Position.Y / factor, elevation / factor)).ToList();
         // Point entities take the polyline elevation as Z instead of their own Z.
         Func<Point, double, Point3D> point2Point3D = (p, f) =>
             new Point3D(p.Position.X / f, p.Position.Y / f, elevation / f);
