@@ -20,12 +20,13 @@ namespace Brimeto.Rw.IO.Tests
     public class TrackFormatTests
     {
         /// <summary>
-        /// A straight, level track running north from (easting, 0, 0), 200 m long, chainage 1000 to 1200.
+        /// A straight, level track running north from (easting, 0, 0), 200 m long, chainage 1000 to 1200,
+        /// its cant rising by cantPer5m every 5 m.
         /// </summary>
-        private static BSplineTrack StraightTrack(double easting = 0)
+        private static BSplineTrack StraightTrack(double easting = 0, double cantPer5m = 0)
         {
             var data = Enumerable.Range(0, 41)
-                .Select(i => new TrackDataPoint(easting, 5.0 * i, 0, 0, 1.435, Side.Left, Side.Left))
+                .Select(i => new TrackDataPoint(easting, 5.0 * i, 0, cantPer5m * i, 1.435, Side.Left, Side.Left))
                 .ToList();
             var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
             var chainage = new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200);
@@ -81,11 +82,7 @@ namespace Brimeto.Rw.IO.Tests
         public void GaugeCantTwistWritesTheTwistInPercent()
         {
             // cant rising along the track: the twist over the 3 m base, as a share of the base, in percent
-            var data = Enumerable.Range(0, 41)
-                .Select(i => new TrackDataPoint(0, 5.0 * i, 0, 0.01 * i, 1.435, Side.Left, Side.Left))
-                .ToList();
-            var local = new LocalBSplineTrack(data, BSplineTrackSource.Brimeto, 1.435, 1.5, 0, double.NaN);
-            var track = new BSplineTrack(local, new ChainageLine(data.Select(d => new Point3D(d.Easting, d.Northing, d.Elevation)), 1000, 1200));
+            var track = StraightTrack(cantPer5m: 0.01);
             var ms = new MemoryStream();
             using (var writer = new GaugeCantTwistWriter(ms, DistanceUnitSystem.Metric, new UnitDisplayStyle(Unit.Meter, 6), 3.0, 50.0, false, ";", NumberFormatInfo.InvariantInfo, GlobalStationFormat.WithOffset))
             {

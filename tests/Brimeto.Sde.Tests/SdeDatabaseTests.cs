@@ -48,6 +48,17 @@ public sealed class SdeDatabaseTests : IDisposable
         return stream.Close();
     }
 
+    /// <summary>A scan of the given number of engine chunks of 4096 points along x.</summary>
+    private static ScanId WriteScanOfChunks(Database db, int chunks)
+    {
+        using var stream = new ScanStream2(db);
+        for (int i = 0; i < chunks * 4096; ++i)
+        {
+            stream.AddPoint(i, 0.5, 0.5, 0.5f);
+        }
+        return stream.Close();
+    }
+
     [Fact]
     public void WrittenScanIsReadBackWholeAndKeptInTheDatabaseFile()
     {
@@ -89,17 +100,8 @@ public sealed class SdeDatabaseTests : IDisposable
     public void StoppingTheEnumerationEarlyDoesNotHangDispose()
     {
         using var context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
-        ScanId scan;
-        using (var stream = new ScanStream2(context.Database))
-        {
-            // 20 engine chunks of 4096 points, more than the queue of 16 chunks holds
-            for (int i = 0; i < 20 * 4096; ++i)
-            {
-                stream.AddPoint(i, 0.5, 0.5, 0.5f);
-            }
-            scan = stream.Close();
-        }
-        using var cloud = new Cloud(scan);
+        // 20 engine chunks of 4096 points, more than the queue of 16 chunks holds
+        using var cloud = new Cloud(WriteScanOfChunks(context.Database, 20));
         using var box = new FilterByBox(new Ext.Point3D(-1, 0, 0), new Ext.Vector3D(100000, 0, 0),
                                         new Ext.Vector3D(0, 1, 0), new Ext.Vector3D(0, 0, 1));
         int selected = 0;
@@ -124,17 +126,8 @@ public sealed class SdeDatabaseTests : IDisposable
     public void LeavingTheCloudEnumerationEarlyLetsTheFilteringPassEndBeforeItsEventsAreDisposed()
     {
         using var context = SdeContext.OpenOrCreate(Path.Combine(_dir, "sde.sdb"));
-        ScanId scan;
-        using (var stream = new ScanStream2(context.Database))
-        {
-            // 3 engine chunks of 4096 points
-            for (int i = 0; i < 3 * 4096; ++i)
-            {
-                stream.AddPoint(i, 0.5, 0.5, 0.5f);
-            }
-            scan = stream.Close();
-        }
-        using var cloud = new Cloud(scan);
+        // 3 engine chunks of 4096 points
+        using var cloud = new Cloud(WriteScanOfChunks(context.Database, 3));
         var listener = new RecordingTraceListener();
         Trace.Listeners.Add(listener);
         try
